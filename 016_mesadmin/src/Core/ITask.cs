@@ -1,0 +1,7 @@
+namespace mesadmin.Core
+{
+    public interface ITask
+    {
+        void Execute();
+    }
+}

@@ -1,0 +1,8 @@
+namespace MEC.ReportingActivity
+{
+    public enum ReportingItemSource
+    {
+        NormalQueue,
+        RecoveryQueue
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ninja.Plugins.AVPlugin
+{
+    public enum AntiVirusExceptionActions
+    {
+        Quarantine,
+        Deliver,
+        Delete
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ninja.Plugins.AVPlugin
+{
+    public enum AntiVirusProcessingActions
+    {
+        Quarantine,
+        Deliver,
+        Delete,
+        Clean
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ninja.Plugins.AVPlugin
+{
+    public enum InfectedMessageHandlingOptions
+    {
+        HandleInfectedItemsIndividually,
+        QuarantineMessage,
+        DeleteMessage,
+        DeliverAsIs
+    }
+}

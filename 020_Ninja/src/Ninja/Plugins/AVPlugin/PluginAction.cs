@@ -1,0 +1,13 @@
+namespace Ninja.Plugins.AVPlugin
+{
+    public enum PluginAction
+    {
+        DeleteMessagePart,
+        DeleteAttachment,
+        QuarantineMessagePart,
+        QuarantineAttachment,
+        NoAction,
+        AllowMessage,
+        AllowAttachment
+    }
+}

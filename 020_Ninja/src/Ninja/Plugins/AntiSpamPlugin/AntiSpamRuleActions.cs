@@ -1,0 +1,13 @@
+using System.ComponentModel;
+
+namespace Ninja.Plugins.AntiSpamPlugin
+{
+    public enum AntiSpamRuleActions
+    {
+        Allow,
+        Quarantine,
+        Delete,
+        [Description("Modify Points")]
+        ModifyPoints
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ninja.Plugins.AntiSpamPlugin
+{
+    public enum ModifyPointsTimings
+    {
+        FirstOccurenceOnly,
+        EachOccurence
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ninja.Plugins.AntiSpamPlugin
+{
+    public enum TrustedHostType
+    {
+        Single,
+        Range,
+        Subnet
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ninja.Plugins.AttachmentFilteringPlugin
+{
+    public enum ProcessingOrder
+    {
+        GlobalRulesFirst,
+        PolicyRulesFirst
+    }
+}

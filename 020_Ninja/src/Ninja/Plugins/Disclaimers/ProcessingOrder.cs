@@ -1,0 +1,10 @@
+namespace Ninja.Plugins.Disclaimers
+{
+    public enum ProcessingOrder
+    {
+        PolicyOnly,
+        GlobalOnly,
+        PolicyThenGlobal,
+        GlobalThenPolicy
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ninja.Plugins.Disclaimers
+{
+    public enum TemplatePosition
+    {
+        Top,
+        Bottom
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ninja.Plugins.Disclaimers
+{
+    public enum TokenFoundAction
+    {
+        DoNotDisclaim,
+        OnlyDisclaim
+    }
+}

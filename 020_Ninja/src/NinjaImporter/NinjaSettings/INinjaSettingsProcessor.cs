@@ -1,0 +1,7 @@
+namespace NinjaImporter.NinjaSettings
+{
+    public interface INinjaSettingsProcessor
+    {
+        INinjaSettings ProcessDeserializedData( object deserializedData, NinjaConfiguration ninjaConfiguration );
+    }
+}

@@ -1,0 +1,24 @@
+using SQLDataAccess.Enums;
+using NinjaImporter.NinjaServices;
+using Ninja.Core;
+using Ninja.Core.ConnectionFiltering;
+using Ninja.Core.GeneralSettings;
+using MailEssentials.Configuration;
+using MailEssentials.Configuration.Exceptions;
+using MailEssentials.Configuration.Extensions;
+using MailEssentials.Logger;
+
+namespace NinjaImporter.Translators
+{
+	[SourceNinjaSettingClass(typeof(GreyListingSettings))]
+	public class GreylistSettingsTranslator : NinjaToLandetroSettingsTranslator<GreyListingSettings>
+	{
+		public static ILogger Log = LogManager.GetLogger("GreylistTranslator");
+
+		public override void Translate(GreyListingSettings settings, IConfiguration targetConfiguration)
+		{
+			Log.Info("Translating greylist configuration [Enabled: {0}]", settings.GreyListingEnabled);
+			targetConfiguration.Greylisting.Enabled = settings.GreyListingEnabled;
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace MailEssentials.Installer.UX.Core
+{
+    public abstract class ViewModelBase<T> : NotifyPropertyChangedBase<T>, IViewModel
+    {
+
+        public abstract string Title { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace MailEssentials.Installer.UX.ViewModels
+{
+    public class ApplyFailureViewModel : ApplyFailureRestartViewModel
+    {
+        public ApplyFailureViewModel()
+        {
+
+        }
+    }
+}

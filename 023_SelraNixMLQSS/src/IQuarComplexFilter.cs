@@ -1,0 +1,18 @@
+using System.Collections; /// IEnumerator
+
+namespace SelraNix.ML.QSS {
+    public enum EXPRESSIONOPERATORS {
+        AND = 0,
+        OR = 1
+    }
+
+    public interface IQuarComplexFilter : IQuarFilterBase {
+        EXPRESSIONOPERATORS ExpressionOperator { get; set; }
+
+        void addCondition(IQuarFilterBase condition);
+
+        IEnumerator getConditions();
+
+        void clearConditions();
+    }
+}

@@ -1,0 +1,29 @@
+namespace SelraNix.ML.QSS {
+    public enum FILTEROPERATORS {
+        EQUAL = 0,
+        SMALLER = 1,
+        SMALLEREQUAL = 2,
+        GREATER = 3,
+        GREATEREQUAL = 4,
+        CONTAINS = 5,
+        UNIQUE = 6
+    }
+
+    public interface IQuarSimpleFilter : IQuarFilterBase {
+
+        string FilterProp {
+            get; 
+            set;
+        }
+
+        FILTEROPERATORS FilterOperator {
+            get; 
+            set;
+        }
+
+        string FilterPropValue {
+            get;
+            set;
+        }
+    }
+}

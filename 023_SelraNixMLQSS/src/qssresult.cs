@@ -1,0 +1,13 @@
+namespace SelraNix.ML.QSS {
+    //! Result used for quarantine store API calls
+    public enum QSSRESULT {
+        QSS_NOTIMPL = 0, //! This call is not yet implemented
+        QSS_TRUE = 1, //! Update is needed
+        QSS_FALSE = 2, //! No update needed
+        QSS_OK = 3, //! OK 
+        QSS_FAIL = 4, //! error
+        QSS_RESYNCH = 5, //! need to resynch, for service to provide snapshot info
+        QSS_MAINTENANCE = 6, //! need to maintenance, for service to provide snapshot info
+        QSS_ITEM_LOCKED = 7, //! item is in use, retry the operation
+    }
+}

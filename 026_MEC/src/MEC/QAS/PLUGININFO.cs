@@ -1,0 +1,11 @@
+using UserLookupsLib;
+using MEC.ActionServices;
+
+namespace MEC.QAS
+{   
+    struct PLUGININFO
+    {
+        internal string sPluginName;
+        internal int iPluginThreatPriority;
+    }
+}

@@ -1,0 +1,4 @@
+namespace MEC.RegCountRemoting
+{
+	public enum Mode{ Full,Evaluation,Expired }; 
+}

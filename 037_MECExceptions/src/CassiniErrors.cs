@@ -1,0 +1,13 @@
+namespace MEC.Exceptions
+{
+	/// <summary>
+	/// CassiniErrors is an Enumeration containing all the error values available
+	/// to the CassiniException class.
+	/// </summary>
+	public enum CassiniErrors
+	{
+		Unknown             = 7101,
+        SettingsLoadFailed  = 7102,
+        InitFailed          = 7103,
+	}
+}

@@ -1,0 +1,8 @@
+namespace LANDETRO.Installer.Actions
+{
+    internal enum Mode
+    {
+        AD = 1,
+        SMTP = 2
+    }
+}

@@ -1,0 +1,13 @@
+using Microsoft.Deployment.WindowsInstaller;
+using SetupLogger = LANDETRO.Installer.Actions.Core.SetupLogger;
+
+namespace LANDETRO.Installer.Actions.Core
+{
+    public static class SessionExtensions
+    {
+        public static SetupLogger GetLogger(this Session session, string category)
+        {
+            return SetupLogger.CreateForSession(session, category);
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace MEC.QAS
+{
+    using MEC.Item;
+    using System.Collections;
+
+    public interface IPlugin
+    {
+        // Methods
+        bool Init(IHost Host);
+        bool ProcessItem(Item item, Hashtable infringedRules, ref PluginFlags flags);
+        bool Uninit();
+    }
+}

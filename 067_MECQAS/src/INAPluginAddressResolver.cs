@@ -1,0 +1,7 @@
+namespace MEC.QAS
+{
+    internal interface INAPluginAddressResolver
+    {
+        string ExtractAddress(string address);
+    }
+}

@@ -1,0 +1,7 @@
+namespace UnicornAuthorization.Configuration
+{
+    public interface IAuthorizationConfiguration
+    {
+        string ProductCode { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace UnicornAuthorization.Models
+{
+    public class EncryptedData
+    {
+        public byte[] Data { get; set; }
+
+        public byte[] Entropy { get; set; }
+    }
+}

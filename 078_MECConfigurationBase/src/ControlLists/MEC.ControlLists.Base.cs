@@ -1,0 +1,4 @@
+namespace MEC.Configuration.Base.ControlLists
+{
+        public enum EmailType { MIMETO, MIMEFROM, SMTPTO, SMTPFROM, TO, FROM };
+};

@@ -1,0 +1,14 @@
+namespace MEC.Configuration.Base
+{
+    public enum UpdateStatusMessage
+    {
+        Downloading,
+        DownloadingCompleted,
+        Updating,
+        UpdateCompleted,
+        Idle,
+        IdleLastUpdateFailed,
+        IdleLastUpdateSucceeded,
+        Unknown
+    };
+};

@@ -1,0 +1,8 @@
+namespace MEC.Configuration.Base.HtmlSanitizer
+{
+  
+	public interface IHtmlEntry
+	{
+		string Entry { get; set; } 
+	} 
+};

@@ -1,0 +1,10 @@
+using System;
+
+namespace MEC.Configuration.Base
+{
+    [Serializable]
+    public class IPDNS : DNS
+    {
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace MEC.Configuration.Base
+{
+    public enum ItemType
+    {
+        Spam,
+        Malware
+    }
+}

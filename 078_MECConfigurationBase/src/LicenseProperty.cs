@@ -1,0 +1,38 @@
+namespace MEC.Configuration.Base
+{
+    public enum LicenseProperty
+    {
+        CurrentUsers,
+        EvaluationDaysLeft,
+        EvaluationPeriod,
+        ExpiryDate,
+        GracePeriodExpiryDate,
+        InstallDateTime,
+        IsAboutToExpire,
+        IsAboveUserLimit,
+        IsAntiMalwareUnlicensed,
+        IsAntiSpamUnlicensed,
+        IsEvaluation,
+        IsEvaluationExpired,
+        IsExtendedEvaluation,
+        IsGracePeriodExpired,
+        IsNFR,
+        IsPartialEvaluation,
+        IsPartialEvaluationExpired,
+        IsProductUnlicensed,
+        IsSubscribed,
+        IsSubscriptionPardoned,
+        LastCountedTime,
+        LicensedUsers,
+        PartialEvaluationDaysLeft,
+        ProductEdition,
+        ProductId,
+        ProductKey,
+        PurchasedDate,
+        SubscriptionDaysLeft,
+        SubscriptionExpiry,
+        SubscriptionPardonDaysLeft,
+        SubscriptionPardonExpiry,
+        SubscriptionPardonPeriod
+    }
+}

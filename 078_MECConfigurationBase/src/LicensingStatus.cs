@@ -1,0 +1,10 @@
+namespace MEC.Configuration.Base
+{
+    public enum LicensingStatus
+    {
+        Licensed,
+        NotLicensed,
+        EvaluationLicense,
+        EvaluationExpired
+    }
+}

@@ -1,0 +1,10 @@
+namespace MEC.Configuration.Base
+{
+    public enum LogFileTime
+    {
+        Null,
+        Daily,
+        Weekly,
+        Monthly
+    }
+}

@@ -1,0 +1,10 @@
+namespace MEC.Configuration.Base
+{
+    public enum MaitenanceAgreementEnum
+    {
+        NotAvailable,
+        Enabled,
+        EnabledExpired,
+        Disabled
+    }
+}

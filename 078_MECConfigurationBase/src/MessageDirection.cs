@@ -1,0 +1,12 @@
+namespace MEC.Configuration.Base
+{
+    public enum MessageDirection
+    {
+        Inbound,
+        Outbound,
+        Internal,
+        Downloaded,
+        Mixed,
+        Unknown
+    }
+}

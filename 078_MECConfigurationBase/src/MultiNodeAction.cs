@@ -1,0 +1,9 @@
+namespace MEC.Configuration.Base
+{
+    public enum MultiNodeAction
+    {
+        Add,
+        Update,
+        Delete
+    }
+}

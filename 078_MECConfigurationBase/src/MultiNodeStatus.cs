@@ -1,0 +1,18 @@
+namespace MEC.Configuration.Base
+{
+    public enum MultiNodeStatus
+    {
+        /// <summary>
+        /// Indicates that Multi-Node is disabled
+        /// </summary>
+        None,
+        /// <summary>
+        /// Indicates that this instance is part of Multi-Node. It is also the master node of Multi-Node currently.
+        /// </summary>
+        Master,
+        /// <summary>
+        /// Indicates that this instance is part of Multi-Node. It is also a slave node of Multi-Node currently.
+        /// </summary>
+        Slave
+    }
+}

@@ -1,0 +1,10 @@
+namespace MEC.Configuration.Base
+{
+    public enum PatchSeverity
+    {
+        Critical,
+        Important,
+        Moderate,
+        Low
+    }
+}

@@ -1,0 +1,9 @@
+namespace MEC.Configuration.Base
+{
+    public enum PerimeterSMTPRecieveType
+    {
+        Null,
+        OnlyRecieve,
+        RecieveAndForward
+    }
+}

@@ -1,0 +1,11 @@
+namespace MEC.Configuration.Base
+{
+    public enum PublicFolderPollingType
+    {
+        Null,
+        MAPI,
+        IMAP,
+        WebDAV,
+        WebServices
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace MEC.QAS
+{
+    public interface IConfiguration
+    {
+        string GetSetting(String key);
+    }
+}

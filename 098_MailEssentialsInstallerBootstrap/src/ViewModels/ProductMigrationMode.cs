@@ -1,0 +1,8 @@
+namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
+{
+    public enum ProductMigrationMode
+    {
+        Migrate,
+        UseDefaults,
+    }
+}

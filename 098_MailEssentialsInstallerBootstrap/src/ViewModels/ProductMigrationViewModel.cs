@@ -1,0 +1,98 @@
+using System.Linq.Expressions;
+using MailEssentials.Installer.Bootstrapper.Wizard;
+
+namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
+{
+	public class ProductMigrationViewModel : WizardPaneModel<ProductMigrationViewModel>
+	{
+		private ProductMigrationMode _migrationMode;
+		private bool _showMailSecurityMigration;
+		private bool _showMailEssentialsMigration;
+
+		public IInstallerCore Installer
+		{
+			get;
+			set;
+		}
+
+		public override void Next(IWizardNavigator navigator)
+		{
+			navigator.NavigateTo<UserModeSelectionViewModel>();
+		}
+
+		public override void Setup()
+		{
+			long value;
+			if (this.Installer.TryGetIntegerVariable("MSECISORWASINSTALLED", out value))
+			{
+				this._showMailSecurityMigration = (value == 1L);
+				ProductMigrationViewModel.Log.Info("MailSecurity Migration -> {0}", new object[]
+				{
+					this._showMailSecurityMigration
+				});
+			}
+			long value2;
+			if (this.Installer.TryGetIntegerVariable("MESISORWASINSTALLED", out value2))
+			{
+				this._showMailEssentialsMigration = (value2 == 1L);
+				ProductMigrationViewModel.Log.Info("MailEssentials Migration -> {0}", new object[]
+				{
+					this._showMailEssentialsMigration
+				});
+			}
+			long value3;
+			if (this.Installer.TryGetIntegerVariable("DO_PRODUCTMIGRATION", out value3))
+			{
+				this._migrationMode = ((value3 == 1L) ? ProductMigrationMode.Migrate : ProductMigrationMode.UseDefaults);
+				ProductMigrationViewModel.Log.Info("Migration Mode -> {0}", new object[]
+				{
+					this._migrationMode
+				});
+			}
+		}
+
+		public override void Commit()
+		{
+			switch (this.MigrationMode)
+			{
+			case ProductMigrationMode.Migrate:
+				this.Installer.SetIntegerVariable("DO_PRODUCTMIGRATION", 1L);
+				return;
+			case ProductMigrationMode.UseDefaults:
+				this.Installer.SetIntegerVariable("DO_PRODUCTMIGRATION", 0L);
+				return;
+			default:
+				return;
+			}
+		}
+
+		public ProductMigrationMode MigrationMode
+		{
+			get
+			{
+				return this._migrationMode;
+			}
+			set
+			{
+				this._migrationMode = value;
+				base.OnPropertyChanged<ProductMigrationMode>((ProductMigrationViewModel x) => x.MigrationMode);
+			}
+		}
+
+		public bool ShowMailSecurityMigration
+		{
+			get
+			{
+				return this._showMailSecurityMigration;
+			}
+		}
+
+		public bool ShowMailEssentialsMigration
+		{
+			get
+			{
+				return this._showMailEssentialsMigration;
+			}
+		}
+	}
+}

@@ -1,0 +1,16 @@
+namespace MailEssentials.Installer.Bootstrapper.MainInstall.Views.Panes
+{
+    /// <summary>
+    /// SetupFailedPane.xaml change logic
+    /// </summary>
+    public partial class SetupFailedPane
+    {
+        /// <summary>
+        /// SetupFailedPane constructor
+        /// </summary>
+        public SetupFailedPane()
+        {
+            InitializeComponent();
+        }
+    }
+}

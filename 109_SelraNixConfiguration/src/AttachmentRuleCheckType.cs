@@ -1,0 +1,11 @@
+namespace SelraNix.Configuration
+{
+    #region enum
+    public enum AttachmentRuleCheckType
+    {
+        ExtensionAndSignature,
+        ExtensionOnly,
+        SignatureOnly
+    }
+    #endregion
+}

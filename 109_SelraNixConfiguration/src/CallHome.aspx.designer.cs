@@ -1,0 +1,7 @@
+namespace SelraNix.Configuration
+{
+    public partial class CallHome
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

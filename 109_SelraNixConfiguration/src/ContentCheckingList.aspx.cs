@@ -1,0 +1,773 @@
+#define TRACE
+
+using System;
+using System.Data;
+using System.Collections;
+using System.Diagnostics;
+using System.Web;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using MailEssentials.ControlLists;
+using MEC.Configuration.Base;
+using MEC.ConfigurationServices;
+using MEC.ConfigurationServices.Base;
+using Telerik.Web.UI;
+using MailEssentials.StringsProvider;
+using System.Text.RegularExpressions;
+using System.Text;
+using MEC.RemotingActivator;
+
+namespace SelraNix.Configuration
+{
+    public class ContentCheckingList : Common.ListPageBase
+    {
+        public ConfigurationService m_cs;
+        protected Label expiry_label;
+        protected RadTabStrip tsTabStrip;
+        protected RadMultiPage RadMultiPage1;
+        protected RadPageView pvContent;
+        protected Label PrefixContainer;
+        protected Label lbl_Note;
+        protected Button BTN_Delete;
+        protected Button BTN_Enable;
+        protected Button BTN_Disable;
+        protected Button BTN_AddAttRule;
+        protected RadAjaxManager radAjaxManager;
+        protected RadGrid grdRules;
+        protected Label SuffixContainer;
+        protected Label SessionContainer;
+        protected MEStringsProvider StringsProvider1;
+
+        protected override RadGrid RulesGrid
+        {
+            get { return grdRules; }
+        }
+
+        # region Page event handlers
+
+        protected void Page_Load(object sender, System.EventArgs e)
+        {
+            AppDomain.CurrentDomain.SetData("SQLServerCompactEditionUnderWebHosting", true);
+            PrefixContainer.Text = MasterClass.getTopContainerHeader(Page, StringsProvider1.GetString("/ContentCheckingList_aspx.Title"), "~/Img/content_checking.gif");
+            SuffixContainer.Text = MasterClass.getLowContainer();
+            tsTabStrip.Tabs[0].Text = StringsProvider1.GetString("/ContentCheckingList_aspx.Tab");
+
+            _enabled = StringsProvider1.GetString("AttachmentCheckingList_aspx.Enabled");
+            _disabled = StringsProvider1.GetString("AttachmentCheckingList_aspx.Disabled");
+            _rule = StringsProvider1.GetString("AttachmentCheckingList_aspx.Rule");
+            _status = StringsProvider1.GetString("AttachmentCheckingList_aspx.Status");
+            _priority = StringsProvider1.GetString("AttachmentCheckingList_aspx.Priority");
+            this.Schema = new Utilities.RulesTableSchema(_rule, _status, _priority);
+
+            // Display expiry/sync label as appropriate
+            CentralizationObj c = MasterClass.GetRemotingHelperInstance().GetCentralizationSettings();
+
+            if (c.MultiNodeSetup.Status != MultiNodeStatus.Disabled && c.ConfigurationSync.IsKeywordFilteringEnabled)
+            {
+                this.expiry_label.Text = MasterClass.GetInfoBubbleStart() +
+                    string.Format(StringsProvider1.GetString("centralizedConfigurationMessage"),
+                        "<img src='../../Img/feature_synced.gif' style='width:12px' />&nbsp;") + MasterClass.GetBubbleEnd() + "<br/>";
+                this.expiry_label.Visible = true;
+                this.tsTabStrip.Tabs.FindTabByValue("Content Filtering").Text = string.Format("{0} <img src='../../Img/feature_synced.gif' style='width:12px'/>",
+                    this.tsTabStrip.Tabs.FindTabByValue("Content Filtering").Text);
+            }
+
+            if (!Page.IsPostBack)
+            {
+                string sExpirationMsg = "";
+                if (MasterClass.GetPageLicenseInfo(ref sExpirationMsg, FeatureType.Any, StringsProvider1) == false)
+                {
+                    RadMultiPage1.Enabled = false;
+                }
+                if (sExpirationMsg.Length > 0)
+                {
+                    this.expiry_label.Text += sExpirationMsg;
+                    this.expiry_label.Visible = true;
+                }
+                if (RadMultiPage1.Enabled)
+                {
+                    bool bEnabled = MasterClass.IsPluginGroupEnabled(MEC.Configuration.Base.GroupedPlugin.KeywordFiltering);
+                    if (!bEnabled)
+                    {
+                        RadMultiPage1.Enabled = bEnabled;
+                        expiry_label.Text = MasterClass.GetFeatureNotEnabledMessage(StringsProvider1);
+                        expiry_label.Visible = true;
+                    }
+                }
+            }
+
+            m_cs = MasterClass.GetConfigurationServiceInstance();
+
+            if (!Page.IsPostBack)
+            {
+                Session["dummy"] = "dummy";
+                SessionContainer.Text = Session.SessionID;
+                LoadRulesFromDB();
+            }
+
+            BTN_Delete.Attributes.Add("onclick", "return(RemoveConfirm());");
+        }
+
+        void radAjaxManager_AjaxRequest(object sender, AjaxRequestEventArgs e)
+        {
+            HandleAjaxRequest(RadMultiPage1.Enabled, e.Argument);
+        }
+
+        protected void grdRules_DataBound(object sender, System.EventArgs e)
+        {
+            grdRules.MasterTableView.AutoGeneratedColumns[0].Visible = false; // Guid column
+            grdRules.MasterTableView.AutoGeneratedColumns[6].Visible = false; // Priority column
+            grdRules.MasterTableView.AutoGeneratedColumns[4].HeaderStyle.Width = 50;
+            grdRules.MasterTableView.AutoGeneratedColumns[5].HeaderStyle.Width = 50;
+        }
+
+        protected void grdRules_ItemDataBound(object sender, GridItemEventArgs e)
+        {
+            if (e.Item.GetType() != typeof(GridHeaderItem))
+            {
+                int ri = e.Item.RowIndex;
+                GridDataItem item = e.Item as GridDataItem;
+                if (item != null)
+                {
+                    if (item[_status].Text == _disabled)
+                        e.Item.Style.Add("background", "lightgray");
+
+                    CheckBox cb = (CheckBox)FindControl(item, "chkIsEnabled");
+                    int ci = ri / 2 - 1;
+                    DataTable dt = GetDataTable();
+                    cb.Checked = Convert.ToBoolean(dt.Rows[ci]["IsEnabled"]);
+
+                    Image imgUp = new Image();
+                    imgUp.ID = "imgUp" + ri;
+                    imgUp.ImageUrl = "~/img/arrow_up.gif";
+                    imgUp.Attributes.Add("onClick", "MoveUp('" + ri + "')");
+                    imgUp.Style.Add("cursor", "pointer");
+                    item["UpImg"].Controls.Add(imgUp);
+
+                    Image imgDown = new Image();
+                    imgDown.ID = "imgDown" + ri;
+                    imgDown.ImageUrl = "~/img/arrow_down.gif";
+                    imgDown.Attributes.Add("onClick", "MoveDown('" + ri + "')");
+                    imgDown.Style.Add("cursor", "pointer");
+                    item["DownImg"].Controls.Add(imgDown);
+                }
+            }
+            else
+            {
+                GridHeaderItem header = (GridHeaderItem)e.Item;
+                header["UpImg"].Text = "&nbsp;";
+                header["UpImg"].Width = 1;
+                header["DownImg"].Text = "&nbsp;";
+                header["DownImg"].Width = 1;
+                if (ViewState["TopCheckBox"] != null)
+                {
+                    CheckBox cb = (CheckBox)FindControl(e.Item, "chkHeader");
+                    cb.Checked = (bool)ViewState["TopCheckBox"];
+                }
+            }
+        }
+
+        # endregion Page event handlers
+
+        # region Button event handlers
+
+        protected void BTN_AddAttRule_Click(object sender, System.EventArgs e)
+        {
+            string url = Regex.Replace(Request.FilePath, "contentcheckinglist", "contentchecking", RegexOptions.IgnoreCase);
+            Page.Response.Redirect(url + "?rule=new", true);
+        }
+
+        protected void BTN_Delete_Click(object sender, System.EventArgs e)
+        {
+            int j = 0;
+            DataTable dt = GetDataTable();
+            foreach (GridDataItem item in grdRules.Items)
+            {
+                CheckBox cb = (CheckBox)FindControl(item, "chkIsEnabled");
+                if (cb == null || !cb.Checked)
+                {
+                    j++;
+                    continue;
+                }
+
+                int i = j; // dt rows are zero based, the grid is 1 based.
+                DataRow dr = dt.Rows[i];
+                string id = dr[_rule].ToString();
+                SaveRemoveRuleToDB(id);
+                j++;
+            }
+            LoadRulesFromDB();
+        }
+
+        protected void BTN_Enable_Click(object sender, System.EventArgs e)
+        {
+            int j = 0;
+            DataTable dt = GetDataTable();
+            foreach (GridDataItem item in grdRules.Items)
+            {
+                CheckBox cb = (CheckBox)FindControl(item, "chkIsEnabled");
+                if (cb == null || !cb.Checked)
+                {
+                    j++;
+                    continue;
+                }
+
+                int i = j; // dt rows are zero based, the grid is 1 based.
+                DataRow dr = dt.Rows[i];
+                DataRow ndr = dt.NewRow();
+                ndr["IsEnabled"] = dr["IsEnabled"];
+                ndr[_rule] = dr[_rule];
+                ndr[_status] = _enabled;
+                ndr[_priority] = dr[_priority];
+                ndr["UpImg"] = dr["UpImg"];
+                ndr["DownImg"] = dr["DownImg"];
+                dt.Rows.RemoveAt(i);
+                dt.Rows.InsertAt(ndr, i);
+
+                SaveEnableRuleToDB(ndr[_rule].ToString());
+                j++;
+            }
+            StoreDataTable(dt);
+            Rebind(dt);
+        }
+
+        protected void BTN_Disable_Click(object sender, System.EventArgs e)
+        {
+            int j = 0;
+            DataTable dt = GetDataTable();
+            foreach (GridDataItem item in grdRules.Items)
+            {
+                CheckBox cb = (CheckBox)FindControl(item, "chkIsEnabled");
+                if (cb == null || !cb.Checked)
+                {
+                    j++;
+                    continue;
+                }
+
+                int i = j; // dt rows are zero based, the grid is 1 based.
+                DataRow dr = dt.Rows[i];
+                DataRow ndr = dt.NewRow();
+                ndr["IsEnabled"] = dr["IsEnabled"];
+                ndr[_rule] = dr[_rule];
+                ndr[_status] = _disabled;
+                ndr[_priority] = dr[_priority];
+                ndr["UpImg"] = dr["UpImg"];
+                ndr["DownImg"] = dr["DownImg"];
+                dt.Rows.RemoveAt(i);
+                dt.Rows.InsertAt(ndr, i);
+
+                SaveDisableRuleToDB(ndr[_rule].ToString());
+                j++;
+            }
+            StoreDataTable(dt);
+            Rebind(dt);
+        }
+
+        protected void ToggleSelectedState(object sender, System.EventArgs e)
+        {
+            ToggleSelectAll(sender as CheckBox);
+        }
+
+        # endregion Button event handlers
+
+        # region DB access methods
+
+        /// <summary>
+        /// Get the rules from the rules table and sort those rules according to their priorities
+        /// </summary>
+        private void LoadRulesFromDB()
+        {
+            DataTable dt = new DataTable("Rules");
+
+            DataColumn _dc0 = new DataColumn("IsEnabled", typeof(bool));
+            DataColumn _dc1 = new DataColumn(_rule, typeof(System.String));
+            DataColumn _dc2 = new DataColumn(_status, typeof(System.String));
+            DataColumn _dc3 = new DataColumn(_priority, typeof(System.String));
+            DataColumn _dc4 = new DataColumn("UpImg", typeof(System.String));
+            DataColumn _dc5 = new DataColumn("DownImg", typeof(System.String));
+            DataColumn _dc6 = new DataColumn("Guid", typeof(System.String));
+            dt.Columns.Add(_dc0);
+            dt.Columns.Add(_dc1);
+            dt.Columns.Add(_dc2);
+            dt.Columns.Add(_dc3);
+            dt.Columns.Add(_dc4);
+            dt.Columns.Add(_dc5);
+            dt.Columns.Add(_dc6);
+
+            IEnumRules er = null;
+            try
+            {
+                er = m_cs.EnumRules("", "contentchecking");
+            }
+            catch (System.Exception exc)
+            {
+                Trace.WriteLine("error:" + Request.FilePath + "- Could not access Configuration Services, " + exc.Message, "ConfigurationUI");
+                Response.Redirect("error.aspx?id=1", true);
+            }
+
+            ArrayList list = new ArrayList();
+            while (er.MoveNext())
+            {
+                IRule r = er.CurrentRule;
+                string s = r.GetValue("PRIORITY").ToString() + ";" + r.GetValue("RECORDID");
+                list.Add(s);
+            }
+            er.Close();
+
+            list.Sort(new ContentCheckingSorter());
+            for (int i = 0; i < list.Count; i++)
+            {
+                DataRow dr = dt.NewRow();
+
+                IRule rule = m_cs.Read(list[i].ToString().Split(';')[1]);
+
+                bool enable = Convert.ToBoolean(rule.GetValue("ENABLERULE"));
+                string dn = rule.GetValue("DISPLAYNAME").ToString();
+                string sdn = System.Web.HttpUtility.HtmlEncode(dn); // HtmlEncode so the html tags are displayed
+                int priority = int.Parse(rule.GetValue("PRIORITY").ToString());
+                string id = rule.GetValue("RECORDID").ToString();
+                dn = "<a href='contentchecking.aspx?rule=" + id + "'>" + sdn + "</a>";
+
+                dr[_dc0] = false;
+                dr[_dc1] = dn;
+                if (enable) dr[_dc2] = _enabled;
+                else dr[_dc2] = _disabled;
+                dr[_dc3] = priority;
+                dr[_dc4] = "";
+                dr[_dc5] = "";
+                dr[_dc6] = id;
+
+                dt.Rows.Add(dr);
+            }
+            StoreDataTable(dt);
+            Rebind(dt);
+        }
+
+        protected override void SaveMoveUpToDB(string id)
+        {
+            try
+            {
+                string newid = id.Substring(id.IndexOf("Rule://"), 61);
+                IRule r0 = m_cs.Read(newid);
+                int i0 = Convert.ToInt32(r0.GetValue("PRIORITY"));
+                int ri = -1;
+                IEnumRules er = m_cs.EnumRules("", "contentchecking");
+                bool m = false;
+                
+                while (er.MoveNext())
+                {
+                    IRule r = er.CurrentRule;
+                    int i = Convert.ToInt32(r.GetValue("PRIORITY"));
+
+                    if (i >= i0) m = true;
+                    else if (i > ri) ri = i;
+                }
+
+                if (m && ri > -1)
+                {
+                    CentralizationObj centralisationSettings = MasterClass.GetRemotingHelperInstance().GetCentralizationSettings();
+                    bool isSyncEnabled = centralisationSettings.MultiNodeSetup.Status != MultiNodeStatus.Disabled;
+
+                    er.Reset();
+                    while (er.MoveNext())
+                    {
+                        IRule r = er.CurrentRule;
+                        int i = Convert.ToInt32(r.GetValue("PRIORITY"));
+                        if (i == ri)
+                        {
+                            r.SetValue("PRIORITY", i0);
+                            m_cs.Write(r, false);
+
+                            // * Added by MultiNode 
+                            if (isSyncEnabled)
+                            {
+                                ContentFilteringRules.ContentChecking ruleObject = new ContentFilteringRules.ContentChecking()
+                                {
+                                    ActionType = Convert.ToInt32(r.GetValue("ACTIONTYPE")),
+                                    AttachmentCheckingMode = Convert.ToInt32(r.GetValue("ATTCHECKINGMODE")),
+                                    AutoSanitize = Convert.ToBoolean(r.GetValue("AUTOSANITIZE")),
+                                    Block = Convert.ToBoolean(r.GetValue("BLOCK")),
+                                    CheckBody = Convert.ToBoolean(r.GetValue("CHKBODY")),
+                                    CheckDisplayName = Convert.ToBoolean(r.GetValue("CHKDISPLAYNAME")),
+                                    CheckPGP = Convert.ToBoolean(r.GetValue("CHKPGP")),
+                                    CheckSubject = Convert.ToBoolean(r.GetValue("CHKSUBJECT")),
+                                    DisplayName = r.GetValue("DISPLAYNAME").ToString(),
+                                    Enabled = Convert.ToBoolean(r.GetValue("ENABLERULE")),
+                                    ExcludeUsers = Convert.ToBoolean(r.GetValue("EXCLUDE")),
+                                    Inbound = Convert.ToBoolean(r.GetValue("INBOUND")),
+                                    Log = Convert.ToBoolean(r.GetValue("LOG")),
+                                    LogFile = r.GetValue("LOGFILE").ToString(),
+                                    MoveToFolder = r.GetValue("MOVETOFOLDER").ToString(),
+                                    NotifyManager = Convert.ToBoolean(r.GetValue("NOTIFYMANAGER")),
+                                    NotifyUser = Convert.ToBoolean(r.GetValue("NOTIFYUSER")),
+                                    Outbound = Convert.ToBoolean(r.GetValue("OUTBOUND")),
+                                    Priority = i0,
+                                    ScanFtpHttp = Convert.ToBoolean(r.GetValue("SCANFTPHTTP")),
+                                    ScanInternal = Convert.ToBoolean(r.GetValue("SCANINTERNAL")),
+                                    WholeWord = Convert.ToBoolean(r.GetValue("WHOLEWORD")),
+                                    WholeWordSubject = Convert.ToBoolean(r.GetValue("WHOLEWORDSUBJ")),
+                                };
+                                MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(ruleObject, Module.Attachment, MailEssentials.ControlLists.MultiNodeAction.Update);
+                            }
+                        }
+                    }
+
+                    r0.SetValue("PRIORITY", ri);
+                    m_cs.Write(r0, false);
+
+                    // * Added by MultiNode
+                    if (isSyncEnabled)
+                    {
+                        ContentFilteringRules.ContentChecking ruleObject = new ContentFilteringRules.ContentChecking()
+                        {
+                            ActionType = Convert.ToInt32(r0.GetValue("ACTIONTYPE")),
+                            AttachmentCheckingMode = Convert.ToInt32(r0.GetValue("ATTCHECKINGMODE")),
+                            AutoSanitize = Convert.ToBoolean(r0.GetValue("AUTOSANITIZE")),
+                            Block = Convert.ToBoolean(r0.GetValue("BLOCK")),
+                            CheckBody = Convert.ToBoolean(r0.GetValue("CHKBODY")),
+                            CheckDisplayName = Convert.ToBoolean(r0.GetValue("CHKDISPLAYNAME")),
+                            CheckPGP = Convert.ToBoolean(r0.GetValue("CHKPGP")),
+                            CheckSubject = Convert.ToBoolean(r0.GetValue("CHKSUBJECT")),
+                            DisplayName = r0.GetValue("DISPLAYNAME").ToString(),
+                            Enabled = Convert.ToBoolean(r0.GetValue("ENABLERULE")),
+                            ExcludeUsers = Convert.ToBoolean(r0.GetValue("EXCLUDE")),
+                            Inbound = Convert.ToBoolean(r0.GetValue("INBOUND")),
+                            Log = Convert.ToBoolean(r0.GetValue("LOG")),
+                            LogFile = r0.GetValue("LOGFILE").ToString(),
+                            MoveToFolder = r0.GetValue("MOVETOFOLDER").ToString(),
+                            NotifyManager = Convert.ToBoolean(r0.GetValue("NOTIFYMANAGER")),
+                            NotifyUser = Convert.ToBoolean(r0.GetValue("NOTIFYUSER")),
+                            Outbound = Convert.ToBoolean(r0.GetValue("OUTBOUND")),
+                            Priority = ri,
+                            ScanFtpHttp = Convert.ToBoolean(r0.GetValue("SCANFTPHTTP")),
+                            ScanInternal = Convert.ToBoolean(r0.GetValue("SCANINTERNAL")),
+                            WholeWord = Convert.ToBoolean(r0.GetValue("WHOLEWORD")),
+                            WholeWordSubject = Convert.ToBoolean(r0.GetValue("WHOLEWORDSUBJ")),
+                        };
+                        MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(ruleObject, Module.Attachment, MailEssentials.ControlLists.MultiNodeAction.Update);
+                    }
+                }
+                er.Close();
+            }
+            catch (System.Exception e)
+            {
+                Trace.WriteLine("Error: SaveMoveUpToDB - " + e.ToString(), "ConfigurationUI");
+            }
+        }
+
+        protected override void SaveMoveDownToDB(string id)
+        {
+            try
+            {
+                string newid = id.Substring(id.IndexOf("Rule://"), 61);
+                IRule r0 = m_cs.Read(newid);
+                int i0 = Convert.ToInt32(r0.GetValue("PRIORITY"));
+                int ri = int.MaxValue;
+                IEnumRules er = m_cs.EnumRules("", "contentchecking");
+
+                while (er.MoveNext())
+                {
+                    IRule r = er.CurrentRule;
+                    int i = Convert.ToInt32(r.GetValue("PRIORITY"));
+
+                    if (i > i0 && i < ri) ri = i;
+                }
+
+                if (ri < int.MaxValue)
+                {
+                    CentralizationObj centralisationSettings = MasterClass.GetRemotingHelperInstance().GetCentralizationSettings();
+                    bool isSyncEnabled = centralisationSettings.MultiNodeSetup.Status != MultiNodeStatus.Disabled;
+
+                    er.Reset();
+                    while (er.MoveNext())
+                    {
+                        IRule r = er.CurrentRule;
+                        int i = Convert.ToInt32(r.GetValue("PRIORITY"));
+                        if (i == ri)
+                        {
+                            r.SetValue("PRIORITY", i0);
+                            m_cs.Write(r, false);
+
+                            // * Added by MultiNode 
+                            if (isSyncEnabled)
+                            {
+                                ContentFilteringRules.ContentChecking ruleObject = new ContentFilteringRules.ContentChecking()
+                                {
+                                    ActionType = Convert.ToInt32(r.GetValue("ACTIONTYPE")),
+                                    AttachmentCheckingMode = Convert.ToInt32(r.GetValue("ATTCHECKINGMODE")),
+                                    AutoSanitize = Convert.ToBoolean(r.GetValue("AUTOSANITIZE")),
+                                    Block = Convert.ToBoolean(r.GetValue("BLOCK")),
+                                    CheckBody = Convert.ToBoolean(r.GetValue("CHKBODY")),
+                                    CheckDisplayName = Convert.ToBoolean(r.GetValue("CHKDISPLAYNAME")),
+                                    CheckPGP = Convert.ToBoolean(r.GetValue("CHKPGP")),
+                                    CheckSubject = Convert.ToBoolean(r.GetValue("CHKSUBJECT")),
+                                    DisplayName = r.GetValue("DISPLAYNAME").ToString(),
+                                    Enabled = Convert.ToBoolean(r.GetValue("ENABLERULE")),
+                                    ExcludeUsers = Convert.ToBoolean(r.GetValue("EXCLUDE")),
+                                    Inbound = Convert.ToBoolean(r.GetValue("INBOUND")),
+                                    Log = Convert.ToBoolean(r.GetValue("LOG")),
+                                    LogFile = r.GetValue("LOGFILE").ToString(),
+                                    MoveToFolder = r.GetValue("MOVETOFOLDER").ToString(),
+                                    NotifyManager = Convert.ToBoolean(r.GetValue("NOTIFYMANAGER")),
+                                    NotifyUser = Convert.ToBoolean(r.GetValue("NOTIFYUSER")),
+                                    Outbound = Convert.ToBoolean(r.GetValue("OUTBOUND")),
+                                    Priority = i0,
+                                    ScanFtpHttp = Convert.ToBoolean(r.GetValue("SCANFTPHTTP")),
+                                    ScanInternal = Convert.ToBoolean(r.GetValue("SCANINTERNAL")),
+                                    WholeWord = Convert.ToBoolean(r.GetValue("WHOLEWORD")),
+                                    WholeWordSubject = Convert.ToBoolean(r.GetValue("WHOLEWORDSUBJ")),
+                                };
+                                MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(ruleObject, Module.Attachment, MailEssentials.ControlLists.MultiNodeAction.Update);
+                            }
+                        }
+                    }
+
+                    r0.SetValue("PRIORITY", ri);
+                    m_cs.Write(r0, false);
+
+                    // * Added by MultiNode 
+                    if (isSyncEnabled)
+                    {
+                        ContentFilteringRules.ContentChecking ruleObject = new ContentFilteringRules.ContentChecking()
+                        {
+                            ActionType = Convert.ToInt32(r0.GetValue("ACTIONTYPE")),
+                            AttachmentCheckingMode = Convert.ToInt32(r0.GetValue("ATTCHECKINGMODE")),
+                            AutoSanitize = Convert.ToBoolean(r0.GetValue("AUTOSANITIZE")),
+                            Block = Convert.ToBoolean(r0.GetValue("BLOCK")),
+                            CheckBody = Convert.ToBoolean(r0.GetValue("CHKBODY")),
+                            CheckDisplayName = Convert.ToBoolean(r0.GetValue("CHKDISPLAYNAME")),
+                            CheckPGP = Convert.ToBoolean(r0.GetValue("CHKPGP")),
+                            CheckSubject = Convert.ToBoolean(r0.GetValue("CHKSUBJECT")),
+                            DisplayName = r0.GetValue("DISPLAYNAME").ToString(),
+                            Enabled = Convert.ToBoolean(r0.GetValue("ENABLERULE")),
+                            ExcludeUsers = Convert.ToBoolean(r0.GetValue("EXCLUDE")),
+                            Inbound = Convert.ToBoolean(r0.GetValue("INBOUND")),
+                            Log = Convert.ToBoolean(r0.GetValue("LOG")),
+                            LogFile = r0.GetValue("LOGFILE").ToString(),
+                            MoveToFolder = r0.GetValue("MOVETOFOLDER").ToString(),
+                            NotifyManager = Convert.ToBoolean(r0.GetValue("NOTIFYMANAGER")),
+                            NotifyUser = Convert.ToBoolean(r0.GetValue("NOTIFYUSER")),
+                            Outbound = Convert.ToBoolean(r0.GetValue("OUTBOUND")),
+                            Priority = ri,
+                            ScanFtpHttp = Convert.ToBoolean(r0.GetValue("SCANFTPHTTP")),
+                            ScanInternal = Convert.ToBoolean(r0.GetValue("SCANINTERNAL")),
+                            WholeWord = Convert.ToBoolean(r0.GetValue("WHOLEWORD")),
+                            WholeWordSubject = Convert.ToBoolean(r0.GetValue("WHOLEWORDSUBJ")),
+                        };
+                        MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(ruleObject, Module.Attachment, MailEssentials.ControlLists.MultiNodeAction.Update);
+
+                    }
+                }
+                er.Close();
+            }
+            catch (System.Exception e)
+            {
+                Trace.WriteLine("Error: SaveMoveDownToDB - " + e.ToString(), "ConfigurationUI");
+            }
+        }
+
+        protected override void SaveEnableRuleToDB(string id)
+        {
+            string newid = id.Substring(id.IndexOf("Rule://"), 61);
+            IRule r = m_cs.Read(newid.Replace("&lt;", "<").Replace("&gt;", ">"));
+            r.SetValue("ENABLERULE", true);
+            m_cs.Write(r, false);
+
+            if (MasterClass.GetRemotingHelperInstance().GetCentralizationSettings().MultiNodeSetup.Status != MultiNodeStatus.Disabled)
+            {
+                MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(
+                     new ContentFilteringRules.ContentChecking()
+                     {
+                         ActionType = Convert.ToInt32(r.GetValue("ACTIONTYPE")),
+                         AttachmentCheckingMode = Convert.ToInt32(r.GetValue("ATTCHECKINGMODE")),
+                         AutoSanitize = Convert.ToBoolean(r.GetValue("AUTOSANITIZE")),
+                         Block = Convert.ToBoolean(r.GetValue("BLOCK")),
+                         CheckBody = Convert.ToBoolean(r.GetValue("CHKBODY")),
+                         CheckDisplayName = Convert.ToBoolean(r.GetValue("CHKDISPLAYNAME")),
+                         CheckPGP = Convert.ToBoolean(r.GetValue("CHKPGP")),
+                         CheckSubject = Convert.ToBoolean(r.GetValue("CHKSUBJECT")),
+                         DisplayName = r.GetValue("DISPLAYNAME").ToString(),
+                         Enabled = true,
+                         ExcludeUsers = Convert.ToBoolean(r.GetValue("EXCLUDE")),
+                         Inbound = Convert.ToBoolean(r.GetValue("INBOUND")),
+                         Log = Convert.ToBoolean(r.GetValue("LOG")),
+                         LogFile = r.GetValue("LOGFILE").ToString(),
+                         MoveToFolder = r.GetValue("MOVETOFOLDER").ToString(),
+                         NotifyManager = Convert.ToBoolean(r.GetValue("NOTIFYMANAGER")),
+                         NotifyUser = Convert.ToBoolean(r.GetValue("NOTIFYUSER")),
+                         Outbound = Convert.ToBoolean(r.GetValue("OUTBOUND")),
+                         Priority = Convert.ToInt32(r.GetValue("PRIORITY")),
+                         ScanFtpHttp = Convert.ToBoolean(r.GetValue("SCANFTPHTTP")),
+                         ScanInternal = Convert.ToBoolean(r.GetValue("SCANINTERNAL")),
+                         WholeWord = Convert.ToBoolean(r.GetValue("WHOLEWORD")),
+                         WholeWordSubject = Convert.ToBoolean(r.GetValue("WHOLEWORDSUBJ")),
+                     }, Module.Attachment, MultiNodeAction.Update);
+            }
+
+            r.Close();
+        }
+
+        protected override void SaveDisableRuleToDB(string id)
+        {
+            CheckArgumentForNull(id, "id");
+
+            string newid = id.Substring(id.IndexOf("Rule://"), 61);
+            IRule r = m_cs.Read(newid.Replace("&lt;", "<").Replace("&gt;", ">"));
+            r.SetValue("ENABLERULE", false);
+            m_cs.Write(r, false);
+
+            if (MasterClass.GetRemotingHelperInstance().GetCentralizationSettings().MultiNodeSetup.Status != MultiNodeStatus.Disabled)
+            {
+                MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(
+                     new ContentFilteringRules.ContentChecking()
+                     {
+                         ActionType = Convert.ToInt32(r.GetValue("ACTIONTYPE")),
+                         AttachmentCheckingMode = Convert.ToInt32(r.GetValue("ATTCHECKINGMODE")),
+                         AutoSanitize = Convert.ToBoolean(r.GetValue("AUTOSANITIZE")),
+                         Block = Convert.ToBoolean(r.GetValue("BLOCK")),
+                         CheckBody = Convert.ToBoolean(r.GetValue("CHKBODY")),
+                         CheckDisplayName = Convert.ToBoolean(r.GetValue("CHKDISPLAYNAME")),
+                         CheckPGP = Convert.ToBoolean(r.GetValue("CHKPGP")),
+                         CheckSubject = Convert.ToBoolean(r.GetValue("CHKSUBJECT")),
+                         DisplayName = r.GetValue("DISPLAYNAME").ToString(),
+                         Enabled = false,
+                         ExcludeUsers = Convert.ToBoolean(r.GetValue("EXCLUDE")),
+                         Inbound = Convert.ToBoolean(r.GetValue("INBOUND")),
+                         Log = Convert.ToBoolean(r.GetValue("LOG")),
+                         LogFile = r.GetValue("LOGFILE").ToString(),
+                         MoveToFolder = r.GetValue("MOVETOFOLDER").ToString(),
+                         NotifyManager = Convert.ToBoolean(r.GetValue("NOTIFYMANAGER")),
+                         NotifyUser = Convert.ToBoolean(r.GetValue("NOTIFYUSER")),
+                         Outbound = Convert.ToBoolean(r.GetValue("OUTBOUND")),
+                         Priority = Convert.ToInt32(r.GetValue("PRIORITY")),
+                         ScanFtpHttp = Convert.ToBoolean(r.GetValue("SCANFTPHTTP")),
+                         ScanInternal = Convert.ToBoolean(r.GetValue("SCANINTERNAL")),
+                         WholeWord = Convert.ToBoolean(r.GetValue("WHOLEWORD")),
+                         WholeWordSubject = Convert.ToBoolean(r.GetValue("WHOLEWORDSUBJ")),
+                     }, Module.Attachment, MultiNodeAction.Update);
+            }
+
+            r.Close();
+        }
+
+        private void SaveRemoveRuleToDB(string id)
+        {
+            string ruleId = id.Substring(id.IndexOf("Rule://"), 61);
+            IRule r = m_cs.Read(ruleId);
+            int priority = Convert.ToInt32(r.GetValue("PRIORITY"));
+            m_cs.Delete(ruleId);
+
+            if (MasterClass.GetRemotingHelperInstance().GetCentralizationSettings().MultiNodeSetup.Status != MultiNodeStatus.Disabled)
+            {
+                MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(
+                    new ContentFilteringRules.ContentChecking()
+                    {
+                        DisplayName = r.GetValue("DISPLAYNAME").ToString(),
+                    }, Module.Attachment, MultiNodeAction.Remove);
+            }
+
+            SaveUpdatePrioritiesToDB(priority);
+            r.Close();
+        }
+
+        private void SaveUpdatePrioritiesToDB(int deletedpriority)
+        {
+            bool isSyncEnabled = MasterClass.GetRemotingHelperInstance().GetCentralizationSettings().MultiNodeSetup.Status != MultiNodeStatus.Disabled;
+            IEnumRules er = m_cs.EnumRules("", "contentchecking");
+            while (er.MoveNext())
+            {
+                IRule r = er.CurrentRule;
+                int i = Convert.ToInt32(r.GetValue("PRIORITY"));
+                if (i > deletedpriority)
+                {
+                    r.SetValue("PRIORITY", i - 1);
+                    m_cs.Write(r, false);
+
+                    // * Added by MultiNode 
+                    if (isSyncEnabled)
+                    {
+                        ContentFilteringRules.ContentChecking ruleObject = new ContentFilteringRules.ContentChecking()
+                        {
+                            ActionType = Convert.ToInt32(r.GetValue("ACTIONTYPE")),
+                            AttachmentCheckingMode = Convert.ToInt32(r.GetValue("ATTCHECKINGMODE")),
+                            AutoSanitize = Convert.ToBoolean(r.GetValue("AUTOSANITIZE")),
+                            Block = Convert.ToBoolean(r.GetValue("BLOCK")),
+                            CheckBody = Convert.ToBoolean(r.GetValue("CHKBODY")),
+                            CheckDisplayName = Convert.ToBoolean(r.GetValue("CHKDISPLAYNAME")),
+                            CheckPGP = Convert.ToBoolean(r.GetValue("CHKPGP")),
+                            CheckSubject = Convert.ToBoolean(r.GetValue("CHKSUBJECT")),
+                            DisplayName = r.GetValue("DISPLAYNAME").ToString(),
+                            Enabled = Convert.ToBoolean(r.GetValue("ENABLERULE")),
+                            ExcludeUsers = Convert.ToBoolean(r.GetValue("EXCLUDE")),
+                            Inbound = Convert.ToBoolean(r.GetValue("INBOUND")),
+                            Log = Convert.ToBoolean(r.GetValue("LOG")),
+                            LogFile = r.GetValue("LOGFILE").ToString(),
+                            MoveToFolder = r.GetValue("MOVETOFOLDER").ToString(),
+                            NotifyManager = Convert.ToBoolean(r.GetValue("NOTIFYMANAGER")),
+                            NotifyUser = Convert.ToBoolean(r.GetValue("NOTIFYUSER")),
+                            Outbound = Convert.ToBoolean(r.GetValue("OUTBOUND")),
+                            Priority = i - 1,
+                            ScanFtpHttp = Convert.ToBoolean(r.GetValue("SCANFTPHTTP")),
+                            ScanInternal = Convert.ToBoolean(r.GetValue("SCANINTERNAL")),
+                            WholeWord = Convert.ToBoolean(r.GetValue("WHOLEWORD")),
+                            WholeWordSubject = Convert.ToBoolean(r.GetValue("WHOLEWORDSUBJ")),
+                        };
+                        MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(ruleObject, Module.Attachment, MailEssentials.ControlLists.MultiNodeAction.Update);
+                    }
+
+                }
+            }
+            er.Close();
+        }
+
+        # endregion DB access methods
+
+        # region Memory access functions
+
+        protected override void StoreDataTable(DataTable dt)
+        {
+            this.ViewState["dt"] = dt;
+        }
+
+        protected override DataTable GetDataTable()
+        {
+            DataTable dt = (DataTable)this.ViewState["dt"];
+            return dt;
+        }
+
+        # endregion Memory access methods
+
+        # region Rebind data
+
+        /// <summary>
+        /// Rebind the data grid using the data in the table.
+        /// </summary>
+        protected override void Rebind(DataTable dt)
+        {
+            grdRules.DataSource = dt;
+            grdRules.DataBind();
+        }
+
+        # endregion Rebind data
+
+        override protected void OnInit(EventArgs e)
+        {
+            //
+            // CODEGEN: This call is required by the ASP.NET Web Form Designer.
+            //
+            InitializeComponent();
+            base.OnInit(e);
+        }
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {    
+            ((System.ComponentModel.ISupportInitialize)(this.StringsProvider1)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.StringsProvider1)).EndInit();
+            this.radAjaxManager.AjaxRequest += new RadAjaxControl.AjaxRequestDelegate(radAjaxManager_AjaxRequest);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace SelraNix.Configuration
+{
+    public enum FeatureType
+    {
+        Null,
+        AntiSpamOnly,
+        EmailSecurityOnly,
+        FullEmailSecurityStrictly,
+        Any
+    }
+}

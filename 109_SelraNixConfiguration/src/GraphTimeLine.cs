@@ -1,0 +1,12 @@
+namespace SelraNix.Configuration
+{
+    public enum GraphTimeLine
+    {
+        Past6Hours,
+        PastDay,
+        Past2Days,
+        PastWeek,
+        PastMonth,
+        PastYear
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelraNix.Configuration.ImportExport
+{
+    interface IDefaultSetter
+    {
+        void SetDefaultValue();
+    }
+}

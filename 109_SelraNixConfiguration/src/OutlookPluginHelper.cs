@@ -1,0 +1,26 @@
+using System;
+using System.Web;
+using System.Data;
+using SelraNix.Configuration;
+using MEC.ConfigurationServices;
+using MEC.Configuration.Base;
+
+namespace SelraNix.Configuration
+{
+    public class OutlookPluginHelper
+    {
+        public static bool IsAntiSpamEnabled()
+        {
+            ConfigurationService csConfigService = MasterClass.GetConfigurationServiceInstance();
+            ScanningGroupsManagerObj SM = new ScanningGroupsManagerObj();
+
+            IRule objRule = csConfigService.Read("Rule://plugingroups/<AntiMalware>");
+            SM.IsAntiMalwareEnabled = Convert.ToBoolean(objRule.GetValue("ENABLED"));
+            objRule = csConfigService.Read("Rule://plugingroups/<ContentFiltering>");
+            SM.IsContentFilteringEnabled = Convert.ToBoolean(objRule.GetValue("ENABLED"));
+            objRule.Close();
+            MasterClass.GetRemotingHelperInstance().GetScanningGroupsInfo(ref SM);
+            return SM.IsAntiSpamEnabled;
+        }
+    }
+}

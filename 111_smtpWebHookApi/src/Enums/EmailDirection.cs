@@ -1,0 +1,9 @@
+namespace smtpWebHookApi.Enums
+{
+    public enum EmailDirection
+    {
+        Unknown,
+        Incoming,
+        Outgoing
+    }
+}

@@ -1,0 +1,6 @@
+namespace MailEssentials.Configuration
+{
+    public class ElementCollectionHelper
+    {
+    }
+}

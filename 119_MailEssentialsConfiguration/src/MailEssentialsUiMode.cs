@@ -1,0 +1,8 @@
+namespace MailEssentials.Configuration
+{
+    public enum MailEssentialsUiMode
+    {
+        IISHosted,
+        CassiniHosted
+    }
+}

@@ -1,0 +1,12 @@
+namespace MailEssentials.Configuration.Sections
+{
+    /// <summary>
+    /// Represents how the attachment checking module should work.
+    /// </summary>
+    public enum AttachmentCheckingMode
+    {
+        BlockAll = 0,
+        BlockList = 1,
+        BlockAllExceptList = 2
+    }
+}

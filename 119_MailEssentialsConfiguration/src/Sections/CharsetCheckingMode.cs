@@ -1,0 +1,8 @@
+namespace MailEssentials.Configuration.Sections
+{
+    public enum CharsetCheckingMode
+    {
+        Block = 0,
+        Allow = 1
+    }    
+}

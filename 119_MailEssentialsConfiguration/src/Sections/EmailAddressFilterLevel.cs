@@ -1,0 +1,12 @@
+namespace MailEssentials.Configuration.Sections
+{
+    public enum EmailAddressFilterLevel
+    {
+        MimeTo = 0,
+        MimeFrom,
+        SmtpTo,
+        SmtpFrom,
+        To,
+        From
+    }
+}

@@ -1,0 +1,3 @@
+namespace MailEssentials.Configuration.Sections
+{
+}

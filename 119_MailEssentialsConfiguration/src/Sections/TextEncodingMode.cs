@@ -1,0 +1,8 @@
+namespace MailEssentials.Configuration.Sections
+{
+    public enum TextEncodingMode
+    {
+        ConvertToUtf8 = 1,
+        UseEmailCharacterSet = 0
+    }
+}

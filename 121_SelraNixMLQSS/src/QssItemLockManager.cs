@@ -1,0 +1,13 @@
+namespace SelraNix.ML.QSS
+{
+	/// <summary>
+	/// Summary description for QssItemLockManager.
+	/// </summary>
+	/// 
+	public class QssItemLockManager
+	{
+		public QssItemLockManager()
+		{
+		}
+	}
+}

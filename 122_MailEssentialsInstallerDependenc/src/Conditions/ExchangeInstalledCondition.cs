@@ -1,0 +1,16 @@
+using MailEssentials.Installer.Common;
+using MailEssentials.Installer.Dependencies.Cfg.Model;
+using MailEssentials.Installer.Dependencies.Contracts;
+using MailEssentials.Utilities.Composition;
+
+namespace MailEssentials.Installer.Dependencies.Conditions
+{
+    public class ExchangeInstalledCondition : ConditionBase
+    {
+        public override bool RequirementMet(IContainer container)
+        {
+            var information = container.Resolve<IExchangeInformation>();
+            return information.IsPresent;
+        }
+    }
+}

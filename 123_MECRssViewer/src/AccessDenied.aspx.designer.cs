@@ -1,0 +1,7 @@
+namespace MEC.RssViewer
+{
+    public partial class AccessDenied
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

@@ -1,0 +1,17 @@
+// CDO SCAN RESULTS 
+
+namespace MEC
+{
+	public enum ItemScanResult: int
+	{
+		SCAN_RESULT_SUCCESS				= 0, 
+		SCAN_RESULT_SUCCESSEX			= 5, 
+		SCAN_RESULT_NOTIFY				= 7, 
+		SCAN_RESULT_QUARANTINE			= 10, 
+		SCAN_RESULT_DELETE				= 15, 
+		SCAN_RESULT_DELETEMAIL			= 16, 
+		SCAN_RESULT_FAILED				= 20, 
+		SCAN_RESULT_CRITICAL			= 25, 
+		SCAN_RESULT_PAUSE				= 26
+	}
+}
