@@ -25,6 +25,7 @@ using System.ComponentModel;
 using System.Reflection;
 using LANDETRO.Common;
 using LANDETRO.Common.Localization;
+using ML.Svc;
 
 namespace SelraNix.ML.SVC
 {

@@ -1,0 +1,114 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using ML.Svc;
+using Xunit;
+
+namespace BackEnd.Tests.AttendantService
+{
+	/// <summary>Runs the host the way the README starts it: mono bin/SelraNix.ML.SVC.exe, then Enter.</summary>
+	public class AttendantServiceTests
+	{
+		internal static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
+
+		internal static string RunHost(string productDir)
+		{
+			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Root, "bin", "SelraNix.ML.SVC.exe") + "\"");
+			info.WorkingDirectory = productDir;
+			info.UseShellExecute = false;
+			info.RedirectStandardInput = true;
+			info.RedirectStandardOutput = true;
+			info.EnvironmentVariables["MONO_IOMAP"] = "all";
+			using (Process host = Process.Start(info))
+			{
+				host.StandardInput.WriteLine();
+				string output = host.StandardOutput.ReadToEnd();
+				Assert.True(host.WaitForExit(60000));
+				return output;
+			}
+		}
+
+		static string ProductWith(string plugins)
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "svc" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(dir, "bin"));
+			if (plugins != null)
+				File.WriteAllText(Path.Combine(dir, "bin", "ASettings.xml"), "<AttendantSettings>" + plugins + "</AttendantSettings>");
+			return dir;
+		}
+
+		static string Row(string path, string type)
+		{
+			return "<PlugIn><Path>" + path + "</Path><StartupObject>" + type + "</StartupObject><Enabled>true</Enabled></PlugIn>";
+		}
+
+		[Fact]
+		public void StartsTheListedPluginAndStopsOnEnter()
+		{
+			string output = RunHost(Root);
+			Assert.Contains("Message id:1000 : The attendant service is starting.", output);
+			Assert.Contains("Message id:1006 : Plugin Centralization started.", output);
+			Assert.True(output.IndexOf("Press Enter") < output.IndexOf("Message id:3000"));
+		}
+
+		[Fact]
+		public void MissingSettingsFileIsReported()
+		{
+			string output = RunHost(ProductWith(null));
+			Assert.Contains("Error message id:1001 : Cannot load the plugin settings:", output);
+		}
+
+		[Fact]
+		public void EachPluginFailureIsReportedAndTheOthersRun()
+		{
+			string tests = typeof(AttendantServiceTests).Assembly.Location;
+			string order = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			string dir = ProductWith(
+				Row("nowhere.dll", "X.Y") +
+				Row(tests, "No.Such.Type") +
+				Row(tests, typeof(NotAPlugin).FullName) +
+				Row(tests, typeof(InitFails).FullName) +
+				Row(tests, typeof(StartFails).FullName) +
+				Row(tests, typeof(StartThrows).FullName) +
+				Row(tests, typeof(FirstPlugin).FullName) +
+				Row(tests, typeof(SecondPlugin).FullName) +
+				"<PlugIn><Path>" + tests + "</Path><StartupObject>" + typeof(InitFails).FullName + "</StartupObject><Enabled>false</Enabled></PlugIn>");
+			File.WriteAllText(Path.Combine(dir, "order.txt"), "");
+
+			string output = RunHost(dir);
+
+			Assert.Contains("Warning message id:1002 : Plugin assembly not found:", output);
+			Assert.Contains("Warning message id:1002 : Type No.Such.Type not found", output);
+			Assert.Contains("Warning message id:1002 : Type " + typeof(NotAPlugin).FullName + " in assembly", output);
+			Assert.Equal(1, Count(output, "Warning message id:1003 : Plugin InitFails could not be initialized."));
+			Assert.Contains("Warning message id:1004 : Plugin StartFails could not be started.", output);
+			Assert.Contains("Error message id:1005 : Unexpected error: start failed", output);
+			Assert.Contains("Plugin First started.", output);
+			Assert.Equal("Second stopped\nFirst stopped\n", File.ReadAllText(Path.Combine(dir, "order.txt")));
+		}
+
+		static int Count(string text, string part)
+		{
+			int n = 0;
+			for (int i = text.IndexOf(part); i >= 0; i = text.IndexOf(part, i + 1))
+				n++;
+			return n;
+		}
+	}
+
+	public class NotAPlugin : MarshalByRefObject { }
+
+	public class TestPlugin : MarshalByRefObject, IServicePlugin
+	{
+		public virtual string GetPluginName() { return GetType().Name; }
+		public virtual bool Init(IServiceHost host) { return true; }
+		public virtual bool Start() { return true; }
+		public virtual void Stop() { File.AppendAllText("order.txt", GetPluginName() + " stopped\n"); }
+	}
+
+	public class InitFails : TestPlugin { public override bool Init(IServiceHost host) { return false; } }
+	public class StartFails : TestPlugin { public override bool Start() { return false; } }
+	public class StartThrows : TestPlugin { public override bool Start() { throw new InvalidOperationException("start failed"); } }
+	public class FirstPlugin : TestPlugin { public override string GetPluginName() { return "First"; } }
+	public class SecondPlugin : TestPlugin { public override string GetPluginName() { return "Second"; } }
+}
