@@ -63,6 +63,9 @@ namespace MailEssentials.Configuration {
 
       _emailSecurityDb.Close();
       _emailSecurityDb.Dispose();
+
+      _dleDb.Close();
+      _dleDb.Dispose();
     }
 
     #region Backing fields of branches
@@ -177,7 +180,7 @@ namespace MailEssentials.Configuration {
         using (var cmd = _emailSecurityDb.CreateCommand()) {
           cmd.CommandText = "UPDATE [tb_general] SET [manageremail]=@p1 WHERE [id]='<General>'";
           cmd.Parameters.Add("@p1", OleDbType.VarChar).Value = value;
-          if (cmd.ExecuteNonQuery() > 1) {
+          if (cmd.ExecuteNonQuery() >= 1) {
             _log.Info("Administrator email saved into ES config db");
           }
         }
@@ -214,14 +217,14 @@ namespace MailEssentials.Configuration {
         using (var cmd = _emailSecurityDb.CreateCommand()) {
           cmd.CommandText = "UPDATE [tb_general] SET [serial]=@p1 WHERE [id]='<General>'";
           cmd.Parameters.Add("@p1", OleDbType.VarChar).Value = value;
-          if (cmd.ExecuteNonQuery() > 1) {
+          if (cmd.ExecuteNonQuery() >= 1) {
             _log.Info("Licensekey saved into ES config db");
           }
         }
         using (var cmd = _antispamDb.CreateCommand()) {
           cmd.CommandText = "UPDATE [registration] SET [serial_number]=@p1";
           cmd.Parameters.Add("@p1", OleDbType.VarChar).Value = value;
-          if (cmd.ExecuteNonQuery() > 1) {
+          if (cmd.ExecuteNonQuery() >= 1) {
             _log.Info("Licensekey saved into AS config db");
           }
         }

@@ -5,6 +5,7 @@ namespace MailEssentials.Configuration.Sections
         Disabled,
         BlockFail,
         BlockSoftFail,
-        BlockAll    // if it's not pass, we should reject it
+        BlockAll,    // if it's not pass, we should reject it
+        SoftFail = BlockSoftFail
     }
 }

@@ -1,0 +1,90 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.Serialization;
+using MailEssentials.Configuration.Sections;
+using Xunit;
+
+namespace BackEnd.Tests.MailEssentialsConfiguration
+{
+    public class SmtpRelayConfigTests
+    {
+        // The generator loads its settings from the Jet database (smtp_config) in its constructor; Jet does not
+        // exist under Mono, so the settings it would have loaded are put in its settings cache directly.
+        static string Generate(Dictionary<string, string> stored)
+        {
+            SmtpServerSettings settings = (SmtpServerSettings)FormatterServices.GetUninitializedObject(typeof(SmtpServerSettings));
+            typeof(SmtpServerSettings).GetField("_cachedConfig", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, stored);
+            SmtpIniFileGenerator generator = (SmtpIniFileGenerator)FormatterServices.GetUninitializedObject(typeof(SmtpIniFileGenerator));
+            typeof(SmtpIniFileGenerator).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(generator, settings);
+            return generator.GenerateIniContent();
+        }
+
+        [Fact]
+        public void GeneratedIniIsReadBackByTheImportParser()
+        {
+            string ini = Generate(new Dictionary<string, string>
+            {
+                { "hostname", "mx.example.com" },
+                { "listen", "starttls://0.0.0.0:587\n127.0.0.1:25" },
+                { "allowed_nets", "" },
+                { "remotes", "smtp://relay.example.com:25" },
+                { "max_connections", "100" }
+            });
+
+            Hashtable parsed = SmtpIniParser.ParseString(ini);
+
+            Assert.Equal("mx.example.com", parsed["hostname"]);
+            Assert.Equal("starttls://0.0.0.0:587 127.0.0.1:25", parsed["listen"]);
+            Assert.Equal("", parsed["allowed_nets"]);                 // explicit empty value, not commented out
+            Assert.Equal("smtp://relay.example.com:25", parsed["remotes"]);
+            Assert.False(parsed.ContainsKey("max_connections"));       // equal to the relay default: commented out
+            Assert.Contains(";max_connections = 100", ini);
+            Assert.Empty(SmtpIniParser.ValidateRequiredKeys(parsed));
+        }
+
+        [Fact]
+        public void ParserDropsCommentsButKeepsUrlsAndPaths()
+        {
+            Hashtable parsed = SmtpIniParser.ParseString(
+                "; comment\n# other\nhostname = relay ; inline\nremotes = smtp://a.b:25#x\nlogfile = C:\\logs\\a;b.log\nwelcome_msg = \"\"\n");
+
+            Assert.Equal("relay", parsed["hostname"]);
+            Assert.Equal("smtp://a.b:25#x", parsed["remotes"]);
+            Assert.Equal("C:\\logs\\a;b.log", parsed["logfile"]);
+            Assert.Equal("", parsed["welcome_msg"]);
+            Assert.Equal(new List<string> { "listen" }, SmtpIniParser.ValidateRequiredKeys(parsed));
+        }
+
+        [Fact]
+        public void ImportNormalizesListenAndTlsFlag()
+        {
+            Hashtable ini = SmtpIniParser.ParseString("LISTEN = smtp://0.0.0.0:25  smtps://[::]:465\nlocal_forcetls = TRUE\n");
+            Hashtable normalized = SmtpIniParser.NormalizeForDatabase(ini);
+
+            Assert.Equal("0.0.0.0:25\ntls://[::]:465", normalized["listen"]);
+            Assert.Equal("true", normalized["local_forcetls"]);
+        }
+
+        [Fact]
+        public void ListenStringRoundTripsThroughEntries()
+        {
+            List<SmtpListenAddressHelper.ListenEntry> entries = SmtpListenAddressHelper.ParseListenString("starttls://0.0.0.0:587\n[::1]:25, tls://10.0.0.1:465 bogus");
+
+            Assert.Equal(3, entries.Count);
+            Assert.Equal("starttls", entries[0].Protocol);
+            Assert.Equal("::1", entries[1].Address);
+            Assert.Equal("smtps", entries[2].Protocol);
+            Assert.Equal("starttls://0.0.0.0:587\n[::1]:25\ntls://10.0.0.1:465", SmtpListenAddressHelper.BuildListenString(entries));
+        }
+
+        [Fact]
+        public void EmptyListenFallsBackToSubmissionPort()
+        {
+            List<SmtpListenAddressHelper.ListenEntry> entries = SmtpListenAddressHelper.ParseListenString("nonsense");
+            Assert.Single(entries);
+            Assert.Equal("587", entries[0].Port);
+            Assert.Equal("0.0.0.0:587", SmtpListenAddressHelper.BuildListenString(new SmtpListenAddressHelper.ListenEntry[0]));
+        }
+    }
+}
