@@ -8,7 +8,11 @@ namespace MEC.Configuration.Base
         FullConfigAdmin = 1,
         QuarAdmin = 2,
         ReportingAdmin = 4,
-        RssAccess = 8
+        RssAccess = 8,
+        Disabled = 16,
+        FULL_CONFIGADMIN = FullConfigAdmin,
+        QUARADMIN = QuarAdmin,
+        REPORTADMIN = ReportingAdmin
     };
 
 };

@@ -9,7 +9,11 @@ namespace MEC.Configuration.Base
         INTERNAL,
         DOWNLOADED,
         MIXED,
-        UNKNOWN
+        UNKNOWN,
+        IN = INBOUND,
+        INCOMING = INBOUND,
+        SCANDIRECTION_INBOUND = INBOUND,
+        SCANDIRECTION_UNKNOWN = UNKNOWN
     }
 
     public enum SCANRESULT
@@ -20,7 +24,21 @@ namespace MEC.Configuration.Base
         MSEC_BLK,
         ME_ERR,
         ME_BLK,
-        SUCCESS
+        SUCCESS,
+        Failed = SMTP_ERR,
+        Clean = SMTP_BLK,
+        MalwareFailed = MSEC_ERR,
+        Malware = MSEC_BLK,
+        SelraNixFailed = ME_ERR,
+        Spam = ME_BLK,
+        Passed = SUCCESS,
+        ERROR = SMTP_ERR,
+        SUCCEEDED = SMTP_BLK,
+        TIMEOUT = MSEC_ERR,
+        BURIED = MSEC_BLK,
+        CRASHED = ME_ERR,
+        NOTFOUND = ME_BLK,
+        TRUSTED = SUCCESS
     }
     [Flags]
     public enum SCANACTION
@@ -40,6 +58,8 @@ namespace MEC.Configuration.Base
         WRITE_CSV_RECORD = 64,
         SEND_FAKE_NDR = 128,
         WHITELISTED = 256,
+        PASSED = MOVE_TO_INBOX,
+        QUARANTINED = MOVE_TO_QUARANTINE
     }
 
     public enum SCANACTIONCAT
@@ -85,6 +105,59 @@ namespace MEC.Configuration.Base
         PersonalWhitelist = 28,
         IPBlocklist = 29,
         LanguageDetection = 30,
-        SOPHOS = 31
+        SOPHOS = 31,
+        ADVANCED_CONTENT_FILTER = ADV_CONTENT_FILTER,
+        ANTISPOOFING = AntiSpoofing,
+        ATTACHMENT_AGENT = ATTACHMENT_FILTER,
+        AVIRA_AGENT = AVIRA,
+        BAYESIAN_AGENT = BAYES,
+        BITDEFENDER_AGENT = BITDEFENDER,
+        DECOMPRESSION_ENGINE = DECOMPRESSION,
+        DIRHARVESTING_AGENT = DH,
+        EMAILBLOCKLIST_AGENT = EMAIL_BLOCKLIST,
+        GREYLIST_AGENT = GREYLIST,
+        HEADERCHECK_AGENT = HEADER_CHECKING,
+        HTMLSANITIZER_AGENT = HTML_SANITIZER,
+        IPBLOCKLIST = IPBlocklist,
+        IPDNSBLOCKLIST_AGENT = IPDNS,
+        KASPERSKY_AGENT = KASPERSKKY,
+        KEYWORD_AGENT = KEYWORD_FILTER,
+        LANGUAGEDETECTION_ENGINE_AGENT = LanguageDetection,
+        PERSONALBLOCKLIST = PersonalBlocklist,
+        PERSONALWHITELIST = PersonalWhitelist,
+        PHISHING_AGENT = ANTIPHISHING,
+        SPAMKEYWORDCHECK_AGENT = KeyCheck,
+        SPAMRAZER_AGENT = SPAMRAZER,
+        SPF_AGENT = SPF,
+        TROJAN_AGENT = TROJAN,
+        URIDNSBLOCKLIST_AGENT = URIDNS,
+        VIRUSSCANNINGENGINE_AGENT = VirusScanningEngine,
+        WHITELIST_AGENT = WHITELIST,
+        BitDefender = BITDEFENDER,
+        AviraDefender = AVIRA,
+        McAfee = MCAFEE,
+        Sophos = SOPHOS,
+        TrojanAndExecutable = TROJAN,
+        EmailExploit = EMAIL_EXPLOIT,
+        SpamRazer = SPAMRAZER,
+        Phishing = ANTIPHISHING,
+        SMTPvalidation = DH,
+        Blocklist = EMAIL_BLOCKLIST,
+        URIIPDNS = URIDNS,
+        Greylist = GREYLIST,
+        HeaderChecking = HEADER_CHECKING,
+        Bayesian = BAYES,
+        Whitelist = WHITELIST,
+        KeyWordChecking = KEYWORD_FILTER,
+        AttachmentChecking = ATTACHMENT_FILTER,
+        Archive = DECOMPRESSION,
+        ContentCheck = ADV_CONTENT_FILTER,
+        Newsender = NEW_SENDERS,
+        HTMLSanitizer = HTML_SANITIZER,
+        NaiveBayes = KeyCheck,
+        VSAPI = VirusScanningEngine,
+        Spoofing = AntiSpoofing,
+        UserGlobalBlocked = PersonalBlocklist,
+        UserGlobalWhitelist = PersonalWhitelist
     }
 };

@@ -9,6 +9,14 @@ namespace MEC.Configuration.Base
         Idle,
         IdleLastUpdateFailed,
         IdleLastUpdateSucceeded,
-        Unknown
+        Unknown,
+        UPDATING_PROGRESS = Downloading,
+        UPDATE_DOWNLOADED = DownloadingCompleted,
+        UPDATE_APPLY = Updating,
+        UPDATE_APPLIED = UpdateCompleted,
+        UPDATE_IDLE = Idle,
+        UPDATE_IDLE_LAST_UPDATE_FAILED = IdleLastUpdateFailed,
+        UPDATE_IDLE_LAST_UPDATE_SUCCEEDED = IdleLastUpdateSucceeded,
+        ERROR = Unknown
     };
 };

@@ -1,6 +1,6 @@
 namespace MEC.Configuration.Base
 {
-    public enum REFRESH { HOURS6, HOURS24, HOURS48, DAYS7 };
+    public enum REFRESH { HOURS6, HOURS24, HOURS48, DAYS7, Last6hours = HOURS6, LastDay = HOURS24, Last2Days = HOURS48, LastWeek = DAYS7, MONTHLY = 4 };
 
     public struct SQLORDER
     {
@@ -10,7 +10,7 @@ namespace MEC.Configuration.Base
 
     public enum Status { Null, Enabled, Disabled }
 
-    public enum ReportingDatabaseType { Null, SQLServer, Firebird }
+    public enum ReportingDatabaseType { Null, SQLServer, Firebird, MsSql = SQLServer, SQL = SQLServer, SQLSERVER = SQLServer }
 
     public enum ReportingAntispamPluginId
     {
@@ -31,7 +31,8 @@ namespace MEC.Configuration.Base
         PersonalBlocklist,
         PersonalWhitelist,
         IpBlocklist,
-        LanguageDetection = 30
+        LanguageDetection = 30,
+        None = 0
     }
 
     public enum ReportingMalwarePluginId
@@ -51,5 +52,5 @@ namespace MEC.Configuration.Base
         Avira = 21
     }
 
-    public enum UpdateResults { Done, Failed, AlreadyInList, SomeAlreadyInList, Deleted, NotAllDeleted };
+    public enum UpdateResults { Done, Failed, AlreadyInList, SomeAlreadyInList, Deleted, NotAllDeleted, Success = Done, Added = Done, None = Done, ErrorHandled = Failed, ItemAlreadyInDb = AlreadyInList, ItemNotFound = 6 };
 }

@@ -552,7 +552,20 @@ namespace MEC.Configuration.Base
         VirusScanListPriority,
         Trojan,
         EmailExploit,
-        EmailExploitList
+        EmailExploitList,
+        AdvancedFiltering = AdvancedContentFiltering,
+        AdvancedFilteringUser = AdvancedContentFiltering_User,
+        Attachment = AttachmentFiltering,
+        AttachmentExtList = AttachmentFiltering_Attachment,
+        AttachmentUsers = AttachmentFiltering_User,
+        ContentChecking = KeywordFiltering,
+        ContentCheckingAttachment = KeywordFiltering_Attachment,
+        ContentCheckingRuleUser = KeywordFiltering_User,
+        ContentFiltering = AdvancedContentFiltering,
+        ContentFiltering_DecompressionEngine = DecompressionEngine,
+        DEQRule = DecompressionEngine,
+        DEQRuleException = DecompressionEngine_Exclusion,
+        MailIntelligence = 43
 
     }
 }

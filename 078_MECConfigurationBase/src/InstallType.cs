@@ -3,6 +3,9 @@ namespace MEC.Configuration.Base
     public enum InstallType
     {
         SMTP,
-        AD
+        AD,
+        Sme = SMTP,
+        NonDomain = SMTP,
+        BDSoft16InstallType = AD
     }
 }

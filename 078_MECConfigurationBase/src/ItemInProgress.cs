@@ -12,6 +12,13 @@ namespace MEC.Configuration.Base
         SpamContentCheckBodyList,
         SpamContentCheckSubjectList,
         PersonalWhitelist,
-        PersonalBlocklist
+        PersonalBlocklist,
+        WhiteList = Whitelist,
+        AntiPhishingKeywords = AntiPhishingKeyword,
+        Body = WhitelistBodyKeyword,
+        Subject = WhitelistSubjectKeyword,
+        SpamContentFilterBodyText = SpamContentCheckBodyList,
+        SpamContentConditionSubj = SpamContentCheckSubjectList,
+        ContentCheckSubjectBlockList = ContentCheckSubjectList
     }
 }

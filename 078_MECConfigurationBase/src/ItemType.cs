@@ -3,6 +3,9 @@ namespace MEC.Configuration.Base
     public enum ItemType
     {
         Spam,
-        Malware
+        Malware,
+        New = Spam,
+        RECEIVED = Spam,
+        Host = Malware
     }
 }

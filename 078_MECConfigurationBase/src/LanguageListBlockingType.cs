@@ -4,6 +4,10 @@ namespace MEC.Configuration.Base
     {
         Null,
         BlockList,
-        BlockAllNotOnList
+        BlockAllNotOnList,
+        LIST = BlockList,
+        BlockSelectedLanguage = BlockList,
+        NOT_LIST = BlockAllNotOnList,
+        AllowSelectedLanguage = BlockAllNotOnList
     }
 }

@@ -33,6 +33,7 @@ namespace MEC.Configuration.Base
         SubscriptionExpiry,
         SubscriptionPardonDaysLeft,
         SubscriptionPardonExpiry,
-        SubscriptionPardonPeriod
+        SubscriptionPardonPeriod,
+        IsThirdPartyScannerManuallyDisabled = 32
     }
 }

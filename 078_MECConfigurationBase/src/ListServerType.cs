@@ -4,6 +4,7 @@ namespace MEC.Configuration.Base
     {
         None = -1,
         Newsletter = 1,
-        Discussion = 0
+        Discussion = 0,
+        ListServerMemberAndSubscriber = Discussion
     }
 }

@@ -4,6 +4,8 @@ namespace MEC.Configuration.Base
     {
         Null,
         BySize,
-        ByTime
+        ByTime,
+        ControlBySize = BySize,
+        ControlByTime = ByTime
     }
 }

@@ -10,6 +10,7 @@ namespace MEC.Configuration.Base
     {
         None = -1,
         User,
-        EmailAddress
+        EmailAddress,
+        Group = 2
     }
 }

@@ -7,6 +7,7 @@ namespace MEC.Configuration.Base
         Internal,
         Downloaded,
         Mixed,
-        Unknown
+        Unknown,
+        None = Unknown
     }
 }

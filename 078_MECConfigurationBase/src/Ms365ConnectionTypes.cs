@@ -4,13 +4,15 @@ namespace MEC.Configuration.Base
     {
         Valid = 0,
         Missing = 1,
-        Invalid = 2
+        Invalid = 2,
+        MailEssentialsRequiredMissing = Missing
     }
 
     public enum Ms365QuarantineMode
     {
         MailEssentials = 0,
-        Microsoft365 = 1
+        Microsoft365 = 1,
+        Quarantine = MailEssentials
     }
 
     public enum Ms365SecretExpiryNotice

@@ -4,6 +4,13 @@ namespace MEC.Configuration.Base
     {
         Add,
         Update,
-        Delete
+        Delete,
+        AddNew = Add,
+        Save = Add,
+        Edit = Update,
+        UpdateSettings = Update,
+        Overwrite = Update,
+        Remove = Delete,
+        DeleteRule = Delete
     }
 }

@@ -13,6 +13,19 @@ namespace MEC.Configuration.Base
         /// <summary>
         /// Indicates that this instance is part of Multi-Node. It is also a slave node of Multi-Node currently.
         /// </summary>
-        Slave
+        Slave,
+        NONE = None,
+        Disabled = None,
+        Off = None,
+        Idle = None,
+        NotApplicable = None,
+        SingleNode = None,
+        Standalone = None,
+        Unconfigured = None,
+        MASTER = Master,
+        master = Master,
+        Controller = Master,
+        SLAVE = Slave,
+        slave = Slave
     }
 }

@@ -7,6 +7,12 @@ namespace MEC.Configuration.Base
         Pending,
         Installing,
         Failed,
-        Installed
+        Installed,
+        DOWNLOADING = Downloading,
+        PENDING = Pending,
+        NotExecuted = None,
+        RequiresDownload = 6,
+        ReadyToRestart = 7,
+        SkippedRestart = 8
     }
 }

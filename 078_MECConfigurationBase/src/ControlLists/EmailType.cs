@@ -25,6 +25,7 @@ namespace MEC.Configuration.Base.ControlLists
         /// or "example.com"
         /// 
         /// </summary>
-        Domain = 3
+        Domain = 3,
+        AutoWhitelist = 2
     }
 }

@@ -6,7 +6,17 @@ namespace MEC.Configuration.Base.ExInfoStore
     {
         Success = 0,
         AutoDiscoverException, ImpersonationFail,
-        TestMailboxNotRetrieved, GenericFail
+        TestMailboxNotRetrieved, GenericFail,
+        SUCCESS = Success,
+        AUTO_DISCOVERY_FAILED = AutoDiscoverException,
+        ConnectionFailed = AutoDiscoverException,
+        IMPERSONATION_FAILED = ImpersonationFail,
+        EWS_FAIL_IMPERSONATION = ImpersonationFail,
+        MAILBOX_FAILED = TestMailboxNotRetrieved,
+        NoMailboxes = TestMailboxNotRetrieved,
+        GENERAL_FAILED = GenericFail,
+        EWS_FAIL_GENERIC = GenericFail,
+        Failed = GenericFail
 
     }
 
@@ -14,7 +24,10 @@ namespace MEC.Configuration.Base.ExInfoStore
     {
         Idle = 0,
         Scanning,
-        Failed
+        Failed,
+        Stopped = Idle,
+        PROCESS_SCANNING = Scanning,
+        PROCESS_ERROR = Failed
     }
 
 }
