@@ -509,14 +509,14 @@ namespace MailEssentials.StringsProvider
                         Trace.WriteLine("strStringID 1:" + strStringID, strCat);
                         String strDefault = GetString(strStringID);
                         Trace.WriteLine("strDefault 0:" + strDefault, strCat);
-                        if (strDefault == null)
+                        if (string.IsNullOrEmpty(strDefault))
                         {
                             String strStringID2 = strFile + "." + setting.ControlID2; ;
                             Trace.WriteLine("strStringID2:" + strStringID2, strCat);
                         
                             strDefault = GetString(strStringID2);
                             Trace.WriteLine("strDefault 0:" + strDefault, strCat);
-                            if (strDefault == null)
+                            if (string.IsNullOrEmpty(strDefault))
                             {
                                 Trace.WriteLine("Error: String not found for control: " + strStringID + ", Source=" + stringsProvider.Source, strCat);
                                 strDefault = "";

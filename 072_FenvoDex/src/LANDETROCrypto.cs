@@ -49,13 +49,13 @@ namespace FenvoDex
             switch (IntPtr.Size)
             {
                 case 4: // x86
-                    return SimpleEncrypt32(
+                    return SimpleCryptoLib.NativeMethods.SimpleEncryptW(
                         szKey,
                         szData,
                         szEncryptedData,
                         out cchDataSize);
                 case 8: // x64
-                    return SimpleEncrypt64(
+                    return SimpleCryptoLib.NativeMethods.SimpleEncryptW(
                         szKey,
                         szData,
                         szEncryptedData,
@@ -74,13 +74,13 @@ namespace FenvoDex
             switch (IntPtr.Size)
             {
                 case 4: // x86
-                    return SimpleDecrypt32(
+                    return SimpleCryptoLib.NativeMethods.SimpleDecryptW(
                         szKey,
                         szEncryptedData,
                         szData,
                         out cchDataSize);
                 case 8: // x64
-                    return SimpleDecrypt64(
+                    return SimpleCryptoLib.NativeMethods.SimpleDecryptW(
                         szKey,
                         szEncryptedData,
                         szData,
