@@ -37,6 +37,7 @@ namespace SelraNix.ML.QSS
             if( m_qss != null)
             {
                 m_qss.QssEventDelta -= new QssEventDeltaHandler(OnQssEventDelta);
+                m_qss = null;
                 return true;
             }
 

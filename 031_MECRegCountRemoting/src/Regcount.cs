@@ -14,6 +14,13 @@ namespace MEC.RegCountRemoting
 	{
 		private const string strCat = "RC Remote";
 
+		// Flag bits (IsFlagSet) and editions (Edition) of a licence key that the licence service (038)
+		// asks for; the numbers the real keys use are not known here.
+		public const uint E_PARTIAL_EVALUATION = 0x1;
+		public const uint E_NOT_FOR_RESALE = 0x2;
+		public const int E_ELMSG = 1;
+		public const int E_ASAPI = 2;
+
 		private int iProductID;
 
 		private LANDETRO.Licensing.CheckLicense cl;

@@ -8,6 +8,7 @@ using Microsoft.Win32;
 using System.Xml.Serialization;
 using System.Diagnostics;
 using System.Reflection;
+using MEC.Cassini.Common;
 
 namespace MEC.ConfigurationShortcut
 {
@@ -95,7 +96,7 @@ namespace MEC.ConfigurationShortcut
         }
     }
 
-    class IniFile
+    partial class IniFile
     {
         string iniFileName = "";
         public string Section
@@ -109,8 +110,6 @@ namespace MEC.ConfigurationShortcut
         private static extern bool   WritePrivateProfileString(string section, string key, string val, string filename);
         [System.Runtime.InteropServices.DllImport ("Kernel32.dll")]
         private static extern int GetPrivateProfileInt(string section, string key, int dflt, string filename);
-        [System.Runtime.InteropServices.DllImport ("Kernel32.dll")]
-        private static extern int GetPrivateProfileString(string section, string key, string dflt, System.Text.StringBuilder buf, int nBufLen, string filename);
 
         public IniFile(string fn)
         {

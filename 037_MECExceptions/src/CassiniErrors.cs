@@ -9,5 +9,7 @@ namespace MEC.Exceptions
 		Unknown             = 7101,
         SettingsLoadFailed  = 7102,
         InitFailed          = 7103,
+        INITIALIZE_ERROR    = 7104,
+        START_ERROR         = 7105,
 	}
 }

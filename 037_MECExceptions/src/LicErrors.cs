@@ -6,6 +6,7 @@ namespace MEC.Exceptions
 	/// </summary>
 	public enum LicErrors
 	{
-		Unknown              = 9901
+		Unknown              = 9901,
+		FailedToCreateRegCount = 9902
 	}
 }

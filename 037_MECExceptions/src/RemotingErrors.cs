@@ -14,5 +14,6 @@ namespace MEC.Exceptions
         TypeNotSupported       = 4106,
         InitFailed             = 4107,
         PublishFailed          = 4108,
+        MODULE_QUARANTINESTORESERVER = 4109,
 	}
 }

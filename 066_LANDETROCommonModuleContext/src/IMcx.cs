@@ -12,7 +12,9 @@ namespace LANDETRO.Common.ModuleContext
     public enum TRACERTYPE
     {
         TRACER_DBGVIEW,
-        TRACER_GFITRACE
+        TRACER_GFITRACE,
+        TRACER_DEBUG,
+        CONTEXT_OPTION_MODULE_MASKING
     }
 
 	public interface IMcx

@@ -7,7 +7,7 @@ namespace MEC
 {
     public static class ItemHelpers
     {
-        public static T GetValue<T>(Item item, string propertyName, T defaultValue = default)
+        public static T GetValue<T>(this Item item, string propertyName, T defaultValue = default)
         {
             if (item == null)
             {

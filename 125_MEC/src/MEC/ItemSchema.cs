@@ -66,6 +66,8 @@ namespace MEC
 
 		public static readonly string PROPID_ItemMultiPartType			= PROP_NAMESPACE + "item/multiparttype"; 
 		public static readonly string PROPNAME_ItemMultiPartType		= "ItemMultiPartType";
+		// values of PROPID_ItemMultiPartType (1 = mail not split into parts)
+		public enum ItemMultiPartType : uint { Uni = 1, Multi = 2, MultiAll = 3 }
 
 		public static readonly string PROPID_ItemRawBagFile				= PROP_NAMESPACE + "item/rawbagfile"; 
 		public static readonly string PROPNAME_ItemRawBagFile			= "ItemRawBagFile";

@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Xml;
+using LANDETRO.Common;
+using ML.Svc;
+using Xunit;
+
+namespace BackEnd.Tests.CassiniHost
+{
+	/// <summary>
+	/// Loads the Cassini plug-in the way the attendant host does: in its own AppDomain with the
+	/// host's configuration file, created from MEC.Cassini.Host.dll, then Init(host) and Start().
+	/// </summary>
+	public class CassiniHostTests
+	{
+		const string PluginType = "MEC.Cassini.Host.StartUp";
+
+		class Setup : IDisposable
+		{
+			public readonly string Dir = Path.Combine(Path.GetTempPath(), "cassini" + Guid.NewGuid().ToString("N"));
+			public readonly FakeHost Host;
+			public readonly IServicePlugin Plugin;
+			readonly AppDomain domain;
+
+			public Setup(string appSettings, bool settingsFile = true)
+			{
+				string site = Path.Combine(Dir, "site");
+				Directory.CreateDirectory(site);
+				File.WriteAllText(Path.Combine(site, "test.aspx"),
+					"<%@ Page Language=\"C#\" %><html><body>sum=<%= 40 + int.Parse(Request.QueryString[\"x\"]) %></body></html>");
+				if (settingsFile)
+					File.WriteAllText(CSettings, "<CassiniSettings><Cassini><port>-1</port><vdir>/</vdir><root>site</root>" +
+						"<home>test.aspx?x=1</home><optimize>true</optimize></Cassini></CassiniSettings>");
+				string config = Path.Combine(Dir, "host.config");
+				File.WriteAllText(config, "<configuration><appSettings>" + appSettings.Replace("DIR", Dir) + "</appSettings></configuration>");
+
+				AppDomainSetup info = new AppDomainSetup();
+				info.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
+				info.ConfigurationFile = config;
+				domain = AppDomain.CreateDomain("Host plugin test", null, info);
+				Plugin = (IServicePlugin)domain.CreateInstanceFromAndUnwrap(
+					Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MEC.Cassini.Host.dll"), PluginType);
+				Host = new FakeHost(Dir + Path.DirectorySeparatorChar);
+			}
+
+			public string CSettings { get { return Path.Combine(Dir, "CSettings.xml"); } }
+
+			public int WrittenPort()
+			{
+				XmlDocument doc = new XmlDocument();
+				doc.Load(CSettings);
+				return int.Parse(doc.SelectSingleNode("/CassiniSettings/Cassini/port").InnerText);
+			}
+
+			/// <summary>Waits for the start thread to write the chosen port, or for it to log a failure.</summary>
+			public int WaitForPort()
+			{
+				for (int i = 0; i < 600 && Host.Errors.Count == 0; i++)
+				{
+					try
+					{
+						int port = WrittenPort();
+						if (port > 0)
+							return port;
+					}
+					catch (XmlException) { }
+					catch (IOException) { }
+					Thread.Sleep(100);
+				}
+				return WrittenPort();
+			}
+
+			public void Dispose()
+			{
+				try { Plugin.Stop(); } catch { }
+				AppDomain.Unload(domain);
+				try { Directory.Delete(Dir, true); } catch { }
+			}
+		}
+
+		public class FakeHost : MarshalByRefObject, IServiceHost
+		{
+			readonly string dir;
+			public readonly List<int> Errors = new List<int>();
+			public FakeHost(string dir) { this.dir = dir; }
+			public override object InitializeLifetimeService() { return null; }
+			public string GetConfigDir() { return dir; }
+			public void LogEvent(string message, int eventId) { }
+			public void LogWarning(string message, int eventId) { }
+			public void LogError(string message, int eventId) { }
+			public void LogException(string source, Exception ex) { lock (Errors) Errors.Add(((LocalizedException)ex).GetMessageEventLogID()); }
+			public void LogException(IServicePlugin source, Exception ex) { LogException("", ex); }
+		}
+
+		[Fact]
+		public void StartedServerAnswersAspxOnThePortWrittenToCSettings()
+		{
+			using (Setup setup = new Setup("<add key=\"SuitePath\" value=\"DIR\" />"))
+			{
+				Assert.True(setup.Plugin.Init(setup.Host));
+				Assert.Equal(-1, setup.WrittenPort());
+				Assert.True(setup.Plugin.Start());
+
+				int port = setup.WaitForPort();
+				Assert.Empty(setup.Host.Errors);
+				Assert.InRange(port, 49000, 49099);
+				string page = new WebClient().DownloadString("http://127.0.0.1:" + port + "/test.aspx?x=2");
+				Assert.Contains("sum=42", page);
+
+				setup.Plugin.Stop();
+				Assert.Equal(-1, setup.WrittenPort());
+			}
+		}
+
+		[Fact]
+		public void BusyPortIsSkipped()
+		{
+			TcpListener busy = new TcpListener(IPAddress.Loopback, 0);
+			busy.Start();
+			int first = ((IPEndPoint)busy.LocalEndpoint).Port;
+			try
+			{
+				using (Setup setup = new Setup("<add key=\"SuitePath\" value=\"DIR\" /><add key=\"CassiniPort\" value=\"" + first + "\" />"))
+				{
+					Assert.True(setup.Plugin.Init(setup.Host));
+					Assert.True(setup.Plugin.Start());
+					Assert.Equal(first + 1, setup.WaitForPort());
+				}
+			}
+			finally
+			{
+				busy.Stop();
+			}
+		}
+
+		[Fact]
+		public void MissingSettingsFileFailsInit()
+		{
+			using (Setup setup = new Setup("<add key=\"SuitePath\" value=\"DIR\" />", settingsFile: false))
+			{
+				Assert.False(setup.Plugin.Init(setup.Host));
+				Assert.Equal(new[] { (int)MEC.Exceptions.CassiniErrors.INITIALIZE_ERROR }, setup.Host.Errors);
+			}
+		}
+
+		[Fact]
+		public void StartFailureIsLoggedAndThePortStaysUnset()
+		{
+			// no SuitePath: the site path cannot be made
+			using (Setup setup = new Setup(""))
+			{
+				Assert.True(setup.Plugin.Init(setup.Host));
+				Assert.True(setup.Plugin.Start());
+				Assert.Equal(-1, setup.WaitForPort());
+				Assert.Equal(new[] { (int)MEC.Exceptions.CassiniErrors.START_ERROR }, setup.Host.Errors);
+			}
+		}
+	}
+}
