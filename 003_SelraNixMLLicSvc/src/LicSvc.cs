@@ -9,7 +9,7 @@ using System.Collections;
 
 using Microsoft.Win32;
 
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using SelraNix.ML.NS;
 using SelraNix.ML.SVC;
 using SelraNix.ML.RCRemoting;
@@ -28,7 +28,7 @@ namespace SelraNix.ML.LicSvc
     private ManualResetEvent m_shutdownEvent = null;
     private const int FIVEMIN = 1000*60*5;
 
-    private SelraNix.ML.CS.ConfigurationService m_cs = null;
+    private MEC.ConfigurationServices.ConfigurationService m_cs = null;
 
     string m_strSuiteRegistryRoot = "";
     string m_strProductRegistryRoot = "";
@@ -146,9 +146,9 @@ namespace SelraNix.ML.LicSvc
 
         // read core database
         if(m_cs == null)
-          m_cs = SelraNix.ML.CS.ConfigurationService.CreateInstance();
+          m_cs = MEC.ConfigurationServices.ConfigurationService.CreateInstance();
 
-        SelraNix.ML.CS.IRule rule = m_cs.Read("Rule://general/<General>");
+        MEC.ConfigurationServices.IRule rule = m_cs.Read("Rule://general/<General>");
 
         m_strSerialKey = (string)rule.GetValue("SERIAL");
         m_strAdministratorEmail = (string)rule.GetValue("MANAGEREMAIL");
@@ -161,7 +161,7 @@ namespace SelraNix.ML.LicSvc
 
         // this variable is used to track db changes
         // if there were changes, refresh currently selected database
-        m_nDBUsn = (int)m_cs.GetDBValue((int)UsnID.USN_CORE);
+        m_nDBUsn = (int)m_cs.GetDBValue(DBPROPERTIES.PROPERTY_USN);
 
         // no more reading...
         rule.Close();
@@ -236,13 +236,13 @@ namespace SelraNix.ML.LicSvc
     {
       Trace.WriteLine("CheckLicense()", CATEGORY);
 
-      int nNewDBUsn = (int)m_cs.GetDBValue((int)UsnID.USN_CORE);
+      int nNewDBUsn = (int)m_cs.GetDBValue(DBPROPERTIES.PROPERTY_USN);
 
       if(m_nDBUsn != nNewDBUsn)
       {
         Trace.WriteLine("Refreshing db", CATEGORY);
         // get serial key and admin email
-        SelraNix.ML.CS.IRule rule = m_cs.Read("Rule://general/<General>");
+        MEC.ConfigurationServices.IRule rule = m_cs.Read("Rule://general/<General>");
 
         m_strSerialKey = (string)rule.GetValue("SERIAL");
         m_strAdministratorEmail = (string)rule.GetValue("MANAGEREMAIL");
@@ -250,7 +250,7 @@ namespace SelraNix.ML.LicSvc
         // refresh links
         InitializeLinks();
         // update USN value
-        m_nDBUsn = (int)m_cs.GetDBValue((int)UsnID.USN_CORE);
+        m_nDBUsn = (int)m_cs.GetDBValue(DBPROPERTIES.PROPERTY_USN);
         // no more reading...
         rule.Close();
       }

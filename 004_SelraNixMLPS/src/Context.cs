@@ -1,10 +1,10 @@
 using System;
 using System.Collections;
 using System.Text;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using SelraNix.ML.NS;
 using SelraNix.ML.SVC;
-using SelraNix.ML.CS.Base;
+using MEC.ConfigurationServices.Base;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using System.Diagnostics;

@@ -1,5 +1,5 @@
 using System;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using SelraNix.ML.NS;
 using SelraNix.ML.SVC;
 using System.Diagnostics;

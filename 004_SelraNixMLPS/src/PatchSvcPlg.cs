@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using SelraNix.ML.SVC;
 using System.Diagnostics;
 using System.Globalization;

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Text;
 using LANDETRO.UserLookups;
 using SelraNix.ML;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using SelraNix.ML.NS;
 
 
@@ -78,7 +78,7 @@ namespace SelraNix.ML.QAS.Plugins
 			//build notification data
 			if(bGotNotification)
 			{
-				IConfigurationObject account = null;
+				IRule account = null;
 				IRuleValueList inboundRuleValues = null;
 
 				try

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ML.Remoting;
-using ML.Remoting.BaseClasses;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting;
 using System.Configuration;
@@ -29,6 +28,9 @@ namespace MEC.ConfigurationServices
             private const int GFIDB_READ = 1;
             private const int GFIDB_WRITE = 2;
             private const int GFIDB_CREATE = 4;
+
+            // GetDBValue id of the rules database's update number (USN).
+            public const int DBVALUE_UPDATENO = DBPROPERTIES.PROPERTY_USN;
 
 			public ConfigurationService()
 				{

@@ -8,7 +8,6 @@ namespace MEC.ConfigurationServices
 	using System.Diagnostics;
 	using System.Text;
 	using System.Xml;
-	using ML.Remoting.Base;
 	
 	
 	public class NGFIRuleDB

@@ -10,7 +10,8 @@ namespace MEC.ConfigurationServices
         Long = 3,
         DateTime = 7,
         VarChar = 8,
-        Bit = 11
+        Bit = 11,
+        DataTable = 0x200C      // VT_ARRAY | VT_VARIANT: rows of values, bound like a linked table
     }
 
     [Serializable]

@@ -8,7 +8,7 @@ using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Security;
 using MEC.Configuration.Base;
-using MEC.RemotingActivator;
+using MEC;
 using MailEssentials.Configuration.Model;
 using MailEssentials.Utilities.WCF;
 using MailEssentials.Logger;

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
 using MailEssentials.Logger;
-using MEC.RemotingActivator;
+using MEC;
 using ML.Svc;
 using ML.Svc.Base;
 using System.IO;

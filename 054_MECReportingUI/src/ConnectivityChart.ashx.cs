@@ -13,7 +13,7 @@ using System.Web;
 using System.Web.SessionState;
 using System.IO;
 using MailEssentials.Reporting.ConnectivityChart;
-using MEC.RemotingActivator;
+using MEC;
 using System.Diagnostics;
 
 namespace MEC.Reporting.UI

@@ -12,7 +12,7 @@ using System.Runtime.Remoting;
 using System.Threading;
 using MailEssentials.Reporting.ConnectivityChart;
 using MEC.Configuration.Base;
-using MEC.RemotingActivator;
+using MEC;
 using MEC.Sid;
 using MEC.Reporting.Base;
 

@@ -15,7 +15,7 @@ namespace MEC.ExInfoStore
     using MEC.ConfigurationServices;
     using MEC.Configuration.Base.ExInfoStore;
     using MG = MEC.Configuration.Base.ExInfoStore;
-    using MEC.RemotingActivator;
+    using MEC;
     using MEC.Utilities;
     using MEC.Sid;
     using Fin = System.IO;

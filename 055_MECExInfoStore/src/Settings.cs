@@ -13,7 +13,7 @@ using MEC.ConfigurationServices;
 using MEC.NotificationServices;
 using SelraNix.ML.MECS;
 using MEC.Configuration.Base;
-using MEC.RemotingActivator;
+using MEC;
 using MEC.Sid;
 using System.Xml.Serialization;
 

@@ -9,7 +9,7 @@ using ML.Svc.Base;
 using ML.Svc.Base.CS;
 using Microsoft.Win32;
 using MEC.Configuration.Base;
-using MEC.RemotingActivator;
+using MEC;
 using MEC.NotificationServices;
 using LANDETRO.Common.Win.Localization;
 using System.IO;

@@ -458,7 +458,7 @@ namespace NPWLBL_DBHandler
             {
                 strPath = strPath.Substring(0, strPath.IndexOf(@"\data"));
             }
-            strPath += @"\debugLogs";
+            strPath = Path.Combine(strPath, "debugLogs");
 
             if (!Directory.Exists(strPath))
             {

@@ -9,10 +9,7 @@ namespace MEC.Configuration.Base
         QuarAdmin = 2,
         ReportingAdmin = 4,
         RssAccess = 8,
-        Disabled = 16,
-        FULL_CONFIGADMIN = FullConfigAdmin,
-        QUARADMIN = QuarAdmin,
-        REPORTADMIN = ReportingAdmin
+        Disabled = 16
     };
 
 };

@@ -5,7 +5,7 @@ using System.Xml;
 using System.Collections;
 using System.IO;
 
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using SelraNix.ML.QSS;
 using SelraNix.ML.QSS.Base;
 using SelraNix.ML.NS;

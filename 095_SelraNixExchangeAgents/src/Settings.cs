@@ -1,5 +1,5 @@
 using MEC.ExchangeAgents.Base;
-using MEC.RemotingActivator;
+using MEC;
 using System;
 using System.Configuration;
 using System.Data;

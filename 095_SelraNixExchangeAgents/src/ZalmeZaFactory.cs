@@ -13,7 +13,7 @@ using System.Security.Principal;
 
 using GFISCANSLib;
 
-using MEC.RemotingActivator;
+using MEC;
 
 namespace SelraNix.ExchangeAgents
 {

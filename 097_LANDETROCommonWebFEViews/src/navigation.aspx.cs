@@ -66,12 +66,12 @@ namespace LANDETRO.Common.Web.FEViews
 		{
 			if(!Page.IsPostBack || bForceReload)
 			{
-				Trace.WriteLine("Loading FEHost",_cat);
+				System.Diagnostics.Trace.WriteLine("Loading FEHost",_cat);
 				if(Context.Items["FEHost"]!=null)
 				{
 					_host=(FEHost)Context.Items["FEHost"];
 
-					Trace.WriteLine("Loading transformation from: " + ConfigurationSettings.AppSettings["XSLTreePath"],_cat);
+					System.Diagnostics.Trace.WriteLine("Loading transformation from: " + ConfigurationSettings.AppSettings["XSLTreePath"],_cat);
 					XslTransform xsl=new XslTransform();
 					string xslpath=ConfigurationSettings.AppSettings["XSLTreePath"];
 					if(xslpath.IndexOfAny(new char[]{'~','/'}) !=-1)
@@ -80,11 +80,11 @@ namespace LANDETRO.Common.Web.FEViews
 					}
 					xsl.Load(xslpath);
 
-					Trace.WriteLine("Transforming",_cat);
+					System.Diagnostics.Trace.WriteLine("Transforming",_cat);
 					StringWriter sw=new StringWriter();
 					xsl.Transform(_host.GetTree(), null, sw, null);
 					
-					Trace.WriteLine("Populating tree",_cat);
+					System.Diagnostics.Trace.WriteLine("Populating tree",_cat);
 					TreeView.LoadXmlString(sw.ToString());
 
 					string script=@"
@@ -93,7 +93,7 @@ namespace LANDETRO.Common.Web.FEViews
 					</SCRIPT>";
 
 					Page.RegisterStartupScript("treenavigate", script);
-					Trace.WriteLine("Completed",_cat);
+					System.Diagnostics.Trace.WriteLine("Completed",_cat);
 				}
 			}
 		}

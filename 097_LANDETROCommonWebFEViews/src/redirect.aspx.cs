@@ -38,12 +38,12 @@ namespace LANDETRO.Common.Web.FEViews
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			Trace.WriteLine("Loading FEHost",_cat);
+			System.Diagnostics.Trace.WriteLine("Loading FEHost",_cat);
 			if(Context.Items["FEHost"]!=null)
 			{
 				_host=(FEHost)Context.Items["FEHost"];
 				string dest=_host.GetParameter("URL");
-				Trace.WriteLine("Redirect to: "+ dest,_cat);
+				System.Diagnostics.Trace.WriteLine("Redirect to: "+ dest,_cat);
 				Response.Redirect(dest);
 			}
 		}

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Security.Principal;
 using MEC.Configuration;
-using MEC.RemotingActivator;
+using MEC;
 using SelraNix.ML.MECS;
 using MEC.Reporting.Base;
 using System.Globalization;

@@ -9,7 +9,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using MEC.ConfigurationServices;
-using MEC.RemotingActivator;
+using MEC;
 using MEC.Configuration.Base;
 using MEC.Configuration.Base.ContentFilteringRules;
 using SelraNix.Configuration.Common;

@@ -10,7 +10,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using MEC.Configuration.Base;
 using System.Web.Services;
-using MEC.RemotingActivator;
+using MEC;
 
 namespace SelraNix.Configuration
 {

@@ -12,7 +12,7 @@ using System.Web.Services;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
-using MEC.RemotingActivator;
+using MEC;
 
 namespace SelraNix.Configuration
 {

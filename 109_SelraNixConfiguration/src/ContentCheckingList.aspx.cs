@@ -15,7 +15,7 @@ using Telerik.Web.UI;
 using MailEssentials.StringsProvider;
 using System.Text.RegularExpressions;
 using System.Text;
-using MEC.RemotingActivator;
+using MEC;
 
 namespace SelraNix.Configuration
 {

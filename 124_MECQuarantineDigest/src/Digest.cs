@@ -16,7 +16,7 @@ namespace MEC.QuarantineDigest
 	using SelraNix.ML.MECS;
 	using System.Configuration;
 	using System.DirectoryServices;
-	using MEC.RemotingActivator;
+	using MEC;
 	using MECComm = MEC.NotificationServices;
 	using Configuration.Base;
 

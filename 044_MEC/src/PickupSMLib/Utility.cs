@@ -34,8 +34,8 @@ namespace PickupSMLib
         public const string PSM_PROP_OPERATIONS_ADD_DOT_STUFFING = "http://schemas.landetro.com/selranix/psm/operations/add-dotstuffing";
         public const string PSM_PROP_OPERATIONS_REMOVE_DOT_STUFFING = "http://schemas.landetro.com/selranix/psm/operations/remove-dotstuffing";
 
-        [DllImport("prophold.dll")]
-        internal static extern UInt32 CreatePropertyHolder(out IPropertyBag pBag);
+        // prophold.dll's CreatePropertyHolder: the property holder of stubs/PickupSMLib (no native prophold.dll here)
+        internal static UInt32 CreatePropertyHolder(out IPropertyBag pBag) { return PropHold.CreatePropertyHolder(out pBag); }
     }
 }
 
@@ -430,7 +430,7 @@ namespace MEC.NotificationServices
             m_StreamOver = null;
 
             if (m_BodyPart != null)
-                Marshal.ReleaseComObject(m_BodyPart);
+                if (Marshal.IsComObject(m_BodyPart)) Marshal.ReleaseComObject(m_BodyPart);
             m_BodyPart = null;
         }
     }

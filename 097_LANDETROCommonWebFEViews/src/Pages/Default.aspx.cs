@@ -307,7 +307,7 @@ namespace LANDETRO.Common.Web.FEViews.Pages
 							IQuarantineStore qStore = GetRemotingObjectInstance();
 							IQuarFilterManager objQuarFilter = qStore.getQuarFilterManager();
 							Hashtable htFilterDefinitions = null;
-							objQuarFilter.getFilterDefList(ref htFilterDefinitions);
+							objQuarFilter.getFilterDefList(out htFilterDefinitions);
 							foreach (DictionaryEntry entry in htFilterDefinitions)
 							{
 								QuarFilterDef objQuarFilterDef = (QuarFilterDef)entry.Value;
@@ -477,9 +477,9 @@ namespace LANDETRO.Common.Web.FEViews.Pages
 
 
 			bool filterResultsShown = false;
-			if (this.Context.User.IsInRole(MEC.Configuration.Base.Roles.FULL_CONFIGADMIN.ToString())
-				|| this.Context.User.IsInRole(MEC.Configuration.Base.Roles.QUARADMIN.ToString())
-				|| this.Context.User.IsInRole(MEC.Configuration.Base.Roles.REPORTADMIN.ToString()))
+			if (this.Context.User.IsInRole(MEC.Configuration.Base.Roles.FullConfigAdmin.ToString())
+				|| this.Context.User.IsInRole(MEC.Configuration.Base.Roles.QuarAdmin.ToString())
+				|| this.Context.User.IsInRole(MEC.Configuration.Base.Roles.ReportingAdmin.ToString()))
 			{
 				if (Request.QueryString["MalwareFilterID"] != null | Request.QueryString["SpamFilterID"] != null)
 				{

@@ -39,9 +39,9 @@ namespace LANDETRO.Common.Web.FEViews.Pages
             MEC.Configuration.Base.IRemotingHelper myRemotingHelper = MasterClass.GetRemotingHelperInstance();
 
             string logUsername = txtUsername.Text;
-			Trace.WriteLine("Log in - username - " + logUsername, "FEViews");
+			System.Diagnostics.Trace.WriteLine("Log in - username - " + logUsername, "FEViews");
 			
-			Trace.WriteLine("Log in - default url - " + FormsAuthentication.DefaultUrl, "FEViews");
+			System.Diagnostics.Trace.WriteLine("Log in - default url - " + FormsAuthentication.DefaultUrl, "FEViews");
 			if (myRemotingHelper.GetUserManagementObject().UsingActiveDirectory == true)
 			{
 				try
@@ -50,10 +50,10 @@ namespace LANDETRO.Common.Web.FEViews.Pages
 					{
 						logUsername = GetSId.GetLocalDomain() + @"\" + txtUsername.Text;
 						txtUsername.Text = logUsername;
-						Trace.WriteLine("Log in - username with domain - " + logUsername, "FEViews");
+						System.Diagnostics.Trace.WriteLine("Log in - username with domain - " + logUsername, "FEViews");
 					}
 
-					Trace.WriteLine("Log in - using AD", "FEViews");
+					System.Diagnostics.Trace.WriteLine("Log in - using AD", "FEViews");
                     bool isAuthent = myRemotingHelper.IsAuthenticate(logUsername, txtPassword.Text, true);
 
 					if (isAuthent)
@@ -61,40 +61,40 @@ namespace LANDETRO.Common.Web.FEViews.Pages
                         // The user must also be mapped to a domain user whose SID can be resolved.
                         isAuthent = CanGetSID(logUsername);
                     }
-					Trace.WriteLine("Log in - isAuthented - " + isAuthent.ToString(), "FEViews");
+					System.Diagnostics.Trace.WriteLine("Log in - isAuthented - " + isAuthent.ToString(), "FEViews");
 					                    
                     if (isAuthent)
                     {
 						FormsAuthentication.RedirectFromLoginPage(logUsername, false);
-						Trace.WriteLine("Log in - redirected", "FEViews");
+						System.Diagnostics.Trace.WriteLine("Log in - redirected", "FEViews");
 					}
 					else
 					{
 						lblError.Text = stringsProvider.GetString("/LogIn_aspx.WrongCredentialsError");
-						Trace.WriteLine("Log in - Wrong Credentials", "FEViews");
+						System.Diagnostics.Trace.WriteLine("Log in - Wrong Credentials", "FEViews");
 					}
 				}
 				catch (Exception ie)
 				{
 					lblError.Text = stringsProvider.GetString("/LogIn_aspx.WrongCredentialsError");
-					Trace.WriteLine("Warning: " + ie, "FEViews");
+					System.Diagnostics.Trace.WriteLine("Warning: " + ie, "FEViews");
 				}
 			}
 			else
 			{
-				Trace.WriteLine("Log in - not using AD", "FEViews");
+				System.Diagnostics.Trace.WriteLine("Log in - not using AD", "FEViews");
                 bool isAuthent = myRemotingHelper.IsAuthenticate(logUsername, txtPassword.Text, false);
-				Trace.WriteLine("Log in - isAuthented - " + isAuthent.ToString(), "FEViews");
+				System.Diagnostics.Trace.WriteLine("Log in - isAuthented - " + isAuthent.ToString(), "FEViews");
 
 				if (isAuthent)
                 {
 					FormsAuthentication.RedirectFromLoginPage(logUsername, false);
-					Trace.WriteLine("Log in - redirected", "FEViews");
+					System.Diagnostics.Trace.WriteLine("Log in - redirected", "FEViews");
 				}
 				else
 				{
 					lblError.Text = stringsProvider.GetString("/LogIn_aspx.WrongCredentialsError");
-					Trace.WriteLine("Log in - Wrong Credentials", "FEViews");
+					System.Diagnostics.Trace.WriteLine("Log in - Wrong Credentials", "FEViews");
 				}
 
 			}
@@ -125,17 +125,17 @@ namespace LANDETRO.Common.Web.FEViews.Pages
 				string userSID = GetSId.GetSID(username);
 				if (!String.IsNullOrEmpty(userSID))
 				{
-					Trace.WriteLine("Log in - Sid retrievable - " + userSID, "FEViews");
+					System.Diagnostics.Trace.WriteLine("Log in - Sid retrievable - " + userSID, "FEViews");
 					return true;
 				}
 				else
 				{
-					Trace.WriteLine("Log in - Sid NOT retrievable - 1", "FEViews");
+					System.Diagnostics.Trace.WriteLine("Log in - Sid NOT retrievable - 1", "FEViews");
 				}
 			}
 			catch (Exception e)
 			{
-				Trace.WriteLine("Log in - Sid NOT retrievable - 2: " + e, "FEViews");
+				System.Diagnostics.Trace.WriteLine("Log in - Sid NOT retrievable - 2: " + e, "FEViews");
 			}
 			return false;
 		}

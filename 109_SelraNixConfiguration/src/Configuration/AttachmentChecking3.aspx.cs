@@ -11,7 +11,7 @@ namespace Configuration
 {
 	using System;
 	using LANDETRO.Common.Web.FEViews;
-	using SelraNix.ML.CS;
+	using MEC.ConfigurationServices;
 	using SelraNix.ML.Configuration;
 	using System.Collections;
 	using System.Web.UI.WebControls;
@@ -28,7 +28,7 @@ namespace Configuration
 		/// and cancel events handled below.
 		/// </summary>
 		private LANDETRO.Common.Web.FEViews.PropSheetControl propSheetView;
-		public SelraNix.ML.CS.ConfigurationService m_cs;
+		public MEC.ConfigurationServices.ConfigurationService m_cs;
 		public System.Type serverType;
 		/// <summary>
 		/// Proxy used only while loading an existing rule, to turn stored user entries into display
@@ -62,10 +62,10 @@ namespace Configuration
 			// postback and the form never reaches SavingSettings.
 			propSheetView.ApplyButton.Attributes.Add("onclick", "return(validateInput());"); 
 
-			serverType = typeof( SelraNix.ML.CS.ConfigurationService );
+			serverType = typeof( MEC.ConfigurationServices.ConfigurationService );
 			// Activator.GetObject only builds a proxy for the host's RemotingURI parameter, so a
 			// wrong or unreachable URI surfaces on the first call through m_cs.
-			m_cs = (SelraNix.ML.CS.ConfigurationService)Activator.GetObject( serverType, Host.GetParameter("RemotingURI"));
+			m_cs = (MEC.ConfigurationServices.ConfigurationService)Activator.GetObject( serverType, Host.GetParameter("RemotingURI"));
 		}
 
 		public override string ContextMetaData

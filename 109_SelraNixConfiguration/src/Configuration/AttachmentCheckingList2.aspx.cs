@@ -13,8 +13,8 @@ using System.Data;
 using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using SelraNix.ML.CS.Base;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices.Base;
+using MEC.ConfigurationServices;
 using SelraNix.ML.Configuration;
 using SelraNix.Quarantine;
 using LANDETRO.Common.Web.FEViews;
@@ -61,7 +61,7 @@ namespace Configuration
 
 		//#################################################################################################
 		//Remoting functions and objects
-		serverType = typeof(SelraNix.ML.CS.ConfigurationService);
+		serverType = typeof(MEC.ConfigurationServices.ConfigurationService);
 		m_cs =  (ConfigurationService) Activator.GetObject(serverType, Host.GetParameter("RemotingURI"));
 
 		//Control Attributes

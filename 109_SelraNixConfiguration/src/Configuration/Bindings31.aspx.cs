@@ -9,7 +9,7 @@ using LANDETRO.Common.Web.FEViews;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using SelraNix.ML.Configuration;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using SelraNix.Quarantine;
 
 namespace Configuration

@@ -15,7 +15,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using LANDETRO.Common.Web.FEViews;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using SelraNix.ML.Configuration;
 using SelraNix.Quarantine;
 

@@ -9,7 +9,7 @@ using System.Web.UI.HtmlControls;
 using LANDETRO.Common.Web.FEItemList;
 using LANDETRO.Common.Web.FEViews;
 using System.Data;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using SelraNix.ML.Configuration;
 using SelraNix.Quarantine;
 

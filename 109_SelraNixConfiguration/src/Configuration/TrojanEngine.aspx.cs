@@ -20,9 +20,9 @@ namespace Configuration
 	using LANDETRO.Common.Web.PageView;
 	using LANDETRO.Common.Web.FECore;
 	using LANDETRO.Common.Web.FEViews;
-	using SelraNix.ML.CS;
+	using MEC.ConfigurationServices;
 	using System.Xml.XPath;
-    using SelraNix.ML.CS.Base;
+    using MEC.ConfigurationServices.Base;
 	using System.Runtime.Remoting.Channels;
 	using System.Runtime.Remoting;
 

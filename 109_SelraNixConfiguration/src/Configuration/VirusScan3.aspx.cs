@@ -14,7 +14,7 @@ using System;
 using System.ComponentModel;
 using System.Data;
 using System.Diagnostics;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using System.Web.UI.WebControls;
 using System.Collections;
 using System.Xml;

@@ -17,7 +17,7 @@ namespace Configuration
 	using LANDETRO.Common.Web.FEViews;
 
 	using LANDETRO.Common.Web.Localization;	
-	using SelraNix.ML.CS;
+	using MEC.ConfigurationServices;
 	using System.Collections;
 
    using SelraNix.ML.Configuration;

@@ -16,7 +16,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Security.Principal;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using LANDETRO.Common.Web.FEViews;
 using SelraNix.ML.Configuration;
 using SelraNix.Quarantine;

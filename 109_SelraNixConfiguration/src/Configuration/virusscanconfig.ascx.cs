@@ -8,7 +8,7 @@ using System;
 using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using LANDETRO.Common.Web.FEViews;
 using Configuration;
 using LANDETRO.Common.Web.Localization;
@@ -32,7 +32,7 @@ namespace Configuration
 		protected System.Web.UI.WebControls.Panel Panel2;
 		protected System.Web.UI.WebControls.Label LBL_DisplayName;
 		protected System.Web.UI.WebControls.Label LBL_EngineInfo;
-		protected SelraNix.ML.CS.ConfigurationService m_cs;
+		protected MEC.ConfigurationServices.ConfigurationService m_cs;
 		protected System.Web.UI.WebControls.Label LBL_DsplayName;
 		private string engineName;
 		private void Page_Load(object sender, System.EventArgs e)

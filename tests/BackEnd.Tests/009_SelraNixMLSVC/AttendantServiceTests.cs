@@ -7,6 +7,7 @@ using Xunit;
 namespace BackEnd.Tests.AttendantService
 {
 	/// <summary>Runs the host the way the README starts it: mono bin/SelraNix.ML.SVC.exe, then Enter.</summary>
+	[Collection("Cassini port")]
 	public class AttendantServiceTests
 	{
 		internal static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));

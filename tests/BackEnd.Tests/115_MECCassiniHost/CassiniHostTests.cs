@@ -15,6 +15,7 @@ namespace BackEnd.Tests.CassiniHost
 	/// Loads the Cassini plug-in the way the attendant host does: in its own AppDomain with the
 	/// host's configuration file, created from MEC.Cassini.Host.dll, then Init(host) and Start().
 	/// </summary>
+	[Collection("Cassini port")]
 	public class CassiniHostTests
 	{
 		const string PluginType = "MEC.Cassini.Host.StartUp";

@@ -10,7 +10,7 @@ using System.Web.UI.HtmlControls;
 using LANDETRO.Common.Web.FECore;
 using LANDETRO.Common.Web.FEViews;
 using SelraNix.ML.QSS;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using SelraNix.ML.RSSRemotePlugin;
 using System.Runtime.Remoting;
 using System.Configuration;
@@ -42,9 +42,9 @@ namespace SelraNix.Quarantine
 
 		public Type serverType;
 
-		public SelraNix.ML.CS.ConfigurationService serverClass;
+		public MEC.ConfigurationServices.ConfigurationService serverClass;
 
-		public SelraNix.ML.CS.ConfigurationService manager;
+		public MEC.ConfigurationServices.ConfigurationService manager;
 
 		public string getStringFromProvider(string id)
 		{
@@ -255,8 +255,8 @@ namespace SelraNix.Quarantine
 		{
 				remotingURIconfig=base.Host.GetParameter("RemotingURIconfig");
 				// retrieve a reference to the server
-				serverType = typeof(SelraNix.ML.CS.ConfigurationService);
-				serverClass = (SelraNix.ML.CS.ConfigurationService)Activator.GetObject(serverType, remotingURIconfig);
+				serverType = typeof(MEC.ConfigurationServices.ConfigurationService);
+				serverClass = (MEC.ConfigurationServices.ConfigurationService)Activator.GetObject(serverType, remotingURIconfig);
 
 			// now interact with the server
 			string ruleString="";

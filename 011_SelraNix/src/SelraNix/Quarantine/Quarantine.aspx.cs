@@ -21,7 +21,7 @@ using LANDETRO.Common.Web.FEViews;
 using SelraNix.ML.QSS;
 using SelraNix.ML.Configuration;
 
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 #endregion
 namespace SelraNix.Quarantine
 {
@@ -381,14 +381,14 @@ namespace SelraNix.Quarantine
                         remotingURIconfig = Host.GetParameter("ConfigURI");
                     }
 
-                    CSserverType = typeof(SelraNix.ML.CS.ConfigurationService);
-                    CSserverClass = (SelraNix.ML.CS.ConfigurationService)Activator.GetObject(CSserverType,remotingURIconfig);
+                    CSserverType = typeof(MEC.ConfigurationServices.ConfigurationService);
+                    CSserverClass = (MEC.ConfigurationServices.ConfigurationService)Activator.GetObject(CSserverType,remotingURIconfig);
 
                     //fetch all the numbers form the config store
                     string Uxname = "";
 
                     Uxname = "Rule://exchenv/exchenv";
-                    SelraNix.ML.CS.IRule rule = CSserverClass.Read(Uxname);
+                    MEC.ConfigurationServices.IRule rule = CSserverClass.Read(Uxname);
                     object ruleval = rule.GetValue("MODEXCH");
                     if (ruleval != null)
                     {
@@ -1106,9 +1106,9 @@ namespace SelraNix.Quarantine
                         //find whether rss is enabled
 
                         string uri = "tcp://localhost:8013/ConfigurationServices";
-                        SelraNix.ML.CS.ConfigurationService CSserverClass;
-                        Type CSserverType = typeof(SelraNix.ML.CS.ConfigurationService);            
-                        CSserverClass = (SelraNix.ML.CS.ConfigurationService)Activator.GetObject(CSserverType, uri);
+                        MEC.ConfigurationServices.ConfigurationService CSserverClass;
+                        Type CSserverType = typeof(MEC.ConfigurationServices.ConfigurationService);            
+                        CSserverClass = (MEC.ConfigurationServices.ConfigurationService)Activator.GetObject(CSserverType, uri);
                         IRule rule = CSserverClass.Read("Rule://general/<General>");
                         bool RSSEnabled = Convert.ToBoolean(rule.GetValue("RSSENABLED"));
                         rule.Close();

@@ -7,7 +7,7 @@ using System.ComponentModel;
 using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using SelraNix.ML.Item;
 using SelraNix.ML.QSS.Base;
 using LANDETRO.Common.Web.FECore;

@@ -12,7 +12,7 @@ namespace SelraNix.Quarantine
 	using SelraNix.ML.QSS;
 	using LANDETRO.Common.Web.Localization;
 	using SelraNix.ML.Configuration;
-	using SelraNix.ML.CS;
+	using MEC.ConfigurationServices;
 
 	public class notificationAgent : LANDETRO.Common.Web.FEViews.BaseView
 	{

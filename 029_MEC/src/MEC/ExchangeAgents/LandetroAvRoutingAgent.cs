@@ -23,7 +23,7 @@ using SelraNix.ExchangeAgents;
 using MEC.ExchangeAgents.Base;
 using MEC.ExchangeAgents;
 using MEC.ConfigurationServices;
-using MEC.RemotingActivator;
+using MEC;
 
 #endregion
 

@@ -9,7 +9,7 @@ namespace MEC.ExchangeAgents
 	using System.Configuration;
 	using System.Collections;
 	using MEC.ConfigurationServices;
-	using MEC.RemotingActivator;
+	using MEC;
 	using System.Runtime.Remoting.Channels;
 	using System.Runtime.Remoting.Channels.Tcp;
 	using System.Runtime.Remoting;
@@ -409,7 +409,7 @@ namespace MEC.ExchangeAgents
 
 		static void LoadComponents(string file)
 		{
-			MEC.RemotingActivator.RemotingConfigurationHelper.LoadRemotingClientMetadata(file);
+			MEC.RemotingConfigurationHelper.LoadRemotingClientMetadata(file);
 		}
 
 		static bool m_remoting_initiazed = false; // static

@@ -173,7 +173,7 @@ namespace MEC.NotificationServices
 					finally
 					{
 						if (iStm != null)
-							System.Runtime.InteropServices.Marshal.ReleaseComObject(iStm);
+							if (System.Runtime.InteropServices.Marshal.IsComObject(iStm)) System.Runtime.InteropServices.Marshal.ReleaseComObject(iStm);
 					}
 				}	
 			}
@@ -332,7 +332,7 @@ namespace MEC.NotificationServices
                 byte[] ToBytes = Encoding.UTF8.GetBytes(m_sTextBody.ToString());
                 istm.Write(ToBytes, ToBytes.Length, IntPtr.Zero);
                 istm.Commit(0);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(istm);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(istm)) System.Runtime.InteropServices.Marshal.ReleaseComObject(istm);
                 bAdded = true;
             }
             if (m_sHtmlBody != null)
@@ -343,7 +343,7 @@ namespace MEC.NotificationServices
                 byte[] ToBytes = Encoding.UTF8.GetBytes(m_sHtmlBody.ToString());
                 istm.Write(ToBytes,ToBytes.Length, IntPtr.Zero);
                 istm.Commit(0);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(istm);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(istm)) System.Runtime.InteropServices.Marshal.ReleaseComObject(istm);
                 bAdded = true;
             }
             if (bAdded == true)
@@ -429,7 +429,7 @@ namespace MEC.NotificationServices
                 }
 
                 // release objects
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(bagSubmit);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(bagSubmit)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(bagSubmit);
             }
             else 
             {
@@ -518,7 +518,7 @@ namespace MEC.NotificationServices
                             finally
                             {
                                 if (istmImage != null)
-                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(istmImage);
+                                    if (System.Runtime.InteropServices.Marshal.IsComObject(istmImage)) System.Runtime.InteropServices.Marshal.ReleaseComObject(istmImage);
                             }
                         }
                         

@@ -32,7 +32,7 @@ namespace MEC.NotificationServices
 
 				if(_iInstanceID >= int.MaxValue-1)
 				{
-					iReturn = 0;
+					_iInstanceID = 0;
 				}
                 
 				iReturn = ++_iInstanceID;

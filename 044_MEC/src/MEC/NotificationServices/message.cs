@@ -96,7 +96,7 @@ namespace MEC.NotificationServices
                     byte[] HtmlBodyPms = System.Text.Encoding.UTF8.GetBytes(m_sHtml);
                     HtmlBody.Write(HtmlBodyPms, HtmlBodyPms.Length, (IntPtr)0);
                     HtmlBody.Commit(0);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(HtmlBody);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(HtmlBody)) System.Runtime.InteropServices.Marshal.ReleaseComObject(HtmlBody);
                 }
                 if (m_sText.Length > 0)
                 {
@@ -106,7 +106,7 @@ namespace MEC.NotificationServices
                     byte[] TextBodyPms = System.Text.Encoding.UTF8.GetBytes(m_sText);
                     TextBody.Write(TextBodyPms, TextBodyPms.Length, (IntPtr)0);
                     TextBody.Commit(0);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(TextBody);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(TextBody)) System.Runtime.InteropServices.Marshal.ReleaseComObject(TextBody);
                 }
             }
 
@@ -179,7 +179,7 @@ namespace MEC.NotificationServices
                         _cat);
                     if (psmBag != null)
                     {
-                        try { Marshal.FinalReleaseComObject(psmBag); }
+                        try { if (Marshal.IsComObject(psmBag)) Marshal.FinalReleaseComObject(psmBag); }
                         catch { }
                     }
                     // A SEHException/AccessViolationException thrown out of LandetroPSM.exe's
@@ -200,7 +200,7 @@ namespace MEC.NotificationServices
                 zipStream.Close();
             }
 
-            Marshal.FinalReleaseComObject(psmBag);
+            if (Marshal.IsComObject(psmBag)) Marshal.FinalReleaseComObject(psmBag);
 #pragma warning restore 0618
         }
 
@@ -274,7 +274,7 @@ namespace MEC.NotificationServices
 
 		public void Dispose()
 		{
-			Marshal.ReleaseComObject(_msg);
+			if (Marshal.IsComObject(_msg)) Marshal.ReleaseComObject(_msg);
 			if (m_MsgStream != null)
 			{
 				m_MsgStream.Close();

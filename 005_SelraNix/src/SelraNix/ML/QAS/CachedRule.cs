@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 
 namespace SelraNix.ML.QAS
 {

@@ -18,7 +18,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Reflection;
 using System.Threading;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using SelraNix.ML.MiddleMan;
 using SelraNix.ML.SVC;
 using SelraNix.Exceptions;

@@ -17,7 +17,7 @@ namespace SelraNix.ML.QAS
     using System.Diagnostics;
     using System.IO;
     using SelraNix.ML.SVC;
-    using SelraNix.ML.CS;
+    using MEC.ConfigurationServices;
     using SelraNix.ML.MiddleMan;
 
 	/// <summary>

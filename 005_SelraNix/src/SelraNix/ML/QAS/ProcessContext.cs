@@ -1,4 +1,4 @@
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using SelraNix.ML.MiddleMan;
 using System.Collections;
 

@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 
 using SelraNix.ML;
-using SelraNix.ML.CS;
+using MEC.ConfigurationServices;
 using SelraNix.ML.QAS.Plugins;
 using LANDETRO.UserLookups;
 
@@ -46,11 +46,11 @@ namespace SelraNix.ML.QAS.Plugins
 			if(_cfg == null)
 			{
 				Trace.WriteLine("Creating CS instance...",_cat);
-				_cfg = SelraNix.ML.CS.ConfigurationService.CreateInstance();
+				_cfg = MEC.ConfigurationServices.ConfigurationService.CreateInstance();
 			}
 			Trace.WriteLine("Loading plugin list...",_cat);
-			SelraNix.ML.CS.IRule rule = null;
-			SelraNix.ML.CS.IRuleValueList rulevalues = null;
+			MEC.ConfigurationServices.IRule rule = null;
+			MEC.ConfigurationServices.IRuleValueList rulevalues = null;
 			try
 			{
 				rule = _cfg.Read("Rule://scanplugins/plugins");
@@ -78,8 +78,8 @@ namespace SelraNix.ML.QAS.Plugins
 			Trace.WriteLine("ProcessItem: >>",_cat);
 			Trace.WriteLine(String.Format("ProcessItem: message-id[{0}]",item.Properties[SelraNix.ML.ItemSchema.PROPID_ItemMessageId]),_cat);
 
-			SelraNix.ML.CS.IRule rule = null;
-			SelraNix.ML.CS.IRuleValueList rulevalues = null;
+			MEC.ConfigurationServices.IRule rule = null;
+			MEC.ConfigurationServices.IRuleValueList rulevalues = null;
 
 			try
 			{
@@ -182,7 +182,7 @@ namespace SelraNix.ML.QAS.Plugins
 			foreach(ThreatReport.threatRow trow in tr.threat)
 			{
 				Trace.WriteLine(String.Format("ProcessItem: processing rule[{0}]...",trow.threatinfringedruleid),_cat);
-				SelraNix.ML.CS.IRule infringedrule = (SelraNix.ML.CS.IRule)infringedRules[trow.threatinfringedruleid];
+				MEC.ConfigurationServices.IRule infringedrule = (MEC.ConfigurationServices.IRule)infringedRules[trow.threatinfringedruleid];
 				PLUGININFO pi = (PLUGININFO)_hashPlugins[trow.threatpluginid];
 				string sPluginName = pi.sPluginName;
 				// log to DLE
@@ -450,7 +450,7 @@ namespace SelraNix.ML.QAS.Plugins
 		private bool _bDLEEnabled = true;
 		private int _iUSN = -1;
 		private Hashtable _hashLocalDomains = new Hashtable();
-		private SelraNix.ML.CS.ConfigurationService _cfg = null;
+		private MEC.ConfigurationServices.ConfigurationService _cfg = null;
 		private IHost _host = null;
 
 		private SelraNix.Utilities.Crc32Managed _crc32 = new SelraNix.Utilities.Crc32Managed();

@@ -1,0 +1,380 @@
+// Stand-in for the third-party ASP.NET AJAX control library's tab strip and multi-page controls.
+// What it really does: RadTabStrip renders its tabs as a row of links; clicking one posts back
+// (__doPostBack with the tab index), the strip selects that tab and the RadPageView of the same
+// index in its MultiPage. RadMultiPage renders every RadPageView (the unselected ones hidden with
+// display:none, so their form fields still post back). Tabs and selection are kept in ViewState.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace Telerik.Web.UI
+{
+    /// <summary>Base of the items of item controls (tabs): text, value and visibility.</summary>
+    public abstract class ControlItem
+    {
+        private string _text = "";
+        private string _value = "";
+        private bool _visible = true;
+        private bool _enabled = true;
+
+        public string Text { get { return _text; } set { _text = value ?? ""; } }
+        public string Value { get { return _value; } set { _value = value ?? ""; } }
+        public bool Visible { get { return _visible; } set { _visible = value; } }
+        public bool Enabled { get { return _enabled; } set { _enabled = value; } }
+        public string ToolTip { get; set; }
+        public string CssClass { get; set; }
+        public string ImageUrl { get; set; }
+        public string NavigateUrl { get; set; }
+        public string Target { get; set; }
+    }
+
+    public class RadTab : ControlItem
+    {
+        internal RadTabStrip Owner;
+
+        public RadTab() { }
+        public RadTab(string text) { Text = text; }
+        public RadTab(string text, string value) { Text = text; Value = value; }
+
+        public string PageViewID { get; set; }
+        public string SelectedCssClass { get; set; }
+
+        public int Index { get { return Owner == null ? -1 : Owner.Tabs.IndexOf(this); } }
+
+        public bool Selected
+        {
+            get { return Owner != null && Owner.SelectedIndex == Index; }
+            set
+            {
+                if (Owner == null) return;
+                if (value) Owner.SelectedIndex = Index;
+                else if (Selected) Owner.SelectedIndex = -1;
+            }
+        }
+
+        public void SelectParents() { Selected = true; }
+    }
+
+    public class RadTabCollection : IList
+    {
+        private readonly List<RadTab> _tabs = new List<RadTab>();
+        private readonly RadTabStrip _owner;
+
+        public RadTabCollection(RadTabStrip owner) { _owner = owner; }
+
+        public RadTab this[int index] { get { return _tabs[index]; } }
+        public int Count { get { return _tabs.Count; } }
+
+        public void Add(RadTab tab) { tab.Owner = _owner; _tabs.Add(tab); }
+        public void Insert(int index, RadTab tab) { tab.Owner = _owner; _tabs.Insert(index, tab); }
+        public int IndexOf(RadTab tab) { return _tabs.IndexOf(tab); }
+        public bool Contains(RadTab tab) { return _tabs.Contains(tab); }
+        public void Clear() { _tabs.Clear(); }
+
+        public void Remove(RadTab tab)
+        {
+            int i = _tabs.IndexOf(tab);
+            if (i >= 0) RemoveAt(i);
+        }
+
+        public void RemoveAt(int index)
+        {
+            int sel = _owner.SelectedIndex;
+            _tabs[index].Owner = null;
+            _tabs.RemoveAt(index);
+            if (sel == index) _owner.SelectedIndex = _tabs.Count > 0 ? 0 : -1;
+            else if (sel > index) _owner.SelectedIndex = sel - 1;
+        }
+
+        public RadTab FindTabByValue(string value) { return FindTabByValue(value, false); }
+
+        // No tab holds sub-tabs here, so the deep search is the same as the flat one.
+        public RadTab FindTabByValue(string value, bool allLevels)
+        {
+            foreach (RadTab t in _tabs) if (t.Value == value) return t;
+            return null;
+        }
+
+        public RadTab FindTabByText(string text)
+        {
+            foreach (RadTab t in _tabs) if (t.Text == text) return t;
+            return null;
+        }
+
+        public IEnumerator GetEnumerator() { return _tabs.GetEnumerator(); }
+
+        // IList for the page parser (<Tabs><telerik:RadTab .../></Tabs>).
+        int IList.Add(object value) { Add((RadTab)value); return _tabs.Count - 1; }
+        bool IList.Contains(object value) { return Contains(value as RadTab); }
+        int IList.IndexOf(object value) { return IndexOf(value as RadTab); }
+        void IList.Insert(int index, object value) { Insert(index, (RadTab)value); }
+        void IList.Remove(object value) { Remove(value as RadTab); }
+        object IList.this[int index] { get { return _tabs[index]; } set { throw new NotSupportedException(); } }
+        bool IList.IsFixedSize { get { return false; } }
+        bool IList.IsReadOnly { get { return false; } }
+        void ICollection.CopyTo(Array array, int index) { ((ICollection)_tabs).CopyTo(array, index); }
+        bool ICollection.IsSynchronized { get { return false; } }
+        object ICollection.SyncRoot { get { return this; } }
+    }
+
+    public enum TabStripAlign { Left, Center, Right, Justify }
+
+    public class RadTabStripEventArgs : EventArgs
+    {
+        public RadTabStripEventArgs(RadTab tab) { Tab = tab; }
+        public RadTab Tab { get; private set; }
+    }
+
+    public delegate void RadTabStripEventHandler(object sender, RadTabStripEventArgs e);
+
+    [ParseChildren(true)]
+    [PersistChildren(false)]
+    public class RadTabStrip : WebControl, IPostBackEventHandler
+    {
+        private RadTabCollection _tabs;
+
+        public RadTabStrip() : base(HtmlTextWriterTag.Div) { }
+
+        [PersistenceMode(PersistenceMode.InnerProperty)]
+        public RadTabCollection Tabs { get { return _tabs ?? (_tabs = new RadTabCollection(this)); } }
+
+        public string MultiPageID
+        {
+            get { return (string)ViewState["MultiPageID"] ?? ""; }
+            set { ViewState["MultiPageID"] = value; }
+        }
+
+        /// <summary>The RadMultiPage named by MultiPageID, looked up from this strip's naming containers.</summary>
+        public RadMultiPage MultiPage
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(MultiPageID)) return null;
+                for (Control c = NamingContainer; c != null; c = c.NamingContainer)
+                {
+                    RadMultiPage mp = c.FindControl(MultiPageID) as RadMultiPage;
+                    if (mp != null) return mp;
+                }
+                return Page == null ? null : Page.FindControl(MultiPageID) as RadMultiPage;
+            }
+        }
+
+        public int SelectedIndex
+        {
+            get { object o = ViewState["SelectedIndex"]; return o == null ? -1 : (int)o; }
+            set { ViewState["SelectedIndex"] = value; }
+        }
+
+        public RadTab SelectedTab
+        {
+            get { int i = SelectedIndex; return i >= 0 && i < Tabs.Count ? Tabs[i] : null; }
+        }
+
+        public RadTab FindTabByValue(string value) { return Tabs.FindTabByValue(value); }
+        public RadTab FindTabByValue(string value, bool allLevels) { return Tabs.FindTabByValue(value, allLevels); }
+        public RadTab FindTabByText(string text) { return Tabs.FindTabByText(text); }
+
+        // Appearance only.
+        public TabStripAlign Align { get; set; }
+        public string Skin { get; set; }
+        public bool EnableEmbeddedSkins { get; set; }
+        public string Orientation { get; set; }
+        public bool CausesValidation { get; set; }
+        public bool AutoPostBack { get; set; }
+        public string OnClientTabSelected { get; set; }
+        public string OnClientTabSelecting { get; set; }
+
+        public event RadTabStripEventHandler TabClick;
+
+        /// <summary>Selects the tab and the page view of the same index (or the one named by the tab's PageViewID).</summary>
+        public void RaisePostBackEvent(string eventArgument)
+        {
+            int i;
+            if (!int.TryParse(eventArgument, out i) || i < 0 || i >= Tabs.Count || !Tabs[i].Enabled || !Enabled) return;
+            SelectedIndex = i;
+            RadMultiPage mp = MultiPage;
+            if (mp != null)
+            {
+                RadPageView pv = string.IsNullOrEmpty(Tabs[i].PageViewID) ? null : mp.FindPageViewByID(Tabs[i].PageViewID);
+                if (pv != null) mp.SelectedIndex = mp.PageViews.IndexOf(pv);
+                else if (i < mp.PageViews.Count) mp.SelectedIndex = i;
+            }
+            if (TabClick != null) TabClick(this, new RadTabStripEventArgs(Tabs[i]));
+        }
+
+        protected override object SaveViewState()
+        {
+            ArrayList tabs = new ArrayList();
+            foreach (RadTab t in Tabs)
+                tabs.Add(new object[] { t.Text, t.Value, t.Visible, t.Enabled, t.NavigateUrl, t.PageViewID, t.ImageUrl });
+            return new Pair(base.SaveViewState(), tabs);
+        }
+
+        protected override void LoadViewState(object savedState)
+        {
+            Pair p = savedState as Pair;
+            if (p == null) { base.LoadViewState(savedState); return; }
+            base.LoadViewState(p.First);
+            ArrayList tabs = p.Second as ArrayList;
+            if (tabs == null) return;
+            Tabs.Clear();
+            foreach (object[] a in tabs)
+                Tabs.Add(new RadTab((string)a[0], (string)a[1]) { Visible = (bool)a[2], Enabled = (bool)a[3], NavigateUrl = (string)a[4], PageViewID = (string)a[5], ImageUrl = (string)a[6] });
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (Page != null) Page.ClientScript.GetPostBackEventReference(this, "");
+        }
+
+        protected override void AddAttributesToRender(HtmlTextWriter writer)
+        {
+            base.AddAttributesToRender(writer);
+            if (Align == TabStripAlign.Right) writer.AddStyleAttribute("text-align", "right");
+            else if (Align == TabStripAlign.Center) writer.AddStyleAttribute("text-align", "center");
+        }
+
+        protected override void RenderContents(HtmlTextWriter writer)
+        {
+            writer.AddAttribute(HtmlTextWriterAttribute.Class, "rtsUL");
+            writer.AddStyleAttribute("list-style", "none");
+            writer.AddStyleAttribute("margin", "0");
+            writer.AddStyleAttribute("padding", "0");
+            writer.RenderBeginTag(HtmlTextWriterTag.Ul);
+            for (int i = 0; i < Tabs.Count; i++)
+            {
+                RadTab t = Tabs[i];
+                if (!t.Visible) continue;
+                bool selected = i == SelectedIndex;
+                writer.AddAttribute(HtmlTextWriterAttribute.Class, selected ? "rtsLI rtsSelected" : "rtsLI");
+                writer.AddStyleAttribute("display", "inline-block");
+                writer.AddStyleAttribute("margin-right", "2px");
+                writer.RenderBeginTag(HtmlTextWriterTag.Li);
+                string href = !string.IsNullOrEmpty(t.NavigateUrl) ? ResolveUrl(t.NavigateUrl)
+                    : (Enabled && t.Enabled && Page != null ? Page.ClientScript.GetPostBackClientHyperlink(this, i.ToString()) : null);
+                if (href != null) writer.AddAttribute(HtmlTextWriterAttribute.Href, href);
+                if (!string.IsNullOrEmpty(t.Target)) writer.AddAttribute(HtmlTextWriterAttribute.Target, t.Target);
+                if (!string.IsNullOrEmpty(t.ToolTip)) writer.AddAttribute(HtmlTextWriterAttribute.Title, t.ToolTip);
+                writer.AddAttribute(HtmlTextWriterAttribute.Class, selected ? "rtsLink rtsSelected" : "rtsLink");
+                if (selected) writer.AddStyleAttribute("font-weight", "bold");
+                writer.RenderBeginTag(HtmlTextWriterTag.A);
+                writer.Write(t.Text);
+                writer.RenderEndTag();
+                writer.RenderEndTag();
+            }
+            writer.RenderEndTag();
+        }
+    }
+
+    public class RadPageViewCollection : IEnumerable
+    {
+        private readonly RadMultiPage _owner;
+        internal RadPageViewCollection(RadMultiPage owner) { _owner = owner; }
+
+        private List<RadPageView> Views
+        {
+            get
+            {
+                List<RadPageView> l = new List<RadPageView>();
+                foreach (Control c in _owner.Controls) { RadPageView pv = c as RadPageView; if (pv != null) l.Add(pv); }
+                return l;
+            }
+        }
+
+        public int Count { get { return Views.Count; } }
+        public RadPageView this[int index] { get { return Views[index]; } }
+        public int IndexOf(RadPageView view) { return Views.IndexOf(view); }
+        public void Add(RadPageView view) { _owner.Controls.Add(view); }
+        public void Remove(RadPageView view)
+        {
+            int i = IndexOf(view);
+            if (i < 0) return;
+            _owner.Controls.Remove(view);
+            if (_owner.SelectedIndex > i) _owner.SelectedIndex--;
+        }
+        public IEnumerator GetEnumerator() { return Views.GetEnumerator(); }
+    }
+
+    [ParseChildren(false)]
+    [PersistChildren(true)]
+    public class RadMultiPage : WebControl
+    {
+        private RadPageViewCollection _views;
+
+        public RadMultiPage() : base(HtmlTextWriterTag.Div) { }
+
+        public RadPageViewCollection PageViews { get { return _views ?? (_views = new RadPageViewCollection(this)); } }
+
+        public int SelectedIndex
+        {
+            get { object o = ViewState["SelectedIndex"]; return o == null ? -1 : (int)o; }
+            set { ViewState["SelectedIndex"] = value; }
+        }
+
+        public RadPageView SelectedPageView
+        {
+            get { int i = SelectedIndex; return i >= 0 && i < PageViews.Count ? PageViews[i] : null; }
+        }
+
+        public RadPageView FindPageViewByID(string id)
+        {
+            foreach (RadPageView pv in PageViews) if (pv.ID == id) return pv;
+            return null;
+        }
+
+        public bool RenderSelectedPageOnly { get; set; }
+        public string Skin { get; set; }
+
+        protected override void AddParsedSubObject(object obj)
+        {
+            if (obj is LiteralControl) return;
+            base.AddParsedSubObject(obj);
+        }
+
+        protected override void RenderContents(HtmlTextWriter writer)
+        {
+            int sel = SelectedIndex;
+            int i = 0;
+            foreach (Control c in Controls)
+            {
+                RadPageView pv = c as RadPageView;
+                if (pv != null)
+                {
+                    pv.IsSelected = i == sel;
+                    i++;
+                    if (!pv.IsSelected && RenderSelectedPageOnly) continue;
+                }
+                c.RenderControl(writer);
+            }
+        }
+    }
+
+    [ParseChildren(false)]
+    [PersistChildren(true)]
+    public class RadPageView : WebControl
+    {
+        internal bool IsSelected;
+
+        public RadPageView() : base(HtmlTextWriterTag.Div) { }
+
+        public bool Selected
+        {
+            get { RadMultiPage mp = Parent as RadMultiPage; return mp != null && mp.SelectedPageView == this; }
+            set { RadMultiPage mp = Parent as RadMultiPage; if (mp != null && value) mp.SelectedIndex = mp.PageViews.IndexOf(this); }
+        }
+
+        public int Index { get { RadMultiPage mp = Parent as RadMultiPage; return mp == null ? -1 : mp.PageViews.IndexOf(this); } }
+
+        public RadMultiPage MultiPage { get { return Parent as RadMultiPage; } }
+
+        protected override void AddAttributesToRender(HtmlTextWriter writer)
+        {
+            base.AddAttributesToRender(writer);
+            if (!IsSelected) writer.AddStyleAttribute("display", "none");
+        }
+    }
+}

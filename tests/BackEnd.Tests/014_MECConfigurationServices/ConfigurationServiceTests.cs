@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using MEC.ConfigurationServices;
+using Xunit;
+
+namespace BackEnd.Tests.MECConfigurationServices
+{
+	/// <summary>
+	/// The rules-database service as the remoting host runs it: created in the host's domain, Init with the
+	/// host's settings (app setting DbPath), then called through a remoting proxy from another domain.
+	/// </summary>
+	public class ConfigurationServiceTests : IDisposable
+	{
+		readonly string dir = Path.Combine(Path.GetTempPath(), "cs-tests-" + Guid.NewGuid().ToString("N"));
+		AppDomain host;
+
+		public ConfigurationServiceTests()
+		{
+			Directory.CreateDirectory(dir);
+		}
+
+		public void Dispose()
+		{
+			if (host != null)
+				AppDomain.Unload(host);
+			NGFIRuleDB.DatabaseSchema = null;
+			Directory.Delete(dir, true);
+		}
+
+		ConfigurationService StartService()
+		{
+			string config = Path.Combine(dir, "host.config");
+			File.WriteAllText(config,
+				"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration><appSettings>" +
+				"<add key=\"DbPath\" value=\"" + Path.Combine(dir, "config.mdb") + "\" />" +
+				"</appSettings></configuration>");
+			AppDomainSetup setup = new AppDomainSetup();
+			setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
+			setup.ConfigurationFile = config;
+			host = AppDomain.CreateDomain("ConfigurationServiceHost", null, setup);
+			ConfigurationService cs = (ConfigurationService)host.CreateInstanceAndUnwrap(
+				typeof(ConfigurationService).Assembly.FullName, typeof(ConfigurationService).FullName);
+			Assert.True(cs.Init(dir));
+			return cs;
+		}
+
+		[Fact]
+		public void GetDBValue_ReturnsTheUsnThatEachUpdateRaises()
+		{
+			ConfigurationService cs = StartService();
+
+			object usn = cs.GetDBValue(ConfigurationService.DBVALUE_UPDATENO);
+			Assert.IsType<int>(usn);   // pollers unbox it with (int)
+			cs.TriggerUSNUpdate();
+			cs.TriggerUSNUpdate();
+
+			Assert.Equal((int)usn + 2, (int)cs.GetDBValue(ConfigurationService.DBVALUE_UPDATENO));
+		}
+
+		static SchemaDatabase AttachmentSchema()
+		{
+			SchemaTable table = new SchemaTable { Alias = "attachauth", Name = "tb_attachauth" };
+			table.Fields.Add(new SchemaField { Alias = "id", Name = "id", Type = SchemaFieldType.VarChar });
+			table.Fields.Add(new SchemaField { Alias = "DESCRIPTION", Name = "description", Type = SchemaFieldType.VarChar });
+			table.Fields.Add(new SchemaField { Alias = "ATTACHMENTS", Name = "tb_attachauth_files", Type = SchemaFieldType.LinkedTable });
+			table.LinkedTables.Add(new SchemaTable { Alias = "ATTACHMENTS", Name = "tb_attachauth_files" });
+			SchemaDatabase db = new SchemaDatabase();
+			db.Tables.Add(table);
+			return db;
+		}
+
+		[Fact]
+		public void GetNewRule_GivesARuleUrlWithANewIdAndTheTypesEmptyFields()
+		{
+			NGFIRuleDB.DatabaseSchema = AttachmentSchema();   // as loaded from tb_system.[schema]
+
+			IRule rule = new ConfigurationService().GetNewRule("Rule://ATTACHAUTH");
+			string url = (string)rule.GetValue("RECORDID");
+			string id = (string)rule.GetValue("id");
+
+			Assert.StartsWith("Rule://ATTACHAUTH/{", url);
+			Assert.Equal("Rule://ATTACHAUTH/" + id, url);
+			Assert.True(Guid.TryParse(id.Trim('{', '}'), out Guid unused));
+			Assert.Null(rule.GetValue("DESCRIPTION"));
+			Assert.NotEqual(id, new ConfigurationService().GetNewRule("Rule://attachauth").GetValue("id"));
+		}
+
+		[Fact]
+		public void RuleValueList_KeepsRowsByIndexAndHandsDeletedRowsToWrite()
+		{
+			NGFIListIndex list = new NGFIListIndex();
+			IRuleValueList values = new LANDETRORuleValueList(list);
+
+			values.AddValue("FILE", "*.exe");
+			values.SetValue("ACTION", 0, 1);
+			values.AddValue("FILE", "*.vbs");
+			values.SetValue("file", 1, "*.js");
+
+			Assert.Equal(2, values.Count);
+			Assert.Equal(1, values.GetValue("action", 0));
+			Assert.Equal("*.js", values.GetValue("FILE", 1));
+			Assert.Null(values.GetValue("ACTION", 1));
+			Assert.Equal(1, values.FindValue("FILE", 0, "*.exe"));
+			Assert.Equal(0, values.FindValue("FILE", 1, "*.exe"));
+
+			values.DeleteValue(0);
+			Assert.Equal(1, values.Count);
+			Assert.Equal("*.js", values.GetValue("FILE", 0));
+			Assert.Equal("*.exe", list.ValueList.DeletedRecords[0].ItemValues[0].Value);
+			Assert.Throws<Exception>(() => values.SetValue("FILE", 3, "*.bat"));
+		}
+
+		[Fact]
+		public void EnumRules_EnumeratorWalksTheRulesAndStartsOverAfterReset()
+		{
+			NEnumGRules found = new NEnumGRules();
+			found.Rules.Add(new NGFIRule("Rule://attachauth/1"));
+			found.Rules.Add(new NGFIRule("Rule://attachauth/2"));
+			IEnumRules rules = new EnumLandetroRules(found);
+
+			List<object> seen = new List<object>();
+			while (rules.MoveNext())
+				seen.Add(rules.CurrentRule.GetValue("RECORDID"));
+			Assert.Equal(new object[] { "Rule://attachauth/1", "Rule://attachauth/2" }, seen);
+			Assert.Throws<Exception>(() => rules.CurrentRule);
+
+			rules.Reset();
+			Assert.True(rules.MoveNext());
+			Assert.Equal("Rule://attachauth/1", rules.CurrentRule.GetValue("RECORDID"));
+			rules.Close();
+			Assert.Throws<Exception>(() => rules.Close());
+		}
+	}
+}

@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using BackEnd.Tests.RemotingHost;
+using MEC.RemoteMonitor;
+using Xunit;
+
+namespace BackEnd.Tests.RemoteMonitor
+{
+	/// <summary>The remote monitor as the remoting host publishes it, called through a tcp proxy.</summary>
+	[Collection("Remoting host")]
+	public class RemoteMonitorRemotingTests
+	{
+		readonly RemotingMonitor monitor;
+		readonly RemotingHostFixture fx;
+
+		public RemoteMonitorRemotingTests(RemotingHostFixture fx)
+		{
+			this.fx = fx;
+			monitor = fx.Get<RemotingMonitor>("RemoteMonitor");
+		}
+
+		[Fact]
+		public void MonitorReturnsCountersAndTheLastLinesOfTheLog()
+		{
+			string logs = fx.Dir + "logs";
+			File.WriteAllText(Path.Combine(logs, "counters.txt"), "Quarantined=7\nProcessed=42\nRules=3\nCritical=1\n");
+			StringBuilder log = new StringBuilder();
+			for (int i = 1; i <= 100; i++)
+				log.Append("event " + i.ToString("000") + " mail scanned\n");   // 23 bytes a line: 2300 bytes
+			File.WriteAllText(Path.Combine(logs, "monitor.log"), log.ToString());
+
+			string quarantined, processed;
+			monitor.getUICounters(logs, out quarantined, out processed);
+			Assert.Equal("7", quarantined);
+			Assert.Equal("42", processed);
+
+			int q, rules, p;
+			monitor.getMonitorData(logs, out q, out rules, out p);
+			Assert.Equal(new[] { 7, 3, 42 }, new[] { q, rules, p });
+
+			// the last KB: the cut first line is blanked, the file's last line comes last
+			string[] tail = monitor.getLoggedEvents(logs + "/", "monitor.log", 1);
+			Assert.Equal("", tail[0]);
+			Assert.Equal("event 100 mail scanned", tail[tail.Length - 2]);
+			Assert.Equal("event 057 mail scanned", tail[1]);   // 1276 bytes skipped: inside line 56
+		}
+
+		[Fact]
+		public void MissingLogFileGivesOneBlankLine()
+		{
+			Assert.Equal(new[] { " " }, monitor.getLoggedEvents(fx.Dir + "logs/", "nosuch.log", 4));
+		}
+
+		[Fact]
+		public void FailedMailStatsCountTextFilesAndTheLastDay()
+		{
+			string failed = fx.Dir + "FailedMails";
+			File.WriteAllText(Path.Combine(failed, "a.txt"), "x");
+			File.WriteAllText(Path.Combine(failed, "b.TXT"), "x");
+			File.SetLastWriteTime(Path.Combine(failed, "b.TXT"), DateTime.Now.AddDays(-2));
+			File.WriteAllText(Path.Combine(failed, "c.eml"), "x");
+
+			int total, recent;
+			string path;
+			monitor.GetFailedStats(out total, out recent, out path);
+
+			Assert.Equal(2, total);
+			Assert.Equal(1, recent);
+			Assert.Equal(Path.GetFullPath(failed), Path.GetFullPath(path));
+		}
+	}
+}

@@ -1,0 +1,140 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Remoting;
+using System.Text;
+using System.Threading;
+using System.Xml;
+using Xunit;
+
+namespace BackEnd.Tests.RemotingHost
+{
+	/// <summary>
+	/// Runs the remoting host as the console program (mono ML.Remoting.exe) in a product folder of its
+	/// own: the program beside a copy of its shipped settings with a free port, SettingsDir and
+	/// ProductPath pointing at the folder, and the shipped RSettings.xml with the component paths
+	/// pointing at the built bin/. Clients reach the components on tcp://127.0.0.1:Port/URI.
+	/// </summary>
+	public sealed class RemotingHostFixture : IDisposable
+	{
+		public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
+
+		// Lower case: the PWLBL handler lowercases its paths before it writes the export.
+		public readonly string Dir = Path.Combine(Path.GetTempPath(), "remotinghost" + Guid.NewGuid().ToString("N")) + "/";
+		public readonly int Port;
+		readonly Process host;
+		readonly StringBuilder output = new StringBuilder();
+		readonly ManualResetEvent running = new ManualResetEvent(false);
+
+		public RemotingHostFixture()
+		{
+			foreach (string sub in new[] { "bin", "data", "transfers", "logs", "FailedMails" })
+				Directory.CreateDirectory(Dir + sub);
+			foreach (string file in new[] { "ML.Remoting.exe", "ML.Svc.dll", "LANDETRO.Common.dll" })
+				File.Copy(Path.Combine(Root, "bin", file), Dir + "bin/" + file);
+
+			Port = FreePort();
+			XmlDocument config = new XmlDocument();
+			config.Load(Path.Combine(Root, "bin", "ML.Remoting.exe.config"));
+			((XmlElement)config.SelectSingleNode("//appSettings/add[@key='ProductPath']")).SetAttribute("value", Dir);
+			((XmlElement)config.SelectSingleNode("//appSettings/add[@key='SettingsDir']")).SetAttribute("value", Dir + "data/");
+			((XmlElement)config.SelectSingleNode("//system.runtime.remoting//channel[@ref='tcp']")).SetAttribute("port", Port.ToString());
+			config.Save(Dir + "bin/ML.Remoting.exe.config");
+
+			XmlDocument settings = new XmlDocument();
+			settings.Load(Path.Combine(Root, "bin", "RSettings.xml"));
+			foreach (XmlElement path in settings.SelectNodes("/RemotingSettings/Component/Path"))
+				path.InnerText = Path.Combine(Root, path.InnerText);
+			string monitor = Path.Combine(Root, "bin", "MEC.RemoteMonitor.dll");
+			AddComponent(settings, true, Path.Combine(Root, "bin", "NoSuchComponent.dll"), "No.Such.Component", "Missing");
+			AddComponent(settings, true, monitor, "MEC.RemoteMonitor.NoSuchType", "NoType");
+			AddComponent(settings, true, Path.Combine(Root, "bin", "ML.Remoting.exe"), "ML.Remoting.Host", "NotAComponent");
+			AddComponent(settings, false, monitor, "MEC.RemoteMonitor.RemotingMonitor", "DisabledMonitor");
+			settings.Save(Dir + "data/RSettings.xml");
+
+			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Dir + "bin/ML.Remoting.exe\"");
+			info.WorkingDirectory = Dir;
+			info.UseShellExecute = false;
+			info.RedirectStandardInput = true;
+			info.RedirectStandardOutput = true;
+			info.EnvironmentVariables["MONO_IOMAP"] = "all";
+			host = new Process();
+			host.StartInfo = info;
+			host.OutputDataReceived += delegate(object sender, DataReceivedEventArgs e)
+			{
+				if (e.Data == null)
+					return;
+				lock (output)
+					output.AppendLine(e.Data);
+				if (e.Data.Contains("The host application is currently running"))
+					running.Set();
+			};
+			host.Start();
+			host.BeginOutputReadLine();
+			if (!running.WaitOne(60000))
+			{
+				Dispose();
+				throw new InvalidOperationException("The remoting host did not start:\n" + Output);
+			}
+		}
+
+		public string Output
+		{
+			get { lock (output) return output.ToString(); }
+		}
+
+		/// <summary>A client proxy for the component published at the URI.</summary>
+		public T Get<T>(string uri)
+		{
+			// The tcp client channel is the runtime's delay-loaded one (machine.config).
+			T proxy = (T)Activator.GetObject(typeof(T), "tcp://127.0.0.1:" + Port + "/" + uri);
+			Assert.True(RemotingServices.IsTransparentProxy(proxy));
+			return proxy;
+		}
+
+		static void AddComponent(XmlDocument settings, bool enabled, string path, string type, string uri)
+		{
+			XmlElement row = settings.CreateElement("Component");
+			foreach (string[] field in new[] { new[] { "Enabled", enabled ? "true" : "false" }, new[] { "Path", path }, new[] { "RemotableObject", type }, new[] { "URI", uri } })
+				row.AppendChild(settings.CreateElement(field[0])).InnerText = field[1];
+			settings.DocumentElement.AppendChild(row);
+		}
+
+		static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		public void Dispose()
+		{
+			try
+			{
+				host.StandardInput.WriteLine();
+				if (!host.WaitForExit(30000))
+					host.Kill();
+			}
+			catch (InvalidOperationException)
+			{
+			}
+			host.Dispose();
+			try
+			{
+				Directory.Delete(Dir, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+	}
+
+	[CollectionDefinition("Remoting host")]
+	public class RemotingHostCollection : ICollectionFixture<RemotingHostFixture>
+	{
+	}
+}
