@@ -20,6 +20,8 @@ namespace LANDETRO.Common
 
 		public DirectoryListener(string path, string name)
 		{
+			// Callers join folders with Windows separators.
+			path = path.Replace('\\', Path.DirectorySeparatorChar);
 			if (!Directory.Exists(path))
 				Directory.CreateDirectory(path);
 			_writer = new StreamWriter(new FileStream(Path.Combine(path, name), FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
