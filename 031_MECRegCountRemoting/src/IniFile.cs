@@ -1,6 +1,7 @@
 using System.Text;
 using System.Runtime.InteropServices;
 using System.Collections;
+using static LANDETRO.Common.PrivateProfile;
 
 namespace MEC.RegCountRemoting
 {
@@ -20,37 +21,6 @@ namespace MEC.RegCountRemoting
 		[DllImport("Kernel32.dll")]
 		private static extern int GetPrivateProfileInt(string section,string key, int dflt, string filename); 
 
-		// kernel32's GetPrivateProfileString in managed code (kernel32 is not there on Linux): same
-		// arguments and result; sections and keys match without case.
-		private static int GetPrivateProfileString(
-			string section,
-			string key, 
-			string dflt, 
-			StringBuilder buf, 
-			int nBufLen,   
-			string filename)
-		{
-			string val = dflt ?? "";
-			bool inSection = false;
-			if (System.IO.File.Exists(filename))
-				foreach (string raw in System.IO.File.ReadAllLines(filename))
-				{
-					string line = raw.Trim();
-					int eq = line.IndexOf('=');
-					if (line.StartsWith("[") && line.EndsWith("]"))
-						inSection = string.Equals(line.Substring(1, line.Length - 2).Trim(), section, System.StringComparison.OrdinalIgnoreCase);
-					else if (inSection && eq > 0 && string.Equals(line.Substring(0, eq).Trim(), key, System.StringComparison.OrdinalIgnoreCase))
-					{
-						val = line.Substring(eq + 1).Trim();
-						break;
-					}
-				}
-			if (val.Length > nBufLen - 1)
-				val = val.Substring(0, nBufLen - 1);
-			buf.Length = 0;
-			buf.Append(val);
-			return val.Length;
-		}
 
 		/// <summary>
 		/// The Section to operate on. Default is [Settings]

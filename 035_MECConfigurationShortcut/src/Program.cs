@@ -9,6 +9,7 @@ using System.Xml.Serialization;
 using System.Diagnostics;
 using System.Reflection;
 using MEC.Cassini.Common;
+using static LANDETRO.Common.PrivateProfile;
 
 namespace MEC.ConfigurationShortcut
 {
@@ -96,7 +97,7 @@ namespace MEC.ConfigurationShortcut
         }
     }
 
-    partial class IniFile
+    class IniFile
     {
         string iniFileName = "";
         public string Section

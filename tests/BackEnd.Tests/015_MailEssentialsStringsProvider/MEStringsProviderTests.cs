@@ -27,7 +27,7 @@ namespace BackEnd.Tests.StringsProviderPart
 			string bin = AppDomain.CurrentDomain.BaseDirectory;
 			foreach (string sub in new[] { "bin", "strings", "settings" })
 				Directory.CreateDirectory(Path.Combine(site, sub));
-			foreach (string dll in new[] { "BackEnd.Tests.dll", "MailEssentials.StringsProvider.dll" })
+			foreach (string dll in new[] { "BackEnd.Tests.dll", "MailEssentials.StringsProvider.dll", "LANDETRO.Common.dll" })
 				File.Copy(Path.Combine(bin, dll), Path.Combine(site, "bin", dll));
 			File.Copy(Path.Combine(bin, "strings", "strings.xml"), Path.Combine(site, "strings", "strings.xml"));
 			File.WriteAllText(Path.Combine(site, "settings", "registrykey_web.ini"), "[registrykey]\r\nsuitekey=" + suiteKey + "\r\n");

@@ -20,7 +20,7 @@ namespace BackEnd.Tests.ConfigurationShortcut
 		{
 			string product = Path.Combine(dir, "product");
 			Directory.CreateDirectory(Path.Combine(product, "Attendant", "Data"));
-			foreach (string file in new[] { "MEC.ConfigurationShortcut.exe", "MEC.Cassini.Host.dll" })
+			foreach (string file in new[] { "MEC.ConfigurationShortcut.exe", "MEC.Cassini.Host.dll", "LANDETRO.Common.dll" })
 				File.Copy(Path.Combine(Bin, file), Path.Combine(dir, file));
 			File.WriteAllText(Path.Combine(dir, "registrykey.ini"), "[registrykey]\nusekey=" + key + "\n");
 			File.WriteAllText(Path.Combine(product, "MEC.ConfigurationShortcut.xml"), "<ShortcutSettings><HostId>1</HostId></ShortcutSettings>");

@@ -7,6 +7,7 @@ using System.Configuration;
 using System.Diagnostics;
 using MEC.Configuration.Base;
 using MEC.NotificationServices;
+using static LANDETRO.Common.PrivateProfile;
 
 namespace MEC.NotificationServices
 {
@@ -43,29 +44,6 @@ namespace MEC.NotificationServices
         internal IntPtr _mimeCtx = IntPtr.Zero;				// MIME module context
         internal static NotificationServices _NS;			// Store a reference of self to be able access this object from internal classes
 
-        // kernel32's GetPrivateProfileString in managed code (no kernel32 here): the key's value from the section, else def.
-        private static int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath)
-        {
-            string value = def ?? "", current = null;
-            if (File.Exists(filePath))
-                foreach (string raw in File.ReadAllLines(filePath))
-                {
-                    string line = raw.Trim();
-                    if (line.StartsWith("[") && line.EndsWith("]"))
-                        current = line.Substring(1, line.Length - 2).Trim();
-                    else if (string.Equals(current, section, StringComparison.OrdinalIgnoreCase) && line.IndexOf('=') > 0
-                        && string.Equals(line.Substring(0, line.IndexOf('=')).Trim(), key, StringComparison.OrdinalIgnoreCase))
-                    {
-                        value = line.Substring(line.IndexOf('=') + 1).Trim();
-                        break;
-                    }
-                }
-            if (value.Length > size - 1)
-                value = value.Substring(0, Math.Max(size - 1, 0));
-            retVal.Length = 0;
-            retVal.Append(value);
-            return value.Length;
-        }
 
         public string TemplatesPath
         {
