@@ -1,0 +1,335 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using MEC.Configuration.Base;
+
+namespace MEC.Configuration
+{
+	/// <summary>
+	/// Anti-spam filter settings written and read here: each kept as one XML file in the settings
+	/// folder (the same files and format as the other anti-spam members, through B_Load/B_Save),
+	/// plus the DNS server test, the anti-spam log files and the lists drawn from these settings.
+	/// </summary>
+	public partial class RemotingHelper
+	{
+		private const string C_WhitelistFile = "Whitelist.xml";
+		private const string C_NewSendersFile = "NewSenders.xml";
+		private const string C_PhishingFile = "Phishing.xml";
+		private const string C_SpamRazerFile = "SpamRazer.xml";
+		private const string C_PublicFolderScanningFile = "PublicFolderScanning.xml";
+		private const string C_GeneralFile = "General.xml";
+		private const string C_RemoteCommandsFile = "RemoteCommands.xml";
+		private const string C_LoggingFile = "AntiSpamLogging.xml";
+		private const string C_PerimeterSettingsFile = "PerimeterSMTPSettings.xml";
+		private const int C_DnsPort = 53;
+		private const int C_DnsTimeoutMs = 5000;
+
+		#region whitelist, new senders, phishing, SpamRazer
+
+		public WhitelistObj GetWhiteListInfo()
+		{
+			return B_Load<WhitelistObj>(C_WhitelistFile) ?? new WhitelistObj();
+		}
+
+		public void SetWhitelistInfo(WhitelistObj whitelist)
+		{
+			B_Save(C_WhitelistFile, whitelist);
+		}
+
+		public bool GetWhiteListEnabledInfo()
+		{
+			return GetWhiteListInfo().IsGeneralWhitelistEnabled;
+		}
+
+		public NewSendersObj GetNewSendersInfo()
+		{
+			return B_Load<NewSendersObj>(C_NewSendersFile) ?? new NewSendersObj();
+		}
+
+		public void SetNewSendersInfo(NewSendersObj newSender)
+		{
+			B_Save(C_NewSendersFile, newSender);
+		}
+
+		public PhishingObj GetPhishingInfo()
+		{
+			return B_Load<PhishingObj>(C_PhishingFile) ?? new PhishingObj();
+		}
+
+		public void SetPhishingInfo(PhishingObj phishing)
+		{
+			B_Save(C_PhishingFile, phishing);
+		}
+
+		public SpamRazerObj GetSpamRazerInfo()
+		{
+			return B_Load<SpamRazerObj>(C_SpamRazerFile) ?? new SpamRazerObj();
+		}
+
+		public void SetSpamRazerInfo(SpamRazerObj spamRazer)
+		{
+			B_Save(C_SpamRazerFile, spamRazer);
+		}
+
+		#endregion
+
+		#region filters whose settings are read by other members
+
+		public void SetDirectoryHarvestingInfo(DirectoryHarvestingObj directoryHarvesting)
+		{
+			B_Save(B_DirectoryHarvestingFile, directoryHarvesting);
+		}
+
+		public void SetDNSInfo(DNSServerObj dnsServer)
+		{
+			B_Save(B_DnsServerFile, dnsServer);
+		}
+
+		public void SetGlobalActionsInfo(GenericActionsObj actions)
+		{
+			B_Save(B_GlobalActionsFile, actions);
+		}
+
+		public void SetGreylistInfo(GreylistObj greylist)
+		{
+			B_Save(B_GreylistFile, greylist);
+		}
+
+		public void SetHeaderCheckingInfo(HeaderCheckingObj headerChecking)
+		{
+			B_Save(B_HeaderCheckingFile, headerChecking);
+		}
+
+		public void SetIPDNSBlocklistInfo(IPDNSBlocklistObj ipDNSBlocklist)
+		{
+			B_Save(B_IPDNSBlocklistFile, ipDNSBlocklist);
+		}
+
+		public URIDNSBlocklistObj GetURIDNSBlocklistInfo()
+		{
+			return B_Load<URIDNSBlocklistObj>(B_URIDNSBlocklistFile) ?? new URIDNSBlocklistObj();
+		}
+
+		public void SetURIDNSBlocklistInfo(URIDNSBlocklistObj uriDnsBlocklistObj)
+		{
+			B_Save(B_URIDNSBlocklistFile, uriDnsBlocklistObj);
+		}
+
+		public List<IPDNS> LoadIPDNSBlockList()
+		{
+			return GetIPDNSBlocklistInfo().IPDNSs.OrderBy(d => d.Priority).ToList();
+		}
+
+		public List<URIDNS> LoadURIDNSBlockList()
+		{
+			return GetURIDNSBlocklistInfo().URIDNSs.OrderBy(d => d.Priority).ToList();
+		}
+
+		#endregion
+
+		#region perimeter SMTP servers
+
+		/// <summary>
+		/// The perimeter servers (the list AddPerimeterSMTP/DeletePerimeterSMTP keep) with the
+		/// receive mode and the filter switch.
+		/// </summary>
+		public PerimeterSMTPServersObj GetPerimeterSMTPInfo()
+		{
+			PerimeterSMTPServersObj info = B_Load<PerimeterSMTPServersObj>(C_PerimeterSettingsFile) ?? new PerimeterSMTPServersObj();
+			info.PerimeterSMTPServers = LoadPerimeterSMTPList();
+			return info;
+		}
+
+		public void SetPerimeterSMTPInfo(PerimeterSMTPServersObj perimeterSmtp)
+		{
+			if (perimeterSmtp == null)
+				throw new ArgumentNullException("perimeterSmtp");
+			List<PerimeterSmtpServer> servers = new List<PerimeterSmtpServer>();
+			foreach (PerimeterSMTPServer server in perimeterSmtp.PerimeterSMTPServers ?? new List<PerimeterSMTPServer>())
+			{
+				if (string.IsNullOrWhiteSpace(server.Server))
+					continue;
+				int id = server.Id > 0 && servers.All(s => s.ID != server.Id) ? server.Id : (servers.Count == 0 ? 1 : servers.Max(s => s.ID) + 1);
+				servers.Add(new PerimeterSmtpServer { ID = id, IP = server.Server.Trim(), Description = server.Description ?? string.Empty });
+			}
+			PerimeterSMTPServersObj settings = new PerimeterSMTPServersObj();
+			settings.PerimeterSMTPRecieveType = perimeterSmtp.PerimeterSMTPRecieveType;
+			settings.IsFilteredByMax = perimeterSmtp.IsFilteredByMax;
+			B_Save(C_PerimeterSettingsFile, settings);
+			B_Save(B_PerimeterSmtpFile, servers);
+		}
+
+		public List<PerimeterSMTPServer> LoadPerimeterSMTPList()
+		{
+			List<PerimeterSMTPServer> list = new List<PerimeterSMTPServer>();
+			foreach (PerimeterSmtpServer server in B_Load<List<PerimeterSmtpServer>>(B_PerimeterSmtpFile) ?? new List<PerimeterSmtpServer>())
+				list.Add(new PerimeterSMTPServer { Id = server.ID, Server = server.IP, Description = server.Description });
+			return list;
+		}
+
+		/// <summary>IP addresses of the perimeter servers: addresses as given, host names resolved.</summary>
+		public List<string> LoadIpsFromDomainList()
+		{
+			List<string> ips = new List<string>();
+			foreach (PerimeterSMTPServer server in LoadPerimeterSMTPList())
+			{
+				IPAddress address;
+				if (IPAddress.TryParse(server.Server, out address))
+				{
+					if (!ips.Contains(address.ToString()))
+						ips.Add(address.ToString());
+					continue;
+				}
+				try
+				{
+					foreach (IPAddress resolved in Dns.GetHostAddresses(server.Server))
+						if (!ips.Contains(resolved.ToString()))
+							ips.Add(resolved.ToString());
+				}
+				catch (SocketException ex)
+				{
+					Log.Error("LoadIpsFromDomainList: {0} - {1}", server.Server, ex.Message);
+				}
+			}
+			return ips;
+		}
+
+		#endregion
+
+		#region general anti-spam settings
+
+		public PublicFolderScanningObj GetPublicFolderScanningInfo()
+		{
+			PublicFolderScanningObj info = B_Load<PublicFolderScanningObj>(C_PublicFolderScanningFile) ?? new PublicFolderScanningObj();
+			if (info.PublicFolderIMAP == null)
+				info.PublicFolderIMAP = new PublicFolderIMAP();
+			if (info.PublicFolderWebDAV == null)
+				info.PublicFolderWebDAV = new PublicFolderWebDAV();
+			if (info.PublicFolderWebServices == null)
+				info.PublicFolderWebServices = new PublicFolderWebServices();
+			return info;
+		}
+
+		public void SetPublicFolderScanningInfo(PublicFolderScanningObj publicFolderScanning)
+		{
+			B_Save(C_PublicFolderScanningFile, publicFolderScanning);
+		}
+
+		public GeneralObj GetGeneralInfo()
+		{
+			return B_Load<GeneralObj>(C_GeneralFile) ?? new GeneralObj();
+		}
+
+		public void SetGeneralInfo(GeneralObj general)
+		{
+			B_Save(C_GeneralFile, general);
+		}
+
+		public RemoteCommandsObj GetRemoteCommandsInfo()
+		{
+			return B_Load<RemoteCommandsObj>(C_RemoteCommandsFile) ?? new RemoteCommandsObj();
+		}
+
+		public void SetRemoteCommandsInfo(RemoteCommandsObj remoteCommands)
+		{
+			B_Save(C_RemoteCommandsFile, remoteCommands);
+		}
+
+		public AntiSpamLoggingObj GetLoggingInfo()
+		{
+			return B_Load<AntiSpamLoggingObj>(C_LoggingFile) ?? new AntiSpamLoggingObj();
+		}
+
+		public void SetLoggingInfo(AntiSpamLoggingObj logging)
+		{
+			B_Save(C_LoggingFile, logging);
+		}
+
+		/// <summary>Full paths of the log files in the product's Logs folder (where CreateNewLogFile makes them).</summary>
+		public string[] GetLogsListing()
+		{
+			string folder = Path.Combine(ProductPath, "Logs");
+			if (!Directory.Exists(folder))
+				return new string[0];
+			string[] files = Directory.GetFiles(folder);
+			Array.Sort(files, StringComparer.OrdinalIgnoreCase);
+			return files;
+		}
+
+		#endregion
+
+		#region DNS server test
+
+		/// <summary>
+		/// Asks a DNS server (the given one, or the first of this machine's DNS servers when
+		/// isDefaultDns) for the root name servers; true when it answers the question.
+		/// </summary>
+		public bool IsDNSTestSuccessful(string dnsAddress, bool isDefaultDns)
+		{
+			IPAddress server = null;
+			if (isDefaultDns)
+			{
+				foreach (NetworkInterface nic in NetworkInterface.GetAllNetworkInterfaces())
+				{
+					if (nic.OperationalStatus != OperationalStatus.Up)
+						continue;
+					server = nic.GetIPProperties().DnsAddresses.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
+					if (server != null)
+						break;
+				}
+			}
+			else if (!string.IsNullOrWhiteSpace(dnsAddress) && !IPAddress.TryParse(dnsAddress.Trim(), out server))
+			{
+				try
+				{
+					server = Dns.GetHostAddresses(dnsAddress.Trim()).FirstOrDefault();
+				}
+				catch (SocketException)
+				{
+					server = null;
+				}
+			}
+			if (server == null)
+			{
+				Log.Info("IsDNSTestSuccessful: no DNS server to test ({0})", dnsAddress);
+				return false;
+			}
+			return C_QueryRootServers(server);
+		}
+
+		private static bool C_QueryRootServers(IPAddress server)
+		{
+			ushort id = (ushort)new Random().Next(1, ushort.MaxValue);
+			// header: id, flags (recursion desired), 1 question; question: root name, type NS (2), class IN (1)
+			byte[] query = { (byte)(id >> 8), (byte)id, 0x01, 0x00, 0x00, 0x01, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x02, 0x00, 0x01 };
+			try
+			{
+				using (UdpClient udp = new UdpClient(server.AddressFamily))
+				{
+					udp.Client.ReceiveTimeout = C_DnsTimeoutMs;
+					IPEndPoint endPoint = new IPEndPoint(server, C_DnsPort);
+					udp.Send(query, query.Length, endPoint);
+					IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
+					byte[] answer = udp.Receive(ref from);
+					// a response to this query that resolved it (no error) or found no such name
+					int rcode = answer.Length >= 12 ? answer[3] & 0x0F : -1;
+					bool ok = answer.Length >= 12 && answer[0] == query[0] && answer[1] == query[1]
+						&& (answer[2] & 0x80) != 0 && (rcode == 0 || rcode == 3);
+					Log.Info("IsDNSTestSuccessful: {0} answered, {1}", server, ok ? "no error" : "error");
+					return ok;
+				}
+			}
+			catch (SocketException ex)
+			{
+				Log.Info("IsDNSTestSuccessful: {0} - {1}", server, ex.Message);
+				return false;
+			}
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,168 @@
+using System;
+using System.IO;
+using System.Xml.Serialization;
+using FenvoDex;
+using MEC.Configuration.Base;
+
+namespace MEC.Configuration
+{
+	/// <summary>
+	/// Microsoft 365 connection: the Graph settings (Ms365GraphSettings.xml in the settings folder,
+	/// client secret kept encrypted), the state of the Graph sync that the sync pushes
+	/// (Ms365GraphSyncState.xml), the "Sync now" requests and the generated PowerShell scripts.
+	/// </summary>
+	public partial class RemotingHelper
+	{
+		private const string D_Ms365SettingsFile = "Ms365GraphSettings.xml";
+		private const string D_Ms365SyncStateFile = "Ms365GraphSyncState.xml";
+
+		private static readonly object D_ms365Lock = new object();
+		private static DateTime? D_ms365SyncNowRequestUtc;
+
+		/// <summary>The saved Graph settings with the client secret decrypted; null when none were saved.</summary>
+		public Ms365GraphSettings GetMs365GraphSettings()
+		{
+			lock (D_ms365Lock)
+			{
+				Ms365GraphSettings settings = D_ReadXml<Ms365GraphSettings>(D_Ms365SettingsFile);
+				if (settings == null)
+					return null;
+				if (!string.IsNullOrEmpty(settings.ClientSecret))
+					settings.ClientSecret = LANDETROCrypto.SimpleDecrypt(MEEncryptKeys.Ms365GraphClientSecret, settings.ClientSecret);
+				settings.ClientSecretEndDateUtc = D_Utc(settings.ClientSecretEndDateUtc);
+				return settings;
+			}
+		}
+
+		public void SetMs365GraphSettings(Ms365GraphSettings settings)
+		{
+			if (settings == null)
+				throw new ArgumentNullException("settings");
+			lock (D_ms365Lock)
+			{
+				string plainSecret = settings.ClientSecret;
+				try
+				{
+					if (!string.IsNullOrEmpty(plainSecret))
+					{
+						settings.ClientSecret = LANDETROCrypto.SimpleEncrypt(MEEncryptKeys.Ms365GraphClientSecret, plainSecret);
+						if (settings.ClientSecret == null)
+							throw new InvalidOperationException("The client secret could not be encrypted.");
+					}
+					D_WriteXml(D_Ms365SettingsFile, settings);
+				}
+				finally
+				{
+					settings.ClientSecret = plainSecret;
+				}
+			}
+			Log.Info("SetMs365GraphSettings: enabled={0}, tenant={1}, mode={2}", settings.IsEnabled, settings.TenantId, settings.QuarantineMode);
+		}
+
+		/// <summary>The last state the Graph sync pushed; null before its first push.</summary>
+		public Ms365GraphSyncState GetMs365GraphSyncState()
+		{
+			Ms365GraphSyncState state;
+			lock (D_ms365Lock)
+			{
+				state = D_ReadXml<Ms365GraphSyncState>(D_Ms365SyncStateFile);
+			}
+			if (state != null)
+			{
+				state.LastSuccessfulSyncUtc = D_Utc(state.LastSuccessfulSyncUtc);
+				state.LastErrorNotificationUtc = D_Utc(state.LastErrorNotificationUtc);
+				state.SecretExpiringNotifiedForEndDateUtc = D_Utc(state.SecretExpiringNotifiedForEndDateUtc);
+				state.SecretExpiredNotifiedForEndDateUtc = D_Utc(state.SecretExpiredNotifiedForEndDateUtc);
+			}
+			return state;
+		}
+
+		/// <summary>A UTC time read back from XML, where the serializer hands it back as local time.</summary>
+		private static DateTime? D_Utc(DateTime? value)
+		{
+			if (!value.HasValue)
+				return null;
+			return value.Value.Kind == DateTimeKind.Local ? value.Value.ToUniversalTime() : DateTime.SpecifyKind(value.Value, DateTimeKind.Utc);
+		}
+
+		public void SetMs365GraphSyncState(Ms365GraphSyncState state)
+		{
+			if (state == null)
+				throw new ArgumentNullException("state");
+			lock (D_ms365Lock)
+			{
+				D_WriteXml(D_Ms365SyncStateFile, state);
+			}
+		}
+
+		public void RequestMs365GraphSyncNow()
+		{
+			lock (D_ms365Lock)
+			{
+				D_ms365SyncNowRequestUtc = DateTime.UtcNow;
+			}
+			Log.Info("RequestMs365GraphSyncNow: requested at {0:u}", D_ms365SyncNowRequestUtc);
+		}
+
+		public DateTime? GetMs365GraphSyncNowRequestUtc()
+		{
+			lock (D_ms365Lock)
+			{
+				return D_ms365SyncNowRequestUtc;
+			}
+		}
+
+		public string GenerateMs365PowerShellScript(string gatewayPublicIps, Ms365QuarantineMode quarantineMode)
+		{
+			return Ms365PowerShellScriptGenerator.Generate(gatewayPublicIps, quarantineMode);
+		}
+
+		public string GenerateMs365GraphAppSetupPowerShellScript()
+		{
+			return Ms365PowerShellScriptGenerator.GenerateGraphAppSetup();
+		}
+
+		/// <summary>Logs a message that passed through while the Graph sync was stale.</summary>
+		public bool InsertMs365StaleSyncLogItem(EmailLog logItem)
+		{
+			if (logItem == null)
+				return false;
+			try
+			{
+				InsertLogItem(logItem);
+				return true;
+			}
+			catch (Exception ex)
+			{
+				Log.Error("InsertMs365StaleSyncLogItem: {0}", ex.Message);
+				return false;
+			}
+		}
+
+		/// <summary>An object serialized in a file of the settings folder; null when the file is missing.</summary>
+		private static T D_ReadXml<T>(string fileName) where T : class
+		{
+			string path = Path.Combine(ConfigDir, fileName);
+			if (!File.Exists(path))
+				return null;
+			using (FileStream fs = File.OpenRead(path))
+			{
+				return (T)new XmlSerializer(typeof(T)).Deserialize(fs);
+			}
+		}
+
+		/// <summary>Writes through a temporary file so that a reader never sees half a file.</summary>
+		private static void D_WriteXml<T>(string fileName, T value)
+		{
+			string path = Path.Combine(ConfigDir, fileName);
+			string tmp = path + ".tmp";
+			using (FileStream fs = File.Create(tmp))
+			{
+				new XmlSerializer(typeof(T)).Serialize(fs, value);
+			}
+			if (File.Exists(path))
+				File.Delete(path);
+			File.Move(tmp, path);
+		}
+	}
+}

@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.DirectoryServices;
+using System.Linq;
+using System.Security.Principal;
+using System.Text;
+using System.IO;
+using System.Xml.Serialization;
+using MEC.Configuration.Base;
+
+namespace MEC.Configuration
+{
+	/// <summary>
+	/// Web interface access: the users and groups with their roles (Usermanagement.xml in the
+	/// settings folder, as the installer writes it), directory look-ups of users and groups, and
+	/// checking a user's credentials.
+	/// </summary>
+	public partial class RemotingHelper
+	{
+		private const string D_UserManagementFile = "Usermanagement.xml";
+
+		private static readonly object D_aclLock = new object();
+		private static DateTime D_aclLastSeenUtc = DateTime.MinValue;
+
+		private static string D_UserManagementPath
+		{
+			get { return Path.Combine(ConfigDir, D_UserManagementFile); }
+		}
+
+		/// <summary>The saved access list; a new one (directory mode) when none was saved.</summary>
+		public UserManagement GetUserManagementObject()
+		{
+			lock (D_aclLock)
+			{
+				string path = D_UserManagementPath;
+				if (!File.Exists(path))
+					return new UserManagement();
+				using (FileStream fs = File.OpenRead(path))
+				{
+					return (UserManagement)new XmlSerializer(typeof(UserManagement)).Deserialize(fs);
+				}
+			}
+		}
+
+		public void SaveUserManagementObject(UserManagement u, bool synchronizeIfRequired = false)
+		{
+			if (u == null)
+				throw new ArgumentNullException("u");
+			lock (D_aclLock)
+			{
+				string path = D_UserManagementPath;
+				string tmp = path + ".tmp";
+				using (FileStream fs = File.Create(tmp))
+				{
+					new XmlSerializer(typeof(UserManagement)).Serialize(fs, u);
+				}
+				if (File.Exists(path))
+					File.Delete(path);
+				File.Move(tmp, path);
+			}
+			Log.Info("SaveUserManagementObject: {0} entries saved", u.UserList == null ? 0 : u.UserList.Count);
+		}
+
+		/// <summary>True when the access list file changed since the previous call.</summary>
+		public bool AclXmlUpdated()
+		{
+			lock (D_aclLock)
+			{
+				string path = D_UserManagementPath;
+				if (!File.Exists(path))
+					return false;
+				DateTime written = File.GetLastWriteTimeUtc(path);
+				if (written == D_aclLastSeenUtc)
+					return false;
+				D_aclLastSeenUtc = written;
+				return true;
+			}
+		}
+
+		/// <summary>
+		/// Users and groups whose name, display name or account name contains the text, from the
+		/// directory (LDAP, default naming context) when the access list uses it, else from the
+		/// machine's accounts (WinNT provider).
+		/// </summary>
+		public List<SidInfo> SearchByName(string name)
+		{
+			List<SidInfo> found = new List<SidInfo>();
+			if (string.IsNullOrEmpty(name) || name.Trim().Length == 0)
+				return found;
+			string text = name.Trim();
+			try
+			{
+				if (GetUserManagementObject().UsingActiveDirectory)
+					D_SearchDirectory(text, found);
+				else
+					D_SearchMachine(text, found);
+			}
+			catch (Exception ex)
+			{
+				Log.Error("SearchByName({0}): {1}", name, ex.Message);
+			}
+			return found;
+		}
+
+		private static void D_SearchDirectory(string text, List<SidInfo> found)
+		{
+			string pattern = "*" + D_LdapEscape(text) + "*";
+			string namingContext;
+			using (DirectoryEntry rootDse = new DirectoryEntry("LDAP://RootDSE"))
+				namingContext = Convert.ToString(rootDse.Properties["defaultNamingContext"].Value);
+			using (DirectoryEntry root = new DirectoryEntry("LDAP://" + namingContext))
+			using (DirectorySearcher searcher = new DirectorySearcher(root))
+			{
+				searcher.Filter = string.Format("(&(|(objectCategory=person)(objectCategory=group))(|(cn={0})(displayName={0})(sAMAccountName={0})))", pattern);
+				foreach (string property in new[] { "objectSid", "displayName", "cn", "sAMAccountName", "userPrincipalName", "mail", "objectClass" })
+					searcher.PropertiesToLoad.Add(property);
+				using (SearchResultCollection results = searcher.FindAll())
+				{
+					foreach (SearchResult result in results)
+					{
+						byte[] sid = D_First(result, "objectSid") as byte[];
+						if (sid == null)
+							continue;
+						SidInfo info = new SidInfo();
+						info.Sid = new SecurityIdentifier(sid, 0).Value;
+						info.DisplayName = Convert.ToString(D_First(result, "displayName") ?? D_First(result, "cn"));
+						info.IsGroup = result.Properties["objectClass"].Cast<object>().Any(c => "group".Equals(Convert.ToString(c), StringComparison.OrdinalIgnoreCase));
+						info.Username = Convert.ToString(D_First(result, "userPrincipalName") ?? D_First(result, "sAMAccountName"));
+						info.Email = Convert.ToString(D_First(result, "mail"));
+						info.Alias = Convert.ToString(D_First(result, "sAMAccountName"));
+						found.Add(info);
+					}
+				}
+			}
+		}
+
+		private static void D_SearchMachine(string text, List<SidInfo> found)
+		{
+			using (DirectoryEntry machine = new DirectoryEntry("WinNT://" + Environment.MachineName + ",computer"))
+			{
+				foreach (DirectoryEntry child in machine.Children)
+				{
+					using (child)
+					{
+						bool isGroup = child.SchemaClassName == "Group";
+						if ((!isGroup && child.SchemaClassName != "User") || child.Name.IndexOf(text, StringComparison.OrdinalIgnoreCase) < 0)
+							continue;
+						byte[] sid = child.Properties["objectSid"].Value as byte[];
+						if (sid == null)
+							continue;
+						SidInfo info = new SidInfo();
+						info.Sid = new SecurityIdentifier(sid, 0).Value;
+						info.DisplayName = child.Name;
+						info.IsGroup = isGroup;
+						info.Username = Environment.MachineName + "\\" + child.Name;
+						info.Alias = child.Name;
+						found.Add(info);
+					}
+				}
+			}
+		}
+
+		private static object D_First(SearchResult result, string property)
+		{
+			ResultPropertyValueCollection values = result.Properties[property];
+			return values != null && values.Count > 0 ? values[0] : null;
+		}
+
+		/// <summary>Escapes the characters an LDAP filter gives a meaning to (RFC 4515).</summary>
+		private static string D_LdapEscape(string value)
+		{
+			StringBuilder sb = new StringBuilder();
+			foreach (char c in value)
+			{
+				if (c == '\\' || c == '*' || c == '(' || c == ')' || c == '\0')
+					sb.AppendFormat("\\{0:x2}", (int)c);
+				else
+					sb.Append(c);
+			}
+			return sb.ToString();
+		}
+
+		/// <summary>Checks the credentials by binding to the domain given, else to the machine's accounts.</summary>
+		public bool IsAuthenticate(string userName, string password, string domain)
+		{
+			if (string.IsNullOrEmpty(userName) || password == null)
+				return false;
+			string path = string.IsNullOrEmpty(domain) ? "WinNT://" + Environment.MachineName + ",computer" : "LDAP://" + domain;
+			string account = string.IsNullOrEmpty(domain) || userName.Contains("\\") || userName.Contains("@") ? userName : domain + "\\" + userName;
+			try
+			{
+				using (DirectoryEntry entry = new DirectoryEntry(path, account, password, AuthenticationTypes.Secure))
+				{
+					return entry.NativeObject != null;
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Error("IsAuthenticate({0}): {1}", userName, ex.Message);
+				return false;
+			}
+		}
+	}
+}
