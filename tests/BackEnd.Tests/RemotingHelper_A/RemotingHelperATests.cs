@@ -43,6 +43,15 @@ namespace BackEnd.Tests.RemotingHelper_A
 		}
 
 		[Fact]
+		public void InstalledLanguageAndUserManagementComeThroughTheHost()
+		{
+			// no suite key for the host: the language the pages fall back to, and the access list file it keeps
+			Assert.Equal("en", helper.GetInstalledLanguage());
+			UserManagement users = helper.GetUserManagementObject();
+			Assert.NotNull(users.UserList);
+		}
+
+		[Fact]
 		public void SpecificCacheKeepsAValueAndAnswersNullForAnUnknownKey()
 		{
 			helper.AddOrUpdateSpecificCache("ChildAccountCheck-A", "master|S-1-5-21|acc|S-1-5-22|" + DateTime.Now);
