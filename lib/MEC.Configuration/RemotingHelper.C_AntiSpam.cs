@@ -45,9 +45,12 @@ namespace MEC.Configuration
 			return GetWhiteListInfo().IsGeneralWhitelistEnabled;
 		}
 
+		/// <summary>New senders are told apart by the automatic whitelist, so the filter can be switched on only while that is on.</summary>
 		public NewSendersObj GetNewSendersInfo()
 		{
-			return B_Load<NewSendersObj>(C_NewSendersFile) ?? new NewSendersObj();
+			NewSendersObj info = B_Load<NewSendersObj>(C_NewSendersFile) ?? new NewSendersObj();
+			info.CanBeEnabled = GetWhiteListInfo().IsAutoWhitelistEnabled;
+			return info;
 		}
 
 		public void SetNewSendersInfo(NewSendersObj newSender)
@@ -55,9 +58,12 @@ namespace MEC.Configuration
 			B_Save(C_NewSendersFile, newSender);
 		}
 
+		/// <summary>The anti-phishing settings with the licence state of the product.</summary>
 		public PhishingObj GetPhishingInfo()
 		{
-			return B_Load<PhishingObj>(C_PhishingFile) ?? new PhishingObj();
+			PhishingObj info = B_Load<PhishingObj>(C_PhishingFile) ?? new PhishingObj();
+			info.LicenseStatus = B_LicensingStatus();
+			return info;
 		}
 
 		public void SetPhishingInfo(PhishingObj phishing)
@@ -65,9 +71,12 @@ namespace MEC.Configuration
 			B_Save(C_PhishingFile, phishing);
 		}
 
+		/// <summary>The SpamRazer settings with the licence state of the product.</summary>
 		public SpamRazerObj GetSpamRazerInfo()
 		{
-			return B_Load<SpamRazerObj>(C_SpamRazerFile) ?? new SpamRazerObj();
+			SpamRazerObj info = B_Load<SpamRazerObj>(C_SpamRazerFile) ?? new SpamRazerObj();
+			info.LicenseStatus = B_LicensingStatus();
+			return info;
 		}
 
 		public void SetSpamRazerInfo(SpamRazerObj spamRazer)

@@ -123,7 +123,7 @@ namespace MEC.Configuration
 		/// <summary>Base of the public folders (product key\config, PFBase), 0 when not set.</summary>
 		public int GetPFBase()
 		{
-			object value = C_RegistryValue("key", "config", "PFBase");
+			object value = C_RegistryValue("usekey", "config", "PFBase");
 			return value == null ? 0 : Convert.ToInt32(value);
 		}
 
@@ -144,7 +144,7 @@ namespace MEC.Configuration
 		/// <summary>{ "major.minor", build, description } from the product's registry key.</summary>
 		public string[] GetVersionInformation()
 		{
-			string root = C_RegistryKeyIni("key") ?? C_VersionKey;
+			string root = C_VersionKey;
 			using (RegistryKey lm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
 			using (RegistryKey product = lm.OpenSubKey(root))
 			using (RegistryKey name = lm.OpenSubKey(root + "\\StandardSchema\\MSECGW\\ProductName"))
@@ -180,7 +180,7 @@ namespace MEC.Configuration
 		/// <summary>Whether status notifications are shown (product key\Config, StatusNotifications); shown unless set to 0.</summary>
 		public bool GetStatusNotifications()
 		{
-			object value = C_RegistryValue("key", "Config", "StatusNotifications");
+			object value = C_RegistryValue("usekey", "Config", "StatusNotifications");
 			return value == null || Convert.ToInt32(value) != 0;
 		}
 

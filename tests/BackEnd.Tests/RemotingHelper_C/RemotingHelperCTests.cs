@@ -56,6 +56,30 @@ namespace BackEnd.Tests.RemotingHelper_C
 		}
 
 		[Fact]
+		public void NewSendersCanBeSwitchedOnOnlyWithTheAutomaticWhitelist()
+		{
+			NewSendersObj newSenders = new NewSendersObj { isEnabled = true, CanBeEnabled = true };
+			_helper.SetNewSendersInfo(newSenders);
+			Assert.True(_helper.GetNewSendersInfo().isEnabled);
+			Assert.False(_helper.GetNewSendersInfo().CanBeEnabled);
+
+			_helper.SetWhitelistInfo(new WhitelistObj { IsAutoWhitelistEnabled = true });
+			Assert.True(_helper.GetNewSendersInfo().CanBeEnabled);
+		}
+
+		[Fact]
+		public void PhishingLicenceStateComesFromTheLicenceNotFromTheSavedSettings()
+		{
+			PhishingObj phishing = new PhishingObj { IsEnabled = true, LicenseStatus = LicensingStatus.Licensed };
+			phishing.Keywords.Add("verify your account");
+			_helper.SetPhishingInfo(phishing);
+
+			PhishingObj read = _helper.GetPhishingInfo();
+			Assert.Equal("verify your account", read.Keywords.Single());
+			Assert.Equal(LicensingStatus.NotLicensed, read.LicenseStatus);
+		}
+
+		[Fact]
 		public void HeaderCheckingSetHereIsWhatTheOtherMembersRead()
 		{
 			HeaderCheckingObj headerChecking = new HeaderCheckingObj();
