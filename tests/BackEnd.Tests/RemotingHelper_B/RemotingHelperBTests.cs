@@ -17,25 +17,8 @@ namespace BackEnd.Tests.RemotingHelper_B
 	/// in Jet or Firebird are not called here.
 	/// </summary>
 	[Collection("RemotingHelper")]
-	public class RemotingHelperBTests : IDisposable
+	public class RemotingHelperBTests : BackEnd.Tests.RemotingHelper.HelperOnOwnFolder
 	{
-		private readonly string _configDir;
-		private readonly IRemotingHelper _helper;
-
-		public RemotingHelperBTests()
-		{
-			_configDir = Path.Combine(Path.GetTempPath(), "rh-b-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(_configDir);
-			object helper = Activator.CreateInstance(Type.GetType("MEC.Configuration.RemotingHelper, MEC.Configuration", true));
-			Assert.True(((IRemotingComponent)helper).Init(_configDir));
-			_helper = (IRemotingHelper)helper;
-		}
-
-		public void Dispose()
-		{
-			Directory.Delete(_configDir, true);
-		}
-
 		[Fact]
 		public void SpamDigestSetIsReadBack()
 		{

@@ -19,25 +19,8 @@ namespace BackEnd.Tests.RemotingHelper_C
 	/// that end in Jet (rules, MailEssentials.Configuration) are not called here.
 	/// </summary>
 	[Collection("RemotingHelper")]
-	public class RemotingHelperCTests : IDisposable
+	public class RemotingHelperCTests : BackEnd.Tests.RemotingHelper.HelperOnOwnFolder
 	{
-		private readonly string _configDir;
-		private readonly IRemotingHelper _helper;
-
-		public RemotingHelperCTests()
-		{
-			_configDir = Path.Combine(Path.GetTempPath(), "rh-c-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(_configDir);
-			object helper = Activator.CreateInstance(Type.GetType("MEC.Configuration.RemotingHelper, MEC.Configuration", true));
-			Assert.True(((IRemotingComponent)helper).Init(_configDir));
-			_helper = (IRemotingHelper)helper;
-		}
-
-		public void Dispose()
-		{
-			Directory.Delete(_configDir, true);
-		}
-
 		[Fact]
 		public void WhitelistSetIsReadBack()
 		{

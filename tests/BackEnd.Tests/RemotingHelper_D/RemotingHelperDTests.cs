@@ -18,25 +18,8 @@ namespace BackEnd.Tests.RemotingHelper_D
 	/// folder of its own. Members that end in Jet or Firebird are not called here.
 	/// </summary>
 	[Collection("RemotingHelper")]
-	public class RemotingHelperDTests : IDisposable
+	public class RemotingHelperDTests : BackEnd.Tests.RemotingHelper.HelperOnOwnFolder
 	{
-		private readonly string _configDir;
-		private readonly IRemotingHelper _helper;
-
-		public RemotingHelperDTests()
-		{
-			_configDir = Path.Combine(Path.GetTempPath(), "rh-d-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(_configDir);
-			object helper = Activator.CreateInstance(Type.GetType("MEC.Configuration.RemotingHelper, MEC.Configuration", true));
-			Assert.True(((IRemotingComponent)helper).Init(_configDir));
-			_helper = (IRemotingHelper)helper;
-		}
-
-		public void Dispose()
-		{
-			Directory.Delete(_configDir, true);
-		}
-
 		[Fact]
 		public void Ms365GraphSettingsSetAreReadBackWithTheSecretStoredEncrypted()
 		{
