@@ -9,6 +9,12 @@ using System.Threading;
 using System.Xml;
 using MailEssentials.Configuration;
 using MailEssentials.Configuration.Sections;
+using MailEssentials.ControlLists;
+using MailEssentials.ControlLists.AWL;
+using MailEssentials.ControlLists.GBL;
+using MailEssentials.ControlLists.GWL;
+using MailEssentials.ControlLists.Personal.Blacklist;
+using MailEssentials.ControlLists.Personal.Whitelist;
 using MEC.Configuration.Base;
 using MEC.Configuration.Base.ControlLists;
 using Microsoft.Win32;
@@ -16,8 +22,9 @@ using Microsoft.Win32;
 namespace MEC.Configuration
 {
 	/// <summary>
-	/// Anti-spam lists kept by MailEssentials.Configuration (global whitelist and blocklist,
-	/// keyword whitelist, spam keyword conditions, anti-spoofing) and the keyword lists of the
+	/// Anti-spam lists kept by MailEssentials.Configuration (keyword whitelist, spam keyword
+	/// conditions, anti-spoofing), those kept by the control lists library (global whitelist and
+	/// blocklist, auto-whitelist, personal lists) and the keyword lists of the
 	/// content filtering rules (tb_contcheck_*_list), with background imports of exported lists
 	/// (xml rows "z:row entry=…" or one entry per text line) and their status; the anti-spam
 	/// refresh counter that tells the engines to reload.
@@ -37,6 +44,12 @@ namespace MEC.Configuration
 		private static IConfiguration D_OpenConfiguration()
 		{
 			return ConfigurationFactory.Open(ConfigurationManager.AppSettings["SuitePath"] ?? ProductPath);
+		}
+
+		/// <summary>The anti-spam Data folder of the suite, holding ControlLists.sdf and PWLBL.sdf.</summary>
+		private static string D_ControlListsFolder
+		{
+			get { return Path.Combine(Path.Combine(A_SuitePath, "Antispam"), "Data") + Path.DirectorySeparatorChar; }
 		}
 
 		/// <summary>
@@ -60,28 +73,30 @@ namespace MEC.Configuration
 			}
 		}
 
-		/// <summary>Whitelist entries counted per domain, most entries first.</summary>
+		/// <summary>Global whitelist and auto-whitelist entries counted per domain, most entries first.</summary>
 		public List<WhitelistBlocklistDomainObj> GetWhiteListAndAutoWhitelistStatistics()
 		{
 			Dictionary<string, int> perDomain = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-			using (IConfiguration cfg = D_OpenConfiguration())
-			using (OleDbCommand cmd = cfg.GetAntispamConfDb().CreateCommand())
+			List<string> entries = new List<string>();
+			CDBFactory factory = new CDBFactory(SetupType.ConfigurationUI);
+			using (CGWL_DBHandler gwl = factory.GetGlobalWhitelistDB())
+			using (CAWL_DBHandler awl = factory.GetAutoWhitelistDB())
 			{
-				cmd.CommandText = "SELECT [entry] FROM [antispam2_whitelist]";
-				using (OleDbDataReader reader = cmd.ExecuteReader())
-				{
-					while (reader.Read())
-					{
-						string entry = Convert.ToString(reader[0]).Trim();
-						int at = entry.LastIndexOf('@');
-						string domain = (at >= 0 ? entry.Substring(at + 1) : entry).TrimStart('*', '.');
-						if (domain.Length == 0)
-							continue;
-						int count;
-						perDomain.TryGetValue(domain, out count);
-						perDomain[domain] = count + 1;
-					}
-				}
+				if (!gwl.Init(D_ControlListsFolder) || !awl.Init(D_ControlListsFolder))
+					throw new InvalidOperationException("The control lists could not be opened in " + D_ControlListsFolder);
+				entries.AddRange(gwl.GetAllGlobalWhitelist().Select(e => e.Email));
+				entries.AddRange(awl.GetAllAutoWhitelist().Values);
+			}
+			foreach (string line in entries)
+			{
+				string entry = line.Trim();
+				int at = entry.LastIndexOf('@');
+				string domain = (at >= 0 ? entry.Substring(at + 1) : entry).TrimStart('*', '.');
+				if (domain.Length == 0)
+					continue;
+				int count;
+				perDomain.TryGetValue(domain, out count);
+				perDomain[domain] = count + 1;
 			}
 			int id = 0;
 			return perDomain.OrderByDescending(p => p.Value).ThenBy(p => p.Key, StringComparer.OrdinalIgnoreCase)
@@ -147,13 +162,13 @@ namespace MEC.Configuration
 		public bool ImportBlockList(byte[] streamArray, string extension)
 		{
 			return D_StartImport(ItemInProgress.Blocklist, null, streamArray, extension,
-				rows => D_ImportAddresses(cfg => cfg.EmailAddressBlocklist, rows));
+				rows => D_ImportGlobalList(new CDBFactory(SetupType.ConfigurationUI).GetGlobalBlacklistDB(), rows, (row, type) => new GlobalBlacklist(row.Entry, type, row.Description)));
 		}
 
 		public bool ImportWhiteList(byte[] streamArray, string extension)
 		{
 			return D_StartImport(ItemInProgress.Whitelist, null, streamArray, extension,
-				rows => D_ImportAddresses(cfg => cfg.EmailAddressWhitelist, rows));
+				rows => D_ImportGlobalList(new CDBFactory(SetupType.ConfigurationUI).GetGlobalWhitelistDB(), rows, (row, type) => new GlobalWhitelist(row.Entry, type, row.Description)));
 		}
 
 		public bool ImportWhiteListBodyKeyword(byte[] streamArray, string extension)
@@ -168,24 +183,39 @@ namespace MEC.Configuration
 				rows => D_ImportKeyConditions(cfg => cfg.GlobalKeywordWhitelist.SubjectConditions, rows));
 		}
 
-		/// <summary>
-		/// Personal blocklist of the user (SID): the personal lists are kept by the control lists
-		/// library, which this code does not contain; the import reports failure.
-		/// </summary>
+		/// <summary>Personal blocklist of the user (SID), kept by the control lists library (PWLBL.sdf).</summary>
 		public bool ImportPersonalBlocklist(byte[] streamArray, string SID)
 		{
-			return D_StartImport(ItemInProgress.PersonalBlocklist, SID, streamArray, "xml", rows => D_PersonalListStore(SID));
+			return D_StartImport(ItemInProgress.PersonalBlocklist, SID, streamArray, "xml", rows => D_PersonalListStore(SID, rows, true));
 		}
 
 		/// <summary>Personal whitelist of the user (SID); see ImportPersonalBlocklist.</summary>
 		public bool ImportPersonalWhitelist(byte[] streamArray, string SID)
 		{
-			return D_StartImport(ItemInProgress.PersonalWhitelist, SID, streamArray, "xml", rows => D_PersonalListStore(SID));
+			return D_StartImport(ItemInProgress.PersonalWhitelist, SID, streamArray, "xml", rows => D_PersonalListStore(SID, rows, false));
 		}
 
-		private static void D_PersonalListStore(string sid)
+		private static void D_PersonalListStore(string sid, List<D_ImportRow> rows, bool blocklist)
 		{
-			throw new NotSupportedException("Personal lists (" + sid + ") are kept by the control lists library, which is not installed.");
+			CDBFactory factory = new CDBFactory(SetupType.ConfigurationUI);
+			CPBL_DBHandler pbl = blocklist ? factory.GetPersonalBlacklistDB() : null;
+			CPWL_DBHandler pwl = blocklist ? null : factory.GetPersonalWhitelistDB();
+			if (!(blocklist ? pbl.Init(D_ControlListsFolder) : pwl.Init(D_ControlListsFolder)))
+				throw new InvalidOperationException("The personal lists could not be opened in " + D_ControlListsFolder);
+			try
+			{
+				string[] entries = rows.Select(r => r.Entry).ToArray();
+				int added;
+				if (!(blocklist ? pbl.Add(sid, entries, out added) : pwl.Add(sid, entries, out added)))
+					throw new InvalidOperationException("The personal list of " + sid + " could not be stored.");
+			}
+			finally
+			{
+				if (blocklist)
+					pbl.UnInit();
+				else
+					pwl.UnInit();
+			}
 		}
 
 		public AntiSpoofingObj GetAntiSpoofing()
@@ -504,17 +534,21 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static void D_ImportAddresses(Func<IConfiguration, EmailAddressFilterSettings> list, List<D_ImportRow> rows)
+		/// <summary>Adds the rows to a global list of ControlLists.sdf (a row already there gets the new description).</summary>
+		private static void D_ImportGlobalList<T>(CGlobalList_DBHandler<T> db, List<D_ImportRow> rows, Func<D_ImportRow, EmailType, T> entry) where T : class
 		{
-			using (IConfiguration cfg = D_OpenConfiguration())
+			using (db)
 			{
-				EmailAddressFilterSettings addresses = list(cfg);
-				foreach (D_ImportRow row in rows)
+				if (!db.Init(D_ControlListsFolder))
+					throw new InvalidOperationException("The control lists could not be opened in " + D_ControlListsFolder);
+				List<T> entries = rows.ConvertAll(row =>
 				{
 					EmailAddressFilterLevel level = row.Type.HasValue && Enum.IsDefined(typeof(EmailAddressFilterLevel), row.Type.Value)
 						? (EmailAddressFilterLevel)row.Type.Value : EmailAddressFilterLevel.From;
-					addresses.Add(row.Entry, level, row.Description);
-				}
+					return entry(row, (EmailType)(int)level);
+				});
+				if (!db.AddOrUpdate(entries))
+					throw new InvalidOperationException("The list could not be stored.");
 			}
 		}
 

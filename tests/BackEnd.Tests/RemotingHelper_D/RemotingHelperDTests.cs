@@ -4,7 +4,12 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using MailEssentials.ControlLists;
+using MailEssentials.ControlLists.AWL;
+using MailEssentials.ControlLists.GWL;
+using MailEssentials.ControlLists.Personal.Whitelist;
 using MEC.Configuration.Base;
+using MEC.Configuration.Base.ControlLists;
 using Microsoft.Win32;
 using ML.Remoting;
 using Xunit;
@@ -136,31 +141,79 @@ namespace BackEnd.Tests.RemotingHelper_D
 		[Fact]
 		public void ImportOfAnEmptyFileOrOfAnotherFileTypeIsRefusedWithItsStatus()
 		{
-			Assert.Equal(ImportStatus.Idle, _helper.GetImportStatus(ItemInProgress.Whitelist).CurrentStatus);
+			Assert.Equal(ImportStatus.Idle, _helper.GetImportStatus(ItemInProgress.Blocklist).CurrentStatus);
 
-			Assert.False(_helper.ImportWhiteList(new byte[0], "xml"));
-			Assert.Equal(ImportStatus.FileNotFound, _helper.GetImportStatus(ItemInProgress.Whitelist).CurrentStatus);
+			Assert.False(_helper.ImportBlockList(new byte[0], "xml"));
+			Assert.Equal(ImportStatus.FileNotFound, _helper.GetImportStatus(ItemInProgress.Blocklist).CurrentStatus);
 
 			Assert.False(_helper.ImportContentCheckSubjectList(Encoding.UTF8.GetBytes("word"), "{rule-1}", 0, "csv"));
 			Assert.Equal(ImportStatus.InvalidFileType, _helper.GetImportStatus(ItemInProgress.ContentCheckSubjectList, "{rule-1}").CurrentStatus);
 			Assert.Equal(ImportStatus.Idle, _helper.GetImportStatus(ItemInProgress.ContentCheckSubjectList, "{rule-2}").CurrentStatus);
 		}
 
-		[Fact]
-		public void ImportOfPersonalListsEndsFailedWithoutTheirStore()
+		private ImportStatusObj WaitForImport(ItemInProgress item, string ruleId)
 		{
-			byte[] file = Encoding.UTF8.GetBytes("<xml><rs:data xmlns:rs='urn:x'><z:row xmlns:z='urn:y' entry='a@contoso.example'/></rs:data></xml>");
-			Assert.True(_helper.ImportPersonalWhitelist(file, "S-1-5-21-9"));
-
 			ImportStatusObj status = null;
-			for (int i = 0; i < 100; i++)
+			for (int i = 0; i < 200; i++)
 			{
-				status = _helper.GetImportStatus(ItemInProgress.PersonalWhitelist, "S-1-5-21-9");
+				status = _helper.GetImportStatus(item, ruleId);
 				if (status.CurrentStatus != ImportStatus.Progress)
 					break;
 				Thread.Sleep(50);
 			}
-			Assert.Equal(ImportStatus.Failed, status.CurrentStatus);
+			return status;
+		}
+
+		[Fact]
+		public void PersonalWhitelistImportLandsInTheUsersListAndEndsDone()
+		{
+			string sid = "S-1-5-21-9-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			byte[] file = Encoding.UTF8.GetBytes("<xml><rs:data xmlns:rs='urn:x'><z:row xmlns:z='urn:y' entry='a@contoso.example'/>"
+				+ "<z:row xmlns:z='urn:y' entry='b@contoso.example'/></rs:data></xml>");
+			Assert.True(_helper.ImportPersonalWhitelist(file, sid));
+
+			ImportStatusObj status = WaitForImport(ItemInProgress.PersonalWhitelist, sid);
+			Assert.Equal(ImportStatus.Done, status.CurrentStatus);
+			Assert.Equal(2, status.ProcessedItems);
+
+			CPWL_DBHandler db = new CDBFactory(SetupType.ConfigurationUI).GetPersonalWhitelistDB();
+			Assert.True(db.Init(_helper.GetAntispamDataPath() + Path.DirectorySeparatorChar));
+			try
+			{
+				Assert.Equal(new[] { "a@contoso.example", "b@contoso.example" }, db.GetWhitelistedEmails(sid, 1, 10));
+			}
+			finally
+			{
+				db.UnInit();
+			}
+		}
+
+		[Fact]
+		public void GlobalWhitelistImportKeepsTypesAndIsCountedWithTheAutoWhitelistPerDomain()
+		{
+			string domain = "w" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".example";
+			byte[] file = Encoding.UTF8.GetBytes("<xml xmlns:rs='urn:schemas-microsoft-com:rowset' xmlns:z='#RowsetSchema'><rs:data>"
+				+ "<z:row description='partner' entry='info@" + domain + "' type='3'/><z:row entry='*@" + domain + "' type='9'/></rs:data></xml>");
+			Assert.True(_helper.ImportWhiteList(file, "xml"));
+
+			ImportStatusObj status = WaitForImport(ItemInProgress.Whitelist, null);
+			Assert.Equal(ImportStatus.Done, status.CurrentStatus);
+
+			using (CGWL_DBHandler gwl = new CDBFactory(SetupType.WebApp).GetGlobalWhitelistDB())
+			using (CAWL_DBHandler awl = new CDBFactory(SetupType.MailEssentials).GetAutoWhitelistDB())
+			{
+				Assert.True(gwl.Init(_helper.GetAntispamDataPath()));
+				int found;
+				List<GlobalWhitelist> rows = gwl.GetGlobalWhitelist(domain, 1, 10, out found);
+				// a type the lists do not know is stored as "Check sender" (5)
+				Assert.Equal(new[] { "info@" + domain + "|3|partner", "*@" + domain + "|5|" }, rows.Select(r => r.Email + "|" + r.Type + "|" + r.Description));
+
+				Assert.True(awl.Init(_helper.GetAntispamDataPath()));
+				awl.Add(new List<AutoWhitelist> { new AutoWhitelist("friend@" + domain) });
+			}
+
+			WhitelistBlocklistDomainObj stats = _helper.GetWhiteListAndAutoWhitelistStatistics().Single(d => d.Email == domain);
+			Assert.Equal(3, stats.TotalEntries);
 		}
 
 		[Fact]
