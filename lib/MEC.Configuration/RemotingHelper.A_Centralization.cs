@@ -24,7 +24,7 @@ namespace MEC.Configuration
 
 		public CentralizationObj GetCentralizationSettings()
 		{
-			return A_Load<CentralizationObj>(A_CentralizationFile) ?? new CentralizationObj();
+			return LoadSettings<CentralizationObj>(A_CentralizationFile) ?? new CentralizationObj();
 		}
 
 		/// <summary>
@@ -36,7 +36,7 @@ namespace MEC.Configuration
 		{
 			if (quarHost == null)
 				throw new ArgumentNullException("quarHost");
-			A_Save(A_CentralizationFile, quarHost);
+			SaveSettings(A_CentralizationFile, quarHost);
 			Log.Info("SetCentralizationSettings: status {0}, master {1}, skip master {2}",
 				quarHost.MultiNodeSetup.Status, quarHost.MultiNodeSetup.MasterURL, isSkipCallsToMaster);
 		}

@@ -30,7 +30,7 @@ namespace MEC.Configuration
 		/// <summary>The add-in's switches; the same for every user (user is who asks).</summary>
 		public OutlookPluginConfigurationSettings GetOutlookPluginConfigSettings(string user)
 		{
-			OutlookPluginConfigurationSettings settings = A_LoadFrom<OutlookPluginConfigurationSettings>(A_OutlookSettingsPath)
+			OutlookPluginConfigurationSettings settings = LoadSettingsFrom<OutlookPluginConfigurationSettings>(A_OutlookSettingsPath)
 				?? new OutlookPluginConfigurationSettings();
 			return settings;
 		}
@@ -50,7 +50,7 @@ namespace MEC.Configuration
 				lock (A_lock)
 				{
 					settings.ContextValue = GetClientAccessContextValue() + 1;
-					A_SaveTo(A_OutlookSettingsPath, settings);
+					SaveSettingsTo(A_OutlookSettingsPath, settings);
 				}
 				return ClientAccessResult.Success;
 			}
@@ -67,7 +67,7 @@ namespace MEC.Configuration
 
 		public OutlookPluginStats GetOutlookPluginStats()
 		{
-			return A_Load<OutlookPluginStats>(A_OutlookStatsFile) ?? new OutlookPluginStats();
+			return LoadSettings<OutlookPluginStats>(A_OutlookStatsFile) ?? new OutlookPluginStats();
 		}
 
 		public bool IncrementCount(ClientAccessCountIncrementer incrementer)
@@ -85,7 +85,7 @@ namespace MEC.Configuration
 						case ClientAccessCountIncrementer.BlocklistsGivenIndividually: stats.TotalBlocklist++; break;
 						default: return false;
 					}
-					A_Save(A_OutlookStatsFile, stats);
+					SaveSettings(A_OutlookStatsFile, stats);
 				}
 				return true;
 			}
@@ -106,7 +106,7 @@ namespace MEC.Configuration
 					A_Count(stats.OSCount, os);
 					A_Count(stats.OutlookBitnessCount, outlookBitness);
 					A_Count(stats.OutlookVersionCount, outlookVersion);
-					A_Save(A_OutlookStatsFile, stats);
+					SaveSettings(A_OutlookStatsFile, stats);
 				}
 				return ClientAccessResult.Success;
 			}

@@ -25,7 +25,7 @@ namespace MEC.Configuration
 		/// <summary>The lists, without their subscribers (those are read from each list's database).</summary>
 		public List<ListServerObj> GetListServerList()
 		{
-			return A_Load<List<ListServerObj>>(A_ListServersFile) ?? new List<ListServerObj>();
+			return LoadSettings<List<ListServerObj>>(A_ListServersFile) ?? new List<ListServerObj>();
 		}
 
 		/// <summary>The list with the id and its subscribers; null when there is none.</summary>
@@ -60,7 +60,7 @@ namespace MEC.Configuration
 					lists.Add(listServerInfo);
 				else
 					lists[index] = listServerInfo;
-				A_Save(A_ListServersFile, lists);
+				SaveSettings(A_ListServersFile, lists);
 				listServerInfo.Subscribers = subscribers;
 			}
 			if (listServerInfo.Subscribers != null && A_ListTable(listServerInfo.DBSetting) != string.Empty)
@@ -74,7 +74,7 @@ namespace MEC.Configuration
 			{
 				List<ListServerObj> lists = GetListServerList();
 				if (lists.RemoveAll(l => l.Id == id) > 0)
-					A_Save(A_ListServersFile, lists);
+					SaveSettings(A_ListServersFile, lists);
 			}
 		}
 

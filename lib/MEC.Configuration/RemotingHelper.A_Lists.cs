@@ -17,12 +17,12 @@ namespace MEC.Configuration
 
 		public List<MailMonitoringObj> GetMailMonitoringList()
 		{
-			return A_Load<List<MailMonitoringObj>>(A_MailMonitoringFile) ?? new List<MailMonitoringObj>();
+			return LoadSettings<List<MailMonitoringObj>>(A_MailMonitoringFile) ?? new List<MailMonitoringObj>();
 		}
 
 		public void SetMailMonitoringList(List<MailMonitoringObj> mailMonitoringList)
 		{
-			A_Save(A_MailMonitoringFile, mailMonitoringList ?? new List<MailMonitoringObj>());
+			SaveSettings(A_MailMonitoringFile, mailMonitoringList ?? new List<MailMonitoringObj>());
 		}
 
 		/// <summary>The rule with the id; null when there is none.</summary>
@@ -60,7 +60,7 @@ namespace MEC.Configuration
 
 		public AutoRepliesObj GetAutoReplyList()
 		{
-			AutoRepliesObj replies = A_Load<AutoRepliesObj>(A_AutoRepliesFile) ?? new AutoRepliesObj();
+			AutoRepliesObj replies = LoadSettings<AutoRepliesObj>(A_AutoRepliesFile) ?? new AutoRepliesObj();
 			if (replies.AutoReplies == null)
 				replies.AutoReplies = new List<AutoReplyObj>();
 			return replies;
@@ -70,7 +70,7 @@ namespace MEC.Configuration
 		{
 			if (autoReplies == null)
 				throw new ArgumentNullException("autoReplies");
-			A_Save(A_AutoRepliesFile, autoReplies);
+			SaveSettings(A_AutoRepliesFile, autoReplies);
 		}
 
 		/// <summary>The auto reply with the id; null when there is none.</summary>

@@ -30,12 +30,12 @@ namespace MEC.Configuration
 		{
 			if (settings == null)
 				throw new ArgumentNullException("settings");
-			A_Save(A_ADSettingsFile, settings);
+			SaveSettings(A_ADSettingsFile, settings);
 		}
 
 		public ADSettings GetADSettings()
 		{
-			ADSettings settings = A_Load<ADSettings>(A_ADSettingsFile);
+			ADSettings settings = LoadSettings<ADSettings>(A_ADSettingsFile);
 			if (settings == null)
 				settings = new ADSettings { IsLocalAD = true };
 			if (settings.RemoteAD == null)
@@ -90,29 +90,29 @@ namespace MEC.Configuration
 		{
 			if (settings == null)
 				throw new ArgumentNullException("settings");
-			A_Save(A_PatchSettingsFile, settings);
+			SaveSettings(A_PatchSettingsFile, settings);
 		}
 
 		public PatchSettings GetPatchSettings()
 		{
-			return A_Load<PatchSettings>(A_PatchSettingsFile) ?? new PatchSettings();
+			return LoadSettings<PatchSettings>(A_PatchSettingsFile) ?? new PatchSettings();
 		}
 
 		public LanguageDetectionObj GetLanguageDetectionInfo()
 		{
-			return A_Load<LanguageDetectionObj>(A_LanguageDetectionFile) ?? new LanguageDetectionObj();
+			return LoadSettings<LanguageDetectionObj>(A_LanguageDetectionFile) ?? new LanguageDetectionObj();
 		}
 
 		public void SetLanguageDetectionInfo(LanguageDetectionObj languageDetection)
 		{
 			if (languageDetection == null)
 				throw new ArgumentNullException("languageDetection");
-			A_Save(A_LanguageDetectionFile, languageDetection);
+			SaveSettings(A_LanguageDetectionFile, languageDetection);
 		}
 
 		public IPBlocklistObj GetIPBlocklistInfo()
 		{
-			return A_Load<IPBlocklistObj>(A_IPBlocklistFile) ?? new IPBlocklistObj();
+			return LoadSettings<IPBlocklistObj>(A_IPBlocklistFile) ?? new IPBlocklistObj();
 		}
 
 		/// <summary>Stores the IP blocklist; new entries (Id 0) get the next free id.</summary>
@@ -128,7 +128,7 @@ namespace MEC.Configuration
 				if (item.Id <= 0)
 					item.Id = ++maxId;
 			}
-			A_Save(A_IPBlocklistFile, ipBlocklist);
+			SaveSettings(A_IPBlocklistFile, ipBlocklist);
 		}
 
 		#endregion

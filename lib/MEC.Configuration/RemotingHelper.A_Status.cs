@@ -99,47 +99,5 @@ namespace MEC.Configuration
 			lock (A_lock)
 				A_specificCache[key] = value;
 		}
-
-		#region settings files
-
-		/// <summary>Reads a settings object kept as XML (DataContractSerializer) in the settings folder; null when the file is missing.</summary>
-		private static T A_Load<T>(string fileName) where T : class
-		{
-			return A_LoadFrom<T>(Path.Combine(ConfigDir, fileName));
-		}
-
-		/// <summary>Writes a settings object as XML into the settings folder.</summary>
-		private static void A_Save<T>(string fileName, T value)
-		{
-			A_SaveTo(Path.Combine(ConfigDir, fileName), value);
-		}
-
-		private static T A_LoadFrom<T>(string path) where T : class
-		{
-			lock (A_lock)
-			{
-				if (!File.Exists(path))
-					return null;
-				using (FileStream fs = File.OpenRead(path))
-					return (T)new DataContractSerializer(typeof(T)).ReadObject(fs);
-			}
-		}
-
-		/// <summary>Writes through a temporary file, so that a reader never sees half a file.</summary>
-		private static void A_SaveTo<T>(string path, T value)
-		{
-			lock (A_lock)
-			{
-				Directory.CreateDirectory(Path.GetDirectoryName(path));
-				string tmp = path + ".tmp";
-				using (FileStream fs = File.Create(tmp))
-					new DataContractSerializer(typeof(T)).WriteObject(fs, value);
-				if (File.Exists(path))
-					File.Delete(path);
-				File.Move(tmp, path);
-			}
-		}
-
-		#endregion
 	}
 }

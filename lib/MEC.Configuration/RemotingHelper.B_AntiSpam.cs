@@ -35,72 +35,7 @@ namespace MEC.Configuration
 		private const string B_SpamDigestFile = "SpamDigest.xml";
 		private const string B_FilterPriorityFile = "FilterPriority.xml";
 
-		private static readonly object B_lock = new object();
-
 		#region settings files
-
-		/// <summary>Reads a settings object kept as XML in the settings folder; null when there is none.</summary>
-		private static T B_Load<T>(string fileName) where T : class
-		{
-			string path = Path.Combine(ConfigDir, fileName);
-			lock (B_lock)
-			{
-				if (!File.Exists(path))
-					return null;
-				using (FileStream fs = File.OpenRead(path))
-					return (T)B_Serializer(typeof(T)).ReadObject(fs);
-			}
-		}
-
-		/// <summary>Writes a settings object as XML into the settings folder.</summary>
-		private static void B_Save<T>(string fileName, T value) where T : class
-		{
-			if (value == null)
-				throw new ArgumentNullException("value");
-			string path = Path.Combine(ConfigDir, fileName);
-			lock (B_lock)
-			{
-				string tmp = path + ".tmp";
-				using (FileStream fs = File.Create(tmp))
-					B_Serializer(typeof(T)).WriteObject(fs, value);
-				if (File.Exists(path))
-					File.Delete(path);
-				File.Move(tmp, path);
-			}
-		}
-
-		/// <summary>
-		/// Serializer of the settings files. Enum values are written as numbers: the settings
-		/// objects start with enum fields at 0 where their enums begin at 1.
-		/// </summary>
-		private static DataContractSerializer B_Serializer(Type type)
-		{
-			return new DataContractSerializer(type, null, int.MaxValue, false, false, new B_EnumAsNumber());
-		}
-
-		private sealed class B_EnumAsNumber : IDataContractSurrogate
-		{
-			public Type GetDataContractType(Type type)
-			{
-				return type.IsEnum ? Enum.GetUnderlyingType(type) : type;
-			}
-
-			public object GetObjectToSerialize(object obj, Type targetType)
-			{
-				return obj is Enum ? Convert.ChangeType(obj, Enum.GetUnderlyingType(obj.GetType())) : obj;
-			}
-
-			public object GetDeserializedObject(object obj, Type targetType)
-			{
-				return targetType.IsEnum && obj != null && !(obj is Enum) ? Enum.ToObject(targetType, obj) : obj;
-			}
-
-			public object GetCustomDataToExport(System.Reflection.MemberInfo memberInfo, Type dataContractType) { return null; }
-			public object GetCustomDataToExport(Type clrType, Type dataContractType) { return null; }
-			public void GetKnownCustomDataTypes(System.Collections.ObjectModel.Collection<Type> customDataTypes) { }
-			public Type GetReferencedTypeOnImport(string typeName, string typeNamespace, object customData) { return null; }
-			public System.CodeDom.CodeTypeDeclaration ProcessImportedType(System.CodeDom.CodeTypeDeclaration typeDeclaration, System.CodeDom.CodeCompileUnit compileUnit) { return typeDeclaration; }
-		}
 
 		/// <summary>The product's configuration (anti-spam and malware settings databases of the suite folder).</summary>
 		private static IConfiguration B_OpenConfiguration()
@@ -112,27 +47,27 @@ namespace MEC.Configuration
 
 		public BlocklistObj GetBlocklistInfo()
 		{
-			return B_Load<BlocklistObj>(B_BlocklistFile) ?? new BlocklistObj();
+			return LoadSettings<BlocklistObj>(B_BlocklistFile) ?? new BlocklistObj();
 		}
 
 		public void SetBlocklistInfo(BlocklistObj blocklist)
 		{
-			B_Save(B_BlocklistFile, blocklist);
+			SaveSettings(B_BlocklistFile, blocklist);
 		}
 
 		public BayesianAnalysisObj GetBayesianInfo()
 		{
-			return B_Load<BayesianAnalysisObj>(B_BayesianFile) ?? new BayesianAnalysisObj();
+			return LoadSettings<BayesianAnalysisObj>(B_BayesianFile) ?? new BayesianAnalysisObj();
 		}
 
 		public void SetBayesianInfo(BayesianAnalysisObj bayesian)
 		{
-			B_Save(B_BayesianFile, bayesian);
+			SaveSettings(B_BayesianFile, bayesian);
 		}
 
 		public DirectoryHarvestingObj GetDirectoryHarvestingInfo()
 		{
-			DirectoryHarvestingObj info = B_Load<DirectoryHarvestingObj>(B_DirectoryHarvestingFile) ?? new DirectoryHarvestingObj();
+			DirectoryHarvestingObj info = LoadSettings<DirectoryHarvestingObj>(B_DirectoryHarvestingFile) ?? new DirectoryHarvestingObj();
 			if (info.AvailableVersion == null || info.AvailableVersion.Count == 0)
 				info.AvailableVersion = new List<int> { 2, 3 };
 			return info;
@@ -140,29 +75,29 @@ namespace MEC.Configuration
 
 		public DNSServerObj GetDNSInfo()
 		{
-			return B_Load<DNSServerObj>(B_DnsServerFile) ?? new DNSServerObj { DNSType = DNSType.Default, SpecifiedDNS = string.Empty };
+			return LoadSettings<DNSServerObj>(B_DnsServerFile) ?? new DNSServerObj { DNSType = DNSType.Default, SpecifiedDNS = string.Empty };
 		}
 
 		public GenericActionsObj GetGlobalActionsInfo()
 		{
-			return B_Load<GenericActionsObj>(B_GlobalActionsFile) ?? new GenericActionsObj();
+			return LoadSettings<GenericActionsObj>(B_GlobalActionsFile) ?? new GenericActionsObj();
 		}
 
 		public GreylistObj GetGreylistInfo()
 		{
-			return B_Load<GreylistObj>(B_GreylistFile) ?? new GreylistObj();
+			return LoadSettings<GreylistObj>(B_GreylistFile) ?? new GreylistObj();
 		}
 
 		public HeaderCheckingObj GetHeaderCheckingInfo()
 		{
-			return B_Load<HeaderCheckingObj>(B_HeaderCheckingFile) ?? new HeaderCheckingObj();
+			return LoadSettings<HeaderCheckingObj>(B_HeaderCheckingFile) ?? new HeaderCheckingObj();
 		}
 
 		#region sender policy
 
 		public SenderPolicyFrameworkObj GetSenderPolicyInfo()
 		{
-			return B_Load<SenderPolicyFrameworkObj>(B_SenderPolicyFile)
+			return LoadSettings<SenderPolicyFrameworkObj>(B_SenderPolicyFile)
 				?? new SenderPolicyFrameworkObj { SenderPolicyBlockLevel = SenderPolicyBlockLevel.DEFAULT };
 		}
 
@@ -173,7 +108,7 @@ namespace MEC.Configuration
 				throw new ArgumentNullException("senderPolicy");
 			B_NumberExceptions(senderPolicy.IPExceptions);
 			B_NumberExceptions(senderPolicy.EmailExceptions);
-			B_Save(B_SenderPolicyFile, senderPolicy);
+			SaveSettings(B_SenderPolicyFile, senderPolicy);
 		}
 
 		private static void B_NumberExceptions(List<SenderPolicyExceptionObj> list)
@@ -204,7 +139,7 @@ namespace MEC.Configuration
 
 		public IPDNSBlocklistObj GetIPDNSBlocklistInfo()
 		{
-			return B_Load<IPDNSBlocklistObj>(B_IPDNSBlocklistFile) ?? new IPDNSBlocklistObj();
+			return LoadSettings<IPDNSBlocklistObj>(B_IPDNSBlocklistFile) ?? new IPDNSBlocklistObj();
 		}
 
 		/// <summary>Removes the IP DNS blocklist server with the given id; the others keep their order.</summary>
@@ -217,20 +152,20 @@ namespace MEC.Configuration
 				return;
 			}
 			B_Renumber(info.IPDNSs.Cast<DNS>());
-			B_Save(B_IPDNSBlocklistFile, info);
+			SaveSettings(B_IPDNSBlocklistFile, info);
 		}
 
 		/// <summary>Removes the URI DNS blocklist server with the given id; the others keep their order.</summary>
 		public void DeleteURIDNS(int id)
 		{
-			URIDNSBlocklistObj info = B_Load<URIDNSBlocklistObj>(B_URIDNSBlocklistFile) ?? new URIDNSBlocklistObj();
+			URIDNSBlocklistObj info = LoadSettings<URIDNSBlocklistObj>(B_URIDNSBlocklistFile) ?? new URIDNSBlocklistObj();
 			if (info.URIDNSs.RemoveAll(d => d.Id == id) == 0)
 			{
 				Log.Info("DeleteURIDNS: no server {0}", id);
 				return;
 			}
 			B_Renumber(info.URIDNSs.Cast<DNS>());
-			B_Save(B_URIDNSBlocklistFile, info);
+			SaveSettings(B_URIDNSBlocklistFile, info);
 		}
 
 		/// <summary>Gives the remaining servers the priorities 1..n in their present order.</summary>
@@ -246,24 +181,24 @@ namespace MEC.Configuration
 		{
 			if (string.IsNullOrWhiteSpace(server))
 				throw new ArgumentException("The server must be given", "server");
-			List<PerimeterSmtpServer> servers = B_Load<List<PerimeterSmtpServer>>(B_PerimeterSmtpFile) ?? new List<PerimeterSmtpServer>();
+			List<PerimeterSmtpServer> servers = LoadSettings<List<PerimeterSmtpServer>>(B_PerimeterSmtpFile) ?? new List<PerimeterSmtpServer>();
 			server = server.Trim();
 			if (servers.Any(s => string.Equals(s.IP, server, StringComparison.OrdinalIgnoreCase)))
 				return;
 			int id = servers.Count == 0 ? 1 : servers.Max(s => s.ID) + 1;
 			servers.Add(new PerimeterSmtpServer { ID = id, IP = server, Description = description ?? string.Empty });
-			B_Save(B_PerimeterSmtpFile, servers);
+			SaveSettings(B_PerimeterSmtpFile, servers);
 		}
 
 		/// <summary>Removes the perimeter SMTP server with the id, or (id below 1) with the given address.</summary>
 		public void DeletePerimeterSMTP(int id, string server)
 		{
-			List<PerimeterSmtpServer> servers = B_Load<List<PerimeterSmtpServer>>(B_PerimeterSmtpFile);
+			List<PerimeterSmtpServer> servers = LoadSettings<List<PerimeterSmtpServer>>(B_PerimeterSmtpFile);
 			if (servers == null)
 				return;
 			int removed = servers.RemoveAll(s => id > 0 ? s.ID == id : string.Equals(s.IP, server, StringComparison.OrdinalIgnoreCase));
 			if (removed > 0)
-				B_Save(B_PerimeterSmtpFile, servers);
+				SaveSettings(B_PerimeterSmtpFile, servers);
 		}
 
 		#endregion
@@ -272,12 +207,12 @@ namespace MEC.Configuration
 
 		public SpamContentCheckingObj GetSpamContentCheckingInfo()
 		{
-			return B_Load<SpamContentCheckingObj>(B_SpamContentCheckingFile) ?? new SpamContentCheckingObj();
+			return LoadSettings<SpamContentCheckingObj>(B_SpamContentCheckingFile) ?? new SpamContentCheckingObj();
 		}
 
 		public void SetSpamContentCheckingInfo(SpamContentCheckingObj sccInfo)
 		{
-			B_Save(B_SpamContentCheckingFile, sccInfo);
+			SaveSettings(B_SpamContentCheckingFile, sccInfo);
 		}
 
 		/// <summary>
@@ -303,12 +238,12 @@ namespace MEC.Configuration
 
 		public SpamDigestObj GetSpamDigestInfo()
 		{
-			return B_Load<SpamDigestObj>(B_SpamDigestFile) ?? new SpamDigestObj();
+			return LoadSettings<SpamDigestObj>(B_SpamDigestFile) ?? new SpamDigestObj();
 		}
 
 		public void SetSpamDigestInfo(SpamDigestObj spamDigestInfo)
 		{
-			B_Save(B_SpamDigestFile, spamDigestInfo);
+			SaveSettings(B_SpamDigestFile, spamDigestInfo);
 		}
 
 		#region filter priority
@@ -316,7 +251,7 @@ namespace MEC.Configuration
 		/// <summary>The anti-spam filters in their order; filters not stored yet come with their default place.</summary>
 		public FilterPriorityObj GetFilterPriorityInfo()
 		{
-			FilterPriorityObj info = B_Load<FilterPriorityObj>(B_FilterPriorityFile) ?? new FilterPriorityObj();
+			FilterPriorityObj info = LoadSettings<FilterPriorityObj>(B_FilterPriorityFile) ?? new FilterPriorityObj();
 			FilterPriorityObj all = new FilterPriorityObj();
 			foreach (FilterTypeEnum type in Enum.GetValues(typeof(FilterTypeEnum)))
 				all.Filters.Add(new FilterObj { Id = (int)type, Name = type.ToString() });
@@ -333,7 +268,7 @@ namespace MEC.Configuration
 		{
 			if (filterPriority == null)
 				throw new ArgumentNullException("filterPriority");
-			B_Save(B_FilterPriorityFile, filterPriority);
+			SaveSettings(B_FilterPriorityFile, filterPriority);
 		}
 
 		#endregion

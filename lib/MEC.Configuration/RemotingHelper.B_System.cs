@@ -448,7 +448,7 @@ namespace MEC.Configuration
 		{
 			if (scanningGroups == null)
 				scanningGroups = new ScanningGroupsManagerObj();
-			ScanningGroupsManagerObj stored = B_Load<ScanningGroupsManagerObj>(B_ScanningGroupsFile);
+			ScanningGroupsManagerObj stored = LoadSettings<ScanningGroupsManagerObj>(B_ScanningGroupsFile);
 			scanningGroups.IsAntiSpamEnabled = stored == null || stored.IsAntiSpamEnabled;
 		}
 
@@ -456,7 +456,7 @@ namespace MEC.Configuration
 		{
 			if (scanningGroups == null)
 				throw new ArgumentNullException("scanningGroups");
-			B_Save(B_ScanningGroupsFile, new ScanningGroupsManagerObj { IsAntiSpamEnabled = scanningGroups.IsAntiSpamEnabled });
+			SaveSettings(B_ScanningGroupsFile, new ScanningGroupsManagerObj { IsAntiSpamEnabled = scanningGroups.IsAntiSpamEnabled });
 		}
 
 		/// <summary>Switches reporting on or off in the reporting settings.</summary>

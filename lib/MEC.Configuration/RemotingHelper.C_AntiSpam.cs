@@ -11,7 +11,7 @@ namespace MEC.Configuration
 {
 	/// <summary>
 	/// Anti-spam filter settings written and read here: each kept as one XML file in the settings
-	/// folder (the same files and format as the other anti-spam members, through B_Load/B_Save),
+	/// folder (the same files and format as the other anti-spam members, through LoadSettings/SaveSettings),
 	/// plus the DNS server test, the anti-spam log files and the lists drawn from these settings.
 	/// </summary>
 	public partial class RemotingHelper
@@ -32,12 +32,12 @@ namespace MEC.Configuration
 
 		public WhitelistObj GetWhiteListInfo()
 		{
-			return B_Load<WhitelistObj>(C_WhitelistFile) ?? new WhitelistObj();
+			return LoadSettings<WhitelistObj>(C_WhitelistFile) ?? new WhitelistObj();
 		}
 
 		public void SetWhitelistInfo(WhitelistObj whitelist)
 		{
-			B_Save(C_WhitelistFile, whitelist);
+			SaveSettings(C_WhitelistFile, whitelist);
 		}
 
 		public bool GetWhiteListEnabledInfo()
@@ -48,40 +48,40 @@ namespace MEC.Configuration
 		/// <summary>New senders are told apart by the automatic whitelist, so the filter can be switched on only while that is on.</summary>
 		public NewSendersObj GetNewSendersInfo()
 		{
-			NewSendersObj info = B_Load<NewSendersObj>(C_NewSendersFile) ?? new NewSendersObj();
+			NewSendersObj info = LoadSettings<NewSendersObj>(C_NewSendersFile) ?? new NewSendersObj();
 			info.CanBeEnabled = GetWhiteListInfo().IsAutoWhitelistEnabled;
 			return info;
 		}
 
 		public void SetNewSendersInfo(NewSendersObj newSender)
 		{
-			B_Save(C_NewSendersFile, newSender);
+			SaveSettings(C_NewSendersFile, newSender);
 		}
 
 		/// <summary>The anti-phishing settings with the licence state of the product.</summary>
 		public PhishingObj GetPhishingInfo()
 		{
-			PhishingObj info = B_Load<PhishingObj>(C_PhishingFile) ?? new PhishingObj();
+			PhishingObj info = LoadSettings<PhishingObj>(C_PhishingFile) ?? new PhishingObj();
 			info.LicenseStatus = B_LicensingStatus();
 			return info;
 		}
 
 		public void SetPhishingInfo(PhishingObj phishing)
 		{
-			B_Save(C_PhishingFile, phishing);
+			SaveSettings(C_PhishingFile, phishing);
 		}
 
 		/// <summary>The SpamRazer settings with the licence state of the product.</summary>
 		public SpamRazerObj GetSpamRazerInfo()
 		{
-			SpamRazerObj info = B_Load<SpamRazerObj>(C_SpamRazerFile) ?? new SpamRazerObj();
+			SpamRazerObj info = LoadSettings<SpamRazerObj>(C_SpamRazerFile) ?? new SpamRazerObj();
 			info.LicenseStatus = B_LicensingStatus();
 			return info;
 		}
 
 		public void SetSpamRazerInfo(SpamRazerObj spamRazer)
 		{
-			B_Save(C_SpamRazerFile, spamRazer);
+			SaveSettings(C_SpamRazerFile, spamRazer);
 		}
 
 		#endregion
@@ -90,42 +90,42 @@ namespace MEC.Configuration
 
 		public void SetDirectoryHarvestingInfo(DirectoryHarvestingObj directoryHarvesting)
 		{
-			B_Save(B_DirectoryHarvestingFile, directoryHarvesting);
+			SaveSettings(B_DirectoryHarvestingFile, directoryHarvesting);
 		}
 
 		public void SetDNSInfo(DNSServerObj dnsServer)
 		{
-			B_Save(B_DnsServerFile, dnsServer);
+			SaveSettings(B_DnsServerFile, dnsServer);
 		}
 
 		public void SetGlobalActionsInfo(GenericActionsObj actions)
 		{
-			B_Save(B_GlobalActionsFile, actions);
+			SaveSettings(B_GlobalActionsFile, actions);
 		}
 
 		public void SetGreylistInfo(GreylistObj greylist)
 		{
-			B_Save(B_GreylistFile, greylist);
+			SaveSettings(B_GreylistFile, greylist);
 		}
 
 		public void SetHeaderCheckingInfo(HeaderCheckingObj headerChecking)
 		{
-			B_Save(B_HeaderCheckingFile, headerChecking);
+			SaveSettings(B_HeaderCheckingFile, headerChecking);
 		}
 
 		public void SetIPDNSBlocklistInfo(IPDNSBlocklistObj ipDNSBlocklist)
 		{
-			B_Save(B_IPDNSBlocklistFile, ipDNSBlocklist);
+			SaveSettings(B_IPDNSBlocklistFile, ipDNSBlocklist);
 		}
 
 		public URIDNSBlocklistObj GetURIDNSBlocklistInfo()
 		{
-			return B_Load<URIDNSBlocklistObj>(B_URIDNSBlocklistFile) ?? new URIDNSBlocklistObj();
+			return LoadSettings<URIDNSBlocklistObj>(B_URIDNSBlocklistFile) ?? new URIDNSBlocklistObj();
 		}
 
 		public void SetURIDNSBlocklistInfo(URIDNSBlocklistObj uriDnsBlocklistObj)
 		{
-			B_Save(B_URIDNSBlocklistFile, uriDnsBlocklistObj);
+			SaveSettings(B_URIDNSBlocklistFile, uriDnsBlocklistObj);
 		}
 
 		public List<IPDNS> LoadIPDNSBlockList()
@@ -148,7 +148,7 @@ namespace MEC.Configuration
 		/// </summary>
 		public PerimeterSMTPServersObj GetPerimeterSMTPInfo()
 		{
-			PerimeterSMTPServersObj info = B_Load<PerimeterSMTPServersObj>(C_PerimeterSettingsFile) ?? new PerimeterSMTPServersObj();
+			PerimeterSMTPServersObj info = LoadSettings<PerimeterSMTPServersObj>(C_PerimeterSettingsFile) ?? new PerimeterSMTPServersObj();
 			info.PerimeterSMTPServers = LoadPerimeterSMTPList();
 			return info;
 		}
@@ -168,14 +168,14 @@ namespace MEC.Configuration
 			PerimeterSMTPServersObj settings = new PerimeterSMTPServersObj();
 			settings.PerimeterSMTPRecieveType = perimeterSmtp.PerimeterSMTPRecieveType;
 			settings.IsFilteredByMax = perimeterSmtp.IsFilteredByMax;
-			B_Save(C_PerimeterSettingsFile, settings);
-			B_Save(B_PerimeterSmtpFile, servers);
+			SaveSettings(C_PerimeterSettingsFile, settings);
+			SaveSettings(B_PerimeterSmtpFile, servers);
 		}
 
 		public List<PerimeterSMTPServer> LoadPerimeterSMTPList()
 		{
 			List<PerimeterSMTPServer> list = new List<PerimeterSMTPServer>();
-			foreach (PerimeterSmtpServer server in B_Load<List<PerimeterSmtpServer>>(B_PerimeterSmtpFile) ?? new List<PerimeterSmtpServer>())
+			foreach (PerimeterSmtpServer server in LoadSettings<List<PerimeterSmtpServer>>(B_PerimeterSmtpFile) ?? new List<PerimeterSmtpServer>())
 				list.Add(new PerimeterSMTPServer { Id = server.ID, Server = server.IP, Description = server.Description });
 			return list;
 		}
@@ -213,7 +213,7 @@ namespace MEC.Configuration
 
 		public PublicFolderScanningObj GetPublicFolderScanningInfo()
 		{
-			PublicFolderScanningObj info = B_Load<PublicFolderScanningObj>(C_PublicFolderScanningFile) ?? new PublicFolderScanningObj();
+			PublicFolderScanningObj info = LoadSettings<PublicFolderScanningObj>(C_PublicFolderScanningFile) ?? new PublicFolderScanningObj();
 			if (info.PublicFolderIMAP == null)
 				info.PublicFolderIMAP = new PublicFolderIMAP();
 			if (info.PublicFolderWebDAV == null)
@@ -225,37 +225,37 @@ namespace MEC.Configuration
 
 		public void SetPublicFolderScanningInfo(PublicFolderScanningObj publicFolderScanning)
 		{
-			B_Save(C_PublicFolderScanningFile, publicFolderScanning);
+			SaveSettings(C_PublicFolderScanningFile, publicFolderScanning);
 		}
 
 		public GeneralObj GetGeneralInfo()
 		{
-			return B_Load<GeneralObj>(C_GeneralFile) ?? new GeneralObj();
+			return LoadSettings<GeneralObj>(C_GeneralFile) ?? new GeneralObj();
 		}
 
 		public void SetGeneralInfo(GeneralObj general)
 		{
-			B_Save(C_GeneralFile, general);
+			SaveSettings(C_GeneralFile, general);
 		}
 
 		public RemoteCommandsObj GetRemoteCommandsInfo()
 		{
-			return B_Load<RemoteCommandsObj>(C_RemoteCommandsFile) ?? new RemoteCommandsObj();
+			return LoadSettings<RemoteCommandsObj>(C_RemoteCommandsFile) ?? new RemoteCommandsObj();
 		}
 
 		public void SetRemoteCommandsInfo(RemoteCommandsObj remoteCommands)
 		{
-			B_Save(C_RemoteCommandsFile, remoteCommands);
+			SaveSettings(C_RemoteCommandsFile, remoteCommands);
 		}
 
 		public AntiSpamLoggingObj GetLoggingInfo()
 		{
-			return B_Load<AntiSpamLoggingObj>(C_LoggingFile) ?? new AntiSpamLoggingObj();
+			return LoadSettings<AntiSpamLoggingObj>(C_LoggingFile) ?? new AntiSpamLoggingObj();
 		}
 
 		public void SetLoggingInfo(AntiSpamLoggingObj logging)
 		{
-			B_Save(C_LoggingFile, logging);
+			SaveSettings(C_LoggingFile, logging);
 		}
 
 		/// <summary>Full paths of the log files in the product's Logs folder (where CreateNewLogFile makes them).</summary>

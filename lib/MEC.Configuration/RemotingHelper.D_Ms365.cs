@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Xml.Serialization;
 using FenvoDex;
 using MEC.Configuration.Base;
 
@@ -24,7 +23,7 @@ namespace MEC.Configuration
 		{
 			lock (D_ms365Lock)
 			{
-				Ms365GraphSettings settings = D_ReadXml<Ms365GraphSettings>(D_Ms365SettingsFile);
+				Ms365GraphSettings settings = LoadSettings<Ms365GraphSettings>(D_Ms365SettingsFile);
 				if (settings == null)
 					return null;
 				if (!string.IsNullOrEmpty(settings.ClientSecret))
@@ -49,7 +48,7 @@ namespace MEC.Configuration
 						if (settings.ClientSecret == null)
 							throw new InvalidOperationException("The client secret could not be encrypted.");
 					}
-					D_WriteXml(D_Ms365SettingsFile, settings);
+					SaveSettings(D_Ms365SettingsFile, settings);
 				}
 				finally
 				{
@@ -65,7 +64,7 @@ namespace MEC.Configuration
 			Ms365GraphSyncState state;
 			lock (D_ms365Lock)
 			{
-				state = D_ReadXml<Ms365GraphSyncState>(D_Ms365SyncStateFile);
+				state = LoadSettings<Ms365GraphSyncState>(D_Ms365SyncStateFile);
 			}
 			if (state != null)
 			{
@@ -91,7 +90,7 @@ namespace MEC.Configuration
 				throw new ArgumentNullException("state");
 			lock (D_ms365Lock)
 			{
-				D_WriteXml(D_Ms365SyncStateFile, state);
+				SaveSettings(D_Ms365SyncStateFile, state);
 			}
 		}
 
@@ -137,32 +136,6 @@ namespace MEC.Configuration
 				Log.Error("InsertMs365StaleSyncLogItem: {0}", ex.Message);
 				return false;
 			}
-		}
-
-		/// <summary>An object serialized in a file of the settings folder; null when the file is missing.</summary>
-		private static T D_ReadXml<T>(string fileName) where T : class
-		{
-			string path = Path.Combine(ConfigDir, fileName);
-			if (!File.Exists(path))
-				return null;
-			using (FileStream fs = File.OpenRead(path))
-			{
-				return (T)new XmlSerializer(typeof(T)).Deserialize(fs);
-			}
-		}
-
-		/// <summary>Writes through a temporary file so that a reader never sees half a file.</summary>
-		private static void D_WriteXml<T>(string fileName, T value)
-		{
-			string path = Path.Combine(ConfigDir, fileName);
-			string tmp = path + ".tmp";
-			using (FileStream fs = File.Create(tmp))
-			{
-				new XmlSerializer(typeof(T)).Serialize(fs, value);
-			}
-			if (File.Exists(path))
-				File.Delete(path);
-			File.Move(tmp, path);
 		}
 	}
 }

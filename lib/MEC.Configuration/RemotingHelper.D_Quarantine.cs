@@ -36,7 +36,7 @@ namespace MEC.Configuration
 			QuarantineSettingsObj qs;
 			lock (D_quarLock)
 			{
-				qs = D_ReadXml<QuarantineSettingsObj>(D_QuarantineSettingsFile) ?? new QuarantineSettingsObj();
+				qs = LoadSettings<QuarantineSettingsObj>(D_QuarantineSettingsFile) ?? new QuarantineSettingsObj();
 			}
 			if (qs.GeneralSettings == null)
 				qs.GeneralSettings = new QuarantineSettingsGeneralObj();
@@ -66,7 +66,7 @@ namespace MEC.Configuration
 				throw new ArgumentNullException("qs");
 			lock (D_quarLock)
 			{
-				QuarantineSettingsObj saved = D_ReadXml<QuarantineSettingsObj>(D_QuarantineSettingsFile);
+				QuarantineSettingsObj saved = LoadSettings<QuarantineSettingsObj>(D_QuarantineSettingsFile);
 				QuarantineSettingsObj toSave = new QuarantineSettingsObj();
 				toSave.GeneralSettings = qs.GeneralSettings ?? new QuarantineSettingsGeneralObj();
 				toSave.UserSettingsObj = qs.UserSettingsObj ?? new QuarantineSettingsUserSettingsObj();
@@ -79,7 +79,7 @@ namespace MEC.Configuration
 					SpamQuarantineStoreFolder = folder,
 					EmailRetention = toSave.GeneralSettings.EmailRetention
 				};
-				D_WriteXml(D_QuarantineSettingsFile, toSave);
+				SaveSettings(D_QuarantineSettingsFile, toSave);
 			}
 			Log.Info("SaveQuarantineSettings: retention {0} days", qs.GeneralSettings == null ? 0 : qs.GeneralSettings.EmailRetention);
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Runtime.Serialization;
 using MailEssentials.Logger;
 using MEC.Configuration.Base;
 using MEC.ConfigurationServices;
@@ -68,6 +69,81 @@ namespace MEC.Configuration
 		private static string ProductPath
 		{
 			get { return ConfigurationManager.AppSettings["ProductPath"] ?? AppDomain.CurrentDomain.BaseDirectory; }
+		}
+
+		private static readonly object SettingsLock = new object();
+
+		/// <summary>A settings object kept as XML in the settings folder; null when there is none.</summary>
+		private static T LoadSettings<T>(string fileName) where T : class
+		{
+			return LoadSettingsFrom<T>(Path.Combine(ConfigDir, fileName));
+		}
+
+		/// <summary>Writes a settings object as XML into the settings folder.</summary>
+		private static void SaveSettings<T>(string fileName, T value) where T : class
+		{
+			if (value == null)
+				throw new ArgumentNullException("value");
+			SaveSettingsTo(Path.Combine(ConfigDir, fileName), value);
+		}
+
+		private static T LoadSettingsFrom<T>(string path) where T : class
+		{
+			lock (SettingsLock)
+			{
+				if (!File.Exists(path))
+					return null;
+				using (FileStream fs = File.OpenRead(path))
+					return (T)SettingsSerializer(typeof(T)).ReadObject(fs);
+			}
+		}
+
+		/// <summary>Writes through a temporary file, so that a reader never sees half a file.</summary>
+		private static void SaveSettingsTo<T>(string path, T value)
+		{
+			lock (SettingsLock)
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
+				string tmp = path + ".tmp";
+				using (FileStream fs = File.Create(tmp))
+					SettingsSerializer(typeof(T)).WriteObject(fs, value);
+				if (File.Exists(path))
+					File.Delete(path);
+				File.Move(tmp, path);
+			}
+		}
+
+		/// <summary>
+		/// Serializer of the settings files. Enum values are written as numbers: the settings
+		/// objects start with enum fields at 0 where their enums begin at 1.
+		/// </summary>
+		private static DataContractSerializer SettingsSerializer(Type type)
+		{
+			return new DataContractSerializer(type, null, int.MaxValue, false, false, new EnumAsNumber());
+		}
+
+		private sealed class EnumAsNumber : IDataContractSurrogate
+		{
+			public Type GetDataContractType(Type type)
+			{
+				return type.IsEnum ? Enum.GetUnderlyingType(type) : type;
+			}
+
+			public object GetObjectToSerialize(object obj, Type targetType)
+			{
+				return obj is Enum ? Convert.ChangeType(obj, Enum.GetUnderlyingType(obj.GetType())) : obj;
+			}
+
+			public object GetDeserializedObject(object obj, Type targetType)
+			{
+				return targetType.IsEnum && obj != null && !(obj is Enum) ? Enum.ToObject(targetType, obj) : obj;
+			}
+
+			public object GetCustomDataToExport(System.Reflection.MemberInfo memberInfo, Type dataContractType) { return null; }
+			public object GetCustomDataToExport(Type clrType, Type dataContractType) { return null; }
+			public void GetKnownCustomDataTypes(System.Collections.ObjectModel.Collection<Type> customDataTypes) { }
+			public Type GetReferencedTypeOnImport(string typeName, string typeNamespace, object customData) { return null; }
+			public System.CodeDom.CodeTypeDeclaration ProcessImportedType(System.CodeDom.CodeTypeDeclaration typeDeclaration, System.CodeDom.CodeCompileUnit compileUnit) { return typeDeclaration; }
 		}
 	}
 }
