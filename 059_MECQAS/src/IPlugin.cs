@@ -1,6 +1,6 @@
 namespace MEC.QAS
 {
-    using MEC.Item;
+    using MEC;
     using System.Collections;
 
     public interface IPlugin

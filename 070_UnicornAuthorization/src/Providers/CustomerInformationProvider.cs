@@ -36,7 +36,6 @@ namespace UnicornAuthorization.Providers
 
         public CustomerInformationProvider() : this(new AuthorizationResultProtector())
         {
-            Initialize();
         }
 
         private void Initialize()

@@ -3,7 +3,6 @@ using System.ServiceModel;
 using System.Text;
 using MEC;
 using System.IO;
-using SelraNix.ML.QAS;
 
 using ESE;
 using MEC.ConfigurationServices;
@@ -269,6 +268,7 @@ namespace Quar.QA
 
                                         FileStream tostream = new FileStream(Path.Combine(quarpreDir, tostr), FileMode.CreateNew);
                                         SelraNix.ML.Quar.QuarHelp.CopyStream(fs, tostream);
+                                        tostream.Close();
                                         currentActions -= MES_ACTION_MOVE_TO_QUARANTINE;
                                         item.Properties[ItemSchema.MES_ACTIONS_PROP_CURRENT_ACTION] = currentActions;
                                         fs.Close();

@@ -1,0 +1,13 @@
+// Stands in for the accounts API client's exception type (vendor library, not served).
+// Really: thrown when a call cannot be made (no service URL) or the service's answer cannot be read.
+using System;
+
+namespace Unicorn.AccountsApi.Client.Exceptions
+{
+    [Serializable]
+    public class AccountsApiException : Exception
+    {
+        public AccountsApiException(string message) : base(message) { }
+        public AccountsApiException(string message, Exception innerException) : base(message, innerException) { }
+    }
+}
