@@ -9,5 +9,6 @@ namespace SelraNix.ML.QSS {
         QSS_RESYNCH = 5, //! need to resynch, for service to provide snapshot info
         QSS_MAINTENANCE = 6, //! need to maintenance, for service to provide snapshot info
         QSS_ITEM_LOCKED = 7, //! item is in use, retry the operation
+        ERR_PERMISSIONDENIED = 8, ERR_DELETEEDBYANOTHERADMIN = 9, NOTIFY_ACTIONUNDONE = 10, //! user may not act on the item; item already deleted by another admin; e-mail link action not done (callers: quarantine pages 011)
     }
 }

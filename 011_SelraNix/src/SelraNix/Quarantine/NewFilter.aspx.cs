@@ -11,7 +11,7 @@ using LANDETRO.Common.Web.FECore;
 using LANDETRO.Common.Web.FEViews;
 using SelraNix.ML.QSS;
 using MEC.ConfigurationServices;
-using SelraNix.ML.RSSRemotePlugin;
+using MEC.RSSRemotePlugin;
 using System.Runtime.Remoting;
 using System.Configuration;
 
@@ -408,7 +408,7 @@ namespace SelraNix.Quarantine
 				}
 
 			}
-			if(field.Equals(SelraNix.ML.ItemSchema.PROPNAME_ItemScanDirection))
+			if(field.Equals(MEC.ItemSchema.PROPNAME_ItemScanDirection))
 			{
 				Checkbox8.Checked=true;
 				if(fieldValue.Equals("0") || fieldValue.Equals("1"))
@@ -478,13 +478,13 @@ namespace SelraNix.Quarantine
 					case FILTEROPERATORS.GREATER:
 						fOperator="GREATER";
 						break;
-					case FILTEROPERATORS.GREATER_EQUAL:
+					case FILTEROPERATORS.GREATEREQUAL:
 						fOperator="GREATEREQUAL";
 						break;
 					case FILTEROPERATORS.SMALLER:
 						fOperator="SMALLER";
 						break;
-					case FILTEROPERATORS.SMALLER_EQUAL:
+					case FILTEROPERATORS.SMALLEREQUAL:
 						fOperator="SMALLEREQUAL";
 						break;
 					case FILTEROPERATORS.UNIQUE:
@@ -746,19 +746,19 @@ namespace SelraNix.Quarantine
 				{
 					if(sTime1.Trim().Length>0)
 					{
-						complexFilter1.addCondition(new QuarSimpleFilter("ItemDeliveryTime",FILTEROPERATORS.GREATER_EQUAL,sDate1+" "+sTime1));
+						complexFilter1.addCondition(new QuarSimpleFilter("ItemDeliveryTime",FILTEROPERATORS.GREATEREQUAL,sDate1+" "+sTime1));
 					}
 					else
 					{
-						complexFilter1.addCondition(new QuarSimpleFilter("ItemDeliveryDatePart",FILTEROPERATORS.GREATER_EQUAL,sDate1));
+						complexFilter1.addCondition(new QuarSimpleFilter("ItemDeliveryDatePart",FILTEROPERATORS.GREATEREQUAL,sDate1));
 					}
 					if(sTime2.Trim().Length>0)
 					{
-						complexFilter1.addCondition(new QuarSimpleFilter("ItemDeliveryTime",FILTEROPERATORS.SMALLER_EQUAL,sDate2+" "+sTime2));
+						complexFilter1.addCondition(new QuarSimpleFilter("ItemDeliveryTime",FILTEROPERATORS.SMALLEREQUAL,sDate2+" "+sTime2));
 					}
 					else
 					{
-						complexFilter1.addCondition(new QuarSimpleFilter("ItemDeliveryDatePart",FILTEROPERATORS.SMALLER_EQUAL,sDate2));
+						complexFilter1.addCondition(new QuarSimpleFilter("ItemDeliveryDatePart",FILTEROPERATORS.SMALLEREQUAL,sDate2));
 					}
 				}
 			return complexFilter1;
@@ -827,9 +827,9 @@ namespace SelraNix.Quarantine
 					if(Checkbox8.Checked)
 					{
 						QuarComplexFilter CombinedFilter = new QuarComplexFilter(EXPRESSIONOPERATORS.OR);
-						CombinedFilter.addCondition(new QuarSimpleFilter(SelraNix.ML.ItemSchema.PROPNAME_ItemScanDirection , FILTEROPERATORS.EQUAL , DirectionList.SelectedValue.ToString()));
-						CombinedFilter.addCondition(new QuarSimpleFilter(SelraNix.ML.ItemSchema.PROPNAME_ItemScanDirection , FILTEROPERATORS.EQUAL , "4"));
-						CombinedFilter.addCondition(new QuarSimpleFilter(SelraNix.ML.ItemSchema.PROPNAME_ItemScanDirection , FILTEROPERATORS.EQUAL , "5"));
+						CombinedFilter.addCondition(new QuarSimpleFilter(MEC.ItemSchema.PROPNAME_ItemScanDirection , FILTEROPERATORS.EQUAL , DirectionList.SelectedValue.ToString()));
+						CombinedFilter.addCondition(new QuarSimpleFilter(MEC.ItemSchema.PROPNAME_ItemScanDirection , FILTEROPERATORS.EQUAL , "4"));
+						CombinedFilter.addCondition(new QuarSimpleFilter(MEC.ItemSchema.PROPNAME_ItemScanDirection , FILTEROPERATORS.EQUAL , "5"));
 						rootFilter.addCondition(CombinedFilter);
 						filtersCnt++;
 					}
@@ -1039,7 +1039,7 @@ namespace SelraNix.Quarantine
 					{
 						try
 						{
-							manager.loadFilterDef(Request.QueryString["folderID"],ref fDef1);
+							manager.loadFilterDef(Request.QueryString["folderID"],out fDef1);
 							manager.purgeFilterDef(Request.QueryString["folderID"]);
 							clearCacheOfOldPage(Request.QueryString["folderID"]);
 							rootFilter.SaveToFilterDef(fDef1);
@@ -1052,7 +1052,7 @@ namespace SelraNix.Quarantine
 					else
 					{
 
-						manager.createFilterDef(ref fDef1);
+						manager.createFilterDef(out fDef1);
 						rootFilter.SaveToFilterDef(fDef1);
 						System.Diagnostics.Trace.WriteLine("Filter Def String  >>"+fDef1.FilterDefString,"newFilter");
 						fDef1.RssFeedEnabled=false;
@@ -1071,8 +1071,8 @@ namespace SelraNix.Quarantine
 						System.Diagnostics.Trace.WriteLine("Calling update function on RSS Remote plugin.","newFilter");
 						string remoteURI = base.Host.GetParameter("RemotingURIRSS");
 						System.Diagnostics.Trace.WriteLine("Using URI :: "+remoteURI,"newFilter");
-						Type child = typeof(SelraNix.ML.RSSRemotePlugin.RSSRemotePlugin);
-						SelraNix.ML.RSSRemotePlugin.RSSRemotePlugin remoteObj = (SelraNix.ML.RSSRemotePlugin.RSSRemotePlugin)Activator.GetObject(child, remoteURI);
+						Type child = typeof(MEC.RSSRemotePlugin.RSSRemotePlugin);
+						MEC.RSSRemotePlugin.RSSRemotePlugin remoteObj = (MEC.RSSRemotePlugin.RSSRemotePlugin)Activator.GetObject(child, remoteURI);
 						remoteObj.RefreshOPML();
 					}
 					string url = Request.RawUrl;

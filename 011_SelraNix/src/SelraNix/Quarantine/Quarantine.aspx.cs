@@ -19,7 +19,7 @@ using System.Web.UI.HtmlControls;
 using LANDETRO.Common.Web.FEViews;
 
 using SelraNix.ML.QSS;
-using SelraNix.ML.Configuration;
+using MEC.Configuration;
 
 using MEC.ConfigurationServices;
 #endregion
@@ -74,7 +74,7 @@ namespace SelraNix.Quarantine
         #region Common Server Entities
         public System.Type CSserverType = null;
         public ConfigurationService CSserverClass = null;
-        public SelraNix.ML.ItemSchema qssSchema = null;
+        public MEC.ItemSchema qssSchema = null;
         #endregion
 
         #region Events
@@ -221,29 +221,29 @@ namespace SelraNix.Quarantine
 
             if (sortFieldOrder == 0)
             {
-                direction = SORTDIRECTION.ASCENDING;
+                direction = SORTDIRECTION.ASC;
             }
             else
             {
-                direction = SORTDIRECTION.DESCENDING;
+                direction = SORTDIRECTION.DSC;
             }
 
             if (sortFieldIndex == 0)
             {
-                tmpStr = SelraNix.ML.ItemSchema.PROPNAME_ItemIdShort;
+                tmpStr = MEC.ItemSchema.PROPNAME_ItemIdShort;
             } 
             else if (sortFieldIndex == 1)
             {
                 //special sort for top threat childplugin ID, parent first
                 //primary sort
-                tmpStr = SelraNix.ML.ItemSchema.PROPNAME_ItemTopThreatParentPlugInId;
+                tmpStr = MEC.ItemSchema.PROPNAME_ItemTopThreatParentPlugInId;
                 //secondary sort
                 sortProps.addSortProp(new QuarSortProp(tmpStr, direction));
                 tmpStr = "itemtopthreatpluginid";
             } 
             else if (sortFieldIndex == 2)
             {
-                tmpStr = SelraNix.ML.ItemSchema.PROPNAME_ItemTopThreatError;
+                tmpStr = MEC.ItemSchema.PROPNAME_ItemTopThreatError;
             } 
             else if (sortFieldIndex == 3)
             {
@@ -255,15 +255,15 @@ namespace SelraNix.Quarantine
             } 
             else if (sortFieldIndex == 5)
             {
-                tmpStr = SelraNix.ML.ItemSchema.PROPNAME_ItemSubject;
+                tmpStr = MEC.ItemSchema.PROPNAME_ItemSubject;
             } 
             else if (sortFieldIndex == 6)
             {
-                tmpStr = SelraNix.ML.ItemSchema.PROPNAME_ItemDeliveryTime;
+                tmpStr = MEC.ItemSchema.PROPNAME_ItemDeliveryTime;
             } 
             else if (sortFieldIndex == 7)
             {
-                tmpStr = SelraNix.ML.ItemSchema.PROPNAME_ItemSourceClassId;
+                tmpStr = MEC.ItemSchema.PROPNAME_ItemSourceClassId;
             }
                         
           	
@@ -613,8 +613,8 @@ namespace SelraNix.Quarantine
                     System.Diagnostics.Trace.WriteLine("Initialising License Key management. ", _cat);
                     string RemoteURI = ConfigurationSettings.AppSettings["RemotingUtil"];
                     System.Diagnostics.Trace.WriteLine("Web Config supplied remote address is :: " + RemoteURI, _cat);
-                    System.Type utilType		= typeof(SelraNix.ML.Configuration.RemotingHelper);
-					SelraNix.ML.Configuration.RemotingHelper Util	= (SelraNix.ML.Configuration.RemotingHelper) Activator.GetObject(utilType, RemoteURI);
+                    System.Type utilType		= typeof(MEC.Configuration.RemotingHelper);
+					MEC.Configuration.RemotingHelper Util	= (MEC.Configuration.RemotingHelper) Activator.GetObject(utilType, RemoteURI);
                     bool expired=true;
                     int messageCode = -1;
                     System.Diagnostics.Trace.WriteLine("Calling remote method.", _cat);
@@ -841,7 +841,7 @@ namespace SelraNix.Quarantine
                     #endregion
                     System.Diagnostics.Trace.WriteLine("Requesting snapshot....", _cat);
                     IQuarSnapShotFromFilter qsnap = qfmr.getQuarSnapShotFromFilter(fdef, null, wholePageSize);
-                    res = qsnap.getNumPages(ref numPages);
+                    res = qsnap.getNumPages(out numPages);
                     System.Diagnostics.Trace.WriteLine("Snapshot has "+numPages+" pages of "+wholePageSize+" items each.", _cat);
                     if (!res.Equals(QSSRESULT.ERR_PERMISSIONDENIED))
                     {
@@ -853,7 +853,7 @@ namespace SelraNix.Quarantine
                             {
                                 Response.Write("<!--keep alive-->");
                                 Response.Flush();
-                                qsnap.getPage(currentpage, ref fulllist);
+                                qsnap.getPage(currentpage, out fulllist);
                                 currentpos = 0;
 				
                                 while (currentpos < fulllist.Count)
@@ -945,14 +945,14 @@ namespace SelraNix.Quarantine
 
                 //get filter for a saved search folder
                 System.Diagnostics.Trace.WriteLine("Whole folder operation on a saved folder", _cat);
-                qfmr.loadFilterDef(folderID, ref fdef);
+                qfmr.loadFilterDef(folderID, out fdef);
               
             }
             else if (folderID.Length > 0 && qSubRoot.isSpecialFolderCase(folderID))
             {
                 //create a filter on the fly for special built in canned folders
                 System.Diagnostics.Trace.WriteLine("Whole folder operation on a canned folder" , _cat);
-                qfmr.createFilterDef(ref fdef);
+                qfmr.createFilterDef(out fdef);
                 qSubRoot.getCannedFilterDefinition(folderID, ref fdef);
                 
 
@@ -1093,15 +1093,15 @@ namespace SelraNix.Quarantine
                 {
                     System.Diagnostics.Trace.WriteLine("RSS Link :: Getting QSS Snapshot", _cat);
                     SelraNix.ML.QSS.IQuarFilterDef fdef = null;
-                    qfmr.loadFilterDef(folderID, ref fdef);
+                    qfmr.loadFilterDef(folderID, out fdef);
                     if (fdef != null)
                     {
                         //find activation remoting URI
                         string RemoteURI = ConfigurationSettings.AppSettings["RemotingUtil"];
                         System.Diagnostics.Trace.WriteLine("Web Config supplied remote address is :: " + RemoteURI, _cat);
-						SelraNix.ML.Configuration.RemotingHelper RemoteUtil;
-						Type utilType = typeof(SelraNix.ML.Configuration.RemotingHelper);
-						RemoteUtil = (SelraNix.ML.Configuration.RemotingHelper) Activator.GetObject(utilType, RemoteURI);
+						MEC.Configuration.RemotingHelper RemoteUtil;
+						Type utilType = typeof(MEC.Configuration.RemotingHelper);
+						RemoteUtil = (MEC.Configuration.RemotingHelper) Activator.GetObject(utilType, RemoteURI);
 
                         //find whether rss is enabled
 
@@ -1179,7 +1179,7 @@ namespace SelraNix.Quarantine
                     //get filter for a saved search folder
                     displayRSSLink(ref qfmr, folderID);
                     System.Diagnostics.Trace.WriteLine("Getting QSS Snapshot from a saved folder", _cat);
-                    qfmr.loadFilterDef(folderID, ref fdef);
+                    qfmr.loadFilterDef(folderID, out fdef);
                     System.Diagnostics.Trace.WriteLine("FDEF loaded.", _cat);
                     setSelectModeVisibility(fdef);
                     autopurgeLabel.Visible = false;
@@ -1193,7 +1193,7 @@ namespace SelraNix.Quarantine
                     displayRSSLink(ref qfmr, folderID);
                     //create a filter on the fly for special built in canned folders
                     System.Diagnostics.Trace.WriteLine("Getting QSS Snapshot from a canned folder", _cat);
-                    qfmr.createFilterDef(ref fdef);
+                    qfmr.createFilterDef(out fdef);
                     System.Diagnostics.Trace.WriteLine("FDEF created from special canned folders.", _cat);
                     qSubRoot.getCannedFilterDefinition(folderID, ref fdef);
                     autopurgeLabel.Visible = false;
@@ -1230,7 +1230,7 @@ namespace SelraNix.Quarantine
                             string searchuser = "";
                             string searchreason = "";
                             string searchsubject = "";
-                            qfmr.createFilterDef(ref fdef);
+                            qfmr.createFilterDef(out fdef);
                             if (this.Page.Request.QueryString["searchsubject"] != null)
                             {
                                 searchsubject = this.Page.Request.QueryString["searchsubject"];
@@ -1278,7 +1278,7 @@ namespace SelraNix.Quarantine
                             modifyFilterOnSelectedMode(ref fdef);
                             
                             IQuarSnapShotFromFilter qsnap = qfmr.getQuarSnapShotFromFilter(fdef, sortOptions, itemsPerPage);
-                            res = qsnap.getNumPages(ref numPages);
+                            res = qsnap.getNumPages(out numPages);
                             System.Diagnostics.Trace.WriteLine("QSS Snapshot has " + numPages + " pages.",_cat);
 
                             //set that we are getting a new data set in fresh
@@ -1297,7 +1297,7 @@ namespace SelraNix.Quarantine
                                 {
                                     pageNumber = numPages;
                                 }
-                                qsnap.getPage(pageNumber, ref itemList);
+                                qsnap.getPage(pageNumber, out itemList);
 
                                 #region Cache
                                 cacheString = Session.SessionID + "_" + folderID + "_" + pageNumber;
@@ -2216,8 +2216,8 @@ namespace SelraNix.Quarantine
                     System.Diagnostics.Trace.WriteLine("Calling update function on RSS Remote plugin.", _cat);
                     System.Diagnostics.Trace.WriteLine("Using URI :: " + remotingURIlocal, _cat);
                     
-                    System.Type RSSRemoteType = typeof(SelraNix.ML.RSSRemotePlugin.RSSRemotePlugin);
-                    SelraNix.ML.RSSRemotePlugin.RSSRemotePlugin rssRemote = (SelraNix.ML.RSSRemotePlugin.RSSRemotePlugin)Activator.GetObject(RSSRemoteType, remotingURIlocal);                
+                    System.Type RSSRemoteType = typeof(MEC.RSSRemotePlugin.RSSRemotePlugin);
+                    MEC.RSSRemotePlugin.RSSRemotePlugin rssRemote = (MEC.RSSRemotePlugin.RSSRemotePlugin)Activator.GetObject(RSSRemoteType, remotingURIlocal);                
                     rssRemote.RefreshOPML();
                 }
 			    
@@ -2314,8 +2314,8 @@ namespace SelraNix.Quarantine
             try
             {
                 string RemoteURI = ConfigurationSettings.AppSettings["RemotingUtil"];
-                System.Type ConServerType = typeof(SelraNix.ML.Configuration.RemotingHelper);
-                SelraNix.ML.Configuration.RemotingHelper ConServerClient = (SelraNix.ML.Configuration.RemotingHelper)Activator.GetObject(ConServerType, RemoteURI);
+                System.Type ConServerType = typeof(MEC.Configuration.RemotingHelper);
+                MEC.Configuration.RemotingHelper ConServerClient = (MEC.Configuration.RemotingHelper)Activator.GetObject(ConServerType, RemoteURI);
                 System.Diagnostics.Trace.WriteLine("Call CH..", _cat);
                 ConServerClient.callHome(5);
                 System.Diagnostics.Trace.WriteLine("Call CH..Done", _cat);

@@ -13,9 +13,9 @@ namespace SelraNix.Quarantine
 	using SelraNix.ML.QSS;
 	using System.IO;
 	using System.Text;
-	using SelraNix.ML;
+	using MEC;
 	using System.Text.RegularExpressions;
-	using SelraNix.ML.Configuration;
+	using MEC.Configuration;
 	
 	using LANDETRO.Utils;
 
@@ -367,11 +367,11 @@ namespace SelraNix.Quarantine
 					Stream partData=null;
 					if(partNum.Equals("-1"))
 					{
-						manager.getItemData(itemID,ref partData);
+						manager.getItemData(itemID,out partData);
 					}
 					else
 					{
-						manager.getItemPartData(itemID,int.Parse(partNum),ref partData);
+						manager.getItemPartData(itemID,int.Parse(partNum),out partData);
 					}
 
 					System.Diagnostics.Trace.WriteLine("Stream retrieved ok.","QFE_ItemDetails");
@@ -518,15 +518,15 @@ namespace SelraNix.Quarantine
 				System.Diagnostics.Trace.WriteLine("Rquesting item properties from QSS", "QFE_ItemDetails");
 				QSSRESULT res;
 				Hashtable ht = null;
-				res = manager.getItemProps(itemID,ref ht);
-				if(res.Equals(QSSRESULT.RESYNCH))
+				res = manager.getItemProps(itemID,out ht);
+				if(res.Equals(QSSRESULT.QSS_RESYNCH))
 				{
 					hidePageItems();
 					Label1.Visible = true;
 					Label1.Text = Label1.Text + "<br>" + StringsProvider1.GetString(null,"itemAlreadyDeleted") + "<br><br>";					
 					System.Diagnostics.Trace.WriteLine("QSS returned re-synch", "QFE_ItemDetails");
 				}
-				else if(res.Equals(QSSRESULT.MAINTENANCE_ERROR))
+				else if(res.Equals(QSSRESULT.QSS_MAINTENANCE))
 				{
 					System.Diagnostics.Trace.WriteLine("QSS returned maintenance status", "QFE_ItemDetails");
 					Page.Response.Redirect(Page.ResolveUrl("~/maintanance.aspx"));
@@ -727,8 +727,8 @@ namespace SelraNix.Quarantine
 					System.Diagnostics.Trace.WriteLine("Populating module list. QSS request for item full threat list...","QFE_ItemDetails");
 
 					ArrayList threatList = null;
-					res = manager.getItemFullThreatList(itemID,ref threatList);
-					if(res.Equals(QSSRESULT.MAINTENANCE_ERROR))
+					res = manager.getItemFullThreatList(itemID,out threatList);
+					if(res.Equals(QSSRESULT.QSS_MAINTENANCE))
 					{
 						System.Diagnostics.Trace.WriteLine("Redirecting to maintenance page.", "QFE_ItemDetails");
 						Page.Response.Redirect(Page.ResolveUrl("~/maintanance.aspx"));
@@ -923,8 +923,8 @@ namespace SelraNix.Quarantine
 					{
 						try
 						{
-							res = manager.getItemPartProps(itemID,i,ref ht);
-							if(res.Equals(QSSRESULT.MAINTENANCE_ERROR))
+							res = manager.getItemPartProps(itemID,i,out ht);
+							if(res.Equals(QSSRESULT.QSS_MAINTENANCE))
 							{
 								Page.Response.Redirect(Page.ResolveUrl("~/maintanance.aspx"));
 							}
@@ -970,9 +970,9 @@ namespace SelraNix.Quarantine
 							System.Diagnostics.Trace.WriteLine("partProps retrieved ok.","QFE_ItemDetails");
 							string finalBodyString="";
 							ArrayList details = new ArrayList();
-							res = manager.getItemPartThreatList(itemID,(int)ht["itemPartIndex"],ref details);
+							res = manager.getItemPartThreatList(itemID,(int)ht["itemPartIndex"],out details);
 	
-							if(res.Equals(QSSRESULT.MAINTENANCE_ERROR))
+							if(res.Equals(QSSRESULT.QSS_MAINTENANCE))
 							{
 								Page.Response.Redirect(Page.ResolveUrl("~/maintanance.aspx"));
 							}
@@ -1044,8 +1044,8 @@ namespace SelraNix.Quarantine
 										System.Diagnostics.Trace.WriteLine("ctype    :: " + pType,"QFE_ItemDetails");
 										System.Diagnostics.Trace.WriteLine("filename :: " + pFileName,"QFE_ItemDetails");
 										/* Get text Body content */
-										res = manager.getItemPartData(itemID,(int)ht["itemPartIndex"],ref partData);
-										if(res.Equals(QSSRESULT.MAINTENANCE_ERROR))
+										res = manager.getItemPartData(itemID,(int)ht["itemPartIndex"],out partData);
+										if(res.Equals(QSSRESULT.QSS_MAINTENANCE))
 										{
 											Page.Response.Redirect(Page.ResolveUrl("~/maintanance.aspx"));
 										}
@@ -1248,7 +1248,7 @@ namespace SelraNix.Quarantine
 					{
 						System.Diagnostics.Trace.WriteLine("Processing Item level threats ", "QFE_ItemDetails");
 						ArrayList itemLevelThreats = null;
-						manager.getItemRootThreatList(itemID,ref itemLevelThreats);
+						manager.getItemRootThreatList(itemID,out itemLevelThreats);
 						System.Diagnostics.Trace.WriteLine("Item level threat list has " + itemLevelThreats.Count, "QFE_ItemDetails");
 						if(itemLevelThreats!=null && itemLevelThreats.Count>0)
 						{
@@ -1374,7 +1374,7 @@ namespace SelraNix.Quarantine
 				serverClass = (IQuarantineStore) Activator.GetObject(serverType, remotingURI);
 				manager = serverClass.getQuarManageItem();
 				QSSRESULT qssRes = manager.discardItem((string)ViewState["itemID"]);
-				if(qssRes.Equals(QSSRESULT.MAINTENANCE_ERROR))
+				if(qssRes.Equals(QSSRESULT.QSS_MAINTENANCE))
 				{
 					System.Diagnostics.Trace.WriteLine("Redirecting to maintenance.", "QFE_ItemDetails");
 					Page.Response.Redirect(Page.ResolveUrl("~/maintanance.aspx"));
@@ -1382,7 +1382,7 @@ namespace SelraNix.Quarantine
 				string action = Host.GetOriginalPath();
 				if (!BackButton.Visible)
 				{
-					if(!qssRes.Equals(QSSRESULT.OK))
+					if(!qssRes.Equals(QSSRESULT.QSS_OK))
 					{
 						System.Diagnostics.Trace.WriteLine("Deleting failed. Redirecting to notification warning page.","QFE_ItemDetails");
 						Page.Response.Redirect(action.Replace("itemPage.aspx","notificationagent.aspx?longID=0&action=error"));
@@ -1415,7 +1415,7 @@ namespace SelraNix.Quarantine
 				serverClass = (IQuarantineStore) Activator.GetObject(serverType, remotingURI);
 				manager = serverClass.getQuarManageItem();
 				QSSRESULT qssRes = manager.approveItem((string)ViewState["itemID"]);
-				if(qssRes.Equals(QSSRESULT.MAINTENANCE_ERROR))
+				if(qssRes.Equals(QSSRESULT.QSS_MAINTENANCE))
 				{
 					System.Diagnostics.Trace.WriteLine("Redirecting to maintenance.", "QFE_ItemDetails");
 					Page.Response.Redirect(Page.ResolveUrl("~/maintanance.aspx"));
@@ -1423,7 +1423,7 @@ namespace SelraNix.Quarantine
 				string action = Host.GetOriginalPath();
 				if (!BackButton.Visible)
 				{
-					if(!qssRes.Equals(QSSRESULT.OK))
+					if(!qssRes.Equals(QSSRESULT.QSS_OK))
 					{
 						System.Diagnostics.Trace.WriteLine("Approval failed. Redirecting to notification warning page.", "QFE_ItemDetails");
 						Page.Response.Redirect(action.Replace("itemPage.aspx","notificationagent.aspx?longID=0&action=error"));
@@ -1506,7 +1506,7 @@ namespace SelraNix.Quarantine
 				serverClass = (IQuarantineStore) Activator.GetObject(serverType, remotingURI);
 				manager = serverClass.getQuarManageItem();
 				QSSRESULT qssRes = manager.resubmitItem((string)ViewState["itemID"]);
-				if(qssRes.Equals(QSSRESULT.MAINTENANCE_ERROR))
+				if(qssRes.Equals(QSSRESULT.QSS_MAINTENANCE))
 				{
 					System.Diagnostics.Trace.WriteLine("Redirecting to maintenance.","QFE_ItemDetails");
 					Page.Response.Redirect(Page.ResolveUrl("~/maintanance.aspx"));
@@ -1514,7 +1514,7 @@ namespace SelraNix.Quarantine
 				string action = Host.GetOriginalPath();
 				if (!BackButton.Visible)
 				{
-					if(!qssRes.Equals(QSSRESULT.OK))
+					if(!qssRes.Equals(QSSRESULT.QSS_OK))
 					{
 						System.Diagnostics.Trace.WriteLine("Re-submission failed. Redirecting to notification warning page.","QFE_ItemDetails");
 						Page.Response.Redirect(action.Replace("itemPage.aspx","notificationagent.aspx?longID=0&action=error"));
@@ -1549,7 +1549,7 @@ namespace SelraNix.Quarantine
 				Hashtable additionalProps = new Hashtable();
 				additionalProps.Add("action","deletenotify");
 				QSSRESULT qssRes = manager.approveItem((string)ViewState["itemID"],additionalProps);
-				if(qssRes.Equals(QSSRESULT.MAINTENANCE_ERROR))
+				if(qssRes.Equals(QSSRESULT.QSS_MAINTENANCE))
 				{
 					System.Diagnostics.Trace.WriteLine("Redirecting to maintenance.", "QFE_ItemDetails");
 					Page.Response.Redirect(Page.ResolveUrl("~/maintanance.aspx"));
@@ -1557,7 +1557,7 @@ namespace SelraNix.Quarantine
 				string action = Host.GetOriginalPath();
 				if (!BackButton.Visible)
 				{
-					if(!qssRes.Equals(QSSRESULT.OK))
+					if(!qssRes.Equals(QSSRESULT.QSS_OK))
 					{
 						System.Diagnostics.Trace.WriteLine("Delete Notify failed. Redirecting to notification warning page.","QFE_ItemDetails");
 						Page.Response.Redirect(action.Replace("itemPage.aspx","notificationagent.aspx?longID=0&action=error"));
@@ -1591,7 +1591,7 @@ namespace SelraNix.Quarantine
 				Hashtable additionalProps = new Hashtable();
 				additionalProps.Add("action","stripapprove");
 				QSSRESULT qssRes = manager.approveItem((string)ViewState["itemID"],additionalProps);
-				if(qssRes.Equals(QSSRESULT.MAINTENANCE_ERROR))
+				if(qssRes.Equals(QSSRESULT.QSS_MAINTENANCE))
 				{
 					System.Diagnostics.Trace.WriteLine("Redirecting to maintenance.", "QFE_ItemDetails");
 					Page.Response.Redirect(Page.ResolveUrl("~/maintanance.aspx"));
@@ -1599,7 +1599,7 @@ namespace SelraNix.Quarantine
 				string action = Host.GetOriginalPath();
 				if (!BackButton.Visible)
 				{
-					if(!qssRes.Equals(QSSRESULT.OK))
+					if(!qssRes.Equals(QSSRESULT.QSS_OK))
 					{
 						System.Diagnostics.Trace.WriteLine("Strip Approve failed. Redirecting to notification warning page.","QFE_ItemDetails");
 						Page.Response.Redirect(action.Replace("itemPage.aspx","notificationagent.aspx?longID=0&action=error"));

@@ -8,8 +8,6 @@ using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using MEC.ConfigurationServices;
-using SelraNix.ML.Item;
-using SelraNix.ML.QSS.Base;
 using LANDETRO.Common.Web.FECore;
 using LANDETRO.Common.Web.FEViews;
 using LANDETRO.Common.Web.Localization;

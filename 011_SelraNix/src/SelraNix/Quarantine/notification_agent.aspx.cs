@@ -8,10 +8,9 @@ namespace SelraNix.Quarantine
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
 
-	using SelraNix.ML.Item;
 	using SelraNix.ML.QSS;
 	using LANDETRO.Common.Web.Localization;
-	using SelraNix.ML.Configuration;
+	using MEC.Configuration;
 	using MEC.ConfigurationServices;
 
 	public class notificationAgent : LANDETRO.Common.Web.FEViews.BaseView
@@ -92,7 +91,7 @@ namespace SelraNix.Quarantine
 				this.serverClass = (IQuarantineStore) Activator.GetObject( this.serverType , this.remotingURI);
 
 				manager = serverClass.getQuarManageItem();
-				QSSRESULT result = QSSRESULT.SUCCESS;
+				QSSRESULT result = QSSRESULT.QSS_OK;
 				if( ( !"deleted".Equals( action ) ) && ( !"deletenotified".Equals( action ) ) && ( !"stripapproved".Equals( action ) ) && ( !"approved".Equals( action ) )  && ( !"resubmitted".Equals( action ) ) ) //do the undone operation
 				{
 					result = QSSRESULT.NOTIFY_ACTIONUNDONE;
@@ -129,7 +128,7 @@ namespace SelraNix.Quarantine
 					status = 0;
 				}
 
-				if( result != QSSRESULT.SUCCESS ) // failed
+				if( result != QSSRESULT.QSS_OK ) // failed
 				{
 					status = 1;
 				}

@@ -185,7 +185,7 @@ namespace SelraNix.Quarantine
 			{
 				string day = DateTime.Now.ToString("MM/dd/yyyy", System.Globalization.DateTimeFormatInfo.InvariantInfo );
 				//remove all day parts
-				QuarSimpleFilter qf = new QuarSimpleFilter( "ItemDeliveryDatePart",FILTEROPERATORS.opEQUALS, day );
+				QuarSimpleFilter qf = new QuarSimpleFilter( "ItemDeliveryDatePart",FILTEROPERATORS.EQUAL, day );
 				qf.SaveToFilterDef( fdef );
 
 			}
@@ -196,13 +196,13 @@ namespace SelraNix.Quarantine
 
 				string day = dt.ToString("MM/dd/yyyy", System.Globalization.DateTimeFormatInfo.InvariantInfo );
 				//remove all day parts
-				QuarSimpleFilter qf = new QuarSimpleFilter( "ItemDeliveryDatePart",FILTEROPERATORS.opEQUALS, day );
+				QuarSimpleFilter qf = new QuarSimpleFilter( "ItemDeliveryDatePart",FILTEROPERATORS.EQUAL, day );
 				qf.SaveToFilterDef( fdef );
 
 			}
 			else if( folderID.Equals("allitems") )
 			{
-				QuarComplexFilter qf = new QuarComplexFilter( EXPRESSIONOPERATORS.opOR ); 
+				QuarComplexFilter qf = new QuarComplexFilter( EXPRESSIONOPERATORS.OR ); 
 				qf.SaveToFilterDef( fdef );
 			}
 			else if( folderID.Equals("thisweek") )
@@ -221,9 +221,9 @@ namespace SelraNix.Quarantine
 
 
 				//remove all day parts
-				QuarComplexFilter qcf = new QuarComplexFilter(EXPRESSIONOPERATORS.opAND);
-				qcf.addCondition( new QuarSimpleFilter( "ItemDeliveryDatePart",FILTEROPERATORS.opGROE,day7) );
-				qcf.addCondition( new QuarSimpleFilter( "ItemDeliveryDatePart",FILTEROPERATORS.opLSOE,day) );
+				QuarComplexFilter qcf = new QuarComplexFilter(EXPRESSIONOPERATORS.AND);
+				qcf.addCondition( new QuarSimpleFilter( "ItemDeliveryDatePart",FILTEROPERATORS.GREATEREQUAL,day7) );
+				qcf.addCondition( new QuarSimpleFilter( "ItemDeliveryDatePart",FILTEROPERATORS.SMALLEREQUAL,day) );
 				qcf.SaveToFilterDef( fdef );
 
 			}
@@ -387,12 +387,12 @@ namespace SelraNix.Quarantine
 
 					if( qSubRoot.isSpecialFolderCase( folderID ) )
 					{
-						qfMan.createFilterDef( ref fdef );
+						qfMan.createFilterDef( out fdef );
 						qSubRoot.getCannedFilterDefinition( folderID, ref fdef );				
 					}
 					else
 					{
-						qfMan.loadFilterDef(folderID, ref fdef);
+						qfMan.loadFilterDef(folderID, out fdef);
 					}
 
 					if ( fdef != null )
@@ -405,8 +405,8 @@ namespace SelraNix.Quarantine
 							
 						IQuarSnapShotFromFilter sqsff = qfMan.getQuarSnapShotFromFilter( fdef, null, 1 );
 
-						resultSet = sqsff.getNumPages(ref numItems);
-						if(resultSet.Equals(QSSRESULT.ERROR_MAINTENANCE_NEEDED))
+						resultSet = sqsff.getNumPages(out numItems);
+						if(resultSet.Equals(QSSRESULT.QSS_MAINTENANCE))
 						{
 							System.Diagnostics.Trace.WriteLine("Redirecting to maintenance","QFE_Root");
 							Page.Response.Redirect(this.Page.ResolveUrl("~/maintanance.aspx"));
@@ -568,8 +568,8 @@ namespace SelraNix.Quarantine
 
 				System.Diagnostics.Trace.WriteLine("Web Config supplied remote address is :: " + remoteAddress,"QFE_Root");			
 				
-				Type serverType = typeof(SelraNix.ML.Configuration.RemotingHelper);
-				SelraNix.ML.Configuration.RemotingHelper serverClass = (SelraNix.ML.Configuration.RemotingHelper)Activator.GetObject(serverType, remoteAddress); 
+				Type serverType = typeof(MEC.Configuration.RemotingHelper);
+				MEC.Configuration.RemotingHelper serverClass = (MEC.Configuration.RemotingHelper)Activator.GetObject(serverType, remoteAddress); 
 
 				bool expired = true;
 				int messageCode = -1;

@@ -359,7 +359,7 @@ namespace MEC.RSSRemotePlugin
             Hashtable retval = new Hashtable();
             try
             {
-                FilterManager.getFilterDefList(ref retval);
+                FilterManager.getFilterDefList(out retval);
             }
             catch (Exception e)
             {
@@ -384,13 +384,13 @@ namespace MEC.RSSRemotePlugin
                 try
                 {
                     SelraNix.ML.QSS.QuarSortPropsCollection sort = new SelraNix.ML.QSS.QuarSortPropsCollection();
-                    sort.addSortProp(new SelraNix.ML.QSS.QuarSortProp(ItemSchema.PROPNAME_ItemDeliveryTime, SelraNix.ML.QSS.SORTDIRECTION.DESCENDING));
+                    sort.addSortProp(new SelraNix.ML.QSS.QuarSortProp(ItemSchema.PROPNAME_ItemDeliveryTime, SelraNix.ML.QSS.SORTDIRECTION.DSC));
                     Trace.WriteLine("createFeed::" + filterdef.FilterDisplayName + "::Asking for " + filterdef.RssFeedMaxItems + " items.", LogFileName);
                     SelraNix.ML.QSS.IQuarSnapShotFromFilter snap = FilterManager.getQuarSnapShotFromFilter(filterdef, sort, filterdef.RssFeedMaxItems);
                     ArrayList pageOfRecords = new ArrayList();
-                    snap.getNumPages(ref numPages);
+                    snap.getNumPages(out numPages);
                     if (numPages > 0)
-                        snap.getPage(1, ref pageOfRecords);
+                        snap.getPage(1, out pageOfRecords);
 
                     Trace.WriteLine("createFeed::" + filterdef.FilterDisplayName + "::" + pageOfRecords.Count + " items in snapshot", LogFileName);
                     if (pageOfRecords != null)
