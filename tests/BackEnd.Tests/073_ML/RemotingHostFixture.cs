@@ -32,7 +32,7 @@ namespace BackEnd.Tests.RemotingHost
 		{
 			foreach (string sub in new[] { "bin", "data", "transfers", "logs", "FailedMails" })
 				Directory.CreateDirectory(Dir + sub);
-			foreach (string file in new[] { "ML.Remoting.exe", "ML.Svc.dll", "LANDETRO.Common.dll" })
+			foreach (string file in new[] { "ML.Remoting.exe", "ML.Svc.dll", "LANDETRO.Common.dll", "MEC.Configuration.Base.dll" })
 				File.Copy(Path.Combine(Root, "bin", file), Dir + "bin/" + file);
 
 			Port = FreePort();
@@ -41,6 +41,8 @@ namespace BackEnd.Tests.RemotingHost
 			((XmlElement)config.SelectSingleNode("//appSettings/add[@key='ProductPath']")).SetAttribute("value", Dir);
 			((XmlElement)config.SelectSingleNode("//appSettings/add[@key='SettingsDir']")).SetAttribute("value", Dir + "data/");
 			((XmlElement)config.SelectSingleNode("//system.runtime.remoting//channel[@ref='tcp']")).SetAttribute("port", Port.ToString());
+			foreach (XmlElement client in config.SelectNodes("//system.runtime.remoting//client/wellknown"))
+				client.SetAttribute("url", client.GetAttribute("url").Replace(":8013/", ":" + Port + "/"));
 			config.Save(Dir + "bin/ML.Remoting.exe.config");
 
 			XmlDocument settings = new XmlDocument();
