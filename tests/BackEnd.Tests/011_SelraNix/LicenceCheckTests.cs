@@ -9,6 +9,7 @@ namespace BackEnd.Tests.Quarantine011
 	/// The licence questions of the quarantine pages (folder list, item page, folder tree) asked of the
 	/// configuration back end, whose licence component here always refuses.
 	/// </summary>
+	[Collection("RemotingHelper")]
 	public class LicenceCheckTests : BackEnd.Tests.RemotingHelper.HelperOnOwnFolder
 	{
 		MEC.Configuration.RemotingHelper Helper { get { return (MEC.Configuration.RemotingHelper)_helper; } }
