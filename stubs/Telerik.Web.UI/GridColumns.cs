@@ -242,26 +242,19 @@ namespace Telerik.Web.UI
         }
     }
 
-    public class GridColumnCollection : IList
+    public class GridColumnCollection : ControlItemList<GridColumn>
     {
-        private readonly List<GridColumn> _list = new List<GridColumn>();
         private readonly GridTableView _owner;
 
         public GridColumnCollection(GridTableView owner) { _owner = owner; }
 
-        public GridColumn this[int index] { get { return _list[index]; } }
-        public int Count { get { return _list.Count; } }
-        public void Add(GridColumn column) { column.Owner = _owner; _list.Add(column); }
-        public void AddAt(int index, GridColumn column) { column.Owner = _owner; _list.Insert(index, column); }
-        public void Remove(GridColumn column) { _list.Remove(column); }
-        public void RemoveAt(int index) { _list.RemoveAt(index); }
-        public void Clear() { _list.Clear(); }
-        public int IndexOf(GridColumn column) { return _list.IndexOf(column); }
-        public bool Contains(GridColumn column) { return _list.Contains(column); }
+        public override void Add(GridColumn column) { column.Owner = _owner; base.Add(column); }
+        public override void Insert(int index, GridColumn column) { column.Owner = _owner; base.Insert(index, column); }
+        public void AddAt(int index, GridColumn column) { Insert(index, column); }
 
         public GridColumn FindByUniqueNameSafe(string uniqueName)
         {
-            foreach (GridColumn c in _list) if (c.UniqueName == uniqueName) return c;
+            foreach (GridColumn c in List) if (c.UniqueName == uniqueName) return c;
             return null;
         }
 
@@ -274,23 +267,9 @@ namespace Telerik.Web.UI
 
         public GridColumn FindByDataField(string dataField)
         {
-            foreach (GridColumn c in _list) if (c.DataField == dataField) return c;
+            foreach (GridColumn c in List) if (c.DataField == dataField) return c;
             return null;
         }
-
-        public IEnumerator GetEnumerator() { return _list.GetEnumerator(); }
-
-        int IList.Add(object value) { Add((GridColumn)value); return _list.Count - 1; }
-        bool IList.Contains(object value) { return Contains(value as GridColumn); }
-        int IList.IndexOf(object value) { return IndexOf(value as GridColumn); }
-        void IList.Insert(int index, object value) { AddAt(index, (GridColumn)value); }
-        void IList.Remove(object value) { Remove(value as GridColumn); }
-        object IList.this[int index] { get { return _list[index]; } set { throw new NotSupportedException(); } }
-        bool IList.IsFixedSize { get { return false; } }
-        bool IList.IsReadOnly { get { return false; } }
-        void ICollection.CopyTo(Array array, int index) { ((ICollection)_list).CopyTo(array, index); }
-        bool ICollection.IsSynchronized { get { return false; } }
-        object ICollection.SyncRoot { get { return this; } }
     }
 
     public class GridException : Exception

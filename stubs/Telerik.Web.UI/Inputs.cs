@@ -22,30 +22,27 @@ namespace Telerik.Web.UI
         public object DataItem { get; internal set; }
     }
 
-    public class ListItemCollectionBase<T> : IList where T : ListItemBase
+    /// <summary>
+    /// The item collections of the controls: a list the page parser fills through IList.Add.
+    /// Add, Insert and RemoveAt are where a collection ties an item to its control.
+    /// </summary>
+    public class ControlItemList<T> : IList where T : class
     {
         protected readonly List<T> List = new List<T>();
 
         public T this[int index] { get { return List[index]; } }
         public int Count { get { return List.Count; } }
-        public void Add(T item) { List.Add(item); }
-        public void Insert(int index, T item) { List.Insert(index, item); }
-        public void Remove(T item) { List.Remove(item); }
-        public void RemoveAt(int index) { List.RemoveAt(index); }
+        public virtual void Add(T item) { List.Add(item); }
+        public virtual void Insert(int index, T item) { List.Insert(index, item); }
+        public virtual void RemoveAt(int index) { List.RemoveAt(index); }
         public void Clear() { List.Clear(); }
         public bool Contains(T item) { return List.Contains(item); }
         public int IndexOf(T item) { return List.IndexOf(item); }
 
-        public T FindItemByValue(string value)
+        public void Remove(T item)
         {
-            foreach (T i in List) if (i.Value == value) return i;
-            return null;
-        }
-
-        public T FindItemByText(string text)
-        {
-            foreach (T i in List) if (i.Text == text) return i;
-            return null;
+            int i = List.IndexOf(item);
+            if (i >= 0) RemoveAt(i);
         }
 
         public IEnumerator GetEnumerator() { return List.GetEnumerator(); }
@@ -61,6 +58,21 @@ namespace Telerik.Web.UI
         void ICollection.CopyTo(Array array, int index) { ((ICollection)List).CopyTo(array, index); }
         bool ICollection.IsSynchronized { get { return false; } }
         object ICollection.SyncRoot { get { return this; } }
+    }
+
+    public class ListItemCollectionBase<T> : ControlItemList<T> where T : ListItemBase
+    {
+        public T FindItemByValue(string value)
+        {
+            foreach (T i in List) if (i.Value == value) return i;
+            return null;
+        }
+
+        public T FindItemByText(string text)
+        {
+            foreach (T i in List) if (i.Text == text) return i;
+            return null;
+        }
 
         internal object Save()
         {

@@ -58,34 +58,21 @@ namespace Telerik.Web.UI
         public void SelectParents() { Selected = true; }
     }
 
-    public class RadTabCollection : IList
+    public class RadTabCollection : ControlItemList<RadTab>
     {
-        private readonly List<RadTab> _tabs = new List<RadTab>();
         private readonly RadTabStrip _owner;
 
         public RadTabCollection(RadTabStrip owner) { _owner = owner; }
 
-        public RadTab this[int index] { get { return _tabs[index]; } }
-        public int Count { get { return _tabs.Count; } }
+        public override void Add(RadTab tab) { tab.Owner = _owner; base.Add(tab); }
+        public override void Insert(int index, RadTab tab) { tab.Owner = _owner; base.Insert(index, tab); }
 
-        public void Add(RadTab tab) { tab.Owner = _owner; _tabs.Add(tab); }
-        public void Insert(int index, RadTab tab) { tab.Owner = _owner; _tabs.Insert(index, tab); }
-        public int IndexOf(RadTab tab) { return _tabs.IndexOf(tab); }
-        public bool Contains(RadTab tab) { return _tabs.Contains(tab); }
-        public void Clear() { _tabs.Clear(); }
-
-        public void Remove(RadTab tab)
-        {
-            int i = _tabs.IndexOf(tab);
-            if (i >= 0) RemoveAt(i);
-        }
-
-        public void RemoveAt(int index)
+        public override void RemoveAt(int index)
         {
             int sel = _owner.SelectedIndex;
-            _tabs[index].Owner = null;
-            _tabs.RemoveAt(index);
-            if (sel == index) _owner.SelectedIndex = _tabs.Count > 0 ? 0 : -1;
+            List[index].Owner = null;
+            base.RemoveAt(index);
+            if (sel == index) _owner.SelectedIndex = List.Count > 0 ? 0 : -1;
             else if (sel > index) _owner.SelectedIndex = sel - 1;
         }
 
@@ -94,30 +81,15 @@ namespace Telerik.Web.UI
         // No tab holds sub-tabs here, so the deep search is the same as the flat one.
         public RadTab FindTabByValue(string value, bool allLevels)
         {
-            foreach (RadTab t in _tabs) if (t.Value == value) return t;
+            foreach (RadTab t in List) if (t.Value == value) return t;
             return null;
         }
 
         public RadTab FindTabByText(string text)
         {
-            foreach (RadTab t in _tabs) if (t.Text == text) return t;
+            foreach (RadTab t in List) if (t.Text == text) return t;
             return null;
         }
-
-        public IEnumerator GetEnumerator() { return _tabs.GetEnumerator(); }
-
-        // IList for the page parser (<Tabs><telerik:RadTab .../></Tabs>).
-        int IList.Add(object value) { Add((RadTab)value); return _tabs.Count - 1; }
-        bool IList.Contains(object value) { return Contains(value as RadTab); }
-        int IList.IndexOf(object value) { return IndexOf(value as RadTab); }
-        void IList.Insert(int index, object value) { Insert(index, (RadTab)value); }
-        void IList.Remove(object value) { Remove(value as RadTab); }
-        object IList.this[int index] { get { return _tabs[index]; } set { throw new NotSupportedException(); } }
-        bool IList.IsFixedSize { get { return false; } }
-        bool IList.IsReadOnly { get { return false; } }
-        void ICollection.CopyTo(Array array, int index) { ((ICollection)_tabs).CopyTo(array, index); }
-        bool ICollection.IsSynchronized { get { return false; } }
-        object ICollection.SyncRoot { get { return this; } }
     }
 
     public enum TabStripAlign { Left, Center, Right, Justify }
