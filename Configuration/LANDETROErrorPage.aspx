@@ -9,8 +9,8 @@
 <body>
   <form id="form1" runat="server">
     <me:MEStringsProvider ID="StringsProvider1" runat="server" />
-    <h1><asp:Label ID="lbl_Title" runat="server" /></h1>
-    <h2><asp:Label ID="lbl_ErrorMsgTitle" runat="server" /></h2>
+    <h1><asp:Label ID="lbl_Title" runat="server" Text='<%# StringsProvider1.GetString("/LANDETROErrorPage_aspx.lbl_Title") %>' /></h1>
+    <h2><asp:Label ID="lbl_ErrorMsgTitle" runat="server" Text='<%# StringsProvider1.GetString("/LANDETROErrorPage_aspx.lbl_ErrorMsgTitle") %>' /></h2>
     <p><asp:Label ID="lbl_ErrorMsg" runat="server" /></p>
     <h2><asp:Label ID="lbl_StackTraceTitle" runat="server" /></h2>
     <pre><asp:Label ID="lbl_StackTrace" runat="server" /></pre>

@@ -153,5 +153,8 @@ namespace SelraNix.ML.QSS {
      ************************************************************************** */
         //!
         IQuarSnapShotFromFilter getQuarSnapShotFromFilter(IQuarFilterDef filterDef, QuarSortPropsCollection sortPropsOverride, int itemsPerPage);
+
+        // The filters defined for one context (the RSS page asks for "RSS"), by filter id.
+        System.Collections.Generic.IDictionary<string, Hashtable> getListDefinedFilterByContext(string context);
     }
 }

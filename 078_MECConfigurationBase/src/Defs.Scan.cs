@@ -106,6 +106,7 @@ namespace MEC.Configuration.Base
         IPBlocklist = 29,
         LanguageDetection = 30,
         SOPHOS = 31,
+        P2E = 32,          // fetched from POP3 into Exchange (not a scan module)
         ADVANCED_CONTENT_FILTER = ADV_CONTENT_FILTER,
         ANTISPOOFING = AntiSpoofing,
         ATTACHMENT_AGENT = ATTACHMENT_FILTER,

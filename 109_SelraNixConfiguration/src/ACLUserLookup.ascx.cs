@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Telerik.Web.UI;
 using System.Web.UI.WebControls.WebParts;
-using SelraNix.Log;
 using System.Data.SqlClient;
 using System.Web.UI.HtmlControls;
 using MEC.Sid;

@@ -5,7 +5,6 @@ using System.Web.UI;
 using Telerik.Web.AjaxControlToolkitSlider;
 using System.Web.UI.WebControls;
 using Telerik.Web.UI;
-using SelraNix.Log;
 using System.Data.SqlClient;
 using MEC.Sid;
 

@@ -7,7 +7,6 @@ using MEC.Configuration.Base;
 using MEC.ConfigurationServices;
 using Telerik.Web.UI;
 using System.Xml.Serialization;
-using SelraNix.ML.QSS.Base;
 using System.Xml;
 using System.Xml.Schema;
 using System.Text;

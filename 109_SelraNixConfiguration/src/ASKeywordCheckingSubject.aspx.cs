@@ -7,10 +7,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using MailEssentials.Configuration.Base;
-using MailEssentials.Configuration.Classes;
-using MailEssentials.Configuration.ConfigurationServices;
-using MailEssentials.Configuration.ConfigurationServices.Base;
 using MEC.Configuration.Base;
 using Telerik.Web.UI;
 

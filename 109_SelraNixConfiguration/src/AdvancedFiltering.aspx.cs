@@ -322,7 +322,7 @@ namespace SelraNix.Configuration
             }
 
             IRemotingHelper proxy = MasterClass.GetRemotingHelperInstance();
-            CentralizationSettingsObj csoConfigObject = proxy.GetCentralizationSettings();
+            CentralizationObj csoConfigObject = proxy.GetCentralizationSettings();
             // Only write in multi node mode
             if (csoConfigObject.MultiNodeSetup.Status != MultiNodeStatus.Disabled)
             {

@@ -805,10 +805,10 @@ namespace SelraNix.Configuration
             landetroRule.Close();
         }
 
-        private static AdvancedFiltering GetAdvancedFilteringFromLandetroRule(IRule landetroRule, bool? enabled = null,
+        private static MEC.Configuration.Base.ContentFilteringRules.AdvancedFiltering GetAdvancedFilteringFromLandetroRule(IRule landetroRule, bool? enabled = null,
             int? priority = null)
         {
-            AdvancedFiltering advancedFiltering = new AdvancedFiltering
+            MEC.Configuration.Base.ContentFilteringRules.AdvancedFiltering advancedFiltering = new MEC.Configuration.Base.ContentFilteringRules.AdvancedFiltering
             {
                 ActionType = Convert.ToInt32(landetroRule.GetValue("ACTIONTYPE")),
                 AutoSanitize = Convert.ToBoolean(landetroRule.GetValue("AUTOSANITIZE")),
@@ -854,7 +854,7 @@ namespace SelraNix.Configuration
             CentralizationObj cs = MasterClass.GetRemotingHelperInstance().GetCentralizationSettings();
             if (cs.MultiNodeSetup.Status != MultiNodeStatus.Idle)
             {
-                CMultiNodeHandler.AddEntry(new AdvancedFiltering { DisplayName = landetroRule.GetValue("DISPLAYNAME").ToString() },
+                CMultiNodeHandler.AddEntry(new MEC.Configuration.Base.ContentFilteringRules.AdvancedFiltering { DisplayName = landetroRule.GetValue("DISPLAYNAME").ToString() },
                     Module.MailIntelligence, MultiNodeAction.DeleteRule);
             }
             SaveUpdatePrioritiesToDB(rulePriority);

@@ -251,7 +251,7 @@ namespace SelraNix.Configuration
         }
         catch (Exception ex)
         {
-          Trace.WriteLine("error: " + Request.FilePath + "- Could not access Configuration Services, " + ex, "ConfigurationUI");
+          System.Diagnostics.Trace.WriteLine("error: " + Request.FilePath + "- Could not access Configuration Services, " + ex, "ConfigurationUI");
           this.Page.Response.Redirect("error.aspx?id=1", true);
         }
 

@@ -165,7 +165,7 @@ namespace SelraNix.Configuration
 			}
 			catch (Exception ex)
 			{
-				Trace.WriteLine("InitPage: " + ex.Message, "ConfigurationUI");
+				System.Diagnostics.Trace.WriteLine("InitPage: " + ex.Message, "ConfigurationUI");
 			}
 			
 			Session["SMTPBinding"] = "";

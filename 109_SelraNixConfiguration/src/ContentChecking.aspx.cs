@@ -266,7 +266,7 @@ namespace SelraNix.Configuration
                 }
                 catch (Exception ex)
                 {
-                    Trace.WriteLine("error: " + Request.FilePath + "- Could not access Configuration Services, " + ex.ToString(), "ConfigurationUI");
+                    System.Diagnostics.Trace.WriteLine("error: " + Request.FilePath + "- Could not access Configuration Services, " + ex.ToString(), "ConfigurationUI");
                     Page.Response.Redirect("error.aspx?id=1", true);
                 }
 

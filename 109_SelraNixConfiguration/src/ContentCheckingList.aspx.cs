@@ -301,7 +301,7 @@ namespace SelraNix.Configuration
             }
             catch (System.Exception exc)
             {
-                Trace.WriteLine("error:" + Request.FilePath + "- Could not access Configuration Services, " + exc.Message, "ConfigurationUI");
+                System.Diagnostics.Trace.WriteLine("error:" + Request.FilePath + "- Could not access Configuration Services, " + exc.Message, "ConfigurationUI");
                 Response.Redirect("error.aspx?id=1", true);
             }
 
@@ -381,7 +381,7 @@ namespace SelraNix.Configuration
                             // * Added by MultiNode 
                             if (isSyncEnabled)
                             {
-                                ContentFilteringRules.ContentChecking ruleObject = new ContentFilteringRules.ContentChecking()
+                                MEC.Configuration.Base.ContentFilteringRules.ContentChecking ruleObject = new MEC.Configuration.Base.ContentFilteringRules.ContentChecking()
                                 {
                                     ActionType = Convert.ToInt32(r.GetValue("ACTIONTYPE")),
                                     AttachmentCheckingMode = Convert.ToInt32(r.GetValue("ATTCHECKINGMODE")),
@@ -407,7 +407,7 @@ namespace SelraNix.Configuration
                                     WholeWord = Convert.ToBoolean(r.GetValue("WHOLEWORD")),
                                     WholeWordSubject = Convert.ToBoolean(r.GetValue("WHOLEWORDSUBJ")),
                                 };
-                                MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(ruleObject, Module.Attachment, MailEssentials.ControlLists.MultiNodeAction.Update);
+                                MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(ruleObject, Module.Attachment, MultiNodeAction.Update);
                             }
                         }
                     }
@@ -418,7 +418,7 @@ namespace SelraNix.Configuration
                     // * Added by MultiNode
                     if (isSyncEnabled)
                     {
-                        ContentFilteringRules.ContentChecking ruleObject = new ContentFilteringRules.ContentChecking()
+                        MEC.Configuration.Base.ContentFilteringRules.ContentChecking ruleObject = new MEC.Configuration.Base.ContentFilteringRules.ContentChecking()
                         {
                             ActionType = Convert.ToInt32(r0.GetValue("ACTIONTYPE")),
                             AttachmentCheckingMode = Convert.ToInt32(r0.GetValue("ATTCHECKINGMODE")),
@@ -444,14 +444,14 @@ namespace SelraNix.Configuration
                             WholeWord = Convert.ToBoolean(r0.GetValue("WHOLEWORD")),
                             WholeWordSubject = Convert.ToBoolean(r0.GetValue("WHOLEWORDSUBJ")),
                         };
-                        MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(ruleObject, Module.Attachment, MailEssentials.ControlLists.MultiNodeAction.Update);
+                        MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(ruleObject, Module.Attachment, MultiNodeAction.Update);
                     }
                 }
                 er.Close();
             }
             catch (System.Exception e)
             {
-                Trace.WriteLine("Error: SaveMoveUpToDB - " + e.ToString(), "ConfigurationUI");
+                System.Diagnostics.Trace.WriteLine("Error: SaveMoveUpToDB - " + e.ToString(), "ConfigurationUI");
             }
         }
 
@@ -491,7 +491,7 @@ namespace SelraNix.Configuration
                             // * Added by MultiNode 
                             if (isSyncEnabled)
                             {
-                                ContentFilteringRules.ContentChecking ruleObject = new ContentFilteringRules.ContentChecking()
+                                MEC.Configuration.Base.ContentFilteringRules.ContentChecking ruleObject = new MEC.Configuration.Base.ContentFilteringRules.ContentChecking()
                                 {
                                     ActionType = Convert.ToInt32(r.GetValue("ACTIONTYPE")),
                                     AttachmentCheckingMode = Convert.ToInt32(r.GetValue("ATTCHECKINGMODE")),
@@ -517,7 +517,7 @@ namespace SelraNix.Configuration
                                     WholeWord = Convert.ToBoolean(r.GetValue("WHOLEWORD")),
                                     WholeWordSubject = Convert.ToBoolean(r.GetValue("WHOLEWORDSUBJ")),
                                 };
-                                MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(ruleObject, Module.Attachment, MailEssentials.ControlLists.MultiNodeAction.Update);
+                                MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(ruleObject, Module.Attachment, MultiNodeAction.Update);
                             }
                         }
                     }
@@ -528,7 +528,7 @@ namespace SelraNix.Configuration
                     // * Added by MultiNode 
                     if (isSyncEnabled)
                     {
-                        ContentFilteringRules.ContentChecking ruleObject = new ContentFilteringRules.ContentChecking()
+                        MEC.Configuration.Base.ContentFilteringRules.ContentChecking ruleObject = new MEC.Configuration.Base.ContentFilteringRules.ContentChecking()
                         {
                             ActionType = Convert.ToInt32(r0.GetValue("ACTIONTYPE")),
                             AttachmentCheckingMode = Convert.ToInt32(r0.GetValue("ATTCHECKINGMODE")),
@@ -554,7 +554,7 @@ namespace SelraNix.Configuration
                             WholeWord = Convert.ToBoolean(r0.GetValue("WHOLEWORD")),
                             WholeWordSubject = Convert.ToBoolean(r0.GetValue("WHOLEWORDSUBJ")),
                         };
-                        MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(ruleObject, Module.Attachment, MailEssentials.ControlLists.MultiNodeAction.Update);
+                        MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(ruleObject, Module.Attachment, MultiNodeAction.Update);
 
                     }
                 }
@@ -562,7 +562,7 @@ namespace SelraNix.Configuration
             }
             catch (System.Exception e)
             {
-                Trace.WriteLine("Error: SaveMoveDownToDB - " + e.ToString(), "ConfigurationUI");
+                System.Diagnostics.Trace.WriteLine("Error: SaveMoveDownToDB - " + e.ToString(), "ConfigurationUI");
             }
         }
 
@@ -576,7 +576,7 @@ namespace SelraNix.Configuration
             if (MasterClass.GetRemotingHelperInstance().GetCentralizationSettings().MultiNodeSetup.Status != MultiNodeStatus.Disabled)
             {
                 MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(
-                     new ContentFilteringRules.ContentChecking()
+                     new MEC.Configuration.Base.ContentFilteringRules.ContentChecking()
                      {
                          ActionType = Convert.ToInt32(r.GetValue("ACTIONTYPE")),
                          AttachmentCheckingMode = Convert.ToInt32(r.GetValue("ATTCHECKINGMODE")),
@@ -619,7 +619,7 @@ namespace SelraNix.Configuration
             if (MasterClass.GetRemotingHelperInstance().GetCentralizationSettings().MultiNodeSetup.Status != MultiNodeStatus.Disabled)
             {
                 MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(
-                     new ContentFilteringRules.ContentChecking()
+                     new MEC.Configuration.Base.ContentFilteringRules.ContentChecking()
                      {
                          ActionType = Convert.ToInt32(r.GetValue("ACTIONTYPE")),
                          AttachmentCheckingMode = Convert.ToInt32(r.GetValue("ATTCHECKINGMODE")),
@@ -660,7 +660,7 @@ namespace SelraNix.Configuration
             if (MasterClass.GetRemotingHelperInstance().GetCentralizationSettings().MultiNodeSetup.Status != MultiNodeStatus.Disabled)
             {
                 MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(
-                    new ContentFilteringRules.ContentChecking()
+                    new MEC.Configuration.Base.ContentFilteringRules.ContentChecking()
                     {
                         DisplayName = r.GetValue("DISPLAYNAME").ToString(),
                     }, Module.Attachment, MultiNodeAction.Remove);
@@ -686,7 +686,7 @@ namespace SelraNix.Configuration
                     // * Added by MultiNode 
                     if (isSyncEnabled)
                     {
-                        ContentFilteringRules.ContentChecking ruleObject = new ContentFilteringRules.ContentChecking()
+                        MEC.Configuration.Base.ContentFilteringRules.ContentChecking ruleObject = new MEC.Configuration.Base.ContentFilteringRules.ContentChecking()
                         {
                             ActionType = Convert.ToInt32(r.GetValue("ACTIONTYPE")),
                             AttachmentCheckingMode = Convert.ToInt32(r.GetValue("ATTCHECKINGMODE")),
@@ -712,7 +712,7 @@ namespace SelraNix.Configuration
                             WholeWord = Convert.ToBoolean(r.GetValue("WHOLEWORD")),
                             WholeWordSubject = Convert.ToBoolean(r.GetValue("WHOLEWORDSUBJ")),
                         };
-                        MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(ruleObject, Module.Attachment, MailEssentials.ControlLists.MultiNodeAction.Update);
+                        MailEssentials.ControlLists.CMultiNodeHandler.AddEntry(ruleObject, Module.Attachment, MultiNodeAction.Update);
                     }
 
                 }

@@ -15,6 +15,7 @@ using System.Web.UI.WebControls;
 using System.Linq;
 using Telerik.Web.UI;
 using MEC.Configuration.Base;
+using MailEssentials.ControlLists;
 using System.Runtime.InteropServices;
 using MailEssentials.StringsProvider;
 using System.Text.RegularExpressions;
@@ -502,7 +503,7 @@ namespace SelraNix.Configuration
                     {
                         SelraNix.ML.QSS.IQuarSnapShotFromFilter oFS = oFilterManager.getQuarSnapShotFromFilter(pFilterDef, null, 1);
 
-                        SelraNix.ML.QSS.QSSRESULT qssResult = oFS.getNumPages(ref currentMalwareQuarantined);
+                        SelraNix.ML.QSS.QSSRESULT qssResult = oFS.getNumPages(out currentMalwareQuarantined);
                     }
                     else
                     {
@@ -1027,7 +1028,7 @@ namespace SelraNix.Configuration
                 case SCANRESULT.TIMEOUT:
                 case SCANRESULT.CRASHED:
                     emailLog.ScanResultIcon = "<img src='../../img/result_failed.gif' />";
-                    emailLog.ScanResultString = emailLog.ScanModule == MESSAGEPROCESSORMODULE.P2E ?
+                    emailLog.ScanResultString = emailLog.ScanModule == SCANMODULE.P2E ?
                                                 string.Format("<FONT style=\"COLOR: red\">{0}</FONT>",
                                                 stringProvider.GetString("/DashboardLogs_ascx.Failed")) :
                                                 string.Format("<FONT style=\"COLOR: red\">{1} [{0}]</FONT>",
@@ -1037,7 +1038,7 @@ namespace SelraNix.Configuration
                 case SCANRESULT.BURIED:
                 case SCANRESULT.SUCCEEDED:
                 case SCANRESULT.NOTFOUND:
-                    if ((emailLog.ScanAction & (uint)MESSAGEPROCESSORACTION.ACTION_QUARANTINE) != 0)
+                    if ((emailLog.ScanAction & (uint)SCANACTION.QUARANTINED) != 0)
                     {
                         emailLog.ScanResultIcon = "<img src='../../img/result_quarantine.gif' />";
                         if (_centralizationSettings == null)
@@ -1084,7 +1085,7 @@ namespace SelraNix.Configuration
                     }
                     else
                     {
-                        if ((emailLog.ScanAction & (uint)MESSAGEPROCESSORACTION.ACTION_PASS) != 0)
+                        if ((emailLog.ScanAction & (uint)SCANACTION.PASSED) != 0)
                         {
                             emailLog.ScanResultString = string.Format("<FONT style=\"COLOR: green\">{1} [{0}]</FONT>",
                                                                         GetScanModule(emailLog),

@@ -68,7 +68,7 @@ namespace SelraNix.Configuration
                     case (SCANRESULT.Failed):
                     case (SCANRESULT.MalwareFailed):
                     case (SCANRESULT.SelraNixFailed):
-                        eLog.ScanResultString = eLog.ScanModule == SCANMODULEEXTERNAL.All ? string.Format("<FONT style=\"COLOR: red\">{0}</FONT>", StringsProvider1.GetString("/DashboardLogs_ascx.Failed")) :
+                        eLog.ScanResultString = eLog.ScanModule == SCANMODULE.NONE ? string.Format("<FONT style=\"COLOR: red\">{0}</FONT>", StringsProvider1.GetString("/DashboardLogs_ascx.Failed")) :
                             string.Format("<FONT style=\"COLOR: red\">{0} [{1}]</FONT>", StringsProvider1.GetString("/DashboardLogs_ascx.Failed"), GetScanModule(eLog));
                         break;
 

@@ -381,7 +381,7 @@ namespace SelraNix.Configuration
                 }
                 catch
                 {
-                    Trace.WriteLine("error:" + Request.FilePath + "- Could not access Configuration Services", "ConfigurationUI");
+                    System.Diagnostics.Trace.WriteLine("error:" + Request.FilePath + "- Could not access Configuration Services", "ConfigurationUI");
                     Page.Response.Redirect("error.aspx?id=1", true);
                 }
 

@@ -52,7 +52,7 @@ namespace SelraNix.Configuration
             }
             catch (Exception exx)
             {
-                Trace.WriteLine("error: EmailSecurityCategory " + exx, "Testing");
+                System.Diagnostics.Trace.WriteLine("error: EmailSecurityCategory " + exx, "Testing");
             }
             RadTabStrip1.Tabs[0].Text = StringsProvider1.GetString("/EmailSecurityCategory_aspx.Title");
         }

@@ -1,5 +1,4 @@
 using System.Collections;
-using SelraNix.ML.Configuration;
 
 namespace SelraNix.Configuration
 {

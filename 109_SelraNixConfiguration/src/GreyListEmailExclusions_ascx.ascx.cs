@@ -9,7 +9,6 @@ using System.Web.UI.WebControls;
 using MEC.Configuration.Base;
 using Telerik.Web.UI;
 using System.Text;
-using ConfigurationServices;
 using MailEssentials.StringsProvider;
 
 namespace SelraNix.Configuration {

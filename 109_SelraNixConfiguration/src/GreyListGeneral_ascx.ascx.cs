@@ -10,7 +10,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using MEC.Configuration.Base;
 using System.Text;
-using ConfigurationServices;
 using MailEssentials.StringsProvider;
 
 namespace SelraNix.Configuration {

@@ -1,7 +1,5 @@
 using System;
 using System.Web.UI.WebControls;
-using MEC.AST.Manager;
-using MEC.AST.Security;
 using MEC.Configuration;
 using MEC.Configuration.Base;
 

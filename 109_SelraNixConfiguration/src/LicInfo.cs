@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using SelraNix.ML.Configuration;
 
 namespace SelraNix.Configuration
 {

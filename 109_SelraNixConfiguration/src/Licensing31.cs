@@ -330,7 +330,7 @@ namespace SelraNix.Configuration
 				if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(userPasswd))
 				{
 					// Initialize the Unicorn API objects
-					UnicornLicSvcBase.InitializeUnicornAPI(ref customerInformationProvider, ref authorizationClient, username);
+					UnicornLicSvcBase.InitializeUnicornAPI(out customerInformationProvider, out authorizationClient, username);
 					LOG("Initialized Unicorn API");
 
 					// Create new authorized license
@@ -467,7 +467,7 @@ namespace SelraNix.Configuration
 
 		private static void LOG(string msg)
 		{
-			Trace.WriteLine(msg, CATEGORY);
+			System.Diagnostics.Trace.WriteLine(msg, CATEGORY);
 		}
 	}
 }

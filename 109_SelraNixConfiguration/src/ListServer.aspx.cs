@@ -14,29 +14,13 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using MEC.Configuration.Base;
 using System.IO;
-using MEC.Core.Configuration.LoggingServices.Service.IConfiguration;
 using System.Net.NetworkInformation;
 using Telerik.Web.UI;
 using MailEssentials.StringsProvider;
 using System.Web.Services;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
-using SelraNix.ML.QSS.Base;
 using System.ComponentModel;
-using MEC.Spam.Configuration.MessageList;
-using MEC.Spam.Configuration.MessageList.Lists.Quarantine.Base.Core.DataProviders;
-using MEC.Spam.Configuration.Base.Core.Diagnostics;
-using MEC.Spam.Configuration.Base.Configuration.Tracing.ConfigurationObject;
-using MailEssentials.Log.RemotingAdapter;
-using MEC.UnicornLicSvc.Contracts;
-using Unicorn.AccountsApi.Client.Model;
-using MailEssentials.Configuration.ProductFeatures;
-using MailEssentials.Configuration.Utility;
-using MEC.Spam.Configuration.MessageList.DB.Database.CoreObjects;
-using MEC.Spam.Configuration.MessageList.Lists.Quarantine.Profiles;
-using MEC.Spam.Configuration.MessageList.Lists.Quarantine.Base.Core.DataProviders.Base;
-using MEC.Spam.Configuration.MessageList.Lists.Quarantine.Base.Core.DataProviders.Base.DataLogic;
-using MEC.Configuration.Core.Object;
 
 
 namespace SelraNix.Configuration

@@ -62,7 +62,7 @@ namespace SelraNix.Configuration
             #region license check
             //only enable page with required license
             string expiryDate = "";
-            if (!MasterClass.GetPageLicenseInfo(ref expiryDate, MEC.Configuration.Base.Config.FeatureType.Any, StringsProvider1))
+            if (!MasterClass.GetPageLicenseInfo(ref expiryDate, FeatureType.Any, StringsProvider1))
             {
                 //nolicense
                 RadMultiPage1.Enabled = false;

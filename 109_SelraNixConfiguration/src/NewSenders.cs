@@ -11,7 +11,7 @@ namespace SelraNix.Configuration {
     using MEC.Configuration.Base;
     
     
-    public class HeaderCheckingActions : MEC.Configuration.Base.TabPage {
+    public class HeaderCheckingActions : TabPage {
         
         #region Properties
         
@@ -516,9 +516,9 @@ namespace SelraNix.Configuration {
                     for (int i = 0; i < objView.Controls.Count; i++)
                     {
                         System.Web.UI.Control objControl = objView.Controls[i];
-                        if (objControl is MEC.Configuration.Base.TabPage)
+                        if (objControl is TabPage)
                         {
-                            MEC.Configuration.Base.TabPage objTabControl = (MEC.Configuration.Base.TabPage)objControl;
+                            TabPage objTabControl = (TabPage)objControl;
                             objTabControl.InitPage("", objTemp, this.Page.IsPostBack);
                         }
                     }
@@ -536,9 +536,9 @@ namespace SelraNix.Configuration {
                 for (int i = 0; i < objView.Controls.Count; i++)
                 {
                     System.Web.UI.Control objControl = objView.Controls[i];
-                    if (objControl is MEC.Configuration.Base.TabPage)
+                    if (objControl is TabPage)
                     {
-                        MEC.Configuration.Base.TabPage objTabControl = (MEC.Configuration.Base.TabPage)objControl;
+                        TabPage objTabControl = (TabPage)objControl;
                         objTemp = (MEC.Configuration.Base.NewSendersObj)objTabControl.SavePage(objTemp);
                     }
                 }

@@ -6,7 +6,6 @@ using System.Web.UI.HtmlControls;
 using System.Net.Mail;
 using System.Text;
 using MailEssentials.StringsProvider;
-using MailEssentials.Configuration.Base;
 using MEC.UnicornLicSvc.Base;
 using MEC.Configuration.Base;
 

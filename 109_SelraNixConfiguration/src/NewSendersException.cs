@@ -10,7 +10,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using MailEssentials.StringsProvider;
-using MailEssentials.Configuration.Base;
 using MEC.UnicornLicSvc.Base;
 using MEC.Configuration.Base;
 using MEC.Configuration;

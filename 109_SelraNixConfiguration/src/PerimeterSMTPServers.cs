@@ -19,7 +19,7 @@ namespace SelraNix.Configuration
         protected RadTabStrip RadTabStrip1;
         protected RadMultiPage RadMultiPage1;
         protected RadPageView Pageview3;
-        protected AntiSpamSetttingsPerimeterSMTPServer pv3;
+        protected AntiSpamSettingsPerimeterSMTPServer pv3;
         protected MEStringsProvider StringsProvider1;
 
         protected override void OnInit(EventArgs e)

@@ -41,7 +41,7 @@ namespace SelraNix.Configuration
             this.BTNApply.Attributes.Add("onclick", "return(validateInput());");
             //Read & Write configuration
             m_cs = MasterClass.GetConfigurationServiceInstance();
-            Trace.WriteLine("Created Configuration Services Object", "ConfigurationUI");
+            System.Diagnostics.Trace.WriteLine("Created Configuration Services Object", "ConfigurationUI");
             exchangerule = m_cs.Read("Rule://exchenv/exchenv");
             mExchangePresent = Convert.ToInt32(exchangerule.GetValue("MODEXCH"));
             exchpresent.Value = mExchangePresent.ToString();
@@ -209,7 +209,7 @@ namespace SelraNix.Configuration
                 }
                 catch (Exception ex)
                 {
-                    Trace.WriteLine("Exception: " + ex.Message, "ConfigurationUI");
+                    System.Diagnostics.Trace.WriteLine("Exception: " + ex.Message, "ConfigurationUI");
                 }
                 exchRule.Close();
                 IRule updateRule;
@@ -244,7 +244,7 @@ namespace SelraNix.Configuration
                 m_cs.Write(updateRule, false);
                 updateRule.Close();
 
-                AntiVirusRules.VirusScan virusScanObj = new AntiVirusRules.VirusScan();
+                MEC.Configuration.Base.AntiVirusRules.VirusScan virusScanObj = new MEC.Configuration.Base.AntiVirusRules.VirusScan();
                 virusScanObj.ID = this.engineID;
                 virusScanObj.EnableRule = bdInfo.enabled;
                 virusScanObj.ScanInternal = bdInfo.scaninternal;
@@ -278,17 +278,17 @@ namespace SelraNix.Configuration
             mExchangePresent = Convert.ToInt32(envRule.GetValue("MODEXCH"));
             mIsMailboxServer = Convert.ToBoolean(envRule.GetValue("ISMAILBOXSERVER"));
 
-            Trace.WriteLine("SaveSettings - DisableISProtection: " + disableisprotection.Value.Trim(), "ConfigurationUI");
+            System.Diagnostics.Trace.WriteLine("SaveSettings - DisableISProtection: " + disableisprotection.Value.Trim(), "ConfigurationUI");
 
             if (disableisprotection.Value.Trim() == "1")
             {
-                Trace.WriteLine("SaveSettings - mExchangePresent: " + mExchangePresent.ToString() + ", mIsMailboxServer: " + mIsMailboxServer.ToString(), "ConfigurationUI");
+                System.Diagnostics.Trace.WriteLine("SaveSettings - mExchangePresent: " + mExchangePresent.ToString() + ", mIsMailboxServer: " + mIsMailboxServer.ToString(), "ConfigurationUI");
                 bool isGFIADC = MasterClass.GetRemotingHelperInstance().GetInstallType() == "GFIADCACHE";
 
                 if (isGFIADC)
                 {
 
-                    Trace.WriteLine("SaveSettings - MsExchange is present.", "ConfigurationUI");
+                    System.Diagnostics.Trace.WriteLine("SaveSettings - MsExchange is present.", "ConfigurationUI");
 
                     VSAPIObj vsapiObj = remotingHelper.GetVsapiOptions();
                     vsapiObj.IsEnabled = false;

@@ -7,7 +7,6 @@ using System.Web.UI;
 using MEC.ConfigurationServices;
 using MEC.Configuration.Base;
 using MEC.Configuration.Base.ControlLists;
-using MEC.Configuration.Base.Settings;
 using MEC.UnicornLicSvc.Base;
 using Unicorn.AccountsApi.Client.Models;
 using MailEssentials.Configuration;

@@ -143,7 +143,7 @@ namespace SelraNix.Configuration
         }
         private void LoadUsers()
         {
-            MailEssentials.ControlLists.CDBFactory factory = new MailEssentials.ControlLists.CDBFactory(SetupType.AntiSpam);
+            MailEssentials.ControlLists.CDBFactory factory = new MailEssentials.ControlLists.CDBFactory(MailEssentials.ControlLists.SetupType.AntiSpam);
             MailEssentials.ControlLists.Personal.Whitelist.CPWL_DBHandler db = factory.GetPersonalWhitelistDB();
             string DataFolderPath = Path.Combine(MasterClass.GetRemotingHelperInstance().MEProductFolder, @"Data\");
             db.Init(DataFolderPath);
@@ -230,7 +230,7 @@ namespace SelraNix.Configuration
 
         private void RemoveItemPersonal(string sid, string whitelistedEmail)
         {
-            MailEssentials.ControlLists.CDBFactory factory = new MailEssentials.ControlLists.CDBFactory(SetupType.AntiSpam);
+            MailEssentials.ControlLists.CDBFactory factory = new MailEssentials.ControlLists.CDBFactory(MailEssentials.ControlLists.SetupType.AntiSpam);
             MailEssentials.ControlLists.Personal.Whitelist.CPWL_DBHandler db = factory.GetPersonalWhitelistDB();
             string DataFolderPath = Path.Combine(MasterClass.GetRemotingHelperInstance().MEProductFolder, @"Data\");
             db.Init(DataFolderPath);
@@ -247,7 +247,7 @@ namespace SelraNix.Configuration
 
         private void LoadWhitelist()
         {
-            MailEssentials.ControlLists.CDBFactory factory = new MailEssentials.ControlLists.CDBFactory(SetupType.AntiSpam);
+            MailEssentials.ControlLists.CDBFactory factory = new MailEssentials.ControlLists.CDBFactory(MailEssentials.ControlLists.SetupType.AntiSpam);
             MailEssentials.ControlLists.Personal.Whitelist.CPWL_DBHandler db = factory.GetPersonalWhitelistDB();
             string DataFolderPath = Path.Combine(MasterClass.GetRemotingHelperInstance().MEProductFolder, @"Data\");
             db.Init(DataFolderPath);

@@ -127,7 +127,7 @@ namespace SelraNix.Configuration
 				}
 				catch (Exception ex)
 				{
-					Trace.WriteLine("Error: radAjaxManager_AjaxRequest - Move up - " + ex.ToString(), "ConfigurationUI");
+					System.Diagnostics.Trace.WriteLine("Error: radAjaxManager_AjaxRequest - Move up - " + ex.ToString(), "ConfigurationUI");
 					Rebind(GetDataTable());
 				}
 			}
@@ -156,7 +156,7 @@ namespace SelraNix.Configuration
 				}
 				catch (Exception ex)
 				{
-					Trace.WriteLine("Error: radAjaxManager_AjaxRequest - Move down - " + ex.ToString(), "ConfigurationUI");
+					System.Diagnostics.Trace.WriteLine("Error: radAjaxManager_AjaxRequest - Move down - " + ex.ToString(), "ConfigurationUI");
 					Rebind(GetDataTable());
 				}
 			}

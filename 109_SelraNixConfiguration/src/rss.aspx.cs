@@ -483,7 +483,7 @@ namespace SelraNix.Configuration
 		{
 		    IQuarFilterDef currentQuarantineFilterDefinition = null;
 		    IQuarFilterManager quarFilterManager = _qsSserverClass.getQuarFilterManager();
-            quarFilterManager.loadFilterDef(hId.Value, ref currentQuarantineFilterDefinition);
+            quarFilterManager.loadFilterDef(hId.Value, out currentQuarantineFilterDefinition);
 		    currentQuarantineFilterDefinition.RssFeedEnabled = Convert.ToBoolean(hEnabled.Value);
 		    currentQuarantineFilterDefinition.RssFeedUpdateInterval = int.Parse(hInterval.Value);
 		    currentQuarantineFilterDefinition.RssFeedMaxItems = int.Parse(hMaximums.Value);
@@ -552,7 +552,7 @@ namespace SelraNix.Configuration
 			// loads up a quarfilteritem
             IQuarFilterDef currentQuarantineFilterDefinition = null;
             IQuarFilterManager quarFilterManager = _qsSserverClass.getQuarFilterManager();
-            quarFilterManager.loadFilterDef(id, ref currentQuarantineFilterDefinition);
+            quarFilterManager.loadFilterDef(id, out currentQuarantineFilterDefinition);
 			
 			currentQuarantineFilterDefinition.RssFeedEnabled = enabled;
 			MasterClass.LogDebug("currentQuarantineFilterDefinition.RssFeedEnabled=" + currentQuarantineFilterDefinition.RssFeedEnabled);

@@ -135,7 +135,7 @@ namespace SelraNix.Configuration
                 }
                 catch (Exception exp)
                 {
-                    Trace.WriteLine("Error: radAjaxManager_AjaxRequest - Move up - " + exp, "ConfigurationUI");
+                    System.Diagnostics.Trace.WriteLine("Error: radAjaxManager_AjaxRequest - Move up - " + exp, "ConfigurationUI");
                     Rebind(GetDataTable());
                 }
             }
@@ -163,7 +163,7 @@ namespace SelraNix.Configuration
                 }
                 catch (Exception exp)
                 {
-                    Trace.WriteLine("Error: radAjaxManager_AjaxRequest - Move down - " + exp, "ConfigurationUI");
+                    System.Diagnostics.Trace.WriteLine("Error: radAjaxManager_AjaxRequest - Move down - " + exp, "ConfigurationUI");
                     Rebind(GetDataTable());
                 }
             }

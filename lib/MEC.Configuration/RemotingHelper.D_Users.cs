@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.DirectoryServices;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Text;
 using System.IO;
@@ -185,6 +187,9 @@ namespace MEC.Configuration
 		{
 			if (string.IsNullOrEmpty(userName) || password == null)
 				return false;
+			// Unix has no WinNT provider: there the machine's accounts are those of the shadow password file
+			if (string.IsNullOrEmpty(domain) && Environment.OSVersion.Platform == PlatformID.Unix)
+				return D_IsUnixPassword(userName, password);
 			string path = string.IsNullOrEmpty(domain) ? "WinNT://" + Environment.MachineName + ",computer" : "LDAP://" + domain;
 			string account = string.IsNullOrEmpty(domain) || userName.Contains("\\") || userName.Contains("@") ? userName : domain + "\\" + userName;
 			try
@@ -199,6 +204,47 @@ namespace MEC.Configuration
 				Log.Error("IsAuthenticate({0}): {1}", userName, ex.Message);
 				return false;
 			}
+		}
+
+		private static readonly object D_cryptLock = new object();
+
+		/// <summary>The machine's shadow password file (app setting ShadowFile), else /etc/shadow.</summary>
+		private static string D_ShadowFile
+		{
+			get { return ConfigurationManager.AppSettings["ShadowFile"] ?? "/etc/shadow"; }
+		}
+
+		// crypt(3) hashes the password with the method and salt of the stored hash; its result is a static buffer
+		[DllImport("libcrypt.so.1", EntryPoint = "crypt")]
+		private static extern IntPtr D_crypt(string key, string setting);
+
+		/// <summary>
+		/// True when the password hashes to the hash the shadow password file holds for the machine
+		/// account (user or MACHINE\user); locked ("!", "*") and empty hashes never match.
+		/// </summary>
+		private static bool D_IsUnixPassword(string userName, string password)
+		{
+			string prefix = Environment.MachineName + "\\";
+			string name = userName.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? userName.Substring(prefix.Length) : userName;
+			try
+			{
+				foreach (string line in File.ReadLines(D_ShadowFile))
+				{
+					string[] f = line.Split(':');
+					if (f.Length < 2 || !string.Equals(f[0], name, StringComparison.OrdinalIgnoreCase))
+						continue;
+					string hash = f[1];
+					if (hash.Length == 0 || hash[0] == '!' || hash[0] == '*')
+						return false;
+					lock (D_cryptLock)
+						return Marshal.PtrToStringAnsi(D_crypt(password, hash)) == hash;
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Error("IsAuthenticate({0}): {1}", userName, ex.Message);
+			}
+			return false;
 		}
 	}
 }

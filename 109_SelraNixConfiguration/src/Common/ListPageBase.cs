@@ -53,7 +53,7 @@ namespace SelraNix.Configuration.Common
                 }
 
                 var replacedRow = dataTable.WithSchema(Schema).ReplaceRow(i, status);
-                Trace.WriteLine(string.Format("rule - {0}", replacedRow[_rule]), "ConfigurationUI");
+                System.Diagnostics.Trace.WriteLine(string.Format("rule - {0}", replacedRow[_rule]), "ConfigurationUI");
 
                 SaveRuleAction(replacedRow[_rule].ToString());
 
@@ -145,7 +145,7 @@ namespace SelraNix.Configuration.Common
 
         protected void HandleAjaxRequest(bool multiPageEnabled, string argument)
         {
-            Trace.WriteLine("radAjaxManager_AjaxRequest", "ConfigurationUI");
+            System.Diagnostics.Trace.WriteLine("radAjaxManager_AjaxRequest", "ConfigurationUI");
 
             CheckArgumentForNull(argument, "argument");
 
@@ -226,14 +226,14 @@ namespace SelraNix.Configuration.Common
             }
             catch (Exception ex)
             {
-                Trace.WriteLine(string.Format("Error: radAjaxManager_AjaxRequest - Move down - {0}", ex.ToString()), "ConfigurationUI");
+                System.Diagnostics.Trace.WriteLine(string.Format("Error: radAjaxManager_AjaxRequest - Move down - {0}", ex.ToString()), "ConfigurationUI");
                 Rebind(GetDataTable());
             }
         }
 
         private void MoveUp(string argument)
         {
-            Trace.WriteLine("radAjaxManager_AjaxRequest - MoveUp", "ConfigurationUI");
+            System.Diagnostics.Trace.WriteLine("radAjaxManager_AjaxRequest - MoveUp", "ConfigurationUI");
             try
             {
                 int _index = TryParseInt(argument.Replace("MoveUp", string.Empty));
@@ -262,11 +262,11 @@ namespace SelraNix.Configuration.Common
                     StoreDataTable(_dt);
                 }
                 this.Rebind(_dt);
-                Trace.WriteLine("radAjaxManager_AjaxRequest - Rebind", "ConfigurationUI");
+                System.Diagnostics.Trace.WriteLine("radAjaxManager_AjaxRequest - Rebind", "ConfigurationUI");
             }
             catch (Exception ex)
             {
-                Trace.WriteLine(string.Format("Error: radAjaxManager_AjaxRequest - Move up - {0}", ex.ToString()), "ConfigurationUI");
+                System.Diagnostics.Trace.WriteLine(string.Format("Error: radAjaxManager_AjaxRequest - Move up - {0}", ex.ToString()), "ConfigurationUI");
                 Rebind(GetDataTable());
             }
         }

@@ -14,6 +14,8 @@ using System.Linq;
 using System.Web.Security;
 using System.Configuration;
 using System.Web.Configuration;
+using SelraNix.Configuration;
+using Roles = MEC.Configuration.Base.Roles;
 
 namespace Configuration
 {

@@ -239,6 +239,7 @@ namespace BackEnd.Tests.RssFeeds
 		public QSSRESULT getFilterIdList(out ArrayList list) { throw new NotSupportedException(); }
 		public QSSRESULT getFilterIdListByMask(ulong mask, out ArrayList list) { throw new NotSupportedException(); }
 		public QSSRESULT createFilterDef(out IQuarFilterDef def) { throw new NotSupportedException(); }
+		public System.Collections.Generic.IDictionary<string, Hashtable> getListDefinedFilterByContext(string context) { throw new NotSupportedException(); }
 		public QSSRESULT createFilterDef(out IQuarFilterDef def, string id) { throw new NotSupportedException(); }
 		public QSSRESULT createFilterDefForMEC(out IQuarFilterDef def, string id) { throw new NotSupportedException(); }
 		public QSSRESULT purgeFilterDef(string id) { throw new NotSupportedException(); }

@@ -40,6 +40,10 @@ namespace BackEnd.Tests.RemotingHost
 			config.Load(Path.Combine(Root, "bin", "ML.Remoting.exe.config"));
 			((XmlElement)config.SelectSingleNode("//appSettings/add[@key='ProductPath']")).SetAttribute("value", Dir);
 			((XmlElement)config.SelectSingleNode("//appSettings/add[@key='SettingsDir']")).SetAttribute("value", Dir + "data/");
+			// Logins of the machine's accounts are checked against this shadow file (the site tests write it).
+			XmlElement shadow = (XmlElement)config.SelectSingleNode("//appSettings").AppendChild(config.CreateElement("add"));
+			shadow.SetAttribute("key", "ShadowFile");
+			shadow.SetAttribute("value", Dir + "data/shadow");
 			((XmlElement)config.SelectSingleNode("//system.runtime.remoting//channel[@ref='tcp']")).SetAttribute("port", Port.ToString());
 			foreach (XmlElement client in config.SelectNodes("//system.runtime.remoting//client/wellknown"))
 				client.SetAttribute("url", client.GetAttribute("url").Replace(":8013/", ":" + Port + "/"));

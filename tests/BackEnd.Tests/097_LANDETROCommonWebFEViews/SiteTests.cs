@@ -2,8 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Web;
 using System.Xml;
+using System.Xml.Serialization;
+using BackEnd.Tests.RemotingHost;
+using MEC.Configuration.Base;
+using MEC.Sid;
 using Microsoft.Win32;
 using ML.Svc;
 using Xunit;
@@ -14,11 +21,16 @@ namespace BackEnd.Tests.FEViews
 	/// The admin site (Configuration/, bin filled by the build of 097) served by the Cassini plug-in (115) as the
 	/// attendant host starts it: SuitePath holds the site folder, CSettings.xml names vdir, root and home.
 	/// The site is copied to a temporary suite folder (as wwwconf, the product's name for it, beside patches/)
-	/// whose registrykey_web.ini points at a registry key of its own.
+	/// whose registrykey_web.ini points at a registry key of its own. Its remoting clients (web.config) reach a
+	/// remoting host of its own (073 with the configuration back end), whose user management gives root full
+	/// administration and daemon no administrator role; both log in with the password "secret".
 	/// </summary>
 	[Collection("Cassini port")]
-	public class SiteTests : IDisposable
+	public class SiteTests : IDisposable, IClassFixture<RemotingHostFixture>
 	{
+		// openssl passwd -6 -salt abcdefgh secret
+		const string SecretHash = "$6$abcdefgh$ltjgWl6579NluT/Vi1nwEvcil.G5Nbc4NiXZaNGStk8PSwGfQv72N2CKPPrVACtLtip/cZ/1GM/O6IND4WQhG.";
+
 		readonly string suite = Path.Combine(Path.GetTempPath(), "suite" + Guid.NewGuid().ToString("N"));
 		readonly string suiteKey = @"SOFTWARE\LANDETRO\Test" + Guid.NewGuid().ToString("N");
 		readonly AppDomain domain;
@@ -37,10 +49,18 @@ namespace BackEnd.Tests.FEViews
 			public void LogException(IServicePlugin source, Exception ex) { LogException("", ex); }
 		}
 
-		public SiteTests()
+		public SiteTests(RemotingHostFixture backEnd)
 		{
 			string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
 			Copy(Path.Combine(repo, "Configuration"), Path.Combine(suite, "wwwconf"));
+			string webConfig = Path.Combine(suite, "wwwconf", "web.config");
+			File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace(":8013/", ":" + backEnd.Port + "/"));
+			File.WriteAllLines(backEnd.Dir + "data/shadow", new[] { "root:" + SecretHash + ":19000:0:99999:7:::", "daemon:" + SecretHash + ":19000:0:99999:7:::" });
+			UserManagement users = new UserManagement(false);
+			users.AddUser(GetSId.GetSID("root"), "FullConfigAdmin", false, "root");
+			users.AddUser(GetSId.GetSID("daemon"), "BasicUser", false, "daemon");
+			using (FileStream fs = File.Create(backEnd.Dir + "data/Usermanagement.xml"))
+				new XmlSerializer(typeof(UserManagement)).Serialize(fs, users);
 			File.WriteAllText(Path.Combine(suite, "wwwconf", "settings", "registrykey_web.ini"), "[registrykey]\r\nsuitekey=" + suiteKey + "\r\n");
 			using (RegistryKey product = Registry.LocalMachine.CreateSubKey(suiteKey + @"\StandardSchema\CSEC\ProductName"))
 			{
@@ -154,11 +174,110 @@ namespace BackEnd.Tests.FEViews
 			return xml + "</ArrayOfPatchState>";
 		}
 
+			readonly CookieContainer cookies = new CookieContainer();
+
+		/// <summary>The page at the URL (redirects followed) with the session's cookies; the final URL in url.</summary>
+		string Get(ref string url)
+		{
+			return Send(ref url, null);
+		}
+
+		/// <summary>Posts the page's form (its hidden fields and the fields given) back to its URL.</summary>
+		string PostBack(ref string url, string page, params string[] fields)
+		{
+			StringBuilder body = new StringBuilder();
+			foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+				if (Array.IndexOf(fields, hidden.Groups[1].Value) < 0)
+					body.Append(hidden.Groups[1].Value).Append('=').Append(HttpUtility.UrlEncode(HttpUtility.HtmlDecode(hidden.Groups[2].Value))).Append('&');
+			for (int i = 0; i < fields.Length; i += 2)
+				body.Append(fields[i]).Append('=').Append(HttpUtility.UrlEncode(fields[i + 1])).Append('&');
+			return Send(ref url, body.ToString());
+		}
+
+		string Send(ref string url, string form)
+		{
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+			request.CookieContainer = cookies;
+			if (form != null)
+			{
+				request.Method = "POST";
+				request.ContentType = "application/x-www-form-urlencoded";
+				byte[] data = Encoding.UTF8.GetBytes(form);
+				using (Stream s = request.GetRequestStream())
+					s.Write(data, 0, data.Length);
+			}
+			using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+			using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+			{
+				url = response.ResponseUri.ToString();
+				return reader.ReadToEnd();
+			}
+		}
+
+		string LogIn(int port, string user, string password)
+		{
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/Login.aspx";
+			string page = Get(ref url);
+			return PostBack(ref url, page, "txtUsername", user, "txtPassword", password, "btnSubmit", "Log in");
+		}
+
 		[Fact]
-		public void AccessDeniedPageShowsItsLocalizedTexts()
+		public void LoginWithAnAccountOfTheUserManagementReachesTheDefaultPageWithItsNavigation()
 		{
 			int port = Start();
-			string page = new WebClient().DownloadString("http://127.0.0.1:" + port + "/Configuration/AccessDenied.aspx");
+			LogIn(port, "root", "secret");
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/Default.aspx";
+			string page = Get(ref url);
+			Assert.EndsWith("/Configuration/Pages/Default.aspx", url, StringComparison.OrdinalIgnoreCase);
+			Assert.Contains("<span id=\"lblUsername\">root</span>", page);
+			Assert.Contains("<a>Dashboard</a>", page);     // feconfig.xml, full administrator
+			Assert.Contains("<a>Access Control</a>", page);
+		}
+
+		[Fact]
+		public void WrongPasswordIsRefusedOnTheLoginPage()
+		{
+			int port = Start();
+			string page = LogIn(port, "root", "Secret");
+			Assert.Contains("<span id=\"lblError\" class=\"error\">The user name or password is not correct.</span>", page);
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/Default.aspx";
+			Get(ref url);
+			Assert.EndsWith("/Configuration/Pages/Login.aspx", new Uri(url).AbsolutePath, StringComparison.OrdinalIgnoreCase);
+		}
+
+		[Fact]
+		public void LogoutEndsTheSession()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/Default.aspx";
+			string page = Get(ref url);
+			PostBack(ref url, page, "__EVENTTARGET", "btnLogOut", "__EVENTARGUMENT", "");
+			Assert.EndsWith("/Configuration/Pages/Login.aspx", new Uri(url).AbsolutePath, StringComparison.OrdinalIgnoreCase);
+			url = "http://127.0.0.1:" + port + "/Configuration/Pages/Default.aspx";
+			Get(ref url);
+			Assert.EndsWith("/Configuration/Pages/Login.aspx", new Uri(url).AbsolutePath, StringComparison.OrdinalIgnoreCase);
+		}
+
+		[Fact]
+		public void UnknownPageGivesTheSiteErrorPage()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string url = "http://127.0.0.1:" + port + "/Configuration/NoSuchPage.aspx";
+			string page = Get(ref url);
+			Assert.Contains("<span id=\"lbl_Title\">MailGuard - an error occurred</span>", page);
+			Assert.Contains("The file '/Configuration/NoSuchPage.aspx' does not exist.", page);
+		}
+
+		[Fact]
+		public void AccessControlNeedsFullAdministration()
+		{
+			int port = Start();
+			LogIn(port, "daemon", "secret");
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/ACLManager.aspx";
+			string page = Get(ref url);
+			Assert.EndsWith("/Configuration/AccessDenied.aspx", url, StringComparison.OrdinalIgnoreCase);
 			Assert.Contains("<h1>Access denied.</h1>", page);
 			Assert.Contains("Your account has no access to MailGuard.", page);
 		}

@@ -1,0 +1,9 @@
+namespace SelraNix.Configuration
+{
+    /// <summary>
+    /// Tab of its host page; the page hands it the settings object through InitPage/SavePage.
+    /// </summary>
+    public class WhitelistIP : TabPage
+    {
+    }
+}
