@@ -28,8 +28,7 @@ namespace BackEnd.Tests.FEViews
 	[Collection("Cassini port")]
 	public class SiteTests : IDisposable, IClassFixture<RemotingHostFixture>
 	{
-		// openssl passwd -6 -salt abcdefgh secret
-		const string SecretHash = "$6$abcdefgh$ltjgWl6579NluT/Vi1nwEvcil.G5Nbc4NiXZaNGStk8PSwGfQv72N2CKPPrVACtLtip/cZ/1GM/O6IND4WQhG.";
+		const string SecretHash = BackEnd.Tests.RemotingHelper.ShadowPasswordLoginTests.SecretHash;
 
 		readonly string suite = Path.Combine(Path.GetTempPath(), "suite" + Guid.NewGuid().ToString("N"));
 		readonly string suiteKey = @"SOFTWARE\LANDETRO\Test" + Guid.NewGuid().ToString("N");

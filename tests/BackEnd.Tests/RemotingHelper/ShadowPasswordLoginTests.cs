@@ -15,7 +15,7 @@ namespace BackEnd.Tests.RemotingHelper
 	public class ShadowPasswordLoginTests : IDisposable
 	{
 		// openssl passwd -6 -salt abcdefgh secret
-		private const string SecretHash = "$6$abcdefgh$ltjgWl6579NluT/Vi1nwEvcil.G5Nbc4NiXZaNGStk8PSwGfQv72N2CKPPrVACtLtip/cZ/1GM/O6IND4WQhG.";
+		internal const string SecretHash = "$6$abcdefgh$ltjgWl6579NluT/Vi1nwEvcil.G5Nbc4NiXZaNGStk8PSwGfQv72N2CKPPrVACtLtip/cZ/1GM/O6IND4WQhG.";
 
 		private readonly string _folder;
 		private readonly AppDomain _domain;
