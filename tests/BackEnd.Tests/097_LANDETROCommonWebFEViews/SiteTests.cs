@@ -111,7 +111,9 @@ namespace BackEnd.Tests.FEViews
 				try
 				{
 					XmlDocument doc = new XmlDocument();
-					doc.Load(Path.Combine(suite, "CSettings.xml"));
+					// shares writing, so that polling never makes the plug-in's own write of the file fail
+					using (FileStream stream = new FileStream(Path.Combine(suite, "CSettings.xml"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+						doc.Load(stream);
 					int port = int.Parse(doc.SelectSingleNode("/CassiniSettings/Cassini/port").InnerText);
 					if (port > 0)
 						return port;

@@ -52,8 +52,10 @@ namespace BackEnd.Tests.CassiniHost
 
 			public int WrittenPort()
 			{
+				// shares writing, so that polling never makes the plug-in's own write of the file fail
 				XmlDocument doc = new XmlDocument();
-				doc.Load(CSettings);
+				using (FileStream stream = new FileStream(CSettings, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+					doc.Load(stream);
 				return int.Parse(doc.SelectSingleNode("/CassiniSettings/Cassini/port").InnerText);
 			}
 
