@@ -1,4 +1,5 @@
 <%@ Page Language="C#" AutoEventWireup="true" Inherits="LANDETRO.Common.Web.FEViews._default" %>
+<%@ Register TagPrefix="loc" Namespace="LANDETRO.Common.Web.Localization" Assembly="MailEssentials.StringsProvider" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">
@@ -6,7 +7,7 @@
   <meta http-equiv="refresh" content="0; url=Pages/Default.aspx" />
 </head>
 <body>
-  <me:MEStringsProvider ID="StringsProvider1" runat="server" />
+  <loc:StringsProvider ID="StringsProvider1" runat="server" />
   <p><a href="Pages/Default.aspx">Configuration</a></p>
 </body>
 </html>

@@ -226,9 +226,10 @@ namespace BackEnd.Tests.FEViews
 		public void LoginWithAnAccountOfTheUserManagementReachesTheDefaultPageWithItsNavigation()
 		{
 			int port = Start();
-			LogIn(port, "root", "secret");
+			string page = LogIn(port, "root", "secret");
+			Assert.Contains("content=\"0; url=Pages/Default.aspx\"", page); // the page the login sends to leads on to the shell
 			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/Default.aspx";
-			string page = Get(ref url);
+			page = Get(ref url);
 			Assert.EndsWith("/Configuration/Pages/Default.aspx", url, StringComparison.OrdinalIgnoreCase);
 			Assert.Contains("<span id=\"lblUsername\">root</span>", page);
 			Assert.Contains("<a>Dashboard</a>", page);     // feconfig.xml, full administrator
