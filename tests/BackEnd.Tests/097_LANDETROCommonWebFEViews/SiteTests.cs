@@ -8,6 +8,7 @@ using System.Threading;
 using System.Web;
 using System.Xml;
 using System.Xml.Serialization;
+using BackEnd.Tests.CassiniHost;
 using BackEnd.Tests.RemotingHost;
 using MEC.Configuration.Base;
 using MEC.Sid;
@@ -106,24 +107,11 @@ namespace BackEnd.Tests.FEViews
 		{
 			Assert.True(plugin.Init(host));
 			Assert.True(plugin.Start());
-			for (int i = 0; i < 600 && host.Errors.Count == 0; i++)
-			{
-				try
-				{
-					XmlDocument doc = new XmlDocument();
-					// shares writing, so that polling never makes the plug-in's own write of the file fail
-					using (FileStream stream = new FileStream(Path.Combine(suite, "CSettings.xml"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-						doc.Load(stream);
-					int port = int.Parse(doc.SelectSingleNode("/CassiniSettings/Cassini/port").InnerText);
-					if (port > 0)
-						return port;
-				}
-				catch (XmlException) { }
-				catch (IOException) { }
-				Thread.Sleep(100);
-			}
+			int port = CassiniHostTests.WaitForPort(Path.Combine(suite, "CSettings.xml"), host.Errors);
 			Assert.Empty(host.Errors);
-			throw new TimeoutException("the site did not start");
+			if (port <= 0)
+				throw new TimeoutException("the site did not start");
+			return port;
 		}
 
 		[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -50,39 +51,40 @@ namespace BackEnd.Tests.CassiniHost
 
 			public string CSettings { get { return Path.Combine(Dir, "CSettings.xml"); } }
 
-			public int WrittenPort()
-			{
-				// shares writing, so that polling never makes the plug-in's own write of the file fail
-				XmlDocument doc = new XmlDocument();
-				using (FileStream stream = new FileStream(CSettings, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-					doc.Load(stream);
-				return int.Parse(doc.SelectSingleNode("/CassiniSettings/Cassini/port").InnerText);
-			}
-
-			/// <summary>Waits for the start thread to write the chosen port, or for it to log a failure.</summary>
-			public int WaitForPort()
-			{
-				for (int i = 0; i < 600 && Host.Errors.Count == 0; i++)
-				{
-					try
-					{
-						int port = WrittenPort();
-						if (port > 0)
-							return port;
-					}
-					catch (XmlException) { }
-					catch (IOException) { }
-					Thread.Sleep(100);
-				}
-				return WrittenPort();
-			}
-
 			public void Dispose()
 			{
 				try { Plugin.Stop(); } catch { }
 				AppDomain.Unload(domain);
 				try { Directory.Delete(Dir, true); } catch { }
 			}
+		}
+
+		/// <summary>The port the plug-in wrote to its settings file.</summary>
+		internal static int WrittenPort(string csettings)
+		{
+			// shares writing, so that polling never makes the plug-in's own write of the file fail
+			XmlDocument doc = new XmlDocument();
+			using (FileStream stream = new FileStream(csettings, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+				doc.Load(stream);
+			return int.Parse(doc.SelectSingleNode("/CassiniSettings/Cassini/port").InnerText);
+		}
+
+		/// <summary>Waits for the start thread to write the chosen port, or for the host to record a failure.</summary>
+		internal static int WaitForPort(string csettings, ICollection errors)
+		{
+			for (int i = 0; i < 600 && errors.Count == 0; i++)
+			{
+				try
+				{
+					int port = WrittenPort(csettings);
+					if (port > 0)
+						return port;
+				}
+				catch (XmlException) { }
+				catch (IOException) { }
+				Thread.Sleep(100);
+			}
+			return WrittenPort(csettings);
 		}
 
 		public class FakeHost : MarshalByRefObject, IServiceHost
@@ -105,17 +107,17 @@ namespace BackEnd.Tests.CassiniHost
 			using (Setup setup = new Setup("<add key=\"SuitePath\" value=\"DIR\" />"))
 			{
 				Assert.True(setup.Plugin.Init(setup.Host));
-				Assert.Equal(-1, setup.WrittenPort());
+				Assert.Equal(-1, WrittenPort(setup.CSettings));
 				Assert.True(setup.Plugin.Start());
 
-				int port = setup.WaitForPort();
+				int port = WaitForPort(setup.CSettings, setup.Host.Errors);
 				Assert.Empty(setup.Host.Errors);
 				Assert.InRange(port, 49000, 49099);
 				string page = new WebClient().DownloadString("http://127.0.0.1:" + port + "/test.aspx?x=2");
 				Assert.Contains("sum=42", page);
 
 				setup.Plugin.Stop();
-				Assert.Equal(-1, setup.WrittenPort());
+				Assert.Equal(-1, WrittenPort(setup.CSettings));
 			}
 		}
 
@@ -131,7 +133,7 @@ namespace BackEnd.Tests.CassiniHost
 				{
 					Assert.True(setup.Plugin.Init(setup.Host));
 					Assert.True(setup.Plugin.Start());
-					Assert.Equal(first + 1, setup.WaitForPort());
+					Assert.Equal(first + 1, WaitForPort(setup.CSettings, setup.Host.Errors));
 				}
 			}
 			finally
@@ -158,7 +160,7 @@ namespace BackEnd.Tests.CassiniHost
 			{
 				Assert.True(setup.Plugin.Init(setup.Host));
 				Assert.True(setup.Plugin.Start());
-				Assert.Equal(-1, setup.WaitForPort());
+				Assert.Equal(-1, WaitForPort(setup.CSettings, setup.Host.Errors));
 				Assert.Equal(new[] { (int)MEC.Exceptions.CassiniErrors.START_ERROR }, setup.Host.Errors);
 			}
 		}
