@@ -787,7 +787,7 @@ namespace LANDETRO.MailEssentials.RestApi
 
             var userManagementObj = remoteObject.GetUserManagementObject();
             userManagementObj.DeleteUser(sid);
-            remoteObject.SaveUserManagementObject(userManagementObj, deleteUsers: false);
+            remoteObject.SaveUserManagementObject(userManagementObj, synchronizeIfRequired: false);
 
             return Ok();
         }
@@ -818,7 +818,7 @@ namespace LANDETRO.MailEssentials.RestApi
                     userManagementObj.DeleteUser(user.Sid);
             }
 
-            remoteObject.SaveUserManagementObject(userManagementObj, deleteUsers: false);
+            remoteObject.SaveUserManagementObject(userManagementObj, synchronizeIfRequired: false);
             return Ok();
         }
         #endregion
