@@ -2,6 +2,7 @@ namespace MailEssentialsClientService
 {
     using System.Linq;
     using MEC.Configuration.Base;
+    using SelraNix.Configuration;
     using System.ServiceModel;
 
     [ServiceBehavior(AddressFilterMode = AddressFilterMode.Any)]

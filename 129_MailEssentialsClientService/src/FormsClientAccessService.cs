@@ -9,6 +9,7 @@ using System.Security.Cryptography;
 using System.IO;
 
 using MEC.Configuration.Base;
+using SelraNix.Configuration;
 
 namespace MailEssentialsClientService
 {

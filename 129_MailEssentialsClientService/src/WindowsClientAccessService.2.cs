@@ -7,6 +7,7 @@ using System.Runtime.Remoting;
 using System.ServiceModel;
 using System.ServiceModel.Activation;
 using MEC.Configuration.Base;
+using SelraNix.Configuration;
 
 #endregion
 

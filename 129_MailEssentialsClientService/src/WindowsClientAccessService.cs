@@ -4,6 +4,7 @@ namespace MailEssentialsClientService
     using System.Collections.Generic;
     using System.Linq;
     using MEC.Configuration.Base;
+    using SelraNix.Configuration;
     using System.ServiceModel;
     using System.IO;
     using System.Security.Permissions;
