@@ -27,7 +27,7 @@ namespace BackEnd.Tests.FEViews
 	/// administration and daemon no administrator role; both log in with the password "secret".
 	/// </summary>
 	[Collection("Cassini port")]
-	public class SiteTests : IDisposable, IClassFixture<RemotingHostFixture>
+	public partial class SiteTests : IDisposable, IClassFixture<RemotingHostFixture>
 	{
 		const string SecretHash = BackEnd.Tests.RemotingHelper.ShadowPasswordLoginTests.SecretHash;
 
@@ -36,6 +36,7 @@ namespace BackEnd.Tests.FEViews
 		readonly AppDomain domain;
 		readonly IServicePlugin plugin;
 		readonly Host host;
+		readonly RemotingHostFixture backEnd;
 
 		public class Host : MarshalByRefObject, IServiceHost
 		{
@@ -51,6 +52,7 @@ namespace BackEnd.Tests.FEViews
 
 		public SiteTests(RemotingHostFixture backEnd)
 		{
+			this.backEnd = backEnd;
 			string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
 			Copy(Path.Combine(repo, "Configuration"), Path.Combine(suite, "wwwconf"));
 			string webConfig = Path.Combine(suite, "wwwconf", "web.config");
