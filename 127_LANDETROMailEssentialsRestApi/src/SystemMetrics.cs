@@ -49,10 +49,10 @@ namespace LANDETRO.MailEssentials.RestApi
             try
             {
                 using (var total = new PerformanceCounter("Mono Memory", "Total Physical Memory"))
-                using (var available = new PerformanceCounter("Memory", "Available MBytes"))
+                using (var available = new PerformanceCounter("Mono Memory", "Available Physical Memory"))
                 {
                     info.TotalPhysicalMemoryMB = total.RawValue / (1024 * 1024);
-                    info.AvailablePhysicalMemoryMB = (long)available.NextValue();
+                    info.AvailablePhysicalMemoryMB = available.RawValue / (1024 * 1024);
                 }
                 if (info.TotalPhysicalMemoryMB > 0)
                     info.MemoryUtilizationPercentage = 100f * (info.TotalPhysicalMemoryMB - info.AvailablePhysicalMemoryMB) / info.TotalPhysicalMemoryMB;
@@ -85,20 +85,10 @@ namespace LANDETRO.MailEssentials.RestApi
             return Environment.MachineName;
         }
 
+        /// <summary>Seconds since the machine started (the monotonic clock counts from boot).</summary>
         public static long GetUptime()
         {
-            try
-            {
-                using (var uptime = new PerformanceCounter("System", "System Up Time"))
-                {
-                    uptime.NextValue();
-                    return (long)uptime.NextValue();
-                }
-            }
-            catch (Exception)
-            {
-                return Environment.TickCount / 1000;
-            }
+            return Stopwatch.GetTimestamp() / Stopwatch.Frequency;
         }
     }
 }
