@@ -84,6 +84,13 @@ namespace BackEnd.Tests.RestApi
 			Assert.Equal(HttpStatusCode.InternalServerError, ((HttpWebResponse)bad.Response).StatusCode);
 
 			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
+			// one filter's actions and a greylist exclusion (their GET routes also read Jet, which is not here)
+			Send("POST", "actions", "{\"ConfigurationType\":\"spamrazer\",\"Configuration\":{\"ActionType\":1,\"IsTagEmailWithText\":true,\"TagEmailWithText\":\"[SPAM]\"}}");
+			Assert.Equal("[SPAM]", helper.GetSpamRazerInfo().Actions.TagEmailWithText);
+			Assert.Equal(ActionType.Delete, helper.GetSpamRazerInfo().Actions.ActionType);
+			Send("POST", "greylist", "{\"EmailExclusions\":{\"Exclusion\":\"grey@ok.example\",\"Type\":\"Receiver\"}}");
+			Assert.Contains(helper.GetGreylistInfo().EmailExclusions, e => e.Exclusion == "grey@ok.example" && e.GreyListExclusionDirection == GreyListExclusionDirection.Receiver);
+
 			Send("POST", "users", "[{\"Sid\":\"S-1-5-21-1-2-3-1001\",\"RoleName\":\"QuarAdmin\"}]");
 			Assert.Contains(helper.GetUserManagementObject().UserList, u => u.Sid == "S-1-5-21-1-2-3-1001" && u.RoleName.Contains("QuarAdmin"));
 			Send("DELETE", "users/S-1-5-21-1-2-3-1001");
