@@ -26,11 +26,11 @@ namespace BackEnd.Tests.RestApi
 			string bin = Path.Combine(RemotingHostFixture.Root, "bin");
 			string dir = backEnd.Dir + "rest/";
 			Directory.CreateDirectory(dir);
-			File.Copy(Path.Combine(bin, "LANDETRO.MailEssentials.RestApi.exe"), dir + "LANDETRO.MailEssentials.RestApi.exe");
+			File.Copy(Path.Combine(bin, "LANDETRO.MailEssentials.RestApi.exe"), dir + "LANDETRO.MailEssentials.RestApi.exe", true);
 			File.WriteAllText(dir + "LANDETRO.MailEssentials.RestApi.exe.config",
 				File.ReadAllText(Path.Combine(bin, "LANDETRO.MailEssentials.RestApi.exe.config")).Replace(":8013/", ":" + backEnd.Port + "/"));
 
-			ProcessStartInfo info = new ProcessStartInfo("mono-service", "--no-daemon -l:" + dir + "rest.lock " + dir + "LANDETRO.MailEssentials.RestApi.exe");
+			ProcessStartInfo info = new ProcessStartInfo("mono-service", "--no-daemon -l:" + dir + Guid.NewGuid().ToString("N") + ".lock " + dir + "LANDETRO.MailEssentials.RestApi.exe");
 			info.WorkingDirectory = backEnd.Dir;
 			info.UseShellExecute = false;
 			info.EnvironmentVariables["MONO_IOMAP"] = "all";
@@ -95,6 +95,30 @@ namespace BackEnd.Tests.RestApi
 			Assert.Contains(helper.GetUserManagementObject().UserList, u => u.Sid == "S-1-5-21-1-2-3-1001" && u.RoleName.Contains("QuarAdmin"));
 			Send("DELETE", "users/S-1-5-21-1-2-3-1001");
 			Assert.DoesNotContain(helper.GetUserManagementObject().UserList, u => u.Sid == "S-1-5-21-1-2-3-1001");
+		}
+
+		[Fact]
+		public void KeywordRulesKeepTheirOrderThroughMoveToggleAndDelete()
+		{
+			string a = Id(Send("POST", "content-filtering/keyword-rules", "{\"DisplayName\":\"A\",\"Enabled\":true,\"CheckSubject\":true,\"SubjectKeywords\":[{\"Words\":\"prize\"}]}"));
+			string b = Id(Send("POST", "content-filtering/keyword-rules", "{\"DisplayName\":\"B\",\"Enabled\":true}"));
+			Assert.Contains("\"priority\": 2", Send("GET", "content-filtering/keyword-rules/" + b));
+			// B moves to the top, A shifts down
+			Send("POST", "content-filtering/keyword-rules/" + b, "{\"DisplayName\":\"B\",\"Enabled\":true,\"Priority\":1}");
+			string list = Send("GET", "content-filtering/keyword-rules");
+			Assert.True(list.IndexOf(b) < list.IndexOf(a));
+			Assert.Contains("\"priority\": 2", Send("GET", "content-filtering/keyword-rules/" + a));
+			Assert.Contains("\"enabled\": false", Send("POST", "content-filtering/keyword-rules/" + a + "/toggle", ""));
+			Send("POST", "content-filtering/keyword-rules/delete/" + b, "");
+			string rule = Send("GET", "content-filtering/keyword-rules/" + a);
+			Assert.Contains("\"priority\": 1", rule);
+			Assert.Contains("\"words\": \"prize\"", rule);
+			Assert.Contains("\"total\": 1", Send("GET", "content-filtering/keyword-rules"));
+		}
+
+		static string Id(string rule)
+		{
+			return System.Text.RegularExpressions.Regex.Match(rule, "\"id\": \"([^\"]+)\"").Groups[1].Value;
 		}
 	}
 }
