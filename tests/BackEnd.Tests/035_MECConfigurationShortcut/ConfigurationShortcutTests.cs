@@ -23,7 +23,7 @@ namespace BackEnd.Tests.ConfigurationShortcut
 			foreach (string file in new[] { "MEC.ConfigurationShortcut.exe", "MEC.Cassini.Host.dll", "LANDETRO.Common.dll" })
 				File.Copy(Path.Combine(Bin, file), Path.Combine(dir, file));
 			File.WriteAllText(Path.Combine(dir, "registrykey.ini"), "[registrykey]\nusekey=" + key + "\n");
-			File.WriteAllText(Path.Combine(product, "MEC.ConfigurationShortcut.xml"), "<ShortcutSettings><HostId>1</HostId></ShortcutSettings>");
+			File.Copy(Path.Combine(Bin, "MEC.ConfigurationShortcut.xml"), Path.Combine(product, "MEC.ConfigurationShortcut.xml"));
 			using (RegistryKey k = Registry.LocalMachine.CreateSubKey(key))
 				k.SetValue("Path", product);
 		}

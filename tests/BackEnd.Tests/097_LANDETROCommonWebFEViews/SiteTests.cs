@@ -21,8 +21,8 @@ namespace BackEnd.Tests.FEViews
 	/// <summary>
 	/// The admin site (Configuration/, bin filled by the build of 097) served by the Cassini plug-in (115) as the
 	/// attendant host starts it: SuitePath holds the site folder, CSettings.xml names vdir, root and home.
-	/// The site is copied to a temporary suite folder (as wwwconf, the product's name for it, beside patches/)
-	/// whose registrykey_web.ini points at a registry key of its own. Its remoting clients (web.config) reach a
+	/// The site is copied to a temporary suite folder (as wwwconf, the product's name for it, beside patches/);
+	/// its registrykey_web.ini names the suite key whose product and company names setup.sh writes. Its remoting clients (web.config) reach a
 	/// remoting host of its own (073 with the configuration back end), whose user management gives root full
 	/// administration and daemon no administrator role; both log in with the password "secret".
 	/// </summary>
@@ -32,7 +32,6 @@ namespace BackEnd.Tests.FEViews
 		const string SecretHash = BackEnd.Tests.RemotingHelper.ShadowPasswordLoginTests.SecretHash;
 
 		readonly string suite = Path.Combine(Path.GetTempPath(), "suite" + Guid.NewGuid().ToString("N"));
-		readonly string suiteKey = @"SOFTWARE\LANDETRO\Test" + Guid.NewGuid().ToString("N");
 		readonly AppDomain domain;
 		readonly IServicePlugin plugin;
 		readonly Host host;
@@ -61,17 +60,6 @@ namespace BackEnd.Tests.FEViews
 			users.AddUser(GetSId.GetSID("daemon"), "BasicUser", false, "daemon");
 			using (FileStream fs = File.Create(backEnd.Dir + "data/Usermanagement.xml"))
 				new XmlSerializer(typeof(UserManagement)).Serialize(fs, users);
-			File.WriteAllText(Path.Combine(suite, "wwwconf", "settings", "registrykey_web.ini"), "[registrykey]\r\nsuitekey=" + suiteKey + "\r\n");
-			using (RegistryKey product = Registry.LocalMachine.CreateSubKey(suiteKey + @"\StandardSchema\CSEC\ProductName"))
-			{
-				product.SetValue("Short", "MailGuard");
-				product.SetValue("Long", "MailGuard Server");
-			}
-			using (RegistryKey company = Registry.LocalMachine.CreateSubKey(suiteKey + @"\StandardSchema\CSEC\CompanyName"))
-			{
-				company.SetValue("Short", "Contoso");
-				company.SetValue("Long", "Contoso Ltd");
-			}
 			File.WriteAllText(Path.Combine(suite, "CSettings.xml"), "<CassiniSettings><Cassini><port>-1</port><vdir>/Configuration</vdir>" +
 				"<root>wwwconf</root><home>Configuration/default.aspx</home><optimize>false</optimize></Cassini></CassiniSettings>");
 			string config = Path.Combine(suite, "host.config");
@@ -90,7 +78,6 @@ namespace BackEnd.Tests.FEViews
 		{
 			try { plugin.Stop(); } catch { }
 			AppDomain.Unload(domain);
-			Registry.LocalMachine.DeleteSubKeyTree(suiteKey, false);
 			try { Directory.Delete(suite, true); } catch { }
 		}
 
