@@ -11,7 +11,7 @@ using e2k7;
 
 namespace e2k7
 {
-    public class e27khlp : e2kxhlp.IE2kxBase
+    public class e27khlp : IE2kxBase
     {
         const string CATEGORY = "e2k7wizard";
         private string exchangepssnapin = "";
@@ -578,7 +578,7 @@ namespace e2k7
 
         }
 
-        public bool SetMailboxUserAccessRight(string domain, string user)
+        public bool SetMailboxUserAccessRight(string domain, string user, bool createScope)
         {
 			return false;
         }

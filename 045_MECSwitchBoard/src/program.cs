@@ -9,6 +9,7 @@ using System.Security;
 using System.Security.Cryptography.X509Certificates;
 using e2k7;
 using System.Security.Cryptography;
+using static LANDETRO.Common.PrivateProfile;
 namespace MECSwitchBoard {
 	public class program {
 		private enum MECProcess
@@ -31,8 +32,6 @@ namespace MECSwitchBoard {
 		private const int ERROR = -1;
 		private const int DISABLED = 1;
 		private static int modExch = -1;
-		[DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
-		private static extern uint GetPrivateProfileString(string lpAppName, string lpKeyName, string lpDefault, StringBuilder lpReturnedString, uint nSize, string lpFileName);
 		public static int Main(string[] args) {
 			Trace.WriteLine("*** Starting MECProc.exe ***", CATEGORY);
 			AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(AssemblyResolver);
