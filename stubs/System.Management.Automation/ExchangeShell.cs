@@ -5,7 +5,7 @@
  * Get-TransportAgent shows what an earlier Install-/Enable-/Disable-/Set-/Uninstall-TransportAgent
  * did, also in another process. The state holds this machine as one Exchange server (hub transport
  * and mailbox roles, pickup and replay folders beside the state file), its accepted domains,
- * transport agents, mailboxes, management scopes and role assignments, and service states; edit the
+ * transport agents (at first the built-in transport rule and journaling agents), mailboxes, management scopes and role assignments, and service states; edit the
  * file to describe another server. Files: app settings "PowerShellRecordFile" and
  * "PowerShellStateFile" of the program, else powershell-record.txt and powershell-state.xml in the
  * program's folder. Get-X/Enable-X/... of a missing object and New-X of an existing one give the
@@ -265,6 +265,15 @@ namespace System.Management.Automation
 			transport.SetAttribute("Name", Environment.MachineName);
 			transport.SetAttribute("PickUpDirectoryPath", Path.Combine(folder, "Pickup"));
 			transport.SetAttribute("ReplayDirectoryPath", Path.Combine(folder, "Replay"));
+			// The agents an Exchange transport server ships with, ahead of any added later.
+			string[] agents = { "Transport Rule Agent", "Journaling Agent" };
+			for (int i = 0; i < agents.Length; i++)
+			{
+				XmlElement agent = (XmlElement)doc.DocumentElement.AppendChild(doc.CreateElement("TransportAgent"));
+				agent.SetAttribute("Name", agents[i]);
+				agent.SetAttribute("Enabled", "True");
+				agent.SetAttribute("Priority", (i + 1).ToString(CultureInfo.InvariantCulture));
+			}
 			XmlElement accepted = (XmlElement)doc.DocumentElement.AppendChild(doc.CreateElement("AcceptedDomain"));
 			accepted.SetAttribute("Name", domain);
 			accepted.SetAttribute("DomainName", domain);
