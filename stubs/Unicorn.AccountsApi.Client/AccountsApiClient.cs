@@ -1,6 +1,7 @@
 // Stands in for the accounts API client (vendor library, not served).
 // Really: posts each request as JSON to <ServiceBaseUrl>/api/<operation> and reads the JSON answer;
-// an HTTP failure without a readable answer comes back as a failed Result with Code = -<HTTP status>.
+// an HTTP failure without a readable answer comes back as a failed Result with Code = -<HTTP status>;
+// no answer at all (no service URL, nothing reachable at it) comes back as a failed Result with Code = 0.
 using System;
 using System.Net.Http;
 using System.Text;
@@ -65,12 +66,21 @@ namespace Unicorn.AccountsApi.Client
             string baseUrl = Configuration?.ServiceBaseUrl;
             if (string.IsNullOrEmpty(baseUrl))
             {
-                throw new AccountsApiException("No accounts API service base URL is configured.");
+                return NoAnswer<T>("No accounts API service base URL is configured.");
             }
 
             var uri = new Uri(new Uri(baseUrl.TrimEnd('/') + "/"), operation);
             var content = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json");
-            using (HttpResponseMessage response = await http.PostAsync(uri, content).ConfigureAwait(false))
+            HttpResponseMessage sent;
+            try
+            {
+                sent = await http.PostAsync(uri, content).ConfigureAwait(false);
+            }
+            catch (HttpRequestException ex)
+            {
+                return NoAnswer<T>("The accounts API at " + baseUrl + " cannot be reached: " + ex.Message);
+            }
+            using (HttpResponseMessage response = sent)
             {
                 string body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 T answer = null;
@@ -98,6 +108,11 @@ namespace Unicorn.AccountsApi.Client
                 }
                 return answer;
             }
+        }
+
+        private static T NoAnswer<T>(string message) where T : ResponseBase, new()
+        {
+            return new T { Result = new ApiResult { IsSuccess = false, Code = 0, Message = message } };
         }
     }
 }

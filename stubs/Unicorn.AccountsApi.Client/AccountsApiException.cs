@@ -1,6 +1,7 @@
 // Stands in for the accounts API client's exception type (vendor library, not served).
-// Really: thrown when a call cannot be made (no service URL) or the service's answer cannot be read.
+// Really: thrown when the service's answer cannot be read.
 using System;
+using System.Runtime.Serialization;
 
 namespace Unicorn.AccountsApi.Client.Exceptions
 {
@@ -9,5 +10,6 @@ namespace Unicorn.AccountsApi.Client.Exceptions
     {
         public AccountsApiException(string message) : base(message) { }
         public AccountsApiException(string message, Exception innerException) : base(message, innerException) { }
+        protected AccountsApiException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }
