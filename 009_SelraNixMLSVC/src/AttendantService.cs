@@ -417,9 +417,10 @@ namespace SelraNix.ML.SVC
 				{
 					// Load this plugin
 					string assemblyPath = PlugInRow.Path;
-					// Support the case that the path is relative
-					if (File.Exists(strDir + "\\" + PlugInRow.Path))
-						assemblyPath = strDir + "\\" + PlugInRow.Path;
+					// Support the case that the path is relative (joined as the loader joins it: under Mono a
+					// path of another spelling loads a second copy beside the one the client rows' types loaded)
+					if (File.Exists(Path.Combine(strDir, PlugInRow.Path)))
+						assemblyPath = Path.Combine(strDir, PlugInRow.Path);
 					// The path tried under ProductPath is used when that file exists; otherwise
 					// the row's path is used as given.
 					Assembly PlugInAssembly;

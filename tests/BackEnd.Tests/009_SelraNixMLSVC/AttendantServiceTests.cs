@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
+using System.Threading;
 using ML.Svc;
 using Xunit;
 
@@ -12,7 +14,8 @@ namespace BackEnd.Tests.AttendantService
 	{
 		internal static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
 
-		internal static string RunHost(string productDir)
+		/// <summary>Enter is sent at once, or once a line holds waitFor (or the output ends; at most 60 s).</summary>
+		internal static string RunHost(string productDir, string waitFor = null)
 		{
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Root, "bin", "SelraNix.ML.SVC.exe") + "\"");
 			info.WorkingDirectory = productDir;
@@ -20,12 +23,26 @@ namespace BackEnd.Tests.AttendantService
 			info.RedirectStandardInput = true;
 			info.RedirectStandardOutput = true;
 			info.EnvironmentVariables["MONO_IOMAP"] = "all";
-			using (Process host = Process.Start(info))
+			StringBuilder output = new StringBuilder();
+			ManualResetEvent seen = new ManualResetEvent(waitFor == null);
+			using (Process host = new Process())
 			{
-				host.StandardInput.WriteLine();
-				string output = host.StandardOutput.ReadToEnd();
+				host.StartInfo = info;
+				host.OutputDataReceived += delegate(object sender, DataReceivedEventArgs e)
+				{
+					lock (output)
+						output.AppendLine(e.Data);
+					if (e.Data == null || e.Data.Contains(waitFor ?? ""))
+						seen.Set();
+				};
+				host.Start();
+				host.BeginOutputReadLine();
+				seen.WaitOne(60000);
+				try { host.StandardInput.WriteLine(); } catch (IOException) { }
 				Assert.True(host.WaitForExit(60000));
-				return output;
+				host.WaitForExit();
+				lock (output)
+					return output.ToString();
 			}
 		}
 
