@@ -2,7 +2,7 @@
 # The installer's part on this machine, run once after the build (as root: Mono keeps HKLM in /etc/mono/registry).
 # Writes the registry values that the installer writes and the code reads at run time: the product key that
 # bin/registrykey.ini names (usekey, with the product Path = bin/) and the suite's product and company names
-# (suitekey, also named by Configuration/settings/registrykey_web.ini). It also lays the attendant's settings
+# (suitekey, also named by Configuration/settings/registrykey_web.ini), the product's version. It also lays the attendant's settings
 # where the product's tools read them: <Path>/Attendant/Data/csettings.xml is the Cassini plug-in's bin/CSettings.xml.
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -14,6 +14,10 @@ Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName", "Long", "MailGuard Server");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\CompanyName", "Short", "Contoso");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\CompanyName", "Long", "Contoso Ltd");
+Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity", "Build", "1");
+Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\MSECGW\ProductName", "MajorVer", "1");
+Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\MSECGW\ProductName", "MinorVer", "0");
+Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\MSECGW\ProductName", "Long", "MailGuard Server");
 ')
 # csharp exits 0 on a compile error: any output is one.
 [ -z "$out" ] || { echo "$out" >&2; exit 1; }
