@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Wizard.UI;
-using TroubleShooterGlobalData;
 
 namespace Troubleshooter
 {

@@ -8,7 +8,6 @@ using Wizard.UI;
 using LANDETRO.Common.Win.Localization;
 using Microsoft.Win32;
 
-using TroubleShooterGlobalData;
 using ProductSpecific;
 
 namespace Troubleshooter

@@ -22,6 +22,10 @@ namespace LANDETRO.Common.Win.Localization
 	{
 		private readonly List<Form> forms = new List<Form>();
 
+		public LocalizationProvider()
+		{
+		}
+
 		public LocalizationProvider(IContainer container)
 		{
 			container.Add(this);
@@ -39,11 +43,24 @@ namespace LANDETRO.Common.Win.Localization
 		/// </summary>
 		public void ApplyCulture(string product, string culture, LocalizationOrder order)
 		{
-			Thread.CurrentThread.CurrentUICulture = new CultureInfo(culture);
+			Thread.CurrentThread.CurrentUICulture = GetCulture(culture);
 			if (order == LocalizationOrder.Codebehind)
 				return;
 			foreach (Form form in forms)
 				Apply(product + "." + form.Name, form);
+		}
+
+		/// <summary>The culture of that name; a name the system does not know (callers pass "en-EN") falls back to its language.</summary>
+		private static CultureInfo GetCulture(string culture)
+		{
+			try
+			{
+				return new CultureInfo(culture);
+			}
+			catch (CultureNotFoundException)
+			{
+				return new CultureInfo(culture.Split('-')[0]);
+			}
 		}
 
 		private static void Apply(string prefix, Control control)
