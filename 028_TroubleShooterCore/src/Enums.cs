@@ -38,6 +38,11 @@ namespace TroubleShooter.Core
         Cancelled,
 
         /// <summary>
+        /// The user asked to cancel; the running tasks are being stopped
+        /// </summary>
+        CANCELLING,
+
+        /// <summary>
         /// One or more operations failed to complete successfully
         /// </summary>
         Failed

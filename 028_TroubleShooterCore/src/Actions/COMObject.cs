@@ -1,6 +1,7 @@
 namespace TroubleShooter.Core.Actions
 {
     using System;
+    using Action = TroubleShooter.Core.Models.Action;
     using System.IO;
     using System.Management;
     using System.Threading;

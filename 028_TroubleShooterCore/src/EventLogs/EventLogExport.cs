@@ -6,6 +6,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
+using EventLog = TroubleShooter.Core.Models.EventLog;
 
 namespace TroubleShooter.Core.EventLogs
 {

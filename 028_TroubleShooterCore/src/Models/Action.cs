@@ -11,6 +11,13 @@ namespace TroubleShooter.Core.Models
     public class Action : ModelBase
     {
         /// <summary>
+        /// Initializes a new instance of the <see cref="Action"/> class (read from tsConfig.xml).
+        /// </summary>
+        public Action()
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="Action"/> class.
         /// </summary>
         /// <param name="action">The action.</param>

@@ -1,0 +1,60 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Xunit;
+
+namespace BackEnd.Tests.TroubleShooterCore
+{
+	/// <summary>
+	/// Runs the log collector example (the core's Generator, as the log collector UI drives it) as its own process from
+	/// bin/, where Compressor.exe is, over a ProductModel file: two product logs, the output of one process, and a copy
+	/// whose folder is missing.
+	/// </summary>
+	public class LogCollectorTests : IDisposable
+	{
+		readonly string dir = Path.Combine(Path.GetTempPath(), "lc" + Guid.NewGuid().ToString("N"));
+
+		public void Dispose() { try { Directory.Delete(dir, true); } catch { } }
+
+		static string Bin => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(new Uri(typeof(LogCollectorTests).Assembly.CodeBase).LocalPath), "..", "..", "..", "bin"));
+
+		[Fact]
+		public void CollectsFilesAndProcessOutputIntoTheArchive()
+		{
+			string product = Path.Combine(dir, "product"), target = Path.Combine(dir, "Support");
+			Directory.CreateDirectory(Path.Combine(product, "Logs"));
+			File.WriteAllText(Path.Combine(product, "Logs", "a.log"), "first");
+			File.WriteAllText(Path.Combine(product, "Logs", "b.log"), "second");
+			string config = Path.Combine(dir, "model.xml");
+			File.WriteAllText(config,
+				"<ProductModel><ExternalProcesses>" +
+				"<ExternalProcess Name='echo' File='echo.txt' IsEnabled='true' Command='echo' Parameters='process-output' IsOutputStreamed='true' />" +
+				"</ExternalProcesses><FileCopyProcesses>" +
+				"<FileCopy Name='Logs' Folder='Logs' IsEnabled='true' SourceFolder='Logs' IsProductFilesCopy='true'><IncludeFiles><Include>*.log</Include></IncludeFiles></FileCopy>" +
+				"<FileCopy Name='Old' Folder='Old' IsEnabled='true' SourceFolder='OldLogs' IsProductFilesCopy='true'><IncludeFiles><Include>*.log</Include></IncludeFiles></FileCopy>" +
+				"</FileCopyProcesses><TargetFolder>" + target + "</TargetFolder><InstallPath>" + product + "</InstallPath></ProductModel>");
+
+			var psi = new ProcessStartInfo("mono", "LogCollectorExample.exe \"" + config + "\"") { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Bin };
+			string output;
+			int exit;
+			using (var p = Process.Start(psi))
+			{
+				output = p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
+				exit = p.ExitCode;
+			}
+
+			Assert.True(exit == 0, output);
+			Assert.Contains("WARN " + Path.Combine(product, "OldLogs") + " doesn't exist, skipping copy.", output);
+			using (var archive = ZipFile.OpenRead(target + ".zip"))
+			{
+				var names = archive.Entries.Where(e => e.Length > 0).Select(e => e.FullName.Replace('\\', '/')).OrderBy(n => n, StringComparer.Ordinal).ToArray();
+				Assert.Equal(new[] { "Logs/a.log", "Logs/b.log", "echo.txt" }, names);
+				using (var r = new StreamReader(archive.GetEntry("echo.txt").Open()))
+					Assert.Contains("process-output", r.ReadToEnd());
+			}
+		}
+	}
+}
