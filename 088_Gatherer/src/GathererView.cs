@@ -71,7 +71,7 @@ namespace Gatherer
                     }
                     else
                     {
-                        MessageBox.Show(Resource.ResourceManager["noProducts"], "No Products.", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                        MessageBox.Show(Resource.ResourceManager["noProductsDetected"], "No Products.", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         Application.Exit();
                     }
                 }

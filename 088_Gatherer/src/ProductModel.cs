@@ -13,6 +13,7 @@ using System.ServiceProcess;
 using System.Xml;
 using System.Diagnostics;
 using Gatherer.Data;
+using Gatherer.Helpers;
 using Gatherer.Types;
 using Microsoft.Win32;
 using System.Threading;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 
-namespace Data
+namespace Gatherer.Data
 {
     [Serializable()]
     [XmlRoot("Info")]
