@@ -47,7 +47,9 @@ namespace MailEssentials.Configuration.Model
         DeleteAttachmentOnly,
         MoveToDirectory,
         MoveToPublicFolder,
-        SkipModules
+        SkipModules,
+        TagAndDeliver,
+        MoveToQuarantine = Quarantine
     }
 
     /// <summary>

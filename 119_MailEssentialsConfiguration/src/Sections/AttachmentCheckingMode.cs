@@ -7,6 +7,8 @@ namespace MailEssentials.Configuration.Sections
     {
         BlockAll = 0,
         BlockList = 1,
-        BlockAllExceptList = 2
+        BlockAllExceptList = 2,
+        AttachmentList = BlockList,
+        AllAttachments = BlockAll
     }
 }

@@ -3,12 +3,16 @@ namespace MailEssentials.Configuration.Sections
     public enum DisclaimerType
     {
         UserDisclaimer = 0,
-        DomainDisclaimer
+        DomainDisclaimer,
+        User = UserDisclaimer,
+        Domain = DomainDisclaimer
     }
 
     public enum DisclaimerPosition
     {
         Top = 1,
-        Bottom
+        Bottom,
+        AboveMessage = Top,
+        BelowMessage = Bottom
     }
 }

@@ -7,6 +7,8 @@ namespace MailEssentials.Configuration.Sections
         SmtpTo,
         SmtpFrom,
         To,
-        From
+        From,
+        Recipient = To,
+        AllInclusive = From
     }
 }

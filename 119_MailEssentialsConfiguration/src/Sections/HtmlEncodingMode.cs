@@ -4,6 +4,7 @@ namespace MailEssentials.Configuration.Sections
     {
         ConvertToUtf8 = 1,
         UseHtmlEncoding = 2,
-        UseEmailCharacterSet = 0
+        UseEmailCharacterSet = 0,
+        Placeholders = 3
     }
 }

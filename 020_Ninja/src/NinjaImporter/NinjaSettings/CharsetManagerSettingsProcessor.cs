@@ -20,7 +20,7 @@ namespace NinjaImporter.NinjaSettings
                 return null;
             
             var config = new ZenvivioCharsetManager();
-            foreach (var charset in zenvivioCharsetManager.CustomCharsets)
+            foreach (Charset charset in zenvivioCharsetManager.CustomCharsets)
             {
                 config.Add(charset);
             }

@@ -1,11 +1,8 @@
-using SQLDataAccess.Enums;
 using NinjaImporter.NinjaServices;
 using Ninja.Core;
 using Ninja.Core.ConnectionFiltering;
 using Ninja.Core.GeneralSettings;
 using MailEssentials.Configuration;
-using MailEssentials.Configuration.Exceptions;
-using MailEssentials.Configuration.Extensions;
 using MailEssentials.Logger;
 
 namespace NinjaImporter.Translators

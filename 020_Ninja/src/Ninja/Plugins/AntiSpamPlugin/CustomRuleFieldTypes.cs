@@ -31,6 +31,8 @@ namespace Ninja.Plugins.AntiSpamPlugin
         [Description("Header: Return-Path")]
         HeaderReturnPath,
         [Description("Header: Content-Type")]
-        HeaderContentType
+        HeaderContentType,
+        [Description("Header: Received")]
+        HeaderReceived
     }
 }

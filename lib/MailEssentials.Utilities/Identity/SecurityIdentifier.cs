@@ -1,0 +1,37 @@
+using System;
+using System.Text;
+
+namespace MailEssentials.Utilities.Identity
+{
+    /// <summary>
+    /// A Windows security identifier read from its binary form (an AD objectSid); ToString gives the S-1-... form.
+    /// </summary>
+    public class SecurityIdentifier
+    {
+        private readonly string value;
+
+        private SecurityIdentifier(string value)
+        {
+            this.value = value;
+        }
+
+        /// <summary>Revision (1 byte), sub-authority count (1), identifier authority (6, big-endian), sub-authorities (4 each, little-endian).</summary>
+        public static SecurityIdentifier CreateFromSid(byte[] sid)
+        {
+            if (sid == null || sid.Length < 8 || sid.Length < 8 + 4 * sid[1])
+                throw new ArgumentException("Not a binary security identifier", "sid");
+            long authority = 0;
+            for (int i = 2; i < 8; i++)
+                authority = (authority << 8) | sid[i];
+            StringBuilder text = new StringBuilder("S-" + sid[0] + "-" + authority);
+            for (int i = 0; i < sid[1]; i++)
+                text.Append("-").Append(BitConverter.ToUInt32(sid, 8 + 4 * i));
+            return new SecurityIdentifier(text.ToString());
+        }
+
+        public override string ToString()
+        {
+            return value;
+        }
+    }
+}
