@@ -22,6 +22,7 @@ namespace Gatherer
 		public ProgressView()
 		{
 			Name = "ProgressView";
+			ClientSize = new Size(420, 110);
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = false;
 			MinimizeBox = false;
@@ -44,7 +45,6 @@ namespace Gatherer
 			btnCancel.Click += btnCancel_Click;
 			Controls.AddRange(new Control[] { lblStatus, progressBar, btnOK, btnCancel });
 			UpdateFormLanguageText();
-			ClientSize = new Size(420, 110);
 
 			Shown += delegate { Controller.ViewShown(); };
 		}
