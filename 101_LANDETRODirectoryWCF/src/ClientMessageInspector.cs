@@ -10,7 +10,6 @@ using System.ServiceModel;
 using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Configuration;
-using LANDETRO.Directory.API;
 
 namespace LANDETRO.Directory.WCF
 {

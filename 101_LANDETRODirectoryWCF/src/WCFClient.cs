@@ -11,7 +11,6 @@ using System;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Dispatcher;
-using LANDETRO.Directory.API;
 using System.Diagnostics;
 using System.ServiceModel.Description;
 using System.Security.Principal;

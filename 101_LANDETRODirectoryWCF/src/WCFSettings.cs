@@ -6,7 +6,6 @@
  */
 using System;
 using System.Collections.Generic;
-using LANDETRO.Directory.API ;
 using System.Xml.Serialization;
 using System.IO;
 

@@ -161,6 +161,36 @@ namespace LANDETRO.Directory.Base
         /// The token passed has expired. 
         /// </summary>
         TokenExpired = 1028,
+
+        /// <summary>
+        /// The caller could not be verified as a user of the directory
+        /// </summary>
+        InvalidUser = 1029,
+
+        /// <summary>
+        /// The user name or the password is wrong
+        /// </summary>
+        InvalidUsernameOrPassword = 1030,
+
+        /// <summary>
+        /// The password was changed after the identity was issued
+        /// </summary>
+        PasswordChanged = 1031,
+
+        /// <summary>
+        /// The password has expired
+        /// </summary>
+        PasswordExpired = 1032,
+
+        /// <summary>
+        /// The password has not been set yet (it must be set at the next logon)
+        /// </summary>
+        PasswordNotSet = 1033,
+
+        /// <summary>
+        /// The identity or the account has expired
+        /// </summary>
+        EntryExpired = 1034,
     };
 
     /// <summary>
