@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using Mono.Security.X509.Extensions;
+using X509CertificateBuilder = Mono.Security.X509.X509CertificateBuilder;
+using PKCS12 = Mono.Security.X509.PKCS12;
 
 namespace MEC.Configuration
 {
@@ -101,20 +104,36 @@ namespace MEC.Configuration
 			return latest;
 		}
 
+		/// <summary>
+		/// A new self-signed certificate with its private key, built with Mono's certificate builder
+		/// (Mono's class library has no CertificateRequest).
+		/// </summary>
 		private static X509Certificate2 A_NewSelfSignedCertificate(string subjectName)
 		{
-			using (RSA rsa = RSA.Create(2048))
+			using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(2048))
 			{
-				CertificateRequest request = new CertificateRequest("CN=" + subjectName, rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-				request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
-				request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.KeyEncipherment | X509KeyUsageFlags.KeyCertSign, false));
-				DateTimeOffset now = DateTimeOffset.UtcNow;
-				using (X509Certificate2 cert = request.CreateSelfSigned(now.AddDays(-1), now.AddYears(A_CertificateYears)))
-				{
-					// re-import so that the private key is kept with the certificate in the store
-					return new X509Certificate2(cert.Export(X509ContentType.Pfx), (string)null,
-						X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
-				}
+				byte[] serial = Guid.NewGuid().ToByteArray();
+				serial[0] &= 0x7F;
+				DateTime now = DateTime.UtcNow;
+				X509CertificateBuilder builder = new X509CertificateBuilder(3);
+				builder.SerialNumber = serial;
+				builder.IssuerName = "CN=" + subjectName;
+				builder.SubjectName = "CN=" + subjectName;
+				builder.NotBefore = now.AddDays(-1);
+				builder.NotAfter = now.AddYears(A_CertificateYears);
+				builder.SubjectPublicKey = rsa;
+				builder.Hash = "SHA256";
+				builder.Extensions.Add(new BasicConstraintsExtension { CertificateAuthority = true, PathLenConstraint = 0 });
+				builder.Extensions.Add(new KeyUsageExtension { KeyUsage = KeyUsages.digitalSignature | KeyUsages.keyEncipherment | KeyUsages.keyCertSign });
+				PKCS12 pfx = new PKCS12();
+				// Mono's PKCS#12 import needs a password to check the file's MAC
+				string password = Guid.NewGuid().ToString("N");
+				pfx.Password = password;
+				pfx.AddCertificate(new Mono.Security.X509.X509Certificate(builder.Sign(rsa)));
+				pfx.AddPkcs8ShroudedKeyBag(rsa);
+				// imported from the PKCS#12 so that the private key is kept with the certificate in the store
+				return new X509Certificate2(pfx.GetBytes(), password,
+					X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
 			}
 		}
 	}
