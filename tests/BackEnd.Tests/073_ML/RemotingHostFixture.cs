@@ -108,7 +108,7 @@ namespace BackEnd.Tests.RemotingHost
 			settings.DocumentElement.AppendChild(row);
 		}
 
-		static int FreePort()
+		public static int FreePort()
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
