@@ -25,16 +25,27 @@ namespace MEC.QAS
             get { return tablethreat; }
         }
 
-        public class threatDataTable : DataTable
+        public class threatDataTable : TypedTableBase<threatRow>
         {
-            public threatDataTable() : base("threat")
+            public threatDataTable()
             {
+                TableName = "threat";
                 Columns.Add("threatpluginid", typeof(int));
                 Columns.Add("threatinfringedruleid", typeof(string));
                 Columns.Add("threatdetail", typeof(string));
                 Columns.Add("threaterror", typeof(string));
                 Columns.Add("partid", typeof(string));
                 Columns.Add("isitemlevel", typeof(bool));
+            }
+
+            public int Count
+            {
+                get { return Rows.Count; }
+            }
+
+            public threatRow this[int index]
+            {
+                get { return (threatRow)Rows[index]; }
             }
 
             public threatRow AddthreatRow(int threatpluginid, string threatinfringedruleid, string threatdetail, string threaterror, string partid, bool isitemlevel)
@@ -60,6 +71,51 @@ namespace MEC.QAS
         {
             internal threatRow(DataRowBuilder rb) : base(rb)
             {
+            }
+
+            public int threatpluginid
+            {
+                get { return (int)Value("threatpluginid"); }
+                set { this["threatpluginid"] = value; }
+            }
+
+            public string threatinfringedruleid
+            {
+                get { return (string)Value("threatinfringedruleid"); }
+                set { this["threatinfringedruleid"] = value; }
+            }
+
+            public string threatdetail
+            {
+                get { return (string)Value("threatdetail"); }
+                set { this["threatdetail"] = value; }
+            }
+
+            public string threaterror
+            {
+                get { return (string)Value("threaterror"); }
+                set { this["threaterror"] = value; }
+            }
+
+            public string partid
+            {
+                get { return (string)Value("partid"); }
+                set { this["partid"] = value; }
+            }
+
+            public bool isitemlevel
+            {
+                get { return (bool)Value("isitemlevel"); }
+                set { this["isitemlevel"] = value; }
+            }
+
+            // as a typed data set does: a column without a value cannot be read as its type
+            object Value(string column)
+            {
+                object v = this[column];
+                if (v == DBNull.Value)
+                    throw new StrongTypingException("The value for column '" + column + "' in table 'threat' is DBNull.", null);
+                return v;
             }
         }
     }

@@ -10,6 +10,7 @@ using LANDETRO.MimeCOM;
 using MailEssentials.Utilities.NativeWrappers;
 using MailEssentials.Utilities.NativeWrappers.Mime.Analytics;
 using PickupSMLib;
+using IPropertyBag = PickupSMLib.IPropertyBag;
 using System.Configuration;
 
 using MailEssentials.Utilities.NativeWrappers.Mime;

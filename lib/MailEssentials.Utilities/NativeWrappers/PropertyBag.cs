@@ -1,0 +1,21 @@
+namespace MailEssentials.Utilities.NativeWrappers
+{
+	/// <summary>A property bag for the native libraries (the MiddleMan queues take it as theirs).</summary>
+	public interface IPropertyBag
+	{
+		void Write(string pszPropName, ref object pVar);
+	}
+
+	/// <summary>Creates the property holder of propbag.dll (CreatePropertyHolder).</summary>
+	public static class PropertyBag
+	{
+		class Holder : LANDETRO.ML.MiddleMan.PropertyHolder, IPropertyBag
+		{
+		}
+
+		public static IPropertyBag CreatePropertyBag()
+		{
+			return new Holder();
+		}
+	}
+}
