@@ -27,6 +27,7 @@ namespace MEC.QAS
 	using LANDETRO.ML.MiddleMan;
 	using ML.Svc;
 	using LANDETRO.UserLookups;
+	using Plugins = SelraNix.ML.QAS.Plugins;
 
 	class ProcessContext
 	{
@@ -94,8 +95,9 @@ namespace MEC.QAS
 
         #region IDisposable Members
 
-        [DllImport("propbag.dll")]
-        private static extern uint CreatePropertyHolder(out IPropertyBag pBag);
+        // propbag.dll's CreatePropertyHolder: the property holder that MailEssentials.Utilities creates
+        // (no native propbag.dll here)
+        private static uint CreatePropertyHolder(out IPropertyBag pBag) { pBag = (IPropertyBag)MailEssentials.Utilities.NativeWrappers.PropertyBag.CreatePropertyBag(); return 0; }
 
         public void Dispose()
         {
@@ -111,7 +113,7 @@ namespace MEC.QAS
                 {
                     if( _middleman != null )
                     {
-                       while( Marshal.ReleaseComObject( _middleman ) > 0);
+                       while( Marshal.IsComObject( _middleman ) && Marshal.ReleaseComObject( _middleman ) > 0);
                        _middleman = null;
                     }
                 }

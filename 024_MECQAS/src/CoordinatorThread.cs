@@ -22,7 +22,6 @@ using ML.Svc;
 
 namespace MEC.QAS
 {
-	using LANDETRO.Common.LocalizedException;
 
 	/// <summary>
 	/// Worker whose ProcessMessage handles a single item; the stop lock, plugin list and stop event

@@ -3,12 +3,8 @@
  */
 using System.Resources;
 using LANDETRO.Common;
-using ML.Common;
 using LANDETRO.ML;
-using SharedItem;
-using UserLookup;
-using MEC.Item;
-using MEC.QAS.Base;
+using Plugins = SelraNix.ML.QAS.Plugins;
 
 namespace MEC.QAS
 {

@@ -8,6 +8,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
+using static LANDETRO.Common.PrivateProfile;
 
 namespace MEC.QAS
 {
@@ -16,17 +17,6 @@ namespace MEC.QAS
 	/// </summary>
 	internal class IniFile
 	{
-		[DllImport("Kernel32.dll")]
-		private static extern bool WritePrivateProfileString(string section,
-			String key, String val, string filename);
-		[DllImport("Kernel32.dll")]
-		private static extern int GetPrivateProfileInt(string section,
-			String key, int dflt, string filename);
-		[DllImport("Kernel32.dll")]
-		private static extern int GetPrivateProfileString(string section, 
-			string key, string dflt, System.Text.StringBuilder buf, 
-			int nBufLen, string filename);
-
 		private System.Collections.Hashtable settings = new System.Collections.Hashtable();
 
 		/// <summary>

@@ -25,7 +25,7 @@ namespace MEC.QAS
             get { return tablethreat; }
         }
 
-        public class threatDataTable : TypedTableBase<threatRow>
+        public class threatDataTable : DataTable, System.Collections.Generic.IEnumerable<threatRow>
         {
             public threatDataTable()
             {
@@ -46,6 +46,17 @@ namespace MEC.QAS
             public threatRow this[int index]
             {
                 get { return (threatRow)Rows[index]; }
+            }
+
+            public System.Collections.Generic.IEnumerator<threatRow> GetEnumerator()
+            {
+                foreach (threatRow row in Rows)
+                    yield return row;
+            }
+
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+            {
+                return GetEnumerator();
             }
 
             public threatRow AddthreatRow(int threatpluginid, string threatinfringedruleid, string threatdetail, string threaterror, string partid, bool isitemlevel)
