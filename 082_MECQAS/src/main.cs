@@ -10,6 +10,7 @@ using MEC;
 using MEC.ConfigurationServices;
 
 using Microsoft.Win32;
+using static LANDETRO.Common.PrivateProfile;
 
 using System.Diagnostics;
 using System.Linq;
@@ -923,20 +924,6 @@ namespace MEC.QAS
 
     class IniFile
     {
-        // PInvoke declarations
-        [DllImport("Kernel32.dll")]
-        private static extern bool WritePrivateProfileString(string section,
-            string key, string val, string filename);
-
-        [DllImport("Kernel32.dll")]
-        private static extern int GetPrivateProfileInt(string section,
-            string key, int dflt, string filename);
-
-        [DllImport("Kernel32.dll")]
-        private static extern int GetPrivateProfileString(string section,
-            string key, string dflt, StringBuilder buf,
-            int nBufLen, string filename);
-
         // Private members
         private string iniFileName;
         private Hashtable settings = new Hashtable();

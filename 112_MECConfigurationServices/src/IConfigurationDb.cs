@@ -10,3 +10,12 @@ namespace MEC.ConfigurationServices
 		}
 	}
 }
+
+namespace MEC.ConfigurationServices
+{
+	/// <summary>The ids of the values read with IRuleDb.GetDBValue, as the notification plug-in names them.</summary>
+	public struct RuleDBValue
+	{
+		public const int Usn = DBPROPERTIES.PROPERTY_USN;
+	}
+}
