@@ -38,7 +38,7 @@ namespace BackEnd.Tests.QasCoordinator
 				Directory.CreateDirectory(dir + d);
 			foreach (string t in new[] { "notifymanager", "notifyuser" })
 			{
-				File.WriteAllText(dir + "Templates/" + t + "/subject.txt", Xsl(t + ": <xsl:value-of select=\"/properties/infringedrules/rule\"/> / <xsl:value-of select=\"/properties/itemsubject\"/>"));
+				File.WriteAllText(dir + "Templates/" + t + "/subject.txt", Xsl(t + ": <xsl:value-of select=\"/properties/infringedrules/rule\"/> / <xsl:value-of select=\"/properties/itemsubject\"/> after <xsl:value-of select=\"/properties/qaspluginlist\"/>"));
 				File.WriteAllText(dir + "Templates/" + t + "/text.txt", Xsl("<xsl:value-of select=\"/properties\"/>"));
 			}
 			File.WriteAllText(dir + "app.config",
@@ -165,10 +165,11 @@ namespace BackEnd.Tests.QasCoordinator
 			Assert.Equal(new[] { "someone@corp.com" }, runner.StoredUsers(first));
 			Assert.Equal(new[] { "other@corp.com" }, runner.StoredUsers(second));
 			Assert.Equal(File.ReadAllText(dir + "Raw/" + first + ".eml"), File.ReadAllText(dir + "Quarantine/" + first + ".eml"));
-			// the notification plug-in told the manager about the rule that asks for it (rule 1)
+			// the notification plug-in told the manager about the rule that asks for it (rule 1), after
+			// the routing (3) and quarantine (1) plug-ins, in the priority order of qasc.xml
 			string[] mails = Directory.GetFiles(dir + "pickup");
 			string mail = File.ReadAllText(Assert.Single(mails));
-			Assert.Contains("Subject: notifymanager: Keyword rule / win a prize", mail);
+			Assert.Contains("Subject: notifymanager: Keyword rule / win a prize after 3;1;", mail);
 			Assert.Contains("X-Receiver: admin@corp.com", mail);
 			// the malformed report was aborted to the failed queue
 			Assert.Single(Directory.GetFiles(Queue(".failed")));
