@@ -2,14 +2,20 @@
 # The installer's part on this machine, run once after the build (as root: Mono keeps HKLM in /etc/mono/registry).
 # Writes the registry values that the installer writes and the code reads at run time: the product key that
 # bin/registrykey.ini names (usekey, with the product Path = bin/) and the suite's product and company names
-# (suitekey, also named by Configuration/settings/registrykey_web.ini). It also lays the attendant's settings
-# where the product's tools read them: <Path>/Attendant/Data/csettings.xml is the Cassini plug-in's bin/CSettings.xml.
+# (suitekey, also named by Configuration/settings/registrykey_web.ini), and the rules that the registry rules
+# database (REGRDBLib) reads below the product key: sales address, shop link, product name and version.
+# It also lays the attendant's settings where the product's tools read them: <Path>/Attendant/Data/csettings.xml is the Cassini plug-in's bin/CSettings.xml.
 set -euo pipefail
 cd "$(dirname "$0")"
 bin="$(pwd)/bin"
 out=$(csharp -e '
 var hklm = @"HKEY_LOCAL_MACHINE\SOFTWARE\LANDETRO\";
 Microsoft.Win32.Registry.SetValue(hklm + "MailEssentials", "Path", "'"$bin"'");
+Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\config", "PFBase", 32);
+Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\WEBSITES\SALES", "EMAIL", "sales@contoso.example");
+Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\WEBSITES\ECOM", "URL", "http://127.0.0.1/redirect");
+Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>", "SHORT", "MailGuard");
+Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>", "MAJORVER", 21);
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName", "Short", "MailGuard");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName", "Long", "MailGuard Server");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\CompanyName", "Short", "Contoso");
@@ -19,3 +25,5 @@ Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\CompanyName
 [ -z "$out" ] || { echo "$out" >&2; exit 1; }
 mkdir -p "$bin/Attendant/Data"
 ln -sfn ../../CSettings.xml "$bin/Attendant/Data/csettings.xml"
+# The service host's plug-ins read registrykey.ini in the host's ProductPath, the checkout root.
+ln -sfn bin/registrykey.ini registrykey.ini

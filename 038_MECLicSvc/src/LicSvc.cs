@@ -11,6 +11,7 @@ using MEC.ConfigurationServices;
 using MEC.NotificationServices;
 using MEC.RegCountRemoting;
 using REGRDBLib;
+using static LANDETRO.Common.PrivateProfile;
 
 using MEC.Configuration.Base;
 
@@ -18,9 +19,6 @@ namespace MEC.LicSvc
 {
 	public class LicSvc : System.MarshalByRefObject, IServicePlugin
 	{
-        [DllImport("kernel32", CharSet=CharSet.Auto, SetLastError=true)]
-        private static extern int GetPrivateProfileString (String appName, String keyName, String Default, System.Text.StringBuilder ReturnedString, int Size, String FileName);
-
         private const int FIVEMIN = (1000*60*5);
 
         private const string CATEGORY = "LicSvc";
@@ -67,8 +65,7 @@ namespace MEC.LicSvc
 
             try
             {
-                string strConfigFile = Process.GetCurrentProcess().MainModule.FileName;
-                strConfigFile += ".config";
+                string strConfigFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
                 System.Runtime.Remoting.RemotingConfiguration.Configure(strConfigFile);
             }
             catch (Exception ex)
@@ -233,7 +230,7 @@ namespace MEC.LicSvc
                 bool bIsNFR = false;
 
                 bIsEvaluation = rc.IsEvaluation;
-                bIsExtendedEval = rc.IsExtendedEvalExpired(ref dl);
+                bIsExtendedEval = rc.IsExtendedEvalExpired(out dl);
                 bIsPartialExtendedEval = rc.IsFlagSet(Regcount.E_PARTIAL_EVALUATION);
                 int edition = rc.Edition;
                 bIsNFR = rc.IsFlagSet(Regcount.E_NOT_FOR_RESALE);
@@ -589,7 +586,7 @@ namespace MEC.LicSvc
                     }
 
                     int regDayLeft = 0;
-                    if (rc.AboveUserLimitGPNotification(ref regDayLeft))
+                    if (rc.AboveUserLimitGPNotification(out regDayLeft))
                     {
                         Trace.WriteLine(string.Format("AULGPDL: {0}", regDayLeft), CATEGORY);
                         m_nEvaluationDaysLeft = regDayLeft;
