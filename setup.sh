@@ -12,6 +12,7 @@ out=$(csharp -e '
 var hklm = @"HKEY_LOCAL_MACHINE\SOFTWARE\LANDETRO\";
 Microsoft.Win32.Registry.SetValue(hklm + "MailEssentials", "Path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\config", "PFBase", 32);
+Microsoft.Win32.Registry.SetValue(hklm + "MailEssentials", "Build", 20250101);
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\WEBSITES\SALES", "EMAIL", "sales@contoso.example");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\WEBSITES\ECOM", "URL", "http://127.0.0.1/redirect");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>", "SHORT", "MailGuard");

@@ -93,7 +93,7 @@ namespace MEC.PatchService
             uint PatchIdx,
             [MarshalAs(UnmanagedType.LPStr)]
             string FieldID,
-            [In] [Out]
+            [In] [Out] [MarshalAs(UnmanagedType.Struct)]
             ref object Val); 
 
         // member vars

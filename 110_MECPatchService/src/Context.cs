@@ -7,6 +7,7 @@ using System.Text;
 
 using MEC.ConfigurationServices;
 using FenvoDex;
+using static LANDETRO.Common.PrivateProfile;
 
 namespace MEC.PatchService
 {
@@ -41,9 +42,6 @@ namespace MEC.PatchService
 		// buildnumber
 		private uint m_buildnumber = 20050101;
 
-		// Required to read the registry root from the ini file
-		[DllImport("kernel32", CharSet=CharSet.Auto, SetLastError=true)]
-		static extern int GetPrivateProfileString(string appName, string keyName, string Default, StringBuilder ReturnedString, int Size, string FileName);
 		
 
 		public Context(System.Threading.ManualResetEvent StopEvent, ConfigurationService cs)

@@ -5,8 +5,6 @@ using MEC.NotificationServices;
 
 using LANDETRO.Common.Win.Localization;
 
-using MEC.PatchService.AutoPatchChk;
-
 namespace MEC.PatchService
 {
 	internal class Downloader
@@ -25,7 +23,7 @@ namespace MEC.PatchService
 		/// </summary>
 		public bool Check()
 		{
-			uint lpdwNumberOfPatches = 0;
+			int lpdwNumberOfPatches = 0;
 			AutoPatchCheck autoPatchCheck = null;
 
 			try
@@ -42,7 +40,7 @@ namespace MEC.PatchService
 					{
 						Trace.WriteLine("Proxy Not Enabled", CATEGORY);
 						autoPatchCheck.CheckPatchUpdates(this.m_ctx.ProductID, this.m_ctx.BuildNumber, 
-							out lpdwNumberOfPatches);
+							ref lpdwNumberOfPatches);
 					}
 					else
 					{
@@ -51,13 +49,13 @@ namespace MEC.PatchService
 						{
 							Trace.WriteLine("Proxy Authentication Not Enabled", CATEGORY);
 							autoPatchCheck.CheckPatchUpdates(this.m_ctx.ProductID, this.m_ctx.BuildNumber, 
-								out lpdwNumberOfPatches, this.m_ctx.ProxyServer, this.m_ctx.ProxyPort);
+								ref lpdwNumberOfPatches, this.m_ctx.ProxyServer, this.m_ctx.ProxyPort);
 						}
 						else
 						{
 							Trace.WriteLine("Proxy Authentication Enabled", CATEGORY);
 							autoPatchCheck.CheckPatchUpdates(this.m_ctx.ProductID , this.m_ctx.BuildNumber, 
-								out lpdwNumberOfPatches, this.m_ctx.ProxyServer, this.m_ctx.ProxyPort,
+								ref lpdwNumberOfPatches, this.m_ctx.ProxyServer, this.m_ctx.ProxyPort,
 								this.m_ctx.ProxyUser, this.m_ctx.ProxyPass);
 						}
 					}

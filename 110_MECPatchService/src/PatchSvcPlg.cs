@@ -51,8 +51,7 @@ namespace MEC.PatchService
 			try
 			{
 				// configure remoting for this plug-in
-				string configPath  = Process.GetCurrentProcess().MainModule.FileName;
-				configPath += ".config";
+				string configPath  = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
 				RemotingConfiguration.Configure(configPath, false);
 			}
 			catch (Exception exc)
