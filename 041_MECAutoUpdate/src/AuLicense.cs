@@ -172,7 +172,7 @@ namespace MEC.AutoUpdate
 
                 int days = 0;
                 // get the extended eval and purchased flag
-                bool lRet1 = regcount.IsExtendedEvalExpired(ref days);
+                bool lRet1 = regcount.IsExtendedEvalExpired(out days);
                 bool bIsPurchaseFlagSet = regcount.IsFlagSet((uint)ONEYEARFREEAVUPDATES);
                 int nPurchaseStatus = decoder.GetNum(8);
 
@@ -186,7 +186,7 @@ namespace MEC.AutoUpdate
 
                 // now check if the license is expired and get the number of days left
                 int nDaysLeft = 0;
-                bool lRetExpiration = regcount.EvalExpiredNotification(ref nDaysLeft); // 0 - not expired, >0 number of days
+                bool lRetExpiration = regcount.EvalExpiredNotification(out nDaysLeft); // 0 - not expired, >0 number of days
 
                 // NFA-9249 - MESE & Bitdefender, evaluation key does not expire, though when expired, it shouldnt continue to update...
                 // Fixed this by retrieving extra 17day data from KeyCenter, see REGCOUNT1.dll in Common/Modules

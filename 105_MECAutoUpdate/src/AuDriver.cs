@@ -15,6 +15,7 @@ using Microsoft.Win32;
 using System.Collections;
 using LANDETRO.Common.AutoUpdate.Base;
 using MEC.ConfigurationServices;
+using static LANDETRO.Common.PrivateProfile;
 
 namespace MEC.AutoUpdate
 {
@@ -25,15 +26,6 @@ namespace MEC.AutoUpdate
         [return: MarshalAs(UnmanagedType.BStr)]
 		private static extern String GetCentralizedConstant([MarshalAs(UnmanagedType.BStr)] String name);
 
-		[DllImport("kernel32",CharSet=CharSet.Auto, SetLastError=true)]
-		
-		public static extern int GetPrivateProfileString(
-   			string appName,
-   			string keyName,
-   			string Default,
-   			StringBuilder ReturnedString,
-   			int Size,
-   			string FileName);
 
         private const string CATEGORY = "AutoUpdate";
 

@@ -14,5 +14,8 @@ namespace GFD
 		public int GetPurchasemonth() { return 0; }
 		public int GetPurchaseday() { return 0; }
 		public int GetMaintenanceMonths() { return 0; }
+		public int GetNum(int index) { return 0; }
+		public bool IsFlagSet(int flag) { return false; }
+		public bool IsMaintenanceExpired() { return true; }
 	}
 }

@@ -27,11 +27,11 @@ namespace REGRDBLib
 		object GetValue(string bstrName);
 	}
 
-	public interface REGDB : IGFIDB, IGFIRULEDB
+	public class REGDBClass : REGDB
 	{
 	}
 
-	public class REGDBClass : REGDB
+	public class REGDB : IGFIDB, IGFIRULEDB
 	{
 		string root;
 

@@ -3,13 +3,13 @@ namespace LANDETRO.Common.Win.Localization
 	public partial class LocalizationProvider
 	{
 		/// <summary>
-		/// The URL prefix of a product's notification templates, "http://templates.landetro.com/&lt;product&gt;/".
-		/// A template URL is this prefix plus the template id, the name of the template's folder under
-		/// the TemplatePath app setting.
+		/// The URL prefix of the notification templates, "http://templates.landetro.com/", the prefix that the
+		/// product's callers also write out; the product's default language has no folder of its own. A template
+		/// URL is this prefix plus the template id, the name of the template's folder under the TemplatePath app setting.
 		/// </summary>
 		public static string GetLocalizedTemplateName(string product)
 		{
-			return "http://templates.landetro.com/" + product.ToLowerInvariant() + "/";
+			return "http://templates.landetro.com/";
 		}
 	}
 }
