@@ -22,13 +22,18 @@ namespace BackEnd.Tests.AutoUpdate
 
 		public AuCoreTests()
 		{
+			domain = CreateDomain(true);
+		}
+
+		AppDomain CreateDomain(bool licencePlugin)
+		{
 			Directory.CreateDirectory(dir + "Templates/auerrordownload");
 			Directory.CreateDirectory(dir + "temp");
 			File.WriteAllText(dir + "Templates/auerrordownload/subject.txt", "[ENGINE] update failed on [SERVERNAME]");
 			File.WriteAllText(dir + "Templates/auerrordownload/text.txt", "Error: [UPDATERERROR]");
 			File.WriteAllText(dir + "app.config",
 				"<configuration><appSettings>" +
-				"<add key=\"AuLicensePlugin\" value=\"MEC.AutoUpdate.AuLicense, MEC.AutoUpdate.AuLicense\"/>" +
+				(licencePlugin ? "<add key=\"AuLicensePlugin\" value=\"MEC.AutoUpdate.AuLicense, MEC.AutoUpdate.AuLicense\"/>" : "") +
 				"<add key=\"AuNotifyPlugin\" value=\"MEC.AutoUpdate.AuNotify, MEC.AutoUpdate.AuNotify\"/>" +
 				"<add key=\"ProductPath\" value=\"" + dir + "\"/>" +
 				"<add key=\"SettingsDir\" value=\"" + dir + "\"/>" +
@@ -42,7 +47,7 @@ namespace BackEnd.Tests.AutoUpdate
 			AppDomainSetup setup = new AppDomainSetup();
 			setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
 			setup.ConfigurationFile = dir + "app.config";
-			domain = AppDomain.CreateDomain("aucore", null, setup);
+			return AppDomain.CreateDomain("aucore", null, setup);
 		}
 
 		public void Dispose()
@@ -51,22 +56,31 @@ namespace BackEnd.Tests.AutoUpdate
 			Directory.Delete(dir, true);
 		}
 
-		[Fact]
-		public void WithTheKeyRefused_NothingIsFetched_AndTheDownloadErrorIsMailed()
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]   // no licence plug-in set: no licence either
+		public void WithTheKeyRefused_NothingIsFetched_AndTheDownloadErrorIsMailed(bool licencePlugin)
 		{
+			AppDomain domain = licencePlugin ? this.domain : CreateDomain(false);
 			int port = NotificationServicesTests.FreePort();
 			int requests = 0;
 			using (HttpListener server = new HttpListener())
 			{
 				server.Prefixes.Add("http://127.0.0.1:" + port + "/");
 				server.Start();
-				server.BeginGetContext(delegate { requests++; }, null);
+				server.BeginGetContext(delegate(IAsyncResult ar)
+				{
+					try { server.EndGetContext(ar); requests++; }
+					catch (Exception) { }   // the listener closed
+				}, null);
 
 				CoreRunner runner = (CoreRunner)domain.CreateInstanceAndUnwrap(typeof(CoreRunner).Assembly.FullName, typeof(CoreRunner).FullName);
 				string outcome = runner.Update("http://127.0.0.1:" + port + "/", dir + "updater");
 
 				Assert.Equal("DOWNLOADUNSUCCESSFUL_KEYINVALID AU_UPDATE_FAILED", outcome);
 			}
+			if (!licencePlugin)
+				AppDomain.Unload(domain);
 			Assert.Equal(0, requests);
 			string[] mails = Directory.GetFiles(dir + "pickup");
 			Assert.Single(mails);
