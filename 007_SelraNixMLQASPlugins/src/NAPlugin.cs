@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.Text;
 using LANDETRO.UserLookups;
 using SelraNix.ML;
+using MEC;
+using MEC.QAS;
 using MEC.ConfigurationServices;
 using SelraNix.ML.NS;
 
@@ -454,8 +456,7 @@ namespace SelraNix.ML.QAS.Plugins
 					//a high surrogate, must be followed by a low surrogate (0xDC00 - 0xDFFF)
 					if(k+1 < s.Length)
 					{
-						ch = s[k+1];
-						if(ch < 0xDC00 || ch > 0xDFFF)
+						if(s[k+1] < 0xDC00 || s[k+1] > 0xDFFF)
 						{
 							ch = (char)' ';					//strip a single high surrogate
 						}
@@ -475,8 +476,7 @@ namespace SelraNix.ML.QAS.Plugins
 					//a low surrogate, must be preceeded by a high surrogate (0xD800 - 0xDBFF)
 					if(k > 0)
 					{
-						ch = s[k-1];
-						if(ch < 0xD800 || ch > 0xDBFF)
+						if(s[k-1] < 0xD800 || s[k-1] > 0xDBFF)
 						{
 							ch = (char)' ';					//strip a single low surrogate
 						}

@@ -19,7 +19,8 @@ namespace LANDETRO.UserLookups
 		st_DN_smtp,
 		mailbox,
 		searchCN,
-		stUSER
+		stUSER,
+		Email
 	}
 
 	public interface IGFIDB

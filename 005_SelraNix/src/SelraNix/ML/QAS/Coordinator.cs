@@ -20,7 +20,9 @@ using System.Reflection;
 using System.Threading;
 using MEC.ConfigurationServices;
 using SelraNix.ML.MiddleMan;
-using SelraNix.ML.SVC;
+using ML.Svc;
+using MEC;
+using MEC.QAS;
 using SelraNix.Exceptions;
 
 namespace SelraNix.ML.QAS
@@ -47,8 +49,9 @@ namespace SelraNix.ML.QAS
 		/// <summary>
 		/// InitMiddleMan treats any nonzero return as failure and then does not use the bag.
 		/// </summary>
-		[DllImport("propbag.dll")]
-			static extern uint CreatePropertyHolder(out IPropertyBag pBag);
+		// propbag.dll's CreatePropertyHolder: the property holder that MailEssentials.Utilities creates
+		// (no native propbag.dll here)
+		static uint CreatePropertyHolder(out IPropertyBag pBag) { pBag = (IPropertyBag)MailEssentials.Utilities.NativeWrappers.PropertyBag.CreatePropertyBag(); return 0; }
 
 		public void Dispose() 
 		{
@@ -68,7 +71,7 @@ namespace SelraNix.ML.QAS
 						// ReleaseComObject returns the remaining reference count, so looping until
 						// it reaches zero drops every wrapper reference now rather than waiting
 						// for finalization.
-						while ( Marshal.ReleaseComObject(_middleman) > 0) {}
+						while (Marshal.IsComObject(_middleman) && Marshal.ReleaseComObject(_middleman) > 0) {}
 						_middleman = null;
 					}
 				}
@@ -109,7 +112,7 @@ namespace SelraNix.ML.QAS
 		}
 
 		// is always called on the main thread
-		public bool Init(SVC.IServiceHost host)
+		public bool Init(IServiceHost host)
 		{
 			Trace.WriteLine("Init, host: " + (host == null ? "no host" : host.ToString()), c_cat);
 
@@ -415,9 +418,10 @@ namespace SelraNix.ML.QAS
 			Trace.WriteLine("Loading plugins", c_cat);
 			Plugins data = new Plugins();
 
-			// The plugin list is read from qasc.xml in the host's config directory into the typed
-			// Plugins DataSet, ignoring any inline schema.
-			string strSettingsPath = _host.GetConfigDir() + "\\qasc.xml";
+			// The plugin list is read from qasc.xml (or the file that the app setting AntispamQASCSettings
+			// names, when another coordinator shares the config directory) in the host's config directory
+			// into the typed Plugins DataSet, ignoring any inline schema.
+			string strSettingsPath = _host.GetConfigDir() + "\\" + (ConfigurationSettings.AppSettings["AntispamQASCSettings"] ?? "qasc.xml");
 
 			try
 			{
@@ -636,10 +640,10 @@ namespace SelraNix.ML.QAS
 		/// <summary>
 		/// Bounds the writer-lock wait and, plus one second, the join of the main thread.
 		/// </summary>
-		private TimeSpan _stoptimeout;
+		private TimeSpan _stoptimeout = TimeSpan.FromSeconds(20);
 
 		// Plugins management
-		protected ArrayList _pluginslist;
+		protected ArrayList _pluginslist = new ArrayList(4);
 	
 		// MiddleMan queue
 		protected IMiddleManRx	_middleman;

@@ -7,6 +7,7 @@
 using System;
 using System.Runtime.Serialization;
 using SelraNix.Exceptions;
+using MEC.QAS;
 
 namespace SelraNix.ML.QAS
 {

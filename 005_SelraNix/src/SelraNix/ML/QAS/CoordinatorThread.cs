@@ -16,7 +16,9 @@ namespace SelraNix.ML.QAS
     using System.Threading;
     using System.Diagnostics;
     using System.IO;
-    using SelraNix.ML.SVC;
+    using global::ML.Svc;
+    using MEC;
+    using MEC.QAS;
     using MEC.ConfigurationServices;
     using SelraNix.ML.MiddleMan;
 
@@ -62,16 +64,16 @@ namespace SelraNix.ML.QAS
       protected ReaderWriterLock _stoplock = null;
       protected ReaderWriterLock _pluginlock = null;
       protected ArrayList _pluginslist = null;
-      protected SelraNix.ML.Item _item = null;
+      protected Item _item = null;
       protected ManualResetEvent _evStop = null;
-      protected SelraNix.ML.SVC.IServiceHost _host;
+      protected IServiceHost _host;
 
       public CoordinatorThread(Coordinator coord,
          ReaderWriterLock StopLock,
          ReaderWriterLock pluginLock,
          ArrayList PluginsList,
          ManualResetEvent ev,
-         SelraNix.ML.SVC.IServiceHost host)
+         IServiceHost host)
       {
          _coordinator = coord;
          _pluginslist = PluginsList;
@@ -131,7 +133,7 @@ namespace SelraNix.ML.QAS
             _stoplock.AcquireReaderLock(TimeSpan.FromSeconds(1));
             try
             {  // acquire reader lock to be able to release
-               SelraNix.ML.Item item = null;
+               Item item = null;
                try
                {
                   if (context.bSubmitToFailed)
@@ -151,7 +153,7 @@ namespace SelraNix.ML.QAS
                   //
                   // create the item from the middleman object on the top
                   //
-                  item = new SelraNix.ML.Item(enumprop);
+                  item = new Item(enumprop);
                   
                   Trace.WriteLine(string.Format("ProcessMessage: message-id[{0}]", item.Properties[ItemSchema.PROPID_ItemMessageId]), _cat);
                   
@@ -424,9 +426,8 @@ namespace SelraNix.ML.QAS
                // the end of the string or before any other char it becomes a space.
                if (index + 1 < s.Length)
                {
-                  nextChr = s[index + 1];
                   // Check for Low Surrogate:
-                  if ((nextChr < 0xDC00) || (nextChr > 0xDFFF))
+                  if ((s[index + 1] < 0xDC00) || (s[index + 1] > 0xDFFF))
                   {
                      // High Surrogate not followed by a 
                      // valid Low Surrogate.
@@ -452,9 +453,8 @@ namespace SelraNix.ML.QAS
                // being built.
                if (index > 0)
                {
-                  nextChr = s[index - 1];
                   // Check for High Surrogate:
-                  if ((nextChr < 0xD800) || (nextChr > 0xDBFF))
+                  if ((s[index - 1] < 0xD800) || (s[index - 1] > 0xDBFF))
                   {
                      // Low Surrogate not preceded by a valid High Surrogate.
                      nextChr = ' ';

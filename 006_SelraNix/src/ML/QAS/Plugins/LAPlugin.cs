@@ -8,6 +8,8 @@ using System.Runtime.InteropServices;
 using System.Text;
 
 using SelraNix.ML;
+using MEC;
+using MEC.QAS;
 using MEC.ConfigurationServices;
 using SelraNix.ML.QAS.Plugins;
 using LANDETRO.UserLookups;
@@ -434,7 +436,7 @@ namespace SelraNix.ML.QAS.Plugins
 			{
 				Trace.WriteLine("Dispose: >>",_cat);
 				if(_dle != null)
-					Marshal.ReleaseComObject(_dle);
+					if(Marshal.IsComObject(_dle)) Marshal.ReleaseComObject(_dle);
 				_dle = null;
 				this._bDisposed = true;
 				Trace.WriteLine("Dispose: <<",_cat);
