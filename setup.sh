@@ -4,6 +4,7 @@
 # bin/registrykey.ini names (usekey, with the product Path = bin/) and the suite's product and company names
 # (suitekey, also named by Configuration/settings/registrykey_web.ini), the product's version. It also lays the attendant's settings
 # where the product's tools read them: <Path>/Attendant/Data/csettings.xml is the Cassini plug-in's bin/CSettings.xml.
+# The MiddleMan queue of the older QAS coordinator (005), which names no queue itself: <usekey>\MiddleMan.
 set -euo pipefail
 cd "$(dirname "$0")"
 bin="$(pwd)/bin"
@@ -15,6 +16,8 @@ Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\CompanyName", "Short", "Contoso");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\CompanyName", "Long", "Contoso Ltd");
 Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity", "Build", "1");
+Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\MiddleMan", "MidManDir", "'"$(pwd)/MiddleQueue"'");
+Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\MiddleMan", "qname_base", "antispamqueue");
 Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\MSECGW\ProductName", "MajorVer", "1");
 Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\MSECGW\ProductName", "MinorVer", "0");
 Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\MSECGW\ProductName", "Long", "MailGuard Server");
@@ -23,3 +26,5 @@ Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\
 [ -z "$out" ] || { echo "$out" >&2; exit 1; }
 mkdir -p "$bin/Attendant/Data"
 ln -sfn ../../CSettings.xml "$bin/Attendant/Data/csettings.xml"
+# ProductPath (the checkout) reads registrykey.ini too (the coordinators, the log action plug-in)
+ln -sfn bin/registrykey.ini registrykey.ini

@@ -7,7 +7,10 @@
 // writes the item's properties back and moves it to the failed folder (<base>.failed) or, with 0,
 // back where it came from. Items that an earlier run left in flight are moved to the recovery folder
 // (<base>.<qname_recovery>) when Rx starts, and MiddleManRxRecovery hands them out again.
-// Not done: spreading over several queues (NumQueues), the queue logs and the registry root.
+// Settings missing from the bag are read, as the native library does, from the registry key
+// HKLM\<registry root>\MiddleMan (values MidManDir, qname_base, qname_recovery); the registry root is the
+// bag's Regroot (under either property namespace).
+// Not done: spreading over several queues (NumQueues) and the queue logs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -56,6 +59,7 @@ namespace LANDETRO.ML.MiddleMan
 		internal QueueFolders(IPropertyBag bag)
 		{
 			Dictionary<string, object> settings = PropertyHolder.ReadAll(bag);
+			FromRegistry(settings);
 			object dir, name, recovery;
 			if (!settings.TryGetValue(MEC.ItemSchema.LANDETRO_PROPID_MiddleManFolder, out dir) || !settings.TryGetValue(MEC.ItemSchema.LANDETRO_PROPID_QueueNameBase, out name))
 				throw new ArgumentException("The MiddleMan folder and the queue name are required", "bag");
@@ -68,6 +72,27 @@ namespace LANDETRO.ML.MiddleMan
 			Failed = basePath + ".failed";
 			foreach (string folder in new[] { Queue, InFlight, Recovery, Failed })
 				Directory.CreateDirectory(folder);
+		}
+
+		/// <summary>The settings the bag lacks, from the MiddleMan key under the bag's registry root.</summary>
+		static void FromRegistry(Dictionary<string, object> settings)
+		{
+			object root;
+			if (!settings.TryGetValue(MEC.ItemSchema.LANDETRO_PROPID_RegistryRoot, out root) && !settings.TryGetValue(MEC.ItemSchema.PROPID_RegistryRoot, out root))
+				return;
+			if (root == null || root.ToString().Length == 0)
+				return;
+			using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(root + "\\MiddleMan"))
+			{
+				if (key == null)
+					return;
+				foreach (string id in new[] { MEC.ItemSchema.LANDETRO_PROPID_MiddleManFolder, MEC.ItemSchema.LANDETRO_PROPID_QueueNameBase, MEC.ItemSchema.LANDETRO_PROPID_QueueNameRecovery })
+				{
+					object value = key.GetValue(id.Substring(MEC.ItemSchema.LANDETRO_PROP_NAMESPACE.Length));
+					if (value != null && !settings.ContainsKey(id))
+						settings[id] = value;
+				}
+			}
 		}
 
 		/// <summary>Item files in arrival order (names start with the submit time).</summary>
@@ -223,7 +248,8 @@ namespace LANDETRO.ML.MiddleMan
 
 	/// <summary>
 	/// The item file: &lt;item&gt;&lt;p n="name" t="type"&gt;value&lt;/p&gt;...&lt;/item&gt;, where the type is a
-	/// TypeCode name, "Bytes" (base64) or "Array:TypeCode" with one &lt;v&gt; per element.
+	/// TypeCode name, "Bytes" (base64) or "Array:TypeCode" with one &lt;v&gt; per element (row by row, with the
+	/// number of columns in "cols", for a table of values).
 	/// </summary>
 	internal static class ItemFile
 	{
@@ -246,6 +272,8 @@ namespace LANDETRO.ML.MiddleMan
 					else if (v is Array)
 					{
 						w.WriteAttributeString("t", "Array:" + Type.GetTypeCode(v.GetType().GetElementType()));
+						if (((Array)v).Rank == 2)
+							w.WriteAttributeString("cols", ((Array)v).GetLength(1).ToString(CultureInfo.InvariantCulture));
 						foreach (object e in (Array)v)
 							w.WriteElementString("v", Text(e));
 					}
@@ -275,9 +303,14 @@ namespace LANDETRO.ML.MiddleMan
 				{
 					TypeCode code = (TypeCode)Enum.Parse(typeof(TypeCode), t.Substring(6));
 					XmlNodeList items = p.SelectNodes("v");
-					Array a = Array.CreateInstance(code == TypeCode.Object ? typeof(object) : Type.GetType("System." + code), items.Count);
+					Type type = code == TypeCode.Object ? typeof(object) : Type.GetType("System." + code);
+					int cols = p.HasAttribute("cols") ? int.Parse(p.GetAttribute("cols"), CultureInfo.InvariantCulture) : 0;
+					Array a = cols > 0 ? Array.CreateInstance(type, items.Count / cols, cols) : Array.CreateInstance(type, items.Count);
 					for (int i = 0; i < items.Count; i++)
-						a.SetValue(Value(code, items[i].InnerText), i);
+						if (cols > 0)
+							a.SetValue(Value(code, items[i].InnerText), i / cols, i % cols);
+						else
+							a.SetValue(Value(code, items[i].InnerText), i);
 					v = a;
 				}
 				else

@@ -305,7 +305,7 @@ namespace BackEnd.Tests.QasCoordinator
 			readonly ArrayList values;
 			public ValueList(ArrayList values) { this.values = values; }
 			public int Count { get { return values.Count; } }
-			public object GetValue(string strValueID, int Index) { return values[Index]; }
+			public object GetValue(string strValueID, int Index) { return values[Index] is IDictionary ? ((IDictionary)values[Index])[strValueID] : values[Index]; }
 			public void Close() { }
 			public void AddValue(string strValueID, object Value) { throw new NotSupportedException(); }
 			public void DeleteValue(int Index) { throw new NotSupportedException(); }

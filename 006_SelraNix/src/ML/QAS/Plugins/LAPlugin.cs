@@ -218,7 +218,9 @@ namespace SelraNix.ML.QAS.Plugins
 		{
 			UnicodeEncoding ue = new UnicodeEncoding();
 			byte[] msgbytes = ue.GetBytes(source);
-			byte[] hash = _crc32.ComputeHash(msgbytes);
+			byte[] hash;
+			lock(_crc32)	// items are processed on several threads at once; the hash algorithm keeps state
+				hash = _crc32.ComputeHash(msgbytes);
 			int iResult = 0;
 			for(int i = 0 ; i < hash.Length ; i++)
 			{

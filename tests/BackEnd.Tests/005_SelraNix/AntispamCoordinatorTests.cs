@@ -1,0 +1,277 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Messaging;
+using System.Text;
+using System.Threading;
+using LANDETRO.ML.MiddleMan;
+using MEC;
+using MailEssentials.Utilities.NativeWrappers;
+using Microsoft.Win32;
+using ML.Svc;
+using Xunit;
+using Rules = BackEnd.Tests.QasCoordinator.CoordinatorTests.Rules;
+using Rule = BackEnd.Tests.QasCoordinator.CoordinatorTests.Rule;
+
+namespace BackEnd.Tests.AntispamCoordinator
+{
+	/// <summary>
+	/// The older QAS coordinator (005) in an AppDomain of its own, created from bin/ and started as the service
+	/// host does, with the plug-ins of the shipped bin/asqasc.xml (log action, tagging, move to inbox,
+	/// notification) over items that producers put into its MiddleMan queue, which the registry key under the
+	/// product's usekey names. The rule database (Jet in the product) is the 024 tests' small one, published
+	/// where the coordinator's ConfigurationService client row points.
+	/// </summary>
+	public class AntispamCoordinatorTests : IDisposable
+	{
+		readonly string dir = Path.Combine(Path.GetTempPath(), "asqas" + Guid.NewGuid().ToString("N")) + "/";
+		readonly string key = @"SOFTWARE\LANDETRO\Tests\" + Guid.NewGuid().ToString("N");
+		readonly AppDomain domain;
+		readonly Runner runner;
+
+		public AntispamCoordinatorTests()
+		{
+			string root = AttendantService.AttendantServiceTests.Root;
+			foreach (string d in new[] { "MiddleQueue", "Raw", "pickup", "temp", "Templates/notifymanager", "Templates/notifyuser" })
+				Directory.CreateDirectory(dir + d);
+			File.WriteAllText(dir + "Templates/notifymanager/subject.txt", Xsl("notifymanager: <xsl:value-of select=\"/properties/infringedrules/rule\"/>"));
+			File.WriteAllText(dir + "Templates/notifymanager/text.txt", Xsl("<xsl:value-of select=\"/properties\"/>"));
+			File.WriteAllText(dir + "registrykey.ini", "[registrykey]\nusekey=" + key + "\n");
+			// plug-in paths of asqasc.xml are relative to ProductPath (here the test folder)
+			File.WriteAllText(dir + "asqasc.xml", File.ReadAllText(root + "/bin/asqasc.xml").Replace("<Path>bin/", "<Path>../.." + root + "/bin/"));
+			File.WriteAllText(dir + "app.config",
+				"<configuration><appSettings>" +
+				"<add key=\"ProductPath\" value=\"" + dir + "\"/>" +
+				"<add key=\"SettingsDir\" value=\"" + dir + "\"/>" +
+				"<add key=\"AntispamQASCSettings\" value=\"asqasc.xml\"/>" +
+				"<add key=\"AntispamMiddleQueuePath\" value=\"" + dir + "Raw/\"/>" +
+				"<add key=\"TemplatePath\" value=\"" + dir + "Templates\"/>" +
+				"<add key=\"TempPath\" value=\"" + dir + "temp\"/>" +
+				"<add key=\"PickupDirectoryPath\" value=\"" + dir + "pickup\"/>" +
+				"</appSettings><system.runtime.remoting><application><client>" +
+				"<wellknown type=\"MEC.ConfigurationServices.ConfigurationService, MEC.ConfigurationServices\" url=\"rules://local/Rules\"/>" +
+				"</client></application></system.runtime.remoting></configuration>");
+			AppDomainSetup setup = new AppDomainSetup();
+			setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
+			setup.ConfigurationFile = dir + "app.config";
+			domain = AppDomain.CreateDomain("asqas", null, setup);
+			runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
+		}
+
+		public void Dispose()
+		{
+			runner.Stop(key);
+			AppDomain.Unload(domain);
+			Directory.Delete(dir, true);
+		}
+
+		static string Xsl(string body)
+		{
+			return "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\"><xsl:output method=\"text\"/>" +
+				"<xsl:template match=\"/\">" + body + "</xsl:template></xsl:stylesheet>";
+		}
+
+		string Queue(string name)
+		{
+			return dir + "MiddleQueue/antispamqueue" + name;
+		}
+
+		/// <summary>Puts an item into the coordinator's queue through the queue's Tx side, as producers do.</summary>
+		string Enqueue(string subject, int scanPlugin, string rule, int action)
+		{
+			string id = Guid.NewGuid().ToString("N");
+			File.WriteAllText(dir + "Raw/" + id + ".eml", "From: spammer@bad.example\r\nTo: someone@corp.com\r\nSubject: " + subject + "\r\n\r\nbody\r\n");
+			var settings = PropertyBag.CreatePropertyBag();
+			object folder = dir + "MiddleQueue", name = "antispamqueue";
+			settings.Write(ItemSchema.LANDETRO_PROPID_MiddleManFolder, ref folder);
+			settings.Write(ItemSchema.LANDETRO_PROPID_QueueNameBase, ref name);
+			IMiddleManTx tx = new MiddleManTxClass();
+			tx.Init((LANDETRO.ML.MiddleMan.IPropertyBag)settings);
+			var props = new Dictionary<string, object>
+			{
+				{ ItemSchema.PROPID_ItemMessageId, "<" + id + "@bad.example>" },
+				{ ItemSchema.PROPID_ItemThreatReport, "<ThreatReport><threat><threatpluginid>" + scanPlugin + "</threatpluginid><threatinfringedruleid>" + rule +
+					"</threatinfringedruleid><threatdetail>found</threatdetail><isitemlevel>true</isitemlevel></threat></ThreatReport>" },
+				{ ItemSchema.PROPID_ItemSubject, subject },
+				{ ItemSchema.PROPID_ItemSenderEmailAddress, "spammer@bad.example" },
+				{ ItemSchema.PROPID_ItemAddrTo, "SMTP:someone@corp.com;SMTP:other@elsewhere.example" },
+				{ ItemSchema.PROPID_ItemDeliveryTime, new DateTime(2026, 12, 18, 14, 30, 0) },
+				{ ItemSchema.PROPID_ItemRawDataFile, id + ".eml" },
+				{ ItemSchema.MES_ACTIONS_PROP_CURRENT_ACTION, action },
+				{ ItemSchema.MES_ACTIONS_TAGSUBJECT_PROP_TAG, "SPAM" },
+				{ ItemSchema.MES_ACTIONS_PROP_MAIL_SUBJECT, subject },
+				{ ItemSchema.MES_ACTIONS_PROP_MAIL_SENDER, new[] { "spammer@bad.example" } },
+				{ ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST, new string[,] { { "1", "someone@corp.com" } } },
+				{ ItemSchema.MES_ACTIONS_PROP_MAIL_MESSAGE_ID, "<" + id + "@bad.example>" },
+			};
+			var item = PropertyBag.CreatePropertyBag();
+			foreach (var p in props)
+			{
+				object v = p.Value;
+				item.Write(p.Key, ref v);
+			}
+			tx.SubmitItem((LANDETRO.ML.MiddleMan.IPropertyBag)item, null);
+			return id;
+		}
+
+		void WaitUntilQueueIsDone()
+		{
+			for (int i = 0; i < 150; i++)
+			{
+				if (Directory.GetFiles(Queue(""), "*.item").Length == 0 && Directory.GetFiles(Queue(".inflight")).Length == 0)
+					return;
+				Thread.Sleep(100);
+			}
+			Assert.Fail("the coordinator did not take the items");
+		}
+
+		static uint Crc32(string messageId)
+		{
+			uint crc = 0xFFFFFFFF;
+			foreach (byte b in Encoding.Unicode.GetBytes(messageId))
+			{
+				crc ^= b;
+				for (int k = 0; k < 8; k++)
+					crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+			}
+			return ~crc;
+		}
+
+		[Fact]
+		public void ItemsAreLoggedTaggedResubmittedAndNotified()
+		{
+			runner.Start(key, dir);
+			string tagged = Enqueue("win a prize", 7, "Rule://antispam/1", ItemSchema.MES_ACTION_TAG_SUBJECT);
+			string moved = Enqueue("cheap pills", 7, "Rule://antispam/2", ItemSchema.MES_ACTION_MOVE_TO_INBOX);
+			WaitUntilQueueIsDone();
+			Assert.Empty(Directory.GetFiles(Queue(".failed")));
+
+			// log action: one CSV line per item (rule 1 and 2 log to antispam.csv) and one DLE line with the CRC-32 of the message id
+			string[] csv = File.ReadAllLines(dir + "Logs/antispam.csv");
+			Assert.Equal(2, csv.Length);
+			Assert.Contains(csv, l => l.StartsWith("\"18/12/2026\",\"14:30:00\",\"Bayesian\",\"<" + tagged + "@bad.example>\",\"win a prize\",\"spammer@bad.example\",\"someone@corp.com; other@elsewhere.example\",\"found\""));
+			string dle = File.ReadAllText(dir + "Logs/dle.log");
+			Assert.Contains("QAS_LOGGING/Hash=" + (int)Crc32("<" + moved + "@bad.example>"), dle);
+			Assert.Contains("QAS_LOGGING/Recipients=someone@corp.com,True|other@elsewhere.example,False", dle);
+			// tagging: the message's subject carries the tag
+			Assert.Contains("Subject: [SPAM] - win a prize", File.ReadAllText(dir + "Raw/" + tagged + ".eml"));
+			// move to inbox resubmits the message to its recipient; notification tells the manager about rule 1
+			string[] mails = Array.ConvertAll(Directory.GetFiles(dir + "pickup"), File.ReadAllText);
+			Assert.Equal(2, mails.Length);
+			Assert.Contains(mails, m => m.Contains("Subject: cheap pills") && m.Contains("someone@corp.com") && m.Contains("Old-Message-ID: <" + moved + "@bad.example>"));
+			Assert.Contains(mails, m => m.Contains("Subject: notifymanager: Spam rule") && m.Contains("admin@corp.com"));
+		}
+
+		[Fact]
+		public void AnItemOfAScanPluginTheLogActionDoesNotKnowIsAbortedToTheFailedQueue()
+		{
+			runner.Start(key, dir);
+			string failed = Enqueue("unknown", 99, "Rule://antispam/2", 0);
+			WaitUntilQueueIsDone();
+			Assert.Contains(failed, File.ReadAllText(Assert.Single(Directory.GetFiles(Queue(".failed")))));
+			Assert.Contains("PluginProcessingFailed", runner.Errors);
+		}
+
+		public class Runner : MarshalByRefObject, IServiceHost
+		{
+			IServicePlugin coordinator;
+			public string Errors = "";
+
+			/// <summary>Names the queue under the usekey (in this domain: Mono's registry is written back later).</summary>
+			public void Start(string key, string dir)
+			{
+				Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + key + @"\MiddleMan", "MidManDir", dir + "MiddleQueue");
+				Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + key + @"\MiddleMan", "qname_base", "antispamqueue");
+				Rules rules = new Rules();
+				rules.Add("Rule://antispam/1", "Spam rule", "antispam", true, false, true);
+				rules.Add("Rule://antispam/2", "Other rule", "antispam", true, false, false);
+				foreach (Rule r in rules.All.Values)
+				{
+					r.Values["LOG"] = true;
+					r.Values["LOGFILE"] = "antispam.csv";
+				}
+				Rule general = new Rule("Rule://general/<General>");
+				general.Values["MANAGEREMAIL"] = "admin@corp.com";
+				general.Values["ENABLEREPORTS"] = true;
+				general.Lists["LOCALDOMAIN"] = new ArrayList { "corp.com" };
+				rules.All[general.Id] = general;
+				Rule plugins = new Rule("Rule://scanplugins/plugins");
+				plugins.Lists["SCANPLUGIN"] = new ArrayList { new Hashtable { { "PLUGIN_ID", 7 }, { "PLUGIN_DISPLAYNAME", "Bayesian" }, { "PLUGIN_THREATPRIORITY", 5 } } };
+				rules.All[plugins.Id] = plugins;
+				ChannelServices.RegisterChannel(new RulesChannel(rules), false);
+				string root = AttendantService.AttendantServiceTests.Root;
+				coordinator = (IServicePlugin)Activator.CreateInstanceFrom(root + "/bin/SelraNix.ML.QAS.Coordinator.dll", "SelraNix.ML.QAS.Coordinator").Unwrap();
+				Assert.True(coordinator.Init(this));
+				Assert.True(coordinator.Start());
+			}
+
+			public void Stop(string key)
+			{
+				if (coordinator != null)
+					coordinator.Stop();
+				Registry.LocalMachine.DeleteSubKeyTree(key, false);
+			}
+
+			public string GetConfigDir() { return AppDomain.CurrentDomain.SetupInformation.ConfigurationFile.Replace("app.config", ""); }
+			public void LogEvent(string Message, int EventID) { }
+			public void LogException(string PluginName, Exception Exception) { Errors += Exception.Message + "\n"; }
+			public void LogException(IServicePlugin Plugin, Exception Exception) { Errors += Exception.Message + "\n"; }
+		}
+	}
+
+	/// <summary>Carries the calls of a proxy whose URL starts with rules: to the test's rule database, in this domain.</summary>
+	class RulesChannel : IChannelSender, IMessageSink
+	{
+		readonly object rules;
+		public RulesChannel(object rules) { this.rules = rules; }
+		public string ChannelName { get { return "rules"; } }
+		public int ChannelPriority { get { return 100; } }
+		public IMessageSink NextSink { get { return null; } }
+
+		public string Parse(string url, out string objectURI)
+		{
+			objectURI = url;
+			return url.StartsWith("rules:") ? url : null;
+		}
+
+		public IMessageSink CreateMessageSink(string url, object remoteChannelData, out string objectURI)
+		{
+			objectURI = url;
+			return url != null && url.StartsWith("rules:") ? this : null;
+		}
+
+		public IMessage SyncProcessMessage(IMessage msg)
+		{
+			IMethodCallMessage call = (IMethodCallMessage)msg;
+			try
+			{
+				object result = rules.GetType().GetMethod(call.MethodName, (Type[])call.MethodSignature).Invoke(rules, call.Args);
+				return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+			}
+			catch (System.Reflection.TargetInvocationException e)
+			{
+				return new ReturnMessage(e.InnerException, call);
+			}
+		}
+
+		public IMessageCtrl AsyncProcessMessage(IMessage msg, IMessageSink replySink) { throw new NotSupportedException(); }
+	}
+
+	/// <summary>The older coordinator as the README starts the program: listed in ASettings.xml, stopped by Enter.</summary>
+	[Collection("Cassini port")]
+	public class AntispamCoordinatorInHostTests
+	{
+		[Fact]
+		public void EnterStopsTheOlderCoordinatorAndItsPlugins()
+		{
+			string output = AttendantService.AttendantServiceTests.RunHost(AttendantService.AttendantServiceTests.Root, "Loading [SelraNix.ML.QAS.Plugins.NAPlugin]");
+			int enter = output.IndexOf("Press Enter");
+			Assert.Contains("Loading [SelraNix.ML.QAS.Plugins.LAPlugin] from [bin/SelraNix.ML.QAS.LAPlugin.dll]", output);
+			Assert.True(output.IndexOf("MEC.QAS.Tagging: Init complete") < enter);
+			Assert.True(output.IndexOf("LAPlugin: Dispose: <<") > enter);
+			Assert.True(output.IndexOf("QAS.MoveToInbox: QASCPlugin uninitialized.") > enter);
+		}
+	}
+}
