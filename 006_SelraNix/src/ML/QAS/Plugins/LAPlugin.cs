@@ -8,6 +8,8 @@ using System.Runtime.InteropServices;
 using System.Text;
 
 using SelraNix.ML;
+using MEC;
+using MEC.QAS;
 using MEC.ConfigurationServices;
 using SelraNix.ML.QAS.Plugins;
 using LANDETRO.UserLookups;
@@ -216,7 +218,9 @@ namespace SelraNix.ML.QAS.Plugins
 		{
 			UnicodeEncoding ue = new UnicodeEncoding();
 			byte[] msgbytes = ue.GetBytes(source);
-			byte[] hash = _crc32.ComputeHash(msgbytes);
+			byte[] hash;
+			lock(_crc32)	// items are processed on several threads at once; the hash algorithm keeps state
+				hash = _crc32.ComputeHash(msgbytes);
 			int iResult = 0;
 			for(int i = 0 ; i < hash.Length ; i++)
 			{
@@ -434,7 +438,7 @@ namespace SelraNix.ML.QAS.Plugins
 			{
 				Trace.WriteLine("Dispose: >>",_cat);
 				if(_dle != null)
-					Marshal.ReleaseComObject(_dle);
+					if(Marshal.IsComObject(_dle)) Marshal.ReleaseComObject(_dle);
 				_dle = null;
 				this._bDisposed = true;
 				Trace.WriteLine("Dispose: <<",_cat);
