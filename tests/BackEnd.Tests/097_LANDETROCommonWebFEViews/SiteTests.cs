@@ -27,7 +27,7 @@ namespace BackEnd.Tests.FEViews
 	/// administration and daemon no administrator role; both log in with the password "secret".
 	/// </summary>
 	[Collection("Cassini port")]
-	public class SiteTests : IDisposable, IClassFixture<RemotingHostFixture>
+	public partial class SiteTests : IDisposable, IClassFixture<RemotingHostFixture>
 	{
 		const string SecretHash = BackEnd.Tests.RemotingHelper.ShadowPasswordLoginTests.SecretHash;
 
@@ -183,14 +183,14 @@ namespace BackEnd.Tests.FEViews
 			return Send(ref url, body.ToString());
 		}
 
-		string Send(ref string url, string form)
+		string Send(ref string url, string form, string contentType = "application/x-www-form-urlencoded")
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 			request.CookieContainer = cookies;
 			if (form != null)
 			{
 				request.Method = "POST";
-				request.ContentType = "application/x-www-form-urlencoded";
+				request.ContentType = contentType;
 				byte[] data = Encoding.UTF8.GetBytes(form);
 				using (Stream s = request.GetRequestStream())
 					s.Write(data, 0, data.Length);

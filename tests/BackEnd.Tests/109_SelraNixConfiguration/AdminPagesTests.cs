@@ -1,0 +1,56 @@
+using System;
+using Xunit;
+
+namespace BackEnd.Tests.FEViews
+{
+	/// <summary>
+	/// The configuration pages of the general area (109 code-behind, markup under Configuration/Pages/MailSecurity),
+	/// served by the Cassini plug-in and logged in as a full administrator, as the other site tests run.
+	/// One test a page group: the page opens, and what it saves is read back.
+	/// </summary>
+	public partial class SiteTests
+	{
+		string Page(int port, string page)
+		{
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/" + page;
+			return Get(ref url);
+		}
+
+		/// <summary>Calls a page method ([WebMethod] of the page) as the page's script does: JSON in, JSON out.</summary>
+		string PageMethod(int port, string page, string method, string json)
+		{
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/" + page + "/" + method;
+			return Send(ref url, json, "application/json; charset=utf-8");
+		}
+
+		[Fact]
+		public void GeneralCategoryPatchCheckingAndMultiServerPagesOpenAndSave()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string page = Page(port, "GeneralCategory.aspx");
+			Assert.Contains("<a href=\"patchchecking.aspx\"><span id=\"ctl00_ContentPlaceHolder1_lbPatch_link\">Product Patches</span></a>", page);
+			Assert.Contains("Check for, download and install patches of MailGuard.", page);
+
+			page = Page(port, "patchchecking.aspx");
+			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv2_rdbAutomatic\"", page);
+			Assert.Contains("<option value=\"6\">Saturday</option>", page);
+			PageMethod(port, "PatchChecking.aspx", "Save", "{\"patchMode\":1,\"frequency\":1,\"hour\":5,\"dayOfWeek\":3}");
+			Assert.Equal("{\"d\":{\"PatchMode\":1,\"PatchFrequency\":1,\"UpdateHour\":5,\"DayOfWeek\":3}}", PageMethod(port, "PatchChecking.aspx", "Load", "{}"));
+
+			page = Page(port, "Multiserver_RoleConfig.aspx");
+			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv1_txtMasterConfigPort\"", page);
+			PageMethod(port, "Multiserver_RoleConfig.aspx", "Save", "{\"status\":1,\"username\":\"admin\",\"password\":\"pw\",\"isPasswordFake\":false," +
+				"\"masterConfigPort\":\"9196\",\"quarAndReportStatus\":0,\"quarAndReportHost\":\"\",\"masterQuarPort\":\"9195\",\"url\":\"\"," +
+				"\"slaveConfigPort\":\"9096\",\"slaveQuarPort\":\"9095\",\"isAutoWhitelistEnabled\":true,\"isDecompressionEnabled\":false," +
+				"\"isGlobalWLEnabled\":false,\"isGlobalBLEnabled\":false,\"isPersonalWLBLEnabled\":false,\"isAttachmentFilteringEnabled\":false," +
+				"\"isAdvancedFilteringEnabled\":false,\"isKeywordFilteringEnabled\":false,\"isTemplatesEnabled\":true}");
+			string settings = PageMethod(port, "Multiserver_RoleConfig.aspx", "Load", "{}");
+			Assert.Contains("\"Status\":1,", settings);
+			Assert.Contains("\"Username\":\"admin\",\"Password\":\"\",\"LocalPort\":\"9196\"", settings); // the password is not sent back
+			Assert.Contains("\"IsAutoWhitelistEnabled\":true,", settings);
+			Assert.Contains("\"IsTemplatesEnabled\":true}", settings);
+		}
+	}
+}
