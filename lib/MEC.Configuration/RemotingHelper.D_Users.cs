@@ -138,6 +138,13 @@ namespace MEC.Configuration
 
 		private static void D_SearchMachine(string text, List<SidInfo> found)
 		{
+			if (Environment.OSVersion.Platform == PlatformID.Unix) // no WinNT directory provider: the Unix accounts
+			{
+				foreach (Tuple<string, string, bool> account in MEC.Sid.GetSId.FindLocalAccounts(text))
+					found.Add(new SidInfo { Sid = account.Item1, DisplayName = account.Item2, IsGroup = account.Item3,
+						Username = Environment.MachineName + "\\" + account.Item2, Alias = account.Item2 });
+				return;
+			}
 			using (DirectoryEntry machine = new DirectoryEntry("WinNT://" + Environment.MachineName + ",computer"))
 			{
 				foreach (DirectoryEntry child in machine.Children)

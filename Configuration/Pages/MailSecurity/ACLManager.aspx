@@ -1,4 +1,5 @@
 <%@ Page Language="C#" MasterPageFile="default.Master" AutoEventWireup="true" Inherits="SelraNix.Configuration.ACLManager" %>
+<%@ Register TagPrefix="uc" TagName="acl" Src="Acl.ascx" %>
 <%-- Access control (109 ACLManager): full configuration administrators only; others get ~/AccessDenied.aspx. --%>
 <asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
   <me:MEStringsProvider ID="StringsProvider1" runat="server" />
@@ -10,7 +11,7 @@
     </Tabs>
   </telerik:RadTabStrip>
   <telerik:RadMultiPage ID="RadMultiPage1" runat="server" SelectedIndex="0">
-    <telerik:RadPageView ID="RadPageView1" runat="server" />
+    <telerik:RadPageView ID="RadPageView1" runat="server"><uc:acl ID="acl1" runat="server" /></telerik:RadPageView>
   </telerik:RadMultiPage>
   <asp:Button ID="BtnApply" runat="server" Text="Apply" OnClick="BtnApplyClick" />
   <asp:Button ID="BtnCancel" runat="server" Text="Cancel" OnClick="BtnCancelClick" />

@@ -499,6 +499,13 @@ namespace MEC.Sid
 			return value.Replace("\\", "\\5c").Replace("(", "\\28").Replace(")", "\\29").Replace("\0", "\\00");
 		}
 
+		/// <summary>Accounts of this machine (Unix users and groups) whose name holds the text: SID, name, whether a group.</summary>
+		public static List<Tuple<string, string, bool>> FindLocalAccounts(string text)
+		{
+			return UnixAccounts().Where(a => a.Name.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
+				.Select(a => Tuple.Create(a.Sid, a.Name, a.IsGroup)).ToList();
+		}
+
 		class UnixAccount
 		{
 			public string Name, FullName, Sid;

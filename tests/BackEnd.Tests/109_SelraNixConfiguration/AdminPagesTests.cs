@@ -52,5 +52,33 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("\"IsAutoWhitelistEnabled\":true,", settings);
 			Assert.Contains("\"IsTemplatesEnabled\":true}", settings);
 		}
+
+		[Fact]
+		public void AccessControlLookupAddsAnAccountAndTheRefusedLicenceKeepsTheListUnsaved()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string aclUrl = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/ACLManager.aspx";
+			string acl = Get(ref aclUrl);
+			Assert.Contains("<td>root</td>", acl.Replace(Environment.MachineName + "\\", ""));
+
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/acluserlookup.aspx";
+			string page = Get(ref url);
+			page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$ACLUserLookup1$TxtUser_Group", "nobod", "ctl00$ContentPlaceHolder1$ACLUserLookup1$BtnSearch", "Search");
+			Assert.Contains("<td>nobody</td>", page); // the machine's account
+			page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$ACLUserLookup1$GvUserGroupList$ctl02$cbSelected", "on",
+				"ctl00$ContentPlaceHolder1$ACLUserLookup1$BtnCloseWindow", "Add selected");
+			Assert.Contains("returnToParent(true);", page);
+
+			acl = PostBack(ref aclUrl, acl, "ctl00$ContentPlaceHolder1$acl1$BtnOpenWin", "Reload");
+			Assert.Contains("1 accounts added.", acl);
+			Assert.Contains("<td>nobody</td>", acl.Replace(Environment.MachineName + "\\", ""));
+			// Apply saves only a licensed page: the licence stand-in refuses, so the page is disabled and nothing is written.
+			Assert.Contains("disabled=\"disabled\" id=\"ctl00_ContentPlaceHolder1_RadMultiPage1\"", acl);
+			acl = PostBack(ref aclUrl, acl, "ctl00$ContentPlaceHolder1$BtnApply", "Apply");
+			Assert.DoesNotContain("Settings saved.", acl);
+			acl = Get(ref aclUrl);
+			Assert.DoesNotContain("<td>nobody</td>", acl.Replace(Environment.MachineName + "\\", ""));
+		}
 	}
 }
