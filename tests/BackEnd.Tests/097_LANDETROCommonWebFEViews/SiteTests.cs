@@ -36,6 +36,7 @@ namespace BackEnd.Tests.FEViews
 		readonly AppDomain domain;
 		readonly IServicePlugin plugin;
 		readonly Host host;
+		readonly RemotingHostFixture backEnd;
 
 		public class Host : MarshalByRefObject, IServiceHost
 		{
@@ -51,6 +52,7 @@ namespace BackEnd.Tests.FEViews
 
 		public SiteTests(RemotingHostFixture backEnd)
 		{
+			this.backEnd = backEnd;
 			string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
 			Copy(Path.Combine(repo, "Configuration"), Path.Combine(suite, "wwwconf"));
 			string webConfig = Path.Combine(suite, "wwwconf", "web.config");

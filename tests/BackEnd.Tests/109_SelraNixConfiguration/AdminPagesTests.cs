@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Net;
 using Xunit;
 
 namespace BackEnd.Tests.FEViews
@@ -79,6 +81,38 @@ namespace BackEnd.Tests.FEViews
 			Assert.DoesNotContain("Settings saved.", acl);
 			acl = Get(ref aclUrl);
 			Assert.DoesNotContain("<td>nobody</td>", acl.Replace(Environment.MachineName + "\\", ""));
+		}
+
+		[Fact]
+		public void TemplatesPagesEditATemplateAndTheImageHandlerServesOnlyTemplateFiles()
+		{
+			string folder = Path.Combine(backEnd.Dir, "Templates", "Digest" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			string name = Path.GetFileName(folder);
+			Directory.CreateDirectory(Path.Combine(folder, "img"));
+			File.WriteAllText(Path.Combine(folder, "subject.txt"), "Spam digest");
+			File.WriteAllText(Path.Combine(folder, "text.txt"), "Hello");
+			File.WriteAllText(Path.Combine(folder, "html.txt"), "<p>Hello</p>");
+			File.WriteAllBytes(Path.Combine(folder, "img", "logo.gif"), new byte[] { 0x47, 0x49, 0x46, 0x38, 0x39, 0x61 });
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			Assert.Contains("<a href=\"TemplateEdit.aspx?templateId=" + name + "\">" + name + "</a>", Page(port, "Templates.aspx"));
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/TemplateEdit.aspx?templateId=" + name;
+			string page = Get(ref url);
+			Assert.Contains("value=\"Spam digest\"", page);
+			page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$subjectTextBox", "Your spam digest", "ctl00$ContentPlaceHolder1$textTextBox", "Hi there",
+				"ctl00$ContentPlaceHolder1$htmlTextBox", "<p>Hi there</p>", "ctl00$ContentPlaceHolder1$btnApply", "Apply");
+			Assert.EndsWith("/Templates.aspx", url, StringComparison.OrdinalIgnoreCase);
+			Assert.Equal("Your spam digest", File.ReadAllText(Path.Combine(folder, "subject.txt")));
+			Assert.Equal("<p>Hi there</p>", File.ReadAllText(Path.Combine(folder, "html.txt")));
+			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/TemplateEdit.aspx?templateId=" + name;
+			Assert.Contains("value=\"Your spam digest\"", Get(ref url));
+
+			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/TemplateImageHandler.ashx?filePath=" + Path.Combine(folder, "img", "logo.gif");
+			Assert.Equal("GIF89a", Get(ref url));
+			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/TemplateImageHandler.ashx?filePath=" + Path.Combine(backEnd.Dir, "data", "shadow.gif");
+			WebException notFound = Assert.Throws<WebException>(() => Get(ref url));
+			Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)notFound.Response).StatusCode);
 		}
 	}
 }
