@@ -141,7 +141,7 @@ namespace MEC.Configuration
 			}
 		}
 
-		/// <summary>{ "major.minor", build, description } from the product's registry key.</summary>
+		/// <summary>{ "major.minor", build, description, "", "", displayed version } from the product's registry key.</summary>
 		public string[] GetVersionInformation()
 		{
 			string root = C_VersionKey;
@@ -151,11 +151,16 @@ namespace MEC.Configuration
 			{
 				if (product == null || name == null)
 					throw new InvalidOperationException("Product version not found in HKLM\\" + root);
+				// The version page reads the displayed version at index 5 (3 and 4 are read by no caller).
+				string version = name.GetValue("MajorVer") + "." + name.GetValue("MinorVer");
 				return new string[]
 				{
-					name.GetValue("MajorVer") + "." + name.GetValue("MinorVer"),
+					version,
 					Convert.ToString(product.GetValue("Build")),
-					Convert.ToString(name.GetValue("Long"))
+					Convert.ToString(name.GetValue("Long")),
+					string.Empty,
+					string.Empty,
+					version
 				};
 			}
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using Microsoft.Win32;
 using Xunit;
 
 namespace BackEnd.Tests.FEViews
@@ -113,6 +114,47 @@ namespace BackEnd.Tests.FEViews
 			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/TemplateImageHandler.ashx?filePath=" + Path.Combine(backEnd.Dir, "data", "shadow.gif");
 			WebException notFound = Assert.Throws<WebException>(() => Get(ref url));
 			Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)notFound.Response).StatusCode);
+		}
+
+		[Fact]
+		public void VersionPageShowsTheInstalledBuildAndLicensingRefusesAKeyTheLicenceCheckCannotVerify()
+		{
+			const string product = @"SOFTWARE\LANDETRO\SelraNix\MailSecurity";
+			RegistryKey lm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+			bool existed = lm.OpenSubKey(product) != null;
+			try
+			{
+				using (RegistryKey k = lm.CreateSubKey(product))
+					k.SetValue("Build", "4242");
+				using (RegistryKey k = lm.CreateSubKey(product + @"\StandardSchema\MSECGW\ProductName"))
+				{
+					k.SetValue("MajorVer", "26");
+					k.SetValue("MinorVer", "1");
+					k.SetValue("Long", "MailGuard Server");
+				}
+				int port = Start();
+				LogIn(port, "root", "secret");
+
+				string page = Page(port, "versioninfo.aspx");
+				Assert.Contains("<span id=\"ctl00_ContentPlaceHolder1_pv1_LBL_Version\">26.1</span>", page);
+				Assert.Contains("<span id=\"ctl00_ContentPlaceHolder1_pv1_LBL_Build\">4242</span>", page);
+
+				// A key typed by hand goes to the page in a cookie; the licence stand-in refuses every key.
+				Assert.Equal("{\"d\":false}", PageMethod(port, "licensing.aspx", "SetManualKey", "{\"key\":\"ABCD-1234-EFGH\"}"));
+				string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/licensing.aspx";
+				page = Get(ref url);
+				page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
+				Assert.Contains("<span style='color:red;'>The licence key could not be verified.</span>", page);
+				Assert.DoesNotContain("ABCD-1234-EFGH", page);
+				WebException empty = Assert.Throws<WebException>(() => PageMethod(port, "licensing.aspx", "SetManualKey", "{\"key\":\"\"}"));
+				Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)empty.Response).StatusCode);
+			}
+			finally
+			{
+				if (!existed)
+					lm.DeleteSubKeyTree(product, false);
+				lm.Dispose();
+			}
 		}
 	}
 }
