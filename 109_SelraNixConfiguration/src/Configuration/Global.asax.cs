@@ -345,7 +345,7 @@ namespace Configuration
         {
             Exception exc = Server.GetLastError().GetBaseException();
             Context.Items["unhandledError"] = exc;
-            Server.Transfer("LANDETROErrorPage.aspx");
+            Server.Transfer("~/LANDETROErrorPage.aspx");
         }
 
         protected void Session_End(Object sender, EventArgs e)

@@ -36,6 +36,10 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("<a href=\"patchchecking.aspx\"><span id=\"ctl00_ContentPlaceHolder1_lbPatch_link\">Product Patches</span></a>", page);
 			Assert.Contains("Check for, download and install patches of MailGuard.", page);
 
+			// The settings page reads the rules database first, a Jet file that cannot be opened here: the site's error page.
+			page = Page(port, "general.aspx");
+			Assert.Contains("<span id=\"lbl_Title\">MailGuard - an error occurred</span>", page);
+
 			page = Page(port, "patchchecking.aspx");
 			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv2_rdbAutomatic\"", page);
 			Assert.Contains("<option value=\"6\">Saturday</option>", page);
