@@ -160,5 +160,20 @@ namespace BackEnd.Tests.FEViews
 				lm.Dispose();
 			}
 		}
+
+		[Fact]
+		public void DashboardPageMethodsAddToTheGlobalWhitelistAndTheDashboardNeedsThePatchChecker()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			// The page itself asks the patch service (IPatchChecker) for pending patches first; nothing publishes it here.
+			string page = Page(port, "dashboard.aspx");
+			Assert.Contains("Required Type MEC.Configuration.Base.IPatchChecker not found", page);
+
+			Assert.Equal("{\"d\":0}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"friend@example.com\",\"Type\":0,\"IsWhiteList\":true}"));
+			Assert.Equal("{\"d\":2}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"not an address\",\"Type\":0,\"IsWhiteList\":true}")); // EmailOrDomainInvalid
+			Assert.Contains("\"SpamEmailQuarantineInStore\":\"0\"", PageMethod(port, "dashboard.aspx", "LoadQuarantineStatistics", "{}"));
+		}
 	}
 }

@@ -1,0 +1,12 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.DashboardUpdates" %>
+<%-- Updates tab of dashboard.aspx: engine updates (page methods LoadAVUpdates, LoadASUpdates, TriggerAVUpdate, TriggerASUpdate). --%>
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="lblAVUpdatesTitle" />
+  <me:StringsProviderSetting ControlID="lblASUpdatesTitle" />
+</me:MEStringsProvider>
+<asp:Label ID="PrefixContainer" runat="server" />
+<asp:Label ID="lblAVUpdatesTitle" runat="server" /><br />
+<input type="button" id="btnUpdateAVs" runat="server" /><br />
+<asp:Label ID="lblASUpdatesTitle" runat="server" /><br />
+<input type="button" id="btnUpdateASs" runat="server" /><br />
+<asp:Label ID="SuffixContainer" runat="server" />
