@@ -175,5 +175,28 @@ namespace BackEnd.Tests.FEViews
 			Assert.Equal("{\"d\":2}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"not an address\",\"Type\":0,\"IsWhiteList\":true}")); // EmailOrDomainInvalid
 			Assert.Contains("\"SpamEmailQuarantineInStore\":\"0\"", PageMethod(port, "dashboard.aspx", "LoadQuarantineStatistics", "{}"));
 		}
+
+		[Fact]
+		public void LogFilePopupCreatesALogFileAndTheLookupPopupsSearchTheDirectory()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/LogFileBrowse.aspx?field1=txtLog&field2=hdnFolder";
+			string page = Get(ref url);
+			Assert.DoesNotContain("<option", page);
+			page = PostBack(ref url, page, "TXB_NewFile", "rules.log", "BTN_Add", "Create");
+			Assert.Contains("<option value=\"rules.log\">rules.log</option>", page);
+			// in the back end's Logs folder (the host fixture's folder has a "logs" of its own, which the I/O map mixes up with it)
+			Assert.Single(Directory.GetFiles(backEnd.Dir, "rules.log", SearchOption.AllDirectories));
+			Assert.Contains("callerDoc.getElementById(\"txtLog\")", page);
+
+			// No directory here: the user lookups find nobody, and say so with an empty list.
+			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/UserLookup3.aspx?field1=a&field2=b";
+			page = Get(ref url);
+			page = PostBack(ref url, page, "TextBox1", "root", "BtnSearch", "Search");
+			Assert.Contains("id=\"usersList\"", page);
+			Assert.Equal("{\"d\":[]}", PageMethod(port, "MailBoxLookUp.aspx", "SearchUsers", "{\"searchText\":\"root\"}"));
+		}
 	}
 }
