@@ -198,5 +198,19 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("id=\"usersList\"", page);
 			Assert.Equal("{\"d\":[]}", PageMethod(port, "MailBoxLookUp.aspx", "SearchUsers", "{\"searchText\":\"root\"}"));
 		}
+
+		[Fact]
+		public void AIAssistantExportsTheContentRulesItCanRead()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/AIAssistant.aspx";
+			string page = Get(ref url);
+			Assert.Contains("value=\"Export rules\"", page);
+			// The rules are enumerated from the Jet rules database, which cannot be opened here: an export without rules.
+			page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$btnExportFile", "Export rules");
+			Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?>", page);
+			Assert.Matches("<advanced_content_filtering_rules />\\s*<keyword_filtering_rules />\\s*</content_rules>", page);
+		}
 	}
 }
