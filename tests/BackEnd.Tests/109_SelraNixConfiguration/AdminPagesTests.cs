@@ -212,5 +212,15 @@ namespace BackEnd.Tests.FEViews
 			Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?>", page);
 			Assert.Matches("<advanced_content_filtering_rules />\\s*<keyword_filtering_rules />\\s*</content_rules>", page);
 		}
+
+		[Fact]
+		public void UserFunctionsCategoryShowsTheBasicUsersLinks()
+		{
+			int port = Start();
+			LogIn(port, "daemon", "secret");
+			string page = Page(port, "UserFunctionalityCategory.aspx");
+			Assert.Contains("<a href=\"../Quarantine/newsearch.aspx?quicksearch=true&amp;personal=true\"><span id=\"ctl00_ContentPlaceHolder1_lbQuarSearch\">My Quarantine</span></a>", page);
+			Assert.Contains("<span id=\"ctl00_ContentPlaceHolder1_lbQuarSearchDesc\">The e-mails to you that were quarantined.</span>", page);
+		}
 	}
 }
