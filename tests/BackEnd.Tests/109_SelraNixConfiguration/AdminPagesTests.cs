@@ -128,13 +128,18 @@ namespace BackEnd.Tests.FEViews
 			bool existed = lm.OpenSubKey(product) != null;
 			try
 			{
+				// Flushed at once: the back end runs in another process, and Mono writes its registry files late.
 				using (RegistryKey k = lm.CreateSubKey(product))
+				{
 					k.SetValue("Build", "4242");
+					k.Flush();
+				}
 				using (RegistryKey k = lm.CreateSubKey(product + @"\StandardSchema\MSECGW\ProductName"))
 				{
 					k.SetValue("MajorVer", "26");
 					k.SetValue("MinorVer", "1");
 					k.SetValue("Long", "MailGuard Server");
+					k.Flush();
 				}
 				int port = Start();
 				LogIn(port, "root", "secret");
