@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
 using Microsoft.Win32;
 using Xunit;
 
@@ -24,6 +27,19 @@ namespace BackEnd.Tests.FEViews
 		{
 			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/" + page + "/" + method;
 			return Send(ref url, json, "application/json; charset=utf-8");
+		}
+
+		/// <summary>Posts the page's form (its hidden fields and the button) with one file, as a browser's upload does.</summary>
+		string Upload(ref string url, string page, string fileField, string fileName, string content, string button, string buttonValue)
+		{
+			string boundary = Guid.NewGuid().ToString("N");
+			StringBuilder body = new StringBuilder();
+			Action<string, string> field = (name, value) => body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + name + "\"\r\n\r\n" + value + "\r\n");
+			foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+				field(hidden.Groups[1].Value, HttpUtility.HtmlDecode(hidden.Groups[2].Value));
+			field(button, buttonValue);
+			body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + fileField + "\"; filename=\"" + fileName + "\"\r\nContent-Type: text/xml\r\n\r\n" + content + "\r\n--" + boundary + "--\r\n");
+			return Send(ref url, body.ToString(), "multipart/form-data; boundary=" + boundary);
 		}
 
 		[Fact]
@@ -205,7 +221,7 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
-		public void AIAssistantExportsTheContentRulesItCanRead()
+		public void AIAssistantExportsAndImportsContentRulesAsFarAsTheRulesDatabaseGoes()
 		{
 			int port = Start();
 			LogIn(port, "root", "secret");
@@ -216,6 +232,15 @@ namespace BackEnd.Tests.FEViews
 			page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$btnExportFile", "Export rules");
 			Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?>", page);
 			Assert.Matches("<advanced_content_filtering_rules />\\s*<keyword_filtering_rules />\\s*</content_rules>", page);
+
+			// Imports are checked against the schema first; rules that pass are written to the Jet rules database, which fails here.
+			page = Get(ref url);
+			page = Upload(ref url, page, "ctl00$ContentPlaceHolder1$fileUpload", "rules.xml", "<content_rules><keyword_rules /></content_rules>",
+				"ctl00$ContentPlaceHolder1$btnImportFile", "Import rules");
+			Assert.Contains("XML Validation failed: Validation Error : The element &#39;content_rules&#39; has invalid child element &#39;keyword_rules&#39;.", page);
+			page = Upload(ref url, page, "ctl00$ContentPlaceHolder1$fileUpload", "rules.xml", "<content_rules><keyword_filtering_rules><keyword_rule>" +
+				"<displayname>Block offers</displayname></keyword_rule></keyword_filtering_rules></content_rules>", "ctl00$ContentPlaceHolder1$btnImportFile", "Import rules");
+			Assert.Contains("Import completed with errors. Keyword rules: 0/1. Advanced rules: 0/0.", page);
 		}
 
 		[Fact]
