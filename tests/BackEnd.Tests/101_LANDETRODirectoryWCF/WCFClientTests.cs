@@ -34,39 +34,34 @@ namespace BackEnd.Tests.DirectoryWCF
 	/// net.pipe bindings, so the address is net.tcp. The clients are not disposed: under Mono,
 	/// closing a channel also closes the channel factory that all clients of the contract share.
 	/// </summary>
-	public class WCFClientTests : IDisposable
+	/// <summary>A second contract whose address no service listens on: a stopped service.</summary>
+	[ServiceContract]
+	public interface IStoppedDirectory : IServiceBaseCommon
 	{
-		static readonly int Port = RemotingHostFixture.FreePort();
-		static readonly string Address = "net.tcp://127.0.0.1:" + Port + "/Example";
+	}
+
+	public class WCFClientTests
+	{
+		static readonly string Address = "net.tcp://127.0.0.1:" + RemotingHostFixture.FreePort() + "/Example";
+		static readonly string StoppedAddress = "net.tcp://127.0.0.1:" + RemotingHostFixture.FreePort() + "/Stopped";
 		static readonly string Dir = Path.Combine(Path.GetTempPath(), "wcfclient" + Guid.NewGuid().ToString("N"));
-		ServiceHost host;
+		// Opened once and never closed: under Mono, closing a net.tcp listener while it waits for a
+		// connection throws "Not listening" on a pool thread, which ends the test process.
+		static readonly ServiceHost host;
 
 		static WCFClientTests()
 		{
 			Directory.CreateDirectory(Dir);
 			File.WriteAllText(Path.Combine(Dir, "WCFClientSettings.xml"),
 				"<WCFClientSettings><OperationTimeoutMinutes>1</OperationTimeoutMinutes><CheckIfServiceAliveSeconds>1</CheckIfServiceAliveSeconds>" +
-				"<WCFServices><WCFServiceEndPoint ContractName=\"" + typeof(IExampleDirectory).FullName + "\" EndPoint=\"" + Address + "\" /></WCFServices></WCFClientSettings>");
+				"<WCFServices><WCFServiceEndPoint ContractName=\"" + typeof(IExampleDirectory).FullName + "\" EndPoint=\"" + Address + "\" />" +
+				"<WCFServiceEndPoint ContractName=\"" + typeof(IStoppedDirectory).FullName + "\" EndPoint=\"" + StoppedAddress + "\" /></WCFServices></WCFClientSettings>");
 			WCFEnvironment.ClientSettingsPath = Dir;
-		}
-
-		public WCFClientTests()
-		{
-			Open();
-		}
-
-		void Open()
-		{
 			host = new ServiceHost(typeof(ExampleDirectory));
 			NetTcpBinding binding = new NetTcpBinding();
 			binding.MaxReceivedMessageSize = int.MaxValue;
 			host.AddServiceEndpoint(typeof(IExampleDirectory), binding, Address);
 			host.Open();
-		}
-
-		public void Dispose()
-		{
-			host.Abort();
 		}
 
 		[Fact]
@@ -80,11 +75,8 @@ namespace BackEnd.Tests.DirectoryWCF
 		[Fact]
 		public void AliveCheckFailsWhileTheServiceIsStopped()
 		{
-			// the first client of the contract builds the channel factory that later clients share
-			new WCFClient<IExampleDirectory>();
-			host.Abort();
-			// a later client sends Alive on its new channel, which fails with no service
-			Exception ex = Record.Exception(() => new WCFClient<IExampleDirectory>());
+			// a client sends Alive on its new channel, which fails with no service
+			Exception ex = Record.Exception(() => { new WCFClient<IStoppedDirectory>(); new WCFClient<IStoppedDirectory>(); });
 			// (Mono gives the socket's refusal as it is, .NET an EndpointNotFoundException)
 			Assert.True(ex is SocketException || ex is CommunicationException, "" + ex);
 		}
