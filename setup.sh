@@ -2,7 +2,8 @@
 # The installer's part on this machine, run once after the build (as root: Mono keeps HKLM in /etc/mono/registry).
 # Writes the registry values that the installer writes and the code reads at run time: the product key that
 # bin/registrykey.ini names (usekey, with the product Path = bin/) and the suite's product and company names
-# (suitekey, also named by Configuration/settings/registrykey_web.ini). It also lays the attendant's settings
+# (suitekey, also named by Configuration/settings/registrykey_web.ini), and under suitekey the product folder
+# (path) and the SMTP relay mode (Config\use_local_smtp = 1: no Exchange here, the relay manager 048 runs the relay). It also lays the attendant's settings
 # where the product's tools read them: <Path>/Attendant/Data/csettings.xml is the Cassini plug-in's bin/CSettings.xml.
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -10,6 +11,8 @@ bin="$(pwd)/bin"
 out=$(csharp -e '
 var hklm = @"HKEY_LOCAL_MACHINE\SOFTWARE\LANDETRO\";
 Microsoft.Win32.Registry.SetValue(hklm + "MailEssentials", "Path", "'"$bin"'");
+Microsoft.Win32.Registry.SetValue(hklm + "Suite", "path", "'"$bin"'");
+Microsoft.Win32.Registry.SetValue(hklm + @"Suite\Config", "use_local_smtp", 1);
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName", "Short", "MailGuard");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName", "Long", "MailGuard Server");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\CompanyName", "Short", "Contoso");

@@ -6,7 +6,6 @@ using System.Threading;
 using MailEssentials.Logger;
 using MEC;
 using ML.Svc;
-using ML.Svc.Base;
 using System.IO;
 using System.Management;
 

@@ -11,8 +11,7 @@ namespace MEC.Configuration.Base
     public enum Ms365QuarantineMode
     {
         MailEssentials = 0,
-        Microsoft365 = 1,
-        Quarantine = MailEssentials
+        Microsoft365 = 1
     }
 
     public enum Ms365SecretExpiryNotice

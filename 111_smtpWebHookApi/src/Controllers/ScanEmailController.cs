@@ -203,7 +203,7 @@ namespace smtpWebHookApi.Controllers
                         try
                         {
                             var settings = remotingHelper?.GetMs365GraphSettings();
-                            ms365QuarantinePassThrough = settings?.QuarantineMode == Ms365QuarantineMode.Quarantine;
+                            ms365QuarantinePassThrough = settings?.QuarantineMode == Ms365QuarantineMode.Microsoft365;
                         }
                         catch (Exception ex)
                         {

@@ -6,5 +6,7 @@ namespace smtpWebHookApi.Models
         public const string SuccessMessage = "250 OK";
         public const int TemporaryLocalError = 451;
         public const string TemporaryLocalErrorMessage = "451 4.3.0 Temporary local problem, please try again later";
+        public const int Rejected = 550;
+        public const string BlockedSenderMessage = "550 5.7.1 Sender blocked";
     }
 }
