@@ -1,0 +1,123 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using BackEnd.Tests.MECUnicornLicSvc;
+using Microsoft.Win32;
+using ML.Svc;
+using Xunit;
+
+namespace BackEnd.Tests.SMTPRelayManager
+{
+	/// <summary>Runs the plug-in inside the product folder's domain, as the attendant host runs it beside registrykey.ini.</summary>
+	public class PluginRunner : MarshalByRefObject
+	{
+		IServicePlugin plugin;
+
+		public bool InitAndStart(IServiceHost host)
+		{
+			plugin = new MEC.SMTPRelayManager();
+			return plugin.Init(host) && plugin.Start();
+		}
+
+		public void Stop() { plugin.Stop(); }
+	}
+
+	/// <summary>
+	/// The relay manager (048) in a product folder of its own: registrykey.ini names the suite key, whose path
+	/// holds smtprelay/smtprelay.exe (the relay stand-in) and whose Config\use_local_smtp is 1.
+	/// </summary>
+	public class SMTPRelayManagerTests : IDisposable
+	{
+		static readonly string Bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "bin"));
+		readonly string dir = Path.Combine(Path.GetTempPath(), "smtprelay" + Guid.NewGuid().ToString("N"));
+		readonly string key = @"SOFTWARE\BackEndTests\Suite" + Guid.NewGuid().ToString("N");
+		AppDomain domain;
+
+		public SMTPRelayManagerTests()
+		{
+			Directory.CreateDirectory(Path.Combine(dir, "smtprelay"));
+			foreach (string file in new[] { "MEC.SMTPRelayManager.dll", "ML.Svc.dll", "MailEssentials.Logger.dll", "MEC.Configuration.Base.dll", "MEC.TicketManager.Base.dll", "MEC.RemotingActivator.dll", "smtprelay/smtprelay.exe" })
+				File.Copy(Path.Combine(Bin, file), Path.Combine(dir, file));
+			File.Copy(typeof(PluginRunner).Assembly.Location, Path.Combine(dir, "BackEnd.Tests.dll"));
+			File.WriteAllText(Path.Combine(dir, "registrykey.ini"), "[registrykey]\nsuitekey=" + key + "\n");
+			using (RegistryKey suite = Registry.LocalMachine.CreateSubKey(key))
+				suite.SetValue("path", dir);
+			using (RegistryKey config = Registry.LocalMachine.CreateSubKey(key + @"\Config"))
+				config.SetValue("use_local_smtp", 1);
+		}
+
+		public void Dispose()
+		{
+			if (domain != null)
+				AppDomain.Unload(domain);
+			Registry.LocalMachine.DeleteSubKeyTree(key, false);
+			Directory.Delete(dir, true);
+		}
+
+		static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		static bool Greets(int port, int seconds)
+		{
+			for (DateTime until = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < until; Thread.Sleep(500))
+			{
+				try
+				{
+					using (TcpClient client = new TcpClient("127.0.0.1", port))
+					using (StreamReader reader = new StreamReader(client.GetStream()))
+						if (reader.ReadLine().StartsWith("220 "))
+							return true;
+				}
+				catch (SocketException) { }
+				catch (IOException) { }
+			}
+			return false;
+		}
+
+		/// <summary>The relay this test's manager started: the one process running our folder's smtprelay.exe.</summary>
+		int RelayPid()
+		{
+			string exe = Path.Combine(dir, "smtprelay", "smtprelay.exe");
+			return Directory.GetDirectories("/proc").Select(p => Path.GetFileName(p)).Where(p => p.All(char.IsDigit))
+				.Where(p => { try { return File.ReadAllText("/proc/" + p + "/cmdline").Contains(exe); } catch (IOException) { return false; } catch (UnauthorizedAccessException) { return false; } })
+				.Select(int.Parse).Single();
+		}
+
+		[Fact]
+		public void Start_RunsTheRelayOnItsIni_AndTheMonitorStartsItAgainOnceKilled()
+		{
+			int port = FreePort();
+			File.WriteAllText(Path.Combine(dir, "smtprelay", "smtprelay.ini"), "hostname = relay.test\nlisten = 127.0.0.1:" + port + "\nmail_path = mail\n");
+			AppDomainSetup setup = new AppDomainSetup { ApplicationBase = dir + "/" };
+			domain = AppDomain.CreateDomain("product", null, setup);
+			PluginRunner runner = (PluginRunner)domain.CreateInstanceFromAndUnwrap(Path.Combine(dir, "BackEnd.Tests.dll"), typeof(PluginRunner).FullName);
+			RecordingHost host = new RecordingHost();
+			try
+			{
+				Assert.True(runner.InitAndStart(host));
+				Assert.True(Greets(port, 30));
+				// The back end is not reachable from here: the ini stays as it is and the failure is reported.
+				Assert.Contains(host.Lines, l => l.StartsWith("exception SMTPRelayManager"));
+
+				System.Diagnostics.Process.GetProcessById(RelayPid()).Kill();
+				Thread.Sleep(1000);
+				Assert.False(Greets(port, 1));
+				Assert.True(Greets(port, 45));
+			}
+			finally
+			{
+				runner.Stop();
+			}
+			Assert.False(Greets(port, 1));
+		}
+	}
+}
