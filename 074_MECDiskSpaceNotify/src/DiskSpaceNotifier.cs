@@ -144,7 +144,7 @@ namespace MEC.DiskSpaceNotify
         {
             try
             {
-                INotificationServices notifications = NotificationServices.CreateInstance();
+                INotificationServices notifications = MEC.NotificationServices.NotificationServices.CreateInstance();
 
                 NotificationSubsystem notification = notifications.GetNotifications();
 
