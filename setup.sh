@@ -5,6 +5,8 @@
 # (suitekey, also named by Configuration/settings/registrykey_web.ini), the product's version, and the rules that
 # the registry rules database (REGRDBLib) reads below the product key: sales address, shop link, product name and
 # version. It also lays the attendant's settings where the product's tools read them: <Path>/Attendant/Data/csettings.xml is the Cassini plug-in's bin/CSettings.xml.
+# Under suitekey it writes the product folder (path) and the SMTP relay mode (Config\use_local_smtp = 1: no Exchange
+# here, the relay manager 048 runs the relay).
 # The MiddleMan queue of the older QAS coordinator (005), which names no queue itself: <usekey>\MiddleMan.
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -18,6 +20,8 @@ Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\WEBSITES\SALES", "EMAI
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\WEBSITES\ECOM", "URL", "http://127.0.0.1/redirect");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>", "SHORT", "MailGuard");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>", "MAJORVER", 21);
+Microsoft.Win32.Registry.SetValue(hklm + "Suite", "path", "'"$bin"'");
+Microsoft.Win32.Registry.SetValue(hklm + @"Suite\Config", "use_local_smtp", 1);
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName", "Short", "MailGuard");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName", "Long", "MailGuard Server");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\CompanyName", "Short", "Contoso");
