@@ -15,8 +15,9 @@ namespace SelraNix.ExchangeAgents
     // FileAPI.h: UINT GetTempFileName(LPCTSTR lpPathName, LPCTSTR lpPrefixString, UINT uUnique, LPTSTR lpTempFileName);
     internal class NativeMethods 
     {
-        [DllImport("propbag_x64.dll", PreserveSig = false)]
-        public static extern GFISCANSLib.IPropertyBag CreatePropertyHolder();
+        public static GFISCANSLib.IPropertyBag CreatePropertyHolder() { return GFISCANSLib.PropertyHolder.CreatePropertyHolder(); }
+
+        public static class STGC { public const int STGC_DEFAULT = 0; }
 
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
         [return: MarshalAs(UnmanagedType.U4)]

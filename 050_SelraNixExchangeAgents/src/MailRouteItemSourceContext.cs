@@ -114,6 +114,20 @@ namespace SelraNix.ExchangeAgents
             public uint flag;
         };
 
+        /// <summary>A recipient's flags as the agent hands them in and reads them back.</summary>
+        public enum RECIPIENTFLAGS : uint
+        {
+            RECIPIENT_FLAG_NEW = FLAGS_RECIPIENT.rcpt_type_smtp,
+            RECIPIENT_STRIP = FLAGS_RECIPIENT.rcpt_action_remove
+        }
+
+        /// <summary>The result flags of processItem.</summary>
+        public enum ContextFlags : uint
+        {
+            CF_STRIP_MESSAGE = SINK_CONTROL.SINK_CONTROL_MODIFY_RECIPS,
+            CF_DELETE_MESSAGE = SINK_CONTROL.SINK_CONTROL_DELETE
+        }
+
         #endregion
 
         // Creation factory for the per-context gfiscan instance (keeps this class testable away from COM).

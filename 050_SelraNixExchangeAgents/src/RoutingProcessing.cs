@@ -15,7 +15,8 @@ namespace SelraNix.ExchangeAgents
     /// </summary>
     public enum RecipientType
     {
-        Smtp,
-        Exchange
+        Exchange = 1,
+        Smtp = 2,
+        Unknown = 4
     }
 }

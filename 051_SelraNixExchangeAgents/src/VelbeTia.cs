@@ -478,8 +478,7 @@ namespace SelraNix.ExchangeAgents
 
     class NativeMethods
     {
-        [DllImport("propbag_x64.dll", CallingConvention = CallingConvention.StdCall, PreserveSig = false)]
-        public static extern IPropertyBag CreatePropertyHolder();
+        public static IPropertyBag CreatePropertyHolder() { return GFISCANSLib.PropertyHolder.CreatePropertyHolder(); }
 
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
         [return: MarshalAs(UnmanagedType.U4)]

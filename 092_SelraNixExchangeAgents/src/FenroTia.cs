@@ -16,6 +16,7 @@ namespace SelraNix.ExchangeAgents
 	using Microsoft.Exchange.Data.Mime;
 	
 	using GFISCANSLib;
+	using MEC.ExchangeAgents.Base;
 	
 	using MEC.TicketManager.Base;
 	

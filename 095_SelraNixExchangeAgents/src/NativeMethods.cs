@@ -8,8 +8,7 @@ namespace SelraNix.ExchangeAgents
         private NativeMethods()
         { }
 
-        [DllImport("propbag_x64.dll", PreserveSig = false)]
-        public static extern GFISCANSLib.IPropertyBag CreatePropertyHolder();
+        public static GFISCANSLib.IPropertyBag CreatePropertyHolder() { return GFISCANSLib.PropertyHolder.CreatePropertyHolder(); }
 
 
         [DllImport("kernel32.dll", CharSet = CharSet.Auto, ExactSpelling = false)]

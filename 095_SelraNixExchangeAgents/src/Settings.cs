@@ -9,7 +9,7 @@ using System.Runtime.Remoting;
 
 namespace SelraNix.ExchangeAgents
 {
-    public class Settings : SettingsBase
+    public class Settings : MEC.ExchangeAgents.Base.SettingsBase
     {
         private const string Category = "ZalmeZa";
         public Settings() : base(Category)

@@ -1072,8 +1072,7 @@ namespace MEC.ExchangeAgents
 		/// <summary>
 		/// Creates the native property bag passed to the scan engine.
 		/// </summary>
-		[DllImport("propbag_x64.dll", PreserveSig = false)]
-		public static extern IPropertyBag CreatePropertyHolder();
+		public static IPropertyBag CreatePropertyHolder() { return GFISCANSLib.PropertyHolder.CreatePropertyHolder(); }
 
 		[DllImport("kernel32.dll", CharSet=CharSet.Auto)]
 		[return: MarshalAs(UnmanagedType.U4)]

@@ -1,0 +1,183 @@
+// Stand-in for the product's native scan engine (ScanEngineClass, a host of its own): the engine
+// itself (anti-virus, anti-spam and content rules) is not rebuilt. What it really does here: it
+// reads the item's properties (the persisted property bag) and the raw message, looks for the EICAR
+// anti-virus test string (in the raw data and in each decoded MIME part), and hands the message into
+// the product's queue through the MiddleMan Tx stand-in (queue midlayerqueue in the MiddleQueue
+// folder: app setting MalwareMiddleQueuePath, else <folder above this assembly>/MiddleQueue), where
+// the QAS coordinator takes it: the raw file is written beside the queue, the item carries the
+// agent's properties, and an infected item carries a threat report and the quarantine action. The
+// result flags say Quarantine (0x10) for an infected message, nothing for a clean one. An item with
+// no raw data (an SMTP command, before the message arrives) is clean and not queued.
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+using System.Text;
+using System.Text.RegularExpressions;
+using LANDETRO.ML.MiddleMan;
+using MailEssentials.Utilities.NativeWrappers;
+using MEC;
+
+namespace GFISCANSLib
+{
+	public class ScanEngineClass : IScanEngine
+	{
+		public const uint FlagQuarantine = 0x10;
+		const string Eicar = @"X5O!P%@AP[4\PZX54(P^)7CC)7}$EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*";
+		static uint nextContext;
+		readonly Dictionary<uint, object> contexts = new Dictionary<uint, object>();
+
+		/// <summary>Starts a context for the item source the bag names (sourceid).</summary>
+		public void Init(IPropertyBag pBag, ref uint pContext)
+		{
+			object source = null;
+			try { pBag.Read(ItemSchema.PROPID_ItemSourceId, ref source, null); } catch (COMException) { }
+			lock (contexts)
+			{
+				pContext = ++nextContext;
+				contexts[pContext] = source;
+			}
+		}
+
+		public void Uninit(IPropertyBag pBag, uint ulContext)
+		{
+			lock (contexts)
+				contexts.Remove(ulContext);
+		}
+
+		public void Scan(IStream pProperties, IStream pRawData, uint ulContext, ref uint pFlags)
+		{
+			lock (contexts)
+				if (!contexts.ContainsKey(ulContext))
+					throw new COMException("The scan context is not initialized", unchecked((int)0x8000FFFF));
+			PropertyHolder props = new PropertyHolder();
+			props.Load(pProperties);
+			byte[] raw;
+			using (MemoryStream ms = new MemoryStream())
+			{
+				new IStreamReader(pRawData).CopyTo(ms);
+				raw = ms.ToArray();
+			}
+			pFlags = 0;
+			if (raw.Length == 0)
+				return;
+			bool infected = IsInfected(raw);
+			Submit(props, raw, infected);
+			if (infected)
+				pFlags = FlagQuarantine;
+		}
+
+		static bool IsInfected(byte[] raw)
+		{
+			if (Encoding.ASCII.GetString(raw).Contains(Eicar))
+				return true;
+			try
+			{
+				MimeKit.MimeMessage m = MimeKit.MimeMessage.Load(new MemoryStream(raw));
+				foreach (MimeKit.MimeEntity entity in m.BodyParts)
+				{
+					MimeKit.MimePart part = entity as MimeKit.MimePart;
+					if (part == null || part.Content == null)
+						continue;
+					using (MemoryStream decoded = new MemoryStream())
+					{
+						part.Content.DecodeTo(decoded);
+						if (Encoding.ASCII.GetString(decoded.ToArray()).Contains(Eicar))
+							return true;
+					}
+				}
+			}
+			catch (FormatException)
+			{
+			}
+			return false;
+		}
+
+		static string QueueFolder()
+		{
+			string dir = ConfigurationManager.AppSettings["MalwareMiddleQueuePath"];
+			if (string.IsNullOrEmpty(dir))
+				dir = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(typeof(ScanEngineClass).Assembly.Location)), "MiddleQueue");
+			return dir;
+		}
+
+		/// <summary>Puts the message into the QAS coordinator's queue.</summary>
+		static void Submit(PropertyHolder props, byte[] raw, bool infected)
+		{
+			string dir = QueueFolder();
+			Directory.CreateDirectory(dir);
+			string file = Guid.NewGuid().ToString("N") + ".eml";
+			File.WriteAllBytes(Path.Combine(dir, file), raw);
+
+			var settings = PropertyBag.CreatePropertyBag();
+			object folder = dir, name = "midlayerqueue";
+			settings.Write(ItemSchema.LANDETRO_PROPID_MiddleManFolder, ref folder);
+			settings.Write(ItemSchema.LANDETRO_PROPID_QueueNameBase, ref name);
+			IMiddleManTx tx = new MiddleManTxClass();
+			tx.Init((LANDETRO.ML.MiddleMan.IPropertyBag)settings);
+
+			var item = PropertyBag.CreatePropertyBag();
+			Dictionary<string, object> all = new Dictionary<string, object>();
+			foreach (KeyValuePair<string, object> p in props.All)
+				all[p.Key] = p.Value is Guid ? p.Value.ToString() : p.Value;
+			string subject = Header(raw, "Subject");
+			string messageId = all.ContainsKey(ItemSchema.PROPID_ItemMessageId) ? Convert.ToString(all[ItemSchema.PROPID_ItemMessageId]) : Header(raw, "Message-ID");
+			string sender = all.ContainsKey(ItemSchema.PROPID_ItemSenderEmailAddress) ? Convert.ToString(all[ItemSchema.PROPID_ItemSenderEmailAddress]) : "";
+			all[ItemSchema.PROPID_ItemRawDataFile] = file;
+			all[ItemSchema.PROPID_ItemSubject] = subject;
+			all[ItemSchema.MES_ACTIONS_PROP_CURRENT_ACTION] = infected ? 0x800 : 0;
+			if (infected)
+			{
+				List<string> recipients = new List<string>();
+				object to;
+				if (all.TryGetValue(ItemSchema.PROPID_ItemAddrTo, out to))
+					foreach (Match m in Regex.Matches(Convert.ToString(to), @"[^\[\];:,\s]+@[^\[\];:,\s]+"))
+						recipients.Add(m.Value);
+				recipients.Insert(0, recipients.Count.ToString());
+				string ns = ItemSchema.MES_ACTIONS_DEFINITIONS_NAMESPACE;
+				all[ItemSchema.PROPID_ItemThreatReport] = "<ThreatReport><threat><threatpluginid>" + ThreatPluginId +
+					"</threatpluginid><threatdetail>EICAR-Test-File</threatdetail><isitemlevel>true</isitemlevel></threat></ThreatReport>";
+				all[ItemSchema.MES_ACTIONS_PROP_MAIL_SENDER] = new[] { sender };
+				all[ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST] = recipients.ToArray();
+				all[ItemSchema.MES_ACTIONS_PROP_MAIL_SUBJECT] = subject;
+				all[ItemSchema.MES_ACTIONS_PROP_MAIL_BLOCK_REPORT] = "Virus scanning: EICAR-Test-File";
+				all[ItemSchema.MES_ACTIONS_PROP_MAIL_MESSAGE_ID] = messageId;
+				all[ns + "quarantine/pluginid"] = ThreatPluginId;
+				all[ns + "quarantine/processtime"] = DateTime.Now;
+				all[ns + "quarantine/emailid"] = all.ContainsKey(UniqueEmailId) ? all[UniqueEmailId] : "{" + Guid.NewGuid() + "}";
+			}
+			foreach (KeyValuePair<string, object> p in all)
+			{
+				object v = p.Value;
+				item.Write(p.Key, ref v);
+			}
+			tx.SubmitItem((LANDETRO.ML.MiddleMan.IPropertyBag)item, null);
+		}
+
+		/// <summary>The scan plug-in id the engine reports its virus findings under.</summary>
+		const int ThreatPluginId = 6;
+		const string UniqueEmailId = "http://schemas.landetro.com/mailessentials/mta/msgprops/UniqueEmailID";
+
+		static string Header(byte[] raw, string name)
+		{
+			Match m = Regex.Match(Encoding.ASCII.GetString(raw), "^" + name + @":[ \t]*(.*?)\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+			return m.Success ? m.Groups[1].Value : "";
+		}
+	}
+
+	/// <summary>The list server's recipient processing: no list server here, so recipients and message pass unchanged.</summary>
+	public class MailRouteWrapperClass : IMailRouteWrapper
+	{
+		public void Init(ref uint pContext) { pContext = 1; }
+		public void Uninit(uint ulContext) { }
+		public void CreateMailRouteObject(uint ulContext) { }
+		public void DestroyMailRouteObject() { }
+		public void SetSender(string sender, uint flags) { }
+		public void AddRecipient(string recipient, uint flags) { }
+		public void ProcessRecipients(ref uint pFlags) { pFlags = 0; }
+		public void ProcessMessage(IStream pRawData, ref uint pFlags) { pFlags = 0; }
+		public void GetRecipientFlags(uint index, ref uint pFlags) { pFlags = 0; }
+	}
+}
