@@ -40,7 +40,7 @@ static class Program
 			HelloDomain = "client.example",
 			RemoteEndPoint = new IPEndPoint(IPAddress.Loopback, 40025),
 			LocalEndPoint = new IPEndPoint(IPAddress.Loopback, 25),
-			AuthenticationSource = AuthenticationSource.Anonymous,
+			AuthenticationSource = AuthenticationSource.None,
 		};
 		string[] recipientsBefore = item.Recipients.Select(r => r.Address.ToString()).ToArray();
 

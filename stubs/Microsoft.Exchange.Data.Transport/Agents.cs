@@ -91,9 +91,8 @@ namespace Microsoft.Exchange.Data.Transport.Smtp
 	public enum AuthenticationSource
 	{
 		None = 0,
-		Anonymous = 1,
-		Partner = 2,
-		Organization = 3,
+		Partner = 1,
+		Organization = 2,
 	}
 
 	/// <summary>An SMTP reply: status code, enhanced status code and text.</summary>

@@ -197,7 +197,9 @@ namespace Microsoft.Exchange.Data.Transport
 				return mime;
 			using (MemoryStream ms = new MemoryStream())
 			{
-				message.Mime.WriteTo(ms);
+				MimeKit.FormatOptions crlf = MimeKit.FormatOptions.Default.Clone();
+				crlf.NewLineFormat = MimeKit.NewLineFormat.Dos;
+				message.Mime.WriteTo(crlf, ms);
 				return ms.ToArray();
 			}
 		}

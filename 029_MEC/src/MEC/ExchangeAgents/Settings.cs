@@ -515,6 +515,15 @@ namespace MEC.ExchangeAgents
 
 				char[] chr = {'\\'};
 
+				//--------------------------------------------------------------
+				// set suite path
+				//--------------------------------------------------------------
+				m_strSuitePath = ( appconfig.Settings["SuitePath"]?.Value ?? Path.GetDirectoryName(m_strModulePath) );
+				// remove trailing backslashes
+				m_strSuitePath = m_strSuitePath.TrimEnd(chr);
+
+				Trace.WriteLine("Suite path: " + m_strSuitePath, CATEGORY);
+
 				lock( m_LockProductPath )
 				{
 					if( !m_bProductPathIntitialized )
@@ -528,14 +537,6 @@ namespace MEC.ExchangeAgents
 				
 				Trace.WriteLine("Product path: " + m_strProductPath, CATEGORY);
 
-				//--------------------------------------------------------------
-				// set suite path
-				//--------------------------------------------------------------
-				m_strSuitePath = ( appconfig.Settings["SuitePath"]?.Value ?? Path.GetDirectoryName(m_strModulePath) );
-				// remove trailing backslashes
-				m_strSuitePath = m_strSuitePath.TrimEnd(chr);
-
-				Trace.WriteLine("Suite path: " + m_strSuitePath, CATEGORY);
 				//--------------------------------------------------------------
 				// set failed mail path
 				//--------------------------------------------------------------
