@@ -3,9 +3,9 @@
  * (else SuitePath), SuitePath (else the module's folder) and TempPath; the failed-mail and source
  * archive folders under the product folder; SourceArchives from <SuitePath>\data\product.config;
  * and the remoting client registrations of <ProductPath>\data\rclientsettings.xml (LoadComponents),
- * through which the agents reach the configuration service. IsCSIntitialized tells whether those
- * registrations are in place; a failed load is retried when asked again, so that scanning starts
- * once the configuration service's settings are there.
+ * through which the agents reach the configuration service. IsCSIntitialized tells whether the
+ * process has those registrations (another agent may have made them); until then the load is
+ * retried when asked again, so that scanning starts once the settings are there.
  */
 using System;
 using System.Collections;
@@ -91,12 +91,13 @@ namespace MEC.ExchangeAgents.Base
 					try
 					{
 						LoadComponents(m_strRemotingSettingsFile);
-						m_bCSIntitialized = true;
 					}
 					catch (Exception e)
 					{
 						Trace.WriteLine("warning: remoting client settings not loaded (" + m_strRemotingSettingsFile + "): " + e.Message, m_category);
 					}
+					// in place, whether this agent or another one in the process registered them
+					m_bCSIntitialized = System.Runtime.Remoting.RemotingConfiguration.GetRegisteredWellKnownClientTypes().Length > 0;
 				}
 				return m_bCSIntitialized;
 			}

@@ -1,13 +1,14 @@
 // Stand-in for the product's native scan engine (ScanEngineClass, a host of its own): the engine
 // itself (anti-virus, anti-spam and content rules) is not rebuilt. What it really does here: it
-// reads the item's properties (the persisted property bag) and the raw message, looks for the EICAR
-// anti-virus test string (in the raw data and in each decoded MIME part), and hands the message into
-// the product's queue through the MiddleMan Tx stand-in (queue midlayerqueue in the MiddleQueue
-// folder: app setting MalwareMiddleQueuePath, else <folder above this assembly>/MiddleQueue), where
-// the QAS coordinator takes it: the raw file is written beside the queue, the item carries the
-// agent's properties, and an infected item carries a threat report and the quarantine action. The
-// result flags say Quarantine (0x10) for an infected message, nothing for a clean one. An item with
-// no raw data (an SMTP command, before the message arrives) is clean and not queued.
+// reads the item's properties (the persisted property bag) and the raw message, and looks for the
+// EICAR anti-virus test string (in the raw data and in each decoded MIME part). An infected message
+// is handed into the product's quarantine queue through the MiddleMan Tx stand-in (queue
+// midlayerqueue in the MiddleQueue folder: app setting MalwareMiddleQueuePath, else <folder above
+// this assembly>/MiddleQueue), where the QAS coordinator takes it: the raw file is written beside
+// the queue, and the item carries the agent's properties, a threat report naming the virus scanning
+// rule (Rule://virusscan/virusscan) and the quarantine action; the result flags say Quarantine
+// (0x10). A clean message, or an item with no raw data (an SMTP command, before the message
+// arrives), gets no flags and is not queued.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -63,10 +64,10 @@ namespace GFISCANSLib
 			pFlags = 0;
 			if (raw.Length == 0)
 				return;
-			bool infected = IsInfected(raw);
-			Submit(props, raw, infected);
-			if (infected)
-				pFlags = FlagQuarantine;
+			if (!IsInfected(raw))
+				return;
+			Submit(props, raw);
+			pFlags = FlagQuarantine;
 		}
 
 		static bool IsInfected(byte[] raw)
@@ -103,8 +104,8 @@ namespace GFISCANSLib
 			return dir;
 		}
 
-		/// <summary>Puts the message into the QAS coordinator's queue.</summary>
-		static void Submit(PropertyHolder props, byte[] raw, bool infected)
+		/// <summary>Puts the infected message into the QAS coordinator's quarantine queue.</summary>
+		static void Submit(PropertyHolder props, byte[] raw)
 		{
 			string dir = QueueFolder();
 			Directory.CreateDirectory(dir);
@@ -127,27 +128,24 @@ namespace GFISCANSLib
 			string sender = all.ContainsKey(ItemSchema.PROPID_ItemSenderEmailAddress) ? Convert.ToString(all[ItemSchema.PROPID_ItemSenderEmailAddress]) : "";
 			all[ItemSchema.PROPID_ItemRawDataFile] = file;
 			all[ItemSchema.PROPID_ItemSubject] = subject;
-			all[ItemSchema.MES_ACTIONS_PROP_CURRENT_ACTION] = infected ? 0x800 : 0;
-			if (infected)
-			{
-				List<string> recipients = new List<string>();
-				object to;
-				if (all.TryGetValue(ItemSchema.PROPID_ItemAddrTo, out to))
-					foreach (Match m in Regex.Matches(Convert.ToString(to), @"[^\[\];:,\s]+@[^\[\];:,\s]+"))
-						recipients.Add(m.Value);
-				recipients.Insert(0, recipients.Count.ToString());
-				string ns = ItemSchema.MES_ACTIONS_DEFINITIONS_NAMESPACE;
-				all[ItemSchema.PROPID_ItemThreatReport] = "<ThreatReport><threat><threatpluginid>" + ThreatPluginId +
-					"</threatpluginid><threatdetail>EICAR-Test-File</threatdetail><isitemlevel>true</isitemlevel></threat></ThreatReport>";
-				all[ItemSchema.MES_ACTIONS_PROP_MAIL_SENDER] = new[] { sender };
-				all[ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST] = recipients.ToArray();
-				all[ItemSchema.MES_ACTIONS_PROP_MAIL_SUBJECT] = subject;
-				all[ItemSchema.MES_ACTIONS_PROP_MAIL_BLOCK_REPORT] = "Virus scanning: EICAR-Test-File";
-				all[ItemSchema.MES_ACTIONS_PROP_MAIL_MESSAGE_ID] = messageId;
-				all[ns + "quarantine/pluginid"] = ThreatPluginId;
-				all[ns + "quarantine/processtime"] = DateTime.Now;
-				all[ns + "quarantine/emailid"] = all.ContainsKey(UniqueEmailId) ? all[UniqueEmailId] : "{" + Guid.NewGuid() + "}";
-			}
+			all[ItemSchema.MES_ACTIONS_PROP_CURRENT_ACTION] = 0x800;
+			List<string> recipients = new List<string>();
+			object to;
+			if (all.TryGetValue(ItemSchema.PROPID_ItemAddrTo, out to))
+				foreach (Match m in Regex.Matches(Convert.ToString(to), @"[^\[\];:,\s]+@[^\[\];:,\s]+"))
+					recipients.Add(m.Value);
+			recipients.Insert(0, recipients.Count.ToString());
+			string ns = ItemSchema.MES_ACTIONS_DEFINITIONS_NAMESPACE;
+			all[ItemSchema.PROPID_ItemThreatReport] = "<ThreatReport><threat><threatpluginid>" + ThreatPluginId +
+				"</threatpluginid><threatinfringedruleid>Rule://virusscan/virusscan</threatinfringedruleid><threatdetail>EICAR-Test-File</threatdetail><isitemlevel>true</isitemlevel></threat></ThreatReport>";
+			all[ItemSchema.MES_ACTIONS_PROP_MAIL_SENDER] = new[] { sender };
+			all[ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST] = recipients.ToArray();
+			all[ItemSchema.MES_ACTIONS_PROP_MAIL_SUBJECT] = subject;
+			all[ItemSchema.MES_ACTIONS_PROP_MAIL_BLOCK_REPORT] = "Virus scanning: EICAR-Test-File";
+			all[ItemSchema.MES_ACTIONS_PROP_MAIL_MESSAGE_ID] = messageId;
+			all[ns + "quarantine/pluginid"] = ThreatPluginId;
+			all[ns + "quarantine/processtime"] = DateTime.Now;
+			all[ns + "quarantine/emailid"] = all.ContainsKey(UniqueEmailId) ? all[UniqueEmailId] : "{" + Guid.NewGuid() + "}";
 			foreach (KeyValuePair<string, object> p in all)
 			{
 				object v = p.Value;
