@@ -15,9 +15,7 @@ using Microsoft.Exchange.Data.Transport;
 using Microsoft.Exchange.Data.Common;
 using GFISCANSLib;
 using MEC.ExchangeAgents.Base;
-#if DKIM
 using MailEssentials.Dkim;
-#endif
 using MEC.Configuration.Base;
 using MEC.ManagedPropertyBag;
 using System.Net.Sockets;
@@ -136,7 +134,6 @@ namespace SelraNix.ExchangeAgents
                     {
 
                         Trace.WriteLine("Domain is enabled for Dkim", CATEGORY);
-#if DKIM // the DKIM library (126) is joined when its project is in the tree (see the project file)
                         MimeKitDkimSigner signer = new MimeKitDkimSigner();
                         DkimSigningOptions options = DkimSigningOptions.FromMELocalDomain(matchedDomain);
                         using (System.IO.Stream normalized = signer.NormalizeMimeContent(e.MailItem.GetMimeReadStream()))
@@ -173,7 +170,6 @@ namespace SelraNix.ExchangeAgents
                             msgstr01.Close();
                             msgstr01 = null;
                         }
-#endif
 
                         if (e.MailItem.Properties.ContainsKey(GuidProperty))
                         {
