@@ -3,7 +3,8 @@ using System.Collections; /// IEnumerator
 namespace SelraNix.ML.QSS {
     public enum EXPRESSIONOPERATORS {
         AND = 0,
-        OR = 1
+        OR = 1,
+        EXPRESSION_AND = AND // the name the store server (121) uses
     }
 
     public interface IQuarComplexFilter : IQuarFilterBase {

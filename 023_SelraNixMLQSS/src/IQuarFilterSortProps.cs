@@ -3,7 +3,8 @@ using System.Collections; /// IEnumerator
 namespace SelraNix.ML.QSS {
     public enum SORTDIRECTION {
         ASC = 0,
-        DSC = 1
+        DSC = 1,
+        SORT_ASCEND = ASC // the name the store server (121) uses
     }
 
     public interface IQuarFilterSortProps {

@@ -26,5 +26,6 @@ namespace SelraNix.ML.QSS {
     public enum STMCLOSEOPT {
         OPT_COMMIT = 0,
         OPT_DISCARD = 1,
+        NORMAL = OPT_COMMIT, ABORT = OPT_DISCARD, // the names the store server (121) uses
     }
 }

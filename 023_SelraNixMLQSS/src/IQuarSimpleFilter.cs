@@ -6,7 +6,8 @@ namespace SelraNix.ML.QSS {
         GREATER = 3,
         GREATEREQUAL = 4,
         CONTAINS = 5,
-        UNIQUE = 6
+        UNIQUE = 6,
+        FILTER_LESSEQUAL = SMALLEREQUAL // the name the store server (121) uses
     }
 
     public interface IQuarSimpleFilter : IQuarFilterBase {

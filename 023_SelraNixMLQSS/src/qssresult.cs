@@ -10,5 +10,10 @@ namespace SelraNix.ML.QSS {
         QSS_MAINTENANCE = 6, //! need to maintenance, for service to provide snapshot info
         QSS_ITEM_LOCKED = 7, //! item is in use, retry the operation
         ERR_PERMISSIONDENIED = 8, ERR_DELETEEDBYANOTHERADMIN = 9, NOTIFY_ACTIONUNDONE = 10, //! user may not act on the item; item already deleted by another admin; e-mail link action not done (callers: quarantine pages 011)
+        // The names the store server (121) uses, aliases of the same values
+        QSS_SUCCESS = QSS_OK, SUCCESS = QSS_OK, QSSRESULT_OK = QSS_OK, QSS_NOT_IMPLEMENTED = QSS_NOTIMPL,
+        QSS_EFAIL = QSS_FAIL, QSSERR = QSS_FAIL, FAILURE = QSS_FAIL, QSSRESULT_FAILED = QSS_FAIL,
+        QSSRESULT_TRUE = QSS_TRUE, ITEM_IN_STORE = QSS_TRUE, FILTER_ITEM = QSS_FALSE,
+        QSSRESULT_RESYNCH = QSS_RESYNCH, QSSRESULT_WARNING = QSS_RESYNCH, QSSRESULT_MAINTENANCE = QSS_MAINTENANCE,
     }
 }

@@ -45,6 +45,8 @@ namespace SelraNix.ML.QSS
                 m_mcx.logDebugError("Failed to Check if Audit Path " + exception);
                 fullName = Path.Combine(dataDir, filename + ext);
             }
+            if (string.IsNullOrEmpty(fullName)) // the rule holds no file name (or the rules database handed back an empty rule)
+                fullName = Path.Combine(dataDir, filename + ext);
             string extension = Path.GetExtension(fullName);
             string directoryName = Path.GetDirectoryName(fullName);
             string newFullName = Path.GetFileNameWithoutExtension(fullName) + "_" + DateTime.Now.Year + extension;

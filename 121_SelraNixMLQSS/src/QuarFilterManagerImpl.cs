@@ -91,7 +91,7 @@ namespace SelraNix.ML.QSS
                 filter = QuarFilterCoDec.GetFilterFromDefString(filterDef.FilterDefString);
 
                 //Obtain the current time.
-                if (QSSRESULT.SUCCESS != this.m_itemsDal.getQssTime(ref qssTime))
+                if (QSSRESULT.SUCCESS != this.m_itemsDal.getQssTime(out qssTime))
                 {
                     return;
                 }
@@ -128,7 +128,7 @@ namespace SelraNix.ML.QSS
                 int pageNumCounter = 0;
                 ArrayList page = null;
 
-                snapShotFromFilter.getNumPages(ref numPages);
+                snapShotFromFilter.getNumPages(out numPages);
                 if (numPages > 0)
                 {
                     pageNumCounter = 1;
@@ -138,7 +138,7 @@ namespace SelraNix.ML.QSS
                             break;
 
                         this.m_mcx.logDebugInfo("doFilterPurge::Purging page " + pageNumCounter);
-                        snapShotFromFilter.getPage(pageNumCounter, ref page);
+                        snapShotFromFilter.getPage(pageNumCounter, out page);
 
                         foreach (Hashtable item in page)
                         {
@@ -399,6 +399,21 @@ namespace SelraNix.ML.QSS
         public QSSRESULT purgeFilterDef(string filterId)
         {
             return this.m_dal.purgeFilterDef(filterId);
+        }
+
+        /// <summary>
+        /// The filters of one context by context name: "RSS" gives the filters with an RSS feed, any other the saved filters.
+        /// </summary>
+        public System.Collections.Generic.IDictionary<string, Hashtable> getListDefinedFilterByContext(string context)
+        {
+            Hashtable filterDefList = null;
+            if (context == "RSS")
+                this.m_dal.getFilterDefListByMask(2UL, ref filterDefList);
+            else
+                this.m_dal.getFilterDefList(ref filterDefList);
+            System.Collections.Generic.Dictionary<string, Hashtable> result = new System.Collections.Generic.Dictionary<string, Hashtable>();
+            result[context] = filterDefList ?? new Hashtable();
+            return result;
         }
 
         private QuarManageItemImpl m_manageitem;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.IO;
 using SelraNix.ML.QSS.SrcIDPlugins;
 using SelraNix.ML.QSS.DAL;
-using SelraNix.ML.QSS.Event;
 using LANDETRO.Common.ModuleContext;
 using MEC;
 using MEC.TicketManager.Base;

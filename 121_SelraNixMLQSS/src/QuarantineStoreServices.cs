@@ -8,7 +8,6 @@ using ML.Remoting;
 using MEC.ConfigurationServices;
 using MEC.TicketManager.Base;
 using SelraNix.ML.QSS.DAL;
-using MEC.Item;
 using SelraNix.ML.QSS.SrcIDPlugins;
 
 
@@ -132,7 +131,7 @@ namespace SelraNix.ML.QSS
 			m_mcx.setProp("http://mcx_prop/product/directory", ProductPath);
 			m_mcx.setProp(QssSchema.MCXPROP_QSSQUARSTOREDIR,QuarStorePath);
 			m_mcx.setProp(QssSchema.MCXPROP_QSSMETADATADIR,QuarStoreMetaDataDir);			
-			m_mcx.setProp(QssSchema.MCXPROP_QSSFILTERSDIR,QuarStoreMetaDataDir);
+			m_mcx.setProp(QssSchema.MCXPROP_QSSFILTERSDIR,QuarStoreFiltersDir);
 			m_mcx.setProp(QssSchema.MCXPROP_QSSRAWDATADIR,QuarStoreRawDataDir);
             m_mcx.setProp(QssSchema.MCXPROP_QSSTICKETSDIR, QuarStoreTickerMan);
 
@@ -326,6 +325,8 @@ namespace SelraNix.ML.QSS
 		public ITicketManager getQuarTicketManager()
 		{
 			m_mcx.logDebugInfo("QuarantineStoreServices::getQuarTicketManager...");
+			if (m_ticketManager == null)
+				m_ticketManager = GetTicketManagerInstance();
 			return ((ITicketManager)m_ticketManager);
 		}
 

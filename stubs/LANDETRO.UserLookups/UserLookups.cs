@@ -19,7 +19,8 @@ namespace LANDETRO.UserLookups
 		st_DN_smtp,
 		mailbox,
 		searchCN,
-		stUSER
+		stUSER,
+		CUSTOM_SEARCH
 	}
 
 	public interface IGFIDB
@@ -73,6 +74,8 @@ namespace LANDETRO.UserLookups
 				case SearchTypeEnum.stUSER:
 					name = name.Substring(name.LastIndexOf('\\') + 1);
 					break;
+				case SearchTypeEnum.CUSTOM_SEARCH: // an LDAP filter (attribute=value): machine accounts carry no directory attributes
+					return null;
 				case SearchTypeEnum.st_DN:
 				case SearchTypeEnum.searchCN:
 					if (name.StartsWith("CN=", StringComparison.OrdinalIgnoreCase))
@@ -92,37 +95,37 @@ namespace LANDETRO.UserLookups
 			{
 				string[] f = line.Split(':');
 				if (f.Length >= 5 && f[0].Equals(name, StringComparison.OrdinalIgnoreCase))
-					return new User(f[0], f[4].Split(',')[0], domain);
+					return new LANDETROUser(f[0], f[4].Split(',')[0], domain);
 			}
 			return null;
 		}
+	}
 
-		class User : IGFIUser
+	public class LANDETROUser : IGFIUser
+	{
+		readonly Dictionary<string, object> props = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+		internal LANDETROUser(string name, string fullName, string domain)
 		{
-			readonly Dictionary<string, object> props = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+			string mail = name + "@" + domain;
+			props["cn"] = name;
+			props["sAMAccountName"] = name;
+			props["displayName"] = fullName.Length > 0 ? fullName : name;
+			props["mail"] = mail;
+			props["proxyAddresses"] = new object[] { "SMTP:" + mail };
+			props["distinguishedName"] = "CN=" + name + ",CN=Users,DC=" + domain.Replace(".", ",DC=");
+		}
 
-			internal User(string name, string fullName, string domain)
-			{
-				string mail = name + "@" + domain;
-				props["cn"] = name;
-				props["sAMAccountName"] = name;
-				props["displayName"] = fullName.Length > 0 ? fullName : name;
-				props["mail"] = mail;
-				props["proxyAddresses"] = new object[] { "SMTP:" + mail };
-				props["distinguishedName"] = "CN=" + name + ",CN=Users,DC=" + domain.Replace(".", ",DC=");
-			}
+		public void Open()
+		{
+		}
 
-			public void Open()
-			{
-			}
-
-			public object GetProp(string name)
-			{
-				object v;
-				if (!props.TryGetValue(name, out v))
-					throw new ArgumentException("No such property: " + name, "name");
-				return v;
-			}
+		public object GetProp(string name)
+		{
+			object v;
+			if (!props.TryGetValue(name, out v))
+				throw new ArgumentException("No such property: " + name, "name");
+			return v;
 		}
 	}
 }
