@@ -2,12 +2,13 @@
  * The store server's own contracts that its classes implement and call: the core services handed to the
  * source-ID plug-ins (IQssCoreCtx and the managers it holds), the scan plug-in table entry, and the
  * streams an item's raw data is written through (SponsoredStream, the remote face of a DAL RawDataStream;
- * QssMonitoredStream, an open stream the discard queue watches).
+ * QssMonitoredStream, an open stream the discard queue watches) and read through (DataStream).
  */
 using System;
 using System.Collections;
 using System.IO;
 using System.Runtime.Remoting;
+using System.Runtime.Serialization;
 using LANDETRO.Common.ModuleContext;
 
 namespace SelraNix.ML.QSS
@@ -118,6 +119,52 @@ namespace SelraNix.ML.QSS
 				try { RemotingServices.Disconnect(this); } catch (Exception) { }
 			}
 			base.Dispose(disposing);
+		}
+	}
+
+	/// <summary>
+	/// An item's data handed to a remote caller (getItemData): it travels by value, so the caller reads a copy of
+	/// its own (Mono's remoting does not hand a remote stream's Read buffer back to the caller).
+	/// </summary>
+	public class DataStream : MemoryStream
+	{
+		private readonly byte[] m_data;
+
+		public DataStream(byte[] data) : base(data, false)
+		{
+			m_data = data;
+		}
+
+		public override ObjRef CreateObjRef(Type requestedType)
+		{
+			return new DataStreamRef(m_data);
+		}
+
+		[Serializable]
+		private class DataStreamRef : ObjRef, ISerializable
+		{
+			private readonly byte[] m_data;
+
+			public DataStreamRef(byte[] data)
+			{
+				m_data = data;
+			}
+
+			private DataStreamRef(SerializationInfo info, StreamingContext context)
+			{
+				m_data = (byte[])info.GetValue("data", typeof(byte[]));
+			}
+
+			public override void GetObjectData(SerializationInfo info, StreamingContext context)
+			{
+				info.SetType(typeof(DataStreamRef));
+				info.AddValue("data", m_data);
+			}
+
+			public override object GetRealObject(StreamingContext context)
+			{
+				return new MemoryStream(m_data, false);
+			}
 		}
 	}
 

@@ -112,7 +112,7 @@ namespace SelraNix.ML.QSS.SrcIDPlugins.Mail
 			string file = qssCoreCtx.ItemsDal.getFullFilename(itemId);
 			if (!File.Exists(file))
 				return QSSRESULT.QSS_FAIL;
-			itemData = new MemoryStream(File.ReadAllBytes(file));
+			itemData = new DataStream(File.ReadAllBytes(file));
 			return QSSRESULT.QSS_OK;
 		}
 

@@ -40,6 +40,9 @@ namespace BackEnd.Tests.RemotingHost
 			config.Load(Path.Combine(Root, "bin", "ML.Remoting.exe.config"));
 			((XmlElement)config.SelectSingleNode("//appSettings/add[@key='ProductPath']")).SetAttribute("value", Dir);
 			((XmlElement)config.SelectSingleNode("//appSettings/add[@key='SettingsDir']")).SetAttribute("value", Dir + "data/");
+			// The quarantine store's data-access layers load from the built bin/ (its store lies in the folder).
+			foreach (XmlElement dal in config.SelectNodes("//appSettings/add[contains(@key, 'DalAssemblyPath')]"))
+				dal.SetAttribute("value", Path.Combine(Root, dal.GetAttribute("value")));
 			// Logins of the machine's accounts are checked against this shadow file (the site tests write it).
 			XmlElement shadow = (XmlElement)config.SelectSingleNode("//appSettings").AppendChild(config.CreateElement("add"));
 			shadow.SetAttribute("key", "ShadowFile");
@@ -66,6 +69,8 @@ namespace BackEnd.Tests.RemotingHost
 			info.RedirectStandardInput = true;
 			info.RedirectStandardOutput = true;
 			info.EnvironmentVariables["MONO_IOMAP"] = "all";
+			// The client rows of the config name assemblies that the components load from the built bin/.
+			info.EnvironmentVariables["MONO_PATH"] = Path.Combine(Root, "bin");
 			host = new Process();
 			host.StartInfo = info;
 			host.OutputDataReceived += delegate(object sender, DataReceivedEventArgs e)

@@ -1,0 +1,138 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using BackEnd.Tests.RemotingHost;
+using MEC;
+using SelraNix.ML.QSS;
+using Xunit;
+
+namespace BackEnd.Tests.QuarantineStore
+{
+	/// <summary>
+	/// The quarantine store server (121) as the remoting host publishes it (QuarantineStore), over its Firebird
+	/// store in the host's product folder: mail items added through its input, listed by a filter, opened,
+	/// approved into the pickup folder, discarded, and found through a saved filter; the audit log.
+	/// </summary>
+	[Collection("Remoting host")]
+	public class QuarantineStoreTests
+	{
+		readonly RemotingHostFixture fx;
+		readonly IQuarantineStore store;
+
+		public QuarantineStoreTests(RemotingHostFixture fx)
+		{
+			this.fx = fx;
+			store = fx.Get<IQuarantineStore>("QuarantineStore");
+		}
+
+		/// <summary>Quarantines a mail of the transport agent source (151) with a unique subject; returns its id.</summary>
+		string Add(string sender, string subject)
+		{
+			string file = Path.Combine(fx.Dir, Guid.NewGuid().ToString("N") + ".eml");
+			File.WriteAllText(file, "From: " + sender + "\r\nTo: bob@corp.com\r\nSubject: " + subject + "\r\n\r\nbody of " + subject + "\r\n");
+			Hashtable props = new Hashtable();
+			props[ItemSchema.PROPID_ItemMultiPartType] = (uint)ItemSchema.ItemMultiPartType.Uni;
+			props[ItemSchema.PROPID_ItemSourceId] = 151u;
+			props[ItemSchema.PROPID_ItemSourceClassId] = "1";
+			props[ItemSchema.PROPID_ItemSubject] = subject;
+			props[ItemSchema.PROPID_ItemSenderEmailAddress] = sender;
+			props[ItemSchema.PROPID_ItemAddrTo] = "bob@corp.com";
+			props[ItemSchema.PROPID_ItemDeliveryTime] = DateTime.Now;
+			props[ItemSchema.PROPID_ItemRawDataFile] = file;
+			string id;
+			Assert.Equal(QSSRESULT.QSS_OK, store.getQuarInput().addQuarItem(props, file, out id));
+			return id;
+		}
+
+		static QuarFilterDef Filter(IQuarFilterBase filter)
+		{
+			QuarFilterDef def = new QuarFilterDef("");
+			def.FilterDefString = QuarFilterCoDec.GetDefStringFromFilter(filter);
+			return def;
+		}
+
+		ArrayList List(IQuarFilterDef def)
+		{
+			ArrayList page;
+			store.getQuarFilterManager().getQuarSnapShotFromFilter(def, null, 100).getPage(1, out page);
+			return page;
+		}
+
+		static string Tag()
+		{
+			return Guid.NewGuid().ToString("N").Substring(0, 8);
+		}
+
+		[Fact]
+		public void ItemsAreListedBySenderAndOpenWithTheirData()
+		{
+			string tag = Tag();
+			string first = Add("alice@ext.com", tag + " one");
+			Add("alice@ext.com", tag + " two");
+			Add("carol@ext.com", tag + " three");
+
+			QuarComplexFilter filter = new QuarComplexFilter(EXPRESSIONOPERATORS.AND);
+			filter.addCondition(new QuarSimpleFilter("ItemSubject", FILTEROPERATORS.CONTAINS, tag));
+			filter.addCondition(new QuarSimpleFilter("ItemDisplaySrcAddr", FILTEROPERATORS.CONTAINS, "ALICE"));
+			ArrayList page = List(Filter(filter));
+			Assert.Equal(new[] { tag + " one", tag + " two" }, page.Cast<Hashtable>().Select(i => (string)i["ItemSubject"]).OrderBy(s => s));
+
+			IQuarManageItem items = store.getQuarManageItem();
+			Hashtable props;
+			Assert.Equal(QSSRESULT.QSS_OK, items.getItemProps(first, out props));
+			Assert.Equal(tag + " one", props[ItemSchema.PROPID_ItemSubject]);
+			Assert.Equal("alice@ext.com", props[ItemSchema.PROPID_ItemSenderEmailAddress]);
+			Stream data;
+			Assert.Equal(QSSRESULT.QSS_OK, items.getItemData(first, out data));
+			Assert.Contains("body of " + tag + " one", new StreamReader(data).ReadToEnd());
+		}
+
+		[Fact]
+		public void ApproveWritesTheMailToThePickupFolderAndDiscardRemovesTheItem()
+		{
+			string tag = Tag();
+			string approved = Add("dave@ext.com", tag + " approved");
+			string discarded = Add("dave@ext.com", tag + " discarded");
+			IQuarManageItem items = store.getQuarManageItem();
+
+			Assert.Equal(QSSRESULT.QSS_OK, items.approveItem(approved));
+			string mail = Directory.GetFiles(Path.Combine(fx.Dir, "pickup")).Select(File.ReadAllText).Single(m => m.Contains(tag + " approved"));
+			Assert.StartsWith("X-Sender: dave@ext.com\r\nX-Receiver: bob@corp.com\r\nFrom: dave@ext.com", mail);
+
+			Assert.Equal(QSSRESULT.QSS_OK, items.discardItem(discarded));
+			Assert.Equal(QSSRESULT.QSS_FALSE, items.discardItem(discarded));
+			Assert.Empty(List(Filter(new QuarSimpleFilter("ItemSubject", FILTEROPERATORS.CONTAINS, tag))));
+		}
+
+		[Fact]
+		public void ASavedFilterListsOnlyItsMatches()
+		{
+			string tag = Tag();
+			Add("erin@ext.com", tag + " kept");
+			Add("frank@ext.com", tag + " other");
+			IQuarFilterManager filters = store.getQuarFilterManager();
+			IQuarFilterDef def;
+			Assert.Equal(QSSRESULT.QSS_OK, filters.createFilterDef(out def));
+			def.FilterDisplayName = "From erin";
+			def.FilterDefString = QuarFilterCoDec.GetDefStringFromFilter(new QuarSimpleFilter("ItemDisplaySrcAddr", FILTEROPERATORS.CONTAINS, "erin@"));
+			Assert.Equal(QSSRESULT.QSS_OK, filters.saveFilterDef(def));
+
+			ArrayList ids;
+			filters.getFilterIdList(out ids);
+			Assert.Contains(def.FilterId, ids.Cast<string>());
+			ArrayList page;
+			filters.getQuarSnapShotFromFilter(def.FilterId, null, 10).getPage(1, out page);
+			Assert.Equal(new[] { tag + " kept" }, page.Cast<Hashtable>().Select(i => (string)i["ItemSubject"]).Where(s => s.StartsWith(tag)));
+		}
+
+		[Fact]
+		public void TheAuditLogGetsALinePerEntry()
+		{
+			IQuarAudit audit = store.getQuarAudit();
+			Assert.True(audit.AddEntry("admin", new DateTime(2026, 3, 4, 5, 6, 7), AuditOperation.Approve, "\"a@ext.com\",\"b@corp.com\",\"hi\",\"\""));
+			Assert.StartsWith(fx.Dir, audit.AuditFile);
+			Assert.Contains("\"2026-03-04\",\"5:06:07\",\"admin\",\"Approve\",\"a@ext.com\"", File.ReadAllText(audit.AuditFile));
+		}
+	}
+}
