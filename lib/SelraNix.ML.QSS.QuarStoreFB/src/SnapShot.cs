@@ -43,6 +43,9 @@ namespace SelraNix.ML.QSS.DAL.FB
 					foreach (FieldInfo f in typeof(ItemSchema).GetFields(BindingFlags.Public | BindingFlags.Static))
 						if (f.Name.StartsWith("PROPNAME_") && f.FieldType == typeof(string))
 							names[((string)f.GetValue(null)).ToLowerInvariant()] = (string)f.GetValue(null);
+					// the names the filters and readers use for columns that have no PROPNAME in ItemSchema
+					foreach (string name in new string[] { "ItemDisplaySrcAddr", "ItemDisplayDstAddr", "ItemQuarStoreTime" })
+						names[name.ToLowerInvariant()] = name;
 					s_propNames = names;
 				}
 				return s_propNames;
