@@ -4,6 +4,7 @@
 # bin/registrykey.ini names (usekey, with the product Path = bin/) and the suite's product and company names
 # (suitekey, also named by Configuration/settings/registrykey_web.ini), the product's version. It also lays the attendant's settings
 # where the product's tools read them: <Path>/Attendant/Data/csettings.xml is the Cassini plug-in's bin/CSettings.xml.
+# It maps Firebird's embedded library for Mono (~/.mono/config).
 set -euo pipefail
 cd "$(dirname "$0")"
 bin="$(pwd)/bin"
@@ -21,5 +22,7 @@ Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\
 ')
 # csharp exits 0 on a compile error: any output is one.
 [ -z "$out" ] || { echo "$out" >&2; exit 1; }
+# FirebirdClient asks for the native library fbembed: Mono maps it to Debian's libfbclient.so.2 (Firebird embedded).
+mkdir -p ~/.mono; echo '<configuration><dllmap dll="fbembed" target="libfbclient.so.2" os="!windows"/></configuration>' > ~/.mono/config
 mkdir -p "$bin/Attendant/Data"
 ln -sfn ../../CSettings.xml "$bin/Attendant/Data/csettings.xml"
