@@ -174,7 +174,7 @@ namespace mesadmin.Tasks
             {
                 Trace.TraceInformation("Getting site [{0}]", i);
                 
-                _iis.GetNextEnumeratedWebsite(i, ref sid, ref sitename);
+                _iis.GetNextEnumeratedWebsite(i, out sid, out sitename);
 
                 Trace.TraceInformation("Site Info for [{0}]: {1} ; '{2}'", i, sid, sitename);
 
