@@ -37,7 +37,7 @@ namespace SelraNix.ML.QSS.DAL.FB
 
 		public QSSRESULT createFilterDef(ref IQuarFilterDef filterDef)
 		{
-			return createFilterDef(ref filterDef, Guid.NewGuid().ToString("B").ToUpperInvariant());
+			return createFilterDef(ref filterDef, Guid.NewGuid().ToString());
 		}
 
 		public QSSRESULT createFilterDef(ref IQuarFilterDef filterDef, string filterId)
