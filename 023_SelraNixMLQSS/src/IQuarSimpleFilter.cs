@@ -7,7 +7,8 @@ namespace SelraNix.ML.QSS {
         GREATEREQUAL = 4,
         CONTAINS = 5,
         UNIQUE = 6,
-        FILTER_LESSEQUAL = SMALLEREQUAL // the name the store server (121) uses
+        FILTER_LESSEQUAL = SMALLEREQUAL, // the name the store server (121) uses
+        GREATERTHAN = GREATER, GREATERTHANOREQUAL = GREATEREQUAL, LESSTHAN = SMALLER, LESSTHANOREQUAL = SMALLEREQUAL // the names of the OleDb data-access layer (008)
     }
 
     public interface IQuarSimpleFilter : IQuarFilterBase {
