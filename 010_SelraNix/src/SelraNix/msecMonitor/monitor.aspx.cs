@@ -19,8 +19,8 @@ using System.Configuration;
 using LANDETRO.Common.Web.FEViews;
 using LANDETRO.Common.Web.Localization;
 using SelraNix.Quarantine;
-using SelraNix.ML.RemoteMonitor;
-using SelraNix.ML.Configuration;
+using MEC.RemoteMonitor;
+using MEC.Configuration;
 
 namespace SelraNix.msecMonitor
 {
@@ -299,7 +299,7 @@ namespace SelraNix.msecMonitor
 						            
 					//Start the call
 					System.Diagnostics.Trace.WriteLine("Calling remote method.", _cat);
-					remObj.checkProductExpiry(out messageCodeTemp, out expiredTemp);
+					remObj.checkProductExpiry(ref messageCodeTemp, ref expiredTemp);
 					System.Diagnostics.Trace.WriteLine("expired value is :: "+expiredTemp.ToString(), _cat);
 					System.Diagnostics.Trace.WriteLine("messageCode value is :: "+messageCodeTemp.ToString(), _cat);
 					string expDateMessage = "";
