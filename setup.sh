@@ -8,6 +8,7 @@
 # Under suitekey it writes the product folder (path) and the SMTP relay mode (Config\use_local_smtp = 1: no Exchange
 # here, the relay manager 048 runs the relay).
 # The MiddleMan queue of the older QAS coordinator (005), which names no queue itself: <usekey>\MiddleMan.
+# It maps Firebird's embedded library for Mono (~/.mono/config).
 set -euo pipefail
 cd "$(dirname "$0")"
 bin="$(pwd)/bin"
@@ -35,6 +36,8 @@ Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\
 ')
 # csharp exits 0 on a compile error: any output is one.
 [ -z "$out" ] || { echo "$out" >&2; exit 1; }
+# FirebirdClient asks for the native library fbembed: Mono maps it to Debian's libfbclient.so.2 (Firebird embedded).
+mkdir -p ~/.mono; echo '<configuration><dllmap dll="fbembed" target="libfbclient.so.2" os="!windows"/></configuration>' > ~/.mono/config
 mkdir -p "$bin/Attendant/Data"
 ln -sfn ../../CSettings.xml "$bin/Attendant/Data/csettings.xml"
 # The service host's plug-ins read registrykey.ini in the host's ProductPath, the checkout root (the coordinators,
