@@ -4,6 +4,8 @@
 # bin/registrykey.ini names (usekey, with the product Path = bin/) and the suite's product and company names
 # (suitekey, also named by Configuration/settings/registrykey_web.ini). It also lays the attendant's settings
 # where the product's tools read them: <Path>/Attendant/Data/csettings.xml is the Cassini plug-in's bin/CSettings.xml.
+# It maps Firebird's embedded client (fbembed) to Debian's libfbclient for Mono, and creates the e-mail log
+# database Data/LOGS.FDB with LogsFDBCreator, as the installer does.
 set -euo pipefail
 cd "$(dirname "$0")"
 bin="$(pwd)/bin"
@@ -19,3 +21,9 @@ Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\CompanyName
 [ -z "$out" ] || { echo "$out" >&2; exit 1; }
 mkdir -p "$bin/Attendant/Data"
 ln -sfn ../../CSettings.xml "$bin/Attendant/Data/csettings.xml"
+# FirebirdClient asks for fbembed from generated code, so a dll's own .config is not read: map it for the user.
+mkdir -p "$HOME/.mono"
+grep -qs 'dll="fbembed"' "$HOME/.mono/config" ||
+  echo '<configuration><dllmap dll="fbembed" target="libfbclient.so.2" os="!windows"/></configuration>' > "$HOME/.mono/config"
+mkdir -p Data
+mono bin/LogsFDBCreator.exe

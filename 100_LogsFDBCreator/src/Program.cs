@@ -35,7 +35,8 @@ namespace LogsFDBCreator
 			} 
 			catch 
 			{ 
-				AllocConsole(); 
+				// without Kernel32 (Mono) AllocConsole throws too: the process already has its console
+				try { AllocConsole(); } catch (TypeLoadException) { }
 				Trace.WriteLine ("Alloc Console", logCategory);
 			}
             DirectoryInfo dirInfoObj = Directory.GetParent(dirMetaData);
@@ -118,7 +119,10 @@ namespace LogsFDBCreator
                 CodedScript codeScript = new CodedScript(0, "");
                 foreach (String tempStr in codeScript.ScriptResults)
                 {
-                    myScriptExec.SqlStatements.Add(tempStr);
+                    // FirebirdClient 10 takes parsed statements (SqlStatements is gone)
+                    FbScript script = new FbScript(tempStr);
+                    script.Parse();
+                    myScriptExec.AppendSqlStatements(script);
                 }
                 myScriptExec.Execute();
                 myConnection.Close();
@@ -164,7 +168,10 @@ namespace LogsFDBCreator
                 CodedScript codeScript = new CodedScript(currentVersion, dbPath);
                 foreach (String tempStr in codeScript.ScriptResults)
                 {
-                    myScriptExec.SqlStatements.Add(tempStr);
+                    // FirebirdClient 10 takes parsed statements (SqlStatements is gone)
+                    FbScript script = new FbScript(tempStr);
+                    script.Parse();
+                    myScriptExec.AppendSqlStatements(script);
                 }
                 myScriptExec.Execute();
                 myConnection.Close();
