@@ -25,15 +25,15 @@ namespace MEC.ReportingActivity
         CentralizationObj _centralizationSettings;
         ReportingActivityConfiguration _activityConfiguration;
 
-        readonly RemotingActivator.RemotingActivator _activator;
+        readonly MEC.RemotingActivator _activator;
 
-        public CentralizedReportingClient(RemotingActivator.RemotingActivator activator = null)
+        public CentralizedReportingClient(MEC.RemotingActivator activator = null)
         {
             _activator = activator;
         }
 
         public CentralizedReportingClient()
-            : this(new RemotingActivator.RemotingActivator())
+            : this(new MEC.RemotingActivator())
         {
 
         }

@@ -1,19 +1,11 @@
 using System.Runtime.InteropServices;
 using System.Text;
+using static LANDETRO.Common.PrivateProfile;
 
 namespace MEC.ReportingActivity
 {
     class IniFile
     {
-        [DllImport("Kernel32.dll", CharSet = CharSet.Ansi)]
-        private static extern bool WritePrivateProfileString(string section, string key, string val, string filename);
-
-        [DllImport("Kernel32.dll")]
-        private static extern int GetPrivateProfileInt(string section, string key, int dflt, string filename);
-
-        [DllImport("Kernel32.dll")]
-        private static extern int GetPrivateProfileString(string section, string key, string dflt, StringBuilder buf, int nBufLen, string filename);
-
         readonly string iniFileName;
 
         private string _section = "Settings";

@@ -8,17 +8,12 @@ using System.Net;
 using LANDETRO.ML.MiddleMan;
 
 using MailEssentials.Configuration;
-using MailEssentials.Configuration.Attributes;
 using MailEssentials.Configuration.Model;
-using MailEssentials.Configuration.Model.Properties;
-using MailEssentials.Configuration.Utility;
 using MailEssentials.Logger;
 using MailEssentials.NotificationServices;
 using MailEssentials.Reporting;
-using MailEssentials.Utilities.Collections;
 
 using MEC.Configuration.Base;
-using MEC.Item;
 using MEC.QAS;
 
 namespace MEC.ReportingActivity
@@ -57,7 +52,7 @@ namespace MEC.ReportingActivity
             return _localDomains.Contains(sDom.ToLower());
         }
 
-        public void ProcessItem(Item.Item item)
+        public void ProcessItem(MEC.Item item)
         {
             Log.Info("ReportingActivity::ProcessItem >>");
             var report = new ReportEntry();

@@ -11,7 +11,6 @@ using LANDETRO.ML.MiddleMan;
 using MailEssentials.Configuration;
 using MailEssentials.Logger;
 using MailEssentials.NotificationServices;
-using MEC.Item;
 using ML.Svc;
 using Timer = System.Timers.Timer;
 
@@ -331,7 +330,7 @@ namespace MEC.ReportingActivity
         private void SubmitQueueItem(IMiddleManRxMessage msmqMessage, ReportingItemSource msmqMessageSource)
         {
             var msmqMsgPropEnum = msmqMessage as IMiddleManPropertyBagEnum;
-            var item = new Item.Item(msmqMsgPropEnum);
+            var item = new MEC.Item(msmqMsgPropEnum);
 
             foreach (var key in item.Properties.Keys)
             {

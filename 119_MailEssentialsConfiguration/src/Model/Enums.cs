@@ -68,6 +68,11 @@ namespace MailEssentials.Configuration.Model
         [Obsolete]
         MicrosoftAccessDb,
         MircosoftSqlServerDb,
-        FirebirdDb
+        FirebirdDb,
+        // spellings the reporting parts (018, 022, 039) use
+        SqlServer = MircosoftSqlServerDb, MsSql = MircosoftSqlServerDb, MsSQL = MircosoftSqlServerDb, SQLServer = MircosoftSqlServerDb,
+        Firebird = FirebirdDb, FirebirdDatabase = FirebirdDb,
+        // the Access back end is no longer written to: reporting has no database
+        Disabled = MicrosoftAccessDb
     }
 }

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Remoting;
+using BackEnd.Tests.RemotingHost;
+using FirebirdSql.Data.FirebirdClient;
+using MailEssentials.Configuration.Model;
+using MEC;
+using MEC.Configuration.Base;
+using MEC.ReportingActivity;
+using Xunit;
+
+namespace BackEnd.Tests.ReportingActivity
+{
+	/// <summary>
+	/// The reporting activity (018) in a plug-in domain of its own that reaches the configuration back end of a
+	/// remoting host, as the service host's domains do. Its settings come from the Jet configuration store, which
+	/// Mono cannot open, so the test hands it the settings that store would give: reporting on, Firebird, a
+	/// database file. Items are the ones the reporting queue carries.
+	/// </summary>
+	[Collection("Remoting host")]
+	public class ReportingActivityTests : IDisposable
+	{
+		readonly AppDomain domain;
+		readonly ActivityProcess activity;
+		readonly string config = Path.Combine(Path.GetTempPath(), "rep" + Guid.NewGuid().ToString("N") + ".config");
+		readonly string db = Path.Combine(Path.GetTempPath(), "rep" + Guid.NewGuid().ToString("N") + ".fdb");
+
+		public ReportingActivityTests(RemotingHostFixture fx)
+		{
+			File.WriteAllText(config, "<configuration><system.runtime.remoting><application><client>" +
+				"<wellknown type=\"MEC.Configuration.Base.IRemotingHelper, MEC.Configuration.Base\" url=\"tcp://127.0.0.1:" + fx.Port + "/RemotingHelper\"/>" +
+				"</client></application></system.runtime.remoting></configuration>");
+			AppDomainSetup setup = new AppDomainSetup();
+			setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
+			setup.ConfigurationFile = config;
+			domain = AppDomain.CreateDomain("Reporting activity", null, setup);
+			activity = (ActivityProcess)domain.CreateInstanceAndUnwrap(typeof(ActivityProcess).Assembly.FullName, typeof(ActivityProcess).FullName);
+		}
+
+		public void Dispose()
+		{
+			AppDomain.Unload(domain);
+			File.Delete(config);
+			File.Delete(db);
+		}
+
+		[Fact]
+		public void QueueItemsOfTwoDirectionsAreWrittenWithSendersRecipientsAndThreats()
+		{
+			activity.Configure(db);
+			activity.Process("{11111111-0000-0000-0000-000000000001}", "a@corp.test", "x@out.test", (int)MessageDirection.Outbound, "Report one", null, 0, null);
+			activity.Process("{11111111-0000-0000-0000-000000000002}", "x@out.test", "smtp:a@corp.test;b@corp.test", (int)MessageDirection.Inbound, "Cheap pills", "DNSBL listed", (int)ReportingAntispamPluginId.Dnsbl, null);
+			activity.Process("{11111111-0000-0000-0000-000000000003}", "a@corp.test", "y@out.test", (int)MessageDirection.Outbound, "Infected",
+				null, 0, "<ThreatReport><threat><threatpluginid>16</threatpluginid><threatdetail>Virus found</threatdetail></threat></ThreatReport>");
+			// an item without its unique id is dropped
+			activity.Process("", "a@corp.test", "y@out.test", (int)MessageDirection.Outbound, "No id", null, 0, null);
+
+			using (var connection = new FbConnection(new FbConnectionStringBuilder { Database = db, UserID = "SYSDBA", Password = "masterkey", ServerType = FbServerType.Embedded, Pooling = false }.ToString()))
+			{
+				connection.Open();
+				Func<string, string> one = sql => { using (var c = new FbCommand(sql, connection)) return Convert.ToString(c.ExecuteScalar()); };
+				Assert.Equal("3", one("SELECT COUNT(*) FROM \"meces_processed\""));
+				// a@corp.test sent two messages (type 2) and received one (type 1); it is a local address, x@out.test is not
+				Assert.Equal("2", one("SELECT COUNT(*) FROM \"meces_emailusers\" e JOIN \"meces_users\" u ON u.\"id\" = e.\"userid\" WHERE u.\"emailaddress\" = 'a@corp.test' AND e.\"type\" = 2"));
+				Assert.Equal("1", one("SELECT COUNT(*) FROM \"meces_emailusers\" e JOIN \"meces_users\" u ON u.\"id\" = e.\"userid\" WHERE u.\"emailaddress\" = 'a@corp.test' AND e.\"type\" = 1"));
+				Assert.Equal("a@corp.test b@corp.test", one("SELECT LIST(\"emailaddress\", ' ') FROM (SELECT \"emailaddress\" FROM \"meces_users\" WHERE \"islocal\" ORDER BY 1)"));
+				Assert.Equal(((int)MessageDirection.Inbound).ToString(), one("SELECT \"direction\" FROM \"meces_processed\" WHERE \"uniqueguid\" = '{11111111-0000-0000-0000-000000000002}'"));
+				Assert.Equal("DNSBL listed", one("SELECT b.\"blockreason\" FROM \"meces_spam\" s JOIN \"meces_blockreasons\" b ON b.\"id\" = s.\"blockreasonid\" WHERE s.\"pluginid\" = " + (int)ReportingAntispamPluginId.Dnsbl));
+				Assert.Equal("Virus found", one("SELECT b.\"blockreason\" FROM \"meces_malware\" m JOIN \"meces_blockreasons\" b ON b.\"id\" = m.\"blockreasonid\" WHERE m.\"pluginid\" = 16 AND m.\"topthreat\""));
+			}
+		}
+	}
+
+	/// <summary>The plug-in domain: the activity with the reporting settings applied, fed with queue items.</summary>
+	public class ActivityProcess : MarshalByRefObject
+	{
+		MEC.ReportingActivity.ReportingActivity activity;
+
+		public void Configure(string db)
+		{
+			RemotingConfiguration.Configure(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, false);
+			var configuration = (ReportingActivityConfiguration)Activator.CreateInstance(typeof(ReportingActivityConfiguration),
+				BindingFlags.Instance | BindingFlags.NonPublic, null,
+				new object[] { true, new[] { "corp.test" }, ReportingBackendType.FirebirdDb, null, db, "admin@corp.test", null, null }, null);
+			activity = new MEC.ReportingActivity.ReportingActivity();
+			activity.ApplyConfiguration(configuration);
+		}
+
+		public void Process(string id, string sender, string to, int direction, string subject, string blockReason, int pluginId, string threatReport)
+		{
+			var item = new Item();
+			item.Properties[ItemSchema.PROPID_ItemUniqueEmailId] = id;
+			item.Properties[ItemSchema.PROPID_ItemMessageId] = "<" + subject.Replace(' ', '.') + "@corp.test>";
+			item.Properties[ItemSchema.PROPID_ItemSubject] = subject;
+			item.Properties[ItemSchema.PROPID_ItemSize] = 1234;
+			item.Properties[ItemSchema.PROPID_ItemSenderEmailAddress] = sender;
+			item.Properties[ItemSchema.PROPID_ItemScanDateTime] = DateTime.Now;
+			item.Properties[ItemSchema.PROPID_ItemScanDirection] = direction;
+			item.Properties[ItemSchema.PROPID_ItemAddrTo] = to;
+			if (blockReason != null)
+			{
+				item.Properties[ItemSchema.PROPID_ReportingBlockReason] = blockReason;
+				item.Properties[ItemSchema.PROPID_ReportingPluginId] = pluginId;
+			}
+			if (threatReport != null)
+				item.Properties[ItemSchema.PROPID_ItemThreatReport] = threatReport;
+			activity.ProcessItem(item);
+		}
+	}
+}
