@@ -2,7 +2,6 @@ using System;
 
 using MEC.Configuration;
 using MEC.Configuration.Base;
-using MEC.Activator;
 
 namespace MEC.Reporting.Utilities
 {

@@ -28,7 +28,7 @@ namespace MEC.Configuration
 		/// <summary>Key the auto-update and patch services use for proxy credentials.</summary>
 		private const string B_ProxyKey = "PROXY_KEY_PLACEHOLDER";
 		/// <summary>Key the reporting side uses for the reporting database password.</summary>
-		private const string B_SimpleKey = "{CRYPTO-KEY-PLACEHOLDER}";
+		internal const string B_SimpleKey = "{CRYPTO-KEY-PLACEHOLDER}";
 		private const string B_ScanningGroupsFile = "ScanningGroups.xml";
 		private const string B_UserModeAD = "GFIADCACHE";
 		private const string B_UserModeLocal = "ADO";
