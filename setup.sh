@@ -5,7 +5,7 @@
 # (suitekey, also named by Configuration/settings/registrykey_web.ini). It also lays the attendant's settings
 # where the product's tools read them: <Path>/Attendant/Data/csettings.xml is the Cassini plug-in's bin/CSettings.xml.
 # It maps Firebird's embedded client (fbembed) to Debian's libfbclient for Mono, and creates the e-mail log
-# database Data/LOGS.FDB with LogsFDBCreator, as the installer does.
+# database Data/LOGS.FDB with LogsFDBCreator and lays the report definitions in Data/, as the installer does.
 set -euo pipefail
 cd "$(dirname "$0")"
 bin="$(pwd)/bin"
@@ -27,3 +27,7 @@ grep -qs 'dll="fbembed"' "$HOME/.mono/config" ||
   echo '<configuration><dllmap dll="fbembed" target="libfbclient.so.2" os="!windows"/></configuration>' > "$HOME/.mono/config"
 mkdir -p Data
 mono bin/LogsFDBCreator.exe
+# the report manager's definitions (kept when there: custom reports are saved into it)
+for f in MECES_Reporting.xml MECES_Reporting_Upg.xml; do
+  [ -f "Data/$f" ] || cp "099_MECReportingUtilities/Data/$f" Data/
+done

@@ -6,14 +6,12 @@ using System.Text;
 using System.Data;
 using System.Data.Common;
 using MEC.Reporting.Utilities;
-using CLibrary;
 using System.IO;
 using System.Configuration;
 using System.Globalization;
 using MEC.Reporting.Base;
-using ML.app.Mail.Common;
+using UserCommunicationReport = MEC.Reporting.Generator.UserCommunicationReport;
 using System.Xml.Serialization;
-using MEC.Reporting.Utilities.Transcoder;
 using System.Xml;
 using DevExpress.XtraReports.UI;
 using DevExpress.XtraPrinting;
@@ -196,7 +194,7 @@ namespace MEC.Reporting.ReportHelper
                 ReportStatus reportStatus = new ReportStatus(guid, threadId);
                 SharedProcess.GeneratedReports().Add(reportStatus);
 
-                LocalProcess.GeneratedThreads().Add(threadId, thread);
+                LocalProcess.GeneratedThreads().Add(guid, thread);
 
                 bInserted = true;
 
@@ -280,7 +278,7 @@ namespace MEC.Reporting.ReportHelper
                         {
                             int reportId = SharedProcess.GeneratedReports()[i].ReportId;
                             SharedProcess.GeneratedReports().RemoveAt(i);
-                            KillThreadReport(reportId);
+                            KillThreadReport(reportGuid);
                             Log.SaveToLog(String.Format("Cleaned Report with Guid: {0}", reportGuid));
                         }
                     }
@@ -305,7 +303,7 @@ namespace MEC.Reporting.ReportHelper
             }
         }
 
-        private void KillThreadReport(int reportId)
+        private void KillThreadReport(Guid reportId)
         {
             try
             {

@@ -27,7 +27,7 @@ namespace MEC.Reporting.ReportHelper
     /// <summary>
     /// This class will manage all the reporting requests
     /// </summary>
-    public class ReportManager : MarshalByRefObject, IRemotingComponent, IReporting
+    public partial class ReportManager : MarshalByRefObject, IRemotingComponent, IReporting
     {
         #region Constants
 
@@ -196,7 +196,7 @@ namespace MEC.Reporting.ReportHelper
             try
             {
                 ReportGenerator reportGenerator = new ReportGenerator(culture);
-                return reportGenerator.GetEmails(from, startDate, endDate);
+                return reportGenerator.GetEmails(from, startDate, endDate, null);
             }
             catch (Exception ex)
             {

@@ -170,7 +170,7 @@ namespace MEC.Reporting.ReportHelper
             List<FilterReportingServer> reportingServers;
             try
             {
-                ReportGenerator reportGenerator = new ReportGenerator();
+                MEC.Reporting.Generator.ReportGenerator reportGenerator = new MEC.Reporting.Generator.ReportGenerator();
                 reportingServers = reportGenerator.GetReportingServers();
             }
             catch (Exception ex)
@@ -227,14 +227,14 @@ namespace MEC.Reporting.ReportHelper
 
         private void SubmitReportTask(object param)
         {
-            ReportGenerator reportGenerator = new ReportGenerator(_culture);
+            MEC.Reporting.Generator.ReportGenerator reportGenerator = new MEC.Reporting.Generator.ReportGenerator(_culture);
             ReportGeneratorParams reportParams = (ReportGeneratorParams)param;
             reportGenerator.Trigger(reportParams);
         }
 
         private void SubmitMailInsightsReportTask(object param)
         {
-            ReportGenerator reportGenerator = new ReportGenerator(_culture);
+            MEC.Reporting.Generator.ReportGenerator reportGenerator = new MEC.Reporting.Generator.ReportGenerator(_culture);
             MailInsightsParams reportParams = (MailInsightsParams)param;
             reportGenerator.GenerateMailInsightsReport(reportParams);
         }

@@ -7,7 +7,6 @@ using MEC.Reporting.Generator;
 using MEC.Reporting.Utilities;
 using System.Configuration;
 using System.Data;
-using ML.Remoting.Base;
 
 namespace MEC.Reporting.ReportHelper
 {
@@ -74,7 +73,7 @@ namespace MEC.Reporting.ReportHelper
         }
         private void SubmitReportTask(object param)
         {
-            ReportGenerator reportGenerator = new ReportGenerator(culture);
+            MEC.Reporting.Generator.ReportGenerator reportGenerator = new MEC.Reporting.Generator.ReportGenerator(culture);
             reportGenerator.Trigger((ReportGeneratorParams)param);
         }
 
@@ -111,7 +110,7 @@ namespace MEC.Reporting.ReportHelper
         }
         private void SubmitMailInsightsReportTask(object param)
         {
-            ReportGenerator reportGenerator = new ReportGenerator(culture);
+            MEC.Reporting.Generator.ReportGenerator reportGenerator = new MEC.Reporting.Generator.ReportGenerator(culture);
             reportGenerator.GenerateMailInsightsReport((MailInsightsParams)param);
         }
         internal static bool UpdateStatus(Guid guid, PROGRESS progress, object report)
@@ -159,7 +158,7 @@ namespace MEC.Reporting.ReportHelper
         {
             try
             {
-                ReportGenerator reportGenerator = new ReportGenerator();
+                MEC.Reporting.Generator.ReportGenerator reportGenerator = new MEC.Reporting.Generator.ReportGenerator();
                 return reportGenerator.GetReportingServers();
             }
             catch (Exception ex)

@@ -61,6 +61,7 @@ namespace DevExpress.XtraReports.UI
         public void ExportToRtf(Stream stream) { throw Refused("RTF"); }
         public void ExportToMht(Stream stream) { throw Refused("MHT"); }
         public void ExportToImage(Stream stream) { throw Refused("image"); }
+        public void ExportToImage(Stream stream, ImageExportOptions options) { throw Refused("image"); }
 
         static NotSupportedException Refused(string format)
         {
@@ -102,6 +103,13 @@ namespace DevExpress.XtraReports.UI
 namespace DevExpress.XtraPrinting
 {
     public enum HtmlExportMode { SingleFile, SingleFilePageByPage, DifferentFiles }
+
+    public enum ImageExportMode { SingleFile, SingleFilePageByPage, DifferentFiles }
+
+    public class ImageExportOptions
+    {
+        public ImageExportMode ExportMode { get; set; }
+    }
 
     public class HtmlExportOptions
     {

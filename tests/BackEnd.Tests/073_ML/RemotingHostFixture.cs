@@ -32,7 +32,7 @@ namespace BackEnd.Tests.RemotingHost
 		{
 			foreach (string sub in new[] { "bin", "data", "transfers", "logs", "FailedMails" })
 				Directory.CreateDirectory(Dir + sub);
-			foreach (string file in new[] { "ML.Remoting.exe", "ML.Svc.dll", "LANDETRO.Common.dll", "MEC.Configuration.Base.dll" })
+			foreach (string file in new[] { "ML.Remoting.exe", "ML.Svc.dll", "LANDETRO.Common.dll", "MEC.Configuration.Base.dll", "MEC.Reporting.Base.dll" })
 				File.Copy(Path.Combine(Root, "bin", file), Dir + "bin/" + file);
 
 			Port = FreePort();
