@@ -18,4 +18,13 @@ namespace MailEssentials.Utilities.NativeWrappers
 			return new Holder();
 		}
 	}
+
+	/// <summary>Write in the form callers use without ref.</summary>
+	public static class PropertyBagExtensions
+	{
+		public static void Write(this IPropertyBag bag, string pszPropName, object pVar)
+		{
+			bag.Write(pszPropName, ref pVar);
+		}
+	}
 }
