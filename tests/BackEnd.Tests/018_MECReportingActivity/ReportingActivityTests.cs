@@ -71,6 +71,18 @@ namespace BackEnd.Tests.ReportingActivity
 				Assert.Equal("Virus found", one("SELECT b.\"blockreason\" FROM \"meces_malware\" m JOIN \"meces_blockreasons\" b ON b.\"id\" = m.\"blockreasonid\" WHERE m.\"pluginid\" = 16 AND m.\"topthreat\""));
 			}
 		}
+
+		// An entry the database refuses (here: its id is there already) is handed back for the recovery queue with
+		// its tries counted, up to three; then it is dropped.
+		[Fact]
+		public void RefusedEntryIsRetriedThreeTimesThenDropped()
+		{
+			activity.Configure(db);
+			Assert.Equal("written or dropped", activity.ProcessAgain("{22222222-0000-0000-0000-000000000001}", null));
+			Assert.Equal("FbException 0", activity.ProcessAgain("{22222222-0000-0000-0000-000000000001}", null));
+			Assert.Equal("FbException 2", activity.ProcessAgain("{22222222-0000-0000-0000-000000000001}", 1));
+			Assert.Equal("written or dropped", activity.ProcessAgain("{22222222-0000-0000-0000-000000000001}", 2));
+		}
 	}
 
 	/// <summary>The plug-in domain: the activity with the reporting settings applied, fed with queue items.</summary>
@@ -90,6 +102,28 @@ namespace BackEnd.Tests.ReportingActivity
 
 		public void Process(string id, string sender, string to, int direction, string subject, string blockReason, int pluginId, string threatReport)
 		{
+			activity.ProcessItem(NewItem(id, sender, to, direction, subject, blockReason, pluginId, threatReport));
+		}
+
+		/// <summary>Processes an item with the tries it already had; the exception's type and the tries the item then holds.</summary>
+		public string ProcessAgain(string id, int? tries)
+		{
+			Item item = NewItem(id, "a@corp.test", "x@out.test", (int)MessageDirection.Outbound, "Again", null, 0, null);
+			if (tries.HasValue)
+				item.Properties[ItemSchema.PROPID_ReportingFailedQueueTries] = tries.Value;
+			try
+			{
+				activity.ProcessItem(item);
+				return "written or dropped";
+			}
+			catch (Exception e)
+			{
+				return e.GetType().Name + " " + item.Properties[ItemSchema.PROPID_ReportingFailedQueueTries];
+			}
+		}
+
+		static Item NewItem(string id, string sender, string to, int direction, string subject, string blockReason, int pluginId, string threatReport)
+		{
 			var item = new Item();
 			item.Properties[ItemSchema.PROPID_ItemUniqueEmailId] = id;
 			item.Properties[ItemSchema.PROPID_ItemMessageId] = "<" + subject.Replace(' ', '.') + "@corp.test>";
@@ -106,7 +140,7 @@ namespace BackEnd.Tests.ReportingActivity
 			}
 			if (threatReport != null)
 				item.Properties[ItemSchema.PROPID_ItemThreatReport] = threatReport;
-			activity.ProcessItem(item);
+			return item;
 		}
 	}
 }
