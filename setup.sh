@@ -23,8 +23,12 @@ mkdir -p "$bin/Attendant/Data"
 ln -sfn ../../CSettings.xml "$bin/Attendant/Data/csettings.xml"
 # FirebirdClient asks for fbembed from generated code, so a dll's own .config is not read: map it for the user.
 mkdir -p "$HOME/.mono"
-grep -qs 'dll="fbembed"' "$HOME/.mono/config" ||
-  echo '<configuration><dllmap dll="fbembed" target="libfbclient.so.2" os="!windows"/></configuration>' > "$HOME/.mono/config"
+map='<dllmap dll="fbembed" target="libfbclient.so.2" os="!windows"/>'
+if [ ! -f "$HOME/.mono/config" ]; then
+  echo "<configuration>$map</configuration>" > "$HOME/.mono/config"
+elif ! grep -q 'dll="fbembed"' "$HOME/.mono/config"; then
+  sed -i "s|</configuration>|$map</configuration>|" "$HOME/.mono/config"
+fi
 mkdir -p Data
 mono bin/LogsFDBCreator.exe
 # the report manager's definitions (kept when there: custom reports are saved into it)
