@@ -8,7 +8,8 @@
 # Under suitekey it writes the product folder (path) and the SMTP relay mode (Config\use_local_smtp = 1: no Exchange
 # here, the relay manager 048 runs the relay).
 # The MiddleMan queue of the older QAS coordinator (005), which names no queue itself: <usekey>\MiddleMan.
-# It maps Firebird's embedded library for Mono (~/.mono/config).
+# It maps Firebird's embedded client (fbembed) to Debian's libfbclient for Mono, and creates the e-mail log
+# database Data/LOGS.FDB with LogsFDBCreator and lays the report definitions in Data/, as the installer does.
 set -euo pipefail
 cd "$(dirname "$0")"
 bin="$(pwd)/bin"
@@ -36,10 +37,22 @@ Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\
 ')
 # csharp exits 0 on a compile error: any output is one.
 [ -z "$out" ] || { echo "$out" >&2; exit 1; }
-# FirebirdClient asks for the native library fbembed: Mono maps it to Debian's libfbclient.so.2 (Firebird embedded).
-mkdir -p ~/.mono; echo '<configuration><dllmap dll="fbembed" target="libfbclient.so.2" os="!windows"/></configuration>' > ~/.mono/config
 mkdir -p "$bin/Attendant/Data"
 ln -sfn ../../CSettings.xml "$bin/Attendant/Data/csettings.xml"
 # The service host's plug-ins read registrykey.ini in the host's ProductPath, the checkout root (the coordinators,
 # the log action plug-in).
 ln -sfn bin/registrykey.ini registrykey.ini
+# FirebirdClient asks for fbembed from generated code, so a dll's own .config is not read: map it for the user.
+mkdir -p "$HOME/.mono"
+map='<dllmap dll="fbembed" target="libfbclient.so.2" os="!windows"/>'
+if [ ! -f "$HOME/.mono/config" ]; then
+  echo "<configuration>$map</configuration>" > "$HOME/.mono/config"
+elif ! grep -q 'dll="fbembed"' "$HOME/.mono/config"; then
+  sed -i "s|</configuration>|$map</configuration>|" "$HOME/.mono/config"
+fi
+mkdir -p Data
+mono bin/LogsFDBCreator.exe
+# the report manager's definitions (kept when there: custom reports are saved into it)
+for f in MECES_Reporting.xml MECES_Reporting_Upg.xml; do
+  [ -f "Data/$f" ] || cp "099_MECReportingUtilities/Data/$f" Data/
+done
