@@ -282,7 +282,7 @@ namespace LANDETRO.Installer.Actions
                 Environment.SetEnvironmentVariable("UNICORNACCOUNTSAPICONFIGBASEPATH", configurationPath, EnvironmentVariableTarget.Machine);
                 Directory.CreateDirectory(configurationPath);
 
-                SecurityIdentifier networkUser = new SecurityIdentifier(WellKnownSidType.NetworkServiceSid, null);
+                System.Security.Principal.SecurityIdentifier networkUser = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.NetworkServiceSid, null);
                 bool setPermissionCorrectly = SetFullAccess(networkUser, configurationPath);
 
                 if (!setPermissionCorrectly)
@@ -374,7 +374,7 @@ namespace LANDETRO.Installer.Actions
         }
 
         // https://support.microsoft.com/en-us/kb/323390
-        static bool SetFullAccess(SecurityIdentifier user, string folder)
+        static bool SetFullAccess(System.Security.Principal.SecurityIdentifier user, string folder)
         {
             var folderAccessRule = new FileSystemAccessRule(user, FileSystemRights.FullControl,
                                                                         InheritanceFlags.None,

@@ -3,6 +3,7 @@ using System;
 using System.Net.NetworkInformation;
 using System.Security.Principal;
 using Microsoft.Win32;
+using LANDETRO.Installer.Actions.Core;
 
 namespace LANDETRO.Installer.Actions
 {

@@ -17,6 +17,7 @@ using LANDETRO.Installer.Actions.Core;
 using System.Xml.Linq;
 using Microsoft.Win32;
 using Common;
+using FileAttributes = System.IO.FileAttributes;
 
 namespace LANDETRO.Installer.Actions
 {

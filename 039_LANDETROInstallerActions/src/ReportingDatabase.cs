@@ -33,7 +33,7 @@ namespace LANDETRO.Installer.Actions
 			var insertStat = new StringBuilder();
 			var finalDropStat = new StringBuilder();
 
-			if (dbType == ReportingBackendType.SQLServer)
+			if (dbType == ReportingBackendType.MircosoftSqlServerDb)
 			{
 				createStat.Append("CREATE TABLE [meces_spam2] (");
 					createStat.Append("[uniqueguid] nvarChar(255) NOT NULL, ");
@@ -147,7 +147,7 @@ namespace LANDETRO.Installer.Actions
 
 				switch (backend)
 				{
-					case ReportingBackendType.SQLServer:
+					case ReportingBackendType.MircosoftSqlServerDb:
 						var sqlInfo = new SqlConnectionStringBuilder
 						              	{
 						              		DataSource = configuration.Reporting.Server,

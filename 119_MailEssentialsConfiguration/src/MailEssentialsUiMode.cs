@@ -3,6 +3,7 @@ namespace MailEssentials.Configuration
     public enum MailEssentialsUiMode
     {
         IISHosted,
-        CassiniHosted
+        CassiniHosted,
+        Full
     }
 }

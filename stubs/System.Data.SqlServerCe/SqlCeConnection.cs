@@ -38,6 +38,11 @@ namespace System.Data.SqlServerCe
 			Inner.Close();
 		}
 
+		public SqlCeCommand CreateCommand()
+		{
+			return new SqlCeCommand(null, this);
+		}
+
 		public SqlCeTransaction BeginTransaction()
 		{
 			return new SqlCeTransaction(Inner.BeginTransaction());

@@ -145,7 +145,7 @@ namespace LANDETRO.Installer.Actions.Core
 		{
 			get
 			{
-				var losl = new ProductMigrationLocalDomains(this);
+				var losl = new LocalDomainsSettings(this);
 			    return losl;
 			}
 		}

@@ -39,5 +39,7 @@ namespace MailEssentials.Configuration.Sections
         public bool DkimHeadersDate { get; set; }
 
         public bool DkimHeadersMessageId { get; set; }
+
+        public string DkimSelector { get; set; }
     }
 }
