@@ -31,6 +31,13 @@ namespace MailEssentials.Installer.Common
 
         public bool IsAvailable(string componentId)
         {
+            lock (this)
+            {
+                if (_mapping.Count == 0)
+                {
+                    LoadOsComponents();
+                }
+            }
             return _mapping.ContainsKey(componentId);
         }
 

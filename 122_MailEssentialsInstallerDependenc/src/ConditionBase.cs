@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Xml.Serialization;
 using MailEssentials.Installer.Dependencies.Contracts;
 using MailEssentials.Utilities.Composition;

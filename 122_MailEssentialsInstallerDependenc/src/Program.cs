@@ -4,6 +4,7 @@ using MailEssentials.Installer.Common;
 using MailEssentials.Logger;
 using MailEssentials.Utilities;
 using MailEssentials.Utilities.Composition;
+using Environment = System.Environment;
 
 namespace MailEssentials.Installer.Dependencies
 {

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using IContainer = MailEssentials.Utilities.Composition.IContainer;
 using System.Xml.Serialization;
 using MailEssentials.Installer.Common;
 using MailEssentials.Installer.Dependencies.Cfg.Model;

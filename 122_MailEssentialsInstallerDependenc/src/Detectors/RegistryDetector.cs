@@ -62,7 +62,7 @@ namespace MailEssentials.Installer.Dependencies.Detectors
             
             switch (Mode)
             {
-                case RegistryInstallRequirementMode.Value:
+                case RegistryInstallRequirementMode.CheckValue:
                     foreach (RegistryValueCheck requirement in Values)
                     {
                         object value = registry.GetValue(Hive, Path, requirement.Name, View);
