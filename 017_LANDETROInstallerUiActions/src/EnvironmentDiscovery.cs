@@ -1,7 +1,6 @@
 namespace LANDETRO.Installer.UiActions
 {
     using LANDETRO.Installer.Actions.Core;
-    using LANDETRO.Installer.ManagedActions;
     using Microsoft.Deployment.WindowsInstaller;
     using MailEssentials.Logger;
     using MailEssentials.Utilities.Web;

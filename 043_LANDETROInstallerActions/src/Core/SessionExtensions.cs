@@ -9,5 +9,10 @@ namespace LANDETRO.Installer.Actions.Core
         {
             return SetupLogger.CreateForSession(session, category);
         }
+
+        public static SetupLogger GetUiLogger(this Session session, string category)
+        {
+            return SetupUiLogger.CreateForSession(session, category);
+        }
     }
 }
