@@ -7,6 +7,7 @@ using MailEssentials.Installer.UX.Dictionaries;
 using MailEssentials.Utilities.WPF.Localization;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using MailEssentials.Logger;
+using StartupEventArgs = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.StartupEventArgs;
 
 namespace MailEssentials.Installer.UX
 {

@@ -113,7 +113,7 @@ namespace MailEssentials.Installer.UX.Core
                     {
                         model.ApplyCompleteArgs = applyCompleteEventArgs;
                         model.StatusCode = applyCompleteEventArgs.Status;
-                    }, validateOnDispose: true);
+                    }, modal: true);
                 }
                 else
                 {
@@ -121,7 +121,7 @@ namespace MailEssentials.Installer.UX.Core
                     {
                         model.ApplyCompleteArgs = applyCompleteEventArgs;
                         model.StatusCode = applyCompleteEventArgs.Status;
-                    }, validateOnDispose: true);
+                    }, modal: true);
                 }
             }
             else
