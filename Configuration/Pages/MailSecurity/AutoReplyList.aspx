@@ -1,0 +1,14 @@
+<%@ Page Language="C#" MasterPageFile="default.Master" AutoEventWireup="true" Inherits="SelraNix.Configuration.AutoReplyList" %>
+<%@ Register TagPrefix="uc" TagName="General" Src="AutoReplyListGeneral.ascx" %>
+<%-- Auto-replies list (109 AutoReplyList): the list is read, switched on or off and deleted from through the page
+     methods LoadList, SaveAutoReplies(isEnabled) and DeleteAutoReply(id); AutoReply.aspx?Id=new|n edits one. --%>
+<asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
+  <me:MEStringsProvider ID="StringsProvider1" runat="server" />
+  <asp:Label ID="expiry_label" runat="server" Visible="false" />
+  <telerik:RadTabStrip ID="RadTabStrip1" runat="server" MultiPageID="RadMultiPage1" SelectedIndex="0">
+    <Tabs><telerik:RadTab Value="AutoReply" /></Tabs>
+  </telerik:RadTabStrip>
+  <telerik:RadMultiPage ID="RadMultiPage1" runat="server" SelectedIndex="0">
+    <telerik:RadPageView ID="PageView1" runat="server"><uc:General ID="pv1" runat="server" /></telerik:RadPageView>
+  </telerik:RadMultiPage>
+</asp:Content>

@@ -1,0 +1,67 @@
+using System;
+using Xunit;
+
+namespace BackEnd.Tests.FEViews
+{
+	/// <summary>
+	/// The content filtering and e-mail management pages (109 code-behind, markup under Configuration/Pages/MailSecurity),
+	/// served by the Cassini plug-in and logged in as a full administrator, as the other site tests run.
+	/// </summary>
+	public partial class SiteTests
+	{
+		[Fact]
+		public void AutoReplyPagesSaveAReplyAndTheListSwitch()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string page = Page(port, "AutoReplyList.aspx");
+			Assert.Contains("Auto Replies", page);
+			Assert.Contains("\"IsEnabled\":true", PageMethod(port, "AutoReplyList.aspx", "SaveAutoReplies", "{\"isEnabled\":true}"));
+
+			page = Page(port, "AutoReply.aspx?Id=new");
+			Assert.Contains("<option value=\"[Tracking_No]\">Tracking number</option>", page);
+			PageMethod(port, "AutoReply.aspx", "Save", "{\"sentTo\":\"sales%40example.com\",\"isSubjectContains\":true,\"subjectContains\":\"order\"," +
+				"\"from\":\"noreply%40example.com\",\"subject\":\"Thanks\",\"text\":\"We+got+it\",\"attachments\":\"a.pdf,,b.txt\"," +
+				"\"isIncludeTrackingNumber\":true,\"isIncludeEmailSent\":false}");
+			Assert.Equal("{\"d\":{\"IsEnabled\":true,\"AutoReplies\":[{\"Id\":1,\"SentTo\":\"sales@example.com\",\"IsSubjectContains\":true,\"SubjectContainsText\":\"order\"," +
+				"\"From\":\"noreply@example.com\",\"Subject\":\"Thanks\",\"Text\":\"We got it\",\"Attachments\":[\"a.pdf\",\"b.txt\"]," +
+				"\"IsIncludeEmailSent\":false,\"IsGenerateTrackingNumber\":true}]}}", PageMethod(port, "AutoReplyList.aspx", "LoadList", "{}"));
+
+			// Opened again, the reply is read back and saved in place; its text goes out as a .txt file.
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/AutoReply.aspx?Id=1";
+			page = Get(ref url);
+			Assert.Contains("\"Subject\":\"Thanks\"", PageMethod(port, "AutoReply.aspx", "Load", "{}"));
+			PageMethod(port, "AutoReply.aspx", "Save", "{\"sentTo\":\"sales%40example.com\",\"isSubjectContains\":false,\"subjectContains\":\"\"," +
+				"\"from\":\"noreply%40example.com\",\"subject\":\"Thank+you\",\"text\":\"line1%0Aline2\",\"attachments\":\"\"," +
+				"\"isIncludeTrackingNumber\":false,\"isIncludeEmailSent\":true}");
+			string reply = PageMethod(port, "AutoReply.aspx", "Load", "{}");
+			Assert.Contains("\"Id\":1,", reply);
+			Assert.Contains("\"IsSubjectContains\":false,", reply);
+			Assert.Contains("\"Subject\":\"Thank you\",\"Text\":\"line1\\r\\nline2\",\"Attachments\":[],\"IsIncludeEmailSent\":true", reply);
+			Assert.Equal("Hello [Name_From]", PostBack(ref url, page, "ctl00$ContentPlaceHolder1$pv1$txtText", "Hello [Name_From]",
+				"ctl00$ContentPlaceHolder1$pv1$btnExport", "Export"));
+
+			Assert.Equal("{\"d\":{\"IsEnabled\":true,\"AutoReplies\":[]}}", PageMethod(port, "AutoReplyList.aspx", "DeleteAutoReply", "{\"id\":1}"));
+		}
+		[Fact]
+		public void DisclaimerPagesOpenAndTheirStoreIsTheJetConfiguration()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string page = Page(port, "DisclaimerList.aspx");
+			Assert.Contains("style=\"font-weight:bold;\">Disclaimers</a>", page);
+			// The disclaimers are kept in the anti-spam configuration's Jet database: the list page method logs the failure.
+			Assert.Equal("{\"d\":null}", PageMethod(port, "DisclaimerList.aspx", "LoadList", "{}"));
+
+			// The editor's general tab lists the local domains from the same store: the site's error page.
+			page = Page(port, "Disclaimer.aspx?Id=new");
+			Assert.Contains("<span id=\"lbl_Title\">MailGuard - an error occurred</span>", page);
+			Assert.Contains("at SelraNix.Configuration.DisclaimerGeneral.Page_Load", page);
+			Assert.Contains("\"Name\":\"New disclaimer\"", PageMethod(port, "Disclaimer.aspx", "Load", "{}"));
+			Assert.Throws<System.Net.WebException>(() => PageMethod(port, "Disclaimer.aspx", "Save", "{\"name\":\"Legal\",\"type\":0," +
+				"\"userGroupOrDomain\":\"example.com\",\"position\":2,\"html\":\"x\",\"HTMLEncoding\":0,\"plainText\":\"y\",\"plainTextEncoding\":0,\"exclusions\":\"\"}"));
+		}
+	}
+}
