@@ -63,5 +63,33 @@ namespace BackEnd.Tests.FEViews
 			Assert.Throws<System.Net.WebException>(() => PageMethod(port, "Disclaimer.aspx", "Save", "{\"name\":\"Legal\",\"type\":0," +
 				"\"userGroupOrDomain\":\"example.com\",\"position\":2,\"html\":\"x\",\"HTMLEncoding\":0,\"plainText\":\"y\",\"plainTextEncoding\":0,\"exclusions\":\"\"}"));
 		}
+		[Fact]
+		public void ContentFilteringPagesCheckARuleBeforeTheRulesDatabaseIsReached()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string page = Page(port, "ContenFiltering.aspx");
+			Assert.Contains("<a href=\"advancedfilteringlist.aspx\"><span id=\"ctl00_ContentPlaceHolder1_lbAdvanceContentFiltering\">Advanced Content Filtering</span></a>", page);
+			// The rules come from the Jet rules database, which reads nothing here: an empty list, shown disabled (the licence is refused).
+			page = Page(port, "contentcheckinglist.aspx");
+			Assert.Contains("<td colspan=\"6\">No records to display.</td>", page);
+			Assert.Contains("disabled=\"disabled\" id=\"ctl00_ContentPlaceHolder1_RadMultiPage1\"", page);
+			// The decompression checks are read one by one, and a check that cannot be read ends in the error page.
+			Assert.Contains("at SelraNix.Configuration.Decompression4.LoadRulesFromDB", Page(port, "decompression.aspx"));
+
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/advancedfiltering.aspx?rule=new";
+			string form = Get(ref url);
+			const string tab = "ctl00$ContentPlaceHolder1$pv1$";
+			page = PostBack(ref url, form, tab + "txtRuleName", "Invoices", tab + "ddlEmailPart", "Subject", tab + "ddlTextPart", "Matches Regex",
+				tab + "txtFreeText", "([0-9", "ctl00$ContentPlaceHolder1$btnApply", "Apply");
+			Assert.Contains("<b>The regular expression is not valid:</b> ", page);
+			page = PostBack(ref url, form, tab + "txtRuleName", " ", "ctl00$ContentPlaceHolder1$btnApply", "Apply");
+			Assert.Contains("<b>Rule name contains invalid characters.</b>", page);
+			// A valid rule is written to a new rule of the rules database, which has no store behind it here.
+			page = PostBack(ref url, form, tab + "txtRuleName", "Invoices", tab + "ddlEmailPart", "Subject", tab + "ddlTextPart", "Matches Regex",
+				tab + "txtFreeText", "^[0-9]+$", "ctl00$ContentPlaceHolder1$btnApply", "Apply");
+			Assert.Contains("at MEC.ConfigurationServices.LandetroRule.SetValue", page);
+		}
 	}
 }

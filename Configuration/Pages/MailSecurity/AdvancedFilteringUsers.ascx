@@ -1,0 +1,15 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.AdvancedFilteringUsers" %>
+<%-- Users tab of advancedfiltering.aspx: the rule applies to these users only or to all but them. --%>
+<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<asp:Label ID="PrefixContainer" runat="server" />
+<asp:Literal ID="LtInst" runat="server" />
+<asp:RadioButton ID="rbOnly" runat="server" />
+<asp:RadioButton ID="rbAllExcept" runat="server" />
+<asp:TextBox ID="txtResolved" runat="server" />
+<asp:TextBox ID="txtUserOrGroup" runat="server" />
+<asp:ListBox ID="lsbUsers" runat="server" />
+<asp:HiddenField ID="hdfEmailAddressesText" runat="server" />
+<asp:HiddenField ID="hdfEmailAddressesValue" runat="server" />
+<input type="button" id="btnAddUser" runat="server" />
+<input type="hidden" id="hiddenInput1" runat="server" />
+<asp:Label ID="SuffixContainer" runat="server" />

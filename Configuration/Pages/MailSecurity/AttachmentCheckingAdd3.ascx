@@ -1,0 +1,13 @@
+<%@ Control Language="C#" AutoEventWireup="false" Inherits="SelraNix.Configuration.AttachmentCheckingAdd31" %>
+<%-- Users tab of attachmentchecking.aspx: the rule applies to these users only or to all but them. --%>
+<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<asp:RadioButton ID="RB_Only" runat="server" />
+<asp:RadioButton ID="RB_AllExcept" runat="server" />
+<asp:ListBox ID="lsbUsers" runat="server" />
+<asp:HiddenField ID="hdfEmailAddressesText" runat="server" />
+<asp:HiddenField ID="hdfEmailAddressesValue" runat="server" />
+<input type="hidden" id="hiddenInput1" runat="server" />
+<asp:Label ID="PrefixContainer" runat="server" />
+<asp:Label ID="SuffixContainer" runat="server" />
+<input type="button" id="BTNAddUser" runat="server" />
+<asp:Label ID="LBL_Desc1" runat="server" />

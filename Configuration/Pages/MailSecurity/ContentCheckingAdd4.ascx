@@ -1,0 +1,16 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.ContentCheckingAdd4" %>
+<%-- Users tab of contentchecking.aspx: the rule applies to these users only or to all but them. --%>
+<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<asp:Label ID="PrefixContainer" runat="server" />
+<asp:Label ID="LBL_Desc1" runat="server" />
+<asp:RadioButton ID="RB_Only" runat="server" />
+<asp:RadioButton ID="RB_AllExcept" runat="server" />
+<asp:TextBox ID="txtResolved" runat="server" />
+<asp:TextBox ID="txtUserOrGroup" runat="server" />
+<asp:ListBox ID="lsbUsers" runat="server" />
+<asp:HiddenField ID="hdfEmailAddressesText" runat="server" />
+<asp:HiddenField ID="hdfEmailAddressesValue" runat="server" />
+<input type="button" id="BTNAddUser" runat="server" />
+<input type="button" id="BtnRemove" runat="server" />
+<asp:Label ID="SuffixContainer" runat="server" />
+<input type="hidden" id="hiddenInput1" runat="server" />

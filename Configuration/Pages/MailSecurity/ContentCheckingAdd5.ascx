@@ -1,0 +1,16 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.ContentCheckingAdd5" %>
+<%-- Body tab of contentchecking.aspx: body keyword conditions and the attachment extensions they apply to. --%>
+<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<asp:Label ID="LBL_Title" runat="server" />
+<input type="hidden" id="hiddenInput2" runat="server" />
+<asp:CheckBox ID="CHK_CCBody" runat="server" />
+<asp:ListBox ID="LB_Conditions" runat="server" />
+<asp:TextBox ID="TXB_Condition" runat="server" />
+<asp:CheckBox ID="CHK_WholeWords" runat="server" />
+<asp:CheckBox ID="CHK_AttChk" runat="server" />
+<asp:RadioButton ID="RB_ThisList" runat="server" />
+<asp:RadioButton ID="RB_AllExcept" runat="server" />
+<asp:ListBox ID="LB_Ext" runat="server" />
+<asp:TextBox ID="TXB_AddExtension" runat="server" />
+<asp:Label ID="LBL_Rules" runat="server" />
+<input type="hidden" id="hiddenInput3" runat="server" />

@@ -1,0 +1,11 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.DeqOptions31" %>
+<%-- First options tab of deqoptions.aspx (the check's own setting). --%>
+<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<asp:Label ID="PrefixContainer" runat="server" />
+<asp:CheckBox ID="CHK_Enable" runat="server" />
+<asp:Literal ID="LtActions" runat="server" />
+<asp:Literal ID="LtPleaseSelectAction" runat="server" />
+<asp:RadioButton ID="RB_Quarantine" runat="server" />
+<asp:RadioButton ID="RB_Delete" runat="server" />
+<asp:CheckBox ID="chkAutoSanitize" runat="server" />
+<asp:Label ID="SuffixContainer" runat="server" />
