@@ -33,7 +33,7 @@ namespace SelraNix.ML.QSS.SrcIDPlugins.Mail
 
 		private static string PropId(string name)
 		{
-			return (string)typeof(ItemSchema).GetField("PROPID_" + name, BindingFlags.Public | BindingFlags.Static).GetValue(null);
+			return (string)typeof(MEC.ItemSchema).GetField("PROPID_" + name, BindingFlags.Public | BindingFlags.Static).GetValue(null);
 		}
 
 		public QSSRESULT init()

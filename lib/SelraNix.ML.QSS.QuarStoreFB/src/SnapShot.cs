@@ -40,7 +40,7 @@ namespace SelraNix.ML.QSS.DAL.FB
 				if (s_propNames == null)
 				{
 					Dictionary<string, string> names = new Dictionary<string, string>();
-					foreach (FieldInfo f in typeof(ItemSchema).GetFields(BindingFlags.Public | BindingFlags.Static))
+					foreach (FieldInfo f in typeof(MEC.ItemSchema).GetFields(BindingFlags.Public | BindingFlags.Static))
 						if (f.Name.StartsWith("PROPNAME_") && f.FieldType == typeof(string))
 							names[((string)f.GetValue(null)).ToLowerInvariant()] = (string)f.GetValue(null);
 					// the names the filters and readers use for columns that have no PROPNAME in ItemSchema
