@@ -73,6 +73,15 @@ namespace BackEnd.Tests.MECConfigurationServices
 		[Fact]
 		public void GetNewRule_GivesARuleUrlWithANewIdAndTheTypesEmptyFields()
 		{
+			// The Exchange agents' tests load the client settings in this process, which makes a later
+			// `new ConfigurationService()` a remoting proxy: the service is created in a domain of its own.
+			AppDomain domain = AppDomain.CreateDomain("rules", null, AppDomain.CurrentDomain.SetupInformation);
+			try { domain.DoCallBack(GetNewRuleChecks); }
+			finally { AppDomain.Unload(domain); }
+		}
+
+		static void GetNewRuleChecks()
+		{
 			NGFIRuleDB.DatabaseSchema = AttachmentSchema();   // as loaded from tb_system.[schema]
 
 			IRule rule = new ConfigurationService().GetNewRule("Rule://ATTACHAUTH");
