@@ -1,0 +1,226 @@
+using System;
+using System.IO;
+using System.Net;
+using Microsoft.Win32;
+using Xunit;
+
+namespace BackEnd.Tests.FEViews
+{
+	/// <summary>
+	/// The configuration pages of the general area (109 code-behind, markup under Configuration/Pages/MailSecurity),
+	/// served by the Cassini plug-in and logged in as a full administrator, as the other site tests run.
+	/// One test a page group: the page opens, and what it saves is read back.
+	/// </summary>
+	public partial class SiteTests
+	{
+		string Page(int port, string page)
+		{
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/" + page;
+			return Get(ref url);
+		}
+
+		/// <summary>Calls a page method ([WebMethod] of the page) as the page's script does: JSON in, JSON out.</summary>
+		string PageMethod(int port, string page, string method, string json)
+		{
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/" + page + "/" + method;
+			return Send(ref url, json, "application/json; charset=utf-8");
+		}
+
+		[Fact]
+		public void GeneralCategoryPatchCheckingAndMultiServerPagesOpenAndSave()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string page = Page(port, "GeneralCategory.aspx");
+			Assert.Contains("<a href=\"patchchecking.aspx\"><span id=\"ctl00_ContentPlaceHolder1_lbPatch_link\">Product Patches</span></a>", page);
+			Assert.Contains("Check for, download and install patches of MailGuard.", page);
+
+			// The settings page reads the rules database first, a Jet file that cannot be opened here: the site's error page.
+			page = Page(port, "general.aspx");
+			Assert.Contains("<span id=\"lbl_Title\">MailGuard - an error occurred</span>", page);
+
+			page = Page(port, "patchchecking.aspx");
+			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv2_rdbAutomatic\"", page);
+			Assert.Contains("<option value=\"6\">Saturday</option>", page);
+			PageMethod(port, "PatchChecking.aspx", "Save", "{\"patchMode\":1,\"frequency\":1,\"hour\":5,\"dayOfWeek\":3}");
+			Assert.Equal("{\"d\":{\"PatchMode\":1,\"PatchFrequency\":1,\"UpdateHour\":5,\"DayOfWeek\":3}}", PageMethod(port, "PatchChecking.aspx", "Load", "{}"));
+
+			page = Page(port, "Multiserver_RoleConfig.aspx");
+			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv1_txtMasterConfigPort\"", page);
+			PageMethod(port, "Multiserver_RoleConfig.aspx", "Save", "{\"status\":1,\"username\":\"admin\",\"password\":\"pw\",\"isPasswordFake\":false," +
+				"\"masterConfigPort\":\"9196\",\"quarAndReportStatus\":0,\"quarAndReportHost\":\"\",\"masterQuarPort\":\"9195\",\"url\":\"\"," +
+				"\"slaveConfigPort\":\"9096\",\"slaveQuarPort\":\"9095\",\"isAutoWhitelistEnabled\":true,\"isDecompressionEnabled\":false," +
+				"\"isGlobalWLEnabled\":false,\"isGlobalBLEnabled\":false,\"isPersonalWLBLEnabled\":false,\"isAttachmentFilteringEnabled\":false," +
+				"\"isAdvancedFilteringEnabled\":false,\"isKeywordFilteringEnabled\":false,\"isTemplatesEnabled\":true}");
+			string settings = PageMethod(port, "Multiserver_RoleConfig.aspx", "Load", "{}");
+			Assert.Contains("\"Status\":1,", settings);
+			Assert.Contains("\"Username\":\"admin\",\"Password\":\"\",\"LocalPort\":\"9196\"", settings); // the password is not sent back
+			Assert.Contains("\"IsAutoWhitelistEnabled\":true,", settings);
+			Assert.Contains("\"IsTemplatesEnabled\":true}", settings);
+		}
+
+		[Fact]
+		public void AccessControlLookupAddsAnAccountAndTheRefusedLicenceKeepsTheListUnsaved()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string aclUrl = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/ACLManager.aspx";
+			string acl = Get(ref aclUrl);
+			Assert.Contains("<td>root</td>", acl.Replace(Environment.MachineName + "\\", ""));
+
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/acluserlookup.aspx";
+			string page = Get(ref url);
+			page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$ACLUserLookup1$TxtUser_Group", "nobod", "ctl00$ContentPlaceHolder1$ACLUserLookup1$BtnSearch", "Search");
+			Assert.Contains("<td>nobody</td>", page); // the machine's account
+			page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$ACLUserLookup1$GvUserGroupList$ctl02$cbSelected", "on",
+				"ctl00$ContentPlaceHolder1$ACLUserLookup1$BtnCloseWindow", "Add selected");
+			Assert.Contains("returnToParent(true);", page);
+
+			acl = PostBack(ref aclUrl, acl, "ctl00$ContentPlaceHolder1$acl1$BtnOpenWin", "Reload");
+			Assert.Contains("1 accounts added.", acl);
+			Assert.Contains("<td>nobody</td>", acl.Replace(Environment.MachineName + "\\", ""));
+			// Apply saves only a licensed page: the licence stand-in refuses, so the page is disabled and nothing is written.
+			Assert.Contains("disabled=\"disabled\" id=\"ctl00_ContentPlaceHolder1_RadMultiPage1\"", acl);
+			acl = PostBack(ref aclUrl, acl, "ctl00$ContentPlaceHolder1$BtnApply", "Apply");
+			Assert.DoesNotContain("Settings saved.", acl);
+			acl = Get(ref aclUrl);
+			Assert.DoesNotContain("<td>nobody</td>", acl.Replace(Environment.MachineName + "\\", ""));
+		}
+
+		[Fact]
+		public void TemplatesPagesEditATemplateAndTheImageHandlerServesOnlyTemplateFiles()
+		{
+			string folder = Path.Combine(backEnd.Dir, "Templates", "Digest" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			string name = Path.GetFileName(folder);
+			Directory.CreateDirectory(Path.Combine(folder, "img"));
+			File.WriteAllText(Path.Combine(folder, "subject.txt"), "Spam digest");
+			File.WriteAllText(Path.Combine(folder, "text.txt"), "Hello");
+			File.WriteAllText(Path.Combine(folder, "html.txt"), "<p>Hello</p>");
+			File.WriteAllBytes(Path.Combine(folder, "img", "logo.gif"), new byte[] { 0x47, 0x49, 0x46, 0x38, 0x39, 0x61 });
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			Assert.Contains("<a href=\"TemplateEdit.aspx?templateId=" + name + "\">" + name + "</a>", Page(port, "Templates.aspx"));
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/TemplateEdit.aspx?templateId=" + name;
+			string page = Get(ref url);
+			Assert.Contains("value=\"Spam digest\"", page);
+			page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$subjectTextBox", "Your spam digest", "ctl00$ContentPlaceHolder1$textTextBox", "Hi there",
+				"ctl00$ContentPlaceHolder1$htmlTextBox", "<p>Hi there</p>", "ctl00$ContentPlaceHolder1$btnApply", "Apply");
+			Assert.EndsWith("/Templates.aspx", url, StringComparison.OrdinalIgnoreCase);
+			Assert.Equal("Your spam digest", File.ReadAllText(Path.Combine(folder, "subject.txt")));
+			Assert.Equal("<p>Hi there</p>", File.ReadAllText(Path.Combine(folder, "html.txt")));
+			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/TemplateEdit.aspx?templateId=" + name;
+			Assert.Contains("value=\"Your spam digest\"", Get(ref url));
+
+			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/TemplateImageHandler.ashx?filePath=" + Path.Combine(folder, "img", "logo.gif");
+			Assert.Equal("GIF89a", Get(ref url));
+			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/TemplateImageHandler.ashx?filePath=" + Path.Combine(backEnd.Dir, "data", "shadow.gif");
+			WebException notFound = Assert.Throws<WebException>(() => Get(ref url));
+			Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)notFound.Response).StatusCode);
+		}
+
+		[Fact]
+		public void VersionPageShowsTheInstalledBuildAndLicensingRefusesAKeyTheLicenceCheckCannotVerify()
+		{
+			const string product = @"SOFTWARE\LANDETRO\SelraNix\MailSecurity";
+			RegistryKey lm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+			bool existed = lm.OpenSubKey(product) != null;
+			try
+			{
+				using (RegistryKey k = lm.CreateSubKey(product))
+					k.SetValue("Build", "4242");
+				using (RegistryKey k = lm.CreateSubKey(product + @"\StandardSchema\MSECGW\ProductName"))
+				{
+					k.SetValue("MajorVer", "26");
+					k.SetValue("MinorVer", "1");
+					k.SetValue("Long", "MailGuard Server");
+				}
+				int port = Start();
+				LogIn(port, "root", "secret");
+
+				string page = Page(port, "versioninfo.aspx");
+				Assert.Contains("<span id=\"ctl00_ContentPlaceHolder1_pv1_LBL_Version\">26.1</span>", page);
+				Assert.Contains("<span id=\"ctl00_ContentPlaceHolder1_pv1_LBL_Build\">4242</span>", page);
+
+				// A key typed by hand goes to the page in a cookie; the licence stand-in refuses every key.
+				Assert.Equal("{\"d\":false}", PageMethod(port, "licensing.aspx", "SetManualKey", "{\"key\":\"ABCD-1234-EFGH\"}"));
+				string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/licensing.aspx";
+				page = Get(ref url);
+				page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
+				Assert.Contains("<span style='color:red;'>The licence key could not be verified.</span>", page);
+				Assert.DoesNotContain("ABCD-1234-EFGH", page);
+				WebException empty = Assert.Throws<WebException>(() => PageMethod(port, "licensing.aspx", "SetManualKey", "{\"key\":\"\"}"));
+				Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)empty.Response).StatusCode);
+			}
+			finally
+			{
+				if (!existed)
+					lm.DeleteSubKeyTree(product, false);
+				lm.Dispose();
+			}
+		}
+
+		[Fact]
+		public void DashboardPageMethodsAddToTheGlobalWhitelistAndTheDashboardNeedsThePatchChecker()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			// The page itself asks the patch service (IPatchChecker) for pending patches first; nothing publishes it here.
+			string page = Page(port, "dashboard.aspx");
+			Assert.Contains("Required Type MEC.Configuration.Base.IPatchChecker not found", page);
+
+			Assert.Equal("{\"d\":0}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"friend@example.com\",\"Type\":0,\"IsWhiteList\":true}"));
+			Assert.Equal("{\"d\":2}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"not an address\",\"Type\":0,\"IsWhiteList\":true}")); // EmailOrDomainInvalid
+			Assert.Contains("\"SpamEmailQuarantineInStore\":\"0\"", PageMethod(port, "dashboard.aspx", "LoadQuarantineStatistics", "{}"));
+		}
+
+		[Fact]
+		public void LogFilePopupCreatesALogFileAndTheLookupPopupsSearchTheDirectory()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/LogFileBrowse.aspx?field1=txtLog&field2=hdnFolder";
+			string page = Get(ref url);
+			Assert.DoesNotContain("<option", page);
+			page = PostBack(ref url, page, "TXB_NewFile", "rules.log", "BTN_Add", "Create");
+			Assert.Contains("<option value=\"rules.log\">rules.log</option>", page);
+			// in the back end's Logs folder (the host fixture's folder has a "logs" of its own, which the I/O map mixes up with it)
+			Assert.Single(Directory.GetFiles(backEnd.Dir, "rules.log", SearchOption.AllDirectories));
+			Assert.Contains("callerDoc.getElementById(\"txtLog\")", page);
+
+			// No directory here: the user lookups find nobody, and say so with an empty list.
+			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/UserLookup3.aspx?field1=a&field2=b";
+			page = Get(ref url);
+			page = PostBack(ref url, page, "TextBox1", "root", "BtnSearch", "Search");
+			Assert.Contains("id=\"usersList\"", page);
+			Assert.Equal("{\"d\":[]}", PageMethod(port, "MailBoxLookUp.aspx", "SearchUsers", "{\"searchText\":\"root\"}"));
+		}
+
+		[Fact]
+		public void AIAssistantExportsTheContentRulesItCanRead()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/AIAssistant.aspx";
+			string page = Get(ref url);
+			Assert.Contains("value=\"Export rules\"", page);
+			// The rules are enumerated from the Jet rules database, which cannot be opened here: an export without rules.
+			page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$btnExportFile", "Export rules");
+			Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?>", page);
+			Assert.Matches("<advanced_content_filtering_rules />\\s*<keyword_filtering_rules />\\s*</content_rules>", page);
+		}
+
+		[Fact]
+		public void UserFunctionsCategoryShowsTheBasicUsersLinks()
+		{
+			int port = Start();
+			LogIn(port, "daemon", "secret");
+			string page = Page(port, "UserFunctionalityCategory.aspx");
+			Assert.Contains("<a href=\"../Quarantine/newsearch.aspx?quicksearch=true&amp;personal=true\"><span id=\"ctl00_ContentPlaceHolder1_lbQuarSearch\">My Quarantine</span></a>", page);
+			Assert.Contains("<span id=\"ctl00_ContentPlaceHolder1_lbQuarSearchDesc\">The e-mails to you that were quarantined.</span>", page);
+		}
+	}
+}
