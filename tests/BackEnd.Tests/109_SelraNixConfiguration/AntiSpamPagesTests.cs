@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using MEC.Configuration.Base;
 using Xunit;
 
 namespace BackEnd.Tests.FEViews
@@ -21,6 +22,33 @@ namespace BackEnd.Tests.FEViews
 			page = Page(port, "AntiSpamFilterCategory.aspx");
 			Assert.Contains("<a href=\"BayesianAnalysis.aspx\"><span id=\"ctl00_ContentPlaceHolder1_LbBayesiananalysis\">Bayesian Analysis</span></a>", page);
 			Assert.Contains("Anti-Spam Filters</td>", page); // the header the code builds
+		}
+
+		[Fact]
+		public void AntiSpamSettingsPageShowsTheBackEndsSettingsAndTheRefusedLicenceKeepsThemUnsaved()
+		{
+			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
+			helper.SetDNSInfo(new DNSServerObj { DNSType = DNSType.Specified, SpecifiedDNS = "127.0.0.1" });
+			AntiSpamLoggingObj logging = helper.GetLoggingInfo();
+			logging.IsRotationEnabled = true;
+			logging.RotationMB = 25;
+			helper.SetLoggingInfo(logging);
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/AntiSpamSettings.aspx";
+			string page = Get(ref url);
+			Assert.Contains("value=\"rdbSpecifiedDNS\" checked=\"checked\"", page);
+			Assert.Contains("value=\"127.0.0.1\" name=\"ctl00$ContentPlaceHolder1$pv3$txtDNSServer\"", page);
+			Assert.Matches("value=\"25\"[^>]*pv4\\$txtSize", page);
+			Assert.DoesNotContain("pv2_rdbDelete\" type", page); // global actions only with Exchange
+			// The licence stand-in refuses: the tabs are disabled and Apply writes nothing.
+			Assert.Contains("disabled=\"disabled\" id=\"ctl00_ContentPlaceHolder1_RadMultiPage1\"", page);
+			page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$pv3$dns", "rdbDefaultDNS", "ctl00$ContentPlaceHolder1$pv4$txtSize", "50",
+				"ctl00$ContentPlaceHolder1$btnApply", "Apply");
+			Assert.DoesNotContain("Settings saved.", page);
+			Assert.Equal(DNSType.Specified, helper.GetDNSInfo().DNSType);
+			Assert.Equal(25, helper.GetLoggingInfo().RotationMB);
 		}
 	}
 }
