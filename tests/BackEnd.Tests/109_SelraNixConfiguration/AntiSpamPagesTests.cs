@@ -50,5 +50,27 @@ namespace BackEnd.Tests.FEViews
 			Assert.Equal(DNSType.Specified, helper.GetDNSInfo().DNSType);
 			Assert.Equal(25, helper.GetLoggingInfo().RotationMB);
 		}
+
+		[Fact]
+		public void FilterPagesShowTheBackEndsSettingsAndAntiSpoofingEndsInTheJetDatabase()
+		{
+			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
+			BayesianAnalysisObj bayesian = helper.GetBayesianInfo();
+			bayesian.IsAutoLearn = true;
+			bayesian.HAMCount = 1234;
+			helper.SetBayesianInfo(bayesian);
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string page = Page(port, "BayesianAnalysis.aspx");
+			Assert.Contains("<span id=\"ctl00_ContentPlaceHolder1_pv1_lblHAM\">1234</span>", page);
+			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv1_chkAutoLearn\" type=\"checkbox\" name=\"ctl00$ContentPlaceHolder1$pv1$chkAutoLearn\" checked=\"checked\"", page);
+			page = Page(port, "SpamRazer.aspx");
+			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv3_RB_Quarantine\"", page);
+			// The anti-spoofing settings and address list are in the anti-spam database, a Jet file: the site's error page.
+			page = Page(port, "AntiSpoofing.aspx");
+			Assert.Contains("OleDb is not implemented.", page);
+			Assert.Contains("at MEC.Configuration.RemotingHelper.GetAntiSpoofing", page);
+		}
 	}
 }
