@@ -412,7 +412,7 @@ namespace Telerik.Web.UI
             IEnumerable src = ResolveSource(DataSource, out schema);
             if (src != null) foreach (object o in src) rows.Add(o);
 
-            BuildAutoColumns(schema, rows);
+            BuildAutoColumns(schema, rows, src);
             rows = ApplyFilter(rows);
             rows = ApplySort(rows);
 
@@ -463,7 +463,7 @@ namespace Telerik.Web.UI
             return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(DateTime) || t == typeof(decimal) || t == typeof(Guid) || t == typeof(TimeSpan);
         }
 
-        private void BuildAutoColumns(DataTable schema, List<object> rows)
+        private void BuildAutoColumns(DataTable schema, List<object> rows, IEnumerable src)
         {
             bool auto = _master.AutoGenerateColumns ?? AutoGenerateColumns;
             List<GridColumn> old = _master.AutoColumnList;
@@ -475,8 +475,18 @@ namespace Telerik.Web.UI
             if (schema != null)
                 foreach (DataColumn dc in schema.Columns) fields.Add(new KeyValuePair<string, Type>(dc.ColumnName, dc.DataType));
             else if (rows.Count > 0)
+            {
                 foreach (PropertyDescriptor pd in TypeDescriptor.GetProperties(rows[0]))
                     if (IsSimple(pd.PropertyType)) fields.Add(new KeyValuePair<string, Type>(pd.Name, pd.PropertyType));
+            }
+            else if (src != null)
+            {
+                // An empty typed list still gives its item type's columns (pages hide or name them after binding).
+                Type list = src.GetType().GetInterface("System.Collections.Generic.IEnumerable`1");
+                if (list != null)
+                    foreach (PropertyDescriptor ip in TypeDescriptor.GetProperties(list.GetGenericArguments()[0]))
+                        if (IsSimple(ip.PropertyType)) fields.Add(new KeyValuePair<string, Type>(ip.Name, ip.PropertyType));
+            }
             foreach (KeyValuePair<string, Type> f in fields)
             {
                 GridColumn c;
