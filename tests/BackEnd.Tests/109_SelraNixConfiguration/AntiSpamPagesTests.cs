@@ -72,5 +72,29 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("OleDb is not implemented.", page);
 			Assert.Contains("at MEC.Configuration.RemotingHelper.GetAntiSpoofing", page);
 		}
+
+		[Fact]
+		public void LanguageAndSenderPolicyPagesShowTheBackEndsListsAndHeaderCheckingNeedsWindowsLanguageGroups()
+		{
+			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
+			LanguageDetectionObj languages = helper.GetLanguageDetectionInfo();
+			languages.IsEnabled = true;
+			languages.LocaleIDs.Add(new LanguageDetectionLocale(1049, true));
+			helper.SetLanguageDetectionInfo(languages);
+			SenderPolicyFrameworkObj spf = helper.GetSenderPolicyInfo();
+			spf.SenderPolicyBlockLevel = SenderPolicyBlockLevel.DISABLED;
+			spf.IPExceptions.Add(new SenderPolicyExceptionObj(0, "192.0.2.7", "relay"));
+			helper.SetSenderPolicyInfo(spf);
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string page = Page(port, "LanguageDetection.aspx");
+			Assert.Contains("checked=\"checked\" value=\"1049\" /><label for=\"ctl00_ContentPlaceHolder1_Pv1_cblLanguages_9\">Russian</label>", page);
+			page = Page(port, "SenderPolicyFramework.aspx");
+			Assert.Contains("value=\"rdbDisabled\" checked=\"checked\"", page);
+			Assert.Contains(">192.0.2.7</td><td style=\"WORD-BREAK:BREAK-ALL;\">relay</td>", page); // the exception in the grid
+			// The languages tab lists the system's language groups through a Windows call.
+			Assert.Contains("EnumSystemLanguageGroups", Page(port, "HeaderChecking.aspx"));
+		}
 	}
 }
