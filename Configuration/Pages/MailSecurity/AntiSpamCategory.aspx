@@ -30,7 +30,7 @@
         <tr><td><asp:Label ID="lbAntiSpamFilterDesc" runat="server" /></td></tr>
         <tr><td><a href="Whitelist.aspx"><asp:Label ID="lbWhitelist" runat="server" /></a></td></tr>
         <tr><td><asp:Label ID="lbWhitelistDesc" runat="server" /></td></tr>
-        <tr><td><a href="NewSenders.aspx"><asp:Label ID="lbNewSender" runat="server" /></a></td></tr>
+        <tr><td><a href="NewSender.aspx"><asp:Label ID="lbNewSender" runat="server" /></a></td></tr>
         <tr><td><asp:Label ID="lbNewSenderDesc" runat="server" /></td></tr>
         <tr><td><a href="FilterPriority.aspx"><asp:Label ID="lbFilterPriority" runat="server" /></a></td></tr>
         <tr><td><asp:Label ID="lbFilterPriorityDesc" runat="server" /></td></tr>
