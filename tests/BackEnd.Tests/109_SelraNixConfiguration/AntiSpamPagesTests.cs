@@ -96,5 +96,24 @@ namespace BackEnd.Tests.FEViews
 			// The languages tab lists the system's language groups through a Windows call.
 			Assert.Contains("EnumSystemLanguageGroups", Page(port, "HeaderChecking.aspx"));
 		}
+
+		[Fact]
+		public void GreylistAndNewSendersPagesShowTheBackEndsSettings()
+		{
+			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
+			GreylistObj greylist = helper.GetGreylistInfo();
+			greylist.IsEnabled = true;
+			greylist.EmailExclusions.Add(new GreyListExclusion("partner.example", GreyListExclusionDirection.Sender));
+			helper.SetGreylistInfo(greylist);
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string page = Page(port, "GreyList.aspx");
+			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv1_chkGreyList\" type=\"checkbox\" name=\"ctl00$ContentPlaceHolder1$pv1$chkGreyList\" checked=\"checked\"", page);
+			Assert.Contains(">partner.example</td>", page);
+			// New senders can be turned on only with the auto whitelist, which is off here.
+			page = Page(port, "NewSender.aspx");
+			Assert.Matches("disabled=\"disabled\"[^>]*pv1_chkNewSenders|pv1_chkNewSenders\" type=\"checkbox\"[^>]*disabled=\"disabled\"", page);
+		}
 	}
 }
