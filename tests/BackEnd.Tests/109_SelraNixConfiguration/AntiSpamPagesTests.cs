@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using MEC.Configuration.Base;
+using Xunit;
+
+namespace BackEnd.Tests.FEViews
+{
+	/// <summary>
+	/// The anti-spam pages of the admin site (109 code-behind, markup under Configuration/Pages/MailSecurity), served
+	/// by the Cassini plug-in and logged in as a full administrator. One test a page group.
+	/// </summary>
+	public partial class SiteTests
+	{
+		[Fact]
+		public void AntiSpamCategoryPagesLinkEveryAntiSpamPage()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string page = Page(port, "AntiSpamCategory.aspx");
+			Assert.Contains("<a href=\"AntiSpamSettings.aspx\"><span id=\"ctl00_ContentPlaceHolder1_lbAntiSpamSettigns\">Anti-Spam Settings</span></a>", page);
+			page = Page(port, "AntiSpamFilterCategory.aspx");
+			Assert.Contains("<a href=\"BayesianAnalysis.aspx\"><span id=\"ctl00_ContentPlaceHolder1_LbBayesiananalysis\">Bayesian Analysis</span></a>", page);
+			Assert.Contains("Anti-Spam Filters</td>", page); // the header the code builds
+		}
+
+		[Fact]
+		public void AntiSpamSettingsPageShowsTheBackEndsSettingsAndTheRefusedLicenceKeepsThemUnsaved()
+		{
+			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
+			helper.SetDNSInfo(new DNSServerObj { DNSType = DNSType.Specified, SpecifiedDNS = "127.0.0.1" });
+			AntiSpamLoggingObj logging = helper.GetLoggingInfo();
+			logging.IsRotationEnabled = true;
+			logging.RotationMB = 25;
+			helper.SetLoggingInfo(logging);
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/AntiSpamSettings.aspx";
+			string page = Get(ref url);
+			Assert.Contains("value=\"rdbSpecifiedDNS\" checked=\"checked\"", page);
+			Assert.Contains("value=\"127.0.0.1\" name=\"ctl00$ContentPlaceHolder1$pv3$txtDNSServer\"", page);
+			Assert.Matches("value=\"25\"[^>]*pv4\\$txtSize", page);
+			Assert.DoesNotContain("pv2_rdbDelete\" type", page); // global actions only with Exchange
+			// The licence stand-in refuses: the tabs are disabled and Apply writes nothing.
+			Assert.Contains("disabled=\"disabled\" id=\"ctl00_ContentPlaceHolder1_RadMultiPage1\"", page);
+			page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$pv3$dns", "rdbDefaultDNS", "ctl00$ContentPlaceHolder1$pv4$txtSize", "50",
+				"ctl00$ContentPlaceHolder1$btnApply", "Apply");
+			Assert.DoesNotContain("Settings saved.", page);
+			Assert.Equal(DNSType.Specified, helper.GetDNSInfo().DNSType);
+			Assert.Equal(25, helper.GetLoggingInfo().RotationMB);
+		}
+
+		[Fact]
+		public void FilterPagesShowTheBackEndsSettingsAndAntiSpoofingEndsInTheJetDatabase()
+		{
+			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
+			BayesianAnalysisObj bayesian = helper.GetBayesianInfo();
+			bayesian.IsAutoLearn = true;
+			bayesian.HAMCount = 1234;
+			helper.SetBayesianInfo(bayesian);
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string page = Page(port, "BayesianAnalysis.aspx");
+			Assert.Contains("<span id=\"ctl00_ContentPlaceHolder1_pv1_lblHAM\">1234</span>", page);
+			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv1_chkAutoLearn\" type=\"checkbox\" name=\"ctl00$ContentPlaceHolder1$pv1$chkAutoLearn\" checked=\"checked\"", page);
+			page = Page(port, "SpamRazer.aspx");
+			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv3_RB_Quarantine\"", page);
+			// The anti-spoofing settings and address list are in the anti-spam database, a Jet file: the site's error page.
+			page = Page(port, "AntiSpoofing.aspx");
+			Assert.Contains("OleDb is not implemented.", page);
+			Assert.Contains("at MEC.Configuration.RemotingHelper.GetAntiSpoofing", page);
+		}
+
+		[Fact]
+		public void LanguageAndSenderPolicyPagesShowTheBackEndsListsAndHeaderCheckingNeedsWindowsLanguageGroups()
+		{
+			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
+			LanguageDetectionObj languages = helper.GetLanguageDetectionInfo();
+			languages.IsEnabled = true;
+			languages.LocaleIDs.Add(new LanguageDetectionLocale(1049, true));
+			helper.SetLanguageDetectionInfo(languages);
+			SenderPolicyFrameworkObj spf = helper.GetSenderPolicyInfo();
+			spf.SenderPolicyBlockLevel = SenderPolicyBlockLevel.DISABLED;
+			spf.IPExceptions.Add(new SenderPolicyExceptionObj(0, "192.0.2.7", "relay"));
+			helper.SetSenderPolicyInfo(spf);
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string page = Page(port, "LanguageDetection.aspx");
+			Assert.Contains("checked=\"checked\" value=\"1049\" /><label for=\"ctl00_ContentPlaceHolder1_Pv1_cblLanguages_9\">Russian</label>", page);
+			page = Page(port, "SenderPolicyFramework.aspx");
+			Assert.Contains("value=\"rdbDisabled\" checked=\"checked\"", page);
+			Assert.Contains(">192.0.2.7</td><td style=\"WORD-BREAK:BREAK-ALL;\">relay</td>", page); // the exception in the grid
+			// The languages tab lists the system's language groups through a Windows call.
+			Assert.Contains("EnumSystemLanguageGroups", Page(port, "HeaderChecking.aspx"));
+		}
+
+		[Fact]
+		public void GreylistAndNewSendersPagesShowTheBackEndsSettings()
+		{
+			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
+			GreylistObj greylist = helper.GetGreylistInfo();
+			greylist.IsEnabled = true;
+			greylist.EmailExclusions.Add(new GreyListExclusion("partner.example", GreyListExclusionDirection.Sender));
+			helper.SetGreylistInfo(greylist);
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string page = Page(port, "GreyList.aspx");
+			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv1_chkGreyList\" type=\"checkbox\" name=\"ctl00$ContentPlaceHolder1$pv1$chkGreyList\" checked=\"checked\"", page);
+			Assert.Contains(">partner.example</td>", page);
+			// New senders can be turned on only with the auto whitelist, which is off here.
+			page = Page(port, "NewSender.aspx");
+			Assert.Matches("disabled=\"disabled\"[^>]*pv1_chkNewSenders|pv1_chkNewSenders\" type=\"checkbox\"[^>]*disabled=\"disabled\"", page);
+		}
+	}
+}
