@@ -39,10 +39,13 @@ namespace BackEnd.Tests.Gatherer
 			public void Dispose() { }
 		}
 
+		object savedPath;
+
 		public void Dispose()
 		{
+			// the product Path that setup.sh wrote stays for the tests after this one
 			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\LANDETRO\MailEssentials", true))
-				key?.DeleteValue("Path", false);
+				if (savedPath != null) key?.SetValue("Path", savedPath); else key?.DeleteValue("Path", false);
 			try { Directory.Delete(product, true); } catch { }
 			try { Directory.Delete(Support, true); } catch { }
 		}
@@ -58,7 +61,10 @@ namespace BackEnd.Tests.Gatherer
 			File.WriteAllText(Path.Combine(product, "Data", "logs.fdb"), "database");
 			File.WriteAllText(Path.Combine(product, "Data", "settings.xml"), "<s/>");
 			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\LANDETRO\MailEssentials"))
+			{
+				savedPath = key.GetValue("Path");
 				key.SetValue("Path", product);
+			}
 
 			CultureInfo culture = Thread.CurrentThread.CurrentCulture, uiCulture = Thread.CurrentThread.CurrentUICulture;
 			var controller = new GathererController(true);
