@@ -1,5 +1,6 @@
 using System.Windows.Media;
 using System.Xml.Serialization;
+using ZalriNia.Reporting.ConnectivityChart;
 
 namespace MailEssentials.Reporting.ConnectivityChart
 {

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Media;
+using ZalriNia.Reporting.ConnectivityChart;
 
 namespace MailEssentials.Reporting.ConnectivityChart {
    public class ConnectivityGraphConfig : BaseConfig {

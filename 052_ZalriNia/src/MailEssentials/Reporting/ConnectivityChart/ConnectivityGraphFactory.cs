@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using ZalriNia.Reporting.ConnectivityChart;
 
 namespace MailEssentials.Reporting.ConnectivityChart {
    public static class ConnectivityGraphFactory {

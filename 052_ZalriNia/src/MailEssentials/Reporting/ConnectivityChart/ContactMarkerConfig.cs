@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Media;
+using ZalriNia.Reporting.ConnectivityChart;
 
 namespace MailEssentials.Reporting.ConnectivityChart {
    public class ContactMarkerConfig : BaseConfig {

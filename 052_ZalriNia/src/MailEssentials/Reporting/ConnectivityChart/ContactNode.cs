@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Media;
+using ZalriNia.Reporting.ConnectivityChart;
+using MailEssentials.Reporting.ConnectivityChart.Utils;
 
 namespace MailEssentials.Reporting.ConnectivityChart {
    public class ContactNode {
@@ -38,7 +40,7 @@ namespace MailEssentials.Reporting.ConnectivityChart {
       }
       public  Double             ShadowDirection    { 
          get {
-            return this.Graph.Config.OutwardShadowDirections && this.Label.Placement == ContactLabel.Alignment.OutwardSide ? 225 : 315;
+            return this.Graph.Config.OutwardShadowDirections && (this.Label.Placement == ContactLabelPlacement.Left || this.Label.Placement == ContactLabelPlacement.Right) ? 225 : 315;
          }
       }
 

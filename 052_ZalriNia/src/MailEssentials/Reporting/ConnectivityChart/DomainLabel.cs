@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows;
 using MailEssentials.Reporting.ConnectivityChart.Utils;
+using ZalriNia.Reporting.ConnectivityChart;
 
 namespace MailEssentials.Reporting.ConnectivityChart
 {

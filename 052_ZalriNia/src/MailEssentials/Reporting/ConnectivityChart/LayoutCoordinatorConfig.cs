@@ -1,3 +1,4 @@
+using ZalriNia.Reporting.ConnectivityChart;
 namespace MailEssentials.Reporting.ConnectivityChart
 {
     /// <summary>

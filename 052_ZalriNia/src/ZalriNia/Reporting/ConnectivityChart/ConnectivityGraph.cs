@@ -8,6 +8,8 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Diagnostics;
 using System.Threading;
+using MailEssentials.Reporting.ConnectivityChart;
+using MailEssentials.Reporting.ConnectivityChart.Utils;
 
 namespace ZalriNia.Reporting.ConnectivityChart
 {

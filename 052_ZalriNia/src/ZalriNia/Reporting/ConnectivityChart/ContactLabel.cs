@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
+using MailEssentials.Reporting.ConnectivityChart;
 
 namespace ZalriNia.Reporting.ConnectivityChart
 {
