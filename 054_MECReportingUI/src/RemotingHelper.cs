@@ -8,6 +8,7 @@ using System.Web;
 
 using MEC.Configuration.Base;
 using MEC.Reporting.Base;
+using IReporting = MEC.Reporting.Base.IReporting;
 using System.Runtime.Remoting;
 
 namespace MEC.Reporting.UI

@@ -7,6 +7,7 @@ namespace MEC.Reporting.UI
 	using System.Threading;
 	using System.Text;
 	using MEC.Configuration.Base;
+	using IReporting = MEC.Reporting.Base.IReporting;
 	using System.IO;
 	using System.Collections.Generic;
 	using System.Data.OleDb;
