@@ -20,6 +20,8 @@ namespace MEC.Configuration.Base
     [Serializable]
     public class PatchRelease
     {
+        /// <summary>The patch's name id, which InstallPatch takes.</summary>
+        public string PatchId { get; set; }
         public PatchStatus PatchStatus { get; set; }
     }
 

@@ -121,6 +121,15 @@ namespace MEC.PatchService
 			}
 		}
 
+		/// <summary>Reads only what the patch list needs: product folder, id and build (no rules).</summary>
+		public void ReadProduct()
+		{
+			get_application_directory();
+			get_product_id();
+			ReadRegRdb();
+			read_buildnumber();
+		}
+
 		public bool ProxyEnabled
 		{
 			get { return this.m_proxyEnabled; }

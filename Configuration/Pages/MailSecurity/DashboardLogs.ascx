@@ -17,7 +17,7 @@
 <asp:Label ID="lblFilterSender" runat="server" /><br />
 <asp:Label ID="lblFilterSubject" runat="server" /><br />
 <asp:Label ID="lblFilterResult" runat="server" /><br />
-<asp:DropDownList ID="cmbFilterResult" runat="server" /><br />
+<asp:DropDownList ID="cmbFilterResult" runat="server"><asp:ListItem Value="-1" /><asp:ListItem Value="0" /><asp:ListItem Value="1" /><asp:ListItem Value="2" /><asp:ListItem Value="3" /></asp:DropDownList><br />
 <asp:Label ID="lblFilterRecipient" runat="server" /><br />
 <asp:Label ID="lblFilterDateFrom" runat="server" /><br />
 <telerik:RadDateTimePicker ID="dteFrom" runat="server" /><br />

@@ -30,7 +30,7 @@
 <asp:Label ID="lblFreeDiskSpaceTitle" runat="server" /><br />
 <asp:Label ID="lblEmailStats" runat="server" /><br />
 <asp:Label ID="lblTimeFiltersTitle" runat="server" /><br />
-<asp:DropDownList ID="cmbTimeFilters" runat="server" /><br />
+<asp:DropDownList ID="cmbTimeFilters" runat="server"><asp:ListItem Value="0" /><asp:ListItem Value="1" /><asp:ListItem Value="2" /><asp:ListItem Value="3" /></asp:DropDownList><br />
 <asp:Label ID="lblEmailScanningTimelineTitle" runat="server" /><br />
 <asp:Label ID="lblTotalScanStatisticsTitle" runat="server" /><br />
 <asp:Label ID="lblProcessedEmailsTitle" runat="server" /><br />

@@ -47,6 +47,10 @@ namespace BackEnd.Tests.RemotingHost
 			XmlElement shadow = (XmlElement)config.SelectSingleNode("//appSettings").AppendChild(config.CreateElement("add"));
 			shadow.SetAttribute("key", "ShadowFile");
 			shadow.SetAttribute("value", Dir + "data/shadow");
+			// The patch checker (110) lists the patches of this product id from the patch check stand-in's list file.
+			XmlElement patchProduct = (XmlElement)config.SelectSingleNode("//appSettings").AppendChild(config.CreateElement("add"));
+			patchProduct.SetAttribute("key", "ProductPatchSysId");
+			patchProduct.SetAttribute("value", "mailguard");
 			((XmlElement)config.SelectSingleNode("//system.runtime.remoting//channel[@ref='tcp']")).SetAttribute("port", Port.ToString());
 			foreach (XmlElement client in config.SelectNodes("//system.runtime.remoting//client/wellknown"))
 				client.SetAttribute("url", client.GetAttribute("url").Replace(":8013/", ":" + Port + "/"));
@@ -71,6 +75,7 @@ namespace BackEnd.Tests.RemotingHost
 			info.EnvironmentVariables["MONO_IOMAP"] = "all";
 			// The client rows of the config name assemblies that the components load from the built bin/.
 			info.EnvironmentVariables["MONO_PATH"] = Path.Combine(Root, "bin");
+			info.EnvironmentVariables["AUTOPATCHCHK_LIST"] = Dir + "data/patches.txt";
 			host = new Process();
 			host.StartInfo = info;
 			host.OutputDataReceived += delegate(object sender, DataReceivedEventArgs e)

@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using Microsoft.Win32;
 using Xunit;
+using BackEnd.Tests.RemotingHost;
 
 namespace BackEnd.Tests.FEViews
 {
@@ -183,14 +184,27 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
-		public void DashboardPageMethodsAddToTheGlobalWhitelistAndTheDashboardNeedsThePatchChecker()
+		public void DashboardShowsPendingPatchesFromThePatchChecker_AndItsPageMethodsAddToTheGlobalWhitelist()
 		{
+			// The patch checker (110, in the remoting host) lists the patches of the product's build (registry key of
+			// registrykey.ini) from the patch check stand-in's list, with their state from patches/PatchStatus.xml.
+			File.Copy(Path.Combine(RemotingHostFixture.Root, "bin", "registrykey.ini"), backEnd.Dir + "registrykey.ini", true);
+			File.WriteAllText(backEnd.Dir + "data/MG-P1.sh", "#!/bin/sh\nexit 0\n");
+			File.WriteAllText(backEnd.Dir + "data/patches.txt", "mailguard|1|99999999|MG-P1|2026-01-02|link|kb|file://" + backEnd.Dir + "data/MG-P1.sh|notes\n");
 			int port = Start();
 			LogIn(port, "root", "secret");
 
-			// The page itself asks the patch service (IPatchChecker) for pending patches first; nothing publishes it here.
 			string page = Page(port, "dashboard.aspx");
-			Assert.Contains("Required Type MEC.Configuration.Base.IPatchChecker not found", page);
+			Assert.Contains("<a href='patchchecking.aspx' class='black'>There are patches that are not installed yet.</a>", page);
+
+			// Install: the patch is downloaded into patches/ and run; it is no executable here, so its state ends Failed.
+			Assert.Equal("{\"d\":true}", PageMethod(port, "PatchChecking.aspx", "InstallPatch", "{\"id\":\"MG-P1\"}"));
+			string patches = null;
+			for (int i = 0; i < 100 && (patches == null || !patches.Contains("\"PatchStatus\":4")); i++, System.Threading.Thread.Sleep(200))
+				patches = PageMethod(port, "PatchChecking.aspx", "GetPatches", "{}");
+			Assert.Contains("\"PatchId\":\"MG-P1\",\"PatchStatus\":4", patches);
+			Assert.True(File.Exists(backEnd.Dir + "patches/MG-P1.sh"));
+			Assert.DoesNotContain("patches that are not installed", Page(port, "dashboard.aspx"));
 
 			Assert.Equal("{\"d\":0}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"friend@example.com\",\"Type\":0,\"IsWhiteList\":true}"));
 			Assert.Equal("{\"d\":2}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"not an address\",\"Type\":0,\"IsWhiteList\":true}")); // EmailOrDomainInvalid
