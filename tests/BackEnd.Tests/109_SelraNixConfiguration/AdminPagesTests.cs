@@ -196,6 +196,7 @@ namespace BackEnd.Tests.FEViews
 
 			string page = Page(port, "dashboard.aspx");
 			Assert.Contains("<a href='patchchecking.aspx' class='black'>There are patches that are not installed yet.</a>", page);
+			Assert.Contains(">Last 24 hours</option>", page);
 
 			// Install: the patch is downloaded into patches/ and run; it is no executable here, so its state ends Failed.
 			Assert.Equal("{\"d\":true}", PageMethod(port, "PatchChecking.aspx", "InstallPatch", "{\"id\":\"MG-P1\"}"));
