@@ -8,7 +8,7 @@ using MEC.ConfigurationServices;
 
 namespace SelraNix.ML.MECS
 {
-    public class Configuration
+    public partial class Configuration
     {
         public string GetAdministrator()
         {
