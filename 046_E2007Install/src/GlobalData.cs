@@ -14,6 +14,8 @@ namespace E2007Install
         //provides possibility to skip the action page
         public bool SkipActionsPage { get; set; }
 
+        public bool IsWizardSilent;
+
         public bool CleanInstall
         {
             get { return bClean; }

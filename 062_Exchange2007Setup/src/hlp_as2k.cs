@@ -6,9 +6,9 @@ using System.Collections;
 
 using CS=SelraNix.ML.MECS;
 
-namespace Exchange2007Setup
+namespace e2k7
 {
-        public class ConfigHelper
+        public class hlp
         {
 
                 private const string CATEGORY = "e2k7wizard";
@@ -566,7 +566,7 @@ namespace Exchange2007Setup
         public static extern int GetMXRecordsList(string lpszDomainList, out int piCount, ref IntPtr bstrIPAddresses, out bool bLocalHostIsPerimeter, out bool bMultiplePerimeterServers );
     }
 
-    public class SetupInfoNative
+    public class xs2knfo
     {
         [DllImport("xs2knfo_x64.dll")]
 	public static extern Int32 xs2knfo_setuphlp_ise2k7orlater();

@@ -4,7 +4,7 @@ using System.Diagnostics;
 
 using MEC.ConfigurationServices;
 
-namespace Exchange2007Setup
+namespace e2k7
 {
 
     public class hlp_avapi

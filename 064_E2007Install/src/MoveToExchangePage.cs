@@ -117,7 +117,7 @@ namespace E2007Install
 
 				try
 				{
-					e2k7.hlp.GetMoveToExchangeUsernamePassword(ref user, ref password);
+					e2k7.hlp.GetMoveToExchangeUsernamePassword(out user, out password);
 				}
 				catch(Exception ex)
 				{

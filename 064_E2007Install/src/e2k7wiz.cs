@@ -46,15 +46,18 @@ namespace E2007Install
 		/// lpReturnedString and returns how many it copied, so 0 means the entry was absent or
 		/// empty.
 		/// </summary>
-		[DllImport("kernel32.dll", EntryPoint="GetPrivateProfileString", CharSet = CharSet.Unicode)]
-		private static extern uint GetPrivateProfileString(
+		private static uint GetPrivateProfileString(
 			string lpAppName,
 			string lpKeyName,
 			string lpDefault,
 			StringBuilder lpReturnedString,
 			uint nSize,
 			string lpFileName
-			);
+			)
+		{
+			// kernel32 is not there on Linux: the same reader in managed code.
+			return (uint)LANDETRO.Common.PrivateProfile.GetPrivateProfileString(lpAppName, lpKeyName, lpDefault, lpReturnedString, (int)nSize, lpFileName);
+		}
 
 		/// <summary>
 		/// The main entry point for the application.

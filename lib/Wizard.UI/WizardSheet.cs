@@ -35,13 +35,17 @@ namespace Wizard.UI
 		private int current = -1;
 
 		public Button BackButton = new Button();
-		public Button NextButton = new Button();
+		public WizardButton NextButton = new WizardButton();
 		public Button FinishButton = new Button();
 		public new Button CancelButton = new Button();
 
 		/// <summary>The language (two letters) and the product's registry key the sheet was opened for.</summary>
 		public string Language { get; private set; }
 		public string ProductRegKey { get; private set; }
+
+		public WizardSheet() : this(null, null)
+		{
+		}
 
 		public WizardSheet(string language, string productRegKey)
 		{
@@ -171,6 +175,16 @@ namespace Wizard.UI
 		}
 	}
 
+	/// <summary>A button of the sheet; a page's PerformClick moves the wizard even while the button is off (a page that
+	/// turns Next off and clicks it starts its own wait step that way).</summary>
+	public class WizardButton : Button
+	{
+		public new void PerformClick()
+		{
+			OnClick(EventArgs.Empty);
+		}
+	}
+
 	/// <summary>A page of the sheet.</summary>
 	public class WizardPage : UserControl
 	{
@@ -213,10 +227,14 @@ namespace Wizard.UI
 	public class InternalWizardPage : WizardPage
 	{
 		protected WizardBanner wizardBanner1 = new WizardBanner();
+		/// <summary>The page's own controls, below the banner.</summary>
+		protected Panel panel1 = new Panel();
 
 		public InternalWizardPage()
 		{
 			wizardBanner1.Dock = DockStyle.Top;
+			panel1.Dock = DockStyle.Fill;
+			Controls.Add(panel1);
 			Controls.Add(wizardBanner1);
 		}
 
