@@ -1,0 +1,67 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Microsoft.Win32;
+using Xunit;
+
+namespace BackEnd.Tests.E2007Install
+{
+	/// <summary>
+	/// Runs the post-install wizard as the installer does after a clean install, unattended: the product key
+	/// that registrykey.ini beside the program names holds modexch, the Exchange role keys say what this
+	/// server is, and the wizard ends by installing the transport agents through the Exchange helper, which
+	/// the PowerShell stand-in records beside the program.
+	/// </summary>
+	public class E2007InstallTests : IDisposable
+	{
+		static readonly string Bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "bin"));
+		const string Roles = @"SOFTWARE\Microsoft\ExchangeServer\v15\";
+		readonly string dir = Path.Combine(Path.GetTempPath(), "e2k7wiz" + Guid.NewGuid().ToString("N"));
+		readonly string key = @"SOFTWARE\BackEndTests\E2k7Wiz" + Guid.NewGuid().ToString("N");
+
+		public E2007InstallTests()
+		{
+			// The product folder as the wizard sees it, with a product key of the test's own.
+			Directory.CreateDirectory(dir);
+			using (Process ln = Process.Start("sh", "-c \"ln -s '" + Bin + "'/* '" + dir + "'/\""))
+				ln.WaitForExit();
+			foreach (string file in Directory.GetFiles(dir, "powershell-*"))
+				File.Delete(file);
+			File.Delete(Path.Combine(dir, "registrykey.ini"));
+			File.WriteAllText(Path.Combine(dir, "registrykey.ini"), "[registrykey]\nusekey=" + key + "\n");
+			using (RegistryKey k = Registry.LocalMachine.CreateSubKey(key + @"\Config"))
+				k.SetValue("modexch", 6);
+			Registry.LocalMachine.CreateSubKey(Roles + "MailboxRole").Close();
+			Registry.LocalMachine.CreateSubKey(Roles + "HubTransportRole").Close();
+		}
+
+		public void Dispose()
+		{
+			Registry.LocalMachine.DeleteSubKeyTree(key, false);
+			Registry.LocalMachine.DeleteSubKeyTree(Roles + "MailboxRole", false);
+			Registry.LocalMachine.DeleteSubKeyTree(Roles + "HubTransportRole", false);
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
+		public void CleanSilentRunInstallsTheTransportAgentsOnAHubServer()
+		{
+			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(dir, "e2k7wiz.exe") + "\" clean silent");
+			info.UseShellExecute = false;
+			info.RedirectStandardOutput = true;
+			info.RedirectStandardError = true;
+			using (Process p = Process.Start(info))
+			{
+				p.StandardError.ReadToEndAsync();
+				p.StandardOutput.ReadToEnd();
+				Assert.True(p.WaitForExit(120000));
+			}
+			string record = File.ReadAllText(Path.Combine(dir, "powershell-record.txt"));
+			// Modes 5 to 7 on a hub server take the 2013 build of FenroTia.
+			Assert.Contains("Install-TransportAgent -TransportService 'Hub' -Name 'FenroTia' -AssemblyPath 'AntiSpam\\SelraNix.ExchangeAgents.fenrotia.e2k13.dll'", record);
+			foreach (string agent in new[] { "LandetroAvRoutingAgent", "VelbeTia", "ZalmeZa" })
+				Assert.Contains("Enable-TransportAgent -TransportService 'Hub' -Identity '" + agent + "'", record);
+			Assert.EndsWith("Restart-Service 'MSExchangeTransport' -force:$true", record.TrimEnd());
+		}
+	}
+}
