@@ -1,0 +1,13 @@
+<%@ Page Language="C#" MasterPageFile="default.Master" AutoEventWireup="true" %>
+<%@ Register TagPrefix="uc" TagName="uc0" Src="uridnsblocklistgeneral.ascx" %>
+<%@ Register TagPrefix="uc" TagName="uc1" Src="uridnsblocklistactions.ascx" %>
+<%-- URI DNS blocklist: the tree has no code for this page (the anti-spam filters category links it), so it only holds its general and actions tabs; nothing hands them URIDNSBlocklistObj (RemotingHelper Get/SetURIDNSBlocklistInfo). --%>
+<asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
+  <telerik:RadTabStrip ID="RadTabStrip1" runat="server" MultiPageID="RadMultiPage1" SelectedIndex="0">
+    <Tabs><telerik:RadTab Value="General" Text="General" /><telerik:RadTab Value="Actions" Text="Actions" /></Tabs>
+  </telerik:RadTabStrip>
+  <telerik:RadMultiPage ID="RadMultiPage1" runat="server" SelectedIndex="0">
+    <telerik:RadPageView ID="PageView1" runat="server"><uc:uc0 ID="pv1" runat="server" /></telerik:RadPageView>
+    <telerik:RadPageView ID="PageView2" runat="server"><uc:uc1 ID="pv2" runat="server" /></telerik:RadPageView>
+  </telerik:RadMultiPage>
+</asp:Content>
