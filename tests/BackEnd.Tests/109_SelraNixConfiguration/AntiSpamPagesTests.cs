@@ -115,5 +115,52 @@ namespace BackEnd.Tests.FEViews
 			page = Page(port, "NewSender.aspx");
 			Assert.Matches("disabled=\"disabled\"[^>]*pv1_chkNewSenders|pv1_chkNewSenders\" type=\"checkbox\"[^>]*disabled=\"disabled\"", page);
 		}
+
+		[Fact]
+		public void PhishingAndKeywordCheckingPagesShowTheBackEndsSettingsAndThePhishingExportListsTheKeywords()
+		{
+			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
+			PhishingObj phishing = helper.GetPhishingInfo();
+			phishing.IsEnabled = true;
+			phishing.Keywords.Add("verify-account");
+			helper.SetPhishingInfo(phishing);
+			SpamContentCheckingObj keywords = helper.GetSpamContentCheckingInfo();
+			keywords.IsBlockBody = true;
+			keywords.BodyItems.Add(new SpamContentCheckingConditionObj(false, "cheap pills"));
+			helper.SetSpamContentCheckingInfo(keywords);
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string page = Page(port, "Phishing.aspx");
+			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv1_chkCheckURI\" type=\"checkbox\" name=\"ctl00$ContentPlaceHolder1$pv1$chkCheckURI\" checked=\"checked\"", page);
+			Assert.Contains("<option value=\"verify-account\">verify-account</option>", page);
+			Assert.Contains("<z:row entry='verify-account'/>", Page(port, "PhishingExport.aspx")); // the keywords tab left them in the session
+			page = Page(port, "ASKeywordChecking.aspx");
+			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pvGeneral_CHK_CCBody\" type=\"checkbox\" name=\"ctl00$ContentPlaceHolder1$pvGeneral$CHK_CCBody\" checked=\"checked\"", page);
+			Assert.Contains(">cheap pills</td>", page);
+		}
+
+		[Fact]
+		public void WhitelistPageShowsTheBackEndsKeywordsAndTheFilterPagesWithoutCodeOnlyHoldTheirTabs()
+		{
+			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
+			WhitelistObj whitelist = helper.GetWhiteListInfo();
+			whitelist.IsSubjectKeywordWhitelistEnabled = true;
+			whitelist.SubjectKeywords.Add(new WhitelistKeywordObj { Keyword = "order confirmation" });
+			helper.SetWhitelistInfo(whitelist);
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string page = Page(port, "Whitelist.aspx");
+			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv3_chkSubjectKeywordEnabled\" type=\"checkbox\" name=\"ctl00$ContentPlaceHolder1$pv3$chkSubjectKeywordEnabled\" checked=\"checked\"", page);
+			Assert.Contains(">order confirmation</td>", page);
+			Assert.Contains(">Keyword Whitelist</a>", page);
+			Assert.Equal("<xml xmlns:rs='urn:schemas-microsoft-com:rowset' xmlns:z='#RowsetSchema'><rs:data></rs:data></xml>", Page(port, "WhitelistExport.aspx"));
+			Assert.Contains("ctl00_ContentPlaceHolder1_RadMultiPage1", Page(port, "IPBlocklist.aspx"));
+			// The DNS blocklist pages have no code: their tabs open with nothing loaded.
+			page = Page(port, "ipdnsblocklist.aspx");
+			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv1_chkIPDNSBlocklist\" type=\"checkbox\"", page);
+			Assert.DoesNotContain("checked=\"checked\"", page);
+		}
 	}
 }
