@@ -10,8 +10,7 @@ namespace MEC.QuarantineDigest
 	using System.Diagnostics;
 	using System.Globalization;
 	using System.Runtime.Remoting.Lifetime;
-	using ML.Svc;
-	using SelraNix.MAPI;
+	using global::ML.Svc;
 	using SelraNix.ML.Quar;
 	using SelraNix.ML.MECS;
 	using System.Configuration;

@@ -74,6 +74,7 @@ namespace MEC.ML.QuarFilterManager
                 if (e.HasAttribute("Module"))
                     p.Module = int.Parse(e.GetAttribute("Module"), CultureInfo.InvariantCulture);
                 p.ThreatReport = e.GetAttribute("ThreatReport");
+                p.Users = e.SelectNodes("User").Cast<XmlElement>().Select(u => u.InnerText).ToArray();
                 if (filter.Matches(p))
                     items.Add(p);
             }

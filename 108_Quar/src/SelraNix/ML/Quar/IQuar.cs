@@ -4,6 +4,7 @@
  * list and delete its users' copies, take a paged snapshot, and run a store command ("quarinfo"
  * hands back an IQuarInfo).
  */
+using System.Collections.Generic;
 using System.IO;
 
 namespace SelraNix.ML.Quar
@@ -21,6 +22,12 @@ namespace SelraNix.ML.Quar
         IQuarSnapshot GetQuarSnapshot(int pageSize);
 
         void ExecCommand(string command, object param1, object param2, out object result);
+
+        /// <summary>The id under which the store keeps a user's copies; null when the store holds none for that address.</summary>
+        string GetUserId(string email);
+
+        /// <summary>Every user that holds a copy of an item: user id to address.</summary>
+        IDictionary<string, string> GetAllUsers();
     }
 
     /// <summary>Store figures, from ExecCommand("quarinfo").</summary>
@@ -37,5 +44,8 @@ namespace SelraNix.ML.Quar
         int Pages { get; }
 
         QuarItemProps[] GetPage(int page);
+
+        /// <summary>Keeps only the items that match every filter.</summary>
+        void Generate(params Filter[] filters);
     }
 }

@@ -25,6 +25,8 @@ namespace SelraNix.ML.Quar
         public DateTime? Received { get; set; }
         public DateTime? Quarantined { get; set; }
         public string Server { get; set; }
+        /// <summary>The users (recipients' ids) that still hold a copy.</summary>
+        public string[] Users { get; set; }
 
         public static QuarItemProps CreateQuarItemProps(string msgid, string recipients, string sender, string subject,
                                                         string blockreport, int pid, DateTime prctime, DateTime nowtime, string server)

@@ -6,6 +6,7 @@
  * last user's copy, or deleting without a user, removes the item and its message.
  */
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -131,6 +132,22 @@ namespace SelraNix.ML.Quar
         public IQuarSnapshot GetQuarSnapshot(int pageSize)
         {
             return new FilterManager().GetSnapshotWithXML(FilterDefinitionXML.Serialize(new FilterDefinitionXML()), pageSize);
+        }
+
+        public string GetUserId(string email)
+        {
+            string user = email.ToLowerInvariant();
+            return GetAllUsers().ContainsKey(user) ? user : null;
+        }
+
+        /// <summary>The store keeps each user's copies under the user's address (lower case), which is also the id.</summary>
+        public IDictionary<string, string> GetAllUsers()
+        {
+            lock (storeLock)
+            {
+                return Load().DocumentElement.SelectNodes("Item/User").Cast<XmlElement>().Select(u => u.InnerText)
+                    .Distinct().ToDictionary(u => u, u => u);
+            }
         }
 
         public void ExecCommand(string command, object param1, object param2, out object result)

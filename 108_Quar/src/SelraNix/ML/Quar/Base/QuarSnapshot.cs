@@ -35,6 +35,11 @@ namespace SelraNix.ML.Quar.Base
             return items.Skip((page - 1) * pageSize).Take(pageSize).ToArray();
         }
 
+        public void Generate(params Filter[] filters)
+        {
+            items = items.Where(i => filters.All(f => f.Matches(i))).ToArray();
+        }
+
         public void Dispose()
         {
             items = new QuarItemProps[0];
