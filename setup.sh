@@ -6,7 +6,7 @@
 # the registry rules database (REGRDBLib) reads below the product key: sales address, shop link, product name and
 # version. It also lays the attendant's settings where the product's tools read them: <Path>/Attendant/Data/csettings.xml is the Cassini plug-in's bin/CSettings.xml.
 # Under suitekey it writes the product folder (path) and the SMTP relay mode (Config\use_local_smtp = 1: no Exchange
-# here, the relay manager 048 runs the relay).
+# here, the relay manager 048 runs the relay) and the installed language (Config\language, which the quarantine digest reads).
 # The MiddleMan queue of the older QAS coordinator (005), which names no queue itself: <usekey>\MiddleMan.
 # It maps Firebird's embedded client (fbembed) to Debian's libfbclient for Mono, and creates the e-mail log
 # database Data/LOGS.FDB with LogsFDBCreator and lays the report definitions in Data/, as the installer does.
@@ -24,6 +24,7 @@ Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>"
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>", "MAJORVER", 21);
 Microsoft.Win32.Registry.SetValue(hklm + "Suite", "path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\Config", "use_local_smtp", 1);
+Microsoft.Win32.Registry.SetValue(hklm + @"Suite\Config", "language", "english");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName", "Short", "MailGuard");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName", "Long", "MailGuard Server");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\CompanyName", "Short", "Contoso");
