@@ -96,6 +96,22 @@ namespace BackEnd.Tests.ExchangeAgents
 			Assert.Contains("X-MS-Exchange-Organization-SCL: 9\r\n", Text(item));
 		}
 
+		// FenroTia finds the MECS configuration through its client settings and hands the message to the scan engine.
+		[Fact]
+		public void ListAgentQuarantinesAnInfectedSubmittedMessage()
+		{
+			string queue = Path.Combine(AttendantService.AttendantServiceTests.Root, "MiddleQueue", "midlayerqueue");
+			Directory.CreateDirectory(queue);
+			string[] before = Directory.GetFiles(queue);
+			var agent = Agent<RoutingAgent>("SelraNix.ExchangeAgents.fenrotia.dll");
+
+			Assert.True(agent.RaiseSubmittedMessage(Item("Message-ID: <f@x>\r\nSubject: virus\r\n\r\n" + Eicar + "\r\n", "carol@corp.example")).Deleted);
+
+			string added = Directory.GetFiles(queue).Except(before).Single();
+			Assert.Contains("&lt;f@x&gt;", File.ReadAllText(added));
+			File.Delete(added);
+		}
+
 		[Fact]
 		public void OutboundAgentDeletesInfectedMailAndPassesAMessageThatIsNotMime()
 		{

@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting;
+using System.Threading;
+using BackEnd.Tests.RemotingHost;
+using MEC.Configuration.Base;
+using ML.Svc;
+using SelraNix.ML.Quar;
+using Xunit;
+
+namespace BackEnd.Tests.QuarantineDigest
+{
+	/// <summary>
+	/// The quarantine digest plug-in (124) loaded from bin/ into a domain of its own, as the service host
+	/// does, over the remoting host: the MECS configuration (040) gives it the user quarantine settings
+	/// of the configuration back end, the quarantine store (108) its users and items. Its digests are
+	/// resolved from a template and written to the pickup folder.
+	/// </summary>
+	[Collection("Remoting host")]
+	public class DigestTests
+	{
+		readonly RemotingHostFixture host;
+		readonly string dir = Path.Combine(Path.GetTempPath(), "digest" + Guid.NewGuid().ToString("N")) + "/";
+
+		public DigestTests(RemotingHostFixture host)
+		{
+			this.host = host;
+		}
+
+		// Every user of the store except those of the list gets one digest of their items; an address
+		// the settings page marked for deletion no longer excludes its user.
+		[Fact]
+		public void EachRecipientButTheExcludedGetsADigestOfTheirItems()
+		{
+			var quar = host.Get<IQuar>("Quar");
+			var helper = host.Get<IRemotingHelper>("RemotingHelper");
+			Directory.CreateDirectory(dir + "Templates/QuarDigest");
+			File.WriteAllText(dir + "Templates/QuarDigest/text.txt",
+				"<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:output method='text'/>" +
+				"<xsl:template match='/'><xsl:for-each select='//MAIL'>[<xsl:value-of select='SUBJECT'/>]</xsl:for-each></xsl:template></xsl:stylesheet>");
+			string raw = dir + "raw.eml";
+			File.WriteAllText(raw, "Subject: x\r\n\r\nbody\r\n");
+			string carol = "carol" + Guid.NewGuid().ToString("N") + "@corp.example", bob = "bob" + Guid.NewGuid().ToString("N") + "@corp.example";
+			foreach (string[] m in new[] { new[] { carol, "Pills" }, new[] { carol, "Prize" }, new[] { bob, "Invoice" } })
+				quar.AddQuarItem(new[] { m[0] }, QuarItemProps.CreateQuarItemProps("<m@x>", m[0], "eve@spam.example", m[1], "Spam", 0, DateTime.Now.AddMinutes(-1), DateTime.Now, "HOST"), raw);
+
+			QuarantineSettingsObj saved = helper.GetQuarantineSettings();
+			QuarantineSettingsObj qs = helper.GetQuarantineSettings();
+			qs.UserSettingsObj.SendUserQuarantineReports = true;
+			qs.UserSettingsObj.UserToReceiveReport = 0;
+			qs.UserSettingsObj.QuarantineUrl = "http://127.0.0.1/Configuration/";
+			qs.UserSettingsObj.Emails = new System.Collections.Generic.List<EmailList> { new EmailList(EmailAction.None, bob), new EmailList(EmailAction.Delete, carol) };
+			helper.SaveQuarantineSettings(qs);
+
+			File.WriteAllText(dir + "app.config",
+				"<configuration><appSettings>" +
+				"<add key='DigestUserLookup' value='0'/><add key='QuarDigestTesting' value='2'/><add key='DigestPostmaster' value='postmaster@corp.example'/>" +
+				"<add key='SuitePath' value='" + RemotingHostFixture.Root + "'/><add key='TemplatePath' value='" + dir + "Templates'/>" +
+				"<add key='PickupDirectoryPath' value='" + dir + "pickup/'/><add key='TempPath' value='" + dir + "'/>" +
+				"</appSettings><system.runtime.remoting><application><client>" +
+				"<wellknown type='SelraNix.ML.MECS.IConfiguration, SelraNix.ML.MECS' url='tcp://127.0.0.1:" + host.Port + "/MECSConfiguration'/>" +
+				"<wellknown type='SelraNix.ML.Quar.IQuar, SelraNix.ML.Quar' url='tcp://127.0.0.1:" + host.Port + "/Quar'/>" +
+				"<wellknown type='MEC.Configuration.Base.IRemotingHelper, MEC.Configuration.Base' url='tcp://127.0.0.1:" + host.Port + "/RemotingHelper'/>" +
+				"</client></application></system.runtime.remoting></configuration>");
+			AppDomainSetup setup = new AppDomainSetup { ApplicationBase = Path.Combine(RemotingHostFixture.Root, "bin"), ConfigurationFile = dir + "app.config" };
+			AppDomain domain = AppDomain.CreateDomain("digest", null, setup);
+			try
+			{
+				var runner = (Runner)domain.CreateInstanceFromAndUnwrap(typeof(Runner).Assembly.Location, typeof(Runner).FullName);
+				string[] mails = runner.Run(dir + "pickup", 1);
+				string toCarol = mails.Single(t => t.Contains("To: " + carol));
+				string body = toCarol.Replace("=\r\n", "");
+				Assert.Contains("[Prize]", body);
+				Assert.Contains("[Pills]", body);
+				Assert.Contains("From: postmaster@corp.example", toCarol);
+				Assert.DoesNotContain(mails, t => t.Contains("To: " + bob));
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+				helper.SaveQuarantineSettings(saved);
+				Directory.Delete(dir, true);
+			}
+		}
+
+		public class Runner : MarshalByRefObject
+		{
+			// Starts the plug-in as the host does and returns the digests once the first check wrote them.
+			public string[] Run(string pickup, int expected)
+			{
+				RemotingConfiguration.Configure(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, false);
+				Type type = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MEC.QuarantineDigest.dll")).GetType("MEC.QuarantineDigest.Digest");
+				IServicePlugin plugin = (IServicePlugin)Activator.CreateInstance(type);
+				if (!plugin.Init(null) || !plugin.Start())
+					throw new InvalidOperationException("the plug-in did not start");
+				for (int i = 0; i < 300 && (!Directory.Exists(pickup) || Directory.GetFiles(pickup).Length < expected); i++)
+					Thread.Sleep(100);
+				Thread.Sleep(1000);
+				plugin.Stop();
+				return Directory.Exists(pickup) ? Directory.GetFiles(pickup).Select(File.ReadAllText).ToArray() : new string[0];
+			}
+		}
+	}
+}
