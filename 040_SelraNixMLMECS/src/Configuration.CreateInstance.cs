@@ -5,7 +5,7 @@ namespace SelraNix.ML.MECS
         /// <summary>The in-process configuration, as its interface (the post-install wizard's helpers 062 use it).</summary>
         public static IConfiguration CreateInstance()
         {
-            return (IConfiguration)new Configuration();
+            return new Configuration();
         }
     }
 }
