@@ -25,7 +25,7 @@ namespace BackEnd.Tests.FEViews
 			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
 			var multiNode = new ChannelFactory<IMultiNodeConfigurationService>(new BasicHttpBinding(), svc + "MultiNodeConfigurationService.svc");
 			Assert.Equal(helper.GetInstallTypeEnum(), multiNode.CreateChannel().GetMasterInstallType());
-			var version = new ChannelFactory<SelraNix.Configuration.IClientAccessVersionService>(new BasicHttpBinding(), svc + "ClientAccessVersionService.svc");
+			var version = new ChannelFactory<MEC.Configuration.Base.IClientAccessVersionService>(new BasicHttpBinding(), svc + "ClientAccessVersionService.svc");
 			Assert.Equal(1.2, version.CreateChannel().GetServiceVersion());
 
 			string config = backEnd.Dir + "clientservice.config";

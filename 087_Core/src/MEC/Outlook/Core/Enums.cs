@@ -21,7 +21,9 @@ namespace MEC.Outlook.Core
     {
         Info,
         Warning,
-        Error
+        Error,
+        Success,
+        Hide
     }
 
     public enum WebServiceVersionCheck
@@ -33,7 +35,11 @@ namespace MEC.Outlook.Core
         CommFault,
         Error,
         NewerServer,
-        NewerClient
+        NewerClient,
+        VersionMismatch,
+        WCFClientException,
+        VersionReminder = NewerServer,
+        ClientNewer = NewerClient
     }
 
     public enum AuthCheck
@@ -43,6 +49,7 @@ namespace MEC.Outlook.Core
         Timeout,
         Fail,
         CommFault,
-        Error
+        Error,
+        Failure = Fail
     }
 }

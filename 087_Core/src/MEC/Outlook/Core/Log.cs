@@ -2,7 +2,7 @@ using System.Diagnostics;
 
 namespace MEC.Outlook.Core
 {
-    internal static class Log
+    public static class Log
     {
         /// <summary>
         /// Writes the text to the trace listeners under the add-in core category.

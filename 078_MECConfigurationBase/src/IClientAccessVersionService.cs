@@ -1,6 +1,6 @@
 using System.ServiceModel;
 
-namespace SelraNix.Configuration
+namespace MEC.Configuration.Base
 {
     [ServiceContract]
     public interface IClientAccessVersionService

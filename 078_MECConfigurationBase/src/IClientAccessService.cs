@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using MEC.Configuration.Base;
 
-namespace SelraNix.Configuration
+namespace MEC.Configuration.Base
 {
     [ServiceContract]
     public interface IClientAccessService
@@ -32,5 +32,19 @@ namespace SelraNix.Configuration
         ClientAccessResult AddToLegit(byte[] chunk, ClientAccessChunkStat status);
         [OperationContract]
         string GetBuildVersion();
+        [OperationContract]
+        bool HandShake();
+        [OperationContract(Name = "AddToPersonalWhitelistList")]
+        ClientAccessResult AddToPersonalWhitelist(List<string> whitelistedEmails);
+        [OperationContract(Name = "AddToPersonalBlocklistList")]
+        ClientAccessResult AddToPersonalBlocklist(List<string> blocklistedEmails);
+        [OperationContract]
+        ClientAccessResult DelFromPersonalWhitelist(string whitelistedEmail);
+        [OperationContract(Name = "DelFromPersonalWhitelistList")]
+        ClientAccessResult DelFromPersonalWhitelist(List<string> whitelistedEmails);
+        [OperationContract]
+        ClientAccessResult DelFromPersonalBlocklist(string blocklistedEmail);
+        [OperationContract(Name = "DelFromPersonalBlocklistList")]
+        ClientAccessResult DelFromPersonalBlocklist(List<string> blocklistedEmails);
     }
 }
