@@ -1,0 +1,34 @@
+<%@ Page Language="C#" MasterPageFile="default.Master" AutoEventWireup="true" Inherits="SelraNix.Configuration.rss" %>
+<%-- RSS feeds of the quarantine folders (109 rss): RSS on or off (rules database) and each folder's feed settings
+     (quarantine store filters); the folder table and its edit rows are built by the code (tableLabel). BTN_SubmitPostback
+     saves one folder's feed from hId, hEnabled, hInterval and hMaximums. --%>
+<asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
+  <me:MEStringsProvider ID="StringsProvider1" runat="server" />
+  <script type="text/javascript">function closeAll() { return true; }</script>
+  <asp:Label ID="expiry_label" runat="server" Visible="false" />
+  <telerik:RadTabStrip ID="tsTabStrip" runat="server" MultiPageID="RadMultiPage1" SelectedIndex="0">
+    <Tabs><telerik:RadTab /></Tabs>
+  </telerik:RadTabStrip>
+  <telerik:RadMultiPage ID="RadMultiPage1" runat="server" SelectedIndex="0">
+    <telerik:RadPageView ID="pvExploit" runat="server">
+      <asp:Label ID="PrefixContainer" runat="server" />
+      <asp:Label ID="lbInfo" runat="server" /><br />
+      <asp:CheckBox ID="CHK_EnableRSS" runat="server" /><br />
+      <asp:Literal ID="LtUnselectedWarning" runat="server" />
+      <asp:Literal ID="LtRssFeeds" runat="server" />
+      <asp:Label ID="LbOpmlInfoAndLink" runat="server" /><br />
+      <asp:Label ID="tableLabel" runat="server" />
+      <asp:CheckBox ID="CheckBox1" runat="server" Visible="false" />
+      <asp:Label ID="SuffixContainer" runat="server" />
+    </telerik:RadPageView>
+  </telerik:RadMultiPage>
+  <input type="hidden" id="hEnabled" runat="server" />
+  <input type="hidden" id="hInterval" runat="server" />
+  <input type="hidden" id="hMaximums" runat="server" />
+  <input type="hidden" id="hId" runat="server" />
+  <input type="hidden" id="hFeedCount" runat="server" />
+  <asp:Button ID="BTN_SubmitPostback" runat="server" Style="display:none" OnClick="BTN_SubmitPostback_Click" />
+  <asp:Button ID="BtnApply" runat="server" Text="Apply" OnClick="BtnApply_Click" />
+  <asp:Button ID="BTN_Cancel" runat="server" Text="Cancel" OnClick="BTN_Cancel_Click" />
+  <asp:Label ID="LBL_Saved" runat="server" Visible="false" />
+</asp:Content>
