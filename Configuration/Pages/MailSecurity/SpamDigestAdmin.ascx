@@ -1,0 +1,19 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.SpamDigestAdmin" %>
+<%-- Admin digest tab of SpamDigest.aspx: whether, how often and when the digest is sent, and what it holds. --%>
+<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<telerik:RadAjaxManagerProxy ID="radAjaxManagerProxyLogs" runat="server" />
+<asp:Label ID="PrefixContainer" runat="server" />
+<asp:Label ID="lblDesc" runat="server" /><br />
+<asp:CheckBox ID="chkEnableAdminDigest" runat="server" onclick="setAdminControls();" /><br />
+<asp:Label ID="ltAdminOptions" runat="server" /><br />
+<asp:Label ID="lblAdminFrequency" runat="server" />
+<asp:DropDownList ID="ddlAdminFrequency" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ddlAdminFrequency_SelectedIndexChanged">
+  <asp:ListItem Value="1" /><asp:ListItem Value="2" /><asp:ListItem Value="3" />
+</asp:DropDownList><br />
+<asp:Label ID="lblAdminDay" runat="server" /> <asp:DropDownList ID="ddlAdminDay" runat="server" /><br />
+<asp:Label ID="lblAdminTime" runat="server" /> <asp:DropDownList ID="ddlAdminTime" runat="server"><asp:ListItem Value="0">00:00</asp:ListItem><asp:ListItem Value="1">01:00</asp:ListItem><asp:ListItem Value="2">02:00</asp:ListItem><asp:ListItem Value="3">03:00</asp:ListItem><asp:ListItem Value="4">04:00</asp:ListItem><asp:ListItem Value="5">05:00</asp:ListItem><asp:ListItem Value="6">06:00</asp:ListItem><asp:ListItem Value="7">07:00</asp:ListItem><asp:ListItem Value="8">08:00</asp:ListItem><asp:ListItem Value="9">09:00</asp:ListItem><asp:ListItem Value="10">10:00</asp:ListItem><asp:ListItem Value="11">11:00</asp:ListItem><asp:ListItem Value="12">12:00</asp:ListItem><asp:ListItem Value="13">13:00</asp:ListItem><asp:ListItem Value="14">14:00</asp:ListItem><asp:ListItem Value="15">15:00</asp:ListItem><asp:ListItem Value="16">16:00</asp:ListItem><asp:ListItem Value="17">17:00</asp:ListItem><asp:ListItem Value="18">18:00</asp:ListItem><asp:ListItem Value="19">19:00</asp:ListItem><asp:ListItem Value="20">20:00</asp:ListItem><asp:ListItem Value="21">21:00</asp:ListItem><asp:ListItem Value="22">22:00</asp:ListItem><asp:ListItem Value="23">23:00</asp:ListItem></asp:DropDownList><br />
+<asp:Literal ID="ltDigestContents" runat="server" /><br />
+<asp:CheckBox ID="chkTotalAdminCount" runat="server" /><br />
+<asp:CheckBox ID="chkTotalSpamPerFilter" runat="server" /><br />
+
+<asp:Label ID="SuffixContainer" runat="server" />
