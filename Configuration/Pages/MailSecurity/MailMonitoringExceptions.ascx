@@ -1,0 +1,13 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.MailMonitoringExceptions" %>
+<%-- Exceptions tab of MailMonitoring.aspx: senders and recipients the rule leaves alone. --%>
+<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<asp:Label ID="PrefixContainer" runat="server" />
+<asp:Label ID="lblSenderExceptionHeader" runat="server" /><br />
+<asp:Label ID="lblSenderExceptionTitle" runat="server" />
+<asp:TextBox ID="txtSenderExceptionUserResolved" runat="server" /> <asp:TextBox ID="txtSenderExceptionUserOrGroup" runat="server" /> <asp:DropDownList ID="ddlSenderExceptionUserType" runat="server"><asp:ListItem Value="0" /><asp:ListItem Value="1" /></asp:DropDownList><br />
+<asp:ListBox ID="lstSenderExceptions" runat="server" /><br />
+<asp:Label ID="lblRecipientExceptionHeader" runat="server" /><br />
+<asp:Label ID="lblRecipientExceptionTitle" runat="server" />
+<asp:TextBox ID="txtRecipientExceptionUserResolved" runat="server" /> <asp:TextBox ID="txtRecipientExceptionUserOrGroup" runat="server" /> <asp:DropDownList ID="ddlRecipientExceptionUserType" runat="server"><asp:ListItem Value="0" /><asp:ListItem Value="1" /></asp:DropDownList><br />
+<asp:ListBox ID="lstRecipientExceptions" runat="server" /><br />
+<asp:Label ID="SuffixContainer" runat="server" />
