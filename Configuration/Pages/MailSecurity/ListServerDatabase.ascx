@@ -1,0 +1,27 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.ListServerDatabase" %>
+<%-- Database tab of ListServer.aspx: the subscribers database (Access file or SQL Server). --%>
+<asp:Label ID="PrefixContainer" runat="server" /><br />
+<asp:Label ID="lblListServerDBSettings" runat="server" /><br />
+<asp:Label ID="lblDBTypeTitle" runat="server" /><br />
+<asp:Label ID="lblDBType" runat="server" /><br />
+<asp:Label ID="lblDBLocationTitle" runat="server" /><br />
+<asp:Label ID="lblDBLocation" runat="server" /><br />
+<asp:Label ID="lblDBTableTitle" runat="server" /><br />
+<asp:DropDownList ID="ddlTable" runat="server" />
+<asp:RadioButton ID="rdbMSAccess" runat="server" GroupName="DBType" />
+<asp:RadioButton ID="rdbMSSQL" runat="server" GroupName="DBType" />
+<asp:Label ID="lblFile" runat="server" /><br />
+<asp:TextBox ID="txtFile" runat="server" /><br />
+<asp:Label ID="lblNewDBDesc" runat="server" /><br />
+<asp:Label ID="lblServer" runat="server" /><br />
+<telerik:RadComboBox ID="ddlServer" runat="server" /><br />
+<asp:Label ID="lblDatabase" runat="server" /><br />
+<telerik:RadComboBox ID="ddlDatabase" runat="server" /><br />
+<asp:Label ID="lblUser" runat="server" /><br />
+<asp:TextBox ID="txtUser" runat="server" /><br />
+<asp:Label ID="lblPassword" runat="server" /><br />
+<asp:TextBox ID="txtPassword" runat="server" TextMode="Password" /><br />
+<asp:Label ID="lblExistingFile" runat="server" /><br />
+<asp:TextBox ID="txtExistingFile" runat="server" /><br />
+<asp:Label ID="SuffixContainer" runat="server" /><br />
+<me:MEStringsProvider ID="StringsProvider1" runat="server" />

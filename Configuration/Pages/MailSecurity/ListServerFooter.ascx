@@ -1,0 +1,10 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.ListServerFooter" %>
+<%-- Footer tab of ListServer.aspx: the footer added to list mail. --%>
+<asp:Label ID="PrefixContainer" runat="server" /><br />
+<asp:Label ID="lblHTMLFooterHeader" runat="server" /><br />
+<asp:Label ID="lblTextFooterHeader" runat="server" /><br />
+<asp:ListBox ID="lsbVariables" runat="server" />
+<input type="hidden" id="hdnDialogType" runat="server" />
+<input type="hidden" id="hdnDialogText" runat="server" />
+<asp:Label ID="SuffixContainer" runat="server" /><br />
+<me:MEStringsProvider ID="StringsProvider1" runat="server" />

@@ -1,0 +1,21 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.ListServerGeneral" %>
+<%-- General tab of ListServer.aspx: list name, address and options. --%>
+<asp:Label ID="PrefixContainer" runat="server" /><br />
+<asp:Label ID="lblDisplayNameTitle" runat="server" /><br />
+<asp:Label ID="lblDisplayName" runat="server" /><br />
+<asp:TextBox ID="txtDisplayName" runat="server" /><br />
+<asp:Label ID="lblListServerSettings" runat="server" /><br />
+<asp:Label ID="lblType" runat="server" /><br />
+<asp:RadioButton ID="rdbNewsletter" runat="server" GroupName="ListType" />
+<asp:RadioButton ID="rdbDiscussion" runat="server" GroupName="ListType" />
+<asp:Label ID="lblListName" runat="server" /><br />
+<asp:TextBox ID="txtListName" runat="server" /><br />
+<asp:Label ID="lblDomain" runat="server" /><br />
+<asp:DropDownList ID="ddlDomain" runat="server" />
+<asp:Label ID="lblListEmailAddress" runat="server" /><br />
+<asp:TextBox ID="txtListEmailAddresses" runat="server" /><br />
+<asp:Label ID="lblOtherOptions" runat="server" /><br />
+<asp:CheckBox ID="chkUnsubscribeNDRAndMove" runat="server" />
+<asp:TextBox ID="txtNDRFolder" runat="server" /><br />
+<asp:Label ID="SuffixContainer" runat="server" /><br />
+<me:MEStringsProvider ID="StringsProvider1" runat="server" />

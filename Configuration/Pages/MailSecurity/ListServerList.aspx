@@ -1,0 +1,13 @@
+<%@ Page Language="C#" MasterPageFile="default.Master" AutoEventWireup="true" Inherits="SelraNix.Configuration.ListServerList" %>
+<%@ Register TagPrefix="uc" TagName="General" Src="ListServerListGeneral.ascx" %>
+<%-- List servers (109 ListServerList): listed and deleted through the page methods LoadList and DeleteListServer(id); ListServer.aspx?Id=<id>|new edits one. --%>
+<asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
+  <me:MEStringsProvider ID="StringsProvider1" runat="server" />
+  <asp:Label ID="expiry_label" runat="server" Visible="false" />
+  <telerik:RadTabStrip ID="RadTabStrip1" runat="server" MultiPageID="RadMultiPage1" SelectedIndex="0">
+    <Tabs><telerik:RadTab Value="ListServers" /></Tabs>
+  </telerik:RadTabStrip>
+  <telerik:RadMultiPage ID="RadMultiPage1" runat="server" SelectedIndex="0">
+    <telerik:RadPageView ID="PageView1" runat="server"><uc:General ID="pv1" runat="server" /></telerik:RadPageView>
+  </telerik:RadMultiPage>
+</asp:Content>

@@ -1,0 +1,26 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.ListServerSubscribers" %>
+<%-- Subscribers tab of ListServer.aspx: the list members (paged through the page method LoadSubscribersPaging). --%>
+<asp:Label ID="PrefixContainer" runat="server" /><br />
+<asp:Label ID="lblSubscriber" runat="server" /><br />
+<asp:Label ID="lblEmail" runat="server" /><br />
+<asp:TextBox ID="txtEmail" runat="server" /><br />
+<asp:Label ID="lblFirstName" runat="server" /><br />
+<asp:TextBox ID="txtFirstName" runat="server" /><br />
+<asp:Label ID="lblLastName" runat="server" /><br />
+<asp:TextBox ID="txtLastName" runat="server" /><br />
+<asp:Label ID="lblCompany" runat="server" /><br />
+<asp:TextBox ID="txtCompany" runat="server" /><br />
+<asp:Label ID="lblEmailList" runat="server" /><br />
+<asp:Label ID="lblDesc" runat="server" /><br />
+<asp:TextBox ID="txtSubscribersDBType" runat="server" /><br />
+<asp:TextBox ID="txtSubscribersDBPath" runat="server" /><br />
+<asp:TextBox ID="txtSubscribersDBServer" runat="server" /><br />
+<asp:TextBox ID="txtSubscribersDBDatabase" runat="server" /><br />
+<asp:TextBox ID="txtSubscribersDBUsername" runat="server" /><br />
+<asp:TextBox ID="txtSubscribersDBPassword" runat="server" TextMode="Password" /><br />
+<asp:TextBox ID="txtSubscribersDBTable" runat="server" /><br />
+<asp:Label ID="lblSubscriberCount" runat="server" /><br />
+<asp:Label ID="lblOtherOptions" runat="server" /><br />
+<asp:CheckBox ID="chkDeleteUsersOnUnsubscribe" runat="server" />
+<asp:Label ID="SuffixContainer" runat="server" /><br />
+<me:MEStringsProvider ID="StringsProvider1" runat="server" />

@@ -1,0 +1,11 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.OutlookPluginSync" %>
+<%-- Synchronize tab of OutlookPlugin.aspx: what the add-in hands to the server and how it treats the client's junk folder. --%>
+<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<asp:Label ID="PrefixContainer" runat="server" />
+<asp:Label ID="lblSyncTitle" runat="server" /><br />
+<asp:CheckBox ID="chkIsOutlookJunkSettingToME" runat="server" /><br />
+<asp:CheckBox ID="chkIsOutlookContactsToMEPWL" runat="server" /><br />
+<asp:Label ID="lblOtherSettingsTitle" runat="server" /><br />
+<asp:CheckBox ID="chkOverrideOutlookJunk" runat="server" /> <asp:Label ID="lblJunkOverrideDesc" runat="server" /><br />
+<asp:CheckBox ID="chkHideUserConsole" runat="server" /><br />
+<asp:Label ID="SuffixContainer" runat="server" />

@@ -1,0 +1,133 @@
+using System;
+using System.IO;
+using MEC.Configuration.Base;
+using SelraNix.ML.QSS;
+using Xunit;
+
+namespace BackEnd.Tests.FEViews
+{
+	/// <summary>
+	/// The quarantine, spam digest, reporting and RSS pages of the admin site (109 code-behind, markup under
+	/// Configuration/Pages/MailSecurity), served by the Cassini plug-in and logged in as a full administrator.
+	/// </summary>
+	public partial class SiteTests
+	{
+		const string Tabs = "ctl00$ContentPlaceHolder1$";
+
+		[Fact]
+		public void QuarantineSettingsPageKeepsRetentionAndUserReportSettings()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/QuarantineSettings.aspx";
+			string page = Get(ref url);
+			page = PostBack(ref url, page, Tabs + "QuarantineSettingsGeneral1$TxtDaysToHoldQuarantine", "45",
+				Tabs + "QuarantineSettingsUserSettings1$CbSendAtIntervals", "on", Tabs + "QuarantineSettingsUserSettings1$RblWhoReceivedReports", "1",
+				Tabs + "BTNApply", "Apply");
+			Assert.Contains("Settings saved.", page);
+
+			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/QuarantineSettings.aspx";
+			page = Get(ref url);
+			Assert.Contains("value=\"45\"", page);
+			Assert.Matches("QuarantineSettingsUserSettings1_CbSendAtIntervals\" type=\"checkbox\"[^>]*checked=\"checked\"", page);
+			QuarantineSettingsObj saved = backEnd.Get<IRemotingHelper>("RemotingHelper").GetQuarantineSettings();
+			Assert.Equal(45, saved.GeneralSettings.EmailRetention);
+			Assert.Equal(1, saved.UserSettingsObj.UserToReceiveReport);
+		}
+
+		[Fact]
+		public void SpamDigestPageKeepsTheDigestSettingsAndRefusesAnInvalidRecipient()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/SpamDigest.aspx";
+			string page = Get(ref url);
+			page = PostBack(ref url, page, Tabs + "Pv3$DigestList", "rdbOnlyList", Tabs + "Pv3$txtEmailAddress", "not-an-address", Tabs + "Pv3$btnAddEmailAddress", "Add");
+			Assert.Contains("The e-mail address is not valid.", page);
+			page = PostBack(ref url, page, Tabs + "pv1$chkEnableAdminDigest", "on", Tabs + "pv1$ddlAdminTime", "7",
+				Tabs + "pv1$chkTotalAdminCount", "on", Tabs + "Pv3$DigestList", "rdbOnlyList", Tabs + "Pv3$txtEmailAddress", "bob@example.com", Tabs + "Pv3$btnAddEmailAddress", "Add");
+			page = PostBack(ref url, page, Tabs + "pv1$chkEnableAdminDigest", "on", Tabs + "pv1$ddlAdminTime", "7",
+				Tabs + "pv1$chkTotalAdminCount", "on", Tabs + "Pv3$DigestList", "rdbOnlyList", Tabs + "btnApply", "Apply");
+			Assert.Contains("Settings saved.", page);
+
+			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/SpamDigest.aspx";
+			page = Get(ref url);
+			Assert.Contains("<option selected=\"selected\" value=\"7\">07:00</option>", page);
+			Assert.Contains(">bob@example.com</option>", page);
+			SpamDigestObj saved = backEnd.Get<IRemotingHelper>("RemotingHelper").GetSpamDigestInfo();
+			Assert.True(saved.IsSendAdminDigest);
+			Assert.Equal(7, saved.HourFrequencyForAdmin);
+			Assert.Equal(SpamDigestSendToList.ArchivingSendTo_Only, saved.SendToList);
+		}
+
+		[Fact]
+		public void ReportingPageEndsInTheJetConfigurationAndRssPageKeepsAFoldersFeed()
+		{
+			foreach (string settings in Directory.GetFiles(Path.Combine(suite, "wwwconf", "settings"), "*.xml"))
+				File.WriteAllText(settings, File.ReadAllText(settings).Replace(":8013/", ":" + backEnd.Port + "/"));
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/reportingnew.aspx";
+			string page = Get(ref url);
+			Assert.Contains("at MEC.Configuration.RemotingHelper.GetReportingSettings", page); // the reporting settings are in the anti-spam (Jet) configuration
+			// The RSS switch is a rule of the Jet rules database: the first load stops there, a postback lists the quarantine store's folders.
+			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/rss.aspx";
+			page = Get(ref url);
+			IQuarFilterManager filters = backEnd.Get<IQuarantineStore>("QuarantineStore").getQuarFilterManager();
+			IQuarFilterDef def;
+			filters.createFilterDef(out def);
+			def.FilterDisplayName = "Feed " + Guid.NewGuid().ToString("N");
+			filters.saveFilterDef(def);
+			string id = def.FilterId;
+			page = PostBack(ref url, page, Tabs + "hId", id, Tabs + "hEnabled", "True", Tabs + "hInterval", "30", Tabs + "hMaximums", "50",
+				Tabs + "BTN_SubmitPostback", "");
+			filters.loadFilterDef(id, out def);
+			Assert.True(def.RssFeedEnabled);
+			Assert.Equal(30, def.RssFeedUpdateInterval);
+			Assert.Equal(50, def.RssFeedMaxItems);
+			page = PostBack(ref url, page, Tabs + "CHK_EnableRSS", "on", Tabs + "BtnApply", "Apply");
+			Assert.Contains("Some settings are not valid; check the tabs.", page); // the switch cannot be written
+		}
+	
+		[Fact]
+		public void ServicePagesKeepWhatTheirPageMethodsSave()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			Assert.Contains("Pv1_txtCheckPeriod", Page(port, "POP2Exchange.aspx"));
+			PageMethod(port, "POP2Exchange.aspx", "Save", "{\"isPOPEnabled\":true,\"popServers\":\"pop.example.com|alice|pw|alice%40example.com|0|995|true|false\"," +
+				"\"checkPeriod\":15,\"maxSize\":2048,\"ifLarger\":\"0\",\"isDialupEnabled\":false,\"profile\":\"\",\"option\":\"\",\"username\":\"\"," +
+				"\"password\":\"\",\"schedules\":\"1|8\",\"isRestartService\":false}");
+			string pop = PageMethod(port, "POP2Exchange.aspx", "Load", "{}");
+			Assert.Contains("\"CheckPeriod\":15,\"MaxSize\":2048", pop);
+			Assert.Contains("\"PopServer\":\"pop.example.com\"", pop);
+
+			Assert.Contains("pv1_txtName", Page(port, "MailMonitoring.aspx?Id=new"));
+			PageMethod(port, "MailMonitoring.aspx", "Save", "{\"name\":\"Watch%20alice\",\"direction\":1,\"userType\":1,\"userGroupOrEmail\":\"alice%40example.com\"," +
+				"\"rules\":\"\",\"senderExceptions\":\"\",\"recipientExceptions\":\"\"}");
+			string list = PageMethod(port, "MailMonitoringList.aspx", "LoadList", "{}");
+			Assert.Contains("\"Name\":\"Watch alice\"", list);
+			MailMonitoringObj saved = backEnd.Get<IRemotingHelper>("RemotingHelper").GetMailMonitoringList().Find(m => m.Name == "Watch alice");
+			Page(port, "MailMonitoring.aspx?Id=" + saved.Id);
+			string rule = PageMethod(port, "MailMonitoring.aspx", "Load", "{}");
+			Assert.Contains("alice@example.com", rule);
+			Assert.Equal(MailMonitoringDirection.Outbound, saved.Direction);
+
+			Assert.Contains("Pv1_chkIsAddToSpamEnabled", Page(port, "OutlookPlugin.aspx"));
+			PageMethod(port, "OutlookPlugin.aspx", "Save", "{\"isMoveToJunkEnabled\":true,\"isAddToSpamEnabled\":true,\"isAddSenderToPBLEnabled\":false," +
+				"\"isAddDomainToPBLEnabled\":false,\"isMoveToInboxEnabled\":true,\"isAddToLegitEnabled\":true,\"isAddSenderToPWLEnabled\":false," +
+				"\"isAddDomainToPWLEnabled\":false,\"isAddEmailToDiscussionEnabled\":false,\"isShowConsoleButton\":false,\"isOverrideOutlookJunk\":true," +
+				"\"isOutlookJunkSettingToME\":false,\"isOutlookContactsToMEPWL\":true}");
+			string outlook = PageMethod(port, "OutlookPlugin.aspx", "Load", "{}");
+			Assert.Contains("\"IsMoveToJunkEnabled\":true", outlook);
+			Assert.Contains("\"IsOutlookContactsToMEPWL\":true", outlook);
+			Assert.Contains("\"IsAddToGlobalBLEnabled\":false", outlook); // the refused licence keeps the global lists out
+
+			// The list server's general tab lists the local domains, which the back end keeps in Jet: the site's error page;
+			// the page method still hands a new list (its subscribers would go to an Access file or SQL Server).
+			Assert.Contains("pv1_PrefixContainer", Page(port, "ListServerList.aspx"));
+			Assert.Contains("at MEC.Configuration.RemotingHelper.GetSharedSettingsDomainList", Page(port, "ListServer.aspx?Id=new"));
+			Assert.Contains("\"Name\":\"New list server\"", PageMethod(port, "ListServer.aspx", "Load", "{}"));
+		}
+	}
+}
