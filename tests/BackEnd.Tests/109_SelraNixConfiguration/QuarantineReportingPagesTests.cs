@@ -19,6 +19,7 @@ namespace BackEnd.Tests.FEViews
 		{
 			int port = Start();
 			LogIn(port, "root", "secret");
+			Assert.Contains("<a href=\"QuarantineSettings.aspx\"><span id=\"ctl00_ContentPlaceHolder1_LbSpamOptions\">Spam Quarantine</span></a>", Page(port, "QuarantineOptionsCategory.aspx"));
 			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/QuarantineSettings.aspx";
 			string page = Get(ref url);
 			page = PostBack(ref url, page, Tabs + "QuarantineSettingsGeneral1$TxtDaysToHoldQuarantine", "45",
@@ -54,6 +55,8 @@ namespace BackEnd.Tests.FEViews
 			page = Get(ref url);
 			Assert.Contains("<option selected=\"selected\" value=\"7\">07:00</option>", page);
 			Assert.Contains(">bob@example.com</option>", page);
+			page = PostBack(ref url, page, Tabs + "Pv3$DigestList", "rdbOnlyList", Tabs + "Pv3$btnExport", "Export");
+			Assert.Contains("<z:row email='bob@example.com' id='-1'/>", page); // SpamDigestRecipListExport.aspx
 			SpamDigestObj saved = backEnd.Get<IRemotingHelper>("RemotingHelper").GetSpamDigestInfo();
 			Assert.True(saved.IsSendAdminDigest);
 			Assert.Equal(7, saved.HourFrequencyForAdmin);
