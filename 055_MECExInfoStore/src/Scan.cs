@@ -388,7 +388,7 @@ namespace MEC.ExInfoStore
                 ItemSourceController controller = new ItemSourceController();
                 controller.Init();
 
-                if (InfoStoreScanSettings.Read.ScanMode == EWS_SCAN_MODE.Attachments)
+                if (InfoStoreScanSettings.Read.ScanMode == SCAN_MODE.AttachmentsOnly)
                 {
                     this.ItemSourceContext = controller.ISCtxAttachments;
                 }

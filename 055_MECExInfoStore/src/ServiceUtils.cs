@@ -62,7 +62,7 @@ namespace MEC.ExInfoStore
                 // attempted until the configuration changes again.
                 USN = config.ReadRefresh();
 
-                String descrypt = EncDec.Decrypt(pass, "<passphrase>", "<salt>", "SHA1", 2, "<init-vector>", 256);
+                String descrypt = EncDec.Decrypt(pass, ENCRYPTION.PASS_PHRASE, ENCRYPTION.SALT, ENCRYPTION.ALGO, ENCRYPTION.ITERATIONS, ENCRYPTION.VECTOR, ENCRYPTION.KEY_SIZE);
                 String domain = null;
                 String username = null;
                 MailEssentials.Utilities.Identity.SecurityIdentifier.ParseDomainAndUsername(un, ref domain, ref username);

@@ -18,7 +18,6 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 using System.Text.RegularExpressions;
 using LANDETRO.ML.MiddleMan;
-using MailEssentials.Utilities.NativeWrappers;
 using MEC;
 
 namespace GFISCANSLib
@@ -112,14 +111,14 @@ namespace GFISCANSLib
 			string file = Guid.NewGuid().ToString("N") + ".eml";
 			File.WriteAllBytes(Path.Combine(dir, file), raw);
 
-			var settings = PropertyBag.CreatePropertyBag();
+			var settings = new LANDETRO.ML.MiddleMan.PropertyHolder();
 			object folder = dir, name = "midlayerqueue";
 			settings.Write(ItemSchema.LANDETRO_PROPID_MiddleManFolder, ref folder);
 			settings.Write(ItemSchema.LANDETRO_PROPID_QueueNameBase, ref name);
 			IMiddleManTx tx = new MiddleManTxClass();
 			tx.Init((LANDETRO.ML.MiddleMan.IPropertyBag)settings);
 
-			var item = PropertyBag.CreatePropertyBag();
+			var item = new LANDETRO.ML.MiddleMan.PropertyHolder();
 			Dictionary<string, object> all = new Dictionary<string, object>();
 			foreach (KeyValuePair<string, object> p in props.All)
 				all[p.Key] = p.Value is Guid ? p.Value.ToString() : p.Value;

@@ -227,6 +227,34 @@ namespace MEC.Sid
 		}
 		#endregion
 
+		#region mailboxes
+		/// <summary>
+		/// The primary SMTP addresses of the mailboxes (users with a mailbox database), at most maxResults
+		/// (-1: all). A machine without a domain has no directory of mailboxes: there they are the mailbox
+		/// folders (named by address) of the Exchange stand-in's store, app setting EWSStoreFolder.
+		/// </summary>
+		public static List<string> GetAllNonTrustedMailboxes(int maxResults, string searchRoot)
+		{
+			List<string> mailboxes = new List<string>();
+			string domain = DomainName();
+			if (domain == null)
+			{
+				string store = System.Configuration.ConfigurationManager.AppSettings["EWSStoreFolder"] ?? "EWSStore";
+				if (Directory.Exists(store))
+					mailboxes.AddRange(Directory.GetDirectories(store).Select(Path.GetFileName).Where(n => n.Contains("@")).OrderBy(n => n, StringComparer.OrdinalIgnoreCase));
+			}
+			else
+			{
+				using (DirectoryEntry root = new DirectoryEntry(string.IsNullOrEmpty(searchRoot) ? "LDAP://" + domain : searchRoot))
+				using (DirectorySearcher searcher = new DirectorySearcher(root, "(&(objectCategory=person)(objectClass=user)(homeMDB=*)(mail=*))", new[] { "mail" }))
+				using (SearchResultCollection results = searcher.FindAll())
+					foreach (SearchResult r in results)
+						mailboxes.Add(Property(r, "mail"));
+			}
+			return maxResults < 0 ? mailboxes : mailboxes.Take(maxResults).ToList();
+		}
+		#endregion
+
 		#region groups
 		/// <summary>The user's SID followed by the SIDs of the given groups that the user belongs to
 		/// (token groups, nested ones included); null when the domain cannot be asked.</summary>

@@ -29,6 +29,26 @@ namespace MailEssentials.Utilities.Identity
             return new SecurityIdentifier(text.ToString());
         }
 
+        /// <summary>Splits "DOMAIN\user" or "user@domain"; both stay null for a name of neither form.</summary>
+        public static void ParseDomainAndUsername(string account, ref string domain, ref string username)
+        {
+            if (string.IsNullOrEmpty(account))
+                return;
+            int i = account.IndexOf('\\');
+            if (i > 0)
+            {
+                domain = account.Substring(0, i);
+                username = account.Substring(i + 1);
+                return;
+            }
+            i = account.LastIndexOf('@');
+            if (i > 0)
+            {
+                username = account.Substring(0, i);
+                domain = account.Substring(i + 1);
+            }
+        }
+
         public override string ToString()
         {
             return value;
