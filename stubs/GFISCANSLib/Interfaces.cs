@@ -1,32 +1,11 @@
 // Stand-in for the COM interfaces of the product's native scan engine, as its two type libraries
 // name them (GFISCANSLib for the SelraNix agents, CalnoNor for the MEC agent): the OLE property
-// bag and its persistence, the scan engine, and the mail-route (list server) wrapper.
+// bag and its persistence (in LANDETRO.ML.MiddleMan, PropertyFaces.cs, below the property holders), the scan engine, and the mail-route (list server) wrapper.
 using System;
 using System.Runtime.InteropServices.ComTypes;
 
 namespace GFISCANSLib
 {
-	public interface IErrorLog
-	{
-		void AddError(string pszPropName, ref EXCEPINFO pExcepInfo);
-	}
-
-	public interface IPropertyBag
-	{
-		void Read(string pszPropName, ref object pVar, IErrorLog pErrorLog);
-		void Read(string pszPropName, out object pVar, object pErrorLog);
-		void Write(string pszPropName, ref object pVar);
-	}
-
-	public interface IPersistStream
-	{
-		void GetClassID(out Guid pClassID);
-		int IsDirty();
-		void Load(IStream pStm);
-		void Save(IStream pStm, bool fClearDirty);
-		void GetSizeMax(out long pcbSize);
-	}
-
 	public interface IScanEngine
 	{
 		void Init(IPropertyBag pBag, ref uint pContext);
@@ -51,9 +30,6 @@ namespace GFISCANSLib
 
 namespace CalnoNor
 {
-	public interface IPropertyBag : GFISCANSLib.IPropertyBag { }
-	public interface IPersistStream : GFISCANSLib.IPersistStream { }
-
 	public interface IScanEngine
 	{
 		void Init(IPropertyBag pBag, ref uint pContext);

@@ -7,7 +7,8 @@
 // this assembly>/MiddleQueue), where the QAS coordinator takes it: the raw file is written beside
 // the queue, and the item carries the agent's properties, a threat report naming the virus scanning
 // rule (Rule://virusscan/virusscan) and the quarantine action; the result flags say Quarantine
-// (0x10). A clean message, or an item with no raw data (an SMTP command, before the message
+// (0x10); for the information-store scan (item source 4) it writes a security notice over the raw
+// data, which the scan attaches in place of the part. A clean message, or an item with no raw data (an SMTP command, before the message
 // arrives), gets no flags and is not queued.
 using System;
 using System.Collections.Generic;
@@ -67,6 +68,22 @@ namespace GFISCANSLib
 				return;
 			Submit(props, raw);
 			pFlags = FlagQuarantine;
+			object source;
+			lock (contexts)
+				source = contexts[ulContext];
+			if (Convert.ToUInt32(source ?? 0u) == StoreScanSource)
+				WriteNotice(pRawData);
+		}
+
+		/// <summary>The store scan's item source (sourceid 4) gets the security notice in place of the quarantined part.</summary>
+		const uint StoreScanSource = 4;
+
+		static void WriteNotice(IStream raw)
+		{
+			byte[] notice = Encoding.UTF8.GetBytes("<html><body><p>This attachment was quarantined: it carried the virus EICAR-Test-File.</p></body></html>");
+			raw.Seek(0, 0, IntPtr.Zero);
+			raw.SetSize(0);
+			raw.Write(notice, notice.Length, IntPtr.Zero);
 		}
 
 		static bool IsInfected(byte[] raw)

@@ -16,10 +16,10 @@ namespace MailEssentials.Utilities.NativeWrappers
 	{
 		class Holder : LANDETRO.ML.MiddleMan.PropertyHolder, IPropertyBag, CalnoNor.IPropertyBag, IPersistStream
 		{
-			/// <summary>The same values as the engine's property holder, which saves them and reads them back.</summary>
-			GFISCANSLib.PropertyHolder Copy()
+			/// <summary>The values in write order.</summary>
+			System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, object>> All()
 			{
-				GFISCANSLib.PropertyHolder copy = new GFISCANSLib.PropertyHolder();
+				var all = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, object>>();
 				Reset();
 				while (true)
 				{
@@ -27,18 +27,45 @@ namespace MailEssentials.Utilities.NativeWrappers
 					object value;
 					Next(out name, out value);
 					if (string.IsNullOrEmpty(name))
-						return copy;
-					copy.Write(name, ref value);
+						break;
+					all.Add(new System.Collections.Generic.KeyValuePair<string, object>(name, value));
 				}
+				return all;
 			}
 
-			public void Read(string pszPropName, ref object pVar, GFISCANSLib.IErrorLog pErrorLog) { Copy().Read(pszPropName, ref pVar, pErrorLog); }
-			public void Read(string pszPropName, out object pVar, object pErrorLog) { Copy().Read(pszPropName, out pVar, pErrorLog); }
-			public void GetClassID(out System.Guid pClassID) { Copy().GetClassID(out pClassID); }
+			/// <summary>The values as the engine's property holder saves and loads them.</summary>
+			byte[] Saved()
+			{
+				var ms = new System.IO.MemoryStream();
+				new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(ms, All().ToArray());
+				return ms.ToArray();
+			}
+
+			public void Read(string pszPropName, ref object pVar, GFISCANSLib.IErrorLog pErrorLog)
+			{
+				int i = All().FindIndex(p => p.Key == pszPropName);
+				if (i < 0)
+					throw new System.Runtime.InteropServices.COMException("The property is not in the bag: " + pszPropName, unchecked((int)0x80070057));
+				pVar = All()[i].Value;
+			}
+
+			public void Read(string pszPropName, out object pVar, object pErrorLog)
+			{
+				pVar = null;
+				Read(pszPropName, ref pVar, (GFISCANSLib.IErrorLog)null);
+			}
+
+			public void GetClassID(out System.Guid pClassID) { pClassID = typeof(Holder).GUID; }
 			public int IsDirty() { return 0; }
 			public void Load(System.Runtime.InteropServices.ComTypes.IStream pStm) { throw new System.NotSupportedException(); }
-			public void Save(System.Runtime.InteropServices.ComTypes.IStream pStm, bool fClearDirty) { Copy().Save(pStm, fClearDirty); }
-			public void GetSizeMax(out long pcbSize) { Copy().GetSizeMax(out pcbSize); }
+
+			public void Save(System.Runtime.InteropServices.ComTypes.IStream pStm, bool fClearDirty)
+			{
+				byte[] bytes = Saved();
+				pStm.Write(bytes, bytes.Length, System.IntPtr.Zero);
+			}
+
+			public void GetSizeMax(out long pcbSize) { pcbSize = Saved().Length; }
 		}
 
 		public static IPropertyBag CreatePropertyBag()
