@@ -3,13 +3,23 @@
 // the folder settings and to start a scan. There is no Exchange server here: the test fails and a scan finds nothing.
 using System;
 
+namespace SelraNix.ML.AST.WdPFolders.Base
+{
+    /// <summary>The training service's remoting contract, as the COM bridge (086) calls it.</summary>
+    public interface IPublicFolderTraining
+    {
+        bool ScanNow();
+        bool TestConfig();
+    }
+}
+
 namespace SelraNix.ML.AST.WdPFolders
 {
-    public class PublicFolderTraining : MarshalByRefObject
+    public class PublicFolderTraining : MarshalByRefObject, Base.IPublicFolderTraining
     {
         public bool TestConfig() { return false; }
 
-        public void ScanNow() { }
+        public bool ScanNow() { return false; }
     }
 }
 
