@@ -1,0 +1,46 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.OutgoingEmailSecurityDKIMSetting" %>
+<%-- DKIM tab of OutgoingEmailSecurity.aspx: headers to sign and the private key (certificate store or key file). --%>
+<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<asp:Label ID="PrefixContainer" runat="server" /><br />
+<asp:Label ID="lblHeaderToSignTitle" runat="server" /><br />
+<asp:Label ID="lblHeaderToSign" runat="server" /><br />
+<asp:CheckBox ID="chkSignFrom" runat="server" /><br />
+<asp:CheckBox ID="chkSignTo" runat="server" /><br />
+<asp:CheckBox ID="chkSignMessageId" runat="server" /><br />
+<asp:CheckBox ID="chkSignSubject" runat="server" /><br />
+<asp:CheckBox ID="chkSignDate" runat="server" /><br />
+<asp:Label ID="lblSource" runat="server" /><br />
+<asp:DropDownList ID="ddlKeySource" runat="server" /><br />
+<asp:Label ID="lblCertificateName" runat="server" /><br />
+<asp:TextBox ID="txbCertificateName" runat="server" /><br />
+<asp:HiddenField ID="hfCertificateThumbprint" runat="server" /><br />
+<asp:HiddenField ID="hfKeySize" runat="server" /><br />
+<asp:HiddenField ID="hfIssuer" runat="server" /><br />
+<asp:HiddenField ID="hfExpires" runat="server" /><br />
+<asp:Button ID="btnSelectCertificate" runat="server" OnClick="btnSelectCertificate_Click" /><br />
+<asp:Label ID="lblLocalFolder" runat="server" /><br />
+<asp:TextBox ID="txbLocalPrivateKeyPath" runat="server" /><br />
+<asp:HiddenField ID="hfFilePath" runat="server" /><br />
+<asp:Button ID="btnBrowse" runat="server" OnClick="btnBrowseKeyFile_Click" /><br />
+<asp:Label ID="lbDescImportKey" runat="server" /><br />
+<asp:Label ID="lblImportPrivateKey" runat="server" /><br />
+<asp:FileUpload ID="fuPrivateKey" runat="server" /><br />
+<asp:Button ID="btnImport" runat="server" OnClick="btnImportKey_Click" /><br />
+<asp:Literal ID="ltKeyStatus" runat="server" /><br />
+<asp:Label ID="lblKeyStatus" runat="server" /><br />
+<asp:Literal ID="ltKeyType" runat="server" /><br />
+<asp:Label ID="lblKeyType" runat="server" /><br />
+<asp:Literal ID="ltKeyBitLength" runat="server" /><br />
+<asp:Label ID="lblKeyBitLength" runat="server" /><br />
+<asp:Literal ID="ltKeyBitExpiration" runat="server" /><br />
+<asp:Label ID="lblKeyExpiration" runat="server" /><br />
+<asp:Button ID="btnVerify" runat="server" OnClick="btnVerifyKey_Click" /><br />
+<asp:Label ID="SuffixContainer" runat="server" /><br />
+<telerik:RadWindow ID="CertificateSelectionDialog" runat="server" />
+<telerik:RadGrid ID="CertificateGrid" runat="server" AutoGenerateColumns="true" OnNeedDataSource="CertificateGrid_NeedDataSource" OnItemCommand="CertificateGrid_ItemCommand" OnDataBound="CertificateGrid_DataBound" />
+<asp:Button ID="btnSelectCert" runat="server" OnClick="btnSelectCert_Click" /><br />
+<asp:Button ID="btnCancelCertSelect" runat="server" OnClick="btnCancelCertSelect_Click" /><br />
+<telerik:RadWindow ID="KeyFilesSelectionDialog" runat="server" />
+<telerik:RadGrid ID="KeyFilesGrid" runat="server" AutoGenerateColumns="true" OnNeedDataSource="KeyFilesGrid_NeedDataSource" OnItemCommand="KeyFilesGrid_ItemCommand" OnDataBound="KeyFilesGrid_DataBound" />
+<asp:Button ID="btnSelectKeyFile" runat="server" OnClick="btnSelectKeyFile_Click" /><br />
+<asp:Button ID="btnCancelKeyFileSelect" runat="server" OnClick="btnCancelKeyFileSelect_Click" /><br />

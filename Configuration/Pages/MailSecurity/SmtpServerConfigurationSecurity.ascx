@@ -1,0 +1,10 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.SmtpServerConfigurationSecurity" %>
+<%-- Security settings of SmtpServerConfiguration.aspx: allowed networks, senders, recipients, users file. --%>
+<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<asp:Label ID="PrefixContainer" runat="server" /><br />
+<asp:Panel ID="PN_SecuritySettings" runat="server" /><br />
+<asp:TextBox ID="txtAllowedNetworks" runat="server" /><br />
+<asp:TextBox ID="txtAllowedSender" runat="server" /><br />
+<asp:TextBox ID="txtAllowedRecipients" runat="server" /><br />
+<asp:TextBox ID="txtAllowedUsersFile" runat="server" /><br />
+<asp:Label ID="SuffixContainer" runat="server" /><br />
