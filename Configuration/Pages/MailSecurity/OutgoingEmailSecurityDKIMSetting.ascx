@@ -37,10 +37,10 @@
 <asp:Button ID="btnVerify" runat="server" OnClick="btnVerifyKey_Click" /><br />
 <asp:Label ID="SuffixContainer" runat="server" /><br />
 <telerik:RadWindow ID="CertificateSelectionDialog" runat="server" />
-<telerik:RadGrid ID="CertificateGrid" runat="server" AutoGenerateColumns="true" OnNeedDataSource="CertificateGrid_NeedDataSource" OnItemCommand="CertificateGrid_ItemCommand" OnDataBound="CertificateGrid_DataBound" />
+<telerik:RadGrid ID="CertificateGrid" runat="server" AutoGenerateColumns="true" OnNeedDataSource="CertificateGrid_NeedDataSource" OnItemCommand="CertificateGrid_ItemCommand" OnItemDataBound="CertificateGrid_DataBound" />
 <asp:Button ID="btnSelectCert" runat="server" OnClick="btnSelectCert_Click" /><br />
 <asp:Button ID="btnCancelCertSelect" runat="server" OnClick="btnCancelCertSelect_Click" /><br />
 <telerik:RadWindow ID="KeyFilesSelectionDialog" runat="server" />
-<telerik:RadGrid ID="KeyFilesGrid" runat="server" AutoGenerateColumns="true" OnNeedDataSource="KeyFilesGrid_NeedDataSource" OnItemCommand="KeyFilesGrid_ItemCommand" OnDataBound="KeyFilesGrid_DataBound" />
+<telerik:RadGrid ID="KeyFilesGrid" runat="server" AutoGenerateColumns="true" OnNeedDataSource="KeyFilesGrid_NeedDataSource" OnItemCommand="KeyFilesGrid_ItemCommand" OnItemDataBound="KeyFilesGrid_DataBound" />
 <asp:Button ID="btnSelectKeyFile" runat="server" OnClick="btnSelectKeyFile_Click" /><br />
 <asp:Button ID="btnCancelKeyFileSelect" runat="server" OnClick="btnCancelKeyFileSelect_Click" /><br />
