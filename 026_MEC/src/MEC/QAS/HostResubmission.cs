@@ -129,14 +129,14 @@ namespace MEC.QAS
                     var filterDef = default(IQuarFilterDef);
                     // loadFilterDef fills filterDef through its ref argument with the stored
                     // "allitems" definition, so every local item is considered.
-                    filterManager.loadFilterDef("allitems", ref filterDef);
+                    filterManager.loadFilterDef("allitems", out filterDef);
                     Trace.WriteLine("Getting filter definition for all items...ok", _cat);
 
                     Trace.WriteLine("Preparing to sort by id...", _cat);
                     var qspc = new QuarSortPropsCollection();
                     // Ascending short-id order keeps the item order stable between snapshots,
                     // which the page-advance rule below relies on.
-                    qspc.addSortProp(new QuarSortProp("ItemIdShort", SORTDIRECTION.SORT_ASC));
+                    qspc.addSortProp(new QuarSortProp("ItemIdShort", SORTDIRECTION.ASC));
                     Trace.WriteLine("Preparing to sort by id...ok", _cat);
 
                     // page is 1-based. It advances only when a whole page moved nothing, because
@@ -150,7 +150,7 @@ namespace MEC.QAS
                         // discarded in the previous pass.
                         var quarSpshot = filterManager.getQuarSnapShotFromFilter(filterDef, qspc, 100);
                         int iNumPages = 0;
-                        var result = quarSpshot.getNumPages(ref iNumPages);
+                        var result = quarSpshot.getNumPages(out iNumPages);
                         if (result != QSSRESULT.QSS_OK)
                         {
                             Trace.WriteLine("ERROR: Failed to get number of pages in snapshot", _cat);
@@ -173,7 +173,7 @@ namespace MEC.QAS
 
                         // alMessages is filled with one Hashtable of item properties per item on
                         // the requested page.
-                        result = quarSpshot.getPage(page, ref alMessages);
+                        result = quarSpshot.getPage(page, out alMessages);
 
                         if (result != QSSRESULT.QSS_OK)
                         {
@@ -336,7 +336,7 @@ namespace MEC.QAS
                                 // When the content cannot be read, the item is skipped and stays
                                 // local. resubmitted is not cleared, so the rest of the page is
                                 // still processed.
-                                var result2 = qmi.getItemData(guidEntity, ref stream);
+                                var result2 = qmi.getItemData(guidEntity, out stream);
                                 if (result2 != QSSRESULT.QSS_OK)
                                 {
                                     Trace.WriteLine("Error: Cannot get stream. Check Quar Logs. itemIdShort: " + strIdShort, _cat);
@@ -358,8 +358,8 @@ namespace MEC.QAS
                                         // scan result and the To/Cc lists. htMessage2 supplies the
                                         // source id, multipart type, part count and raw threat
                                         // report.
-                                        qmi.getMsecItemData(guidEntity, ref htMessage1);
-                                        qmi.getItemProps(guidEntity, ref htMessage2);
+                                        qmi.getMsecItemData(guidEntity, out htMessage1);
+                                        qmi.getItemProps(guidEntity, out htMessage2);
 
                                         // Each send gets a new MessageId, while item.Id keeps the
                                         // local item's GUID.

@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using System.Collections;
 using System.Text;
+using static LANDETRO.Common.PrivateProfile;
 
 namespace MEC.QAS
 {
@@ -11,15 +12,6 @@ namespace MEC.QAS
         private String iniFileName;  //Ini文件名称
         private string currentSection = "Settings";   //默认的Section
         private Hashtable settings = new Hashtable();
-
-        [DllImport("Kernel32.dll")]
-        private static extern bool WritePrivateProfileString(string section, string key, string val, string filename);
-
-        [DllImport("Kernel32.dll")]
-        private static extern int GetPrivateProfileInt(string section, string key, int dflt, string filename);
-
-        [DllImport("Kernel32.dll")]
-        private static extern int GetPrivateProfileString(string section, string key, string dflt, StringBuilder buf, int nBufLen,  string filename);
 
         public string Section
         {

@@ -1,5 +1,3 @@
-using UserLookupsLib;
-using MEC.ActionServices;
 
 namespace MEC.QAS
 {   

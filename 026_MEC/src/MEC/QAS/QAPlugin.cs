@@ -414,7 +414,7 @@ namespace MEC.QAS
                         }
                         if (!IsSavedOnHost(out notificationRecipient, sInfectionFileName, item.Properties))
                         {
-                            if (quarInput.addQuarItem(item.Properties, sInfectionFileName, ref id) != QSSRESULT.S_OK)
+                            if (quarInput.addQuarItem(item.Properties, sInfectionFileName, out id) != QSSRESULT.QSS_OK)
                             {
                                 Trace.WriteLine("Error: ProcessItem: failed to add quar item", _cat);
                                 throw new ApplicationException(
