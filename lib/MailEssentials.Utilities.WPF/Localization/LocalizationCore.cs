@@ -52,8 +52,13 @@ namespace MailEssentials.Utilities.WPF.Localization
 	}
 
 	/// <summary>The registered dictionaries by culture and the one in use.</summary>
-	public static class LocalizationCore
+	public class LocalizationCore
 	{
+		/// <summary>The culture in use (the one last switched to).</summary>
+		public static readonly LocalizationCore Instance = new LocalizationCore();
+
+		public CultureInfo Culture { get; private set; }
+
 		private static readonly Dictionary<string, ILocalizationDictionary> Dictionaries = new Dictionary<string, ILocalizationDictionary>();
 		private static ILocalizationDictionary _current = new XmlLocalizationDictionary(new SerializableLanguageStore());
 
@@ -67,7 +72,10 @@ namespace MailEssentials.Utilities.WPF.Localization
 		{
 			ILocalizationDictionary dictionary;
 			if (Dictionaries.TryGetValue(culture.Name, out dictionary) || Dictionaries.TryGetValue(culture.Parent.Name, out dictionary))
+			{
 				_current = dictionary;
+				Instance.Culture = culture;
+			}
 		}
 
 		public static ILocalizationDictionary GetCurrentDictionary()

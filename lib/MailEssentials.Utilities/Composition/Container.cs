@@ -41,6 +41,7 @@ namespace MailEssentials.Utilities.Composition
 		{
 			internal Type Concrete;
 			internal ReuseScope Scope;
+			internal object Instance;
 		}
 
 		public sealed class Registration<T> : Registration
@@ -48,6 +49,12 @@ namespace MailEssentials.Utilities.Composition
 			public Registration<T> FromConcreteType<TImpl>() where TImpl : T
 			{
 				Concrete = typeof(TImpl);
+				return this;
+			}
+
+			public Registration<T> FromInstance(T instance)
+			{
+				Instance = instance;
 				return this;
 			}
 
@@ -70,16 +77,24 @@ namespace MailEssentials.Utilities.Composition
 			return registration;
 		}
 
+		/// <summary>Registers a concrete type as itself (a new instance for every resolve).</summary>
+		public void Register(Type type)
+		{
+			_registrations[type] = new Registration<object> { Concrete = type };
+		}
+
 		public T Resolve<T>()
 		{
 			return (T)Resolve(typeof(T));
 		}
 
-		private object Resolve(Type service)
+		public object Resolve(Type service)
 		{
 			Registration registration;
 			if (!_registrations.TryGetValue(service, out registration))
 				throw new InvalidOperationException("No service registered for " + service.FullName);
+			if (registration.Instance != null)
+				return registration.Instance;
 
 			Dictionary<Type, object> cache = registration.Scope == ReuseScope.ApplicationInstance ? ApplicationInstances
 				: registration.Scope == ReuseScope.Container ? _instances : null;
