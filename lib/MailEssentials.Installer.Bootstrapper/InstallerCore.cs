@@ -63,6 +63,8 @@ namespace MailEssentials.Installer.Bootstrapper
 		protected readonly TUi _userInterface = new TUi();
 		private LaunchAction _plannedAction;
 		private IApplyProgress _progress;
+		// Burn raises its events on its engine thread; the panes live on the UI thread
+		private Dispatcher _dispatcher;
 
 		public Container Container { get; } = new Container();
 
@@ -101,12 +103,13 @@ namespace MailEssentials.Installer.Bootstrapper
 		public void Quit(int exitCode)
 		{
 			Application.Engine.Quit(exitCode);
-			Dispatcher.CurrentDispatcher.InvokeShutdown();
+			_dispatcher.InvokeShutdown();
 		}
 
 		void IInstallerRunner.Run(BootstrapperApplication application, IBootstrapperLaunchConfiguration launch)
 		{
 			Application = application;
+			_dispatcher = Dispatcher.CurrentDispatcher;
 			Container.Register<IInstallerCore>().FromInstance(this);
 			Container.Register<IContainer>().FromInstance(Container);
 			Container.Register<Container>().FromInstance(Container);
@@ -120,11 +123,11 @@ namespace MailEssentials.Installer.Bootstrapper
 			Container.Register<StartInstallCommand>();
 			Container.Register<NextWizardPaneCommand>();
 			Container.Register<PreviousWizardPaneCommand>();
-			Setup(launch);
 			// the UI assembly's view models and commands, resolved by the wizard and injected into each other
 			foreach (Type type in _userInterface.GetType().Assembly.GetTypes())
 				if (type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && type.GetConstructor(Type.EmptyTypes) != null)
 					Container.Register(type);
+			Setup(launch);
 
 			application.DetectBegin += (s, e) => NotifyEnvDetectionBegin();
 			application.DetectPackageComplete += (s, e) => NotifyPackageDetectionUpdate(e.PackageId, e.State);
@@ -139,9 +142,11 @@ namespace MailEssentials.Installer.Bootstrapper
 			{
 				if (e.Status >= 0)
 				{
-					_progress = _userInterface.NavigateToProgressView(Container);
+					_dispatcher.Invoke(() => _progress = _userInterface.NavigateToProgressView(Container));
 					Application.Engine.Apply(IntPtr.Zero);
 				}
+				else
+					_dispatcher.Invoke(() => NavigateToSetupCompleteView(_plannedAction, e.Status, ApplyRestart.None));
 			};
 			application.ExecuteProgress += (s, e) =>
 			{
@@ -151,11 +156,11 @@ namespace MailEssentials.Installer.Bootstrapper
 					_progress.Progress = e.OverallPercentage;
 					_progress.PackageProgress = e.ProgressPercentage;
 				}
-				_userInterface.UpdateProgress(Container, e.PackageId, e.OverallPercentage, e.ProgressPercentage);
+				_dispatcher.Invoke(() => _userInterface.UpdateProgress(Container, e.PackageId, e.OverallPercentage, e.ProgressPercentage));
 			};
 			application.ApplyComplete += (s, e) =>
 			{
-				NavigateToSetupCompleteView(_plannedAction, e.Status, e.Restart);
+				_dispatcher.Invoke(() => NavigateToSetupCompleteView(_plannedAction, e.Status, e.Restart));
 				if (launch.DisplayLevel != Display.Full)
 					Quit(e.Status);
 			};
@@ -166,8 +171,8 @@ namespace MailEssentials.Installer.Bootstrapper
 			{
 				_userInterface.Launch(Container, launch);
 				_userInterface.NavigateToFirstPane(Container, launch);
-				Dispatcher.Run();
 			}
+			Dispatcher.Run();
 		}
 
 		public virtual IApplyComplete NavigateToSetupCompleteView(LaunchAction plannedAction, int status, ApplyRestart restart)
