@@ -28,6 +28,9 @@ namespace BackEnd.Tests.E2007Install
 			foreach (string file in Directory.GetFiles(dir, "powershell-*"))
 				File.Delete(file);
 			File.Delete(Path.Combine(dir, "registrykey.ini"));
+			// Mono resolves a linked program to the linked-to folder, where the wizard would read the product's registrykey.ini.
+			File.Delete(Path.Combine(dir, "e2k7wiz.exe"));
+			File.Copy(Path.Combine(Bin, "e2k7wiz.exe"), Path.Combine(dir, "e2k7wiz.exe"));
 			File.WriteAllText(Path.Combine(dir, "registrykey.ini"), "[registrykey]\nusekey=" + key + "\n");
 			using (RegistryKey k = Registry.LocalMachine.CreateSubKey(key + @"\Config"))
 				k.SetValue("modexch", 6);
