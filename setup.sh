@@ -24,7 +24,7 @@ Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>"
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>", "MAJORVER", 21);
 Microsoft.Win32.Registry.SetValue(hklm + "Suite", "path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\Config", "use_local_smtp", 1);
-Microsoft.Win32.Registry.SetValue(hklm + @"Suite\Config", "language", "english");
+Microsoft.Win32.Registry.SetValue(hklm + @"Suite\Config", "language", "en");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName", "Short", "MailGuard");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName", "Long", "MailGuard Server");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\CompanyName", "Short", "Contoso");
