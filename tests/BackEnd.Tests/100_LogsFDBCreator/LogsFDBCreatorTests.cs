@@ -10,9 +10,7 @@ namespace BackEnd.Tests.LogsFDBCreator
 	/// Runs LogsFDBCreator.exe as the installer does, from a folder beside the test's Data folder (it creates
 	/// &lt;parent of its folder&gt;/Data/LOGS.FDB), then the configuration back end, whose product folder is the
 	/// test's, writes and reads the e-mail log in it.
-	/// The site tests' back end reads the same file (dashboard), so they do not run at the same time.
 	/// </summary>
-	[Collection("Cassini port")]
 	public class LogsFDBCreatorTests : BackEnd.Tests.RemotingHelper.HelperOnOwnFolder
 	{
 		static readonly string TestBin = AppDomain.CurrentDomain.BaseDirectory;
@@ -21,6 +19,10 @@ namespace BackEnd.Tests.LogsFDBCreator
 
 		public LogsFDBCreatorTests()
 		{
+			// A connection that an earlier test left to the collector, on a database file since deleted, keeps its lock;
+			// a new file that gets the same identity would read as locked.
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 			string bin = Path.GetFullPath(Path.Combine(TestBin, "..", "..", "..", "bin"));
 			Directory.CreateDirectory(tools);
 			Directory.CreateDirectory(Path.GetDirectoryName(Db));
