@@ -19,10 +19,6 @@ namespace BackEnd.Tests.LogsFDBCreator
 
 		public LogsFDBCreatorTests()
 		{
-			// A connection that an earlier test left to the collector, on a database file since deleted, keeps its lock;
-			// a new file that gets the same identity would read as locked.
-			GC.Collect();
-			GC.WaitForPendingFinalizers();
 			string bin = Path.GetFullPath(Path.Combine(TestBin, "..", "..", "..", "bin"));
 			Directory.CreateDirectory(tools);
 			Directory.CreateDirectory(Path.GetDirectoryName(Db));

@@ -40,10 +40,6 @@ namespace BackEnd.Tests.SmtpWebHookApi
 
 		public ScanEmailTests()
 		{
-			// A connection that an earlier test left to the collector, on a database file since deleted, keeps its lock;
-			// a new file that gets the same identity would read as locked.
-			GC.Collect();
-			GC.WaitForPendingFinalizers();
 			Directory.CreateDirectory(dir + "smtprelay");
 			File.WriteAllText(dir + "smtprelay/smtprelay.ini", "listen = 127.0.0.1:2525\nremotes = smtp://mail.example.test:25?recipient=example.test\n");
 			string lists = dir + "Antispam/Data";

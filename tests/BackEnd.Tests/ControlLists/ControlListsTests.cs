@@ -20,10 +20,6 @@ namespace BackEnd.Tests.ControlLists
 
 		public ControlListsTests()
 		{
-			// A connection that an earlier test left to the collector, on a database file since deleted, keeps its lock;
-			// a new file that gets the same identity would read as locked.
-			GC.Collect();
-			GC.WaitForPendingFinalizers();
 			dataDir = Path.Combine(Path.GetTempPath(), "ctl" + Guid.NewGuid().ToString("N")) + "/";
 			Directory.CreateDirectory(dataDir);
 		}
