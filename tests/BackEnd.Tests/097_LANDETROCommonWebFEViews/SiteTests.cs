@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -25,17 +26,90 @@ namespace BackEnd.Tests.FEViews
 	/// its registrykey_web.ini names the suite key whose product and company names setup.sh writes. Its remoting clients (web.config) reach a
 	/// remoting host of its own (073 with the configuration back end), whose user management gives root full
 	/// administration and daemon no administrator role; both log in with the password "secret".
+	/// One site serves all the tests of the class: Mono compiles each page at its first request, once per site.
 	/// </summary>
-	[Collection("Cassini port")]
-	public partial class SiteTests : IDisposable, IClassFixture<RemotingHostFixture>
+	public sealed class SiteFixture : IDisposable
 	{
-		const string SecretHash = BackEnd.Tests.RemotingHelper.ShadowPasswordLoginTests.SecretHash;
-
-		readonly string suite = Path.Combine(Path.GetTempPath(), "suite" + Guid.NewGuid().ToString("N"));
+		public readonly RemotingHostFixture BackEnd = new RemotingHostFixture();
+		public readonly string Suite = Path.Combine(Path.GetTempPath(), "suite" + Guid.NewGuid().ToString("N"));
+		public readonly SiteTests.Host Host;
 		readonly AppDomain domain;
 		readonly IServicePlugin plugin;
-		readonly Host host;
+		int port;
+
+		public SiteFixture()
+		{
+			string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
+			Copy(Path.Combine(repo, "Configuration"), Path.Combine(Suite, "wwwconf"));
+			foreach (string file in new[] { "web.config" }.Concat(Directory.GetFiles(Path.Combine(Suite, "wwwconf", "settings"), "*.xml")))
+			{
+				string path = Path.Combine(Suite, "wwwconf", file);
+				File.WriteAllText(path, File.ReadAllText(path).Replace(":8013/", ":" + BackEnd.Port + "/"));
+			}
+			File.WriteAllLines(BackEnd.Dir + "data/shadow", new[] { "root:" + SiteTests.SecretHash + ":19000:0:99999:7:::", "daemon:" + SiteTests.SecretHash + ":19000:0:99999:7:::" });
+			UserManagement users = new UserManagement(false);
+			users.AddUser(GetSId.GetSID("root"), "FullConfigAdmin", false, "root");
+			users.AddUser(GetSId.GetSID("daemon"), "BasicUser", false, "daemon");
+			using (FileStream fs = File.Create(BackEnd.Dir + "data/Usermanagement.xml"))
+				new XmlSerializer(typeof(UserManagement)).Serialize(fs, users);
+			File.WriteAllText(Path.Combine(Suite, "CSettings.xml"), "<CassiniSettings><Cassini><port>-1</port><vdir>/Configuration</vdir>" +
+				"<root>wwwconf</root><home>Configuration/default.aspx</home><optimize>false</optimize></Cassini></CassiniSettings>");
+			string config = Path.Combine(Suite, "host.config");
+			File.WriteAllText(config, "<configuration><appSettings><add key=\"SuitePath\" value=\"" + Suite + "\" /></appSettings></configuration>");
+
+			AppDomainSetup info = new AppDomainSetup();
+			info.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
+			info.ConfigurationFile = config;
+			domain = AppDomain.CreateDomain("Cassini plug-in", null, info);
+			plugin = (IServicePlugin)domain.CreateInstanceFromAndUnwrap(
+				Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MEC.Cassini.Host.dll"), "MEC.Cassini.Host.StartUp");
+			Host = new SiteTests.Host(Suite + Path.DirectorySeparatorChar);
+		}
+
+		public void Dispose()
+		{
+			try { plugin.Stop(); } catch { }
+			AppDomain.Unload(domain);
+			try { Directory.Delete(Suite, true); } catch { }
+			BackEnd.Dispose();
+		}
+
+		static void Copy(string from, string to)
+		{
+			Directory.CreateDirectory(to);
+			foreach (string f in Directory.GetFiles(from))
+				File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
+			foreach (string d in Directory.GetDirectories(from))
+				Copy(d, Path.Combine(to, Path.GetFileName(d)));
+		}
+
+		/// <summary>Starts the site at the first call; its port.</summary>
+		public int Start()
+		{
+			if (port > 0)
+				return port;
+			Assert.True(plugin.Init(Host));
+			Assert.True(plugin.Start());
+			port = CassiniHostTests.WaitForPort(Path.Combine(Suite, "CSettings.xml"), Host.Errors);
+			Assert.Empty(Host.Errors);
+			if (port <= 0)
+				throw new TimeoutException("the site did not start");
+			// the first request compiles the pages of the folder: it may take longer than a request's usual time-out
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + port + "/Configuration/Pages/Login.aspx");
+			request.Timeout = 600000;
+			request.GetResponse().Close();
+			return port;
+		}
+	}
+
+	[Collection("Cassini port")]
+	public partial class SiteTests : IClassFixture<SiteFixture>
+	{
+		internal const string SecretHash = BackEnd.Tests.RemotingHelper.ShadowPasswordLoginTests.SecretHash;
+
+		readonly string suite;
 		readonly RemotingHostFixture backEnd;
+		readonly SiteFixture site;
 
 		public class Host : MarshalByRefObject, IServiceHost
 		{
@@ -49,58 +123,16 @@ namespace BackEnd.Tests.FEViews
 			public void LogException(IServicePlugin source, Exception ex) { LogException("", ex); }
 		}
 
-		public SiteTests(RemotingHostFixture backEnd)
+		public SiteTests(SiteFixture site)
 		{
-			this.backEnd = backEnd;
-			string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
-			Copy(Path.Combine(repo, "Configuration"), Path.Combine(suite, "wwwconf"));
-			string webConfig = Path.Combine(suite, "wwwconf", "web.config");
-			File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace(":8013/", ":" + backEnd.Port + "/"));
-			File.WriteAllLines(backEnd.Dir + "data/shadow", new[] { "root:" + SecretHash + ":19000:0:99999:7:::", "daemon:" + SecretHash + ":19000:0:99999:7:::" });
-			UserManagement users = new UserManagement(false);
-			users.AddUser(GetSId.GetSID("root"), "FullConfigAdmin", false, "root");
-			users.AddUser(GetSId.GetSID("daemon"), "BasicUser", false, "daemon");
-			using (FileStream fs = File.Create(backEnd.Dir + "data/Usermanagement.xml"))
-				new XmlSerializer(typeof(UserManagement)).Serialize(fs, users);
-			File.WriteAllText(Path.Combine(suite, "CSettings.xml"), "<CassiniSettings><Cassini><port>-1</port><vdir>/Configuration</vdir>" +
-				"<root>wwwconf</root><home>Configuration/default.aspx</home><optimize>false</optimize></Cassini></CassiniSettings>");
-			string config = Path.Combine(suite, "host.config");
-			File.WriteAllText(config, "<configuration><appSettings><add key=\"SuitePath\" value=\"" + suite + "\" /></appSettings></configuration>");
-
-			AppDomainSetup info = new AppDomainSetup();
-			info.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
-			info.ConfigurationFile = config;
-			domain = AppDomain.CreateDomain("Cassini plug-in", null, info);
-			plugin = (IServicePlugin)domain.CreateInstanceFromAndUnwrap(
-				Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MEC.Cassini.Host.dll"), "MEC.Cassini.Host.StartUp");
-			host = new Host(suite + Path.DirectorySeparatorChar);
-		}
-
-		public void Dispose()
-		{
-			try { plugin.Stop(); } catch { }
-			AppDomain.Unload(domain);
-			try { Directory.Delete(suite, true); } catch { }
-		}
-
-		static void Copy(string from, string to)
-		{
-			Directory.CreateDirectory(to);
-			foreach (string f in Directory.GetFiles(from))
-				File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
-			foreach (string d in Directory.GetDirectories(from))
-				Copy(d, Path.Combine(to, Path.GetFileName(d)));
+			this.site = site;
+			backEnd = site.BackEnd;
+			suite = site.Suite;
 		}
 
 		int Start()
 		{
-			Assert.True(plugin.Init(host));
-			Assert.True(plugin.Start());
-			int port = CassiniHostTests.WaitForPort(Path.Combine(suite, "CSettings.xml"), host.Errors);
-			Assert.Empty(host.Errors);
-			if (port <= 0)
-				throw new TimeoutException("the site did not start");
-			return port;
+			return site.Start();
 		}
 
 		[Fact]
@@ -108,6 +140,7 @@ namespace BackEnd.Tests.FEViews
 		{
 			int port = Start();
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + port + "/Configuration/default.aspx");
+			request.Timeout = 600000;
 			using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
 			using (StreamReader reader = new StreamReader(response.GetResponseStream()))
 			{
@@ -176,6 +209,7 @@ namespace BackEnd.Tests.FEViews
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 			request.CookieContainer = cookies;
+			request.Timeout = 600000; // the first request of a folder compiles its pages
 			if (form != null)
 			{
 				request.Method = "POST";

@@ -66,8 +66,6 @@ namespace BackEnd.Tests.FEViews
 		[Fact]
 		public void ReportingPageEndsInTheJetConfigurationAndRssPageKeepsAFoldersFeed()
 		{
-			foreach (string settings in Directory.GetFiles(Path.Combine(suite, "wwwconf", "settings"), "*.xml"))
-				File.WriteAllText(settings, File.ReadAllText(settings).Replace(":8013/", ":" + backEnd.Port + "/"));
 			int port = Start();
 			LogIn(port, "root", "secret");
 			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/reportingnew.aspx";
