@@ -71,7 +71,7 @@ namespace Telerik.Web.UI
 
     [ParseChildren(true)]
     [PersistChildren(false)]
-    public class RadWindow : WebControl
+    public class RadWindow : WebControl, INamingContainer
     {
         private readonly PlaceHolder _content = new PlaceHolder();
 

@@ -5,7 +5,7 @@
   <me:MEStringsProvider ID="StringsProvider1" runat="server" />
   <asp:Label ID="expiry_label" runat="server" Visible="false" />
   <telerik:RadTabStrip ID="RadTabStrip1" runat="server" MultiPageID="RadMultiPage1" SelectedIndex="0">
-    <Tabs><telerik:RadTab ID="tbDKIMSetting" Value="DKIMSetting" /></Tabs>
+    <Tabs><telerik:RadTab Value="DKIMSetting" /></Tabs>
   </telerik:RadTabStrip>
   <telerik:RadMultiPage ID="RadMultiPage1" runat="server" SelectedIndex="0">
     <telerik:RadPageView ID="PageView1" runat="server"><uc:Dkim ID="Pv1" runat="server" /></telerik:RadPageView>

@@ -10,7 +10,7 @@
 <asp:CheckBox ID="chkSignSubject" runat="server" /><br />
 <asp:CheckBox ID="chkSignDate" runat="server" /><br />
 <asp:Label ID="lblSource" runat="server" /><br />
-<asp:DropDownList ID="ddlKeySource" runat="server" /><br />
+<asp:DropDownList ID="ddlKeySource" runat="server"><asp:ListItem Value="windowsCertificateStore" /><asp:ListItem Value="localFolder" /></asp:DropDownList><br />
 <asp:Label ID="lblCertificateName" runat="server" /><br />
 <asp:TextBox ID="txbCertificateName" runat="server" /><br />
 <asp:HiddenField ID="hfCertificateThumbprint" runat="server" /><br />
@@ -37,10 +37,14 @@
 <asp:Button ID="btnVerify" runat="server" OnClick="btnVerifyKey_Click" /><br />
 <asp:Label ID="SuffixContainer" runat="server" /><br />
 <telerik:RadWindow ID="CertificateSelectionDialog" runat="server" />
-<telerik:RadGrid ID="CertificateGrid" runat="server" AutoGenerateColumns="true" OnNeedDataSource="CertificateGrid_NeedDataSource" OnItemCommand="CertificateGrid_ItemCommand" OnItemDataBound="CertificateGrid_DataBound" />
+<telerik:RadGrid ID="CertificateGrid" runat="server" AutoGenerateColumns="false" OnNeedDataSource="CertificateGrid_NeedDataSource" OnItemCommand="CertificateGrid_ItemCommand" OnItemDataBound="CertificateGrid_DataBound">
+  <MasterTableView><Columns><telerik:GridBoundColumn UniqueName="Name" DataField="Name" /><telerik:GridBoundColumn UniqueName="Expires" DataField="ExpirationDate" /><telerik:GridBoundColumn UniqueName="Issuer" DataField="Issuer" /><telerik:GridBoundColumn UniqueName="KeySize" DataField="KeySize" /><telerik:GridBoundColumn UniqueName="Thumbprint" DataField="Thumbprint" /></Columns></MasterTableView>
+</telerik:RadGrid>
 <asp:Button ID="btnSelectCert" runat="server" OnClick="btnSelectCert_Click" /><br />
 <asp:Button ID="btnCancelCertSelect" runat="server" OnClick="btnCancelCertSelect_Click" /><br />
 <telerik:RadWindow ID="KeyFilesSelectionDialog" runat="server" />
-<telerik:RadGrid ID="KeyFilesGrid" runat="server" AutoGenerateColumns="true" OnNeedDataSource="KeyFilesGrid_NeedDataSource" OnItemCommand="KeyFilesGrid_ItemCommand" OnItemDataBound="KeyFilesGrid_DataBound" />
+<telerik:RadGrid ID="KeyFilesGrid" runat="server" AutoGenerateColumns="false" OnNeedDataSource="KeyFilesGrid_NeedDataSource" OnItemCommand="KeyFilesGrid_ItemCommand" OnItemDataBound="KeyFilesGrid_DataBound">
+  <MasterTableView><Columns><telerik:GridBoundColumn UniqueName="FileName" DataField="FileName" /><telerik:GridBoundColumn UniqueName="DateModified" DataField="DateModified" /><telerik:GridBoundColumn UniqueName="FileSize" DataField="FileSize" /></Columns></MasterTableView>
+</telerik:RadGrid>
 <asp:Button ID="btnSelectKeyFile" runat="server" OnClick="btnSelectKeyFile_Click" /><br />
 <asp:Button ID="btnCancelKeyFileSelect" runat="server" OnClick="btnCancelKeyFileSelect_Click" /><br />

@@ -27,6 +27,8 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("at SelraNix.Configuration.IsOptions.GetCurrentState", Page(port, "isoptions.aspx"));
 			// The DKIM domains are the local domains of the Jet configuration: the list sends the failure to error.aspx, which the site lacks.
 			Assert.Contains("The file '/Configuration/Pages/MailSecurity/error.aspx' does not exist.", Page(port, "OutgoingEmailSecurityList.aspx"));
+			// A domain's page logs its failed Jet read and shows the DKIM form empty.
+			Assert.Contains("<option value=\"localFolder\">", Page(port, "OutgoingEmailSecurity.aspx?Id=1"));
 		}
 
 		[Fact]
