@@ -31,9 +31,8 @@ namespace BackEnd.Tests.DirectoryWCF
 	/// names the contract's address, and WCFClient picks the binding from its prefix. The service is
 	/// hosted with the net.tcp binding of the directory publisher (090); Mono cannot run the
 	/// publisher itself (no ServiceAuthenticationManager), nor 101's http (WSHttpBinding) and
-	/// net.pipe bindings, so the address is net.tcp. The client is disposed: left open, its alive
-	/// check (every second) kept running under Mono, and the database files that later tests of the
-	/// process opened read as empty or locked.
+	/// net.pipe bindings, so the address is net.tcp. The clients are not disposed: under Mono,
+	/// closing a channel also closes the channel factory that all clients of the contract share.
 	/// </summary>
 	/// <summary>A second contract whose address no service listens on: a stopped service.</summary>
 	[ServiceContract]
@@ -68,11 +67,9 @@ namespace BackEnd.Tests.DirectoryWCF
 		[Fact]
 		public void ClientCallsTheServiceOperations()
 		{
-			using (WCFClient<IExampleDirectory> client = new WCFClient<IExampleDirectory>(AuthenticationType.SendUserIdentity))
-			{
-				Assert.Equal("echo: hello", client.Client.Echo("hello"));
-				Assert.Equal(5, client.Client.Add(2, 3));
-			}
+			WCFClient<IExampleDirectory> client = new WCFClient<IExampleDirectory>(AuthenticationType.SendUserIdentity);
+			Assert.Equal("echo: hello", client.Client.Echo("hello"));
+			Assert.Equal(5, client.Client.Add(2, 3));
 		}
 
 		[Fact]
