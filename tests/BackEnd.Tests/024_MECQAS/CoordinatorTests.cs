@@ -235,6 +235,10 @@ namespace BackEnd.Tests.QasCoordinator
 				RemotingServices.Marshal(store, "Quar");
 				store.Init(storeDir);
 				RemotingServices.Marshal(new MEC.Configuration.RemotingHelper(), "RemotingHelper");
+				// client and server share this domain: two coordinator threads that get one rule marshalled for the
+				// first time at once met a SerializationException in Mono's remoting, so the rules are marshalled now
+				foreach (Rule r in rules.All.Values)
+					RemotingServices.Marshal(r);
 				Assert.True(coordinator.Start());
 			}
 
