@@ -1,7 +1,8 @@
 // Stand-in for the property holder that the native propbag.dll (CreatePropertyHolder) creates: a bag
 // of named values that keeps the order they were written in. The queues read their settings from it
 // (Init) and producers hand an item to the queue in it (SubmitItem); both read it back through
-// IMiddleManPropertyBagEnum, as the native queue does.
+// IMiddleManPropertyBagEnum, as the native queue does. The auto-update publisher (025) hands its
+// properties to the repository in it and reads the repository's answer back (MEC.Repository.IPropertyBag).
 using System;
 using System.Collections.Generic;
 
@@ -20,7 +21,7 @@ namespace LANDETRO.ML.MiddleMan
 	}
 
 	/// <summary>Named values in write order; writing a name again replaces its value.</summary>
-	public class PropertyHolder : IPropertyBag, IMiddleManPropertyBag, IMiddleManPropertyBagEnum,
+	public class PropertyHolder : IPropertyBag, IMiddleManPropertyBag, IMiddleManPropertyBagEnum, MEC.Repository.IPropertyBag,
 		SelraNix.ML.MiddleMan.IPropertyBag, SelraNix.ML.MiddleMan.IMiddleManPropertyBag, SelraNix.ML.MiddleMan.IMiddleManPropertyBagEnum
 	{
 		readonly List<string> names = new List<string>();
@@ -35,6 +36,14 @@ namespace LANDETRO.ML.MiddleMan
 					names.Add(pszPropName);
 				values[pszPropName] = pVar;
 			}
+		}
+
+		/// <summary>The value written under the name (varType 0: as written); fails when the bag does not hold it.</summary>
+		public void RemoteRead(string pszPropName, ref object pVar, MEC.Repository.IErrorLog pErrorLog, uint varType, object pUnkObj)
+		{
+			lock (values)
+				if (!values.TryGetValue(pszPropName, out pVar))
+					throw new System.Runtime.InteropServices.COMException("The property is not in the bag: " + pszPropName, unchecked((int)0x80070057));
 		}
 
 		public void Reset()
