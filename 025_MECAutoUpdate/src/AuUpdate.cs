@@ -173,13 +173,11 @@ namespace MEC.AutoUpdate
 
 
 
-		[DllImport("propbag.dll") ]
-		private static extern int CreatePropertyHolder(out IPropertyBag bag);
+		private static int CreatePropertyHolder(out IPropertyBag bag) { bag = new LANDETRO.ML.MiddleMan.PropertyHolder(); return 0; }
 		
 
-		[DllImport("kernel32.dll")]
-		private static extern uint GetPrivateProfileInt(string lpAppName,
-			string lpKeyName, int nDefault, string lpFileName);
+		private static uint GetPrivateProfileInt(string lpAppName,
+			string lpKeyName, int nDefault, string lpFileName) { return (uint)LANDETRO.Common.PrivateProfile.GetPrivateProfileInt(lpAppName, lpKeyName, nDefault, lpFileName); }
 
 
 
