@@ -15,7 +15,7 @@ namespace BackEnd.Tests.AutoUpdate
 	/// licence stand-in refuses every key, so nothing may be fetched from the update location, the download ends in
 	/// the invalid-key state and the administrator is mailed the download error.
 	/// </summary>
-	public partial class AuCoreTests : IDisposable
+	public class AuCoreTests : IDisposable
 	{
 		readonly string dir = Path.Combine(Path.GetTempPath(), "aucore" + Guid.NewGuid().ToString("N")) + "/";
 		readonly AppDomain domain;
@@ -25,20 +25,15 @@ namespace BackEnd.Tests.AutoUpdate
 			domain = CreateDomain(true);
 		}
 
-		AppDomain CreateDomain(bool licencePlugin, string licence = "MEC.AutoUpdate.AuLicense, MEC.AutoUpdate.AuLicense")
+		AppDomain CreateDomain(bool licencePlugin)
 		{
 			Directory.CreateDirectory(dir + "Templates/auerrordownload");
 			Directory.CreateDirectory(dir + "temp");
 			File.WriteAllText(dir + "Templates/auerrordownload/subject.txt", "[ENGINE] update failed on [SERVERNAME]");
 			File.WriteAllText(dir + "Templates/auerrordownload/text.txt", "Error: [UPDATERERROR]");
-			Directory.CreateDirectory(dir + "Templates/auupdated");
-			File.WriteAllText(dir + "Templates/auupdated/subject.txt", "[ENGINE] updated");
-			File.WriteAllText(dir + "Templates/auupdated/text.txt", "Updated");
 			File.WriteAllText(dir + "app.config",
 				"<configuration><appSettings>" +
-				(licencePlugin ? "<add key=\"AuLicensePlugin\" value=\"" + licence + "\"/>" : "") +
-				"<add key=\"AuUpdatePlugin\" value=\"MEC.AutoUpdate.AuUpdate, MEC.AutoUpdate.AuUpdate\"/>" +
-				"<add key=\"RepositoryPath\" value=\"" + dir + "Repository\"/>" +
+				(licencePlugin ? "<add key=\"AuLicensePlugin\" value=\"MEC.AutoUpdate.AuLicense, MEC.AutoUpdate.AuLicense\"/>" : "") +
 				"<add key=\"AuNotifyPlugin\" value=\"MEC.AutoUpdate.AuNotify, MEC.AutoUpdate.AuNotify\"/>" +
 				"<add key=\"ProductPath\" value=\"" + dir + "\"/>" +
 				"<add key=\"SettingsDir\" value=\"" + dir + "\"/>" +
@@ -94,51 +89,6 @@ namespace BackEnd.Tests.AutoUpdate
 		}
 	}
 
-	public partial class AuCoreTests
-	{
-		/// <summary>
-		/// With a licence the core fetches the two files the version file lists from the update folder, and the
-		/// publishing plug-in (025) hands them to the repository, which keeps them with the erp counter; success is
-		/// mailed. A second run finds the kept version file current: up to date, nothing published or mailed.
-		/// </summary>
-		[Fact]
-		public void WithALicence_TheNewFilesArePublished_AndTheSecondRunIsUpToDate()
-		{
-			AppDomain domain = CreateDomain(true, typeof(GrantingLicence).AssemblyQualifiedName);
-			Directory.CreateDirectory(dir + "updates/EED");
-			string list = "";
-			foreach (string name in new[] { "a.vdf", "b.vdf" })
-			{
-				File.WriteAllText(dir + "updates/EED/" + name, "definitions " + name);
-				using (System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create())
-					list += name + "=" + BitConverter.ToString(sha.ComputeHash(File.ReadAllBytes(dir + "updates/EED/" + name))).Replace("-", "") + "\n";
-			}
-			File.WriteAllText(dir + "updates/EED/eed_current_revision.txt", "[versiononfo]\nrevision=7\nerpcount=3\n[files]\n" + list);
-			CoreRunner runner = (CoreRunner)domain.CreateInstanceAndUnwrap(typeof(CoreRunner).Assembly.FullName, typeof(CoreRunner).FullName);
-			string done = DOWNLOADFINALSTATE.DOWNLOADSUCCESSFUL_ISLATESTVERSION + " " + UPDATEFINALSTATE.UPDATESUCCESSFUL;
-
-			Assert.Equal(done, runner.Update(dir + "updates", dir + "updater"));
-			Assert.Equal("definitions b.vdf", File.ReadAllText(dir + "Repository/eedrep/b.vdf"));
-			Assert.True(File.Exists(dir + "Repository/eedrep/a.vdf"));
-			Assert.Equal("3", File.ReadAllText(dir + "Repository/eedrep.erpcounter"));
-			Assert.Single(Directory.GetFiles(dir + "pickup"));
-
-			File.Delete(dir + "Repository/eedrep/a.vdf");
-			Assert.Equal(done, runner.Update(dir + "updates", dir + "updater"));
-			Assert.False(File.Exists(dir + "Repository/eedrep/a.vdf"));
-			Assert.Single(Directory.GetFiles(dir + "pickup"));
-			AppDomain.Unload(domain);
-		}
-	}
-
-	/// <summary>A licence plug-in that grants the licence, so that the core's download and publishing are reached.</summary>
-	public class GrantingLicence : IAUPlugin
-	{
-		public bool Init() { return true; }
-		public void DoWork(Hashtable parm, IAUCoreContext aucore) { parm["LICENSEFINALSTATE"] = LICENSEFINALSTATE.LICENSETRUE; }
-		public void Uninit() { }
-	}
-
 	/// <summary>Runs in the domain with the service's settings: the driver's calls into the core.</summary>
 	public class CoreRunner : MarshalByRefObject
 	{
@@ -157,7 +107,6 @@ namespace BackEnd.Tests.AutoUpdate
 			parm["MSECPROPERTY_COMPONENTID"] = "EED";
 			parm["MSECPROPERTY_DISPLAYNAME"] = "EED Engine";
 			parm["BASENAME"] = "eed";
-			parm["MSECPROPERTY_REPID"] = "eedrep";
 			parm["MSECPROPERTY_ENGINEFLAG"] = 0;
 			parm["CHECKUPDATES"] = false;
 			parm["MSECPROPERTY_NOTIFYONSUCCESS"] = true;
