@@ -76,9 +76,22 @@ namespace SelraNix.ML.QSS.SrcIDPlugins.Mail
 				if (value != null)
 					itemPropsRecord[name.ToLowerInvariant()] = value;
 			}
-			itemPropsRecord["itemdisplaysrcaddr"] = itemProps[ItemSchema.PROPID_ItemSenderEmailAddress] ?? itemProps[ItemSchema.PROPID_ItemSenderName];
-			itemPropsRecord["itemdisplaydstaddr"] = itemProps[ItemSchema.PROPID_ItemAddrTo] ?? itemProps[ItemSchema.PROPID_ItemDisplayTo];
+			itemPropsRecord["itemdisplaysrcaddr"] = DisplayAddresses(itemProps[ItemSchema.PROPID_ItemSenderEmailAddress] ?? itemProps[ItemSchema.PROPID_ItemSenderName]);
+			itemPropsRecord["itemdisplaydstaddr"] = DisplayAddresses(itemProps[ItemSchema.PROPID_ItemAddrTo] ?? itemProps[ItemSchema.PROPID_ItemDisplayTo]);
 			return QSSRESULT.QSS_OK;
+		}
+
+		/// <summary>Addresses in the display form the pages and plug-ins read (as the store's directory services compose
+		/// it): "[SMTP:a];[SMTP:b];"; an address already tagged ([EX:...], [SMTP:...]) stays as it is.</summary>
+		private static string DisplayAddresses(object addresses)
+		{
+			if (addresses == null)
+				return null;
+			StringBuilder display = new StringBuilder();
+			foreach (string address in addresses.ToString().Split(new char[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
+				if (address.Trim().Length > 0)
+					display.Append(address.Trim().StartsWith("[") ? address.Trim() : "[SMTP:" + address.Trim() + "]").Append(';');
+			return display.ToString();
 		}
 
 		public QSSRESULT addItemParts(IQssCoreCtx qssCoreCtx, string itemId, string singlePartId, Hashtable itemProps, Stream itemData, ref ArrayList itemParts)

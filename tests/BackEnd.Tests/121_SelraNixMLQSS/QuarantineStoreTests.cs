@@ -77,7 +77,7 @@ namespace BackEnd.Tests.QuarantineStore
 			filter.addCondition(new QuarSimpleFilter("ItemDisplaySrcAddr", FILTEROPERATORS.CONTAINS, "ALICE"));
 			ArrayList page = List(Filter(filter));
 			Assert.Equal(new[] { tag + " one", tag + " two" }, page.Cast<Hashtable>().Select(i => (string)i["ItemSubject"]).OrderBy(s => s));
-			Assert.All(page.Cast<Hashtable>(), i => Assert.Equal("alice@ext.com", i["ItemDisplaySrcAddr"]));
+			Assert.All(page.Cast<Hashtable>(), i => Assert.Equal("[SMTP:alice@ext.com];", i["ItemDisplaySrcAddr"]));
 
 			IQuarManageItem items = store.getQuarManageItem();
 			Hashtable props;

@@ -1,0 +1,100 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Web;
+using MEC;
+using SelraNix.ML.QSS;
+using Xunit;
+
+namespace BackEnd.Tests.FEViews
+{
+	/// <summary>
+	/// The quarantine pages (011, folder Quarantine/ of the site served as in SiteTests) over the quarantine store
+	/// server of the fixture's remoting host: the search page opens a sender's items in the list (an empty search is
+	/// refused), a row opens the item's page with its details and raw data, and the list's buttons act on the
+	/// selected items. Items are quarantined through the store's input, as the transport agents' source (151) does.
+	/// </summary>
+	public partial class SiteTests
+	{
+		string Quarantine(string sender, string subject)
+		{
+			string file = Path.Combine(backEnd.Dir, Guid.NewGuid().ToString("N") + ".eml");
+			File.WriteAllText(file, "From: " + sender + "\r\nTo: bob@corp.com\r\nSubject: " + subject + "\r\n\r\nbody of " + subject + "\r\n");
+			Hashtable props = new Hashtable();
+			props[ItemSchema.PROPID_ItemMultiPartType] = (uint)ItemSchema.ItemMultiPartType.Uni;
+			props[ItemSchema.PROPID_ItemSourceId] = 151u;
+			props[ItemSchema.PROPID_ItemSourceClassId] = "1";
+			props[ItemSchema.PROPID_ItemSubject] = subject;
+			props[ItemSchema.PROPID_ItemSenderEmailAddress] = sender;
+			props[ItemSchema.PROPID_ItemAddrTo] = "bob@corp.com";
+			props[ItemSchema.PROPID_ItemDeliveryTime] = DateTime.Now;
+			props[ItemSchema.PROPID_ItemRawDataFile] = file;
+			props[ItemSchema.PROPID_ItemPartCount] = 0; // the mail source plug-in keeps no parts of its own
+			string id;
+			Assert.Equal(QSSRESULT.QSS_OK, backEnd.Get<IQuarantineStore>("QuarantineStore").getQuarInput().addQuarItem(props, file, out id));
+			return id;
+		}
+
+		/// <summary>Logs in and searches the quarantine for the address on the search page; the list page.</summary>
+		string SearchQuarantine(string address, out string url)
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			url = "http://127.0.0.1:" + port + "/Configuration/Quarantine/qsubroot.aspx";
+			string page = Get(ref url);
+			return PostBack(ref url, page, "AddressTextBox", address, "Button1", "Search");
+		}
+
+		[Fact]
+		public void QuarantineSearchPageListsASendersItemsAndRefusesAnEmptySearch()
+		{
+			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+			Quarantine("alice" + tag + "@ext.com", tag + " from alice");
+			Quarantine("carol" + tag + "@ext.com", tag + " from carol");
+			string url;
+			string refused = SearchQuarantine(" ", out url);
+			Assert.EndsWith("/Quarantine/qsubroot.aspx", url);
+			Assert.Contains("Address field is empty. Please enter a keyword to search.", refused);
+
+			string list = SearchQuarantine("alice" + tag, out url);
+			Assert.EndsWith("/Quarantine/quarantine.aspx?searchuser=alice" + tag, url);
+			Assert.Contains(tag + " from alice", list);
+			Assert.Contains("alice" + tag + "@ext.com", list);
+			Assert.DoesNotContain(tag + " from carol", list);
+		}
+
+		[Fact]
+		public void QuarantinedItemOpensWithItsDetailsAndRawDataAndIsDeletedFromItsPage()
+		{
+			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+			string id = Quarantine("dave" + tag + "@ext.com", tag + " opened");
+			string url;
+			string list = SearchQuarantine("dave" + tag, out url);
+			string item = PostBack(ref url, list, "__EVENTTARGET", "rowIDcontrol_ctl03", "__EVENTARGUMENT", "");
+			Assert.Contains("/Quarantine/itemPage.aspx?", url);
+			Assert.Contains("longID=" + id, Uri.UnescapeDataString(url));
+			Assert.Contains(">dave" + tag + "@ext.com<", item);
+			Assert.Contains(tag + " opened", item);
+
+			string data = url.Substring(0, url.IndexOf('?')) + "?contentType=Application/x-msdownload&fileName=item.eml&partNumber=-1&itemID=" + HttpUtility.UrlEncode(id);
+			Assert.Contains("body of " + tag + " opened", Get(ref data));
+
+			PostBack(ref url, item, "DeleteButton", "Delete");
+			Assert.EndsWith("/Quarantine/quarantine.aspx?searchuser=dave" + tag, url); // back to the list it came from
+			Hashtable props;
+			Assert.NotEqual(QSSRESULT.QSS_OK, backEnd.Get<IQuarantineStore>("QuarantineStore").getQuarManageItem().getItemProps(id, out props));
+		}
+
+		[Fact]
+		public void ApprovingTheSelectedItemsOfTheListResubmitsThemIntoThePickupFolder()
+		{
+			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+			Quarantine("erin" + tag + "@ext.com", tag + " approved");
+			string url;
+			string list = SearchQuarantine("erin" + tag, out url);
+			PostBack(ref url, list, "control$ctl03$ctl00$hiddenRowValue", "1", "appItems", "Approve");
+			Assert.Single(Directory.GetFiles(Path.Combine(backEnd.Dir, "pickup")).Select(File.ReadAllText).Where(m => m.Contains(tag + " approved")));
+		}
+	}
+}
