@@ -11,146 +11,20 @@ namespace IxraRel
     public partial class AddinModule : ADXAddinModule
     {
         // required
-        private System.ComponentModel.IContainer components;
         
         // menus and toolbars
-        private ADXOlExplorerCommandBar mecToolbar;
-        private ADXCommandBarPopup popSpam;
-        private ADXCommandBarButton btnSpam;
-        private ADXCommandBarButton btnAddToBlockList;
-        private ADXCommandBarButton btnAddDomainToBlockList;
-        private ADXCommandBarButton btnAddToGlobalBlockList;
-        private ADXCommandBarButton btnAddDomainToGlobalBlockList;
-        private ADXCommandBarPopup popHam;
-        private ADXCommandBarButton btnHam;
-        private ADXCommandBarButton btnAddToWhiteList;
-        private ADXCommandBarButton btnAddDomainToWhiteList;
-        private ADXCommandBarButton btnAddToGlobalWhiteList;
-        private ADXCommandBarButton btnAddDomainToGlobalWhiteList;
-        private ADXCommandBarButton btnDiscussionList;
-        private ADXCommandBarPopup popOptions;
-        private ADXCommandBarButton btnConsole;
-        private ADXCommandBarButton btnSettings;
-        private ADXCommandBarButton btnHelp;
-        private ADXCommandBarButton btnAbout;
 
         // reading pane
-        private ADXOlInspectorCommandBar mecToolbarRM;
-        private ADXCommandBarPopup popSpamRM;
-        private ADXCommandBarButton btnSpamRM;
-        private ADXCommandBarButton btnAddToBlockListRM;
-        private ADXCommandBarButton btnAddDomainToBlockListRM;
-        private ADXCommandBarButton btnAddToGlobalBlockListRM;
-        private ADXCommandBarButton btnAddDomainToGlobalBlockListRM;
-        private ADXCommandBarPopup popHamRM;
-        private ADXCommandBarButton btnHamRM;
-        private ADXCommandBarButton btnAddToWhiteListRM;
-        private ADXCommandBarButton btnAddDomainToWhiteListRM;
-        private ADXCommandBarButton btnAddToGlobalWhiteListRM;
-        private ADXCommandBarButton btnAddDomainToGlobalWhiteListRM;
-        private ADXCommandBarButton btnDiscussionListRM;
 
         // icons
-        private System.Windows.Forms.ImageList iconHamList16x16;
-        private System.Windows.Forms.ImageList iconOptionsList16x16;
-        private System.Windows.Forms.ImageList iconHamList;
-        private System.Windows.Forms.ImageList iconOptionsList;
-        private System.Windows.Forms.ImageList iconSpamList16x16;
-        private System.Windows.Forms.ImageList iconSpamList;
 
         // ribbons
-        private ADXRibbonTab mecRibbonTabOLExpl;
-        private ADXRibbonGroup ribbonGroup;
-        private ADXRibbonButton rbtnSpamSingle;
-        private ADXRibbonSplitButton rbtnSpam;
-        private ADXRibbonMenu rbtnSpamMenu;
-        private ADXRibbonButton rbtnAddToBlockList;
-        private ADXRibbonButton rbtnAddDomainToBlockList;
-        private ADXRibbonButton rbtnAddToGlobalBlockList;
-        private ADXRibbonButton rbtnAddDomainToGlobalBlockList;
-        private ADXRibbonButton rbtnHamSingle;
-        private ADXRibbonSplitButton rbtnHam;
-        private ADXRibbonMenu rbtnHamMenu;
-        private ADXRibbonButton rbtnAddToWhiteList;
-        private ADXRibbonButton rbtnAddDomainToWhiteList;
-        private ADXRibbonButton rbtnAddToGlobalWhiteList;
-        private ADXRibbonButton rbtnAddDomainToGlobalWhiteList;
-        private ADXRibbonButton rbtnDiscussionList;
-        private ADXRibbonButton rbtnConsole;
-        private ADXRibbonButton rbtnSettings;
-        private ADXRibbonSplitButton rbtnHelp;
-        private ADXRibbonMenu rbtnHelpAboutMenu;
-        private ADXRibbonButton rbtnAbout;
-        private ADXRibbonTab mecRibbonTabOLReadMsg;
-        private ADXRibbonGroup ribbonGroupRM;
-        private ADXRibbonButton rbtnSpamSingleRM;
-        private ADXRibbonSplitButton rbtnSpamRM;
-        private ADXRibbonMenu rbtnSpamMenuRM;
-        private ADXRibbonButton rbtnAddToBlockListRM;
-        private ADXRibbonButton rbtnAddDomainToBlockListRM;
-        private ADXRibbonButton rbtnAddToGlobalBlockListRM;
-        private ADXRibbonButton rbtnAddDomainToGlobalBlockListRM;
-        private ADXRibbonButton rbtnHamSingleRM;
-        private ADXRibbonSplitButton rbtnHamRM;
-        private ADXRibbonMenu rbtnHamMenuRM;
-        private ADXRibbonButton rbtnAddToWhiteListRM;
-        private ADXRibbonButton rbtnAddDomainToWhiteListRM;
-        private ADXRibbonButton rbtnAddToGlobalWhiteListRM;
-        private ADXRibbonButton rbtnAddDomainToGlobalWhiteListRM;
-        private ADXRibbonButton rbtnDiscussionListRM;
 
         // outlook events
-        private ADXOutlookAppEvents adxOutlookEvents;
 
         // explorer message context menu (right-click over msg)
-        private ADXRibbonContextMenu mecRibbonContextMenu;
-        private ADXRibbonMenuSeparator rMenuTopSeparator;
-        private ADXRibbonMenu rMenuCtxSpamTag;
-        private ADXRibbonButton rbtnCtxSpamSingle;
-        private ADXRibbonSplitButton rbtnCtxSpam;
-        private ADXRibbonMenu rMenuCtxSpam;
-        private ADXRibbonButton rbtnCtxAddToBlockList;
-        private ADXRibbonButton rbtnCtxAddDomainToBlockList;
-        private ADXRibbonButton rbtnCtxAddToGlobalBlockList;
-        private ADXRibbonButton rbtnCtxAddDomainToGlobalBlockList;
-        private ADXRibbonButton rbtnCtxHamSingle;
-        private ADXRibbonSplitButton rbtnCtxHam;
-        private ADXRibbonMenu rMenuCtxHam;
-        private ADXRibbonButton rbtnCtxAddToWhiteList;
-        private ADXRibbonButton rbtnCtxAddDomainToWhiteList;
-        private ADXRibbonButton rbtnCtxAddToGlobalWhiteList;
-        private ADXRibbonButton rbtnCtxAddDomainToGlobalWhiteList;
-        private ADXRibbonButton rbtnCtxAddToDiscussionList;
-        private ADXRibbonCommand cmdJunkAddToBlockList;
-        private ADXRibbonCommand cmdJunkAddToWhiteList;
-        private ADXRibbonCommand cmdJunkAddDomainToWhiteList;
-        private ADXRibbonCommand cmdJunkAddToDiscussionList;
-        private ADXRibbonCommand cmdJunkHam;
-        private ADXBuiltInControl ctrlJunkHam;
-        private ADXBuiltInControl ctrlJunkAddToDiscussionList;
-        private ADXBuiltInControl ctrlJunkAddDomainToWhiteList;
-        private ADXBuiltInControl ctrlJunkAddToWhiteList;
-        private ADXBuiltInControl ctrlJunkAddToBlockList;
-        private ADXBuiltInControl ctrlJunkOptions;
-        private ADXRibbonCommand cmdJunkOptions;
-        private ADXBuiltInControl ctrlJunkHamCommandBar;
 
         // explorer right-click context menu (built-in _JunkEmail_ options)
-        private ADXContextMenu mecToolbarContextMenu;
-        private ADXCommandBarPopup popCtxMailEssentials;
-        private ADXCommandBarPopup popCtxSpam;
-        private ADXCommandBarButton btnCtxSpam;
-        private ADXCommandBarButton btnCtxAddToBlockList;
-        private ADXCommandBarButton btnCtxAddDomainToBlockList;
-        private ADXCommandBarButton btnCtxAddToGlobalBlockList;
-        private ADXCommandBarButton btnCtxAddDomainToGlobalBlockList;
-        private ADXCommandBarPopup popCtxHam;
-        private ADXCommandBarButton btnCtxHam;
-        private ADXCommandBarButton btnCtxAddToWhiteList;
-        private ADXCommandBarButton btnCtxAddDomainToWhiteList;
-        private ADXCommandBarButton btnCtxAddToGlobalWhiteList;
-        private ADXCommandBarButton btnCtxAddDomainToGlobalWhiteList;
-        private ADXCommandBarButton btnCtxDiscussionList;
 
         private void InitializeComponent()
         {
