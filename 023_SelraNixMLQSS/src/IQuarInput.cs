@@ -17,6 +17,9 @@ namespace SelraNix.ML.QSS {
         //! Place the MIME data to be quarantined into the quarantine store.
         QSSRESULT addQuarItem(Hashtable itemProps, string itemRawData, out string strItemId);
 
+        //! Add the item whose MIME data was written to a stream of openQuarStream(); the caller closes the stream.
+        QSSRESULT addQuarItem(Hashtable itemProps, Stream quarStream, out string strItemId);
+
         //! Close a data Stream.
         QSSRESULT closeQuarStream(Hashtable itemProps, Stream quarStream, STMCLOSEOPT closeOption);
 
@@ -27,5 +30,6 @@ namespace SelraNix.ML.QSS {
         OPT_COMMIT = 0,
         OPT_DISCARD = 1,
         NORMAL = OPT_COMMIT, ABORT = OPT_DISCARD, // the names the store server (121) uses
+        QSS_STMCLOSE_COMITT = OPT_COMMIT, QSS_STMCLOSE_ABORT = OPT_DISCARD, // the names the older quarantine action (094) uses
     }
 }

@@ -17,5 +17,6 @@ namespace SelraNix.ML.QSS {
         QSSRESULT_RESYNCH = QSS_RESYNCH, QSSRESULT_WARNING = QSS_RESYNCH, QSSRESULT_MAINTENANCE = QSS_MAINTENANCE,
         // The names the OleDb data-access layer (008) uses: success as above, and its own two errors
         QRESULT_S_OK = QSS_OK, QRESULT_E_INVALIDARG = 11, QRESULT_E_TIMEOUT = 12,
+        QSS_S_OK = QSS_OK, // the name the older quarantine action (094) uses
     }
 }

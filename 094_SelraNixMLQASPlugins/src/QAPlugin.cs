@@ -7,7 +7,8 @@ using System.IO;
 
 using MEC.ConfigurationServices;
 using SelraNix.ML.QSS;
-using SelraNix.ML.QSS.Base;
+using MEC;
+using MEC.QAS;
 using SelraNix.ML.NS;
 using SelraNix.ML.NS.Base;
 
@@ -602,7 +603,7 @@ namespace SelraNix.ML.QAS.Plugins
 			}
 		}
 
-		void AddCustomProps(ref System.Text.StringBuilder sb, SelraNix.ML.Item item)
+		void AddCustomProps(ref System.Text.StringBuilder sb, Item item)
 		{
 			// display time
 			DateTime dtDisplay = DateTime.Now;
@@ -919,7 +920,7 @@ namespace SelraNix.ML.QAS.Plugins
 		}
 
 		//returns true if the item can be processed and actions could be applied
-		private bool CheckRecipients(SelraNix.ML.Item item)
+		private bool CheckRecipients(Item item)
 		{
 			//prepare recipient lists
 			System.Text.StringBuilder sbTo = new System.Text.StringBuilder();
@@ -1004,7 +1005,7 @@ namespace SelraNix.ML.QAS.Plugins
 			return _hashLocalDomains.ContainsKey(sDomain.ToLower());
 		}
 
-		private void DoLogPlainText(SelraNix.ML.Item item, string sLogFile, string sPluginName, string sTxtRecips, string sThreat, string sThreatPlugin, string sActionPerformed)
+		private void DoLogPlainText(Item item, string sLogFile, string sPluginName, string sTxtRecips, string sThreat, string sThreatPlugin, string sActionPerformed)
 		{
 			string sLogFileLocation = string.Empty;
 			//check if log file is rooted
@@ -1057,7 +1058,7 @@ namespace SelraNix.ML.QAS.Plugins
 			}
 		}
 
-		void AuditDHAction(SelraNix.ML.Item item, Hashtable infringedRules)
+		void AuditDHAction(Item item, Hashtable infringedRules)
 		{
 			//drop the message if the recipient address does not exist
 			//get threat report details

@@ -184,6 +184,76 @@ namespace SelraNix.ML.QSS
 					infs.Close();
 				}
 
+				QSSRESULT qr = addQuarItem(itemProps, quarStream, out strItemId);
+				if (QSSRESULT.SUCCESS != qr)
+				{
+					return qr;
+				}
+				qssrstream = (SponsoredStream)quarStream;
+				rdstream = (SelraNix.ML.QSS.DAL.RawDataStream)qssrstream.UnderlyingStream;
+
+				m_mcx.logDebugInfo(string.Format("ProcessItem: itemid[{0}], closing quarantine stream...", strItemId));
+				if (QSSRESULT.SUCCESS != closeQuarStream(itemProps, quarStream, STMCLOSEOPT.NORMAL))
+				{
+					m_mcx.logDebugInfo("Error: ProcessItem: failed to close quar stream");
+
+					// cannot do anything... there are missing file...
+					if (null != quarStream)
+					{
+						quarStream.Close();
+						quarStream.Dispose();
+					}
+						
+					if (null != qssrstream)
+					{
+						qssrstream.Close();
+						qssrstream.Dispose();
+					}
+					
+					if (null != rdstream)
+					{
+						rdstream.Close();
+						rdstream.Dispose();
+					}
+						
+					throw new ApplicationException("ProcessItem: failed to close quar stream");
+				}
+			}
+			catch (Exception ex)
+			{
+				closeQuarStream(itemProps, quarStream, STMCLOSEOPT.NORMAL);
+				if (null != quarStream)
+				{
+					quarStream.Close();
+					quarStream.Dispose();
+				}
+						
+				if (null != qssrstream)
+				{
+					qssrstream.Close();
+					qssrstream.Dispose();
+				}
+					
+				if (null != rdstream)
+				{
+					rdstream.Close();
+					rdstream.Dispose();
+				}
+
+				m_mcx.logDebugInfo(String.Concat("Error: ProcessItem: exception while processing[", ex, "]"));
+				throw;
+			}
+
+			return QSSRESULT.SUCCESS;
+		}
+
+		// Records the item whose raw data was written to a stream of openQuarStream; the caller closes the stream.
+		public QSSRESULT addQuarItem(Hashtable itemProps, Stream quarStream, out string strItemId)
+		{
+			strItemId = "";
+			SponsoredStream qssrstream = null;
+			SelraNix.ML.QSS.DAL.RawDataStream rdstream = null;
+
 				m_mcx.logDebugInfo("ProcessItem: adding quarantine item...");
 				try
 				{
@@ -507,58 +577,6 @@ namespace SelraNix.ML.QSS
 					m_mcx.logDebugInfo("QuarInputImpl::addQuarItem...EXCEPTION " + ex2);
 					return QSSRESULT.FAILURE;
 				}
-
-				m_mcx.logDebugInfo(string.Format("ProcessItem: itemid[{0}], closing quarantine stream...", strItemId));
-				if (QSSRESULT.SUCCESS != closeQuarStream(itemProps, quarStream, STMCLOSEOPT.NORMAL))
-				{
-					m_mcx.logDebugInfo("Error: ProcessItem: failed to close quar stream");
-
-					// cannot do anything... there are missing file...
-					if (null != quarStream)
-					{
-						quarStream.Close();
-						quarStream.Dispose();
-					}
-						
-					if (null != qssrstream)
-					{
-						qssrstream.Close();
-						qssrstream.Dispose();
-					}
-					
-					if (null != rdstream)
-					{
-						rdstream.Close();
-						rdstream.Dispose();
-					}
-						
-					throw new ApplicationException("ProcessItem: failed to close quar stream");
-				}
-			}
-			catch (Exception ex)
-			{
-				closeQuarStream(itemProps, quarStream, STMCLOSEOPT.NORMAL);
-				if (null != quarStream)
-				{
-					quarStream.Close();
-					quarStream.Dispose();
-				}
-						
-				if (null != qssrstream)
-				{
-					qssrstream.Close();
-					qssrstream.Dispose();
-				}
-					
-				if (null != rdstream)
-				{
-					rdstream.Close();
-					rdstream.Dispose();
-				}
-
-				m_mcx.logDebugInfo(String.Concat("Error: ProcessItem: exception while processing[", ex, "]"));
-				throw;
-			}
 
 			return QSSRESULT.SUCCESS;
 		}

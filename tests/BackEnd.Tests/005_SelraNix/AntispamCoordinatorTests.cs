@@ -2,15 +2,18 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Messaging;
 using System.Text;
 using System.Threading;
 using LANDETRO.ML.MiddleMan;
+using BackEnd.Tests.RemotingHost;
 using MEC;
 using MailEssentials.Utilities.NativeWrappers;
 using Microsoft.Win32;
 using ML.Svc;
+using SelraNix.ML.QSS;
 using Xunit;
 using Rules = BackEnd.Tests.QasCoordinator.CoordinatorTests.Rules;
 using Rule = BackEnd.Tests.QasCoordinator.CoordinatorTests.Rule;
@@ -22,19 +25,23 @@ namespace BackEnd.Tests.AntispamCoordinator
 	/// host does, with the plug-ins of the shipped bin/asqasc.xml (log action, tagging, move to inbox,
 	/// notification) over items that producers put into its MiddleMan queue, which the registry key under the
 	/// product's usekey names. The rule database (Jet in the product) is the 024 tests' small one, published
-	/// where the coordinator's ConfigurationService client row points.
+	/// where the coordinator's ConfigurationService client row points. The quarantine action stores into the
+	/// store server (121) that the remoting host publishes.
 	/// </summary>
+	[Collection("Remoting host")]
 	public class AntispamCoordinatorTests : IDisposable
 	{
 		readonly string dir = Path.Combine(Path.GetTempPath(), "asqas" + Guid.NewGuid().ToString("N")) + "/";
 		readonly string key = @"SOFTWARE\LANDETRO\Tests\" + Guid.NewGuid().ToString("N");
 		readonly AppDomain domain;
 		readonly Runner runner;
+		readonly IQuarantineStore store;
 
-		public AntispamCoordinatorTests()
+		public AntispamCoordinatorTests(RemotingHostFixture fx)
 		{
+			store = fx.Get<IQuarantineStore>("QuarantineStore");
 			string root = AttendantService.AttendantServiceTests.Root;
-			foreach (string d in new[] { "MiddleQueue", "Raw", "pickup", "temp", "Templates/notifymanager", "Templates/notifyuser" })
+			foreach (string d in new[] { "MiddleQueue", "pickup", "temp", "Templates/notifymanager", "Templates/notifyuser" })
 				Directory.CreateDirectory(dir + d);
 			File.WriteAllText(dir + "Templates/notifymanager/subject.txt", Xsl("notifymanager: <xsl:value-of select=\"/properties/infringedrules/rule\"/>"));
 			File.WriteAllText(dir + "Templates/notifymanager/text.txt", Xsl("<xsl:value-of select=\"/properties\"/>"));
@@ -46,12 +53,13 @@ namespace BackEnd.Tests.AntispamCoordinator
 				"<add key=\"ProductPath\" value=\"" + dir + "\"/>" +
 				"<add key=\"SettingsDir\" value=\"" + dir + "\"/>" +
 				"<add key=\"AntispamQASCSettings\" value=\"asqasc.xml\"/>" +
-				"<add key=\"AntispamMiddleQueuePath\" value=\"" + dir + "Raw/\"/>" +
+				"<add key=\"AntispamMiddleQueuePath\" value=\"" + dir + "MiddleQueue/\"/>" +
 				"<add key=\"TemplatePath\" value=\"" + dir + "Templates\"/>" +
 				"<add key=\"TempPath\" value=\"" + dir + "temp\"/>" +
 				"<add key=\"PickupDirectoryPath\" value=\"" + dir + "pickup\"/>" +
 				"</appSettings><system.runtime.remoting><application><client>" +
 				"<wellknown type=\"MEC.ConfigurationServices.ConfigurationService, MEC.ConfigurationServices\" url=\"rules://local/Rules\"/>" +
+				"<wellknown type=\"SelraNix.ML.QSS.QuarantineStoreServices, SelraNix.ML.QSS\" url=\"tcp://127.0.0.1:" + fx.Port + "/QuarantineStore\"/>" +
 				"</client></application></system.runtime.remoting></configuration>");
 			AppDomainSetup setup = new AppDomainSetup();
 			setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
@@ -82,7 +90,7 @@ namespace BackEnd.Tests.AntispamCoordinator
 		string Enqueue(string subject, int scanPlugin, string rule, int action)
 		{
 			string id = Guid.NewGuid().ToString("N");
-			File.WriteAllText(dir + "Raw/" + id + ".eml", "From: spammer@bad.example\r\nTo: someone@corp.com\r\nSubject: " + subject + "\r\n\r\nbody\r\n");
+			File.WriteAllText(dir + "MiddleQueue/" + id + ".eml", "From: spammer@bad.example\r\nTo: someone@corp.com\r\nSubject: " + subject + "\r\n\r\nbody\r\n");
 			var settings = PropertyBag.CreatePropertyBag();
 			object folder = dir + "MiddleQueue", name = "antispamqueue";
 			settings.Write(ItemSchema.LANDETRO_PROPID_MiddleManFolder, ref folder);
@@ -93,12 +101,14 @@ namespace BackEnd.Tests.AntispamCoordinator
 			{
 				{ ItemSchema.PROPID_ItemMessageId, "<" + id + "@bad.example>" },
 				{ ItemSchema.PROPID_ItemThreatReport, "<ThreatReport><threat><threatpluginid>" + scanPlugin + "</threatpluginid><threatinfringedruleid>" + rule +
-					"</threatinfringedruleid><threatdetail>found</threatdetail><isitemlevel>true</isitemlevel></threat></ThreatReport>" },
+					"</threatinfringedruleid><threatdetail>found</threatdetail><threaterror></threaterror><isitemlevel>true</isitemlevel></threat></ThreatReport>" },
 				{ ItemSchema.PROPID_ItemSubject, subject },
 				{ ItemSchema.PROPID_ItemSenderEmailAddress, "spammer@bad.example" },
 				{ ItemSchema.PROPID_ItemAddrTo, "SMTP:someone@corp.com;SMTP:other@elsewhere.example" },
 				{ ItemSchema.PROPID_ItemDeliveryTime, new DateTime(2026, 12, 18, 14, 30, 0) },
 				{ ItemSchema.PROPID_ItemRawDataFile, id + ".eml" },
+				{ ItemSchema.PROPID_ItemMultiPartType, (uint)ItemSchema.ItemMultiPartType.Uni },
+				{ ItemSchema.PROPID_ItemSourceId, 151u },
 				{ ItemSchema.MES_ACTIONS_PROP_CURRENT_ACTION, action },
 				{ ItemSchema.MES_ACTIONS_TAGSUBJECT_PROP_TAG, "SPAM" },
 				{ ItemSchema.MES_ACTIONS_PROP_MAIL_SUBJECT, subject },
@@ -156,7 +166,7 @@ namespace BackEnd.Tests.AntispamCoordinator
 			Assert.Contains("QAS_LOGGING/Hash=" + (int)Crc32("<" + moved + "@bad.example>"), dle);
 			Assert.Contains("QAS_LOGGING/Recipients=someone@corp.com,True|other@elsewhere.example,False", dle);
 			// tagging: the message's subject carries the tag
-			Assert.Contains("Subject: [SPAM] - win a prize", File.ReadAllText(dir + "Raw/" + tagged + ".eml"));
+			Assert.Contains("Subject: [SPAM] - win a prize", File.ReadAllText(dir + "MiddleQueue/" + tagged + ".eml"));
 			// move to inbox resubmits the message to its recipient; notification tells the manager about rule 1
 			string[] mails = Array.ConvertAll(Directory.GetFiles(dir + "pickup"), File.ReadAllText);
 			Assert.Equal(2, mails.Length);
@@ -174,6 +184,23 @@ namespace BackEnd.Tests.AntispamCoordinator
 			Assert.Contains("PluginProcessingFailed", runner.Errors);
 		}
 
+		[Fact]
+		public void AnItemThatARuleQuarantinesEndsInTheQuarantineStore()
+		{
+			runner.Start(key, dir);
+			string subject = "quarantined " + Guid.NewGuid().ToString("N");
+			Enqueue(subject, 17, "Rule://antispam/3", 0);
+			WaitUntilQueueIsDone();
+			Assert.Empty(Directory.GetFiles(Queue(".failed")));
+			QuarFilterDef def = new QuarFilterDef("");
+			def.FilterDefString = QuarFilterCoDec.GetDefStringFromFilter(new QuarSimpleFilter("ItemSubject", FILTEROPERATORS.CONTAINS, subject));
+			ArrayList page;
+			store.getQuarFilterManager().getQuarSnapShotFromFilter(def, null, 10).getPage(1, out page);
+			Assert.Equal(subject, ((Hashtable)Assert.Single(page))["ItemSubject"]);
+			// the log action writes the action the quarantine action took
+			Assert.Contains(",\"Quarantined\",", File.ReadAllLines(dir + "Logs/antispam.csv").Single());
+		}
+
 		public class Runner : MarshalByRefObject, IServiceHost
 		{
 			IServicePlugin coordinator;
@@ -187,18 +214,23 @@ namespace BackEnd.Tests.AntispamCoordinator
 				Rules rules = new Rules();
 				rules.Add("Rule://antispam/1", "Spam rule", "antispam", true, false, true);
 				rules.Add("Rule://antispam/2", "Other rule", "antispam", true, false, false);
+				rules.Add("Rule://antispam/3", "Quarantine rule", "antispam", true, false, false);
 				foreach (Rule r in rules.All.Values)
 				{
+					r.Values["ACTIONTYPE"] = r.Id.EndsWith("3") ? 0 : 3; // 0 quarantines; 3 neither quarantines nor deletes
 					r.Values["LOG"] = true;
 					r.Values["LOGFILE"] = "antispam.csv";
 				}
 				Rule general = new Rule("Rule://general/<General>");
 				general.Values["MANAGEREMAIL"] = "admin@corp.com";
 				general.Values["ENABLEREPORTS"] = true;
+				general.Values["ENABLEQAF"] = false;
 				general.Lists["LOCALDOMAIN"] = new ArrayList { "corp.com" };
 				rules.All[general.Id] = general;
+				rules.All["Rule://quardirharvest/1"] = new Rule("Rule://quardirharvest/1") { Values = { { "ENABLED", false } } };
 				Rule plugins = new Rule("Rule://scanplugins/plugins");
-				plugins.Lists["SCANPLUGIN"] = new ArrayList { new Hashtable { { "PLUGIN_ID", 7 }, { "PLUGIN_DISPLAYNAME", "Bayesian" }, { "PLUGIN_THREATPRIORITY", 5 } } };
+				plugins.Lists["SCANPLUGIN"] = new ArrayList { new Hashtable { { "PLUGIN_ID", 7 }, { "PLUGIN_DISPLAYNAME", "Bayesian" }, { "PLUGIN_THREATPRIORITY", 5 } },
+					new Hashtable { { "PLUGIN_ID", 17 }, { "PLUGIN_DISPLAYNAME", "AVG AntiVirus" }, { "PLUGIN_THREATPRIORITY", 1000 } } };
 				rules.All[plugins.Id] = plugins;
 				ChannelServices.RegisterChannel(new RulesChannel(rules), false);
 				string root = AttendantService.AttendantServiceTests.Root;
