@@ -12,6 +12,7 @@ using Microsoft.Win32;
 using System.Net.Security;
 
 using calsania.EWS;
+using MailEssentials.Utilities.NativeWrappers;
 using System.Runtime.InteropServices.ComTypes;
 
 namespace calsania {

@@ -14,6 +14,8 @@ using System.Linq;
 using System.Net;
 using System.Text;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("calsania.EWS")]
+
 namespace Microsoft.Exchange.WebServices.Data
 {
 	public enum ExchangeVersion { Exchange2007_SP1, Exchange2010, Exchange2010_SP1, Exchange2010_SP2, Exchange2013 }

@@ -20,6 +20,9 @@ namespace MailEssentials.Utilities.NativeWrappers
 			_stream = stream;
 		}
 
+		/// <summary>The stream the IStream reads and writes.</summary>
+		public Stream UnderlyingStream { get { return _stream; } }
+
 		public void Read(byte[] pv, int cb, IntPtr pcbRead)
 		{
 			int read = _stream.Read(pv, 0, cb);
