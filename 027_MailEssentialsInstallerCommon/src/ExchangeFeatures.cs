@@ -13,6 +13,11 @@ namespace MailEssentials.Installer.Common
         EdgeTransport = 8,
         UnifiedMessaging = 16,
         ClientAccess = 32,
+        ManagementTools = 64,
+        // the role names the bootstrapper uses
+        MailboxRole = Mailbox,
+        HubTransportRole = Transport,
+        FrontEndRole = FrontLineTransport,
         Exchange2003Features = Mailbox | Transport
     }
 }

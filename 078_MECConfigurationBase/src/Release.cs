@@ -19,5 +19,6 @@ namespace MEC.Configuration.Base
     [Serializable]
     public class MEData
     {
+        public System.Collections.Generic.List<Release> Releases { get; set; } = new System.Collections.Generic.List<Release>();
     }
 }

@@ -56,7 +56,7 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall
 
         public override void Setup(IBootstrapperLaunchConfiguration launchConfiguration)
         {
-            var osVersion = Environment.OSVersion.Version;
+            var osVersion = System.Environment.OSVersion.Version;
             Log.Info("Setup >> OS Version [{0}]", osVersion);
 
             Container.Setup(c =>

@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Windows.Threading;
+using System.Xml;
 using MailEssentials.Installer.Bootstrapper.Commands;
 using MailEssentials.Installer.Bootstrapper.Ux.ViewModelling;
 using MailEssentials.Installer.Bootstrapper.Wizard;
@@ -23,6 +27,49 @@ namespace MailEssentials.Installer.Bootstrapper
 		InstallerMode Mode { get; }
 		LaunchAction Action { get; }
 		Display DisplayLevel { get; }
+		/// <summary>The arguments the bundle was started with.</summary>
+		string[] GetCommandLine();
+	}
+
+	/// <summary>A related product Burn found: what its install would do to it, and its version.</summary>
+	public class RelatedPackageInformation
+	{
+		public string ProductCode { get; set; }
+		public RelatedOperation Operation { get; set; }
+		public Version DetectedVersion { get; set; }
+	}
+
+	/// <summary>A package of the bundle as Burn detected it.</summary>
+	public class PackageInformation
+	{
+		public string Id { get; set; }
+		public string DisplayName { get; set; }
+		public PackageState State { get; set; }
+		public RelatedPackageInformation RelatedPackage { get; set; }
+		public bool RelatedPackageDetected { get { return RelatedPackage != null; } }
+	}
+
+	/// <summary>The bundle's packages by id (null for one Burn did not report).</summary>
+	public class PackageCollection
+	{
+		private readonly Dictionary<string, PackageInformation> _packages = new Dictionary<string, PackageInformation>();
+
+		public PackageInformation this[string id]
+		{
+			get
+			{
+				PackageInformation package;
+				return id != null && _packages.TryGetValue(id, out package) ? package : null;
+			}
+		}
+
+		internal PackageInformation GetOrAdd(string id)
+		{
+			PackageInformation package = this[id];
+			if (package == null)
+				_packages[id] = package = new PackageInformation { Id = id, DisplayName = id };
+			return package;
+		}
 	}
 
 	/// <summary>The bundle's variables as the panes read and write them.</summary>
@@ -30,6 +77,18 @@ namespace MailEssentials.Installer.Bootstrapper
 	{
 		string GetStringVariable(string name);
 		void SetStringVariable(string name, string value);
+		bool TryGetStringVariable(string name, out string value);
+		long GetIntegerVariable(string name);
+		void SetIntegerVariable(string name, long value);
+		bool TryGetIntegerVariable(string name, out long value);
+		Version GetVersionVariable(string name);
+		PackageCollection Packages { get; }
+		/// <summary>The related bundle Burn found (an older or newer install of this bundle), else null.</summary>
+		RelatedPackageInformation DetectedBundle { get; }
+		LaunchAction PlannedAction { get; }
+		IBootstrapperLaunchConfiguration LaunchConfiguration { get; }
+		/// <summary>The licence key given on the command line (LICENSEKEY=...), else null.</summary>
+		string LicenseKeyArg { get; }
 		string FormatString(string format);
 		void Plan(LaunchAction action);
 		void Quit(int exitCode);
@@ -68,6 +127,22 @@ namespace MailEssentials.Installer.Bootstrapper
 
 		public Container Container { get; } = new Container();
 
+		protected TUi UserInterface { get { return _userInterface; } }
+		public PackageCollection Packages { get; } = new PackageCollection();
+		public RelatedPackageInformation DetectedBundle { get; private set; }
+		public LaunchAction PlannedAction { get { return _plannedAction; } }
+		public IBootstrapperLaunchConfiguration LaunchConfiguration { get; private set; }
+
+		public string LicenseKeyArg
+		{
+			get
+			{
+				string arg = LaunchConfiguration == null ? null : LaunchConfiguration.GetCommandLine()
+					.FirstOrDefault(a => a.StartsWith("LICENSEKEY=", StringComparison.OrdinalIgnoreCase));
+				return arg == null ? null : arg.Substring("LICENSEKEY=".Length).Trim('"');
+			}
+		}
+
 		public abstract void Setup(IBootstrapperLaunchConfiguration launchConfiguration);
 
 		public virtual void NotifyEnvDetectionBegin() { }
@@ -77,6 +152,55 @@ namespace MailEssentials.Installer.Bootstrapper
 			Log.Info("Package [{0}] detected: {1}", packageId, state);
 		}
 		public virtual void NotifyPayloadResolutionUpdate(string payloadId, string packageOrContainerId, string downloadSource, string localSource) { }
+		public virtual void NotifyPackageExecution(string packageId)
+		{
+			Log.Info("Executing package [{0}]", packageId);
+		}
+		public virtual void NotifyMsiActionStart(string actionName, string description)
+		{
+			Log.Info("Action {0}: {1}", actionName, description);
+		}
+		public virtual void NotifyMsiActionData(string data0)
+		{
+			Log.Debug("Action data: {0}", data0);
+		}
+		public virtual void NotifyFileInstallation(string name, int size, string destinationPath)
+		{
+			Log.Debug("Installing file {0} ({1} bytes) to {2}", name, size, destinationPath);
+		}
+		/// <summary>Burn's execute progress: shows it in the progress pane (on the UI thread).</summary>
+		public virtual void NotifyProgressUpdate(int overallPercentage, string packageId, int progressPercentage)
+		{
+			_dispatcher.Invoke(() => _userInterface.UpdateProgress(Container, packageId, overallPercentage, progressPercentage));
+		}
+
+		public bool TryGetStringVariable(string name, out string value)
+		{
+			value = Application.Engine.StringVariables.Contains(name) ? Application.Engine.StringVariables[name] : null;
+			return value != null;
+		}
+
+		public long GetIntegerVariable(string name)
+		{
+			return Application.Engine.NumericVariables.Contains(name) ? Application.Engine.NumericVariables[name] : 0;
+		}
+
+		public void SetIntegerVariable(string name, long value)
+		{
+			Application.Engine.NumericVariables[name] = value;
+		}
+
+		public bool TryGetIntegerVariable(string name, out long value)
+		{
+			bool found = Application.Engine.NumericVariables.Contains(name);
+			value = found ? Application.Engine.NumericVariables[name] : 0;
+			return found;
+		}
+
+		public Version GetVersionVariable(string name)
+		{
+			return Application.Engine.VersionVariables.Contains(name) ? Application.Engine.VersionVariables[name] : null;
+		}
 
 		public string GetStringVariable(string name)
 		{
@@ -109,7 +233,10 @@ namespace MailEssentials.Installer.Bootstrapper
 		void IInstallerRunner.Run(BootstrapperApplication application, IBootstrapperLaunchConfiguration launch)
 		{
 			Application = application;
+			LaunchConfiguration = launch;
+			InstallerCore.Container = Container;
 			_dispatcher = Dispatcher.CurrentDispatcher;
+			ReadPackageNames();
 			Container.Register<IInstallerCore>().FromInstance(this);
 			Container.Register<IContainer>().FromInstance(Container);
 			Container.Register<Container>().FromInstance(Container);
@@ -117,6 +244,7 @@ namespace MailEssentials.Installer.Bootstrapper
 			Container.Register<IWizardController>().FromConcreteType<WizardController>().Scoped(ReuseScope.Container);
 			Container.Register<IWizardNavigator>().FromConcreteType<WizardController>().Scoped(ReuseScope.Container);
 			Container.Register<IViewModelManager>().FromConcreteType<ViewModelManager>().Scoped(ReuseScope.Container);
+			Container.Register<IViewHandler>().FromInstance(new DispatcherViewHandler(_dispatcher));
 			Container.Register<ApplyProgressViewModel>().Scoped(ReuseScope.Container);
 			Container.Register<ApplyCompleteViewModel>().Scoped(ReuseScope.Container);
 			Container.Register<ExitInstallCommand>();
@@ -130,7 +258,32 @@ namespace MailEssentials.Installer.Bootstrapper
 			Setup(launch);
 
 			application.DetectBegin += (s, e) => NotifyEnvDetectionBegin();
-			application.DetectPackageComplete += (s, e) => NotifyPackageDetectionUpdate(e.PackageId, e.State);
+			application.DetectRelatedBundle += (s, e) => DetectedBundle = new RelatedPackageInformation { ProductCode = e.ProductCode, Operation = e.Operation, DetectedVersion = e.Version };
+			application.DetectRelatedMsiPackage += (s, e) => Packages.GetOrAdd(e.PackageId).RelatedPackage = new RelatedPackageInformation { ProductCode = e.ProductCode, Operation = e.Operation, DetectedVersion = e.Version };
+			application.DetectPackageComplete += (s, e) =>
+			{
+				Packages.GetOrAdd(e.PackageId).State = e.State;
+				NotifyPackageDetectionUpdate(e.PackageId, e.State);
+			};
+			application.ExecutePackageBegin += (s, e) => NotifyPackageExecution(e.PackageId);
+			string msiAction = null;
+			application.ExecuteMsiMessage += (s, e) =>
+			{
+				if (e.MessageType == InstallMessage.ActionStart && e.Data.Count > 1)
+				{
+					msiAction = e.Data[0];
+					NotifyMsiActionStart(e.Data[0], e.Data[1]);
+				}
+				else if (e.MessageType == InstallMessage.ActionData && e.Data.Count > 0)
+				{
+					int size;
+					// InstallFiles' action data: file, folder, size
+					if (msiAction == "InstallFiles" && e.Data.Count > 2 && int.TryParse(e.Data[2], out size))
+						NotifyFileInstallation(e.Data[0], size, e.Data[1]);
+					else
+						NotifyMsiActionData(e.Data[0]);
+				}
+			};
 			application.ResolveSource += (s, e) => NotifyPayloadResolutionUpdate(e.PayloadId, e.PackageOrContainerId, e.DownloadSource, e.LocalSource);
 			application.DetectComplete += (s, e) =>
 			{
@@ -156,7 +309,7 @@ namespace MailEssentials.Installer.Bootstrapper
 					_progress.Progress = e.OverallPercentage;
 					_progress.PackageProgress = e.ProgressPercentage;
 				}
-				_dispatcher.Invoke(() => _userInterface.UpdateProgress(Container, e.PackageId, e.OverallPercentage, e.ProgressPercentage));
+				NotifyProgressUpdate(e.OverallPercentage, e.PackageId, e.ProgressPercentage);
 			};
 			application.ApplyComplete += (s, e) =>
 			{
@@ -175,9 +328,21 @@ namespace MailEssentials.Installer.Bootstrapper
 			Dispatcher.Run();
 		}
 
-		public virtual IApplyComplete NavigateToSetupCompleteView(LaunchAction plannedAction, int status, ApplyRestart restart)
+		// the packages' display names from Burn's data file beside the UX assembly
+		private void ReadPackageNames()
 		{
-			return _userInterface.NavigateToSetupCompleteView(Container, plannedAction, status, restart);
+			string file = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "BootstrapperApplicationData.xml");
+			if (!File.Exists(file))
+				return;
+			var doc = new XmlDocument();
+			doc.Load(file);
+			foreach (XmlElement package in doc.GetElementsByTagName("WixPackageProperties"))
+				Packages.GetOrAdd(package.GetAttribute("Package")).DisplayName = package.GetAttribute("DisplayName");
+		}
+
+		public virtual void NavigateToSetupCompleteView(LaunchAction plannedAction, int status, ApplyRestart restart)
+		{
+			_userInterface.NavigateToSetupCompleteView(Container, plannedAction, status, restart);
 		}
 	}
 
@@ -189,7 +354,12 @@ namespace MailEssentials.Installer.Bootstrapper
 			public InstallerMode Mode { get; set; }
 			public LaunchAction Action { get; set; }
 			public Display DisplayLevel { get; set; }
+			public string[] Arguments { get; set; }
+			public string[] GetCommandLine() { return Arguments; }
 		}
+
+		/// <summary>The installer core to run; OnStartup may set another one (e.g. a silent one).</summary>
+		protected IInstallerCore _installerCore;
 
 		protected override void Run()
 		{
@@ -197,14 +367,15 @@ namespace MailEssentials.Installer.Bootstrapper
 			{
 				Action = Command.Action,
 				DisplayLevel = Command.Display,
-				Mode = Command.Action == LaunchAction.Uninstall ? InstallerMode.Uninstall : InstallerMode.Install
+				Mode = Command.Action == LaunchAction.Uninstall ? InstallerMode.Uninstall : InstallerMode.Install,
+				Arguments = Command.GetCommandLineArgs()
 			};
 			((IInstallerRunner)Create()).Run(this, launch);
 		}
 
 		protected virtual object Create()
 		{
-			return new T();
+			return _installerCore ?? (object)new T();
 		}
 	}
 }

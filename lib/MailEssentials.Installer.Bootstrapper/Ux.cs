@@ -21,6 +21,12 @@ namespace MailEssentials.Installer.Bootstrapper.Ux
 			System.Linq.Expressions.Expression body = property.Body is UnaryExpression ? ((UnaryExpression)property.Body).Operand : property.Body;
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(((MemberExpression)body).Member.Name));
 		}
+
+		protected void OnPropertyChanged<TProperty>(Expression<Func<T, TProperty>> property)
+		{
+			System.Linq.Expressions.Expression body = property.Body is UnaryExpression ? ((UnaryExpression)property.Body).Operand : property.Body;
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(((MemberExpression)body).Member.Name));
+		}
 	}
 
 }
@@ -29,9 +35,33 @@ namespace MailEssentials.Installer.Bootstrapper.Ux.ViewModelling
 {
 	public abstract class ViewModelBase<T> : NotifyPropertyChangedBase<T>
 	{
-		protected readonly ILoggerEx Log = LogManager.GetLogger(typeof(T).Name);
+		protected static readonly ILoggerEx Log = LogManager.GetLogger(typeof(T).Name);
 
 		public IContainer Container { get; set; }
+	}
+
+	/// <summary>Runs work on the thread of the installer's windows (Burn's events come on its engine thread).</summary>
+	public interface IViewHandler
+	{
+		void InvokeOnUiThread(Action action);
+	}
+
+	public class DispatcherViewHandler : IViewHandler
+	{
+		private readonly System.Windows.Threading.Dispatcher _dispatcher;
+
+		public DispatcherViewHandler(System.Windows.Threading.Dispatcher dispatcher)
+		{
+			_dispatcher = dispatcher;
+		}
+
+		public void InvokeOnUiThread(Action action)
+		{
+			if (_dispatcher.CheckAccess())
+				action();
+			else
+				_dispatcher.Invoke(action);
+		}
 	}
 
 	public interface IViewModelManager
@@ -106,6 +136,24 @@ namespace MailEssentials.Installer.Bootstrapper.Ux
 
 		public abstract void Execute();
 	}
+
+	/// <summary>A command that takes the binding's CommandParameter as a T.</summary>
+	public abstract class BaseCommand<T> : ICommand
+	{
+		protected readonly ILoggerEx Log = LogManager.GetLogger("Command");
+
+		public event EventHandler CanExecuteChanged
+		{
+			add { CommandManager.RequerySuggested += value; }
+			remove { CommandManager.RequerySuggested -= value; }
+		}
+
+		public virtual bool CanExecute(object parameter) { return true; }
+
+		void ICommand.Execute(object parameter) { Execute((T)parameter); }
+
+		public abstract void Execute(T parameter);
+	}
 }
 
 namespace MailEssentials.Installer.Bootstrapper.Commands
@@ -123,6 +171,19 @@ namespace MailEssentials.Installer.Bootstrapper.Commands
 				return;
 			Log.Info("Exiting installer with code {0}", ExitCode);
 			Installer.Quit(ExitCode);
+		}
+	}
+
+	/// <summary>Applies the wizard's choice (the Modify/maintenance path): commits the current pane, then plans and applies the bundle's launch action.</summary>
+	public class ApplyCommand : Ux.BaseCommand
+	{
+		public IInstallerCore Installer { get; set; }
+		public IWizardController Wizard { get; set; }
+
+		public override void Execute()
+		{
+			Wizard.CurrentPane?.Commit();
+			Installer.Plan(Wizard.Mode == InstallerMode.Uninstalling ? LaunchAction.Uninstall : Installer.LaunchConfiguration.Action);
 		}
 	}
 

@@ -23,14 +23,24 @@ namespace MailEssentials.Installer.Bootstrapper.Wizard
 	[AttributeUsage(AttributeTargets.Class)]
 	public class PaneOptionsAttribute : Attribute
 	{
-		public PaneOptionsAttribute(string paneId, PaneType type)
+		public PaneOptionsAttribute()
+		{
+		}
+
+		public PaneOptionsAttribute(string paneId, PaneType type = PaneType.is_Control | PaneType.is_Navigation)
 		{
 			PaneId = paneId;
 			Type = type;
 		}
 
-		public string PaneId { get; private set; }
-		public PaneType Type { get; private set; }
+		public string PaneId { get; set; }
+		public PaneType Type { get; set; }
+	}
+
+	/// <summary>The wizard makes a new model each time it shows this pane (others are kept and shown again as left).</summary>
+	[AttributeUsage(AttributeTargets.Class)]
+	public class DoNotCacheAttribute : Attribute
+	{
 	}
 
 	public class WizardSection
@@ -74,6 +84,8 @@ namespace MailEssentials.Installer.Bootstrapper.Wizard
 		void NotifyPaneChange();
 		void Next();
 		void Previous();
+		/// <summary>Silent runs: takes Next on each pane in turn until a pane leads nowhere new.</summary>
+		void ExecuteAllNext();
 	}
 
 	public class WizardSequence
@@ -130,6 +142,7 @@ namespace MailEssentials.Installer.Bootstrapper.Wizard
 	{
 		private readonly WizardConfiguration _configuration = new WizardConfiguration();
 		private readonly Stack<IWizardPaneModel> _history = new Stack<IWizardPaneModel>();
+		private readonly Dictionary<Type, IWizardPaneModel> _panes = new Dictionary<Type, IWizardPaneModel>();
 		private IWizardPaneHost _paneHost;
 
 		public Container Container { get; set; }
@@ -172,6 +185,17 @@ namespace MailEssentials.Installer.Bootstrapper.Wizard
 			CurrentPane.Next(this);
 		}
 
+		public void ExecuteAllNext()
+		{
+			IWizardPaneModel pane;
+			do
+			{
+				pane = CurrentPane;
+				Next();
+			}
+			while (CurrentPane != null && CurrentPane != pane);
+		}
+
 		public void Previous()
 		{
 			if (_history.Count == 0)
@@ -187,7 +211,13 @@ namespace MailEssentials.Installer.Bootstrapper.Wizard
 
 		private IWizardPaneModel NavigateTo(Type model)
 		{
-			var pane = (IWizardPaneModel)Container.Resolve(model);
+			IWizardPaneModel pane;
+			if (!_panes.TryGetValue(model, out pane))
+			{
+				pane = (IWizardPaneModel)Container.Resolve(model);
+				if (!model.IsDefined(typeof(DoNotCacheAttribute), true))
+					_panes[model] = pane;
+			}
 			pane.WizardController = this;
 			pane.Setup();
 			if (CurrentPane != null)
@@ -219,10 +249,68 @@ namespace MailEssentials.Installer.Bootstrapper.Wizard
 		public bool InstallButtonEnabled { get; set; }
 		public bool UninstallButtonEnabled { get; set; }
 
+		private bool _nextButtonEnabled = true;
+		private bool _backButtonEnabled = true;
+		private bool _finishButtonEnabled;
+		private bool _nextButtonHidden;
+		private bool _backButtonHidden;
+
+		/// <summary>The installer runs without its window (Burn's display level is not Full): panes take their defaults.</summary>
+		public bool IsSilent
+		{
+			get
+			{
+				var installer = Container == null ? null : Container.Resolve<IInstallerCore>();
+				return installer != null && installer.LaunchConfiguration != null
+					&& installer.LaunchConfiguration.DisplayLevel != Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Display.Full;
+			}
+		}
+
+		public bool NextButtonEnabled
+		{
+			get { return _nextButtonEnabled; }
+			set { _nextButtonEnabled = value; OnPropertyChanged(x => ((WizardPaneModel<T>)(object)x).NextButtonEnabled); }
+		}
+
+		public bool BackButtonEnabled
+		{
+			get { return _backButtonEnabled; }
+			set { _backButtonEnabled = value; OnPropertyChanged(x => ((WizardPaneModel<T>)(object)x).BackButtonEnabled); }
+		}
+
+		public bool FinishButtonEnabled
+		{
+			get { return _finishButtonEnabled; }
+			set { _finishButtonEnabled = value; OnPropertyChanged(x => ((WizardPaneModel<T>)(object)x).FinishButtonEnabled); }
+		}
+
+		public bool NextButtonHidden
+		{
+			get { return _nextButtonHidden; }
+			set { _nextButtonHidden = value; OnPropertyChanged(x => ((WizardPaneModel<T>)(object)x).NextButtonHidden); }
+		}
+
+		public bool BackButtonHidden
+		{
+			get { return _backButtonHidden; }
+			set { _backButtonHidden = value; OnPropertyChanged(x => ((WizardPaneModel<T>)(object)x).BackButtonHidden); }
+		}
+
 		public virtual void Setup() { }
 		public virtual void Commit() { }
 		public virtual bool Validated() { return true; }
 		public virtual void Next(IWizardNavigator navigator) { }
+	}
+
+	public interface IApplyProgress
+	{
+		string Package { get; set; }
+		int Progress { get; set; }
+		int PackageProgress { get; set; }
+	}
+
+	public interface IApplyComplete
+	{
 	}
 
 	public class NextWizardPaneCommand : BaseCommand
@@ -248,32 +336,43 @@ namespace MailEssentials.Installer.Bootstrapper.Wizard
 
 namespace MailEssentials.Installer.Bootstrapper.Wizard.StandardModels
 {
-	public interface IApplyProgress
-	{
-		string Package { get; set; }
-		int Progress { get; set; }
-		int PackageProgress { get; set; }
-	}
-
-	public interface IApplyComplete
-	{
-	}
-
 	public interface IDestinationFolderViewModel
 	{
 		string DestinationFolder { get; set; }
 	}
 
-	public class ApplyProgressViewModel : WizardPaneModel<ApplyProgressViewModel>, IApplyProgress
+	public class ApplyProgressViewModel<T> : WizardPaneModel<T>, IApplyProgress
 	{
+		private string _package;
+		private int _progress;
+		private int _packageProgress;
+
 		public ApplyProgressViewModel()
 		{
 			NavigationButtonsEnabled = false;
 		}
 
-		public string Package { get; set; }
-		public int Progress { get; set; }
-		public int PackageProgress { get; set; }
+		public string Package
+		{
+			get { return _package; }
+			set { _package = value; OnPropertyChanged(x => ((IApplyProgress)x).Package); }
+		}
+
+		public int Progress
+		{
+			get { return _progress; }
+			set { _progress = value; OnPropertyChanged(x => ((IApplyProgress)x).Progress); }
+		}
+
+		public int PackageProgress
+		{
+			get { return _packageProgress; }
+			set { _packageProgress = value; OnPropertyChanged(x => ((IApplyProgress)x).PackageProgress); }
+		}
+	}
+
+	public class ApplyProgressViewModel : ApplyProgressViewModel<ApplyProgressViewModel>
+	{
 	}
 
 	public class ApplyCompleteViewModel<T> : WizardPaneModel<T>, IApplyComplete

@@ -12,6 +12,7 @@ using System.Text;
 using System.Xml;
 using Microsoft.Clusters.COMAPI;
 using Microsoft.Deployment.WindowsInstaller;
+using FileAttributes = System.IO.FileAttributes;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Microsoft.Win32;
 using MailEssentials.Configuration;

@@ -11,11 +11,8 @@ using MailEssentials.Configuration;
 using MailEssentials.Installer.Bootstrapper.Ux;
 using MailEssentials.Installer.Bootstrapper.Wizard;
 using MailEssentials.Installer.Common;
-using MailEssentials.Utilities.Export;
-using MailEssentials.Utilities.LDAP;
-using MailEssentials.Utilities.Serialization.RemoteAd;
 using MEC.Configuration.Base;
-using MEC.Sid.GetSId;
+using static MEC.Sid.GetSId;
 using MEC.UnicornLicSvc.Base;
 using ADDescription = MEC.Sid.GetSId.ADSettings;
 

@@ -57,10 +57,10 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
 			get
 			{
 				string result = "black";
-				FieldInfo field = this._currentNotificationStatus.GetType().GetField(this._currentNotificationStatus.ToString());
-				if (field != null)
+				FieldInfo @field = this._currentNotificationStatus.GetType().GetField(this._currentNotificationStatus.ToString());
+				if (@field != null)
 				{
-					ColorInfoAttribute[] array = (ColorInfoAttribute[])field.GetCustomAttributes(typeof(ColorInfoAttribute), false);
+					ColorInfoAttribute[] array = (ColorInfoAttribute[])@field.GetCustomAttributes(typeof(ColorInfoAttribute), false);
 					if (array.Length == 0 || string.IsNullOrEmpty(array[0].Color))
 					{
 						return result;
@@ -75,10 +75,10 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
 		{
 			get
 			{
-				FieldInfo field = this._currentNotificationStatus.GetType().GetField(this._currentNotificationStatus.ToString());
-				if (field != null)
+				FieldInfo @field = this._currentNotificationStatus.GetType().GetField(this._currentNotificationStatus.ToString());
+				if (@field != null)
 				{
-					DescriptionAttribute[] array = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
+					DescriptionAttribute[] array = (DescriptionAttribute[])@field.GetCustomAttributes(typeof(DescriptionAttribute), false);
 					if (array.Length == 0 || string.IsNullOrWhiteSpace(array[0].Description))
 					{
 						return " ";

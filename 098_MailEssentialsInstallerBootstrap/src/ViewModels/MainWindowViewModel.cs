@@ -1,6 +1,5 @@
 using System.Windows;
 using MailEssentials.Installer.Bootstrapper.Commands;
-using MailEssentials.Installer.Bootstrapper.MainInstall.Models;
 using MailEssentials.Installer.Bootstrapper.Ux.ViewModelling;
 using MailEssentials.Installer.Bootstrapper.Wizard;
 using MailEssentials.Installer.Common;

@@ -9,5 +9,7 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
         Smtp = 2,
         RemoteAd = 3,
         LandetroDirectory = 4,
+        LocalAd = ActiveDirectory,
+        SimpleEmailConfiguration = Smtp,
     }
 }

@@ -1,5 +1,3 @@
-using MailEssentials.Installer.Bootstrapper.MainInstall.Helpers;
-using MailEssentials.Installer.Bootstrapper.MainInstall.Models;
 using MailEssentials.Installer.Bootstrapper.Wizard;
 using MailEssentials.Installer.Common;
 using MailEssentials.Utilities;

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Windows;
 using MailEssentials.Utilities.Web;
 using Website = MailEssentials.Utilities.Web.WebSite;
-using MailEssentials.Installer.Bootstrapper.MainInstall.Helpers;
-using MailEssentials.Installer.Bootstrapper.MainInstall.Models;
 using MailEssentials.Installer.Bootstrapper.MainInstall.Utils;
 using MailEssentials.Installer.Bootstrapper.Wizard;
 using MailEssentials.Installer.Common;

@@ -16,7 +16,7 @@ namespace MEC.Sid
 	/// /etc/group, with the SIDs given to Unix users and groups (S-1-22-1-uid, S-1-22-2-gid).
 	/// Names are "DOMAIN\user", "user@domain" or "user"; a look-up that finds nothing returns null.
 	/// </summary>
-	public static class GetSId
+	public static partial class GetSId
 	{
 		const string UnixUserSidPrefix = "S-1-22-1-";
 		const string UnixGroupSidPrefix = "S-1-22-2-";

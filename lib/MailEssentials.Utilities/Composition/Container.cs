@@ -24,6 +24,7 @@ namespace MailEssentials.Utilities.Composition
 	public interface IContainer
 	{
 		T Resolve<T>();
+		void Setup(Action<Container> setup);
 	}
 
 	/// <summary>
@@ -81,6 +82,12 @@ namespace MailEssentials.Utilities.Composition
 		public void Register(Type type)
 		{
 			_registrations[type] = new Registration<object> { Concrete = type };
+		}
+
+		/// <summary>Registers T as itself (a new instance for every resolve).</summary>
+		public void RegisterConcreteService<T>()
+		{
+			Register(typeof(T));
 		}
 
 		public T Resolve<T>()

@@ -49,6 +49,32 @@ namespace MailEssentials.Utilities.Identity
             }
         }
 
+        /// <summary>The SID of the domain the machine is joined to (throws when it is in none).</summary>
+        public static SecurityIdentifier GetDomainSid()
+        {
+            using (var domain = System.DirectoryServices.ActiveDirectory.Domain.GetComputerDomain())
+            using (var entry = domain.GetDirectoryEntry())
+                return CreateFromSid((byte[])entry.Properties["objectSid"].Value);
+        }
+
+        /// <summary>A well-known SID of the domain (e.g. its Administrator account).</summary>
+        public static SecurityIdentifier CreateWellKnownSid(System.Security.Principal.WellKnownSidType type, SecurityIdentifier domainSid)
+        {
+            var sid = new System.Security.Principal.SecurityIdentifier(type, new System.Security.Principal.SecurityIdentifier(domainSid.value));
+            return new SecurityIdentifier(sid.Value);
+        }
+
+        /// <summary>The account name of the SID, without its domain.</summary>
+        public string Name
+        {
+            get
+            {
+                string account = new System.Security.Principal.SecurityIdentifier(value).Translate(typeof(System.Security.Principal.NTAccount)).Value;
+                int i = account.IndexOf('\\');
+                return i < 0 ? account : account.Substring(i + 1);
+            }
+        }
+
         public override string ToString()
         {
             return value;

@@ -23,5 +23,14 @@ namespace MailEssentials.Utilities.NativeWrappers
 			}
 			return true;
 		}
+
+		/// <summary>Whether the machine is joined to a domain.</summary>
+		public static bool IsJoinedToDomain()
+		{
+			bool isDomain;
+			string domainOrWorkgroup;
+			GetLocalDomainOrWorkgroup(out isDomain, out domainOrWorkgroup);
+			return isDomain;
+		}
 	}
 }

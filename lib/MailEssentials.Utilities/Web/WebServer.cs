@@ -36,9 +36,21 @@ namespace MailEssentials.Utilities.Web
 		bool IsEnabled(WebSite site = null);
 	}
 
+	/// <summary>The machine's web server cannot be reached.</summary>
+	public class WebServerNotFoundException : Exception
+	{
+		public WebServerNotFoundException(string message) : base(message) { }
+	}
+
+	/// <summary>ASP.NET 4's set-up with the web server (the installer checks it is registered and enabled).</summary>
+	public interface IAspNet4Setup : IAspNetConfiguration
+	{
+	}
+
 	public interface IWebServerManagerFactory
 	{
 		IWebServerManager GetManager();
+		IAspNet4Setup GetAspNetConfiguration();
 	}
 
 	/// <summary>
@@ -47,7 +59,7 @@ namespace MailEssentials.Utilities.Web
 	/// </summary>
 	public class WebServerManagerFactory : IWebServerManagerFactory
 	{
-		private sealed class NoWebServer : IWebServerManager, IAspNetConfiguration
+		private sealed class NoWebServer : IWebServerManager, IAspNet4Setup
 		{
 			public IEnumerable<WebSite> GetWebsites() { return new WebSite[0]; }
 			public bool IsRegistered(WebSite site) { return false; }
@@ -59,7 +71,7 @@ namespace MailEssentials.Utilities.Web
 			return new NoWebServer();
 		}
 
-		public IAspNetConfiguration GetAspNetConfiguration()
+		public IAspNet4Setup GetAspNetConfiguration()
 		{
 			return new NoWebServer();
 		}

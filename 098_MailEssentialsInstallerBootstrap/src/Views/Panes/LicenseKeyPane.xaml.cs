@@ -125,7 +125,7 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.Views.Panes
             {
                 CustomerInformationProvider userInformation = null;
                 AuthorizationClient authorizationClient = null;
-                if (!UnicornLicSvcBase.InitializeUnicornAPI(ref userInformation, ref authorizationClient, username)
+                if (!UnicornLicSvcBase.InitializeUnicornAPI(out userInformation, out authorizationClient, username)
                     || !await UnicornLicSvcBase.ValidateAuthorizationToken(userInformation, authorizationClient, UNICORN_API_REQUEST_TIMOUT, CATEGORY))
                 {
                     try

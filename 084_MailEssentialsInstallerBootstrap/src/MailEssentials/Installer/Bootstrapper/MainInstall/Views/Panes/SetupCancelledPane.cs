@@ -1,8 +1,6 @@
 using System.Windows.Controls;
 
-using MailEssentials.Installer.Bootstrapper.Utilities;
 using MailEssentials.Installer.Bootstrapper.Wizard;
-using MailEssentials.Installer.Bootstrapper.Utilities.Data;
 
 namespace MailEssentials.Installer.Bootstrapper.MainInstall.Views.Panes
 {
