@@ -221,6 +221,9 @@ namespace MailEssentials.Installer.Bootstrapper
 		public void Plan(LaunchAction action)
 		{
 			_plannedAction = action;
+			// the wizard is now uninstalling (its complete pane tells an uninstall from an install by this)
+			if (action == LaunchAction.Uninstall)
+				Container.Resolve<IWizardController>().Mode = InstallerMode.Uninstalling;
 			Application.Engine.Plan(action);
 		}
 
@@ -289,7 +292,12 @@ namespace MailEssentials.Installer.Bootstrapper
 			{
 				NotifyEnvDetectionComplete(launch);
 				if (launch.DisplayLevel != Display.Full)
+				{
+					// a windowless user interface (a silent one) walks its panes, which commit their defaults, before the plan
+					if (!(_userInterface is System.Windows.Application))
+						_dispatcher.Invoke(() => _userInterface.Launch(Container, launch));
 					Plan(launch.Action);
+				}
 			};
 			application.PlanComplete += (s, e) =>
 			{
