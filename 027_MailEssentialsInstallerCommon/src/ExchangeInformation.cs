@@ -88,17 +88,6 @@ namespace MailEssentials.Installer.Common
                 features |= ExchangeFeatures.ClientAccess;
             }
 
-            if (IsExchangeRolePresent(path, "FrontendTransportRole", "MSExchangeFrontEndTransport"))
-            {
-                features |= ExchangeFeatures.FrontLineTransport;
-            }
-
-            // the management tools run no service of their own
-            if (Registry.PathExists(RegistryHive.LocalMachine, Path.Combine(path, "AdminTools"), RegistryView.Registry64))
-            {
-                features |= ExchangeFeatures.ManagementTools;
-            }
-
             Log.Info("Exchange Features: {0}", features);
 
             return features;
