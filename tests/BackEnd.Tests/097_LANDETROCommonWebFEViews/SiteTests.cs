@@ -210,6 +210,7 @@ namespace BackEnd.Tests.FEViews
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 			request.CookieContainer = cookies;
 			request.Timeout = 600000; // the first request of a folder compiles its pages
+			request.KeepAlive = false; // a page that closes its response (a download) can leave bytes behind on a kept connection
 			if (form != null)
 			{
 				request.Method = "POST";
