@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading;
+using MEC.Reporting.Base;
+using Xunit;
+
+namespace BackEnd.Tests.FEViews
+{
+	/// <summary>
+	/// The reporting pages (054, folder ReportSite/ of the site served as in SiteTests) over the report manager (065) of
+	/// the back end. Its report database ends in Jet here, so searches and reports come back without rows.
+	/// </summary>
+	public partial class SiteTests
+	{
+		string ReportSite(int port, string page)
+		{
+			return "http://127.0.0.1:" + port + "/Configuration/ReportSite/" + page;
+		}
+
+		/// <summary>Posts the custom report page's timer tick until the page leaves the URL or the tries run out.</summary>
+		string Tick(ref string url, string page, string timer)
+		{
+			string start = url;
+			for (int i = 0; i < 30 && url == start; i++, Thread.Sleep(1000))
+				page = PostBack(ref url, page, "__EVENTTARGET", timer, "__EVENTARGUMENT", "", "output", "rdbSendByEmail");
+			return page;
+		}
+
+		[Fact]
+		public void CustomReportIsSavedListedAndGeneratedWithoutRows()
+		{
+			IReporting reporting = backEnd.Get<IReporting>("ReportManager");
+			FullReporting before = reporting.GetFullReporting();
+			Report traffic = new Report { Id = "traffic", Name = "Traffic", ReportType = REPORTTYPE.EmailDirection };
+			traffic.Filter.Date = true;
+			Assert.True(reporting.UpdateReport(traffic));
+			try
+			{
+				int port = Start();
+				LogIn(port, "root", "secret");
+				string url = ReportSite(port, "CustomReport.aspx");
+				string page = Get(ref url);
+				string name = "Weekly " + Guid.NewGuid().ToString("N");
+				page = PostBack(ref url, page, "txtReportName", name, "DdlReportList", "traffic", "DdlDateRange", "3", "ddlFileType", "4", "output", "rdbSendByEmail", "btnSave", "Save");
+				Assert.Contains("/ReportSite/ReportList.aspx?CustomSaved=true", url);
+				CustomReport saved = reporting.GetCustomReports().Find(r => r.Name == name);
+				Assert.Contains("CustomReport.aspx?id=" + saved.Id + "'>" + name + "</a>", page);
+				Assert.Equal(FILTER_RANGE.Last_7_days, saved.FilterValues.Date.DateRange);
+
+				url = ReportSite(port, "CustomReport.aspx?id=" + saved.Id);
+				page = Get(ref url);
+				page = PostBack(ref url, page, "output", "rdbSendByEmail", "BtnGetCustomReport", "Generate");
+				page = Tick(ref url, page, "tmrGenerateCustom");
+				Assert.Contains("/ReportSite/viewreport.aspx?id=", url);
+				Assert.Contains("There is no data to display.", page);
+			}
+			finally
+			{
+				reporting.UpdateReporting(before);
+			}
+		}
+
+		[Fact]
+		public void UserCommunicationReportRefusesAnEmptyDateRangeAndSearchesAGivenOne()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string url = ReportSite(port, "UserCommunicationReport.aspx");
+			string page = Get(ref url);
+			string refused = PostBack(ref url, page, "TxtStartDate", "", "TxtEndDate", "", "btnUpdateFilter", "Search");
+			Assert.Contains("<span id=\"lbError\">Enter a valid date range.</span>", refused);
+
+			page = PostBack(ref url, page, "TxtStartDate", "2024-01-01", "TxtEndDate", "2024-01-31", "btnUpdateFilter", "Search");
+			Regex over = new Regex("id=\"ImgReportLoader\"[^>]*display:none");
+			for (int i = 0; i < 30 && !over.IsMatch(page); i++, Thread.Sleep(1000))
+				page = PostBack(ref url, page, "__EVENTTARGET", "tmrUserSearch", "__EVENTARGUMENT", "");
+			Assert.Contains("<span id=\"lbError\">The search failed.</span>", page); // the report database is Jet here
+		}
+
+		[Fact]
+		public void GetFileSendsAnExportAndNothingOutsideTheExportFolder()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			File.WriteAllText(Path.Combine(suite, "wwwconf", "ReportSite", "export", "1ucr2.csv"), "dateTime,subject\n");
+			string url = ReportSite(port, "GetFile.aspx?filename=1ucr2.csv");
+			Assert.Equal("dateTime,subject\n", Get(ref url));
+			url = ReportSite(port, "GetFile.aspx?filename=../ReportList.aspx");
+			WebException refused = Assert.Throws<WebException>(() => Get(ref url));
+			Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)refused.Response).StatusCode);
+		}
+	}
+}
