@@ -80,6 +80,18 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
+		public void MailInsightsPageRefusesToGenerateWithoutAUser()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string url = ReportSite(port, "MIChart.aspx");
+			string page = Get(ref url);
+			Assert.Contains("<div id=\"divAdmin\">", page); // a full administrator picks the user
+			page = PostBack(ref url, page, "txtUserID", "", "btnGenerate", "Generate");
+			Assert.Contains("<span id=\"lblGenerateError\">No e-mail address was found for this user.</span>", page);
+		}
+
+		[Fact]
 		public void GetFileSendsAnExportAndNothingOutsideTheExportFolder()
 		{
 			int port = Start();
