@@ -99,6 +99,7 @@ namespace LANDETRO.Common.Cassini
 		private readonly HttpListenerContext ctx;
 		private readonly string filePath, pathInfo, physicalPath;
 		private readonly int vdirLength;
+		private bool closed;
 
 		public Request(HttpListenerContext ctx, string virtualPath, string physicalPath)
 			: base(ctx.Request.Url.AbsolutePath.Substring(virtualPath.TrimEnd('/').Length).TrimStart('/'), ctx.Request.Url.Query.TrimStart('?'), TextWriter.Null)
@@ -150,28 +151,41 @@ namespace LANDETRO.Common.Cassini
 
 		public override void SendStatus(int statusCode, string statusDescription)
 		{
+			if (closed) return;
 			ctx.Response.StatusCode = statusCode;
 			ctx.Response.StatusDescription = statusDescription;
 		}
 
 		public override void SendKnownResponseHeader(int index, string value)
 		{
+			if (closed) return;
 			if (index == HeaderContentLength)
 				ctx.Response.ContentLength64 = long.Parse(value);
 			else if (index != HeaderTransferEncoding && index != HeaderConnection && index != HeaderKeepAlive)
 				ctx.Response.AppendHeader(GetKnownResponseHeaderName(index), value);
 		}
 
-		public override void SendUnknownResponseHeader(string name, string value) { ctx.Response.AppendHeader(name, value); }
-		public override void SendResponseFromMemory(byte[] data, int length) { ctx.Response.OutputStream.Write(data, 0, length); }
+		public override void SendUnknownResponseHeader(string name, string value) { if (!closed) ctx.Response.AppendHeader(name, value); }
+		public override void SendResponseFromMemory(byte[] data, int length) { if (!closed) ctx.Response.OutputStream.Write(data, 0, length); }
 
 		public override void SendResponseFromFile(string filename, long offset, long length)
 		{
+			if (closed) return;
 			byte[] data = File.ReadAllBytes(filename);
 			ctx.Response.OutputStream.Write(data, (int)offset, length < 0 ? data.Length - (int)offset : (int)length);
 		}
 
-		public override void FlushResponse(bool finalFlush) { ctx.Response.OutputStream.Flush(); }
-		public override void EndOfRequest() { ctx.Response.Close(); }
+		public override void FlushResponse(bool finalFlush) { if (!closed) ctx.Response.OutputStream.Flush(); }
+
+		// A page that closes its response (Response.Close, after a download) ends it here; what ASP.NET sends after
+		// that is dropped, and the response is closed once.
+		public override void CloseConnection() { EndOfRequest(); }
+
+		public override void EndOfRequest()
+		{
+			if (closed) return;
+			closed = true;
+			ctx.Response.Close();
+		}
 	}
 }
