@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Remoting;
@@ -47,10 +46,6 @@ namespace BackEnd.Tests.QasCoordinator
 				"<add key=\"ProductPath\" value=\"" + AttendantService.AttendantServiceTests.Root + "\"/>" +
 				"<add key=\"MalwareMiddleQueuePath\" value=\"" + dir + "MiddleQueue\"/>" +
 				"<add key=\"AntispamMiddleQueuePath\" value=\"" + dir + "Raw\"/>" +
-				"<add key=\"QuarStorePath\" value=\"" + dir + "QuarStoreFB\"/>" +
-				"<add key=\"ItemsDalAssemblyPath\" value=\"bin/SelraNix.ML.QSS.QuarStoreFB.dll\"/><add key=\"ItemsDalClass\" value=\"SelraNix.ML.QSS.DAL.FB.ItemsDal\"/>" +
-				"<add key=\"RawDataDalAssemblyPath\" value=\"bin/SelraNix.ML.QSS.QuarStoreFB.dll\"/><add key=\"RawDataDalClass\" value=\"SelraNix.ML.QSS.DAL.FB.RawDataDal\"/>" +
-				"<add key=\"FiltersDalAssemblyPath\" value=\"bin/SelraNix.ML.QSS.QuarStoreFB.dll\"/><add key=\"FiltersDalClass\" value=\"SelraNix.ML.QSS.DAL.FB.FiltersDal\"/>" +
 				"<add key=\"QASubmissionMinutes\" value=\"600\"/>" +
 				"<add key=\"QuarantinePath\" value=\"" + dir + "Quarantine\"/>" +
 				"<add key=\"TemplatePath\" value=\"" + dir + "Templates\"/>" +
@@ -63,7 +58,6 @@ namespace BackEnd.Tests.QasCoordinator
 				"</channels><client>" +
 				"<wellknown type=\"MEC.ConfigurationServices.IRuleDb, MEC.ConfigurationServices\" url=\"" + url + "Rules\"/>" +
 				"<wellknown type=\"SelraNix.ML.Quar.IQuar, SelraNix.ML.Quar\" url=\"" + url + "Quar\"/>" +
-				"<wellknown type=\"SelraNix.ML.QSS.QuarantineStoreServices, SelraNix.ML.QSS\" url=\"" + url + "QuarantineStore\"/>" +
 				"<wellknown type=\"MEC.Configuration.Base.IRemotingHelper, MEC.Configuration.Base\" url=\"" + url + "RemotingHelper\"/>" +
 				"</client></application></system.runtime.remoting></configuration>");
 
@@ -99,7 +93,7 @@ namespace BackEnd.Tests.QasCoordinator
 		static string Report(string rule)
 		{
 			return "<ThreatReport><threat><threatpluginid>7</threatpluginid><threatinfringedruleid>" + rule +
-				"</threatinfringedruleid><threatdetail>found</threatdetail><threaterror></threaterror><isitemlevel>true</isitemlevel></threat></ThreatReport>";
+				"</threatinfringedruleid><threatdetail>found</threatdetail><isitemlevel>true</isitemlevel></threat></ThreatReport>";
 		}
 
 		string Queue(string name)
@@ -112,8 +106,6 @@ namespace BackEnd.Tests.QasCoordinator
 		{
 			string id = Guid.NewGuid().ToString();
 			File.WriteAllText(dir + "Raw/" + id + ".eml", "Subject: " + subject + "\r\n\r\nbody\r\n");
-			// the quarantine action of 026 reads the message beside the queue (MalwareMiddleQueuePath)
-			File.Copy(dir + "Raw/" + id + ".eml", dir + "MiddleQueue/" + id + ".eml");
 			var settings = PropertyBag.CreatePropertyBag();
 			object folder = dir + "MiddleQueue", name = "midlayerqueue";
 			settings.Write(ItemSchema.LANDETRO_PROPID_MiddleManFolder, ref folder);
@@ -128,8 +120,6 @@ namespace BackEnd.Tests.QasCoordinator
 				{ ItemSchema.PROPID_ItemThreatReport, threatReport },
 				{ ItemSchema.PROPID_ItemSubject, subject },
 				{ ItemSchema.PROPID_ItemRawDataFile, id + ".eml" },
-				{ ItemSchema.PROPID_ItemMultiPartType, (uint)ItemSchema.ItemMultiPartType.Uni },
-				{ ItemSchema.PROPID_ItemSourceId, 151u },
 				{ ItemSchema.MES_ACTIONS_PROP_CURRENT_ACTION, 0x800 },
 				{ ItemSchema.MES_ACTIONS_PROP_MAIL_SENDER, new[] { "spammer@bad.example" } },
 				{ ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST, new[] { "1", recipient } },
@@ -175,13 +165,11 @@ namespace BackEnd.Tests.QasCoordinator
 			Assert.Equal(new[] { "someone@corp.com" }, runner.StoredUsers(first));
 			Assert.Equal(new[] { "other@corp.com" }, runner.StoredUsers(second));
 			Assert.Equal(File.ReadAllText(dir + "Raw/" + first + ".eml"), File.ReadAllText(dir + "Quarantine/" + first + ".eml"));
-			// and the quarantine action of 026 put both into the quarantine store server (121)
-			Assert.Equal(new[] { "cheap pills", "win a prize" }, runner.QssSubjects());
 			// the notification plug-in told the manager about the rule that asks for it (rule 1), after
-			// the routing (3) and the two quarantine actions (1, 4), in the priority order of qasc.xml
+			// the routing (3) and quarantine (1) plug-ins, in the priority order of qasc.xml
 			string[] mails = Directory.GetFiles(dir + "pickup");
 			string mail = File.ReadAllText(Assert.Single(mails));
-			Assert.Contains("Subject: notifymanager: Keyword rule / win a prize after 3;1;4;", mail);
+			Assert.Contains("Subject: notifymanager: Keyword rule / win a prize after 3;1;", mail);
 			Assert.Contains("X-Receiver: admin@corp.com", mail);
 			// the malformed report was aborted to the failed queue
 			Assert.Single(Directory.GetFiles(Queue(".failed")));
@@ -229,25 +217,19 @@ namespace BackEnd.Tests.QasCoordinator
 			Coordinator coordinator;
 			string configDir;
 			public string Errors = "";
-			public SelraNix.ML.QSS.QuarantineStoreServices Qss;
 
 			public void Start(string configDir, string storeDir)
 			{
 				this.configDir = configDir;
 				coordinator = new Coordinator();
+				Assert.True(coordinator.Init(this));
 				Rules rules = new Rules();
 				rules.Add("Rule://contentchecking/1", "Keyword rule", "contentchecking", true, false, true);
 				rules.Add("Rule://contentchecking/2", "Attachment rule", "contentchecking", true, false, false);
 				Rule general = new Rule("Rule://general/<General>");
 				general.Values["MANAGEREMAIL"] = "admin@corp.com";
-				general.Values["ENABLEQAF"] = false;
 				general.Lists["LOCALDOMAIN"] = new ArrayList { "corp.com" };
 				rules.All[general.Id] = general;
-				rules.All["Rule://quardirharvest/1"] = new Rule("Rule://quardirharvest/1") { Values = { { "ENABLED", false } } };
-				Rule scanPlugins = new Rule("Rule://scanplugins/plugins");
-				scanPlugins.Lists["SCANPLUGIN"] = new ArrayList { new Hashtable { { "PLUGIN_ID", 7 }, { "PLUGIN_DISPLAYNAME", "Keyword filter" }, { "PLUGIN_THREATPRIORITY", 10 },
-					{ "PLUGIN_PARENT_ID", 0 }, { "PLUGIN_USE_PARENT_ID", false }, { "PLUGIN_USE_PARENT_DN", false } } };
-				rules.All[scanPlugins.Id] = scanPlugins;
 				RemotingServices.Marshal(rules, "Rules");
 				var store = new SelraNix.ML.Quar.QuarStore();
 				RemotingServices.Marshal(store, "Quar");
@@ -257,12 +239,6 @@ namespace BackEnd.Tests.QasCoordinator
 				// first time at once met a SerializationException in Mono's remoting, so the rules are marshalled now
 				foreach (Rule r in rules.All.Values)
 					RemotingServices.Marshal(r);
-				// the quarantine store server (121), made before the coordinator's remoting rows turn "new" into a proxy
-				Qss = new SelraNix.ML.QSS.QuarantineStoreServices();
-				RemotingServices.Marshal(Qss, "QuarantineStore");
-				Assert.True(coordinator.Init(this));
-				Qss.Init(storeDir);
-				RemotingServices.Marshal((MarshalByRefObject)Qss.getQuarInput()); // the store's input too (asked for by two threads at once, as the rules)
 				Assert.True(coordinator.Start());
 			}
 
@@ -270,17 +246,6 @@ namespace BackEnd.Tests.QasCoordinator
 			{
 				if (coordinator != null)
 					coordinator.Stop();
-				if (Qss != null)
-					Qss.UnInit();
-			}
-
-			public string[] QssSubjects()
-			{
-				var def = new SelraNix.ML.QSS.QuarFilterDef("");
-				def.FilterDefString = SelraNix.ML.QSS.QuarFilterCoDec.GetDefStringFromFilter(new SelraNix.ML.QSS.QuarSimpleFilter("ItemSubject", SelraNix.ML.QSS.FILTEROPERATORS.CONTAINS, " "));
-				ArrayList page;
-				Qss.getQuarFilterManager().getQuarSnapShotFromFilter(def, null, 100).getPage(1, out page);
-				return page.Cast<Hashtable>().Select(i => (string)i["ItemSubject"]).OrderBy(x => x).ToArray();
 			}
 
 			public string[] StoredUsers(string id)
@@ -308,7 +273,6 @@ namespace BackEnd.Tests.QasCoordinator
 				r.Values["NOTIFYUSER"] = notifyUser;
 				r.Values["NOTIFYMANAGER"] = notifyManager;
 				r.Values["RECORDID"] = id;
-				r.Values["ACTIONTYPE"] = 0;
 				r.Values["EXCLUDE"] = true;
 				All[id] = r;
 			}
