@@ -1,10 +1,9 @@
 using System;
-using System.Threading.Tasks;
+using System.Net;
+using System.Net.Sockets;
 using BackEnd.Tests.AttendantService;
-using BackEnd.Tests.UnicornAuth;
 using MEC.UnicornLicSvc.Base;
-using Newtonsoft.Json.Linq;
-using UnicornAuthorization;
+using UnicornAuthorization.Models;
 using UnicornAuthorization.Providers;
 using Xunit;
 
@@ -18,38 +17,39 @@ namespace BackEnd.Tests.MECUnicornLicSvc
 
 	/// <summary>
 	/// The licence sync plug-in as the README starts the program: beside the remoting host in one process, both over
-	/// the host's config, whose client rows lead 063 to the back end that 073 publishes. The accounts service is local.
+	/// the host's config, whose client rows lead 063 to the back end that 073 publishes. The accounts service is the
+	/// vendor's and is not here: nothing listens at the address the process variable names.
 	/// </summary>
 	[Collection("Program start")]
 	public class ProgramStartTests
 	{
 		[Fact]
-		public async Task StartsBesideTheRemotingHost_AndHandsTheAccountsKeyToTheBackEnd_WhichRefusesIt()
+		public void StartsBesideTheRemotingHost_AndWithoutTheAccountsServiceTheSyncIsRefused()
 		{
-			using (FakeAccountsService service = new FakeAccountsService())
+			TcpListener unused = new TcpListener(IPAddress.Loopback, 0);
+			unused.Start();
+			int port = ((IPEndPoint)unused.LocalEndpoint).Port;
+			unused.Stop();
+			Environment.SetEnvironmentVariable("UNICORNACCOUNTSAPISERVICEBASEURL", "http://127.0.0.1:" + port + "/");   // inherited by the program
+			try
 			{
-				service.Licenses.Add(new JObject { ["ProductKey"] = "NEW-KEY", ["Seats1"] = 50, ["IsTrial"] = false, ["IsExpired"] = false });
-				Environment.SetEnvironmentVariable("UNICORNACCOUNTSAPISERVICEBASEURL", service.BaseUrl);   // inherited by the program
-				try
-				{
-					CustomerInformationProvider customer;
-					AuthorizationClient client;
-					UnicornLicSvcBase.InitializeUnicornAPI(out customer, out client, service.Username);
-					Assert.True(await UnicornLicSvcBase.CreateOrReAuthorizeUnicornLicense(service.Username, service.Password, customer, client, 5000, "test"));
+				// signed in earlier (the customer file the licensing page writes), with a token that has not expired
+				new CustomerInformationProvider { AuthorizationResult = new AuthorizationResult { Username = "admin@example.com",
+					AuthorizationToken = "token", RefreshToken = "refresh", ExpiresUTC = DateTime.UtcNow.AddDays(1) } }.Save();
 
-					string output = AttendantServiceTests.RunHost(AttendantServiceTests.Root, "ValidateKey");
+				string output = AttendantServiceTests.RunHost(AttendantServiceTests.Root, "GetCurrentLicensesAsync");
 
-					Assert.Contains("Remoting Plugin: PublishComponents. Published:ConfigurationServices", output);
-					Assert.Contains("Message id:1006 : Plugin MEC.UnicornLicSvc.UnicornLicSvc started.", output);
-					// 073's side of 063's remote call: the licence component refuses the key.
-					Assert.Contains("RemotingHelper: ERROR: ValidateKey: FailedToCreateRegCount", output);
-					Assert.DoesNotContain("UnicornLicSvc: exception", output);
-				}
-				finally
-				{
-					UnicornLicSvcBase.desyncUnicorn();
-					Environment.SetEnvironmentVariable("UNICORNACCOUNTSAPISERVICEBASEURL", null);
-				}
+				Assert.Contains("Remoting Plugin: PublishComponents. Published:ConfigurationServices", output);
+				Assert.Contains("Message id:1006 : Plugin MEC.UnicornLicSvc.UnicornLicSvc started.", output);
+				Assert.Contains("UnicornLicSvc: GetCurrentLicensesAsync Request failed(0)", output);
+				Assert.Contains("UnicornLicSvc: GetAvailableLicenses Request failed.", output);
+				Assert.DoesNotContain("ValidateKey", output);   // no key is offered to the licence component
+				Assert.DoesNotContain("UnicornLicSvc: exception", output);
+			}
+			finally
+			{
+				UnicornLicSvcBase.desyncUnicorn();
+				Environment.SetEnvironmentVariable("UNICORNACCOUNTSAPISERVICEBASEURL", null);
 			}
 		}
 	}
