@@ -83,7 +83,10 @@ namespace LANDETRO.Common.Cassini
 				string path = ctx.Request.Url.AbsolutePath;
 				string vdir = virtualPath.TrimEnd('/');
 				if (path.StartsWith(vdir + "/", StringComparison.OrdinalIgnoreCase) || path.Equals(vdir, StringComparison.OrdinalIgnoreCase))
-					ThreadPool.QueueUserWorkItem(_ => HttpRuntime.ProcessRequest(new Request(ctx, virtualPath, physicalPath)));
+					// A thread of its own for each request: Mono's ASP.NET aborts the thread a request ran on (Response.End,
+					// Redirect, Transfer, and its request timer executionTimeout after the request began), and on a pooled
+					// thread such an abort reached later requests.
+					new Thread(() => HttpRuntime.ProcessRequest(new Request(ctx, virtualPath, physicalPath))) { IsBackground = true }.Start();
 				else
 				{
 					ctx.Response.StatusCode = 404;
