@@ -5,7 +5,8 @@
 # (suitekey, also named by Configuration/settings/registrykey_web.ini), the product's version, and the rules that
 # the registry rules database (REGRDBLib) reads below the product key: sales address, shop link, product name and
 # version. It also lays the attendant's settings where the product's tools read them: <Path>/Attendant/Data/csettings.xml is the Cassini plug-in's bin/CSettings.xml.
-# Under suitekey it writes the product folder (path) and the SMTP relay mode (Config\use_local_smtp = 1: no Exchange
+# The troubleshooter (042) reads both folders' path from the 32-bit view (SOFTWARE\Wow6432Node) on a 64-bit system, where the
+# installer's keys are. Under suitekey it writes the product folder (path) and the SMTP relay mode (Config\use_local_smtp = 1: no Exchange
 # here, the relay manager 048 runs the relay) and the installed language (Config\language, which the quarantine digest reads).
 # The MiddleMan queue of the older QAS coordinator (005), which names no queue itself: <usekey>\MiddleMan.
 # It maps Firebird's embedded client (fbembed) to Debian's libfbclient for Mono, and creates the e-mail log
@@ -23,6 +24,8 @@ Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\WEBSITES\ECOM", "URL",
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>", "SHORT", "MailGuard");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>", "MAJORVER", 21);
 Microsoft.Win32.Registry.SetValue(hklm + "Suite", "path", "'"$bin"'");
+Microsoft.Win32.Registry.SetValue(hklm.Replace("SOFTWARE", @"SOFTWARE\Wow6432Node") + "MailEssentials", "path", "'"$bin"'");
+Microsoft.Win32.Registry.SetValue(hklm.Replace("SOFTWARE", @"SOFTWARE\Wow6432Node") + "Suite", "path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\Config", "use_local_smtp", 1);
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\Config", "language", "en");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName", "Short", "MailGuard");

@@ -39,18 +39,18 @@ namespace ProductSpecific
 			Name = "CustomerPage";
 			wizardBanner1.Title = data.MyManager.GetString("Customer Title");
 			wizardBanner1.Subtitle = data.MyManager.GetString("Customer Subtitle");
-			AddField(data.MyManager.GetString("Company"), txtCompany, 88);
-			AddField(data.MyManager.GetString("Case Number"), txtCaseNumber, 136);
+			AddField(data.MyManager.GetString("Company"), txtCompany, 24);
+			AddField(data.MyManager.GetString("Case Number"), txtCaseNumber, 72);
 			SetActive += delegate { SetWizardButtons(WizardButtons.Back | WizardButtons.Next | WizardButtons.Cancel); };
 			WizardNext += CustomerPage_WizardNext;
 		}
 
 		private void AddField(string label, TextBox box, int top)
 		{
-			Controls.Add(new Label { Text = label, Location = new Point(24, top), Size = new Size(448, 16) });
+			panel1.Controls.Add(new Label { Text = label, Location = new Point(24, top), Size = new Size(448, 16) });
 			box.Location = new Point(24, top + 18);
 			box.Size = new Size(448, 20);
-			Controls.Add(box);
+			panel1.Controls.Add(box);
 		}
 
 		private void CustomerPage_WizardNext(object sender, WizardPageEventArgs e)

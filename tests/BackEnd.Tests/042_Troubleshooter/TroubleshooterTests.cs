@@ -80,8 +80,8 @@ namespace BackEnd.Tests.Troubleshooter
 				Do(sheet, () => sheet.NextButton.PerformClick());
 				Do(sheet, () =>
 				{
-					sheet.CurrentPage.Controls.Find("txtCompany", false).Single().Text = "acme";
-					sheet.CurrentPage.Controls.Find("txtCaseNumber", false).Single().Text = "4711";
+					sheet.CurrentPage.Controls.Find("txtCompany", true).Single().Text = "acme";
+					sheet.CurrentPage.Controls.Find("txtCaseNumber", true).Single().Text = "4711";
 					sheet.NextButton.PerformClick();
 				});
 				Assert.True(File.Exists(Path.Combine(root, "support", "troubleshooter.txt")));
