@@ -1,7 +1,6 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using BackEnd.Tests.AttendantService;
+using BackEnd.Tests.RemotingHost;
 using MEC.UnicornLicSvc.Base;
 using UnicornAuthorization.Models;
 using UnicornAuthorization.Providers;
@@ -26,11 +25,7 @@ namespace BackEnd.Tests.MECUnicornLicSvc
 		[Fact]
 		public void StartsBesideTheRemotingHost_AndWithoutTheAccountsServiceTheSyncIsRefused()
 		{
-			TcpListener unused = new TcpListener(IPAddress.Loopback, 0);
-			unused.Start();
-			int port = ((IPEndPoint)unused.LocalEndpoint).Port;
-			unused.Stop();
-			Environment.SetEnvironmentVariable("UNICORNACCOUNTSAPISERVICEBASEURL", "http://127.0.0.1:" + port + "/");   // inherited by the program
+			Environment.SetEnvironmentVariable("UNICORNACCOUNTSAPISERVICEBASEURL", "http://127.0.0.1:" + RemotingHostFixture.FreePort() + "/");   // inherited by the program
 			try
 			{
 				// signed in earlier (the customer file the licensing page writes), with a token that has not expired
