@@ -60,3 +60,6 @@ mono bin/LogsFDBCreator.exe
 for f in MECES_Reporting.xml MECES_Reporting_Upg.xml; do
   [ -f "Data/$f" ] || cp "099_MECReportingUtilities/Data/$f" Data/
 done
+# The Jet (Access) databases: SQLite files that the Jet stand-in (stubs/Microsoft.Jet.OLEDB) opens at the paths the code
+# names, laid from the scripts that ship with their parts, as the installer lays its databases (kept when there).
+jet() { mkdir -p "$(dirname "$2")"; [ -f "$2" ] || sqlite3 "$2" < "$1"; }

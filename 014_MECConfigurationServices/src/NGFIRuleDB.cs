@@ -1,10 +1,10 @@
+using System.Data.OleDb;
 namespace MEC.ConfigurationServices
 {
 	using Microsoft.CSharp;
 	using System;
 	using System.Collections.Generic;
 	using System.Data;
-	using System.Data.OleDb;
 	using System.Diagnostics;
 	using System.Text;
 	using System.Xml;

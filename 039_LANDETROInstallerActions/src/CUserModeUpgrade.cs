@@ -1,3 +1,4 @@
+using System.Data.OleDb;
 namespace LANDETRO.Installer.Actions
 {
     using Microsoft.Deployment.WindowsInstaller;
@@ -5,7 +6,6 @@ namespace LANDETRO.Installer.Actions
     using System.Collections;
     using System.Collections.Generic;
     using System.Data;
-    using System.Data.OleDb;
     using System.IO;
     using System.Linq;
     using System.Text;

@@ -1,8 +1,8 @@
+using System.Data.OleDb;
 namespace LANDETRO.Installer.Actions
 {
 	using System;
 	using System.Collections.Generic;
-	using System.Data.OleDb;
 	using System.Diagnostics.CodeAnalysis;
 	using System.Globalization;
 	using System.IO;

@@ -1,3 +1,4 @@
+using System.Data.OleDb;
 namespace MEC.Reporting.UI
 {
 	using System;
@@ -10,7 +11,6 @@ namespace MEC.Reporting.UI
 	using IReporting = MEC.Reporting.Base.IReporting;
 	using System.IO;
 	using System.Collections.Generic;
-	using System.Data.OleDb;
 	using System.Threading.Tasks;
 
 	public class UserCommunicationReport : System.Web.UI.Page

@@ -1,8 +1,8 @@
+using System.Data.OleDb;
 namespace SelraNix.ML.AST.WdPFolders.Core
 {
 	using System;
 	using System.Collections;
-	using System.Data.OleDb;
 	using System.Diagnostics;
 using FenvoDex;
 

@@ -1,7 +1,7 @@
+using System.Data.OleDb;
 namespace SelraNix.ML.AST.WdPFolders.Core
 {
 	using System;
-	using System.Data.OleDb;
 	using System.Configuration;
 	using System.IO;
 

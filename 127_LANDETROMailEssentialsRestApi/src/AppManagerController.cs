@@ -2596,7 +2596,7 @@ namespace LANDETRO.MailEssentials.RestApi
             {
                 string connectionString = GetMEConfigConnString();
 
-                using (var connection = new System.Data.OleDb.OleDbConnection(connectionString))
+                using (var connection = new OleDbConnection(connectionString))
                 {
                     connection.Open();
 
@@ -2690,7 +2690,7 @@ namespace LANDETRO.MailEssentials.RestApi
 
                 string connectionString = GetMEConfigConnString();
 
-                using (var connection = new System.Data.OleDb.OleDbConnection(connectionString))
+                using (var connection = new OleDbConnection(connectionString))
                 {
                     connection.Open();
 
@@ -2719,7 +2719,7 @@ namespace LANDETRO.MailEssentials.RestApi
             {
                 string connectionString = GetMEConfigConnString();
 
-                using (var connection = new System.Data.OleDb.OleDbConnection(connectionString))
+                using (var connection = new OleDbConnection(connectionString))
                 {
                     connection.Open();
 

@@ -25,14 +25,14 @@ namespace LANDETRO.Installer.Actions.Migrators
             
             using (IConfiguration config = Db.OpenConfiguration(session, installDir))
             {
-                System.Data.OleDb.OleDbConnection oldDbConnection = config.GetAntispamConfDb();
+                OleDbConnection oldDbConnection = config.GetAntispamConfDb();
 
                 try
                 {
-                    using (System.Data.OleDb.OleDbCommand cmd = oldDbConnection.CreateCommand())
+                    using (OleDbCommand cmd = oldDbConnection.CreateCommand())
                     {
                         cmd.CommandText = "SELECT [EnableRetention], [RetentionPeriod] FROM [dledb] WHERE [id]=1";
-                        using (System.Data.OleDb.OleDbDataReader reader = cmd.ExecuteReader())
+                        using (OleDbDataReader reader = cmd.ExecuteReader())
                         {
                             setupLogger.Info("Reading reporting autopurge settings from AS db");
                             if (reader != null && reader.Read())

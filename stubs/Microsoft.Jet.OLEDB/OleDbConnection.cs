@@ -1,0 +1,142 @@
+// Stands in for System.Data.OleDb.OleDbConnection with the Jet provider (Access databases; Mono does not implement
+// OleDb and there is no Jet engine here). Really does: opens the file that "Data Source" names as a SQLite database
+// through Mono.Data.Sqlite. Like Jet, it does not create a missing file on Open; backslashes in the path are taken
+// as folder separators, as MONO_IOMAP does for the program's own file calls.
+using System;
+using System.Data;
+using System.Data.Common;
+using System.IO;
+using Mono.Data.Sqlite;
+
+namespace Microsoft.Jet.OLEDB
+{
+	public sealed class OleDbConnection : DbConnection
+	{
+		private string connectionString = "";
+		private SqliteConnection inner;
+
+		public OleDbConnection()
+		{
+		}
+
+		public OleDbConnection(string connectionString)
+		{
+			ConnectionString = connectionString;
+		}
+
+		public override string ConnectionString
+		{
+			get { return connectionString; }
+			set
+			{
+				if (State != ConnectionState.Closed)
+					throw new InvalidOperationException("The connection is open.");
+				connectionString = value ?? "";
+				if (inner != null)
+					inner.Dispose();
+				inner = null;
+			}
+		}
+
+		public override string DataSource
+		{
+			get { return new OleDbConnectionStringBuilder(connectionString).DataSource; }
+		}
+
+		public override string Database
+		{
+			get { return ""; }
+		}
+
+		public override string ServerVersion
+		{
+			get { return "04.00.0000"; }
+		}
+
+		public override ConnectionState State
+		{
+			get { return inner == null ? ConnectionState.Closed : inner.State; }
+		}
+
+		internal SqliteConnection Inner
+		{
+			get
+			{
+				if (inner == null || inner.State != ConnectionState.Open)
+					throw new InvalidOperationException("ExecuteReader requires an open and available Connection. The connection's current state is closed.");
+				return inner;
+			}
+		}
+
+		public override void Open()
+		{
+			if (State == ConnectionState.Open)
+				throw new InvalidOperationException("The connection was not closed. The connection's current state is open.");
+			string path = DataSource;
+			if (string.IsNullOrEmpty(path))
+				throw new OleDbException("No data source was given.", null);
+			if (Path.DirectorySeparatorChar == '/')
+				path = path.Replace('\\', '/');
+			if (!File.Exists(path))
+				throw new OleDbException(string.Format("Could not find file '{0}'.", Path.GetFullPath(path)), null);
+			// "Default Timeout": how long a statement waits for another connection's lock, as Jet waits for a locked page.
+			inner = new SqliteConnection("Data Source=" + path + ";Version=3;FailIfMissing=True;BinaryGUID=False;Default Timeout=30");
+			try
+			{
+				inner.Open();
+			}
+			catch (SqliteException ex)
+			{
+				inner.Dispose();
+				inner = null;
+				throw OleDbException.From(ex);
+			}
+		}
+
+		public override void Close()
+		{
+			if (inner != null)
+			{
+				inner.Dispose();
+				inner = null;
+			}
+		}
+
+		public override void ChangeDatabase(string databaseName)
+		{
+			throw new NotSupportedException();
+		}
+
+		public new OleDbTransaction BeginTransaction()
+		{
+			return (OleDbTransaction)BeginDbTransaction(IsolationLevel.Unspecified);
+		}
+
+		public new OleDbTransaction BeginTransaction(IsolationLevel isolationLevel)
+		{
+			return (OleDbTransaction)BeginDbTransaction(isolationLevel);
+		}
+
+		protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
+		{
+			return new OleDbTransaction(this, Inner.BeginTransaction());
+		}
+
+		public new OleDbCommand CreateCommand()
+		{
+			return new OleDbCommand(null, this);
+		}
+
+		protected override DbCommand CreateDbCommand()
+		{
+			return CreateCommand();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+				Close();
+			base.Dispose(disposing);
+		}
+	}
+}
