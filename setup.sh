@@ -63,3 +63,4 @@ done
 # The Jet (Access) databases: SQLite files that the Jet stand-in (stubs/Microsoft.Jet.OLEDB) opens at the paths the code
 # names, laid from the scripts that ship with their parts, as the installer lays its databases (kept when there).
 jet() { mkdir -p "$(dirname "$2")"; [ -f "$2" ] || sqlite3 "$2" < "$1"; }
+jet 014_MECConfigurationServices/config.sql bin/data/config.mdb

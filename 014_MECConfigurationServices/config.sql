@@ -1,0 +1,321 @@
+-- The rules database (bin/data/config.mdb, the host's DbPath) that ConfigurationService (NGFIRuleDB) reads, laid by
+-- setup.sh as the installer lays it. tb_system.[schema] names each rule type ("Rule://<type>/<id>"), its table and
+-- fields (vttype 3 Long, 8 text, 11 Yes/No, 1 a linked table of rows whose parent_id is the rule's id); the fields are
+-- those that the built callers read and write. tb_ruleusers holds the users of a rule.
+CREATE TABLE [tb_system] ([schema] TEXT);
+CREATE TABLE [tb_ruleusers] ([userid] TEXT, [ruletype] TEXT, [ruleid] TEXT);
+CREATE TABLE [tb_general] ([id] TEXT PRIMARY KEY, [SERIAL] TEXT, [SMTPSERVER] TEXT, [SMTPPORT] INT, [MANAGEREMAIL] TEXT, [SENDTOUSER] TEXT, [QUARANTINEOPTION] INT, [ENABLEQAF] BIT, [ENABLEREPORTS] BIT, [UIMODE] INT, [RSSENABLED] BIT, [RSSOPMLGUID] TEXT, [PICKUPDIRECTORYPATH] TEXT, [REPLAYDIRECTORYPATH] TEXT, [ENABLEQUARAUDIT] BIT, [QUARAUDITFNAME] TEXT, [SMTPSVCINSTANCE] INT);
+CREATE TABLE [tb_general_localdomain] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [LOCALDOMAIN] TEXT);
+CREATE TABLE [tb_exchenv] ([id] TEXT PRIMARY KEY, [MODEXCH] INT, [MODEROLE] INT, [ISMAILBOXSERVER] BIT, [ISHUBTRANSPORTSERVER] BIT, [ISEDGESERVER] BIT, [ISUNIFIEDMESSAGINGSERVER] BIT, [ISCLIENTACCESSSERVER] BIT);
+CREATE TABLE [tb_autoupdate] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT, [CHECKUPDATES] BIT, [INTERVAL] INT, [LASTUPDATE] TEXT, [ENABLENOTIFYONSUCCESS] BIT, [COMPONENTID] TEXT, [REPID] TEXT, [BASENAME] TEXT, [FLAGS] INT, [PREFERREDSITE] TEXT, [PROXYENABLED] BIT, [PROXYSERVER] TEXT, [PROXYPORT] INT, [PROXYAUTHENABLED] BIT, [PROXYUSER] TEXT, [PROXYPW] TEXT);
+CREATE TABLE [tb_autoupdate_urllist] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [SERVER] TEXT, [PATH] TEXT, [USER] TEXT, [PW] TEXT);
+CREATE TABLE [tb_virusscan] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT, [ENABLED] BIT, [EXCLUDE] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT, [AUTOSANITIZE] BIT, [SCANIN] BIT, [SCANOUT] BIT, [SCANINTERNAL] BIT, [SCANINBOUND] BIT, [SCANOUTBOUND] BIT, [WORDMACRO] INT, [COMPONENTID] TEXT, [ENABLESANDBOX] BIT, [ENABLECRAWLING] BIT, [ENABLECLOUD] BIT, [CLOUDSENDFILES] BIT);
+CREATE TABLE [tb_vse] ([id] TEXT PRIMARY KEY, [ENABLED] BIT, [STOPSCANENGINE] BIT, [SCANTHRESHOLD] INT);
+CREATE TABLE [tb_vse_plugins] ([id] TEXT PRIMARY KEY);
+CREATE TABLE [tb_vse_plugins_vse_plugin] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [PLUGINNAME] TEXT, [PLUGINDLL] TEXT, [REPOSITORYID] TEXT, [CONCURRENT] BIT, [PLUGININDEX] INT, [PLUGINRULEID] TEXT);
+CREATE TABLE [tb_scanplugins] ([id] TEXT PRIMARY KEY);
+CREATE TABLE [tb_scanplugins_scanplugin] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [PLUGIN_ID] INT, [PLUGIN_DISPLAYNAME] TEXT, [PLUGIN_THREATPRIORITY] INT, [PLUGIN_PARENT_ID] INT, [PLUGIN_USE_PARENT_ID] BIT, [PLUGIN_USE_PARENT_DN] BIT, [PLUGIN_SRC_CLASSID_1] TEXT);
+CREATE TABLE [tb_plugingroups] ([id] TEXT PRIMARY KEY, [PLUGINGROUPNAME] TEXT, [ENABLED] BIT);
+CREATE TABLE [tb_plugingroupmembership] ([id] TEXT PRIMARY KEY, [PLUGINID] INT, [PLUGINGROUPID] TEXT);
+CREATE TABLE [tb_ews] ([id] TEXT PRIMARY KEY, [ENABLED] BIT, [URLTYPE] INT, [URL] TEXT, [SCHEDULETYPE] INT, [SCHEDULEDAY] INT, [SCHEDULETIME] INT, [STOPSCANNINGHRS] INT, [SIMULTANEOUSMAILBOXES] INT, [SCANPUBLICFOLDERS] BIT);
+CREATE TABLE [tb_ews_ewsexclusionlist] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [EWSEXCLUSIONLIST] TEXT);
+CREATE TABLE [tb_ldapsettings] ([id] TEXT PRIMARY KEY, [ENABLED] BIT, [SERVER] TEXT, [PORT] INT, [BASEDN] TEXT, [SSL] BIT, [ANONYMOUS] BIT, [USER] TEXT, [PASSWORD] TEXT);
+CREATE TABLE [tb_quardirharvest] ([id] TEXT PRIMARY KEY, [ENABLED] BIT, [LOG] BIT, [LOGFILE] TEXT);
+CREATE TABLE [tb_reportingautopurge] ([id] TEXT PRIMARY KEY, [ENABLED] BIT, [RETENTIONPERIOD] INT);
+CREATE TABLE [tb_patchcheck] ([id] TEXT PRIMARY KEY, [ENABLERULE] BIT, [INTERVAL] INT);
+CREATE TABLE [tb_sed] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT, [SECURITYLEVEL] INT, [SCANINBOUND] BIT, [SCANOUTBOUND] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT);
+CREATE TABLE [tb_emailexploit] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT, [SCANINBOUND] BIT, [SCANOUTBOUND] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT);
+CREATE TABLE [tb_emailexploit_disabledexploitlist] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [DISABLEDEXPLOITLIST] TEXT);
+CREATE TABLE [tb_htmscriptremover] ([id] TEXT PRIMARY KEY, [ENABLERULE] BIT, [SECLEVEL] INT, [SCANINBOUND] BIT, [SCANOUTBOUND] BIT);
+CREATE TABLE [tb_deq] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT, [AUTOSANITIZE] BIT, [MAXCOMPRFILES] INT, [MAXRECURSION] INT, [MAXARCHIVESIZE] INT, [ENABLEEXCLUSIONS] BIT);
+CREATE TABLE [tb_deq_exclusions] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [ENTRY] TEXT);
+CREATE TABLE [tb_attachauth] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT, [PRIORITY] INT, [EXCLUDE] BIT, [CHKINBOUND] BIT, [CHKOUTBOUND] BIT, [SCANINTERNAL] BIT, [SCANFTPHTTP] BIT, [ATTACHFILTER] INT, [CHECKTYPE] INT, [CHKATTACHEX] BIT, [CHKATTACHSIZE] BIT, [BLOCKATTSIZE] INT, [CHKFILETYPESIZE] BIT, [MAXFILETYPESIZE] INT, [AUTOSANITIZE] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT);
+CREATE TABLE [tb_attachauth_attachex] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [ATTACHEX] TEXT);
+CREATE TABLE [tb_contentchecking] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT, [PRIORITY] INT, [EXCLUDE] BIT, [INBOUND] BIT, [OUTBOUND] BIT, [SCANINTERNAL] BIT, [SCANFTPHTTP] BIT, [CHKSUBJECT] BIT, [WHOLEWORDSUBJ] BIT, [CHKBODY] BIT, [WHOLEWORD] BIT, [ATTCHECKINGMODE] INT, [CHKPGP] BIT, [CHKDISPLAYNAME] BIT, [AUTOSANITIZE] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT);
+CREATE TABLE [tb_contentchecking_attachex] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [ATTACHEX] TEXT);
+CREATE TABLE [tb_contentchecking_subject] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [SUBJECT] TEXT, [OPERAND] INT);
+CREATE TABLE [tb_contentchecking_body] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [BODY] TEXT, [OPERAND] INT);
+CREATE TABLE [tb_advancedfiltering] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT, [PRIORITY] INT, [EXCLUDE] BIT, [INBOUND] BIT, [OUTBOUND] BIT, [SCANINTERNAL] BIT, [CHKHEADERS] BIT, [CHKSUBJECT] BIT, [CHKBODY] BIT, [CHKATTACHNAME] BIT, [CHKATTACHCONTENT] BIT, [STARTSWITH] BIT, [ENDSWITH] BIT, [CONTAINS] BIT, [MATCHESEXACTLY] BIT, [MATCHESREGEX] BIT, [SEARCHSTRING] TEXT, [AUTOSANITIZE] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT);
+INSERT INTO [tb_system] ([schema]) VALUES ('<schema>
+<ruletype type="general" name="tb_general">
+<field type="SERIAL" name="SERIAL" vttype="8"/>
+<field type="SMTPSERVER" name="SMTPSERVER" vttype="8"/>
+<field type="SMTPPORT" name="SMTPPORT" vttype="3"/>
+<field type="MANAGEREMAIL" name="MANAGEREMAIL" vttype="8"/>
+<field type="SENDTOUSER" name="SENDTOUSER" vttype="8"/>
+<field type="QUARANTINEOPTION" name="QUARANTINEOPTION" vttype="3"/>
+<field type="ENABLEQAF" name="ENABLEQAF" vttype="11"/>
+<field type="ENABLEREPORTS" name="ENABLEREPORTS" vttype="11"/>
+<field type="UIMODE" name="UIMODE" vttype="3"/>
+<field type="RSSENABLED" name="RSSENABLED" vttype="11"/>
+<field type="RSSOPMLGUID" name="RSSOPMLGUID" vttype="8"/>
+<field type="PICKUPDIRECTORYPATH" name="PICKUPDIRECTORYPATH" vttype="8"/>
+<field type="REPLAYDIRECTORYPATH" name="REPLAYDIRECTORYPATH" vttype="8"/>
+<field type="ENABLEQUARAUDIT" name="ENABLEQUARAUDIT" vttype="11"/>
+<field type="QUARAUDITFNAME" name="QUARAUDITFNAME" vttype="8"/>
+<field type="SMTPSVCINSTANCE" name="SMTPSVCINSTANCE" vttype="3"/>
+<field type="LOCALDOMAIN" name="tb_general_localdomain" vttype="1"><field type="LOCALDOMAIN" name="LOCALDOMAIN" vttype="8"/></field>
+</ruletype>
+<ruletype type="exchenv" name="tb_exchenv">
+<field type="MODEXCH" name="MODEXCH" vttype="3"/>
+<field type="MODEROLE" name="MODEROLE" vttype="3"/>
+<field type="ISMAILBOXSERVER" name="ISMAILBOXSERVER" vttype="11"/>
+<field type="ISHUBTRANSPORTSERVER" name="ISHUBTRANSPORTSERVER" vttype="11"/>
+<field type="ISEDGESERVER" name="ISEDGESERVER" vttype="11"/>
+<field type="ISUNIFIEDMESSAGINGSERVER" name="ISUNIFIEDMESSAGINGSERVER" vttype="11"/>
+<field type="ISCLIENTACCESSSERVER" name="ISCLIENTACCESSSERVER" vttype="11"/>
+</ruletype>
+<ruletype type="autoupdate" name="tb_autoupdate">
+<field type="DISPLAYNAME" name="DISPLAYNAME" vttype="8"/>
+<field type="ENABLERULE" name="ENABLERULE" vttype="11"/>
+<field type="CHECKUPDATES" name="CHECKUPDATES" vttype="11"/>
+<field type="INTERVAL" name="INTERVAL" vttype="3"/>
+<field type="LASTUPDATE" name="LASTUPDATE" vttype="8"/>
+<field type="ENABLENOTIFYONSUCCESS" name="ENABLENOTIFYONSUCCESS" vttype="11"/>
+<field type="COMPONENTID" name="COMPONENTID" vttype="8"/>
+<field type="REPID" name="REPID" vttype="8"/>
+<field type="BASENAME" name="BASENAME" vttype="8"/>
+<field type="FLAGS" name="FLAGS" vttype="3"/>
+<field type="PREFERREDSITE" name="PREFERREDSITE" vttype="8"/>
+<field type="PROXYENABLED" name="PROXYENABLED" vttype="11"/>
+<field type="PROXYSERVER" name="PROXYSERVER" vttype="8"/>
+<field type="PROXYPORT" name="PROXYPORT" vttype="3"/>
+<field type="PROXYAUTHENABLED" name="PROXYAUTHENABLED" vttype="11"/>
+<field type="PROXYUSER" name="PROXYUSER" vttype="8"/>
+<field type="PROXYPW" name="PROXYPW" vttype="8"/>
+<field type="URLLIST" name="tb_autoupdate_urllist" vttype="1"><field type="SERVER" name="SERVER" vttype="8"/><field type="PATH" name="PATH" vttype="8"/><field type="USER" name="USER" vttype="8"/><field type="PW" name="PW" vttype="8"/></field>
+</ruletype>
+<ruletype type="virusscan" name="tb_virusscan">
+<field type="DISPLAYNAME" name="DISPLAYNAME" vttype="8"/>
+<field type="ENABLERULE" name="ENABLERULE" vttype="11"/>
+<field type="ENABLED" name="ENABLED" vttype="11"/>
+<field type="EXCLUDE" name="EXCLUDE" vttype="11"/>
+<field type="ACTIONTYPE" name="ACTIONTYPE" vttype="3"/>
+<field type="BLOCK" name="BLOCK" vttype="11"/>
+<field type="NOTIFYUSER" name="NOTIFYUSER" vttype="11"/>
+<field type="NOTIFYMANAGER" name="NOTIFYMANAGER" vttype="11"/>
+<field type="LOG" name="LOG" vttype="11"/>
+<field type="LOGFILE" name="LOGFILE" vttype="8"/>
+<field type="MOVETOFOLDER" name="MOVETOFOLDER" vttype="8"/>
+<field type="AUTOSANITIZE" name="AUTOSANITIZE" vttype="11"/>
+<field type="SCANIN" name="SCANIN" vttype="11"/>
+<field type="SCANOUT" name="SCANOUT" vttype="11"/>
+<field type="SCANINTERNAL" name="SCANINTERNAL" vttype="11"/>
+<field type="SCANINBOUND" name="SCANINBOUND" vttype="11"/>
+<field type="SCANOUTBOUND" name="SCANOUTBOUND" vttype="11"/>
+<field type="WORDMACRO" name="WORDMACRO" vttype="3"/>
+<field type="COMPONENTID" name="COMPONENTID" vttype="8"/>
+<field type="ENABLESANDBOX" name="ENABLESANDBOX" vttype="11"/>
+<field type="ENABLECRAWLING" name="ENABLECRAWLING" vttype="11"/>
+<field type="ENABLECLOUD" name="ENABLECLOUD" vttype="11"/>
+<field type="CLOUDSENDFILES" name="CLOUDSENDFILES" vttype="11"/>
+</ruletype>
+<ruletype type="vse" name="tb_vse">
+<field type="ENABLED" name="ENABLED" vttype="11"/>
+<field type="STOPSCANENGINE" name="STOPSCANENGINE" vttype="11"/>
+<field type="SCANTHRESHOLD" name="SCANTHRESHOLD" vttype="3"/>
+</ruletype>
+<ruletype type="vse_plugins" name="tb_vse_plugins">
+<field type="VSE_PLUGIN" name="tb_vse_plugins_vse_plugin" vttype="1"><field type="PLUGINNAME" name="PLUGINNAME" vttype="8"/><field type="PLUGINDLL" name="PLUGINDLL" vttype="8"/><field type="REPOSITORYID" name="REPOSITORYID" vttype="8"/><field type="CONCURRENT" name="CONCURRENT" vttype="11"/><field type="PLUGININDEX" name="PLUGININDEX" vttype="3"/><field type="PLUGINRULEID" name="PLUGINRULEID" vttype="8"/></field>
+</ruletype>
+<ruletype type="scanplugins" name="tb_scanplugins">
+<field type="SCANPLUGIN" name="tb_scanplugins_scanplugin" vttype="1"><field type="PLUGIN_ID" name="PLUGIN_ID" vttype="3"/><field type="PLUGIN_DISPLAYNAME" name="PLUGIN_DISPLAYNAME" vttype="8"/><field type="PLUGIN_THREATPRIORITY" name="PLUGIN_THREATPRIORITY" vttype="3"/><field type="PLUGIN_PARENT_ID" name="PLUGIN_PARENT_ID" vttype="3"/><field type="PLUGIN_USE_PARENT_ID" name="PLUGIN_USE_PARENT_ID" vttype="11"/><field type="PLUGIN_USE_PARENT_DN" name="PLUGIN_USE_PARENT_DN" vttype="11"/><field type="PLUGIN_SRC_CLASSID_1" name="PLUGIN_SRC_CLASSID_1" vttype="8"/></field>
+</ruletype>
+<ruletype type="plugingroups" name="tb_plugingroups">
+<field type="PLUGINGROUPNAME" name="PLUGINGROUPNAME" vttype="8"/>
+<field type="ENABLED" name="ENABLED" vttype="11"/>
+</ruletype>
+<ruletype type="plugingroupmembership" name="tb_plugingroupmembership">
+<field type="PLUGINID" name="PLUGINID" vttype="3"/>
+<field type="PLUGINGROUPID" name="PLUGINGROUPID" vttype="8"/>
+</ruletype>
+<ruletype type="ews" name="tb_ews">
+<field type="ENABLED" name="ENABLED" vttype="11"/>
+<field type="URLTYPE" name="URLTYPE" vttype="3"/>
+<field type="URL" name="URL" vttype="8"/>
+<field type="SCHEDULETYPE" name="SCHEDULETYPE" vttype="3"/>
+<field type="SCHEDULEDAY" name="SCHEDULEDAY" vttype="3"/>
+<field type="SCHEDULETIME" name="SCHEDULETIME" vttype="3"/>
+<field type="STOPSCANNINGHRS" name="STOPSCANNINGHRS" vttype="3"/>
+<field type="SIMULTANEOUSMAILBOXES" name="SIMULTANEOUSMAILBOXES" vttype="3"/>
+<field type="SCANPUBLICFOLDERS" name="SCANPUBLICFOLDERS" vttype="11"/>
+<field type="EWSEXCLUSIONLIST" name="tb_ews_ewsexclusionlist" vttype="1"><field type="EWSEXCLUSIONLIST" name="EWSEXCLUSIONLIST" vttype="8"/></field>
+</ruletype>
+<ruletype type="ldapsettings" name="tb_ldapsettings">
+<field type="ENABLED" name="ENABLED" vttype="11"/>
+<field type="SERVER" name="SERVER" vttype="8"/>
+<field type="PORT" name="PORT" vttype="3"/>
+<field type="BASEDN" name="BASEDN" vttype="8"/>
+<field type="SSL" name="SSL" vttype="11"/>
+<field type="ANONYMOUS" name="ANONYMOUS" vttype="11"/>
+<field type="USER" name="USER" vttype="8"/>
+<field type="PASSWORD" name="PASSWORD" vttype="8"/>
+</ruletype>
+<ruletype type="quardirharvest" name="tb_quardirharvest">
+<field type="ENABLED" name="ENABLED" vttype="11"/>
+<field type="LOG" name="LOG" vttype="11"/>
+<field type="LOGFILE" name="LOGFILE" vttype="8"/>
+</ruletype>
+<ruletype type="reportingautopurge" name="tb_reportingautopurge">
+<field type="ENABLED" name="ENABLED" vttype="11"/>
+<field type="RETENTIONPERIOD" name="RETENTIONPERIOD" vttype="3"/>
+</ruletype>
+<ruletype type="patchcheck" name="tb_patchcheck">
+<field type="ENABLERULE" name="ENABLERULE" vttype="11"/>
+<field type="INTERVAL" name="INTERVAL" vttype="3"/>
+</ruletype>
+<ruletype type="sed" name="tb_sed">
+<field type="DISPLAYNAME" name="DISPLAYNAME" vttype="8"/>
+<field type="ENABLERULE" name="ENABLERULE" vttype="11"/>
+<field type="SECURITYLEVEL" name="SECURITYLEVEL" vttype="3"/>
+<field type="SCANINBOUND" name="SCANINBOUND" vttype="11"/>
+<field type="SCANOUTBOUND" name="SCANOUTBOUND" vttype="11"/>
+<field type="ACTIONTYPE" name="ACTIONTYPE" vttype="3"/>
+<field type="BLOCK" name="BLOCK" vttype="11"/>
+<field type="NOTIFYUSER" name="NOTIFYUSER" vttype="11"/>
+<field type="NOTIFYMANAGER" name="NOTIFYMANAGER" vttype="11"/>
+<field type="LOG" name="LOG" vttype="11"/>
+<field type="LOGFILE" name="LOGFILE" vttype="8"/>
+<field type="MOVETOFOLDER" name="MOVETOFOLDER" vttype="8"/>
+</ruletype>
+<ruletype type="emailexploit" name="tb_emailexploit">
+<field type="DISPLAYNAME" name="DISPLAYNAME" vttype="8"/>
+<field type="ENABLERULE" name="ENABLERULE" vttype="11"/>
+<field type="SCANINBOUND" name="SCANINBOUND" vttype="11"/>
+<field type="SCANOUTBOUND" name="SCANOUTBOUND" vttype="11"/>
+<field type="ACTIONTYPE" name="ACTIONTYPE" vttype="3"/>
+<field type="BLOCK" name="BLOCK" vttype="11"/>
+<field type="NOTIFYUSER" name="NOTIFYUSER" vttype="11"/>
+<field type="NOTIFYMANAGER" name="NOTIFYMANAGER" vttype="11"/>
+<field type="LOG" name="LOG" vttype="11"/>
+<field type="LOGFILE" name="LOGFILE" vttype="8"/>
+<field type="MOVETOFOLDER" name="MOVETOFOLDER" vttype="8"/>
+<field type="DISABLEDEXPLOITLIST" name="tb_emailexploit_disabledexploitlist" vttype="1"><field type="DISABLEDEXPLOITLIST" name="DISABLEDEXPLOITLIST" vttype="8"/></field>
+</ruletype>
+<ruletype type="htmscriptremover" name="tb_htmscriptremover">
+<field type="ENABLERULE" name="ENABLERULE" vttype="11"/>
+<field type="SECLEVEL" name="SECLEVEL" vttype="3"/>
+<field type="SCANINBOUND" name="SCANINBOUND" vttype="11"/>
+<field type="SCANOUTBOUND" name="SCANOUTBOUND" vttype="11"/>
+</ruletype>
+<ruletype type="deq" name="tb_deq">
+<field type="DISPLAYNAME" name="DISPLAYNAME" vttype="8"/>
+<field type="ENABLERULE" name="ENABLERULE" vttype="11"/>
+<field type="ACTIONTYPE" name="ACTIONTYPE" vttype="3"/>
+<field type="BLOCK" name="BLOCK" vttype="11"/>
+<field type="NOTIFYUSER" name="NOTIFYUSER" vttype="11"/>
+<field type="NOTIFYMANAGER" name="NOTIFYMANAGER" vttype="11"/>
+<field type="LOG" name="LOG" vttype="11"/>
+<field type="LOGFILE" name="LOGFILE" vttype="8"/>
+<field type="MOVETOFOLDER" name="MOVETOFOLDER" vttype="8"/>
+<field type="AUTOSANITIZE" name="AUTOSANITIZE" vttype="11"/>
+<field type="MAXCOMPRFILES" name="MAXCOMPRFILES" vttype="3"/>
+<field type="MAXRECURSION" name="MAXRECURSION" vttype="3"/>
+<field type="MAXARCHIVESIZE" name="MAXARCHIVESIZE" vttype="3"/>
+<field type="ENABLEEXCLUSIONS" name="ENABLEEXCLUSIONS" vttype="11"/>
+<field type="EXCLUSIONS" name="tb_deq_exclusions" vttype="1"><field type="ENTRY" name="ENTRY" vttype="8"/></field>
+</ruletype>
+<ruletype type="attachauth" name="tb_attachauth">
+<field type="DISPLAYNAME" name="DISPLAYNAME" vttype="8"/>
+<field type="ENABLERULE" name="ENABLERULE" vttype="11"/>
+<field type="PRIORITY" name="PRIORITY" vttype="3"/>
+<field type="EXCLUDE" name="EXCLUDE" vttype="11"/>
+<field type="CHKINBOUND" name="CHKINBOUND" vttype="11"/>
+<field type="CHKOUTBOUND" name="CHKOUTBOUND" vttype="11"/>
+<field type="SCANINTERNAL" name="SCANINTERNAL" vttype="11"/>
+<field type="SCANFTPHTTP" name="SCANFTPHTTP" vttype="11"/>
+<field type="ATTACHFILTER" name="ATTACHFILTER" vttype="3"/>
+<field type="CHECKTYPE" name="CHECKTYPE" vttype="3"/>
+<field type="CHKATTACHEX" name="CHKATTACHEX" vttype="11"/>
+<field type="CHKATTACHSIZE" name="CHKATTACHSIZE" vttype="11"/>
+<field type="BLOCKATTSIZE" name="BLOCKATTSIZE" vttype="3"/>
+<field type="CHKFILETYPESIZE" name="CHKFILETYPESIZE" vttype="11"/>
+<field type="MAXFILETYPESIZE" name="MAXFILETYPESIZE" vttype="3"/>
+<field type="AUTOSANITIZE" name="AUTOSANITIZE" vttype="11"/>
+<field type="ACTIONTYPE" name="ACTIONTYPE" vttype="3"/>
+<field type="BLOCK" name="BLOCK" vttype="11"/>
+<field type="NOTIFYUSER" name="NOTIFYUSER" vttype="11"/>
+<field type="NOTIFYMANAGER" name="NOTIFYMANAGER" vttype="11"/>
+<field type="LOG" name="LOG" vttype="11"/>
+<field type="LOGFILE" name="LOGFILE" vttype="8"/>
+<field type="MOVETOFOLDER" name="MOVETOFOLDER" vttype="8"/>
+<field type="ATTACHEX" name="tb_attachauth_attachex" vttype="1"><field type="ATTACHEX" name="ATTACHEX" vttype="8"/></field>
+</ruletype>
+<ruletype type="contentchecking" name="tb_contentchecking">
+<field type="DISPLAYNAME" name="DISPLAYNAME" vttype="8"/>
+<field type="ENABLERULE" name="ENABLERULE" vttype="11"/>
+<field type="PRIORITY" name="PRIORITY" vttype="3"/>
+<field type="EXCLUDE" name="EXCLUDE" vttype="11"/>
+<field type="INBOUND" name="INBOUND" vttype="11"/>
+<field type="OUTBOUND" name="OUTBOUND" vttype="11"/>
+<field type="SCANINTERNAL" name="SCANINTERNAL" vttype="11"/>
+<field type="SCANFTPHTTP" name="SCANFTPHTTP" vttype="11"/>
+<field type="CHKSUBJECT" name="CHKSUBJECT" vttype="11"/>
+<field type="WHOLEWORDSUBJ" name="WHOLEWORDSUBJ" vttype="11"/>
+<field type="CHKBODY" name="CHKBODY" vttype="11"/>
+<field type="WHOLEWORD" name="WHOLEWORD" vttype="11"/>
+<field type="ATTCHECKINGMODE" name="ATTCHECKINGMODE" vttype="3"/>
+<field type="CHKPGP" name="CHKPGP" vttype="11"/>
+<field type="CHKDISPLAYNAME" name="CHKDISPLAYNAME" vttype="11"/>
+<field type="AUTOSANITIZE" name="AUTOSANITIZE" vttype="11"/>
+<field type="ACTIONTYPE" name="ACTIONTYPE" vttype="3"/>
+<field type="BLOCK" name="BLOCK" vttype="11"/>
+<field type="NOTIFYUSER" name="NOTIFYUSER" vttype="11"/>
+<field type="NOTIFYMANAGER" name="NOTIFYMANAGER" vttype="11"/>
+<field type="LOG" name="LOG" vttype="11"/>
+<field type="LOGFILE" name="LOGFILE" vttype="8"/>
+<field type="MOVETOFOLDER" name="MOVETOFOLDER" vttype="8"/>
+<field type="ATTACHEX" name="tb_contentchecking_attachex" vttype="1"><field type="ATTACHEX" name="ATTACHEX" vttype="8"/></field>
+<field type="SUBJECT" name="tb_contentchecking_subject" vttype="1"><field type="SUBJECT" name="SUBJECT" vttype="8"/><field type="OPERAND" name="OPERAND" vttype="3"/></field>
+<field type="BODY" name="tb_contentchecking_body" vttype="1"><field type="BODY" name="BODY" vttype="8"/><field type="OPERAND" name="OPERAND" vttype="3"/></field>
+</ruletype>
+<ruletype type="advancedfiltering" name="tb_advancedfiltering">
+<field type="DISPLAYNAME" name="DISPLAYNAME" vttype="8"/>
+<field type="ENABLERULE" name="ENABLERULE" vttype="11"/>
+<field type="PRIORITY" name="PRIORITY" vttype="3"/>
+<field type="EXCLUDE" name="EXCLUDE" vttype="11"/>
+<field type="INBOUND" name="INBOUND" vttype="11"/>
+<field type="OUTBOUND" name="OUTBOUND" vttype="11"/>
+<field type="SCANINTERNAL" name="SCANINTERNAL" vttype="11"/>
+<field type="CHKHEADERS" name="CHKHEADERS" vttype="11"/>
+<field type="CHKSUBJECT" name="CHKSUBJECT" vttype="11"/>
+<field type="CHKBODY" name="CHKBODY" vttype="11"/>
+<field type="CHKATTACHNAME" name="CHKATTACHNAME" vttype="11"/>
+<field type="CHKATTACHCONTENT" name="CHKATTACHCONTENT" vttype="11"/>
+<field type="STARTSWITH" name="STARTSWITH" vttype="11"/>
+<field type="ENDSWITH" name="ENDSWITH" vttype="11"/>
+<field type="CONTAINS" name="CONTAINS" vttype="11"/>
+<field type="MATCHESEXACTLY" name="MATCHESEXACTLY" vttype="11"/>
+<field type="MATCHESREGEX" name="MATCHESREGEX" vttype="11"/>
+<field type="SEARCHSTRING" name="SEARCHSTRING" vttype="8"/>
+<field type="AUTOSANITIZE" name="AUTOSANITIZE" vttype="11"/>
+<field type="ACTIONTYPE" name="ACTIONTYPE" vttype="3"/>
+<field type="BLOCK" name="BLOCK" vttype="11"/>
+<field type="NOTIFYUSER" name="NOTIFYUSER" vttype="11"/>
+<field type="NOTIFYMANAGER" name="NOTIFYMANAGER" vttype="11"/>
+<field type="LOG" name="LOG" vttype="11"/>
+<field type="LOGFILE" name="LOGFILE" vttype="8"/>
+<field type="MOVETOFOLDER" name="MOVETOFOLDER" vttype="8"/>
+</ruletype>
+</schema>');
+-- The rules of a fresh install: the administrator, the Exchange roles, the update proxy, the virus scanning rule that
+-- the scan engine names (block and quarantine, notify the administrator), the scan plug-in it reports as (6), the
+-- plug-in groups and what the quarantine plug-ins read at start (directory harvesting and LDAP off); the information-store scan and the patch check are off.
+INSERT INTO [tb_general] ([id], [SERIAL], [SMTPSERVER], [SMTPPORT], [MANAGEREMAIL], [SENDTOUSER], [QUARANTINEOPTION], [ENABLEQAF], [ENABLEREPORTS], [UIMODE], [RSSENABLED], [RSSOPMLGUID], [ENABLEQUARAUDIT], [QUARAUDITFNAME], [SMTPSVCINSTANCE])
+  VALUES ('<General>', '', '127.0.0.1', 25, 'administrator@contoso.example', '', 0, 0, 1, 0, 0, '', 0, '', 1);
+INSERT INTO [tb_exchenv] VALUES ('exchenv', 3, 0, 0, 1, 0, 0, 0);
+INSERT INTO [tb_autoupdate] ([id], [PROXYENABLED], [PROXYSERVER], [PROXYPORT], [PROXYAUTHENABLED], [PROXYUSER], [PROXYPW]) VALUES ('<global>', 0, '', 8080, 0, '', '');
+INSERT INTO [tb_virusscan] ([id], [DISPLAYNAME], [ENABLERULE], [ENABLED], [EXCLUDE], [ACTIONTYPE], [BLOCK], [NOTIFYUSER], [NOTIFYMANAGER], [LOG], [LOGFILE], [MOVETOFOLDER], [AUTOSANITIZE], [SCANIN], [SCANOUT], [SCANINTERNAL])
+  VALUES ('virusscan', 'Virus Scanning', 1, 1, 0, 0, 1, 0, 1, 0, '', '', 0, 1, 1, 1);
+INSERT INTO [tb_scanplugins] VALUES ('plugins');
+INSERT INTO [tb_scanplugins_scanplugin] ([parent_id], [PLUGIN_ID], [PLUGIN_DISPLAYNAME], [PLUGIN_THREATPRIORITY], [PLUGIN_PARENT_ID], [PLUGIN_USE_PARENT_ID], [PLUGIN_USE_PARENT_DN])
+  VALUES ('plugins', 6, 'Virus Scanning', 1, 0, 0, 0);
+INSERT INTO [tb_plugingroups] VALUES ('<AntiMalware>', 'AntiMalware', 1);
+INSERT INTO [tb_plugingroups] VALUES ('<ContentFiltering>', 'ContentFiltering', 1);
+INSERT INTO [tb_plugingroupmembership] VALUES ('<6>', 6, '<AntiMalware>');
+INSERT INTO [tb_plugingroupmembership] VALUES ('<13>', 13, '<AntiMalware>');
+INSERT INTO [tb_quardirharvest] VALUES ('1', 0, 0, '');
+INSERT INTO [tb_ldapsettings] VALUES ('1', 0, '', 389, '', 0, 1, '', '');
+INSERT INTO [tb_ews] VALUES ('default', 0, 0, '', 0, 0, 2, 6, 2, 0);
+INSERT INTO [tb_patchcheck] VALUES ('<patchcheck>', 0, 24);
+INSERT INTO [tb_reportingautopurge] VALUES ('<AutoPurge>', 0, 12);
