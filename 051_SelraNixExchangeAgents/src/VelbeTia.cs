@@ -310,8 +310,7 @@ namespace SelraNix.ExchangeAgents
                 uint dwCookie = 5;
                 uint dwScanSourceClassID = 10;
 
-                MemoryStream mstrm = new MemoryStream();
-                IStream stcmm = new ManagedIStream(mstrm);
+                IStream stcmm = new ExMessageStream(e.MailItem, null);
                 Trace.WriteLine("Message stream created.", CATEGORY);
 
                 IPropertyBag propbag = NativeMethods.CreatePropertyHolder();

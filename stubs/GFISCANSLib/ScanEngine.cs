@@ -7,7 +7,8 @@
 // this assembly>/MiddleQueue), where the QAS coordinator takes it: the raw file is written beside
 // the queue, and the item carries the agent's properties, a threat report naming the virus scanning
 // rule (Rule://virusscan/virusscan) and the quarantine action; the result flags say Quarantine
-// (0x10); for the information-store scan (item source 4) it writes a security notice over the raw
+// (0x10); the SMTP receive agent's item source (sourceid 5) gets the block verdict (0x100) instead and
+// nothing is queued; for the information-store scan (item source 4) it writes a security notice over the raw
 // data, which the scan attaches in place of the part. A clean message, or an item with no raw data (an SMTP command, before the message
 // arrives), gets no flags and is not queued.
 using System;
@@ -26,6 +27,8 @@ namespace GFISCANSLib
 	public class ScanEngineClass : IScanEngine
 	{
 		public const uint FlagQuarantine = 0x10;
+		/// <summary>The SMTP-level block verdict (service denied) that the SMTP receive agent acts on.</summary>
+		public const uint FlagBlock = 0x100;
 		const string Eicar = @"X5O!P%@AP[4\PZX54(P^)7CC)7}$EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*";
 		static uint nextContext;
 		readonly Dictionary<uint, object> contexts = new Dictionary<uint, object>();
@@ -66,14 +69,23 @@ namespace GFISCANSLib
 				return;
 			if (!IsInfected(raw))
 				return;
-			Submit(props, raw);
-			pFlags = FlagQuarantine;
 			object source;
 			lock (contexts)
 				source = contexts[ulContext];
+			if (Convert.ToUInt32(source ?? 0u) == SmtpReceiveSource)
+			{
+				// an SMTP command is answered, not queued: the receive agent rejects it
+				pFlags = FlagBlock;
+				return;
+			}
+			Submit(props, raw);
+			pFlags = FlagQuarantine;
 			if (Convert.ToUInt32(source ?? 0u) == StoreScanSource)
 				WriteNotice(pRawData);
 		}
+
+		/// <summary>The SMTP receive agent's item source (sourceid 5, at the DATA command).</summary>
+		const uint SmtpReceiveSource = 5;
 
 		/// <summary>The store scan's item source (sourceid 4) gets the security notice in place of the quarantined part.</summary>
 		const uint StoreScanSource = 4;

@@ -70,6 +70,14 @@ namespace BackEnd.Tests.ExchangeAgents
 		}
 
 		[Fact]
+		public void ReceiveAgentRejectsTheDataCommandOfAnInfectedMessage()
+		{
+			var agent = Agent<SmtpReceiveAgent>("SelraNix.ExchangeAgents.velbetia.dll");
+			Assert.False(agent.RaiseDataCommand(Session, Item("Subject: clean\r\n\r\nbody\r\n", "carol@corp.example")).Rejected.HasValue);
+			Assert.True(agent.RaiseDataCommand(Session, Item("Subject: virus\r\n\r\n" + Eicar + "\r\n", "carol@corp.example")).Rejected.HasValue);
+		}
+
+		[Fact]
 		public void RoutingAgentQuarantinesAnInfectedMessageThroughTheQueue()
 		{
 			string queue = Path.Combine(AttendantService.AttendantServiceTests.Root, "MiddleQueue", "midlayerqueue");
