@@ -165,7 +165,7 @@ namespace GFISCANSLib
 			recipients.Insert(0, recipients.Count.ToString());
 			string ns = ItemSchema.MES_ACTIONS_DEFINITIONS_NAMESPACE;
 			all[ItemSchema.PROPID_ItemThreatReport] = "<ThreatReport><threat><threatpluginid>" + ThreatPluginId +
-				"</threatpluginid><threatinfringedruleid>Rule://virusscan/virusscan</threatinfringedruleid><threatdetail>EICAR-Test-File</threatdetail><isitemlevel>true</isitemlevel></threat></ThreatReport>";
+				"</threatpluginid><threatinfringedruleid>Rule://virusscan/virusscan</threatinfringedruleid><threatdetail>EICAR-Test-File</threatdetail><threaterror></threaterror><isitemlevel>true</isitemlevel></threat></ThreatReport>";
 			all[ItemSchema.MES_ACTIONS_PROP_MAIL_SENDER] = new[] { sender };
 			all[ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST] = recipients.ToArray();
 			all[ItemSchema.MES_ACTIONS_PROP_MAIL_SUBJECT] = subject;
