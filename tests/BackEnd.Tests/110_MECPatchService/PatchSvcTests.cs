@@ -5,23 +5,21 @@ namespace BackEnd.Tests.PatchService
 {
 	/// <summary>
 	/// The patch service as the README starts the program: it reads the product's key, rules and build from the
-	/// registry, then whether the patch check is on from the rules database (Jet: the rule reads empty here), so the
-	/// check ends before the patch list is asked for, with the error the host logs.
+	/// registry, then the administrator, the patch check rule and the update proxy from the rules database. Setup lays the patch
+	/// check off (as a fresh install), so no check runs: the patch check library is not asked.
 	/// </summary>
 	[Collection("Program start")]
 	public class PatchSvcTests
 	{
 		[Fact]
-		public void ReadsItsSettingsAtStart_AndStopsAtThePatchCheckRule()
+		public void ReadsThePatchCheckRule_AndWithItOffChecksNothing()
 		{
-			string output = AttendantServiceTests.RunHost(AttendantServiceTests.Root, "Plugin patchsvc reported an error");
+			string output = AttendantServiceTests.RunHost(AttendantServiceTests.Root, "PatchSvc: Proxy is not enabled");
 
 			Assert.Contains("Message id:1006 : Plugin MEC.PatchService.PatchSvcPlg started.", output);
-			Assert.Contains("PatchSvc: Sales Email: sales@contoso.example", output);
 			Assert.Contains("PatchSvc: build number: 20250101", output);
-			Assert.Contains("Warning message id:4000 : Plugin patchsvc reported an error: Object reference not set", output);
 			Assert.DoesNotContain("AutoPatchCheck::Init()", output);
-			Assert.Contains("PatchSvc: Stop requested", output);
+			Assert.DoesNotContain("Plugin patchsvc reported an error", output);
 		}
 	}
 }
