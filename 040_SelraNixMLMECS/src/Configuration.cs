@@ -4,7 +4,8 @@
  * rules (administrator, plug-in groups) come from the rules database through ConfigurationService,
  * the user quarantine digest settings from the configuration back end (IRemotingHelper, the settings
  * the quarantine settings page saves); the remoting client rows of the calling program name both.
- * Only the time of the last sent digest is kept here, in the settings folder.
+ * Only the time of the last sent digest is kept here, in the settings folder. The post-install wizard's
+ * local domains, SMTP folders, Exchange roles and proxy are rules (general, exchenv, autoupdate/<global>).
  * Members that no built caller uses are not supported.
  */
 using System;
@@ -48,10 +49,27 @@ namespace SelraNix.ML.MECS
             return new RemotingActivator().GetObject<IRemotingHelper>().GetQuarantineSettingsUserSettings();
         }
 
+        private const string GeneralRule = "Rule://general/<General>";
+        private const string ExchEnvRule = "Rule://exchenv/exchenv";
+        private const string ProxyRule = "Rule://autoupdate/<global>";
+
+        private static IRuleDb Rules()
+        {
+            return new RemotingActivator().GetObject<IRuleDb>();
+        }
+
+        private static void WriteRuleValue(string ruleId, string name, object value)
+        {
+            IRuleDb rules = Rules();
+            IRule rule = rules.Read(ruleId);
+            rule.SetValue(name, value);
+            rules.Write(rule, false);
+            rule.Close();
+        }
+
         private static object ReadRuleValue(string ruleId, string name)
         {
-            IRuleDb rules = new RemotingActivator().GetObject<IRuleDb>();
-            IRule rule = rules.Read(ruleId);
+            IRule rule = Rules().Read(ruleId);
             try
             {
                 return rule.GetValue(name);
@@ -120,18 +138,27 @@ namespace SelraNix.ML.MECS
             File.WriteAllText(LastSentDigestFile, dt.ToString("o", CultureInfo.InvariantCulture));
         }
 
-        public uint ReadRefresh() { throw new NotSupportedException(); }
-        public bool WriteRefresh() { throw new NotSupportedException(); }
-        public ArrayList GetLocalDomains() { throw new NotSupportedException(); }
+        public uint ReadRefresh() { return System.Convert.ToUInt32(Rules().GetDBValue(ConfigurationService.DBVALUE_UPDATENO)); }
+        public bool WriteRefresh() { Rules().TriggerUSNUpdate(); return true; }
+        public ArrayList GetLocalDomains()
+        {
+            ArrayList domains = new ArrayList();
+            IRule rule = Rules().Read(GeneralRule);
+            IRuleValueList list = rule.GetValueEx(GENERAL.LOCALDOMAIN);
+            for (int i = 0; i < list.Count; i++)
+                domains.Add(System.Convert.ToString(list.GetValue(GENERAL.LOCALDOMAIN, i)));
+            rule.Close();
+            return domains;
+        }
         public ArrayList GetPerimeterIPsList() { throw new NotSupportedException(); }
-        public string GetSMTPPickupFolder() { throw new NotSupportedException(); }
-        public string GetSMTPReplayFolder() { throw new NotSupportedException(); }
-        public bool GetIsMailboxServer() { throw new NotSupportedException(); }
-        public bool GetIsEdgeServer() { throw new NotSupportedException(); }
-        public bool GetIsHubTransportServer() { throw new NotSupportedException(); }
-        public bool GetIsUnifiedMessagingServer() { throw new NotSupportedException(); }
-        public bool GetIsClientAccessServer() { throw new NotSupportedException(); }
-        public int GetModExch() { throw new NotSupportedException(); }
+        public string GetSMTPPickupFolder() { return System.Convert.ToString(ReadRuleValue(GeneralRule, GENERAL.PICKUPDIRECTORYPATH)); }
+        public string GetSMTPReplayFolder() { return System.Convert.ToString(ReadRuleValue(GeneralRule, GENERAL.REPLAYDIRECTORYPATH)); }
+        public bool GetIsMailboxServer() { return System.Convert.ToBoolean(ReadRuleValue(ExchEnvRule, EXCHENV.ISMAILBOXSERVER)); }
+        public bool GetIsEdgeServer() { return System.Convert.ToBoolean(ReadRuleValue(ExchEnvRule, EXCHENV.ISEDGESERVER)); }
+        public bool GetIsHubTransportServer() { return System.Convert.ToBoolean(ReadRuleValue(ExchEnvRule, EXCHENV.ISHUBTRANSPORTSERVER)); }
+        public bool GetIsUnifiedMessagingServer() { return System.Convert.ToBoolean(ReadRuleValue(ExchEnvRule, EXCHENV.ISUNIFIEDMESSAGINGSERVER)); }
+        public bool GetIsClientAccessServer() { return System.Convert.ToBoolean(ReadRuleValue(ExchEnvRule, EXCHENV.ISCLIENTACCESSSERVER)); }
+        public int GetModExch() { return System.Convert.ToInt32(ReadRuleValue(ExchEnvRule, EXCHENV.MODEXCH)); }
         public int GetModRole() { throw new NotSupportedException(); }
         public int GetDLEDBackend(int id) { throw new NotSupportedException(); }
         public int GetDLEDBType(int id) { throw new NotSupportedException(); }
@@ -158,23 +185,47 @@ namespace SelraNix.ML.MECS
         public void GetMoveToExchangeUsernamePassword(out string user, out string password) { throw new NotSupportedException(); }
         public int GetEDTNotperimetersmtp() { throw new NotSupportedException(); }
         public DNS_Server GetDNSServer() { throw new NotSupportedException(); }
-        public Proxy_Settings GetProxySettings() { throw new NotSupportedException(); }
+        public Proxy_Settings GetProxySettings()
+        {
+            IRule rule = Rules().Read(ProxyRule);
+            Proxy_Settings ps = new Proxy_Settings();
+            ps.Enabled = System.Convert.ToBoolean(rule.GetValue(AUTOUPDATE.PROXYENABLED));
+            ps.Address = System.Convert.ToString(rule.GetValue(AUTOUPDATE.PROXYSERVER));
+            ps.Port = System.Convert.ToInt32(rule.GetValue(AUTOUPDATE.PROXYPORT));
+            ps.Use_Credentials = System.Convert.ToBoolean(rule.GetValue(AUTOUPDATE.PROXYAUTHENABLED));
+            ps.Username = System.Convert.ToString(rule.GetValue(AUTOUPDATE.PROXYUSER));
+            ps.Password = System.Convert.ToString(rule.GetValue(AUTOUPDATE.PROXYPW));
+            rule.Close();
+            return ps;
+        }
         public bool GetIsReportingDBRetentionEnabled() { throw new NotSupportedException(); }
         public int GetReportingDBRetentionPeriod() { throw new NotSupportedException(); }
         public string[] GetQuarantineAdministrators() { throw new NotSupportedException(); }
         public void AddToWhitelist(string sEmail, int type) { throw new NotSupportedException(); }
         public ArrayList GetListServerAddresses() { throw new NotSupportedException(); }
         public void SetIsUserQuarEnabled(bool bVal) { throw new NotSupportedException(); }
-        public void SetLocalDomains(ArrayList domains) { throw new NotSupportedException(); }
+        public void SetLocalDomains(ArrayList domains)
+        {
+            IRuleDb rules = Rules();
+            IRule rule = rules.Read(GeneralRule);
+            IRuleValueList list = rule.GetValueEx(GENERAL.LOCALDOMAIN);
+            while (list.Count > 0)
+                list.DeleteValue(0);
+            foreach (object domain in domains)
+                list.AddValue(GENERAL.LOCALDOMAIN, domain);
+            rule.SetValueEx(GENERAL.LOCALDOMAIN, list);
+            rules.Write(rule, false);
+            rule.Close();
+        }
         public void SetPerimeterIPsList(ArrayList domains) { throw new NotSupportedException(); }
-        public void SetSMTPPickupFolder(string pickupfolder) { throw new NotSupportedException(); }
-        public void SetSMTPReplayFolder(string pickupfolder) { throw new NotSupportedException(); }
-        public void SetIsMailboxServer(bool bVal) { throw new NotSupportedException(); }
-        public void SetIsEdgeServer(bool bVal) { throw new NotSupportedException(); }
-        public void SetIsHubTransportServer(bool bVal) { throw new NotSupportedException(); }
-        public void SetIsUnifiedMessagingServer(bool bVal) { throw new NotSupportedException(); }
-        public void SetIsClientAccessServer(bool bVal) { throw new NotSupportedException(); }
-        public void SetModExch(int Val) { throw new NotSupportedException(); }
+        public void SetSMTPPickupFolder(string pickupfolder) { WriteRuleValue(GeneralRule, GENERAL.PICKUPDIRECTORYPATH, pickupfolder); }
+        public void SetSMTPReplayFolder(string pickupfolder) { WriteRuleValue(GeneralRule, GENERAL.REPLAYDIRECTORYPATH, pickupfolder); }
+        public void SetIsMailboxServer(bool bVal) { WriteRuleValue(ExchEnvRule, EXCHENV.ISMAILBOXSERVER, bVal); }
+        public void SetIsEdgeServer(bool bVal) { WriteRuleValue(ExchEnvRule, EXCHENV.ISEDGESERVER, bVal); }
+        public void SetIsHubTransportServer(bool bVal) { WriteRuleValue(ExchEnvRule, EXCHENV.ISHUBTRANSPORTSERVER, bVal); }
+        public void SetIsUnifiedMessagingServer(bool bVal) { WriteRuleValue(ExchEnvRule, EXCHENV.ISUNIFIEDMESSAGINGSERVER, bVal); }
+        public void SetIsClientAccessServer(bool bVal) { WriteRuleValue(ExchEnvRule, EXCHENV.ISCLIENTACCESSSERVER, bVal); }
+        public void SetModExch(int Val) { WriteRuleValue(ExchEnvRule, EXCHENV.MODEXCH, Val); }
         public void SetModRole(int Val) { throw new NotSupportedException(); }
         public void SetDLEDBackend(int id, int val) { throw new NotSupportedException(); }
         public void SetDLEDBType(int id, int val) { throw new NotSupportedException(); }
@@ -190,7 +241,19 @@ namespace SelraNix.ML.MECS
         public void SetEDTNotperimetersmtp(int val) { throw new NotSupportedException(); }
         public void SetMAXPerimeters(int iVal) { throw new NotSupportedException(); }
         public void SetDNSServer(DNS_Server dns) { throw new NotSupportedException(); }
-        public void SetProxySettings(Proxy_Settings ps) { throw new NotSupportedException(); }
+        public void SetProxySettings(Proxy_Settings ps)
+        {
+            IRuleDb rules = Rules();
+            IRule rule = rules.Read(ProxyRule);
+            rule.SetValue(AUTOUPDATE.PROXYENABLED, ps.Enabled);
+            rule.SetValue(AUTOUPDATE.PROXYSERVER, ps.Address);
+            rule.SetValue(AUTOUPDATE.PROXYPORT, ps.Port);
+            rule.SetValue(AUTOUPDATE.PROXYAUTHENABLED, ps.Use_Credentials);
+            rule.SetValue(AUTOUPDATE.PROXYUSER, ps.Username);
+            rule.SetValue(AUTOUPDATE.PROXYPW, ps.Password);
+            rules.Write(rule, false);
+            rule.Close();
+        }
         public void AddToWhitelistMIMEFROM(string sEmail) { throw new NotSupportedException(); }
         public void AddToWhitelistSender(string sEmail) { throw new NotSupportedException(); }
         public void SetQuarSiteId(int iSiteId) { throw new NotSupportedException(); }
