@@ -122,6 +122,18 @@ namespace Microsoft.Jet.OLEDB
 			return new OleDbTransaction(this, Inner.BeginTransaction());
 		}
 
+		// Jet's schema rowsets; only the constraint column usage that 033 reads to drop relationships: SQLite has no
+		// named constraints, so the rowset has its columns and no rows.
+		public DataTable GetOleDbSchemaTable(Guid schema, object[] restrictions)
+		{
+			if (schema != System.Data.OleDb.OleDbSchemaGuid.Constraint_Column_Usage)
+				throw new NotSupportedException("Schema rowset " + schema + " is not supported.");
+			DataTable table = new DataTable("Constraint_Column_Usage");
+			foreach (string column in new[] { "TABLE_NAME", "COLUMN_NAME", "CONSTRAINT_NAME" })
+				table.Columns.Add(column, typeof(string));
+			return table;
+		}
+
 		public new OleDbCommand CreateCommand()
 		{
 			return new OleDbCommand(null, this);

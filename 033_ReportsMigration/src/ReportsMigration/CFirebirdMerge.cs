@@ -1,3 +1,4 @@
+using System.Data.OleDb;
 namespace ReportsMigration
 {
     #region NameSpaces
@@ -5,7 +6,6 @@ namespace ReportsMigration
     using System;
     using System.Collections.Generic;
     using System.Data;
-    using System.Data.OleDb;
     using System.IO;
     using System.Linq;
     using System.Management;
