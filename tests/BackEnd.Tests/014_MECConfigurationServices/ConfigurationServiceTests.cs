@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using BackEnd.Tests.RemotingHost;
 using MEC.ConfigurationServices;
 using Xunit;
 
@@ -56,6 +57,31 @@ namespace BackEnd.Tests.MECConfigurationServices
 			cs.TriggerUSNUpdate();
 
 			Assert.Equal((int)usn + 2, (int)cs.GetDBValue(ConfigurationService.DBVALUE_UPDATENO));
+		}
+
+		[Fact]
+		public void RulesWrittenAreReadListedAndDeletedInTheRulesDatabaseThatSetupLays()
+		{
+			File.Copy(Path.Combine(RemotingHostFixture.Root, "bin", "data", "config.mdb"), Path.Combine(dir, "config.mdb"));
+			ConfigurationService cs = StartService();
+			string[] urls = new string[2];
+			for (int i = 0; i < 2; i++)
+			{
+				IRule rule = cs.GetNewRule("Rule://attachauth");
+				rule.SetValue("DISPLAYNAME", "rule " + i);
+				rule.SetValue("PRIORITY", i);
+				cs.Write(rule, true);
+				urls[i] = (string)rule.GetValue("RECORDID");
+			}
+
+			Assert.Equal("rule 1", cs.Read(urls[1]).GetValue("DISPLAYNAME"));
+			cs.Delete(urls[0]);
+			List<object> listed = new List<object>();
+			IEnumRules rules = cs.EnumRules(null, "attachauth");
+			while (rules.MoveNext())
+				listed.Add(rules.CurrentRule.GetValue("RECORDID"));
+			Assert.Equal(new object[] { urls[1] }, listed);
+			Assert.Null(cs.Read(urls[0]).GetValue("DISPLAYNAME"));
 		}
 
 		static SchemaDatabase AttachmentSchema()
