@@ -41,6 +41,17 @@ Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\
 ')
 # csharp exits 0 on a compile error: any output is one.
 [ -z "$out" ] || { echo "$out" >&2; exit 1; }
+# The web interface's users, as the installer lays them on a machine without a domain (kept when there): directory off,
+# the machine's administrator account (root) a locked full configuration administrator.
+if [ ! -f "$bin/Usermanagement.xml" ]; then
+  out=$(csharp -r:"$bin/MEC.Configuration.Base.dll" -r:"$bin/MEC.Sid.dll" -e '
+var users = new MEC.Configuration.Base.UserManagement(false);
+var added = users.AddUser(MEC.Sid.GetSId.GetSID("root"), "FullConfigAdmin", false, true);
+using (var fs = System.IO.File.Create("'"$bin"'/Usermanagement.xml"))
+  new System.Xml.Serialization.XmlSerializer(typeof(MEC.Configuration.Base.UserManagement)).Serialize(fs, users);
+')
+  [ -z "$out" ] || { echo "$out" >&2; exit 1; }
+fi
 mkdir -p "$bin/Attendant/Data"
 ln -sfn ../../CSettings.xml "$bin/Attendant/Data/csettings.xml"
 # The service host's plug-ins read registrykey.ini in the host's ProductPath, the checkout root (the coordinators,

@@ -24,8 +24,9 @@ namespace BackEnd.Tests.FEViews
 	/// attendant host starts it: SuitePath holds the site folder, CSettings.xml names vdir, root and home.
 	/// The site is copied to a temporary suite folder (as wwwconf, the product's name for it, beside patches/);
 	/// its registrykey_web.ini names the suite key whose product and company names setup.sh writes. Its remoting clients (web.config) reach a
-	/// remoting host of its own (073 with the configuration back end), whose user management gives root full
-	/// administration and daemon no administrator role; both log in with the password "secret".
+	/// remoting host of its own (073 with the configuration back end), whose user management is the one ./setup.sh lays
+	/// (directory off, root a full configuration administrator) with daemon added without an administrator role; both
+	/// log in with the password "secret". The site's SuitePath (white and block lists) is the suite folder.
 	/// One site serves all the tests of the class: Mono compiles each page at its first request, once per site.
 	/// </summary>
 	public sealed class SiteFixture : IDisposable
@@ -44,11 +45,12 @@ namespace BackEnd.Tests.FEViews
 			foreach (string file in new[] { "web.config" }.Concat(Directory.GetFiles(Path.Combine(Suite, "wwwconf", "settings"), "*.xml")))
 			{
 				string path = Path.Combine(Suite, "wwwconf", file);
-				File.WriteAllText(path, File.ReadAllText(path).Replace(":8013/", ":" + BackEnd.Port + "/"));
+				File.WriteAllText(path, File.ReadAllText(path).Replace(":8013/", ":" + BackEnd.Port + "/").Replace("key=\"SuitePath\" value=\".\"", "key=\"SuitePath\" value=\"" + Suite + "\""));
 			}
 			File.WriteAllLines(BackEnd.Dir + "data/shadow", new[] { "root:" + SiteTests.SecretHash + ":19000:0:99999:7:::", "daemon:" + SiteTests.SecretHash + ":19000:0:99999:7:::" });
-			UserManagement users = new UserManagement(false);
-			users.AddUser(GetSId.GetSID("root"), "FullConfigAdmin", false, "root");
+			UserManagement users;
+			using (FileStream fs = File.OpenRead(Path.Combine(repo, "bin", "Usermanagement.xml"))) // as ./setup.sh lays it
+				users = (UserManagement)new XmlSerializer(typeof(UserManagement)).Deserialize(fs);
 			users.AddUser(GetSId.GetSID("daemon"), "BasicUser", false, "daemon");
 			using (FileStream fs = File.Create(BackEnd.Dir + "data/Usermanagement.xml"))
 				new XmlSerializer(typeof(UserManagement)).Serialize(fs, users);

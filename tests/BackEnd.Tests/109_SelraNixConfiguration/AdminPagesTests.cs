@@ -60,8 +60,11 @@ namespace BackEnd.Tests.FEViews
 			page = Page(port, "patchchecking.aspx");
 			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv2_rdbAutomatic\"", page);
 			Assert.Contains("<option value=\"6\">Saturday</option>", page);
-			PageMethod(port, "PatchChecking.aspx", "Save", "{\"patchMode\":1,\"frequency\":1,\"hour\":5,\"dayOfWeek\":3}");
-			Assert.Equal("{\"d\":{\"PatchMode\":1,\"PatchFrequency\":1,\"UpdateHour\":5,\"DayOfWeek\":3}}", PageMethod(port, "PatchChecking.aspx", "Load", "{}"));
+			// the page methods at the name the navigation gives keep the session: two saves, each read back
+			PageMethod(port, "patchchecking.aspx", "Save", "{\"patchMode\":1,\"frequency\":1,\"hour\":5,\"dayOfWeek\":3}");
+			Assert.Equal("{\"d\":{\"PatchMode\":1,\"PatchFrequency\":1,\"UpdateHour\":5,\"DayOfWeek\":3}}", PageMethod(port, "patchchecking.aspx", "Load", "{}"));
+			PageMethod(port, "patchchecking.aspx", "Save", "{\"patchMode\":0,\"frequency\":0,\"hour\":7,\"dayOfWeek\":1}");
+			Assert.Equal("{\"d\":{\"PatchMode\":0,\"PatchFrequency\":0,\"UpdateHour\":7,\"DayOfWeek\":1}}", PageMethod(port, "patchchecking.aspx", "Load", "{}"));
 
 			page = Page(port, "Multiserver_RoleConfig.aspx");
 			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv1_txtMasterConfigPort\"", page);
@@ -199,10 +202,10 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains(">Last 24 hours</option>", page);
 
 			// Install: the patch is downloaded into patches/ and run; it is no executable here, so its state ends Failed.
-			Assert.Equal("{\"d\":true}", PageMethod(port, "PatchChecking.aspx", "InstallPatch", "{\"id\":\"MG-P1\"}"));
+			Assert.Equal("{\"d\":true}", PageMethod(port, "patchchecking.aspx", "InstallPatch", "{\"id\":\"MG-P1\"}"));
 			string patches = null;
 			for (int i = 0; i < 100 && (patches == null || !patches.Contains("\"PatchStatus\":4")); i++, System.Threading.Thread.Sleep(200))
-				patches = PageMethod(port, "PatchChecking.aspx", "GetPatches", "{}");
+				patches = PageMethod(port, "patchchecking.aspx", "GetPatches", "{}");
 			Assert.Contains("\"PatchId\":\"MG-P1\",\"PatchStatus\":4", patches);
 			Assert.True(File.Exists(backEnd.Dir + "patches/MG-P1.sh"));
 			Assert.DoesNotContain("patches that are not installed", Page(port, "dashboard.aspx"));
