@@ -210,9 +210,51 @@ namespace BackEnd.Tests.FEViews
 			Assert.True(File.Exists(backEnd.Dir + "patches/MG-P1.sh"));
 			Assert.DoesNotContain("patches that are not installed", Page(port, "dashboard.aspx"));
 
-			Assert.Equal("{\"d\":0}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"friend@example.com\",\"Type\":0,\"IsWhiteList\":true}"));
 			Assert.Equal("{\"d\":2}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"not an address\",\"Type\":0,\"IsWhiteList\":true}")); // EmailOrDomainInvalid
 			Assert.Contains("\"SpamEmailQuarantineInStore\":\"0\"", PageMethod(port, "dashboard.aspx", "LoadQuarantineStatistics", "{}"));
+		}
+
+		[Fact]
+		public void SendersListedOnTheDashboardAreAcceptedAndRefusedByTheWebHook()
+		{
+			// the relay's routed domain (example.test) comes from bin/smtprelay/smtprelay.ini, the suite key's folder
+			File.Copy(Path.Combine(RemotingHostFixture.Root, "bin", "registrykey.ini"), backEnd.Dir + "registrykey.ini", true);
+			int port = Start();
+			LogIn(port, "root", "secret");
+			Assert.Equal("{\"d\":0}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"friend@example.com\",\"Type\":5,\"IsWhiteList\":true}"));
+			Assert.Equal("{\"d\":0}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"spammer@bad.example\",\"Type\":5,\"IsWhiteList\":false}"));
+
+			// the web hook with the SuitePath the site has (the program's: the checkout root for both)
+			string config = Path.Combine(suite, "webhook.config");
+			File.WriteAllText(config, "<configuration><appSettings><add key=\"SuitePath\" value=\"" + suite + "\" /></appSettings><system.runtime.remoting><application><client>" +
+				"<wellknown type=\"MEC.Configuration.Base.IRemotingHelper, MEC.Configuration.Base\" url=\"tcp://127.0.0.1:" + backEnd.Port + "/RemotingHelper\" /></client></application></system.runtime.remoting></configuration>");
+			AppDomain domain = AppDomain.CreateDomain("webhook", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+			try
+			{
+				var hook = (BackEnd.Tests.SmtpWebHookApi.WebHookRunner)domain.CreateInstanceAndUnwrap(typeof(BackEnd.Tests.SmtpWebHookApi.WebHookRunner).Assembly.FullName, typeof(BackEnd.Tests.SmtpWebHookApi.WebHookRunner).FullName);
+				string address = "http://127.0.0.1:" + RemotingHostFixture.FreePort() + "/";
+				hook.Start(address);
+				try
+				{
+					using (WebClient client = new WebClient())
+					{
+						client.Headers[HttpRequestHeader.ContentType] = "application/json";
+						string accepted = client.UploadString(address + "api/email/scan", "{\"Sender\":\"friend@example.com\",\"Recipients\":[\"ann@example.test\"]}");
+						Assert.Contains("\"IsWhitelisted\":true", accepted);
+						Assert.Contains("\"SmtpCode\":250", accepted);
+						client.Headers[HttpRequestHeader.ContentType] = "application/json";
+						Assert.Contains("\"SmtpCode\":550", client.UploadString(address + "api/email/scan", "{\"Sender\":\"spammer@bad.example\",\"Recipients\":[\"ann@example.test\"]}"));
+					}
+				}
+				finally
+				{
+					hook.Stop();
+				}
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
 		}
 
 		[Fact]
