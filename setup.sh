@@ -4,7 +4,8 @@
 # bin/registrykey.ini names (usekey, with the product Path = bin/) and the suite's product and company names
 # (suitekey, also named by Configuration/settings/registrykey_web.ini), the product's version, and the rules that
 # the registry rules database (REGRDBLib) reads below the product key: sales address, shop link, product name and
-# version. It also lays the attendant's settings where the product's tools read them: <Path>/Attendant/Data/csettings.xml is the Cassini plug-in's bin/CSettings.xml.
+# version, and the product id that the licence component (031) reads (<usekey>\Attendant\Param<ProductType of the host config>).
+# It also lays the attendant's settings where the product's tools read them: <Path>/Attendant/Data/csettings.xml is the Cassini plug-in's bin/CSettings.xml.
 # The troubleshooter (042) reads both folders' path from the 32-bit view (SOFTWARE\Wow6432Node) on a 64-bit system, where the
 # installer's keys are. Under suitekey it writes the product folder (path) and the SMTP relay mode (Config\use_local_smtp = 1: no Exchange
 # here, the relay manager 048 runs the relay) and the installed language (Config\language, which the quarantine digest reads).
@@ -19,6 +20,7 @@ var hklm = @"HKEY_LOCAL_MACHINE\SOFTWARE\LANDETRO\";
 Microsoft.Win32.Registry.SetValue(hklm + "MailEssentials", "Path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\config", "PFBase", 32);
 Microsoft.Win32.Registry.SetValue(hklm + "MailEssentials", "Build", 20250101);
+Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\Attendant", "ParamME", 91);
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\WEBSITES\SALES", "EMAIL", "sales@contoso.example");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\WEBSITES\ECOM", "URL", "http://127.0.0.1/redirect");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>", "SHORT", "MailGuard");

@@ -161,6 +161,8 @@ namespace BackEnd.Tests.FEViews
 					k.SetValue("Long", "MailGuard Server");
 					k.Flush();
 				}
+				// the licence component reads the product id below the product key that registrykey.ini names
+				File.Copy(Path.Combine(RemotingHostFixture.Root, "bin", "registrykey.ini"), backEnd.Dir + "registrykey.ini", true);
 				int port = Start();
 				LogIn(port, "root", "secret");
 
@@ -174,6 +176,8 @@ namespace BackEnd.Tests.FEViews
 				page = Get(ref url);
 				page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
 				Assert.Contains("<span style='color:red;'>The licence key could not be verified.</span>", page);
+				Assert.Contains("RC Remote: Client connected. Key passed", backEnd.Output); // the key reached the licence check, which refused it
+				Assert.DoesNotContain("ValidateKey", backEnd.Output);
 				Assert.DoesNotContain("ABCD-1234-EFGH", page);
 				WebException empty = Assert.Throws<WebException>(() => PageMethod(port, "licensing.aspx", "SetManualKey", "{\"key\":\"\"}"));
 				Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)empty.Response).StatusCode);
