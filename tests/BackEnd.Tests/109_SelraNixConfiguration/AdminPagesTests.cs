@@ -60,8 +60,11 @@ namespace BackEnd.Tests.FEViews
 			page = Page(port, "patchchecking.aspx");
 			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv2_rdbAutomatic\"", page);
 			Assert.Contains("<option value=\"6\">Saturday</option>", page);
-			PageMethod(port, "PatchChecking.aspx", "Save", "{\"patchMode\":1,\"frequency\":1,\"hour\":5,\"dayOfWeek\":3}");
-			Assert.Equal("{\"d\":{\"PatchMode\":1,\"PatchFrequency\":1,\"UpdateHour\":5,\"DayOfWeek\":3}}", PageMethod(port, "PatchChecking.aspx", "Load", "{}"));
+			// the page methods at the name the navigation gives keep the session: two saves, each read back
+			PageMethod(port, "patchchecking.aspx", "Save", "{\"patchMode\":1,\"frequency\":1,\"hour\":5,\"dayOfWeek\":3}");
+			Assert.Equal("{\"d\":{\"PatchMode\":1,\"PatchFrequency\":1,\"UpdateHour\":5,\"DayOfWeek\":3}}", PageMethod(port, "patchchecking.aspx", "Load", "{}"));
+			PageMethod(port, "patchchecking.aspx", "Save", "{\"patchMode\":0,\"frequency\":0,\"hour\":7,\"dayOfWeek\":1}");
+			Assert.Equal("{\"d\":{\"PatchMode\":0,\"PatchFrequency\":0,\"UpdateHour\":7,\"DayOfWeek\":1}}", PageMethod(port, "patchchecking.aspx", "Load", "{}"));
 
 			page = Page(port, "Multiserver_RoleConfig.aspx");
 			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv1_txtMasterConfigPort\"", page);
@@ -158,6 +161,8 @@ namespace BackEnd.Tests.FEViews
 					k.SetValue("Long", "MailGuard Server");
 					k.Flush();
 				}
+				// the licence component reads the product id below the product key that registrykey.ini names
+				File.Copy(Path.Combine(RemotingHostFixture.Root, "bin", "registrykey.ini"), backEnd.Dir + "registrykey.ini", true);
 				int port = Start();
 				LogIn(port, "root", "secret");
 
@@ -171,6 +176,8 @@ namespace BackEnd.Tests.FEViews
 				page = Get(ref url);
 				page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
 				Assert.Contains("<span style='color:red;'>The licence key could not be verified.</span>", page);
+				Assert.Contains("RC Remote: Client connected. Key passed", backEnd.Output); // the key reached the licence check, which refused it
+				Assert.DoesNotContain("ValidateKey", backEnd.Output);
 				Assert.DoesNotContain("ABCD-1234-EFGH", page);
 				WebException empty = Assert.Throws<WebException>(() => PageMethod(port, "licensing.aspx", "SetManualKey", "{\"key\":\"\"}"));
 				Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)empty.Response).StatusCode);
@@ -199,17 +206,59 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains(">Last 24 hours</option>", page);
 
 			// Install: the patch is downloaded into patches/ and run; it is no executable here, so its state ends Failed.
-			Assert.Equal("{\"d\":true}", PageMethod(port, "PatchChecking.aspx", "InstallPatch", "{\"id\":\"MG-P1\"}"));
+			Assert.Equal("{\"d\":true}", PageMethod(port, "patchchecking.aspx", "InstallPatch", "{\"id\":\"MG-P1\"}"));
 			string patches = null;
 			for (int i = 0; i < 100 && (patches == null || !patches.Contains("\"PatchStatus\":4")); i++, System.Threading.Thread.Sleep(200))
-				patches = PageMethod(port, "PatchChecking.aspx", "GetPatches", "{}");
+				patches = PageMethod(port, "patchchecking.aspx", "GetPatches", "{}");
 			Assert.Contains("\"PatchId\":\"MG-P1\",\"PatchStatus\":4", patches);
 			Assert.True(File.Exists(backEnd.Dir + "patches/MG-P1.sh"));
 			Assert.DoesNotContain("patches that are not installed", Page(port, "dashboard.aspx"));
 
-			Assert.Equal("{\"d\":0}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"friend@example.com\",\"Type\":0,\"IsWhiteList\":true}"));
 			Assert.Equal("{\"d\":2}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"not an address\",\"Type\":0,\"IsWhiteList\":true}")); // EmailOrDomainInvalid
 			Assert.Contains("\"SpamEmailQuarantineInStore\":\"0\"", PageMethod(port, "dashboard.aspx", "LoadQuarantineStatistics", "{}"));
+		}
+
+		[Fact]
+		public void SendersListedOnTheDashboardAreAcceptedAndRefusedByTheWebHook()
+		{
+			// the relay's routed domain (example.test) comes from bin/smtprelay/smtprelay.ini, the suite key's folder
+			File.Copy(Path.Combine(RemotingHostFixture.Root, "bin", "registrykey.ini"), backEnd.Dir + "registrykey.ini", true);
+			int port = Start();
+			LogIn(port, "root", "secret");
+			Assert.Equal("{\"d\":0}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"friend@example.com\",\"Type\":5,\"IsWhiteList\":true}"));
+			Assert.Equal("{\"d\":0}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"spammer@bad.example\",\"Type\":5,\"IsWhiteList\":false}"));
+
+			// the web hook with the SuitePath the site has (the program's: the checkout root for both)
+			string config = Path.Combine(suite, "webhook.config");
+			File.WriteAllText(config, "<configuration><appSettings><add key=\"SuitePath\" value=\"" + suite + "\" /></appSettings><system.runtime.remoting><application><client>" +
+				"<wellknown type=\"MEC.Configuration.Base.IRemotingHelper, MEC.Configuration.Base\" url=\"tcp://127.0.0.1:" + backEnd.Port + "/RemotingHelper\" /></client></application></system.runtime.remoting></configuration>");
+			AppDomain domain = AppDomain.CreateDomain("webhook", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+			try
+			{
+				var hook = (BackEnd.Tests.SmtpWebHookApi.WebHookRunner)domain.CreateInstanceAndUnwrap(typeof(BackEnd.Tests.SmtpWebHookApi.WebHookRunner).Assembly.FullName, typeof(BackEnd.Tests.SmtpWebHookApi.WebHookRunner).FullName);
+				string address = "http://127.0.0.1:" + RemotingHostFixture.FreePort() + "/";
+				hook.Start(address);
+				try
+				{
+					using (WebClient client = new WebClient())
+					{
+						client.Headers[HttpRequestHeader.ContentType] = "application/json";
+						string accepted = client.UploadString(address + "api/email/scan", "{\"Sender\":\"friend@example.com\",\"Recipients\":[\"ann@example.test\"]}");
+						Assert.Contains("\"IsWhitelisted\":true", accepted);
+						Assert.Contains("\"SmtpCode\":250", accepted);
+						client.Headers[HttpRequestHeader.ContentType] = "application/json";
+						Assert.Contains("\"SmtpCode\":550", client.UploadString(address + "api/email/scan", "{\"Sender\":\"spammer@bad.example\",\"Recipients\":[\"ann@example.test\"]}"));
+					}
+				}
+				finally
+				{
+					hook.Stop();
+				}
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
 		}
 
 		[Fact]
