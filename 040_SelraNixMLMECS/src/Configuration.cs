@@ -5,7 +5,12 @@
  * the user quarantine digest settings from the configuration back end (IRemotingHelper, the settings
  * the quarantine settings page saves); the remoting client rows of the calling program name both.
  * Only the time of the last sent digest is kept here, in the settings folder. The post-install wizard's
- * local domains, SMTP folders, Exchange roles and proxy are rules (general, exchenv, autoupdate/<global>).
+ * local domains, SMTP folders, Exchange roles, move-to-Exchange account and proxy are rules (general,
+ * exchenv, autoupdate/<global>); its DNS server, perimeter servers (with the not-perimeter and
+ * maximum-perimeters switches), user quarantine report switch and quarantine URL go to the configuration
+ * back end (the settings its DNS, perimeter SMTP and quarantine pages show); the anti-spam actions by
+ * filter id (flag, forward-to address, move-to folder) to the actions of the suite's anti-spam
+ * configuration (MailEssentials.Configuration under the app setting SuitePath).
  * Members that no built caller uses are not supported.
  */
 using System;
@@ -16,6 +21,7 @@ using System.Linq;
 using MEC;
 using MEC.Configuration.Base;
 using MEC.ConfigurationServices;
+using MEConfig = MailEssentials.Configuration;
 
 namespace SelraNix.ML.MECS
 {
@@ -48,6 +54,19 @@ namespace SelraNix.ML.MECS
         {
             return new RemotingActivator().GetObject<IRemotingHelper>().GetQuarantineSettingsUserSettings();
         }
+
+        private static IRemotingHelper Backend()
+        {
+            return new RemotingActivator().GetObject<IRemotingHelper>();
+        }
+
+        private static MEConfig.IConfiguration Suite()
+        {
+            return MEConfig.ConfigurationFactory.Open(System.Configuration.ConfigurationManager.AppSettings["SuitePath"] ?? AppDomain.CurrentDomain.BaseDirectory);
+        }
+
+        private const string MoveToExchUser = "MOVETOEXCHUSER";
+        private const string MoveToExchPassword = "MOVETOEXCHPW";
 
         private const string GeneralRule = "Rule://general/<General>";
         private const string ExchEnvRule = "Rule://exchenv/exchenv";
@@ -150,7 +169,13 @@ namespace SelraNix.ML.MECS
             rule.Close();
             return domains;
         }
-        public ArrayList GetPerimeterIPsList() { throw new NotSupportedException(); }
+        public ArrayList GetPerimeterIPsList()
+        {
+            ArrayList ips = new ArrayList();
+            foreach (PerimeterSMTPServer server in Backend().GetPerimeterSMTPInfo().PerimeterSMTPServers)
+                ips.Add(server.Server);
+            return ips;
+        }
         public string GetSMTPPickupFolder() { return System.Convert.ToString(ReadRuleValue(GeneralRule, GENERAL.PICKUPDIRECTORYPATH)); }
         public string GetSMTPReplayFolder() { return System.Convert.ToString(ReadRuleValue(GeneralRule, GENERAL.REPLAYDIRECTORYPATH)); }
         public bool GetIsMailboxServer() { return System.Convert.ToBoolean(ReadRuleValue(ExchEnvRule, EXCHENV.ISMAILBOXSERVER)); }
@@ -179,12 +204,26 @@ namespace SelraNix.ML.MECS
         public bool GetUserQuarPreview() { throw new NotSupportedException(); }
         public int GetQuarSiteId() { throw new NotSupportedException(); }
         public string GetQuarVirtualDirName() { throw new NotSupportedException(); }
-        public int GetActionFlag(string id) { throw new NotSupportedException(); }
-        public string GetForwardToEmail(string id) { throw new NotSupportedException(); }
-        public string GetMoveToFolder(string id) { throw new NotSupportedException(); }
-        public void GetMoveToExchangeUsernamePassword(out string user, out string password) { throw new NotSupportedException(); }
-        public int GetEDTNotperimetersmtp() { throw new NotSupportedException(); }
-        public DNS_Server GetDNSServer() { throw new NotSupportedException(); }
+        public int GetActionFlag(string id) { using (MEConfig.IConfiguration suite = Suite()) return (int)suite.AntispamAction[id].Actions; }
+        public string GetForwardToEmail(string id) { using (MEConfig.IConfiguration suite = Suite()) return suite.AntispamAction[id].ForwardToEmailAddress; }
+        public string GetMoveToFolder(string id) { using (MEConfig.IConfiguration suite = Suite()) return suite.AntispamAction[id].MoveToFolder; }
+        public void GetMoveToExchangeUsernamePassword(out string user, out string password)
+        {
+            IRule rule = Rules().Read(ExchEnvRule);
+            user = System.Convert.ToString(rule.GetValue(MoveToExchUser));
+            password = System.Convert.ToString(rule.GetValue(MoveToExchPassword));
+            rule.Close();
+        }
+        /// <summary>1 when this server is not the perimeter: the perimeter servers receive and forward to it.</summary>
+        public int GetEDTNotperimetersmtp() { return Backend().GetPerimeterSMTPInfo().PerimeterSMTPRecieveType == PerimeterSMTPRecieveType.RecieveAndForward ? 1 : 0; }
+        public DNS_Server GetDNSServer()
+        {
+            DNSServerObj info = Backend().GetDNSInfo();
+            DNS_Server dns = new DNS_Server();
+            dns.Use_Default = info.DNSType == DNSType.Default;
+            dns.Name = info.SpecifiedDNS;
+            return dns;
+        }
         public Proxy_Settings GetProxySettings()
         {
             IRule rule = Rules().Read(ProxyRule);
@@ -203,7 +242,13 @@ namespace SelraNix.ML.MECS
         public string[] GetQuarantineAdministrators() { throw new NotSupportedException(); }
         public void AddToWhitelist(string sEmail, int type) { throw new NotSupportedException(); }
         public ArrayList GetListServerAddresses() { throw new NotSupportedException(); }
-        public void SetIsUserQuarEnabled(bool bVal) { throw new NotSupportedException(); }
+        public void SetIsUserQuarEnabled(bool bVal)
+        {
+            IRemotingHelper backend = Backend();
+            QuarantineSettingsObj qs = backend.GetQuarantineSettings();
+            qs.UserSettingsObj.SendUserQuarantineReports = bVal;
+            backend.SaveQuarantineSettings(qs);
+        }
         public void SetLocalDomains(ArrayList domains)
         {
             IRuleDb rules = Rules();
@@ -217,7 +262,16 @@ namespace SelraNix.ML.MECS
             rules.Write(rule, false);
             rule.Close();
         }
-        public void SetPerimeterIPsList(ArrayList domains) { throw new NotSupportedException(); }
+        /// <summary>The perimeter servers become the given addresses; the receive mode and the filter switch stay.</summary>
+        public void SetPerimeterIPsList(ArrayList domains)
+        {
+            IRemotingHelper backend = Backend();
+            PerimeterSMTPServersObj info = backend.GetPerimeterSMTPInfo();
+            info.PerimeterSMTPServers = new System.Collections.Generic.List<PerimeterSMTPServer>();
+            foreach (object ip in domains)
+                info.PerimeterSMTPServers.Add(new PerimeterSMTPServer { Server = System.Convert.ToString(ip), Description = string.Empty });
+            backend.SetPerimeterSMTPInfo(info);
+        }
         public void SetSMTPPickupFolder(string pickupfolder) { WriteRuleValue(GeneralRule, GENERAL.PICKUPDIRECTORYPATH, pickupfolder); }
         public void SetSMTPReplayFolder(string pickupfolder) { WriteRuleValue(GeneralRule, GENERAL.REPLAYDIRECTORYPATH, pickupfolder); }
         public void SetIsMailboxServer(bool bVal) { WriteRuleValue(ExchEnvRule, EXCHENV.ISMAILBOXSERVER, bVal); }
@@ -234,13 +288,39 @@ namespace SelraNix.ML.MECS
         public void SetDLEDBDatabase(int id, string val) { throw new NotSupportedException(); }
         public void SetDLEDBUser(int id, string val) { throw new NotSupportedException(); }
         public void SetDLEDBPass(int id, string val) { throw new NotSupportedException(); }
-        public void SetActionFlag(string id, int val) { throw new NotSupportedException(); }
-        public void SetForwardToEmail(string id, string val) { throw new NotSupportedException(); }
-        public void SetMoveToFolder(string id, string val) { throw new NotSupportedException(); }
-        public void SetMoveToExchangeUsernamePassword(string user, string password) { throw new NotSupportedException(); }
-        public void SetEDTNotperimetersmtp(int val) { throw new NotSupportedException(); }
-        public void SetMAXPerimeters(int iVal) { throw new NotSupportedException(); }
-        public void SetDNSServer(DNS_Server dns) { throw new NotSupportedException(); }
+        public void SetActionFlag(string id, int val) { using (MEConfig.IConfiguration suite = Suite()) suite.AntispamAction[id].Actions = (MEConfig.Model.AntispamAction)val; }
+        public void SetForwardToEmail(string id, string val) { using (MEConfig.IConfiguration suite = Suite()) suite.AntispamAction[id].ForwardToEmailAddress = val; }
+        public void SetMoveToFolder(string id, string val) { using (MEConfig.IConfiguration suite = Suite()) suite.AntispamAction[id].MoveToFolder = val; }
+        public void SetMoveToExchangeUsernamePassword(string user, string password)
+        {
+            IRuleDb rules = Rules();
+            IRule rule = rules.Read(ExchEnvRule);
+            rule.SetValue(MoveToExchUser, user);
+            rule.SetValue(MoveToExchPassword, password);
+            rules.Write(rule, false);
+            rule.Close();
+        }
+        public void SetEDTNotperimetersmtp(int val)
+        {
+            IRemotingHelper backend = Backend();
+            PerimeterSMTPServersObj info = backend.GetPerimeterSMTPInfo();
+            info.PerimeterSMTPRecieveType = val == 1 ? PerimeterSMTPRecieveType.RecieveAndForward : PerimeterSMTPRecieveType.OnlyRecieve;
+            backend.SetPerimeterSMTPInfo(info);
+        }
+        public void SetMAXPerimeters(int iVal)
+        {
+            IRemotingHelper backend = Backend();
+            PerimeterSMTPServersObj info = backend.GetPerimeterSMTPInfo();
+            info.IsFilteredByMax = iVal != 0;
+            backend.SetPerimeterSMTPInfo(info);
+        }
+        public void SetDNSServer(DNS_Server dns)
+        {
+            DNSServerObj info = new DNSServerObj();
+            info.DNSType = dns.Use_Default ? DNSType.Default : DNSType.Specified;
+            info.SpecifiedDNS = dns.Use_Default ? string.Empty : dns.Name;
+            Backend().SetDNSInfo(info);
+        }
         public void SetProxySettings(Proxy_Settings ps)
         {
             IRuleDb rules = Rules();
@@ -257,7 +337,14 @@ namespace SelraNix.ML.MECS
         public void AddToWhitelistMIMEFROM(string sEmail) { throw new NotSupportedException(); }
         public void AddToWhitelistSender(string sEmail) { throw new NotSupportedException(); }
         public void SetQuarSiteId(int iSiteId) { throw new NotSupportedException(); }
-        public void SetQuarURL(int iSiteId, string url) { throw new NotSupportedException(); }
+        /// <summary>The quarantine's URL, which the user digests link to.</summary>
+        public void SetQuarURL(int iSiteId, string url)
+        {
+            IRemotingHelper backend = Backend();
+            QuarantineSettingsObj qs = backend.GetQuarantineSettings();
+            qs.UserSettingsObj.QuarantineUrl = url;
+            backend.SaveQuarantineSettings(qs);
+        }
         public void SetQuarantinePath(string quarantinePath) { throw new NotSupportedException(); }
     }
 }

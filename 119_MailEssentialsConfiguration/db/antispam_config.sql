@@ -72,3 +72,9 @@ INSERT INTO actions (stringid, actionsflag, movetoexchangefolder, tagtext, tagpo
   'greylist' UNION SELECT 'ipdnsblocklist' UNION SELECT 'uridnsblocklist' UNION SELECT 'senderpolicy' UNION SELECT
   'antispoofing' UNION SELECT 'languagedetection' UNION SELECT 'headerchecking' UNION SELECT 'spamcontentchecking'
   UNION SELECT 'bayesian');
+-- The actions of the filters that the Exchange post-install wizard (064) sets by their older ids (040's
+-- SetActionFlag/SetForwardToEmail/SetMoveToFolder), none taken yet.
+INSERT INTO actions (stringid, actionsflag, movetoexchangefolder, tagtext, tagpos, movetofolder, logfile, forwardtoemail,
+  tagxheader, block) SELECT n, 0, '', '[SPAM]', 0, '', '', '', 0, 0 FROM (SELECT 'antispam1' AS n UNION SELECT 'antispam2'
+  UNION SELECT 'blacklist' UNION SELECT 'dnsbl' UNION SELECT 'mailware' UNION SELECT 'newsenders' UNION SELECT 'purbl'
+  UNION SELECT 'spamscore' UNION SELECT 'spf' UNION SELECT 'surbl');
