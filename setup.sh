@@ -47,6 +47,8 @@ ln -sfn ../../CSettings.xml "$bin/Attendant/Data/csettings.xml"
 # The service host's plug-ins read registrykey.ini in the host's ProductPath, the checkout root (the coordinators,
 # the log action plug-in).
 ln -sfn bin/registrykey.ini registrykey.ini
+# The notification templates that the parts ship into bin/Templates, at the host's TemplatePath (Templates).
+ln -sfn bin/Templates Templates
 # FirebirdClient asks for fbembed from generated code, so a dll's own .config is not read: map it for the user.
 mkdir -p "$HOME/.mono"
 map='<dllmap dll="fbembed" target="libfbclient.so.2" os="!windows"/>'
