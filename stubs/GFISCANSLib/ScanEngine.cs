@@ -156,6 +156,7 @@ namespace GFISCANSLib
 			string sender = all.ContainsKey(ItemSchema.PROPID_ItemSenderEmailAddress) ? Convert.ToString(all[ItemSchema.PROPID_ItemSenderEmailAddress]) : "";
 			all[ItemSchema.PROPID_ItemRawDataFile] = file;
 			all[ItemSchema.PROPID_ItemSubject] = subject;
+			all[ItemSchema.PROPID_ItemPartCount] = 0; // the threat is item-level: no parts of the message are reported
 			all[ItemSchema.MES_ACTIONS_PROP_CURRENT_ACTION] = 0x800;
 			List<string> recipients = new List<string>();
 			object to;
