@@ -319,3 +319,5 @@ INSERT INTO [tb_ldapsettings] VALUES ('1', 0, '', 389, '', 0, 1, '', '');
 INSERT INTO [tb_ews] VALUES ('default', 0, 0, '', 0, 0, 2, 6, 2, 0);
 INSERT INTO [tb_patchcheck] VALUES ('<patchcheck>', 0, 24);
 INSERT INTO [tb_reportingautopurge] VALUES ('<AutoPurge>', 0, 12);
+-- The preferred update site of the global auto-update rule, which the shared settings (general page, DKIM domains) read as a number.
+UPDATE [tb_autoupdate] SET [PREFERREDSITE] = '0' WHERE [id] = '<global>';
