@@ -319,3 +319,5 @@ INSERT INTO [tb_ldapsettings] VALUES ('1', 0, '', 389, '', 0, 1, '', '');
 INSERT INTO [tb_ews] VALUES ('default', 0, 0, '', 0, 0, 2, 6, 2, 0);
 INSERT INTO [tb_patchcheck] VALUES ('<patchcheck>', 0, 24);
 INSERT INTO [tb_reportingautopurge] VALUES ('<AutoPurge>', 0, 12);
+-- The update site that general.aspx reads beside the proxy (the first site of the list).
+UPDATE [tb_autoupdate] SET [PREFERREDSITE] = '0' WHERE [id] = '<global>';
