@@ -35,6 +35,17 @@ namespace BackEnd.Tests.RemotingHost
 			foreach (string file in new[] { "ML.Remoting.exe", "ML.Svc.dll", "LANDETRO.Common.dll", "MEC.Configuration.Base.dll", "MEC.Reporting.Base.dll" })
 				File.Copy(Path.Combine(Root, "bin", file), Dir + "bin/" + file);
 
+			// The Jet databases, laid from the scripts that ship with their parts where setup.sh lays them in the product folder.
+			foreach (string[] db in new[] { new[] { "014_MECConfigurationServices/config.sql", "bin/data/config.mdb" },
+				new[] { "119_MailEssentialsConfiguration/db/antispam_config.sql", "Antispam/config.mdb" },
+				new[] { "119_MailEssentialsConfiguration/db/avapicfg.sql", "EmailSecurity/Data/avapicfg.mdb" },
+				new[] { "119_MailEssentialsConfiguration/db/config.sql", "config.mdb" } })
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(Dir + db[1]));
+				using (Process sqlite = Process.Start(new ProcessStartInfo("sqlite3", "\"" + Dir + db[1] + "\" \".read " + Path.Combine(Root, db[0]) + "\"") { UseShellExecute = false }))
+					sqlite.WaitForExit();
+			}
+
 			Port = FreePort();
 			XmlDocument config = new XmlDocument();
 			config.Load(Path.Combine(Root, "bin", "ML.Remoting.exe.config"));

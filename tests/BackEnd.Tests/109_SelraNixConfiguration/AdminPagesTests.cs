@@ -53,7 +53,8 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("<a href=\"patchchecking.aspx\"><span id=\"ctl00_ContentPlaceHolder1_lbPatch_link\">Product Patches</span></a>", page);
 			Assert.Contains("Check for, download and install patches of MailGuard.", page);
 
-			// The settings page reads the rules database first, a Jet file that cannot be opened here: the site's error page.
+			// Without the relay mode of the suite key (no registrykey.ini in this product folder) the settings page lists IIS's SMTP
+			// servers through the directory, which is not here: the site's error page.
 			page = Page(port, "general.aspx");
 			Assert.Contains("<span id=\"lbl_Title\">MailGuard - an error occurred</span>", page);
 

@@ -52,7 +52,7 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
-		public void FilterPagesShowTheBackEndsSettingsAndAntiSpoofingEndsInTheJetDatabase()
+		public void FilterPagesShowTheBackEndsSettingsAndAntiSpoofingTheAntiSpamDatabase()
 		{
 			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
 			BayesianAnalysisObj bayesian = helper.GetBayesianInfo();
@@ -67,10 +67,10 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv1_chkAutoLearn\" type=\"checkbox\" name=\"ctl00$ContentPlaceHolder1$pv1$chkAutoLearn\" checked=\"checked\"", page);
 			page = Page(port, "SpamRazer.aspx");
 			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv3_RB_Quarantine\"", page);
-			// The anti-spoofing settings and address list are in the anti-spam database, a Jet file: the site's error page.
+			// The anti-spoofing settings and address list are in the anti-spam database: shown read-only (the licence is refused).
 			page = Page(port, "AntiSpoofing.aspx");
-			Assert.Contains("OleDb is not implemented.", page);
-			Assert.Contains("at MEC.Configuration.RemotingHelper.GetAntiSpoofing", page);
+			Assert.Contains("Block e-mails from outside that claim a local domain as sender", page);
+			Assert.DoesNotContain("an error occurred", page);
 		}
 
 		[Fact]

@@ -45,23 +45,18 @@ namespace BackEnd.Tests.FEViews
 			Assert.Equal("{\"d\":{\"IsEnabled\":true,\"AutoReplies\":[]}}", PageMethod(port, "AutoReplyList.aspx", "DeleteAutoReply", "{\"id\":1}"));
 		}
 		[Fact]
-		public void DisclaimerPagesOpenAndTheirStoreIsTheJetConfiguration()
+		public void DisclaimerIsAddedAndEditedInTheConfigurationDatabase()
 		{
 			int port = Start();
 			LogIn(port, "root", "secret");
 
-			string page = Page(port, "DisclaimerList.aspx");
-			Assert.Contains("style=\"font-weight:bold;\">Disclaimers</a>", page);
-			// The disclaimers are kept in the anti-spam configuration's Jet database: the list page method logs the failure.
-			Assert.Equal("{\"d\":null}", PageMethod(port, "DisclaimerList.aspx", "LoadList", "{}"));
-
-			// The editor's general tab lists the local domains from the same store: the site's error page.
-			page = Page(port, "Disclaimer.aspx?Id=new");
-			Assert.Contains("<span id=\"lbl_Title\">MailGuard - an error occurred</span>", page);
-			Assert.Contains("at SelraNix.Configuration.DisclaimerGeneral.Page_Load", page);
+			Assert.Contains("style=\"font-weight:bold;\">Disclaimers</a>", Page(port, "DisclaimerList.aspx"));
+			Assert.Equal("{\"d\":[]}", PageMethod(port, "DisclaimerList.aspx", "LoadList", "{}"));
+			Assert.Contains("Name of the disclaimer", Page(port, "Disclaimer.aspx?Id=new"));
 			Assert.Contains("\"Name\":\"New disclaimer\"", PageMethod(port, "Disclaimer.aspx", "Load", "{}"));
-			Assert.Throws<System.Net.WebException>(() => PageMethod(port, "Disclaimer.aspx", "Save", "{\"name\":\"Legal\",\"type\":0," +
-				"\"userGroupOrDomain\":\"example.com\",\"position\":2,\"html\":\"x\",\"HTMLEncoding\":0,\"plainText\":\"y\",\"plainTextEncoding\":0,\"exclusions\":\"\"}"));
+			PageMethod(port, "Disclaimer.aspx", "Save", "{\"name\":\"Legal\",\"type\":0," +
+				"\"userGroupOrDomain\":\"example.com\",\"position\":2,\"html\":\"x\",\"HTMLEncoding\":0,\"plainText\":\"y\",\"plainTextEncoding\":0,\"exclusions\":\"\"}");
+			Assert.Contains("\"Name\":\"Legal\"", PageMethod(port, "DisclaimerList.aspx", "LoadList", "{}"));
 		}
 		[Fact]
 		public void ContentFilteringPagesCheckARuleBeforeTheRulesDatabaseIsReached()

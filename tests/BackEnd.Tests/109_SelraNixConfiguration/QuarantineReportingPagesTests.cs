@@ -64,16 +64,19 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
-		public void ReportingPageEndsInTheJetConfigurationAndRssPageKeepsAFoldersFeed()
+		public void ReportingPageShowsItsDatabaseAndRssPageKeepsAFoldersFeed()
 		{
 			int port = Start();
 			LogIn(port, "root", "secret");
 			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/reportingnew.aspx";
 			string page = Get(ref url);
-			Assert.Contains("at MEC.Configuration.RemotingHelper.GetReportingSettings", page); // the reporting settings are in the anti-spam (Jet) configuration
-			// The RSS switch is a rule of the Jet rules database: the first load stops there, a postback lists the quarantine store's folders.
+			Assert.Contains("value=\"Data/REPORTS.FDB\"", page); // the reporting settings of the configuration database
+			// The RSS switch is a rule of the rules database; a folder's feed is kept by the quarantine store.
 			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/rss.aspx";
 			page = Get(ref url);
+			// Apply writes the switch (it stays as it was: the refused licence keeps it read-only) and says so
+			page = PostBack(ref url, page, Tabs + "CHK_EnableRSS", "on", Tabs + "BtnApply", "Apply");
+			Assert.Contains("Settings saved.", page);
 			IQuarFilterManager filters = backEnd.Get<IQuarantineStore>("QuarantineStore").getQuarFilterManager();
 			IQuarFilterDef def;
 			filters.createFilterDef(out def);
@@ -86,8 +89,6 @@ namespace BackEnd.Tests.FEViews
 			Assert.True(def.RssFeedEnabled);
 			Assert.Equal(30, def.RssFeedUpdateInterval);
 			Assert.Equal(50, def.RssFeedMaxItems);
-			page = PostBack(ref url, page, Tabs + "CHK_EnableRSS", "on", Tabs + "BtnApply", "Apply");
-			Assert.Contains("Some settings are not valid; check the tabs.", page); // the switch cannot be written
 		}
 	
 		[Fact]
