@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Xml;
+using BackEnd.Tests.RemotingHost;
 using Microsoft.Win32;
 using Xunit;
 
@@ -10,17 +12,22 @@ namespace BackEnd.Tests.E2007Install
 	/// Runs the post-install wizard as the installer does after a clean install, unattended: the product key
 	/// that registrykey.ini beside the program names holds modexch, the Exchange role keys say what this
 	/// server is, and the wizard ends by installing the transport agents through the Exchange helper, which
-	/// the PowerShell stand-in records beside the program.
+	/// the PowerShell stand-in records beside the program. Its configuration is the remoting host's (the
+	/// client rows of its config pointed at the host, SuitePath at the host's product folder), where the
+	/// settings it stores are read back through the host's MECS configuration.
 	/// </summary>
+	[Collection("Remoting host")]
 	public class E2007InstallTests : IDisposable
 	{
 		static readonly string Bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "bin"));
 		const string Roles = @"SOFTWARE\Microsoft\ExchangeServer\v15\";
+		readonly RemotingHostFixture fx;
 		readonly string dir = Path.Combine(Path.GetTempPath(), "e2k7wiz" + Guid.NewGuid().ToString("N"));
 		readonly string key = @"SOFTWARE\BackEndTests\E2k7Wiz" + Guid.NewGuid().ToString("N");
 
-		public E2007InstallTests()
+		public E2007InstallTests(RemotingHostFixture fx)
 		{
+			this.fx = fx;
 			// The product folder as the wizard sees it, with a product key of the test's own.
 			Directory.CreateDirectory(dir);
 			using (Process ln = Process.Start("sh", "-c \"ln -s '" + Bin + "'/* '" + dir + "'/\""))
@@ -32,6 +39,13 @@ namespace BackEnd.Tests.E2007Install
 			File.Delete(Path.Combine(dir, "e2k7wiz.exe"));
 			File.Copy(Path.Combine(Bin, "e2k7wiz.exe"), Path.Combine(dir, "e2k7wiz.exe"));
 			File.WriteAllText(Path.Combine(dir, "registrykey.ini"), "[registrykey]\nusekey=" + key + "\n");
+			XmlDocument config = new XmlDocument();
+			config.Load(Path.Combine(Bin, "e2k7wiz.exe.config"));
+			((XmlElement)config.SelectSingleNode("//appSettings/add[@key='SuitePath']")).SetAttribute("value", fx.Dir);
+			foreach (XmlElement client in config.SelectNodes("//system.runtime.remoting//client/wellknown"))
+				client.SetAttribute("url", client.GetAttribute("url").Replace(":8013/", ":" + fx.Port + "/"));
+			File.Delete(Path.Combine(dir, "e2k7wiz.exe.config"));
+			config.Save(Path.Combine(dir, "e2k7wiz.exe.config"));
 			using (RegistryKey k = Registry.LocalMachine.CreateSubKey(key + @"\Config"))
 				k.SetValue("modexch", 6);
 			Registry.LocalMachine.CreateSubKey(Roles + "MailboxRole").Close();
@@ -47,9 +61,10 @@ namespace BackEnd.Tests.E2007Install
 		}
 
 		[Fact]
-		public void CleanSilentRunInstallsTheTransportAgentsOnAHubServer()
+		public void CleanSilentRunInstallsTheTransportAgentsAndStoresTheServersSettings()
 		{
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(dir, "e2k7wiz.exe") + "\" clean silent");
+			info.WorkingDirectory = dir;
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;
 			info.RedirectStandardError = true;
@@ -65,6 +80,19 @@ namespace BackEnd.Tests.E2007Install
 			foreach (string agent in new[] { "LandetroAvRoutingAgent", "VelbeTia", "ZalmeZa" })
 				Assert.Contains("Enable-TransportAgent -TransportService 'Hub' -Identity '" + agent + "'", record);
 			Assert.EndsWith("Restart-Service 'MSExchangeTransport' -force:$true", record.TrimEnd());
+
+			// What the run stored, read back from the host: the Exchange mode and roles, the accepted domain and
+			// pickup folder that the Exchange stand-in gives, and the default action of a mailbox server.
+			SelraNix.ML.MECS.IConfiguration cfg = fx.Get<SelraNix.ML.MECS.IConfiguration>("MECSConfiguration");
+			XmlDocument exchange = new XmlDocument();
+			exchange.Load(Path.Combine(dir, "powershell-state.xml"));
+			Assert.Equal(6, cfg.GetModExch());
+			Assert.True(cfg.GetIsMailboxServer());
+			Assert.True(cfg.GetIsHubTransportServer());
+			Assert.Equal(new object[] { ((XmlElement)exchange.SelectSingleNode("//AcceptedDomain")).GetAttribute("DomainName") }, cfg.GetLocalDomains().ToArray());
+			Assert.Equal(Path.Combine(dir, "Pickup"), cfg.GetSMTPPickupFolder());
+			// move to the Exchange subfolder
+			Assert.Equal(1028, cfg.GetActionFlag("antispam1"));
 		}
 	}
 }
