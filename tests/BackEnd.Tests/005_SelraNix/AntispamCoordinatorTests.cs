@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Messaging;
 using System.Text;
 using System.Threading;
 using LANDETRO.ML.MiddleMan;
@@ -15,8 +13,8 @@ using Microsoft.Win32;
 using ML.Svc;
 using SelraNix.ML.QSS;
 using Xunit;
-using Rules = BackEnd.Tests.QasCoordinator.CoordinatorTests.Rules;
-using Rule = BackEnd.Tests.QasCoordinator.CoordinatorTests.Rule;
+using MEC.ConfigurationServices;
+using CoordinatorTests = BackEnd.Tests.QasCoordinator.CoordinatorTests;
 
 namespace BackEnd.Tests.AntispamCoordinator
 {
@@ -24,9 +22,9 @@ namespace BackEnd.Tests.AntispamCoordinator
 	/// The older QAS coordinator (005) in an AppDomain of its own, created from bin/ and started as the service
 	/// host does, with the plug-ins of the shipped bin/asqasc.xml (log action, tagging, move to inbox,
 	/// notification) over items that producers put into its MiddleMan queue, which the registry key under the
-	/// product's usekey names. The rule database (Jet in the product) is the 024 tests' small one, published
-	/// where the coordinator's ConfigurationService client row points. The quarantine action stores into the
-	/// store server (121) that the remoting host publishes.
+	/// product's usekey names. The rules come from the rules database that the remoting host publishes, where
+	/// the coordinator's ConfigurationService client row points; the test writes its rules there through
+	/// ConfigurationService. The quarantine action stores into the store server (121) of the remoting host.
 	/// </summary>
 	[Collection("Remoting host")]
 	public class AntispamCoordinatorTests : IDisposable
@@ -36,10 +34,18 @@ namespace BackEnd.Tests.AntispamCoordinator
 		readonly AppDomain domain;
 		readonly Runner runner;
 		readonly IQuarantineStore store;
+		readonly IRuleDb rules;
+		// the rules the items infringe: notify the manager; log only; quarantine (each logs to antispam.csv)
+		readonly string spam, other, quarantine;
 
 		public AntispamCoordinatorTests(RemotingHostFixture fx)
 		{
 			store = fx.Get<IQuarantineStore>("QuarantineStore");
+			rules = fx.Get<IRuleDb>("ConfigurationServices");
+			spam = NewRule("Spam rule", true, 3);
+			other = NewRule("Other rule", false, 3);
+			quarantine = NewRule("Quarantine rule", false, 0);
+			CoordinatorTests.LocalDomain(rules, "corp.com", true);
 			string root = AttendantService.AttendantServiceTests.Root;
 			foreach (string d in new[] { "MiddleQueue", "pickup", "temp", "Templates/notifymanager", "Templates/notifyuser" })
 				Directory.CreateDirectory(dir + d);
@@ -58,7 +64,7 @@ namespace BackEnd.Tests.AntispamCoordinator
 				"<add key=\"TempPath\" value=\"" + dir + "temp\"/>" +
 				"<add key=\"PickupDirectoryPath\" value=\"" + dir + "pickup\"/>" +
 				"</appSettings><system.runtime.remoting><application><client>" +
-				"<wellknown type=\"MEC.ConfigurationServices.ConfigurationService, MEC.ConfigurationServices\" url=\"rules://local/Rules\"/>" +
+				"<wellknown type=\"MEC.ConfigurationServices.ConfigurationService, MEC.ConfigurationServices\" url=\"tcp://127.0.0.1:" + fx.Port + "/ConfigurationServices\"/>" +
 				"<wellknown type=\"SelraNix.ML.QSS.QuarantineStoreServices, SelraNix.ML.QSS\" url=\"tcp://127.0.0.1:" + fx.Port + "/QuarantineStore\"/>" +
 				"</client></application></system.runtime.remoting></configuration>");
 			AppDomainSetup setup = new AppDomainSetup();
@@ -73,6 +79,20 @@ namespace BackEnd.Tests.AntispamCoordinator
 			runner.Stop(key);
 			AppDomain.Unload(domain);
 			Directory.Delete(dir, true);
+			foreach (string rule in new[] { spam, other, quarantine })
+				rules.Delete(rule);
+			CoordinatorTests.LocalDomain(rules, "corp.com", false);
+		}
+
+		/// <summary>A virus scanning rule written through ConfigurationService: it blocks, logs, and takes the action (0 quarantines; 3 neither quarantines nor deletes).</summary>
+		string NewRule(string name, bool notifyManager, int action)
+		{
+			IRule rule = rules.GetNewRule("Rule://virusscan");
+			foreach (var v in new Dictionary<string, object> { { "DISPLAYNAME", name }, { "BLOCK", true }, { "NOTIFYUSER", false }, { "NOTIFYMANAGER", notifyManager },
+				{ "ACTIONTYPE", action }, { "LOG", true }, { "LOGFILE", "antispam.csv" } })
+				rule.SetValue(v.Key, v.Value);
+			rules.Write(rule, true);
+			return (string)rule.GetValue("RECORDID");
 		}
 
 		static string Xsl(string body)
@@ -153,32 +173,32 @@ namespace BackEnd.Tests.AntispamCoordinator
 		public void ItemsAreLoggedTaggedResubmittedAndNotified()
 		{
 			runner.Start(key, dir);
-			string tagged = Enqueue("win a prize", 7, "Rule://antispam/1", ItemSchema.MES_ACTION_TAG_SUBJECT);
-			string moved = Enqueue("cheap pills", 7, "Rule://antispam/2", ItemSchema.MES_ACTION_MOVE_TO_INBOX);
+			string tagged = Enqueue("win a prize", 6, spam, ItemSchema.MES_ACTION_TAG_SUBJECT);
+			string moved = Enqueue("cheap pills", 6, other, ItemSchema.MES_ACTION_MOVE_TO_INBOX);
 			WaitUntilQueueIsDone();
 			Assert.Empty(Directory.GetFiles(Queue(".failed")));
 
-			// log action: one CSV line per item (rule 1 and 2 log to antispam.csv) and one DLE line with the CRC-32 of the message id
+			// log action: one CSV line per item (both rules log to antispam.csv) and one DLE line with the CRC-32 of the message id
 			string[] csv = File.ReadAllLines(dir + "Logs/antispam.csv");
 			Assert.Equal(2, csv.Length);
-			Assert.Contains(csv, l => l.StartsWith("\"18/12/2026\",\"14:30:00\",\"Bayesian\",\"<" + tagged + "@bad.example>\",\"win a prize\",\"spammer@bad.example\",\"someone@corp.com; other@elsewhere.example\",\"found\""));
+			Assert.Contains(csv, l => l.StartsWith("\"18/12/2026\",\"14:30:00\",\"Virus Scanning\",\"<" + tagged + "@bad.example>\",\"win a prize\",\"spammer@bad.example\",\"someone@corp.com; other@elsewhere.example\",\"found\""));
 			string dle = File.ReadAllText(dir + "Logs/dle.log");
 			Assert.Contains("QAS_LOGGING/Hash=" + (int)Crc32("<" + moved + "@bad.example>"), dle);
 			Assert.Contains("QAS_LOGGING/Recipients=someone@corp.com,True|other@elsewhere.example,False", dle);
 			// tagging: the message's subject carries the tag
 			Assert.Contains("Subject: [SPAM] - win a prize", File.ReadAllText(dir + "MiddleQueue/" + tagged + ".eml"));
-			// move to inbox resubmits the message to its recipient; notification tells the manager about rule 1
+			// move to inbox resubmits the message to its recipient; notification tells the manager about the spam rule
 			string[] mails = Array.ConvertAll(Directory.GetFiles(dir + "pickup"), File.ReadAllText);
 			Assert.Equal(2, mails.Length);
 			Assert.Contains(mails, m => m.Contains("Subject: cheap pills") && m.Contains("someone@corp.com") && m.Contains("Old-Message-ID: <" + moved + "@bad.example>"));
-			Assert.Contains(mails, m => m.Contains("Subject: notifymanager: Spam rule") && m.Contains("admin@corp.com"));
+			Assert.Contains(mails, m => m.Contains("Subject: notifymanager: Spam rule") && m.Contains("administrator@contoso.example"));
 		}
 
 		[Fact]
 		public void AnItemOfAScanPluginTheLogActionDoesNotKnowIsAbortedToTheFailedQueue()
 		{
 			runner.Start(key, dir);
-			string failed = Enqueue("unknown", 99, "Rule://antispam/2", 0);
+			string failed = Enqueue("unknown", 99, other, 0);
 			WaitUntilQueueIsDone();
 			Assert.Contains(failed, File.ReadAllText(Assert.Single(Directory.GetFiles(Queue(".failed")))));
 			Assert.Contains("PluginProcessingFailed", runner.Errors);
@@ -189,7 +209,7 @@ namespace BackEnd.Tests.AntispamCoordinator
 		{
 			runner.Start(key, dir);
 			string subject = "quarantined " + Guid.NewGuid().ToString("N");
-			Enqueue(subject, 17, "Rule://antispam/3", 0);
+			Enqueue(subject, 6, quarantine, 0);
 			WaitUntilQueueIsDone();
 			Assert.Empty(Directory.GetFiles(Queue(".failed")));
 			QuarFilterDef def = new QuarFilterDef("");
@@ -211,28 +231,6 @@ namespace BackEnd.Tests.AntispamCoordinator
 			{
 				Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + key + @"\MiddleMan", "MidManDir", dir + "MiddleQueue");
 				Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + key + @"\MiddleMan", "qname_base", "antispamqueue");
-				Rules rules = new Rules();
-				rules.Add("Rule://antispam/1", "Spam rule", "antispam", true, false, true);
-				rules.Add("Rule://antispam/2", "Other rule", "antispam", true, false, false);
-				rules.Add("Rule://antispam/3", "Quarantine rule", "antispam", true, false, false);
-				foreach (Rule r in rules.All.Values)
-				{
-					r.Values["ACTIONTYPE"] = r.Id.EndsWith("3") ? 0 : 3; // 0 quarantines; 3 neither quarantines nor deletes
-					r.Values["LOG"] = true;
-					r.Values["LOGFILE"] = "antispam.csv";
-				}
-				Rule general = new Rule("Rule://general/<General>");
-				general.Values["MANAGEREMAIL"] = "admin@corp.com";
-				general.Values["ENABLEREPORTS"] = true;
-				general.Values["ENABLEQAF"] = false;
-				general.Lists["LOCALDOMAIN"] = new ArrayList { "corp.com" };
-				rules.All[general.Id] = general;
-				rules.All["Rule://quardirharvest/1"] = new Rule("Rule://quardirharvest/1") { Values = { { "ENABLED", false } } };
-				Rule plugins = new Rule("Rule://scanplugins/plugins");
-				plugins.Lists["SCANPLUGIN"] = new ArrayList { new Hashtable { { "PLUGIN_ID", 7 }, { "PLUGIN_DISPLAYNAME", "Bayesian" }, { "PLUGIN_THREATPRIORITY", 5 } },
-					new Hashtable { { "PLUGIN_ID", 17 }, { "PLUGIN_DISPLAYNAME", "AVG AntiVirus" }, { "PLUGIN_THREATPRIORITY", 1000 } } };
-				rules.All[plugins.Id] = plugins;
-				ChannelServices.RegisterChannel(new RulesChannel(rules), false);
 				string root = AttendantService.AttendantServiceTests.Root;
 				coordinator = (IServicePlugin)Activator.CreateInstanceFrom(root + "/bin/SelraNix.ML.QAS.Coordinator.dll", "SelraNix.ML.QAS.Coordinator").Unwrap();
 				Assert.True(coordinator.Init(this));
@@ -251,44 +249,6 @@ namespace BackEnd.Tests.AntispamCoordinator
 			public void LogException(string PluginName, Exception Exception) { Errors += Exception.Message + "\n"; }
 			public void LogException(IServicePlugin Plugin, Exception Exception) { Errors += Exception.Message + "\n"; }
 		}
-	}
-
-	/// <summary>Carries the calls of a proxy whose URL starts with rules: to the test's rule database, in this domain.</summary>
-	class RulesChannel : IChannelSender, IMessageSink
-	{
-		readonly object rules;
-		public RulesChannel(object rules) { this.rules = rules; }
-		public string ChannelName { get { return "rules"; } }
-		public int ChannelPriority { get { return 100; } }
-		public IMessageSink NextSink { get { return null; } }
-
-		public string Parse(string url, out string objectURI)
-		{
-			objectURI = url;
-			return url.StartsWith("rules:") ? url : null;
-		}
-
-		public IMessageSink CreateMessageSink(string url, object remoteChannelData, out string objectURI)
-		{
-			objectURI = url;
-			return url != null && url.StartsWith("rules:") ? this : null;
-		}
-
-		public IMessage SyncProcessMessage(IMessage msg)
-		{
-			IMethodCallMessage call = (IMethodCallMessage)msg;
-			try
-			{
-				object result = rules.GetType().GetMethod(call.MethodName, (Type[])call.MethodSignature).Invoke(rules, call.Args);
-				return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
-			}
-			catch (System.Reflection.TargetInvocationException e)
-			{
-				return new ReturnMessage(e.InnerException, call);
-			}
-		}
-
-		public IMessageCtrl AsyncProcessMessage(IMessage msg, IMessageSink replySink) { throw new NotSupportedException(); }
 	}
 
 	/// <summary>The older coordinator as the README starts the program: listed in ASettings.xml, stopped by Enter.</summary>

@@ -2,38 +2,40 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Runtime.Remoting;
 using System.Threading;
+using System.Xml;
+using BackEnd.Tests.RemotingHost;
 using LANDETRO.ML.MiddleMan;
 using MEC;
 using MEC.ConfigurationServices;
 using MEC.QAS;
 using MailEssentials.Utilities.NativeWrappers;
 using ML.Svc;
+using SelraNix.ML.QSS;
 using Xunit;
 
 namespace BackEnd.Tests.QasCoordinator
 {
 	/// <summary>
 	/// The QAS coordinator (024) in an AppDomain of its own, initialized and started as the service
-	/// host does, over items that producers put into its MiddleMan queue. It loads the plug-ins of the
-	/// shipped bin/qasc.xml (or a list of the test's). The rule database that the coordinator and the
-	/// plug-ins reach through remoting is Jet in the product, which cannot run here: the runner
-	/// publishes a small one at the coordinator's client row, next to the quarantine store (108) and
-	/// the configuration back end.
+	/// host does, over items that the routing agent (029) hands the scan engine, which queues the infected
+	/// ones in its MiddleMan queue. It loads the plug-ins of the shipped bin/qasc.xml (or a list of the
+	/// test's). The rules database, the quarantine store server (121), the Quar store (108) and the
+	/// configuration back end are the remoting host's, reached through the client rows as the service
+	/// host's config names them.
 	/// </summary>
+	[Collection("Remoting host")]
 	public class CoordinatorTests : IDisposable
 	{
 		readonly string dir = Path.Combine(Path.GetTempPath(), "qas" + Guid.NewGuid().ToString("N")) + "/";
+		readonly RemotingHostFixture fx;
 		readonly AppDomain domain;
 		readonly Runner runner;
 
-		public CoordinatorTests()
+		public CoordinatorTests(RemotingHostFixture fx)
 		{
-			int port = FreePort();
-			string url = "tcp://127.0.0.1:" + port + "/";
+			this.fx = fx;
+			string url = "tcp://127.0.0.1:" + fx.Port + "/";
 			foreach (string d in new[] { "MiddleQueue", "Raw", "pickup", "temp", "Templates/notifymanager", "Templates/notifyuser" })
 				Directory.CreateDirectory(dir + d);
 			foreach (string t in new[] { "notifymanager", "notifyuser" })
@@ -41,22 +43,25 @@ namespace BackEnd.Tests.QasCoordinator
 				File.WriteAllText(dir + "Templates/" + t + "/subject.txt", Xsl(t + ": <xsl:value-of select=\"/properties/infringedrules/rule\"/> / <xsl:value-of select=\"/properties/itemsubject\"/> after <xsl:value-of select=\"/properties/qaspluginlist\"/>"));
 				File.WriteAllText(dir + "Templates/" + t + "/text.txt", Xsl("<xsl:value-of select=\"/properties\"/>"));
 			}
+			// the test's own binding redirects (MimeKit's dependencies) with the coordinator's settings and client rows
+			XmlDocument own = new XmlDocument();
+			own.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
 			File.WriteAllText(dir + "app.config",
-				"<configuration><appSettings>" +
+				"<configuration>" + own.SelectSingleNode("/configuration/runtime").OuterXml + "<appSettings>" +
 				"<add key=\"ProductPath\" value=\"" + AttendantService.AttendantServiceTests.Root + "\"/>" +
 				"<add key=\"MalwareMiddleQueuePath\" value=\"" + dir + "MiddleQueue\"/>" +
 				"<add key=\"AntispamMiddleQueuePath\" value=\"" + dir + "Raw\"/>" +
 				"<add key=\"QASubmissionMinutes\" value=\"600\"/>" +
-				"<add key=\"QuarantinePath\" value=\"" + dir + "Quarantine\"/>" +
 				"<add key=\"TemplatePath\" value=\"" + dir + "Templates\"/>" +
 				"<add key=\"TempPath\" value=\"" + dir + "temp\"/>" +
 				"<add key=\"PickupDirectoryPath\" value=\"" + dir + "pickup\"/>" +
 				"<add key=\"ModExch\" value=\"3\"/>" +
 				"<add key=\"SettingsDir\" value=\"" + dir + "\"/>" +
 				"</appSettings><system.runtime.remoting><application><channels>" +
-				"<channel ref=\"tcp\" name=\"qas\" port=\"" + port + "\" bindTo=\"127.0.0.1\"/>" +
+				"<channel ref=\"tcp\" name=\"qas\" port=\"0\" bindTo=\"127.0.0.1\"/>" +
 				"</channels><client>" +
-				"<wellknown type=\"MEC.ConfigurationServices.IRuleDb, MEC.ConfigurationServices\" url=\"" + url + "Rules\"/>" +
+				"<wellknown type=\"MEC.ConfigurationServices.IRuleDb, MEC.ConfigurationServices\" url=\"" + url + "ConfigurationServices\"/>" +
+				"<wellknown type=\"SelraNix.ML.QSS.QuarantineStoreServices, SelraNix.ML.QSS\" url=\"" + url + "QuarantineStore\"/>" +
 				"<wellknown type=\"SelraNix.ML.Quar.IQuar, SelraNix.ML.Quar\" url=\"" + url + "Quar\"/>" +
 				"<wellknown type=\"MEC.Configuration.Base.IRemotingHelper, MEC.Configuration.Base\" url=\"" + url + "RemotingHelper\"/>" +
 				"</client></application></system.runtime.remoting></configuration>");
@@ -75,15 +80,6 @@ namespace BackEnd.Tests.QasCoordinator
 			Directory.Delete(dir, true);
 		}
 
-		static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
 		static string Xsl(string body)
 		{
 			return "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\"><xsl:output method=\"text\"/>" +
@@ -92,7 +88,7 @@ namespace BackEnd.Tests.QasCoordinator
 
 		static string Report(string rule)
 		{
-			return "<ThreatReport><threat><threatpluginid>7</threatpluginid><threatinfringedruleid>" + rule +
+			return "<ThreatReport><threat><threatpluginid>6</threatpluginid><threatinfringedruleid>" + rule +
 				"</threatinfringedruleid><threatdetail>found</threatdetail><isitemlevel>true</isitemlevel></threat></ThreatReport>";
 		}
 
@@ -126,7 +122,7 @@ namespace BackEnd.Tests.QasCoordinator
 				{ ItemSchema.MES_ACTIONS_PROP_MAIL_SUBJECT, subject },
 				{ ItemSchema.MES_ACTIONS_PROP_MAIL_BLOCK_REPORT, "Keyword filter" },
 				{ ItemSchema.MES_ACTIONS_PROP_MAIL_MESSAGE_ID, "<" + id + "@bad.example>" },
-				{ ns + "quarantine/pluginid", 7 },
+				{ ns + "quarantine/pluginid", 6 },
 				{ ns + "quarantine/processtime", DateTime.Now },
 				{ ns + "quarantine/emailid", "{" + id + "}" },
 			};
@@ -152,28 +148,76 @@ namespace BackEnd.Tests.QasCoordinator
 			Assert.Fail("the coordinator did not take the items");
 		}
 
-		[Fact]
-		public void ItemsGoThroughThePluginsAndAMalformedReportIsAbortedToFailed()
+		/// <summary>Sets a value of a rule in the rules database through ConfigurationService, as the rule pages do.</summary>
+		internal static void SetRuleValue(IRuleDb rules, string id, string name, object value)
 		{
-			runner.Start(AttendantService.AttendantServiceTests.Root + "/bin/", dir);
-			string first = Enqueue("win a prize", "someone@corp.com", Report("Rule://contentchecking/1"));
-			string second = Enqueue("cheap pills", "other@corp.com", Report("Rule://contentchecking/2"));
-			Enqueue("broken", "third@corp.com", "<ThreatReport><threat>");
-			WaitUntilQueueIsDone();
+			IRule rule = rules.Read(id);
+			rule.SetValue(name, value);
+			rules.Write(rule, false);
+		}
 
-			// the quarantine action stored both messages, each for its recipient
-			Assert.Equal(new[] { "someone@corp.com" }, runner.StoredUsers(first));
-			Assert.Equal(new[] { "other@corp.com" }, runner.StoredUsers(second));
-			Assert.Equal(File.ReadAllText(dir + "Raw/" + first + ".eml"), File.ReadAllText(dir + "Quarantine/" + first + ".eml"));
-			// the notification plug-in told the manager about the rule that asks for it (rule 1), after
-			// the routing (3) and quarantine (1) plug-ins, in the priority order of qasc.xml
-			string[] mails = Directory.GetFiles(dir + "pickup");
-			string mail = File.ReadAllText(Assert.Single(mails));
-			Assert.Contains("Subject: notifymanager: Keyword rule / win a prize after 3;1;", mail);
-			Assert.Contains("X-Receiver: admin@corp.com", mail);
-			// the malformed report was aborted to the failed queue
-			Assert.Single(Directory.GetFiles(Queue(".failed")));
-			Assert.Contains("PropertyDataCorrupt", runner.Errors);
+		/// <summary>Adds (or removes) a local domain of the general rule through ConfigurationService.</summary>
+		internal static void LocalDomain(IRuleDb rules, string domain, bool add)
+		{
+			IRule general = rules.Read("Rule://general/<General>");
+			IRuleValueList list = general.GetValueEx("LOCALDOMAIN");
+			if (add)
+				list.AddValue("LOCALDOMAIN", domain);
+			else
+				for (int i = list.Count - 1; i >= 0; i--)
+					if (domain.Equals(list.GetValue("LOCALDOMAIN", i)))
+						list.DeleteValue(i);
+			general.SetValueEx("LOCALDOMAIN", list);
+			rules.Write(general, false);
+		}
+
+		string[] Mails()
+		{
+			return Array.ConvertAll(Directory.GetFiles(dir + "pickup"), File.ReadAllText);
+		}
+
+		// The virus scanning rule that setup lays blocks, quarantines and notifies the administrator; the recipient
+		// (of a local domain) is notified only once the rule's NOTIFYUSER is set.
+		[Fact]
+		public void AnInfectedMessageIsStoredAndNotifiedAsTheRuleSaysAndAMalformedReportIsAbortedToFailed()
+		{
+			IRuleDb rules = fx.Get<IRuleDb>("ConfigurationServices");
+			LocalDomain(rules, "corp.example", true);
+			try
+			{
+				runner.Start(AttendantService.AttendantServiceTests.Root + "/bin/");
+				string subject = "virus " + Guid.NewGuid().ToString("N").Substring(0, 8);
+				Assert.True(runner.Send("Message-ID: <" + subject + "@x>\r\nSubject: " + subject + "\r\n\r\n" + ExchangeAgents.ExchangeAgentTests.Eicar + "\r\n"));
+				Assert.False(runner.Send("Subject: clean\r\n\r\nbody\r\n"));
+				WaitUntilQueueIsDone();
+
+				// the quarantine action (026) stored it in the store server
+				QuarFilterDef def = new QuarFilterDef("");
+				def.FilterDefString = QuarFilterCoDec.GetDefStringFromFilter(new QuarSimpleFilter("ItemSubject", FILTEROPERATORS.CONTAINS, subject));
+				ArrayList page;
+				fx.Get<IQuarantineStore>("QuarantineStore").getQuarFilterManager().getQuarSnapShotFromFilter(def, null, 10).getPage(1, out page);
+				Assert.Equal(subject, ((Hashtable)Assert.Single(page))["ItemSubject"]);
+				// the notification plug-in told the administrator of the rules database, after the routing (3) and
+				// quarantine (4) plug-ins, in the priority order of qasc.xml; not the recipient
+				string mail = Assert.Single(Mails());
+				Assert.Contains("Subject: notifymanager: Virus Scanning / " + subject + " after 3;4;", mail);
+				Assert.Contains("administrator@contoso.example", mail);
+
+				SetRuleValue(rules, "Rule://virusscan/virusscan", "NOTIFYUSER", true);
+				Assert.True(runner.Send("Subject: again " + subject + "\r\n\r\n" + ExchangeAgents.ExchangeAgentTests.Eicar + "\r\n"));
+				Enqueue("broken", "third@corp.example", "<ThreatReport><threat>");
+				WaitUntilQueueIsDone();
+				Assert.Equal(3, Mails().Length);
+				Assert.Contains(Mails(), m => m.Contains("Subject: notifyuser: Virus Scanning / again " + subject) && m.Contains("carol@corp.example"));
+				// the malformed report was aborted to the failed queue
+				Assert.Single(Directory.GetFiles(Queue(".failed")));
+				Assert.Contains("PropertyDataCorrupt", runner.Errors);
+			}
+			finally
+			{
+				SetRuleValue(rules, "Rule://virusscan/virusscan", "NOTIFYUSER", false);
+				LocalDomain(rules, "corp.example", false);
+			}
 		}
 
 		[Fact]
@@ -185,12 +229,12 @@ namespace BackEnd.Tests.QasCoordinator
 				"</StartupObject><Enabled>true</Enabled><PluginID>5</PluginID></Plugin>" +
 				"<Plugin><Path>bin/SelraNix.ML.Quar.dll</Path><Priority>2</Priority><StartupObject>Quar.QA.QuarantineAction</StartupObject><Enabled>true</Enabled><PluginID>1</PluginID></Plugin>" +
 				"</Plugins>");
-			string leftOver = Enqueue("from the last run", "someone@corp.com", Report("Rule://contentchecking/2"));
+			string leftOver = Enqueue("from the last run", "someone@corp.com", Report("Rule://virusscan/virusscan"));
 			foreach (string file in Directory.GetFiles(Queue(""), "*.item"))
 				File.Move(file, Queue(".inflight/") + Path.GetFileName(file));
 
-			runner.Start(dir, dir);
-			string stopped = Enqueue("stop", "other@corp.com", Report("Rule://contentchecking/2"));
+			runner.Start(dir);
+			string stopped = Enqueue("stop", "other@corp.com", Report("Rule://virusscan/virusscan"));
 			WaitUntilQueueIsDone();
 
 			Assert.Equal(new[] { "someone@corp.com" }, runner.StoredUsers(leftOver));
@@ -218,34 +262,25 @@ namespace BackEnd.Tests.QasCoordinator
 			string configDir;
 			public string Errors = "";
 
-			public void Start(string configDir, string storeDir)
+			public void Start(string configDir)
 			{
 				this.configDir = configDir;
 				coordinator = new Coordinator();
-				Assert.True(coordinator.Init(this));
-				Rules rules = new Rules();
-				rules.Add("Rule://contentchecking/1", "Keyword rule", "contentchecking", true, false, true);
-				rules.Add("Rule://contentchecking/2", "Attachment rule", "contentchecking", true, false, false);
-				Rule general = new Rule("Rule://general/<General>");
-				general.Values["MANAGEREMAIL"] = "admin@corp.com";
-				general.Lists["LOCALDOMAIN"] = new ArrayList { "corp.com" };
-				rules.All[general.Id] = general;
-				RemotingServices.Marshal(rules, "Rules");
-				var store = new SelraNix.ML.Quar.QuarStore();
-				RemotingServices.Marshal(store, "Quar");
-				store.Init(storeDir);
-				RemotingServices.Marshal(new MEC.Configuration.RemotingHelper(), "RemotingHelper");
-				// client and server share this domain: two coordinator threads that get one rule marshalled for the
-				// first time at once met a SerializationException in Mono's remoting, so the rules are marshalled now
-				foreach (Rule r in rules.All.Values)
-					RemotingServices.Marshal(r);
-				Assert.True(coordinator.Start());
+				if (!coordinator.Init(this) || !coordinator.Start())
+					throw new InvalidOperationException("the coordinator did not start: " + Errors);
 			}
 
 			public void Stop()
 			{
 				if (coordinator != null)
 					coordinator.Stop();
+			}
+
+			/// <summary>Gives the message to carol through the routing agent (029); true when the agent took it out of the mail flow.</summary>
+			public bool Send(string mime)
+			{
+				var agent = ExchangeAgents.ExchangeAgentTests.Agent<Microsoft.Exchange.Data.Transport.Routing.RoutingAgent>("MEC.ExchangeAgents.LandetroAvRoutingAgent.dll");
+				return agent.RaiseSubmittedMessage(ExchangeAgents.ExchangeAgentTests.Item(mime, "carol@corp.example")).Deleted;
 			}
 
 			public string[] StoredUsers(string id)
@@ -257,74 +292,6 @@ namespace BackEnd.Tests.QasCoordinator
 			public void LogEvent(string Message, int EventID) { }
 			public void LogException(string PluginName, Exception Exception) { Errors += Exception.Message + "\n"; }
 			public void LogException(IServicePlugin Plugin, Exception Exception) { Errors += Exception.Message + "\n"; }
-		}
-
-		/// <summary>The rule database the coordinator and the plug-ins read (Jet in the product).</summary>
-		public class Rules : MarshalByRefObject, IRuleDb
-		{
-			public readonly Dictionary<string, Rule> All = new Dictionary<string, Rule>();
-
-			public void Add(string id, string name, string type, bool block, bool notifyUser, bool notifyManager)
-			{
-				Rule r = new Rule(id);
-				r.Values["DISPLAYNAME"] = name;
-				r.Values["RULETYPE"] = type;
-				r.Values["BLOCK"] = block;
-				r.Values["NOTIFYUSER"] = notifyUser;
-				r.Values["NOTIFYMANAGER"] = notifyManager;
-				r.Values["RECORDID"] = id;
-				r.Values["EXCLUDE"] = true;
-				All[id] = r;
-			}
-
-			public IRule Read(string strRuleID) { return All[strRuleID]; }
-			public object GetDBValue(int iValueID) { return 1; }
-			public IRule GetNewRule(string strRuleID) { throw new NotSupportedException(); }
-			public IEnumRules EnumRules(string strUserID, string strRuleType) { throw new NotSupportedException(); }
-			public void Write(IRule rule, bool bFailIfExists) { throw new NotSupportedException(); }
-			public void Delete(string strRuleID) { throw new NotSupportedException(); }
-			public void TriggerUSNUpdate() { }
-			public override object InitializeLifetimeService() { return null; }
-		}
-
-		public class Rule : MarshalByRefObject, IRule
-		{
-			public readonly string Id;
-			public readonly Hashtable Values = new Hashtable();
-			public readonly Dictionary<string, ArrayList> Lists = new Dictionary<string, ArrayList>();
-			public Rule(string id) { Id = id; }
-
-			public object GetValue(string strValueID) { return Values[strValueID]; }
-			public IRuleValueList GetValueEx(string strValueID) { return new ValueList(Lists[strValueID]); }
-			public IEnumUsers EnumUsers() { return new Users(); }
-			public void Close() { }
-			public void AddUser(string strUserID) { throw new NotSupportedException(); }
-			public void DeleteUser(string strUserID) { throw new NotSupportedException(); }
-			public void SetValue(string strValueID, object Value) { throw new NotSupportedException(); }
-			public void SetValueEx(string strValueID, IRuleValueList Value) { throw new NotSupportedException(); }
-			public override object InitializeLifetimeService() { return null; }
-		}
-
-		public class ValueList : MarshalByRefObject, IRuleValueList
-		{
-			readonly ArrayList values;
-			public ValueList(ArrayList values) { this.values = values; }
-			public int Count { get { return values.Count; } }
-			public object GetValue(string strValueID, int Index) { return values[Index] is IDictionary ? ((IDictionary)values[Index])[strValueID] : values[Index]; }
-			public void Close() { }
-			public void AddValue(string strValueID, object Value) { throw new NotSupportedException(); }
-			public void DeleteValue(int Index) { throw new NotSupportedException(); }
-			public int FindValue(string strValueID, int Index, object Value) { throw new NotSupportedException(); }
-			public void SetValue(string strValueID, int Index, object Value) { throw new NotSupportedException(); }
-		}
-
-		public class Users : MarshalByRefObject, IEnumUsers
-		{
-			public string CurrentUser { get { return null; } }
-			public object Current { get { return null; } }
-			public bool MoveNext() { return false; }
-			public void Reset() { }
-			public void Close() { }
 		}
 	}
 }

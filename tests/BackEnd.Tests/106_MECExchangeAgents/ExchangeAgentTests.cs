@@ -18,9 +18,9 @@ namespace BackEnd.Tests.ExchangeAgents
 	public class ExchangeAgentTests
 	{
 		static readonly string Bin = Path.Combine(AttendantService.AttendantServiceTests.Root, "bin");
-		const string Eicar = @"X5O!P%@AP[4\PZX54(P^)7CC)7}$EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*";
+		internal const string Eicar = @"X5O!P%@AP[4\PZX54(P^)7CC)7}$EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*";
 
-		static T Agent<T>(string assembly)
+		internal static T Agent<T>(string assembly)
 		{
 			Assembly a = Assembly.LoadFrom(Path.Combine(Bin, assembly));
 			Type factoryType = a.GetTypes().Single(t => !t.IsAbstract && typeof(AgentFactory).IsAssignableFrom(t));
@@ -28,7 +28,7 @@ namespace BackEnd.Tests.ExchangeAgents
 			return (T)factoryType.GetMethod("CreateAgent").Invoke(factory, new object[] { new SmtpServer("test") });
 		}
 
-		static MailItem Item(string mime, string to, DeliveryMethod inbound = DeliveryMethod.Smtp)
+		internal static MailItem Item(string mime, string to, DeliveryMethod inbound = DeliveryMethod.Smtp)
 		{
 			return new MailItem(Encoding.ASCII.GetBytes(mime), new RoutingAddress("bob@corp.example"), new[] { new RoutingAddress(to) }, inbound);
 		}
