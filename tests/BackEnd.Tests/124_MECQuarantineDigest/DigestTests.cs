@@ -30,7 +30,8 @@ namespace BackEnd.Tests.QuarantineDigest
 		}
 
 		// Every user of the store except those of the list gets one digest of their items; an address
-		// the settings page marked for deletion no longer excludes its user.
+		// the settings page marked for deletion no longer excludes its user. With DigestPostmaster empty, as the
+		// host config ships it, the sender is the administrator of the rules database.
 		[Fact]
 		public void EachRecipientButTheExcludedGetsADigestOfTheirItems()
 		{
@@ -56,7 +57,7 @@ namespace BackEnd.Tests.QuarantineDigest
 
 			File.WriteAllText(dir + "app.config",
 				"<configuration><appSettings>" +
-				"<add key='DigestUserLookup' value='0'/><add key='QuarDigestTesting' value='2'/><add key='DigestPostmaster' value='postmaster@corp.example'/>" +
+				"<add key='DigestUserLookup' value='0'/><add key='QuarDigestTesting' value='2'/><add key='DigestPostmaster' value=''/>" +
 				"<add key='SuitePath' value='" + RemotingHostFixture.Root + "'/><add key='TemplatePath' value='" + dir + "Templates'/>" +
 				"<add key='PickupDirectoryPath' value='" + dir + "pickup/'/><add key='TempPath' value='" + dir + "'/>" +
 				"</appSettings><system.runtime.remoting><application><client>" +
@@ -74,7 +75,7 @@ namespace BackEnd.Tests.QuarantineDigest
 				string body = toCarol.Replace("=\r\n", "");
 				Assert.Contains("[Prize]", body);
 				Assert.Contains("[Pills]", body);
-				Assert.Contains("From: postmaster@corp.example", toCarol);
+				Assert.Contains("From: administrator@contoso.example", toCarol);
 				Assert.DoesNotContain(mails, t => t.Contains("To: " + bob));
 			}
 			finally
