@@ -28,9 +28,9 @@ namespace BackEnd.Tests.ExchangeAgents
 			return (T)factoryType.GetMethod("CreateAgent").Invoke(factory, new object[] { new SmtpServer("test") });
 		}
 
-		internal static MailItem Item(string mime, string to, DeliveryMethod inbound = DeliveryMethod.Smtp)
+		internal static MailItem Item(string mime, string to, DeliveryMethod inbound = DeliveryMethod.Smtp, string from = "bob@corp.example")
 		{
-			return new MailItem(Encoding.ASCII.GetBytes(mime), new RoutingAddress("bob@corp.example"), new[] { new RoutingAddress(to) }, inbound);
+			return new MailItem(Encoding.ASCII.GetBytes(mime), new RoutingAddress(from), new[] { new RoutingAddress(to) }, inbound);
 		}
 
 		static string Text(MailItem item)
