@@ -36,6 +36,7 @@ Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity", "Build", "1")
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\MiddleMan", "MidManDir", "'"$(pwd)/MiddleQueue"'");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\MiddleMan", "qname_base", "antispamqueue");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\antispam", "Path", "'"$(pwd)/Antispam/"'");
+Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\antispam\Engines\ENGCFG", "Refresh", 0);
 Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\MSECGW\ProductName", "MajorVer", "1");
 Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\MSECGW\ProductName", "MinorVer", "0");
 Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\MSECGW\ProductName", "Long", "MailGuard Server");

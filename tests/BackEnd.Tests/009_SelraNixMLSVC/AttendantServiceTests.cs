@@ -14,8 +14,11 @@ namespace BackEnd.Tests.AttendantService
 	{
 		internal static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
 
-		/// <summary>Enter is sent at once, or once a line holds waitFor (or the output ends; at most 60 s).</summary>
-		internal static string RunHost(string productDir, string waitFor = null)
+		/// <summary>
+		/// Enter is sent at once, or once a line holds waitFor (or the output ends; at most 60 s) and running has run.
+		/// A host that must end then and does not fails the test; one that may not end is killed after 60 s.
+		/// </summary>
+		internal static string RunHost(string productDir, string waitFor = null, Action running = null, bool ends = true)
 		{
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Root, "bin", "SelraNix.ML.SVC.exe") + "\"");
 			info.WorkingDirectory = productDir;
@@ -38,7 +41,11 @@ namespace BackEnd.Tests.AttendantService
 				host.Start();
 				host.BeginOutputReadLine();
 				seen.WaitOne(60000);
+				if (running != null)
+					running();
 				try { host.StandardInput.WriteLine(); } catch (IOException) { }
+				if (!host.WaitForExit(60000) && !ends)
+					host.Kill();
 				Assert.True(host.WaitForExit(60000));
 				host.WaitForExit();
 				lock (output)
