@@ -84,7 +84,7 @@ namespace BackEnd.Tests.RestApi
 			Assert.Equal(HttpStatusCode.InternalServerError, ((HttpWebResponse)bad.Response).StatusCode);
 
 			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
-			// one filter's actions and a greylist exclusion (their GET routes also read Jet, which is not here)
+			// one filter's actions and a greylist exclusion
 			Send("POST", "actions", "{\"ConfigurationType\":\"spamrazer\",\"Configuration\":{\"ActionType\":1,\"IsTagEmailWithText\":true,\"TagEmailWithText\":\"[SPAM]\"}}");
 			Assert.Equal("[SPAM]", helper.GetSpamRazerInfo().Actions.TagEmailWithText);
 			Assert.Equal(ActionType.Delete, helper.GetSpamRazerInfo().Actions.ActionType);
@@ -95,6 +95,18 @@ namespace BackEnd.Tests.RestApi
 			Assert.Contains(helper.GetUserManagementObject().UserList, u => u.Sid == "S-1-5-21-1-2-3-1001" && u.RoleName.Contains("QuarAdmin"));
 			Send("DELETE", "users/S-1-5-21-1-2-3-1001");
 			Assert.DoesNotContain(helper.GetUserManagementObject().UserList, u => u.Sid == "S-1-5-21-1-2-3-1001");
+		}
+
+		[Fact]
+		public void GreylistSettingsAreReadWrittenAndAnInvalidPeriodRefused()
+		{
+			Assert.Contains("\"useIpWhitelist\": true", Send("GET", "greylist"));
+			Assert.Contains("\"SpamRazerConfiguration\":{\"ActionType\":", Send("GET", "actions"));
+			Send("POST", "greylist/update", "{\"UseIpWhitelist\":false}");
+			Assert.Contains("\"useIpWhitelist\": false", Send("GET", "greylist"));
+			WebException bad = Assert.Throws<WebException>(() => Send("POST", "greylist/update", "{\"BlockPeriod\":-5}"));
+			Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)bad.Response).StatusCode);
+			Send("POST", "greylist/update", "{\"UseIpWhitelist\":true}");
 		}
 
 		[Fact]
