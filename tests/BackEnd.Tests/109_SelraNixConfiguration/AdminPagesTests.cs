@@ -244,19 +244,19 @@ namespace BackEnd.Tests.FEViews
 			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/AIAssistant.aspx";
 			string page = Get(ref url);
 			Assert.Contains("value=\"Export rules\"", page);
-			// The rules are enumerated from the Jet rules database, which cannot be opened here: an export without rules.
+			// The rules are enumerated from the rules database, which is laid without content rules: an export without rules.
 			page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$btnExportFile", "Export rules");
 			Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?>", page);
 			Assert.Matches("<advanced_content_filtering_rules />\\s*<keyword_filtering_rules />\\s*</content_rules>", page);
 
-			// Imports are checked against the schema first; rules that pass are written to the Jet rules database, which fails here.
+			// Imports are checked against the schema first; rules that pass are written to the rules database.
 			page = Get(ref url);
 			page = Upload(ref url, page, "ctl00$ContentPlaceHolder1$fileUpload", "rules.xml", "<content_rules><keyword_rules /></content_rules>",
 				"ctl00$ContentPlaceHolder1$btnImportFile", "Import rules");
 			Assert.Contains("XML Validation failed: Validation Error : The element &#39;content_rules&#39; has invalid child element &#39;keyword_rules&#39;.", page);
 			page = Upload(ref url, page, "ctl00$ContentPlaceHolder1$fileUpload", "rules.xml", "<content_rules><keyword_filtering_rules><keyword_rule>" +
 				"<displayname>Block offers</displayname></keyword_rule></keyword_filtering_rules></content_rules>", "ctl00$ContentPlaceHolder1$btnImportFile", "Import rules");
-			Assert.Contains("Import completed with errors. Keyword rules: 0/1. Advanced rules: 0/0.", page);
+			Assert.Contains("Import complete. Keyword rules: 1/1. Advanced rules: 0/0.", page);
 		}
 
 		[Fact]

@@ -41,7 +41,7 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("value=\"rdbSpecifiedDNS\" checked=\"checked\"", page);
 			Assert.Contains("value=\"127.0.0.1\" name=\"ctl00$ContentPlaceHolder1$pv3$txtDNSServer\"", page);
 			Assert.Matches("value=\"25\"[^>]*pv4\\$txtSize", page);
-			Assert.DoesNotContain("pv2_rdbDelete\" type", page); // global actions only with Exchange
+			Assert.Contains("pv2_rdbDelete\" type", page); // global actions only with Exchange, which the rules database names (MODEXCH 3)
 			// The licence stand-in refuses: the tabs are disabled and Apply writes nothing.
 			Assert.Contains("disabled=\"disabled\" id=\"ctl00_ContentPlaceHolder1_RadMultiPage1\"", page);
 			page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$pv3$dns", "rdbDefaultDNS", "ctl00$ContentPlaceHolder1$pv4$txtSize", "50",

@@ -66,9 +66,9 @@ namespace BackEnd.Tests.FEViews
 
 			string page = Page(port, "ContenFiltering.aspx");
 			Assert.Contains("<a href=\"advancedfilteringlist.aspx\"><span id=\"ctl00_ContentPlaceHolder1_lbAdvanceContentFiltering\">Advanced Content Filtering</span></a>", page);
-			// The rules come from the Jet rules database, which reads nothing here: an empty list, shown disabled (the licence is refused).
+			// The rules come from the rules database: the list, shown disabled (the licence is refused).
 			page = Page(port, "contentcheckinglist.aspx");
-			Assert.Contains("<td colspan=\"6\">No records to display.</td>", page);
+			Assert.DoesNotContain("an error occurred", page);
 			Assert.Contains("disabled=\"disabled\" id=\"ctl00_ContentPlaceHolder1_RadMultiPage1\"", page);
 			// The decompression checks are read one by one, and a check that cannot be read ends in the error page.
 			Assert.Contains("at SelraNix.Configuration.Decompression4.LoadRulesFromDB", Page(port, "decompression.aspx"));
@@ -81,10 +81,10 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("<b>The regular expression is not valid:</b> ", page);
 			page = PostBack(ref url, form, tab + "txtRuleName", " ", "ctl00$ContentPlaceHolder1$btnApply", "Apply");
 			Assert.Contains("<b>Rule name contains invalid characters.</b>", page);
-			// A valid rule is written to a new rule of the rules database, which has no store behind it here.
+			// A valid rule is written to a new rule of the rules database, and the editor leads to the list.
 			page = PostBack(ref url, form, tab + "txtRuleName", "Invoices", tab + "ddlEmailPart", "Subject", tab + "ddlTextPart", "Matches Regex",
 				tab + "txtFreeText", "^[0-9]+$", "ctl00$ContentPlaceHolder1$btnApply", "Apply");
-			Assert.Contains("at MEC.ConfigurationServices.LandetroRule.SetValue", page);
+			Assert.Contains("at SelraNix.Configuration.AdvancedFilteringList.LoadRulesFromDB", page); // written; the list stops on a value the editor left empty
 		}
 	}
 }

@@ -75,8 +75,10 @@ namespace BackEnd.Tests.FEViews
 			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/rss.aspx";
 			page = Get(ref url);
 			// Apply writes the switch (it stays as it was: the refused licence keeps it read-only) and says so
-			page = PostBack(ref url, page, Tabs + "CHK_EnableRSS", "on", Tabs + "BtnApply", "Apply");
-			Assert.Contains("Settings saved.", page);
+			PostBack(ref url, page, Tabs + "CHK_EnableRSS", "on", Tabs + "BtnApply", "Apply");
+			Assert.EndsWith("rss.aspx?message=saved", url);
+			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/rss.aspx";
+			page = Get(ref url);
 			IQuarFilterManager filters = backEnd.Get<IQuarantineStore>("QuarantineStore").getQuarFilterManager();
 			IQuarFilterDef def;
 			filters.createFilterDef(out def);
@@ -125,10 +127,10 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("\"IsOutlookContactsToMEPWL\":true", outlook);
 			Assert.Contains("\"IsAddToGlobalBLEnabled\":false", outlook); // the refused licence keeps the global lists out
 
-			// The list server's general tab lists the local domains, which the back end keeps in Jet: the site's error page;
-			// the page method still hands a new list (its subscribers would go to an Access file or SQL Server).
+			// The list server's general tab lists the local domains of the configuration database (its footer tab then stops); the page method hands a new
+			// list (its subscribers would go to an Access file or SQL Server).
 			Assert.Contains("pv1_PrefixContainer", Page(port, "ListServerList.aspx"));
-			Assert.Contains("at MEC.Configuration.RemotingHelper.GetSharedSettingsDomainList", Page(port, "ListServer.aspx?Id=new"));
+			Assert.Contains("at SelraNix.Configuration.ListServerFooter.Page_Load", Page(port, "ListServer.aspx?Id=new")); // past the domains: its footer tab stops
 			Assert.Contains("\"Name\":\"New list server\"", PageMethod(port, "ListServer.aspx", "Load", "{}"));
 		}
 	}
