@@ -16,9 +16,9 @@ namespace BackEnd.Tests.RssFeeds
 	/// <summary>
 	/// The RSS component (032) as the remoting host runs it: created and Init'ed in a process of its
 	/// own whose remoting client settings name the configuration back end of the running remoting host
-	/// (073 fixture, product folder fx.Dir), the quarantine store and the rules database. The quarantine
-	/// store server (121) is not built and the rules database is Jet, so those two are small in-process
-	/// servers of the test; the spam quarantine is the store file of SelraNix.ML.Quar (108) in its
+	/// (073 fixture, product folder fx.Dir), its rules database (the general rule as setup lays it, feeds off,
+	/// with the OPML privacy id the test writes through ConfigurationService) and the quarantine store, a small
+	/// in-process server of the test with the folders the feeds read; the spam quarantine is the store file of SelraNix.ML.Quar (108) in its
 	/// default place beside the program (no QuarantinePath/ProductPath: under Mono, System.Web empties
 	/// the app settings of a second AppDomain once the component has HTML-encoded a name).
 	/// </summary>
@@ -34,13 +34,14 @@ namespace BackEnd.Tests.RssFeeds
 		public RssFeedTests(RemotingHostFixture fx)
 		{
 			this.fx = fx;
+			QasCoordinator.CoordinatorTests.SetRuleValue(fx.Get<IRuleDb>("ConfigurationServices"), "Rule://general/<General>", "RSSOPMLGUID", "opml-guid");
 			// feeds of an earlier test must not be taken for this one's
 			if (Directory.Exists(Path.Combine(fx.Dir, "RSS")))
 				Directory.Delete(Path.Combine(fx.Dir, "RSS"), true);
 			Directory.CreateDirectory(Path.Combine(fx.Dir, "RSS"));
 			Directory.CreateDirectory(Path.GetDirectoryName(store));
 			// The component process's remoting settings: client settings (RemotingActivator) and a
-			// channel of its own for the two test servers.
+			// channel of its own for the test's store server.
 			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
 			free.Start();
 			string local = "tcp://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
@@ -48,7 +49,7 @@ namespace BackEnd.Tests.RssFeeds
 			File.WriteAllText(config, "<configuration><system.runtime.remoting><application><client>" +
 				"<wellknown type=\"MEC.Configuration.Base.IRemotingHelper, MEC.Configuration.Base\" url=\"tcp://127.0.0.1:" + fx.Port + "/RemotingHelper\"/>" +
 				"<wellknown type=\"SelraNix.ML.QSS.IQuarantineStore, SelraNix.ML.QSS\" url=\"" + local + "QuarantineStore\"/>" +
-				"<wellknown type=\"MEC.ConfigurationServices.IRuleDb, MEC.ConfigurationServices\" url=\"" + local + "Rules\"/>" +
+				"<wellknown type=\"MEC.ConfigurationServices.IRuleDb, MEC.ConfigurationServices\" url=\"tcp://127.0.0.1:" + fx.Port + "/ConfigurationServices\"/>" +
 				"</client><channels><channel ref=\"tcp\" port=\"" + local.Split(':')[2].TrimEnd('/') + "\" bindTo=\"127.0.0.1\"/></channels></application></system.runtime.remoting></configuration>");
 			AppDomainSetup setup = new AppDomainSetup();
 			setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
@@ -123,10 +124,11 @@ namespace BackEnd.Tests.RssFeeds
 			AppDomain.Unload(domain);
 			File.Delete(store);
 			File.Delete(config);
+			QasCoordinator.CoordinatorTests.SetRuleValue(fx.Get<IRuleDb>("ConfigurationServices"), "Rule://general/<General>", "RSSOPMLGUID", "");
 		}
 	}
 
-	/// <summary>The remoting host's process for the RSS component: client settings, servers, the component.</summary>
+	/// <summary>The remoting host's process for the RSS component: client settings, the store server, the component.</summary>
 	public class RssProcess : MarshalByRefObject
 	{
 		MEC.RSSRemotePlugin.RSSRemotePlugin plugin;
@@ -135,7 +137,6 @@ namespace BackEnd.Tests.RssFeeds
 		{
 			RemotingConfiguration.Configure(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, false);
 			RemotingServices.Marshal(new Store(malwareReceived), "QuarantineStore");
-			RemotingServices.Marshal(new Rules(), "Rules");
 
 			plugin = new MEC.RSSRemotePlugin.RSSRemotePlugin();
 			Assert.True(((IRemotingComponent)plugin).Init(AppDomain.CurrentDomain.BaseDirectory));
@@ -150,37 +151,6 @@ namespace BackEnd.Tests.RssFeeds
 		{
 			return plugin.getFeed(name, id);
 		}
-	}
-
-	/// <summary>The general rule: feeds off at start (no first-pass thread), the OPML privacy id.</summary>
-	class Rules : MarshalByRefObject, IRuleDb
-	{
-		public IRule Read(string id)
-		{
-			Assert.Equal("Rule://general/<General>", id);
-			return new Rule();
-		}
-		public IRule GetNewRule(string id) { throw new NotSupportedException(); }
-		public IEnumRules EnumRules(string user, string type) { throw new NotSupportedException(); }
-		public void Write(IRule rule, bool failIfExists) { throw new NotSupportedException(); }
-		public void Delete(string id) { throw new NotSupportedException(); }
-		public object GetDBValue(int id) { throw new NotSupportedException(); }
-		public void TriggerUSNUpdate() { throw new NotSupportedException(); }
-	}
-
-	class Rule : MarshalByRefObject, IRule
-	{
-		public object GetValue(string id)
-		{
-			return id == "RSSENABLED" ? (object)"false" : id == "RSSOPMLGUID" ? "opml-guid" : null;
-		}
-		public void Close() { }
-		public void AddUser(string user) { throw new NotSupportedException(); }
-		public void DeleteUser(string user) { throw new NotSupportedException(); }
-		public IEnumUsers EnumUsers() { throw new NotSupportedException(); }
-		public void SetValue(string id, object value) { throw new NotSupportedException(); }
-		public void SetValueEx(string id, IRuleValueList value) { throw new NotSupportedException(); }
-		public IRuleValueList GetValueEx(string id) { throw new NotSupportedException(); }
 	}
 
 	/// <summary>Quarantine store with folders f1 (feed on, one malware item), f2 (feed off) and the special folder yesterday.</summary>
