@@ -80,11 +80,11 @@ done
 # The Jet (Access) databases: SQLite files that the Jet stand-in (stubs/Microsoft.Jet.OLEDB) opens at the paths the code
 # names, laid from the scripts that ship with their parts, as the installer lays its databases (kept when there).
 jet() { mkdir -p "$(dirname "$2")"; [ -f "$2" ] || sqlite3 "$2" < "$1"; }
-jet 014_MECConfigurationServices/config.sql bin/data/config.mdb
-# The 119 configuration's three databases under the host's SuitePath (.), mesadmin's (016) in its program folder, the
+# The 119 configuration's three databases under the host's SuitePath (.), the e-mail security one being the rules
+# database of ConfigurationService (014, the host's DbPath), mesadmin's (016) in its program folder, the
 # user list under the product Path (bin/) that the report generator (114) reads.
 jet 119_MailEssentialsConfiguration/db/antispam_config.sql Antispam/config.mdb
-jet 119_MailEssentialsConfiguration/db/avapicfg.sql EmailSecurity/Data/avapicfg.mdb
+jet 014_MECConfigurationServices/config.sql EmailSecurity/Data/avapicfg.mdb
 jet 119_MailEssentialsConfiguration/db/config.sql config.mdb
 jet 016_mesadmin/db/config.sql bin/config.mdb
 jet 114_MECReportingGenerator/db/userlist.sql bin/EmailSecurity/Data/userlist.mdb

@@ -1,12 +1,14 @@
--- The rules database (bin/data/config.mdb, the host's DbPath) that ConfigurationService (NGFIRuleDB) reads, laid by
--- setup.sh as the installer lays it. tb_system.[schema] names each rule type ("Rule://<type>/<id>"), its table and
+-- The rules database, the e-mail security configuration <SuitePath>/EmailSecurity/Data/avapicfg.mdb (the host's
+-- DbPath), that ConfigurationService (NGFIRuleDB) and the 119 configuration, the installer actions (039) and 020's
+-- attachment and decompression translators read, laid by setup.sh as the installer lays it. tb_system.[schema] names each rule type ("Rule://<type>/<id>"), its table and
 -- fields (vttype 3 Long, 8 text, 11 Yes/No, 1 a linked table of rows whose parent_id is the rule's id); the fields are
--- those that the built callers read and write. tb_ruleusers holds the users of a rule.
+-- those that the built callers read and write; where the 119 SQL names a column, the field's name is that column.
+-- tb_ruleusers holds the users of a rule. Yes/no columns are BIT (read back as true/false, as Jet's are).
 CREATE TABLE [tb_system] ([schema] TEXT);
-CREATE TABLE [tb_ruleusers] ([userid] TEXT, [ruletype] TEXT, [ruleid] TEXT);
+CREATE TABLE [tb_ruleusers] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [userid] TEXT, [ruletype] TEXT, [ruleid] TEXT);
 CREATE TABLE [tb_general] ([id] TEXT PRIMARY KEY, [SERIAL] TEXT, [SMTPSERVER] TEXT, [SMTPPORT] INT, [MANAGEREMAIL] TEXT, [SENDTOUSER] TEXT, [QUARANTINEOPTION] INT, [ENABLEQAF] BIT, [ENABLEREPORTS] BIT, [UIMODE] INT, [RSSENABLED] BIT, [RSSOPMLGUID] TEXT, [PICKUPDIRECTORYPATH] TEXT, [REPLAYDIRECTORYPATH] TEXT, [ENABLEQUARAUDIT] BIT, [QUARAUDITFNAME] TEXT, [SMTPSVCINSTANCE] INT);
-CREATE TABLE [tb_general_localdomain] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [LOCALDOMAIN] TEXT);
-CREATE TABLE [tb_exchenv] ([id] TEXT PRIMARY KEY, [MODEXCH] INT, [MODEROLE] INT, [ISMAILBOXSERVER] BIT, [ISHUBTRANSPORTSERVER] BIT, [ISEDGESERVER] BIT, [ISUNIFIEDMESSAGINGSERVER] BIT, [ISCLIENTACCESSSERVER] BIT, [MOVETOEXCHUSER] TEXT, [MOVETOEXCHPW] TEXT);
+CREATE TABLE [tb_general_localdomain] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [item] TEXT);
+CREATE TABLE [tb_exchenv] ([id] TEXT PRIMARY KEY, [MODEXCH] INT, [modrole] INT, [ISMAILBOXSERVER] BIT, [ISHUBTRANSPORTSERVER] BIT, [ISEDGESERVER] BIT, [ISUNIFIEDMESSAGINGSERVER] BIT, [ISCLIENTACCESSSERVER] BIT, [MOVETOEXCHUSER] TEXT, [MOVETOEXCHPW] TEXT);
 CREATE TABLE [tb_autoupdate] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT, [CHECKUPDATES] BIT, [INTERVAL] INT, [LASTUPDATE] TEXT, [ENABLENOTIFYONSUCCESS] BIT, [COMPONENTID] TEXT, [REPID] TEXT, [BASENAME] TEXT, [FLAGS] INT, [PREFERREDSITE] TEXT, [PROXYENABLED] BIT, [PROXYSERVER] TEXT, [PROXYPORT] INT, [PROXYAUTHENABLED] BIT, [PROXYUSER] TEXT, [PROXYPW] TEXT);
 CREATE TABLE [tb_autoupdate_urllist] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [SERVER] TEXT, [PATH] TEXT, [USER] TEXT, [PW] TEXT);
 CREATE TABLE [tb_virusscan] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT, [ENABLED] BIT, [EXCLUDE] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT, [AUTOSANITIZE] BIT, [SCANIN] BIT, [SCANOUT] BIT, [SCANINTERNAL] BIT, [SCANINBOUND] BIT, [SCANOUTBOUND] BIT, [WORDMACRO] INT, [COMPONENTID] TEXT, [ENABLESANDBOX] BIT, [ENABLECRAWLING] BIT, [ENABLECLOUD] BIT, [CLOUDSENDFILES] BIT);
@@ -29,13 +31,13 @@ CREATE TABLE [tb_emailexploit_disabledexploitlist] ([id] INTEGER PRIMARY KEY AUT
 CREATE TABLE [tb_htmscriptremover] ([id] TEXT PRIMARY KEY, [ENABLERULE] BIT, [SECLEVEL] INT, [SCANINBOUND] BIT, [SCANOUTBOUND] BIT);
 CREATE TABLE [tb_deq] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT, [AUTOSANITIZE] BIT, [MAXCOMPRFILES] INT, [MAXRECURSION] INT, [MAXARCHIVESIZE] INT, [ENABLEEXCLUSIONS] BIT);
 CREATE TABLE [tb_deq_exclusions] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [ENTRY] TEXT);
-CREATE TABLE [tb_attachauth] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT, [PRIORITY] INT, [EXCLUDE] BIT, [CHKINBOUND] BIT, [CHKOUTBOUND] BIT, [SCANINTERNAL] BIT, [SCANFTPHTTP] BIT, [ATTACHFILTER] INT, [CHECKTYPE] INT, [CHKATTACHEX] BIT, [CHKATTACHSIZE] BIT, [BLOCKATTSIZE] INT, [CHKFILETYPESIZE] BIT, [MAXFILETYPESIZE] INT, [AUTOSANITIZE] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT);
-CREATE TABLE [tb_attachauth_attachex] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [ATTACHEX] TEXT);
-CREATE TABLE [tb_contentchecking] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT, [PRIORITY] INT, [EXCLUDE] BIT, [INBOUND] BIT, [OUTBOUND] BIT, [SCANINTERNAL] BIT, [SCANFTPHTTP] BIT, [CHKSUBJECT] BIT, [WHOLEWORDSUBJ] BIT, [CHKBODY] BIT, [WHOLEWORD] BIT, [ATTCHECKINGMODE] INT, [CHKPGP] BIT, [CHKDISPLAYNAME] BIT, [AUTOSANITIZE] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT);
-CREATE TABLE [tb_contentchecking_attachex] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [ATTACHEX] TEXT);
-CREATE TABLE [tb_contentchecking_subject] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [SUBJECT] TEXT, [OPERAND] INT);
-CREATE TABLE [tb_contentchecking_body] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [BODY] TEXT, [OPERAND] INT);
-CREATE TABLE [tb_advancedfiltering] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT, [PRIORITY] INT, [EXCLUDE] BIT, [INBOUND] BIT, [OUTBOUND] BIT, [SCANINTERNAL] BIT, [CHKHEADERS] BIT, [CHKSUBJECT] BIT, [CHKBODY] BIT, [CHKATTACHNAME] BIT, [CHKATTACHCONTENT] BIT, [STARTSWITH] BIT, [ENDSWITH] BIT, [CONTAINS] BIT, [MATCHESEXACTLY] BIT, [MATCHESREGEX] BIT, [SEARCHSTRING] TEXT, [AUTOSANITIZE] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT);
+CREATE TABLE [tb_attachauth] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [enabled] BIT, [PRIORITY] INT, [excludeusers] BIT, [checkinbound] BIT, [checkoutbound] BIT, [SCANINTERNAL] BIT, [SCANFTPHTTP] BIT, [attcheckmode] INT, [CHECKTYPE] INT, [CHKATTACHEX] BIT, [checksize] BIT, [maxattachsize] INT, [checkfiletypesize] BIT, [MAXFILETYPESIZE] INT, [AUTOSANITIZE] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT);
+CREATE TABLE [tb_attachauth_attachlist] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [item] TEXT);
+CREATE TABLE [tb_contcheck] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [enabled] BIT, [PRIORITY] INT, [excludeusers] BIT, [checkinbound] BIT, [checkoutbound] BIT, [SCANINTERNAL] BIT, [SCANFTPHTTP] BIT, [CHKSUBJECT] BIT, [WHOLEWORDSUBJ] BIT, [CHKBODY] BIT, [WHOLEWORD] BIT, [ATTCHECKINGMODE] INT, [CHKPGP] BIT, [checkpgp] BIT, [CHKDISPLAYNAME] BIT, [AUTOSANITIZE] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT);
+CREATE TABLE [tb_contcheck_attachex] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [ATTACHEX] TEXT);
+CREATE TABLE [tb_contcheck_subject_list] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [words] TEXT, [operand] TEXT);
+CREATE TABLE [tb_contcheck_body_list] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [words] TEXT, [operand] TEXT);
+CREATE TABLE [tb_advancedfiltering] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [enabled] BIT, [PRIORITY] INT, [excludeusers] BIT, [INBOUND] BIT, [OUTBOUND] BIT, [checkinbound] BIT, [checkoutbound] BIT, [SCANINTERNAL] BIT, [CHKHEADERS] BIT, [CHKSUBJECT] BIT, [CHKBODY] BIT, [CHKATTACHNAME] BIT, [CHKATTACHCONTENT] BIT, [STARTSWITH] BIT, [ENDSWITH] BIT, [CONTAINS] BIT, [MATCHESEXACTLY] BIT, [MATCHESREGEX] BIT, [SEARCHSTRING] TEXT, [AUTOSANITIZE] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT);
 INSERT INTO [tb_system] ([schema]) VALUES ('<schema>
 <ruletype type="general" name="tb_general">
 <field type="SERIAL" name="SERIAL" vttype="8"/>
@@ -54,11 +56,11 @@ INSERT INTO [tb_system] ([schema]) VALUES ('<schema>
 <field type="ENABLEQUARAUDIT" name="ENABLEQUARAUDIT" vttype="11"/>
 <field type="QUARAUDITFNAME" name="QUARAUDITFNAME" vttype="8"/>
 <field type="SMTPSVCINSTANCE" name="SMTPSVCINSTANCE" vttype="3"/>
-<field type="LOCALDOMAIN" name="tb_general_localdomain" vttype="1"><field type="LOCALDOMAIN" name="LOCALDOMAIN" vttype="8"/></field>
+<field type="LOCALDOMAIN" name="tb_general_localdomain" vttype="1"><field type="LOCALDOMAIN" name="item" vttype="8"/></field>
 </ruletype>
 <ruletype type="exchenv" name="tb_exchenv">
 <field type="MODEXCH" name="MODEXCH" vttype="3"/>
-<field type="MODEROLE" name="MODEROLE" vttype="3"/>
+<field type="MODEROLE" name="modrole" vttype="3"/>
 <field type="ISMAILBOXSERVER" name="ISMAILBOXSERVER" vttype="11"/>
 <field type="ISHUBTRANSPORTSERVER" name="ISHUBTRANSPORTSERVER" vttype="11"/>
 <field type="ISEDGESERVER" name="ISEDGESERVER" vttype="11"/>
@@ -219,19 +221,19 @@ INSERT INTO [tb_system] ([schema]) VALUES ('<schema>
 </ruletype>
 <ruletype type="attachauth" name="tb_attachauth">
 <field type="DISPLAYNAME" name="DISPLAYNAME" vttype="8"/>
-<field type="ENABLERULE" name="ENABLERULE" vttype="11"/>
+<field type="ENABLERULE" name="enabled" vttype="11"/>
 <field type="PRIORITY" name="PRIORITY" vttype="3"/>
-<field type="EXCLUDE" name="EXCLUDE" vttype="11"/>
-<field type="CHKINBOUND" name="CHKINBOUND" vttype="11"/>
-<field type="CHKOUTBOUND" name="CHKOUTBOUND" vttype="11"/>
+<field type="EXCLUDE" name="excludeusers" vttype="11"/>
+<field type="CHKINBOUND" name="checkinbound" vttype="11"/>
+<field type="CHKOUTBOUND" name="checkoutbound" vttype="11"/>
 <field type="SCANINTERNAL" name="SCANINTERNAL" vttype="11"/>
 <field type="SCANFTPHTTP" name="SCANFTPHTTP" vttype="11"/>
-<field type="ATTACHFILTER" name="ATTACHFILTER" vttype="3"/>
+<field type="ATTACHFILTER" name="attcheckmode" vttype="3"/>
 <field type="CHECKTYPE" name="CHECKTYPE" vttype="3"/>
 <field type="CHKATTACHEX" name="CHKATTACHEX" vttype="11"/>
-<field type="CHKATTACHSIZE" name="CHKATTACHSIZE" vttype="11"/>
-<field type="BLOCKATTSIZE" name="BLOCKATTSIZE" vttype="3"/>
-<field type="CHKFILETYPESIZE" name="CHKFILETYPESIZE" vttype="11"/>
+<field type="CHKATTACHSIZE" name="checksize" vttype="11"/>
+<field type="BLOCKATTSIZE" name="maxattachsize" vttype="3"/>
+<field type="CHKFILETYPESIZE" name="checkfiletypesize" vttype="11"/>
 <field type="MAXFILETYPESIZE" name="MAXFILETYPESIZE" vttype="3"/>
 <field type="AUTOSANITIZE" name="AUTOSANITIZE" vttype="11"/>
 <field type="ACTIONTYPE" name="ACTIONTYPE" vttype="3"/>
@@ -241,15 +243,15 @@ INSERT INTO [tb_system] ([schema]) VALUES ('<schema>
 <field type="LOG" name="LOG" vttype="11"/>
 <field type="LOGFILE" name="LOGFILE" vttype="8"/>
 <field type="MOVETOFOLDER" name="MOVETOFOLDER" vttype="8"/>
-<field type="ATTACHEX" name="tb_attachauth_attachex" vttype="1"><field type="ATTACHEX" name="ATTACHEX" vttype="8"/></field>
+<field type="ATTACHEX" name="tb_attachauth_attachlist" vttype="1"><field type="ATTACHEX" name="item" vttype="8"/></field>
 </ruletype>
-<ruletype type="contentchecking" name="tb_contentchecking">
+<ruletype type="contentchecking" name="tb_contcheck">
 <field type="DISPLAYNAME" name="DISPLAYNAME" vttype="8"/>
-<field type="ENABLERULE" name="ENABLERULE" vttype="11"/>
+<field type="ENABLERULE" name="enabled" vttype="11"/>
 <field type="PRIORITY" name="PRIORITY" vttype="3"/>
-<field type="EXCLUDE" name="EXCLUDE" vttype="11"/>
-<field type="INBOUND" name="INBOUND" vttype="11"/>
-<field type="OUTBOUND" name="OUTBOUND" vttype="11"/>
+<field type="EXCLUDE" name="excludeusers" vttype="11"/>
+<field type="INBOUND" name="checkinbound" vttype="11"/>
+<field type="OUTBOUND" name="checkoutbound" vttype="11"/>
 <field type="SCANINTERNAL" name="SCANINTERNAL" vttype="11"/>
 <field type="SCANFTPHTTP" name="SCANFTPHTTP" vttype="11"/>
 <field type="CHKSUBJECT" name="CHKSUBJECT" vttype="11"/>
@@ -267,15 +269,15 @@ INSERT INTO [tb_system] ([schema]) VALUES ('<schema>
 <field type="LOG" name="LOG" vttype="11"/>
 <field type="LOGFILE" name="LOGFILE" vttype="8"/>
 <field type="MOVETOFOLDER" name="MOVETOFOLDER" vttype="8"/>
-<field type="ATTACHEX" name="tb_contentchecking_attachex" vttype="1"><field type="ATTACHEX" name="ATTACHEX" vttype="8"/></field>
-<field type="SUBJECT" name="tb_contentchecking_subject" vttype="1"><field type="SUBJECT" name="SUBJECT" vttype="8"/><field type="OPERAND" name="OPERAND" vttype="3"/></field>
-<field type="BODY" name="tb_contentchecking_body" vttype="1"><field type="BODY" name="BODY" vttype="8"/><field type="OPERAND" name="OPERAND" vttype="3"/></field>
+<field type="ATTACHEX" name="tb_contcheck_attachex" vttype="1"><field type="ATTACHEX" name="ATTACHEX" vttype="8"/></field>
+<field type="SUBJECT" name="tb_contcheck_subject_list" vttype="1"><field type="SUBJECT" name="words" vttype="8"/><field type="OPERAND" name="operand" vttype="3"/></field>
+<field type="BODY" name="tb_contcheck_body_list" vttype="1"><field type="BODY" name="words" vttype="8"/><field type="OPERAND" name="operand" vttype="3"/></field>
 </ruletype>
 <ruletype type="advancedfiltering" name="tb_advancedfiltering">
 <field type="DISPLAYNAME" name="DISPLAYNAME" vttype="8"/>
-<field type="ENABLERULE" name="ENABLERULE" vttype="11"/>
+<field type="ENABLERULE" name="enabled" vttype="11"/>
 <field type="PRIORITY" name="PRIORITY" vttype="3"/>
-<field type="EXCLUDE" name="EXCLUDE" vttype="11"/>
+<field type="EXCLUDE" name="excludeusers" vttype="11"/>
 <field type="INBOUND" name="INBOUND" vttype="11"/>
 <field type="OUTBOUND" name="OUTBOUND" vttype="11"/>
 <field type="SCANINTERNAL" name="SCANINTERNAL" vttype="11"/>
@@ -307,6 +309,9 @@ INSERT INTO [tb_general] ([id], [SERIAL], [SMTPSERVER], [SMTPPORT], [MANAGEREMAI
   VALUES ('<General>', '', '127.0.0.1', 25, 'administrator@contoso.example', '', 0, 0, 1, 0, 0, '', 0, '', 1);
 INSERT INTO [tb_exchenv] VALUES ('exchenv', 3, 0, 0, 1, 0, 0, 0, '', '');
 INSERT INTO [tb_autoupdate] ([id], [PROXYENABLED], [PROXYSERVER], [PROXYPORT], [PROXYAUTHENABLED], [PROXYUSER], [PROXYPW]) VALUES ('<global>', 0, '', 8080, 0, '', '');
+-- The decompression engine's two rules (<4> archive size, <5> compressed files) that 020's translator updates.
+INSERT INTO [tb_deq] ([id], [MAXARCHIVESIZE], [MAXCOMPRFILES], [ACTIONTYPE], [AUTOSANITIZE]) VALUES ('<4>', 0, 0, 0, 0);
+INSERT INTO [tb_deq] ([id], [MAXARCHIVESIZE], [MAXCOMPRFILES], [ACTIONTYPE], [AUTOSANITIZE]) VALUES ('<5>', 0, 0, 0, 0);
 INSERT INTO [tb_virusscan] ([id], [DISPLAYNAME], [ENABLERULE], [ENABLED], [EXCLUDE], [ACTIONTYPE], [BLOCK], [NOTIFYUSER], [NOTIFYMANAGER], [LOG], [LOGFILE], [MOVETOFOLDER], [AUTOSANITIZE], [SCANIN], [SCANOUT], [SCANINTERNAL])
   VALUES ('virusscan', 'Virus Scanning', 1, 1, 0, 0, 1, 0, 1, 0, '', '', 0, 1, 1, 1);
 INSERT INTO [tb_scanplugins] VALUES ('plugins');
@@ -323,3 +328,5 @@ INSERT INTO [tb_patchcheck] VALUES ('<patchcheck>', 0, 24);
 INSERT INTO [tb_reportingautopurge] VALUES ('<AutoPurge>', 0, 12);
 -- The preferred update site of the global auto-update rule, which the shared settings (general page, DKIM domains) read as a number.
 UPDATE [tb_autoupdate] SET [PREFERREDSITE] = '0' WHERE [id] = '<global>';
+-- The disclaimers' priorities that the 119 configuration reads.
+CREATE TABLE [disclaimers] ([id] INTEGER PRIMARY KEY, [priority] INTEGER);

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using BackEnd.Tests.RemotingHost;
+using MailEssentials.Configuration;
+using MailEssentials.Configuration.Sections;
 using MEC.ConfigurationServices;
 using Xunit;
 
@@ -29,12 +32,12 @@ namespace BackEnd.Tests.MECConfigurationServices
 			Directory.Delete(dir, true);
 		}
 
-		ConfigurationService StartService()
+		ConfigurationService StartService(string db = "config.mdb")
 		{
 			string config = Path.Combine(dir, "host.config");
 			File.WriteAllText(config,
 				"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration><appSettings>" +
-				"<add key=\"DbPath\" value=\"" + Path.Combine(dir, "config.mdb") + "\" />" +
+				"<add key=\"DbPath\" value=\"" + Path.Combine(dir, db) + "\" />" +
 				"</appSettings></configuration>");
 			AppDomainSetup setup = new AppDomainSetup();
 			setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
@@ -62,7 +65,7 @@ namespace BackEnd.Tests.MECConfigurationServices
 		[Fact]
 		public void RulesWrittenAreReadListedAndDeletedInTheRulesDatabaseThatSetupLays()
 		{
-			File.Copy(Path.Combine(RemotingHostFixture.Root, "bin", "data", "config.mdb"), Path.Combine(dir, "config.mdb"));
+			File.Copy(Path.Combine(RemotingHostFixture.Root, "EmailSecurity", "Data", "avapicfg.mdb"), Path.Combine(dir, "config.mdb"));
 			ConfigurationService cs = StartService();
 			string[] urls = new string[2];
 			for (int i = 0; i < 2; i++)
@@ -82,6 +85,39 @@ namespace BackEnd.Tests.MECConfigurationServices
 				listed.Add(rules.CurrentRule.GetValue("RECORDID"));
 			Assert.Equal(new object[] { urls[1] }, listed);
 			Assert.Null(cs.Read(urls[0]).GetValue("DISPLAYNAME"));
+		}
+
+		[Fact]
+		public void LocalDomainsOfTheEmailSecurityConfigurationAreTheGeneralRulesLocalDomains()
+		{
+			// The three databases of the 119 configuration under the folder, laid by their scripts as setup.sh lays them.
+			foreach (string[] db in new[] { new[] { "014_MECConfigurationServices/config.sql", "EmailSecurity/Data/avapicfg.mdb" },
+				new[] { "119_MailEssentialsConfiguration/db/antispam_config.sql", "Antispam/config.mdb" },
+				new[] { "119_MailEssentialsConfiguration/db/config.sql", "config.mdb" } })
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, db[1])));
+				using (Process sqlite = Process.Start(new ProcessStartInfo("sqlite3", "\"" + Path.Combine(dir, db[1]) + "\" \".read " + Path.Combine(RemotingHostFixture.Root, db[0]) + "\"") { UseShellExecute = false }))
+					sqlite.WaitForExit();
+			}
+			ConfigurationService cs = StartService("EmailSecurity/Data/avapicfg.mdb");
+			using (IConfiguration configuration = ConfigurationFactory.Open(dir))
+				configuration.LocalDomains.Add("contoso.example");
+
+			IRule general = cs.Read("Rule://general/<General>");
+			IRuleValueList domains = general.GetValueEx("LOCALDOMAIN");
+			Assert.Equal(1, domains.Count);
+			Assert.Equal("contoso.example", domains.GetValue("LOCALDOMAIN", 0));
+			domains.AddValue("LOCALDOMAIN", "fabrikam.example");
+			general.SetValueEx("LOCALDOMAIN", domains);
+			cs.Write(general, false);
+
+			// 119 keeps the e-mail security configuration's local domains in tb_general_localdomain, read in malware mode.
+			using (IConfiguration configuration = ConfigurationFactory.Open(dir))
+			{
+				LocalDomainsBase localDomains = configuration.LocalDomains;
+				localDomains.LoadDomainList(configuration.GetMalwareConfDb(), true);
+				Assert.Contains(localDomains, d => d.Domain == "fabrikam.example");
+			}
 		}
 
 		static SchemaDatabase AttachmentSchema()

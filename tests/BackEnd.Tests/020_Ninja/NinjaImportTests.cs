@@ -52,7 +52,7 @@ namespace BackEnd.Tests.NinjaImport
 			string dir = Path.Combine(Path.GetTempPath(), "me" + Guid.NewGuid().ToString("N"));
 			try
 			{
-				foreach (string[] db in new[] { new[] { "antispam_config.sql", "Antispam/config.mdb" }, new[] { "avapicfg.sql", "EmailSecurity/Data/avapicfg.mdb" }, new[] { "config.sql", "config.mdb" } })
+				foreach (string[] db in new[] { new[] { "antispam_config.sql", "Antispam/config.mdb" }, new[] { "../../014_MECConfigurationServices/config.sql", "EmailSecurity/Data/avapicfg.mdb" }, new[] { "config.sql", "config.mdb" } })
 				{
 					Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, db[1])));
 					Run("sqlite3", "\"" + Path.Combine(dir, db[1]) + "\" \".read " + Path.Combine(Bin, "..", "119_MailEssentialsConfiguration", "db", db[0]) + "\"");

@@ -36,9 +36,8 @@ namespace BackEnd.Tests.RemotingHost
 				File.Copy(Path.Combine(Root, "bin", file), Dir + "bin/" + file);
 
 			// The Jet databases, laid from the scripts that ship with their parts where setup.sh lays them in the product folder.
-			foreach (string[] db in new[] { new[] { "014_MECConfigurationServices/config.sql", "bin/data/config.mdb" },
+			foreach (string[] db in new[] { new[] { "014_MECConfigurationServices/config.sql", "EmailSecurity/Data/avapicfg.mdb" },
 				new[] { "119_MailEssentialsConfiguration/db/antispam_config.sql", "Antispam/config.mdb" },
-				new[] { "119_MailEssentialsConfiguration/db/avapicfg.sql", "EmailSecurity/Data/avapicfg.mdb" },
 				new[] { "119_MailEssentialsConfiguration/db/config.sql", "config.mdb" } })
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(Dir + db[1]));
