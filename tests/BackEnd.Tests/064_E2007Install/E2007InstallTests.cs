@@ -81,8 +81,8 @@ namespace BackEnd.Tests.E2007Install
 				Assert.Contains("Enable-TransportAgent -TransportService 'Hub' -Identity '" + agent + "'", record);
 			Assert.EndsWith("Restart-Service 'MSExchangeTransport' -force:$true", record.TrimEnd());
 
-			// What the run stored, read back from the host: the Exchange mode and roles, the accepted domain and
-			// pickup folder that the Exchange stand-in gives, and the default action of a mailbox server.
+			// What the run stored, read back from the host: the Exchange mode and roles, and the accepted domain and
+			// pickup folder that the Exchange stand-in gives.
 			SelraNix.ML.MECS.IConfiguration cfg = fx.Get<SelraNix.ML.MECS.IConfiguration>("MECSConfiguration");
 			XmlDocument exchange = new XmlDocument();
 			exchange.Load(Path.Combine(dir, "powershell-state.xml"));
@@ -91,8 +91,9 @@ namespace BackEnd.Tests.E2007Install
 			Assert.True(cfg.GetIsHubTransportServer());
 			Assert.Equal(new object[] { ((XmlElement)exchange.SelectSingleNode("//AcceptedDomain")).GetAttribute("DomainName") }, cfg.GetLocalDomains().ToArray());
 			Assert.Equal(Path.Combine(dir, "Pickup"), cfg.GetSMTPPickupFolder());
-			// move to the Exchange subfolder
-			Assert.Equal(1028, cfg.GetActionFlag("antispam1"));
+			// The default action (move to the Exchange subfolder) is in the anti-spam configuration under the wizard's SuitePath.
+			using (MailEssentials.Configuration.IConfiguration suite = MailEssentials.Configuration.ConfigurationFactory.Open(fx.Dir))
+				Assert.Equal(1028, (int)suite.AntispamAction["antispam1"].Actions);
 		}
 	}
 }
