@@ -35,7 +35,8 @@ CREATE TABLE [tb_contentchecking] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [E
 CREATE TABLE [tb_contentchecking_attachex] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [ATTACHEX] TEXT);
 CREATE TABLE [tb_contentchecking_subject] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [SUBJECT] TEXT, [OPERAND] INT);
 CREATE TABLE [tb_contentchecking_body] ([id] INTEGER PRIMARY KEY AUTOINCREMENT, [parent_id] TEXT, [BODY] TEXT, [OPERAND] INT);
-CREATE TABLE [tb_advancedfiltering] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT, [PRIORITY] INT, [EXCLUDE] BIT, [INBOUND] BIT, [OUTBOUND] BIT, [SCANINTERNAL] BIT, [CHKHEADERS] BIT, [CHKSUBJECT] BIT, [CHKBODY] BIT, [CHKATTACHNAME] BIT, [CHKATTACHCONTENT] BIT, [STARTSWITH] BIT, [ENDSWITH] BIT, [CONTAINS] BIT, [MATCHESEXACTLY] BIT, [MATCHESREGEX] BIT, [SEARCHSTRING] TEXT, [AUTOSANITIZE] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT);
+-- A Jet Yes/No field holds no Null (a Null written is No): the advanced rules editor leaves ENABLERULE of a new rule unset.
+CREATE TABLE [tb_advancedfiltering] ([id] TEXT PRIMARY KEY, [DISPLAYNAME] TEXT, [ENABLERULE] BIT NOT NULL ON CONFLICT REPLACE DEFAULT 0, [PRIORITY] INT, [EXCLUDE] BIT, [INBOUND] BIT, [OUTBOUND] BIT, [SCANINTERNAL] BIT, [CHKHEADERS] BIT, [CHKSUBJECT] BIT, [CHKBODY] BIT, [CHKATTACHNAME] BIT, [CHKATTACHCONTENT] BIT, [STARTSWITH] BIT, [ENDSWITH] BIT, [CONTAINS] BIT, [MATCHESEXACTLY] BIT, [MATCHESREGEX] BIT, [SEARCHSTRING] TEXT, [AUTOSANITIZE] BIT, [ACTIONTYPE] INT, [BLOCK] BIT, [NOTIFYUSER] BIT, [NOTIFYMANAGER] BIT, [LOG] BIT, [LOGFILE] TEXT, [MOVETOFOLDER] TEXT);
 INSERT INTO [tb_system] ([schema]) VALUES ('<schema>
 <ruletype type="general" name="tb_general">
 <field type="SERIAL" name="SERIAL" vttype="8"/>
@@ -323,3 +324,30 @@ INSERT INTO [tb_patchcheck] VALUES ('<patchcheck>', 0, 24);
 INSERT INTO [tb_reportingautopurge] VALUES ('<AutoPurge>', 0, 12);
 -- The preferred update site of the global auto-update rule, which the shared settings (general page, DKIM domains) read as a number.
 UPDATE [tb_autoupdate] SET [PREFERREDSITE] = '0' WHERE [id] = '<global>';
+-- The e-mail security and decompression rules that their pages read (virusscanlist, virusscan?engine=, trojanengine,
+-- decompression, deqoptions?deqrule=n): the engine scanning limits (vse), the engines the list shows (avira, avx, sophos) in
+-- their order with their rules and updaters, the trojan and executable scanner (sed) with its updater, and the six
+-- decompression checks deq/<1>..<6>. Off until the administrator turns them on; actions: quarantine, notify the administrator.
+INSERT INTO [tb_vse] VALUES ('vse', 0, 0, 5);
+INSERT INTO [tb_vse_plugins] VALUES ('plugins');
+INSERT INTO [tb_vse_plugins_vse_plugin] ([parent_id], [PLUGINNAME], [PLUGINDLL], [REPOSITORYID], [CONCURRENT], [PLUGININDEX], [PLUGINRULEID]) VALUES
+  ('plugins', 'Avira AntiVirus', '', 'Avira', 0, 1, 'Rule://virusscan/avira'),
+  ('plugins', 'BitDefender AntiVirus', '', 'AVX', 0, 2, 'Rule://virusscan/avx'),
+  ('plugins', 'Sophos AntiVirus', '', 'sophos', 0, 3, 'Rule://virusscan/sophos');
+INSERT INTO [tb_virusscan] ([id], [DISPLAYNAME], [ENABLERULE], [ENABLED], [EXCLUDE], [ACTIONTYPE], [BLOCK], [NOTIFYUSER], [NOTIFYMANAGER], [LOG], [LOGFILE], [MOVETOFOLDER], [AUTOSANITIZE], [SCANIN], [SCANOUT], [SCANINTERNAL], [SCANINBOUND], [SCANOUTBOUND], [WORDMACRO], [COMPONENTID], [ENABLESANDBOX], [ENABLECRAWLING], [ENABLECLOUD], [CLOUDSENDFILES]) VALUES
+  ('avira', 'Avira AntiVirus', 0, 0, 0, 0, 1, 0, 1, 0, '', '', 0, 1, 1, 0, 1, 1, 0, 'Avira', 0, 0, 0, 0),
+  ('avx', 'BitDefender AntiVirus', 0, 0, 0, 0, 1, 0, 1, 0, '', '', 0, 1, 1, 0, 1, 1, 0, 'AVX', 0, 0, 0, 0),
+  ('sophos', 'Sophos AntiVirus', 0, 0, 0, 0, 1, 0, 1, 0, '', '', 0, 1, 1, 0, 1, 1, 0, 'sophos', 0, 0, 0, 0);
+INSERT INTO [tb_autoupdate] ([id], [DISPLAYNAME], [ENABLERULE], [CHECKUPDATES], [INTERVAL], [LASTUPDATE], [ENABLENOTIFYONSUCCESS], [COMPONENTID], [REPID], [BASENAME], [FLAGS]) VALUES
+  ('Avira', 'Avira AntiVirus', 0, 0, 60, '', 0, 'Avira', 'Avira', 'Avira', 0),
+  ('AVX', 'BitDefender AntiVirus', 0, 0, 60, '', 0, 'AVX', 'AVX', 'AVX', 0),
+  ('sophos', 'Sophos AntiVirus', 0, 0, 60, '', 0, 'sophos', 'sophos', 'sophos', 0),
+  ('SED', 'Trojan and Executable Scanner', 0, 0, 60, '', 0, 'SED', 'SED', 'SED', 0);
+INSERT INTO [tb_sed] VALUES ('sed', 'Trojan and Executable Scanner', 0, 500, 1, 1, 0, 1, 0, 1, 0, '', '');
+INSERT INTO [tb_deq] VALUES
+  ('<1>', 'Password-protected archives', 0, 0, 1, 0, 1, 0, '', '', 0, 0, 0, 0, 0),
+  ('<2>', 'Corrupted archives', 0, 0, 1, 0, 1, 0, '', '', 0, 0, 0, 0, 0),
+  ('<3>', 'Archives within archives', 0, 0, 1, 0, 1, 0, '', '', 0, 0, 5, 0, 0),
+  ('<4>', 'Size of the uncompressed files', 0, 0, 1, 0, 1, 0, '', '', 0, 0, 0, 104857600, 0),
+  ('<5>', 'Number of files in an archive', 0, 0, 1, 0, 1, 0, '', '', 0, 100, 0, 0, 0),
+  ('<6>', 'Attachment and content filtering rules', 0, 0, 1, 0, 1, 0, '', '', 0, 0, 0, 0, 0);

@@ -259,18 +259,11 @@ namespace MEC.Configuration
 			return servers.TrimEnd('/') + "/update/servicecheck.php";
 		}
 
+		/// <summary>A rule of the registry rules database, as the product's other parts read these: the key
+		/// &lt;usekey&gt;\&lt;type&gt;\&lt;id&gt; below HKLM that the installer (./setup.sh) writes, its value of the field.</summary>
 		private static string B_RuleString(string ruleId, string field)
 		{
-			ConfigurationService rules = Rules;
-			IRule rule = rules.Read(ruleId);
-			try
-			{
-				return Convert.ToString(rule.GetValue(field));
-			}
-			finally
-			{
-				rule.Close();
-			}
+			return Convert.ToString(C_RegistryValue("usekey", ruleId.Substring("Rule://".Length).Replace('/', '\\'), field));
 		}
 
 		public void callHome(int checktype)

@@ -3,7 +3,10 @@
 <asp:Label ID="PrefixContainer" runat="server" /><br />
 <asp:Label ID="lblHTMLFooterHeader" runat="server" /><br />
 <asp:Label ID="lblTextFooterHeader" runat="server" /><br />
-<asp:ListBox ID="lsbVariables" runat="server" />
+<asp:ListBox ID="lsbVariables" runat="server">
+  <asp:ListItem Value="[Email_To]" /><asp:ListItem Value="[FirstName_To]" /><asp:ListItem Value="[LastName_To]" />
+  <asp:ListItem Value="[FullName_To]" /><asp:ListItem Value="[Company]" />
+</asp:ListBox>
 <input type="hidden" id="hdnDialogType" runat="server" />
 <input type="hidden" id="hdnDialogText" runat="server" />
 <asp:Label ID="SuffixContainer" runat="server" /><br />

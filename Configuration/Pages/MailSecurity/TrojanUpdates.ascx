@@ -6,7 +6,7 @@
 <asp:Label ID="LbConfigureUpOpt" runat="server" /><br />
 <asp:CheckBox ID="CHK_CheckForUpdates" runat="server" /><br />
 <asp:Label ID="LBL_Table1" runat="server" /><br />
-<asp:DropDownList ID="DDL_DLOption" runat="server" /><br />
+<asp:DropDownList ID="DDL_DLOption" runat="server"><asp:ListItem Value="0" /><asp:ListItem Value="1" /></asp:DropDownList><br />
 <asp:Label ID="LBL_Table2" runat="server" /><br />
 <asp:Label ID="LBL_Hrs" runat="server" /><br />
 <asp:TextBox ID="TXB_Frequency" runat="server" /><br />

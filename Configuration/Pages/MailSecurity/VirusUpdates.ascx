@@ -1,7 +1,7 @@
 <%@ Control Language="C#" AutoEventWireup="false" Inherits="SelraNix.Configuration.VirusUpdates31" %>
 <%-- Updates tab of virusscan.aspx. --%>
 <me:MEStringsProvider ID="StringsProvider1" runat="server" />
-<asp:DropDownList ID="DDL_DLOption" runat="server" /><br />
+<asp:DropDownList ID="DDL_DLOption" runat="server"><asp:ListItem Value="0" /><asp:ListItem Value="1" /></asp:DropDownList><br />
 <asp:TextBox ID="TXB_Frequency" runat="server" /><br />
 <asp:Label ID="LBL_LastUpdate" runat="server" /><br />
 <asp:Label ID="LBL_Table2" runat="server" /><br />

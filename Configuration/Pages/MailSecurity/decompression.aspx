@@ -16,7 +16,7 @@
       <telerik:RadGrid ID="grdRules" runat="server" AutoGenerateColumns="true" OnDataBound="grdRules_DataBound" OnItemDataBound="grdRules_ItemDataBound">
         <MasterTableView>
           <Columns>
-            <telerik:GridTemplateColumn UniqueName="Select">
+            <telerik:GridTemplateColumn UniqueName="CheckBoxTemplateColumn">
               <HeaderTemplate><asp:CheckBox ID="chkHeader" runat="server" AutoPostBack="true" OnCheckedChanged="ToggleSelectedState" /></HeaderTemplate>
               <ItemTemplate><asp:CheckBox ID="chkIsEnabled" runat="server" /></ItemTemplate>
             </telerik:GridTemplateColumn>
