@@ -71,7 +71,8 @@ if [ ! -f "$HOME/.mono/config" ]; then
 elif ! grep -q 'dll="fbembed"' "$HOME/.mono/config"; then
   sed -i "s|</configuration>|$map</configuration>|" "$HOME/.mono/config"
 fi
-mkdir -p Data
+# Data, and Temp: the product folder's temporary folder (the store scan writes its threat reports there)
+mkdir -p Data Temp
 mono bin/LogsFDBCreator.exe
 # the report manager's definitions (kept when there: custom reports are saved into it)
 for f in MECES_Reporting.xml MECES_Reporting_Upg.xml; do

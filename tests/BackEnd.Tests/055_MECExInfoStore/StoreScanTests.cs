@@ -23,7 +23,7 @@ namespace BackEnd.Tests.ExInfoStore
 			Directory.Delete(dir, true);
 		}
 
-		static string Message(string subject, string attachment)
+		internal static string Message(string subject, string attachment)
 		{
 			return "From: eve@out.example\r\nTo: alice@corp.example\r\nSubject: " + subject + "\r\nMessage-ID: <" + subject + "@out.example>\r\n" +
 				"MIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=b\r\n\r\n--b\r\nContent-Type: text/plain\r\n\r\nsee attached\r\n" +
