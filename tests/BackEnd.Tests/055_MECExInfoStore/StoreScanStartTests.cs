@@ -22,18 +22,18 @@ namespace BackEnd.Tests.ExInfoStore
 		[Fact]
 		public void EnabledScanReplacesTheInfectedAttachmentAndLeavesTheCleanMessage()
 		{
-			string root = AttendantServiceTests.Root, store = Path.Combine(root, "EWSStore"), rules = Path.Combine(root, "bin", "data", "config.mdb");
+			string root = AttendantServiceTests.Root, store = Path.Combine(root, "EWSStore"), rules = Path.Combine(root, "EmailSecurity", "Data", "avapicfg.mdb");
 			string alice = Path.Combine(store, "alice@corp.example", "Inbox"), bob = Path.Combine(store, "bob@corp.example", "Inbox");
 			Directory.CreateDirectory(alice);
 			Directory.CreateDirectory(bob);
 			File.WriteAllText(Path.Combine(alice, "1.eml"), StoreScanTests.Message("infected", Eicar));
 			File.WriteAllText(Path.Combine(bob, "1.eml"), StoreScanTests.Message("clean", "harmless"));
-			File.Copy(rules, rules + ".h37", true);
+			File.Copy(rules, rules + ".bak", true);
 			using (IConfiguration configuration = ConfigurationFactory.Open(root))
 				configuration.LocalDomains.Add("corp.example");
 			try
 			{
-				string config = Path.Combine(root, "bin", "data", "h37.config");
+				string config = Path.Combine(root, "bin", "data", "storescan.config");
 				File.WriteAllText(config, "<configuration><appSettings><add key=\"DbPath\" value=\"" + rules + "\" /></appSettings></configuration>");
 				AppDomain domain = AppDomain.CreateDomain("rules", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
 				try
@@ -74,8 +74,8 @@ namespace BackEnd.Tests.ExInfoStore
 			{
 				using (IConfiguration configuration = ConfigurationFactory.Open(root))
 					configuration.LocalDomains.Clear();
-				File.Copy(rules + ".h37", rules, true);
-				File.Delete(rules + ".h37");
+				File.Copy(rules + ".bak", rules, true);
+				File.Delete(rules + ".bak");
 				Directory.Delete(store, true);
 				foreach (string mailbox in new[] { "alice@corp.example", "bob@corp.example" }) // the scan's sync state of these mailboxes
 					File.Delete(Path.Combine(root, "Data", "Cookies", mailbox + ".xml"));
