@@ -9,6 +9,8 @@
 # The troubleshooter (042) reads both folders' path from the 32-bit view (SOFTWARE\Wow6432Node) on a 64-bit system, where the
 # installer's keys are. Under suitekey it writes the product folder (path) and the SMTP relay mode (Config\use_local_smtp = 1: no Exchange
 # here, the relay manager 048 runs the relay) and the installed language (Config\language, which the quarantine digest reads).
+# Mono's registry tells value names by case, Windows' does not: the suite's path is written as both names that readers use.
+# The user mode (EmailSecurity\Config\usermode): the installer's USERMODE 2 on a machine outside a domain, ADO (local users in userlist.mdb).
 # The MiddleMan queue of the older QAS coordinator (005), which names no queue itself: <usekey>\MiddleMan.
 # It maps Firebird's embedded client (fbembed) to Debian's libfbclient for Mono, and creates the e-mail log
 # database Data/LOGS.FDB with LogsFDBCreator and lays the report definitions in Data/, as the installer does.
@@ -26,10 +28,12 @@ Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\WEBSITES\ECOM", "URL",
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>", "SHORT", "MailGuard");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>", "MAJORVER", 21);
 Microsoft.Win32.Registry.SetValue(hklm + "Suite", "path", "'"$bin"'");
+Microsoft.Win32.Registry.SetValue(hklm + "Suite", "Path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm.Replace("SOFTWARE", @"SOFTWARE\Wow6432Node") + "MailEssentials", "path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm.Replace("SOFTWARE", @"SOFTWARE\Wow6432Node") + "Suite", "path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\Config", "use_local_smtp", 1);
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\Config", "language", "en");
+Microsoft.Win32.Registry.SetValue(hklm + @"Suite\EmailSecurity\Config", "usermode", "ADO");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName", "Short", "MailGuard");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\ProductName", "Long", "MailGuard Server");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\StandardSchema\CSEC\CompanyName", "Short", "Contoso");
