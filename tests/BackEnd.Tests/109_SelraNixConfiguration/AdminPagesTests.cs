@@ -55,6 +55,7 @@ namespace BackEnd.Tests.FEViews
 
 			// Without the relay mode of the suite key (no registrykey.ini in this product folder) the settings page lists IIS's SMTP
 			// servers through the directory, which is not here: the site's error page.
+			File.Delete(Path.Combine(backEnd.Dir, "registrykey.ini")); // as other tests leave it
 			page = Page(port, "general.aspx");
 			Assert.Contains("<span id=\"lbl_Title\">MailGuard - an error occurred</span>", page);
 
@@ -180,11 +181,18 @@ namespace BackEnd.Tests.FEViews
 				Assert.Contains("RC Remote: Client connected. Key passed", backEnd.Output); // the key reached the licence check, which refused it
 				Assert.DoesNotContain("ValidateKey", backEnd.Output);
 				Assert.DoesNotContain("ABCD-1234-EFGH", page);
+				// "Buy now" goes on to the shop address of the registry rules below the product key (setup.sh writes it).
+				HttpWebRequest buy = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/CallHome.aspx");
+				buy.CookieContainer = cookies;
+				buy.AllowAutoRedirect = false;
+				using (HttpWebResponse response = (HttpWebResponse)buy.GetResponse())
+					Assert.Equal("http://127.0.0.1/redirect", response.Headers["Location"]);
 				WebException empty = Assert.Throws<WebException>(() => PageMethod(port, "licensing.aspx", "SetManualKey", "{\"key\":\"\"}"));
 				Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)empty.Response).StatusCode);
 			}
 			finally
 			{
+				File.Delete(backEnd.Dir + "registrykey.ini");
 				if (!existed)
 					lm.DeleteSubKeyTree(product, false);
 				lm.Dispose();
@@ -286,7 +294,7 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
-		public void AIAssistantExportsAndImportsContentRulesAsFarAsTheRulesDatabaseGoes()
+		public void AIAssistantExportsAndImportsContentRulesThatTheListsThenShow()
 		{
 			int port = Start();
 			LogIn(port, "root", "secret");
@@ -303,9 +311,13 @@ namespace BackEnd.Tests.FEViews
 			page = Upload(ref url, page, "ctl00$ContentPlaceHolder1$fileUpload", "rules.xml", "<content_rules><keyword_rules /></content_rules>",
 				"ctl00$ContentPlaceHolder1$btnImportFile", "Import rules");
 			Assert.Contains("XML Validation failed: Validation Error : The element &#39;content_rules&#39; has invalid child element &#39;keyword_rules&#39;.", page);
-			page = Upload(ref url, page, "ctl00$ContentPlaceHolder1$fileUpload", "rules.xml", "<content_rules><keyword_filtering_rules><keyword_rule>" +
+			page = Upload(ref url, page, "ctl00$ContentPlaceHolder1$fileUpload", "rules.xml", "<content_rules><advanced_content_filtering_rules><advanced_content_filtering_rule>" +
+				"<displayname>Order numbers</displayname><advance_condition><Component>Subject</Component><operator>Contains</operator>" +
+				"<search_value>order</search_value></advance_condition></advanced_content_filtering_rule></advanced_content_filtering_rules><keyword_filtering_rules><keyword_rule>" +
 				"<displayname>Block offers</displayname></keyword_rule></keyword_filtering_rules></content_rules>", "ctl00$ContentPlaceHolder1$btnImportFile", "Import rules");
-			Assert.Contains("Import complete. Keyword rules: 1/1. Advanced rules: 0/0.", page);
+			Assert.Contains("Import complete. Keyword rules: 1/1. Advanced rules: 1/1.", page);
+			Assert.Contains(">Block offers</a>", Page(port, "contentcheckinglist.aspx"));
+			Assert.Contains(">Order numbers</a>", Page(port, "advancedfilteringlist.aspx"));
 		}
 
 		[Fact]

@@ -59,7 +59,7 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("\"Name\":\"Legal\"", PageMethod(port, "DisclaimerList.aspx", "LoadList", "{}"));
 		}
 		[Fact]
-		public void ContentFilteringPagesCheckARuleBeforeTheRulesDatabaseIsReached()
+		public void ContentFilteringPagesCheckAndSaveRulesOfTheRulesDatabase()
 		{
 			int port = Start();
 			LogIn(port, "root", "secret");
@@ -70,10 +70,20 @@ namespace BackEnd.Tests.FEViews
 			page = Page(port, "contentcheckinglist.aspx");
 			Assert.DoesNotContain("an error occurred", page);
 			Assert.Contains("disabled=\"disabled\" id=\"ctl00_ContentPlaceHolder1_RadMultiPage1\"", page);
-			// The decompression checks are read one by one, and a check that cannot be read ends in the error page.
-			Assert.Contains("at SelraNix.Configuration.Decompression4.LoadRulesFromDB", Page(port, "decompression.aspx"));
+			// The six decompression checks; a check's page saves its switch, action and limit (a size above 2047 MB is kept as 2047).
+			Assert.Contains("deqoptions.aspx?deqrule=4'>Size of the uncompressed files</a></td><td class=\"aspNetDisabled\">Disabled<", Page(port, "decompression.aspx"));
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/deqoptions.aspx?deqrule=4";
+			page = Get(ref url);
+			Assert.Contains("value=\"100\" name=\"ctl00$ContentPlaceHolder1$Pv2$TXB_Value\"", page);
+			const string deq = "ctl00$ContentPlaceHolder1$Pv2$";
+			page = PostBack(ref url, page, deq + "CHK_Enable", "on", deq + "TXB_Value", "5000", deq + "RB_Delete", "RB_Delete", "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
+			Assert.EndsWith("/decompression.aspx", url);
+			Assert.Matches("Size of the uncompressed files</a></td><td[^>]*>Enabled<", page);
+			page = Page(port, "deqoptions.aspx?deqrule=4");
+			Assert.Contains("value=\"2047\" name=\"ctl00$ContentPlaceHolder1$Pv2$TXB_Value\"", page);
+			Assert.Contains("value=\"RB_Delete\" checked=\"checked\"", page);
 
-			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/advancedfiltering.aspx?rule=new";
+			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/advancedfiltering.aspx?rule=new";
 			string form = Get(ref url);
 			const string tab = "ctl00$ContentPlaceHolder1$pv1$";
 			page = PostBack(ref url, form, tab + "txtRuleName", "Invoices", tab + "ddlEmailPart", "Subject", tab + "ddlTextPart", "Matches Regex",
@@ -84,7 +94,8 @@ namespace BackEnd.Tests.FEViews
 			// A valid rule is written to a new rule of the rules database, and the editor leads to the list.
 			page = PostBack(ref url, form, tab + "txtRuleName", "Invoices", tab + "ddlEmailPart", "Subject", tab + "ddlTextPart", "Matches Regex",
 				tab + "txtFreeText", "^[0-9]+$", "ctl00$ContentPlaceHolder1$btnApply", "Apply");
-			Assert.Contains("at SelraNix.Configuration.AdvancedFilteringList.LoadRulesFromDB", page); // written; the list stops on a value the editor left empty
+			Assert.EndsWith("/advancedfilteringlist.aspx", url);
+			Assert.Matches("Invoices</a></td><td[^>]*>Disabled<", page); // a new rule is off until enabled
 		}
 	}
 }

@@ -127,10 +127,10 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("\"IsOutlookContactsToMEPWL\":true", outlook);
 			Assert.Contains("\"IsAddToGlobalBLEnabled\":false", outlook); // the refused licence keeps the global lists out
 
-			// The list server's general tab lists the local domains of the configuration database (its footer tab then stops); the page method hands a new
+			// The list server's general tab lists the local domains of the configuration database, its footer tab the variables; the page method hands a new
 			// list (its subscribers would go to an Access file or SQL Server).
 			Assert.Contains("pv1_PrefixContainer", Page(port, "ListServerList.aspx"));
-			Assert.Contains("at SelraNix.Configuration.ListServerFooter.Page_Load", Page(port, "ListServer.aspx?Id=new")); // past the domains: its footer tab stops
+			Assert.Contains("<option value=\"[Company]\">", Page(port, "ListServer.aspx?Id=new"));
 			Assert.Contains("\"Name\":\"New list server\"", PageMethod(port, "ListServer.aspx", "Load", "{}"));
 		}
 	}

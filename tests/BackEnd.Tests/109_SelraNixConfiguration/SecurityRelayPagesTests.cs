@@ -21,11 +21,19 @@ namespace BackEnd.Tests.FEViews
 			string page = Page(port, "EmailSecurityCategory.aspx");
 			Assert.Contains("<a href=\"trojanengine.aspx\"><span id=\"ctl00_ContentPlaceHolder1_LbTrojanengine\">Trojan and Executable Scanner</span></a>", page);
 			Assert.Contains("<a href=\"OutgoingEmailSecurityList.aspx\">", page);
-			// The engines' rules are not among the rules the rules database is laid with: the pages stop on the missing values.
-			Assert.Contains("at SelraNix.Configuration.VirusscanList.Page_Load", Page(port, "virusscanlist.aspx"));
-			Assert.Contains("at SelraNix.Configuration.VirusScan3.GetCurrentState", Page(port, "virusscan.aspx?engine=avira"));
-			Assert.Contains("at SelraNix.Configuration.TrojanEngine.GetCurrentState", Page(port, "trojanengine.aspx"));
-			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv1_CHK_Enable\"", Page(port, "isoptions.aspx"));
+			// The engines as the rules database is laid: listed in their order, read-only under the refused licence.
+			page = Page(port, "virusscanlist.aspx");
+			Assert.Contains("<a href='virusscan.aspx?engine=avira'>Avira AntiVirus</a>", page);
+			Assert.Contains("disabled=\"disabled\" id=\"ctl00_ContentPlaceHolder1_RadMultiPage1\"", page);
+			Assert.Contains("Avira AntiVirus", Page(port, "isoptions.aspx"));
+			// An engine's page hands its rules proxy to the back end (GetEngineInfo): Mono's remoting cannot unmarshal it there.
+			Assert.Contains("Cannot cast from client type 'System.Runtime.Serialization.IObjectReference", Page(port, "virusscan.aspx?engine=avira"));
+			// The trojan scanner shows its rule's level; Apply saves nothing under the refused licence.
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/trojanengine.aspx";
+			page = Get(ref url);
+			Assert.Contains("value=\"RB_Medium\" checked=\"checked\"", page);
+			PostBack(ref url, page, "ctl00$ContentPlaceHolder1$pv1$level", "RB_High", "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
+			Assert.Contains("value=\"RB_Medium\" checked=\"checked\"", Page(port, "trojanengine.aspx"));
 			// The DKIM domains are the local domains of the anti-spam configuration database; a domain's page saves its signed headers.
 			using (System.Diagnostics.Process sqlite = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("sqlite3", "\"" + backEnd.Dir +
 				"Antispam/config.mdb\" \"INSERT INTO domain_list VALUES (7, 'dkim.example', 'Signed', 0, '', '', '', 604800, 0, 0, 0, 0, 0)\"") { UseShellExecute = false }))
@@ -33,7 +41,7 @@ namespace BackEnd.Tests.FEViews
 			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
 			int id = helper.GetDomainDKIMSettings().Find(d => d.Entry == "dkim.example").ID;
 			Assert.Contains("<a href='OutgoingEmailSecurity.aspx?Id=" + id + "'>dkim.example</a>", Page(port, "OutgoingEmailSecurityList.aspx"));
-			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/OutgoingEmailSecurity.aspx?Id=" + id;
+			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/OutgoingEmailSecurity.aspx?Id=" + id;
 			page = Get(ref url);
 			const string Pv1 = "ctl00$ContentPlaceHolder1$Pv1$";
 			page = PostBack(ref url, page, Pv1 + "chkSignFrom", "on", Pv1 + "chkSignSubject", "on", Pv1 + "ddlKeySource", "windowsCertificateStore",
@@ -46,7 +54,7 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
-		public void SmtpRelayPagesReachTheRelayTablesOfTheJetAntiSpamDatabase()
+		public void SmtpRelayPageSavesIntoTheAntiSpamDatabaseAndItsHistoryListsTheChange()
 		{
 			string ini = Path.Combine(backEnd.Dir, "registrykey.ini"); // names the suite key that holds the relay mode
 			File.Copy(Path.Combine(BackEnd.Tests.RemotingHost.RemotingHostFixture.Root, "bin", "registrykey.ini"), ini, true);
@@ -55,14 +63,15 @@ namespace BackEnd.Tests.FEViews
 				int port = Start();
 				LogIn(port, "root", "secret");
 
-				Assert.Contains("Failed to initialize SMTP configuration: Anti-spam database not found", Page(port, "SmtpServerConfiguration.aspx"));
-				Assert.Contains("Failed to load history: Anti-spam database not found", Page(port, "SmtpHistoryDialog.aspx"));
-				Assert.Contains("Failed to load snapshots: Anti-spam database not found", Page(port, "SmtpSnapshotsDialog.aspx"));
-				Assert.Contains("Error loading configuration: Anti-spam database not found", Page(port, "SmtpTestDialog.aspx"));
-				Assert.Contains("Failed to load configuration: Anti-spam database not found", Page(port, "SmtpCurrentConfigDialog.aspx"));
-				// The import dialog checks the file first.
-				string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/SmtpImportDialog.aspx";
+				string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/SmtpServerConfiguration.aspx";
 				string page = Get(ref url);
+				Assert.Contains("value=\"localhost.localdomain\" name=\"RadPanelBarBasic$i0$i0$BasicSettingsControl$txtHostname\"", page);
+				page = PostBack(ref url, page, "RadPanelBarBasic$i0$i0$BasicSettingsControl$txtHostname", "relay.example.test", "btnSave", "Save");
+				Assert.Contains("value=\"relay.example.test\" name=\"RadPanelBarBasic$i0$i0$BasicSettingsControl$txtHostname\"", Page(port, "SmtpServerConfiguration.aspx"));
+				Assert.Contains("relay.example.test", Page(port, "SmtpHistoryDialog.aspx"));
+				// The import dialog checks the file first.
+				url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/SmtpImportDialog.aspx";
+				page = Get(ref url);
 				page = PostBack(ref url, page, "txtIniPath", "/nonexistent/smtprelay.ini", "btnValidate", "Preview");
 				Assert.Contains("File not found", page);
 			}
