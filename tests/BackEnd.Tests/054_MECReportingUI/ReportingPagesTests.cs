@@ -10,7 +10,7 @@ namespace BackEnd.Tests.FEViews
 {
 	/// <summary>
 	/// The reporting pages (054, folder ReportSite/ of the site served as in SiteTests) over the report manager (065) of
-	/// the back end. Its report database ends in Jet here, so searches and reports come back without rows.
+	/// the back end, over the reporting database that the configuration names (no rows in it here).
 	/// </summary>
 	public partial class SiteTests
 	{
@@ -76,7 +76,8 @@ namespace BackEnd.Tests.FEViews
 			Regex over = new Regex("id=\"ImgReportLoader\"[^>]*display:none");
 			for (int i = 0; i < 30 && !over.IsMatch(page); i++, Thread.Sleep(1000))
 				page = PostBack(ref url, page, "__EVENTTARGET", "tmrUserSearch", "__EVENTARGUMENT", "");
-			Assert.Contains("<span id=\"lbError\">The search failed.</span>", page); // the report database is Jet here
+			Assert.Matches(over, page);
+			Assert.Contains("<span id=\"lbError\"></span>", page);
 		}
 
 		[Fact]
