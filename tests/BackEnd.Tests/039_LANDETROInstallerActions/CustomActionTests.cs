@@ -23,6 +23,36 @@ namespace BackEnd.Tests.InstallerActions
 			}
 		}
 
+		static string Sqlite(string db, string sql)
+		{
+			var psi = new ProcessStartInfo("sqlite3", "\"" + db + "\" \"" + sql + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
+			using (var p = Process.Start(psi))
+			{
+				string output = p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
+				return output.Trim();
+			}
+		}
+
+		[Fact]
+		public void AutopurgeMigratorCopiesTheOldRetentionSettingsWithAtLeastOneDay()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "autopurge" + Process.GetCurrentProcess().Id);
+			Directory.CreateDirectory(Path.Combine(dir, "EmailSecurity", "Data"));
+			Directory.CreateDirectory(Path.Combine(dir, "Antispam"));
+			string root = AttendantServiceTests.Root;
+			Sqlite(Path.Combine(dir, "EmailSecurity", "Data", "avapicfg.mdb"), ".read " + Path.Combine(root, "014_MECConfigurationServices", "config.sql"));
+			Sqlite(Path.Combine(dir, "config.mdb"), ".read " + Path.Combine(root, "119_MailEssentialsConfiguration", "db", "config.sql"));
+			// the old anti-spam database kept the reporting retention in its own dledb table
+			Sqlite(Path.Combine(dir, "Antispam", "config.mdb"), "CREATE TABLE dledb (id INTEGER, EnableRetention INTEGER, RetentionPeriod INTEGER); INSERT INTO dledb VALUES (1, 1, 0);");
+
+			string output;
+			Assert.Equal(0, Run("MigrateRepAutopurge \"CustomActionData=InstallDir=" + dir + "\"", out output));
+			Assert.Contains("Reading reporting autopurge settings from AS db", output);
+			Assert.Equal("1|1", Sqlite(Path.Combine(dir, "config.mdb"), "SELECT EnableRetention, RetentionPeriod FROM dledb WHERE id=1"));
+			Directory.Delete(dir, true);
+		}
+
 		[Fact]
 		public void ActionsReadPropertiesWriteThemBackAndLogAndAMissingPropertyFails()
 		{
