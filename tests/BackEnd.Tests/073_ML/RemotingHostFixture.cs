@@ -57,6 +57,10 @@ namespace BackEnd.Tests.RemotingHost
 			XmlElement shadow = (XmlElement)config.SelectSingleNode("//appSettings").AppendChild(config.CreateElement("add"));
 			shadow.SetAttribute("key", "ShadowFile");
 			shadow.SetAttribute("value", Dir + "data/shadow");
+			// The suite folder is the product folder, as the service host's SuitePath (.) makes it: the databases laid above.
+			XmlElement suitePath = (XmlElement)config.SelectSingleNode("//appSettings").AppendChild(config.CreateElement("add"));
+			suitePath.SetAttribute("key", "SuitePath");
+			suitePath.SetAttribute("value", Dir);
 			// The patch checker (110) lists the patches of this product id from the patch check stand-in's list file.
 			XmlElement patchProduct = (XmlElement)config.SelectSingleNode("//appSettings").AppendChild(config.CreateElement("add"));
 			patchProduct.SetAttribute("key", "ProductPatchSysId");
