@@ -97,7 +97,7 @@ namespace MEC.Configuration
 
 		/// <summary>
 		/// Fails as the provider would when the anti-spam database file is missing, before a
-		/// connection object is made (under Mono a failed OleDbConnection ends the process).
+		/// connection object is made.
 		/// </summary>
 		private static void C_RequireAntispamDb()
 		{

@@ -15,9 +15,8 @@ namespace BackEnd.Tests.ReportingActivity
 {
 	/// <summary>
 	/// The reporting activity (018) in a plug-in domain of its own that reaches the configuration back end of a
-	/// remoting host, as the service host's domains do. Its settings come from the Jet configuration store, which
-	/// Mono cannot open, so the test hands it the settings that store would give: reporting on, Firebird, a
-	/// database file. Items are the ones the reporting queue carries.
+	/// remoting host, as the service host's domains do. Its settings come from the configuration store; the test
+	/// hands it settings of its own instead: reporting on, Firebird, a database file. Items are the ones the reporting queue carries.
 	/// </summary>
 	[Collection("Remoting host")]
 	public class ReportingActivityTests : IDisposable

@@ -5,7 +5,7 @@ namespace BackEnd.Tests.LicSvc
 {
 	/// <summary>
 	/// The licence watchdog as the README starts the program: listed after the remoting host, it reads the sales and
-	/// product rules from the registry rules database, the serial key through ConfigurationService (Jet: empty here),
+	/// product rules from the registry rules database, the serial key through ConfigurationService (empty as setup lays it),
 	/// and checks the licence at once. The licence component is created with the product type of the host config and the
 	/// product id that setup.sh writes; the licence stand-in refuses the key, which the watchdog logs, and the host keeps running.
 	/// </summary>

@@ -151,7 +151,7 @@ namespace BackEnd.Tests.MECUnicornLicSvc
 		[Fact]
 		public void DailyCheck_OffersTheAccountsKeyToTheLicenceComponent_WhichRefusesIt_SoTheKeyStays()
 		{
-			// The rules database is Jet, which Mono lacks: the current key reads empty here.
+			// The back end's DbPath names no database here: the current key reads empty.
 			PublishBackEnd();
 			backEnd.Oldkey = "not asked yet";
 			List<string> requests = new List<string>();

@@ -9,8 +9,8 @@ namespace BackEnd.Tests.MailEssentialsConfiguration
 {
     public class SmtpRelayConfigTests
     {
-        // The generator loads its settings from the Jet database (smtp_config) in its constructor; Jet does not
-        // exist under Mono, so the settings it would have loaded are put in its settings cache directly.
+        // The generator loads its settings from the anti-spam database (smtp_config) in its constructor; the settings
+        // of each case are put in its settings cache directly.
         static string Generate(Dictionary<string, string> stored)
         {
             SmtpServerSettings settings = (SmtpServerSettings)FormatterServices.GetUninitializedObject(typeof(SmtpServerSettings));

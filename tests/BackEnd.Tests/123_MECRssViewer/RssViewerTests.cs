@@ -8,8 +8,8 @@ namespace BackEnd.Tests.FEViews
 	/// <summary>
 	/// The RSS viewer pages (123, folder RssViewer/ of the site served as in SiteTests): a quarantine folder's feed
 	/// through the RSS remote plug-in (032) for an administrator, the access denied page for a user without RSS access.
-	/// The feed file is the one the plug-in writes for a folder with a feed (its writer reads the RSS setting of
-	/// the Jet rules database, so it is laid here).
+	/// The feed file is the one the plug-in writes for a folder with a feed (laid here, as the plug-in's writer makes it
+	/// when the RSS setting of the rules database is on).
 	/// </summary>
 	public partial class SiteTests
 	{

@@ -13,8 +13,7 @@ namespace BackEnd.Tests.FEViews
 	/// The client access services (129) as the admin site serves them (ClientService/*.svc through the Cassini plug-in,
 	/// basic HTTP), over the site tests' remoting host. Mono's WCF names no caller (ServiceSecurityContext.Current stays
 	/// null), so the calls for a user are made on the code the services hand them to (MasterClass, the forms services'
-	/// validator), in a domain whose remoting clients reach the same back end. The personal lists are not called: they
-	/// first read the local domains, which the back end keeps in Jet (README).
+	/// validator), in a domain whose remoting clients reach the same back end. The personal lists are not called.
 	/// </summary>
 	public partial class SiteTests
 	{
