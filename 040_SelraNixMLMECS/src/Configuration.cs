@@ -60,6 +60,24 @@ namespace SelraNix.ML.MECS
             return new RemotingActivator().GetObject<IRemotingHelper>();
         }
 
+        /// <summary>Reads the back end's perimeter SMTP settings, lets change change them, and saves them.</summary>
+        private static void UpdatePerimeters(Action<PerimeterSMTPServersObj> change)
+        {
+            IRemotingHelper backend = Backend();
+            PerimeterSMTPServersObj info = backend.GetPerimeterSMTPInfo();
+            change(info);
+            backend.SetPerimeterSMTPInfo(info);
+        }
+
+        /// <summary>Reads the back end's quarantine settings, lets change change them, and saves them.</summary>
+        private static void UpdateQuarantineSettings(Action<QuarantineSettingsObj> change)
+        {
+            IRemotingHelper backend = Backend();
+            QuarantineSettingsObj qs = backend.GetQuarantineSettings();
+            change(qs);
+            backend.SaveQuarantineSettings(qs);
+        }
+
         private static MEConfig.IConfiguration Suite()
         {
             return MEConfig.ConfigurationFactory.Open(System.Configuration.ConfigurationManager.AppSettings["SuitePath"] ?? AppDomain.CurrentDomain.BaseDirectory);
@@ -242,13 +260,7 @@ namespace SelraNix.ML.MECS
         public string[] GetQuarantineAdministrators() { throw new NotSupportedException(); }
         public void AddToWhitelist(string sEmail, int type) { throw new NotSupportedException(); }
         public ArrayList GetListServerAddresses() { throw new NotSupportedException(); }
-        public void SetIsUserQuarEnabled(bool bVal)
-        {
-            IRemotingHelper backend = Backend();
-            QuarantineSettingsObj qs = backend.GetQuarantineSettings();
-            qs.UserSettingsObj.SendUserQuarantineReports = bVal;
-            backend.SaveQuarantineSettings(qs);
-        }
+        public void SetIsUserQuarEnabled(bool bVal) { UpdateQuarantineSettings(qs => qs.UserSettingsObj.SendUserQuarantineReports = bVal); }
         public void SetLocalDomains(ArrayList domains)
         {
             IRuleDb rules = Rules();
@@ -265,12 +277,12 @@ namespace SelraNix.ML.MECS
         /// <summary>The perimeter servers become the given addresses; the receive mode and the filter switch stay.</summary>
         public void SetPerimeterIPsList(ArrayList domains)
         {
-            IRemotingHelper backend = Backend();
-            PerimeterSMTPServersObj info = backend.GetPerimeterSMTPInfo();
-            info.PerimeterSMTPServers = new System.Collections.Generic.List<PerimeterSMTPServer>();
-            foreach (object ip in domains)
-                info.PerimeterSMTPServers.Add(new PerimeterSMTPServer { Server = System.Convert.ToString(ip), Description = string.Empty });
-            backend.SetPerimeterSMTPInfo(info);
+            UpdatePerimeters(info =>
+            {
+                info.PerimeterSMTPServers = new System.Collections.Generic.List<PerimeterSMTPServer>();
+                foreach (object ip in domains)
+                    info.PerimeterSMTPServers.Add(new PerimeterSMTPServer { Server = System.Convert.ToString(ip), Description = string.Empty });
+            });
         }
         public void SetSMTPPickupFolder(string pickupfolder) { WriteRuleValue(GeneralRule, GENERAL.PICKUPDIRECTORYPATH, pickupfolder); }
         public void SetSMTPReplayFolder(string pickupfolder) { WriteRuleValue(GeneralRule, GENERAL.REPLAYDIRECTORYPATH, pickupfolder); }
@@ -302,18 +314,9 @@ namespace SelraNix.ML.MECS
         }
         public void SetEDTNotperimetersmtp(int val)
         {
-            IRemotingHelper backend = Backend();
-            PerimeterSMTPServersObj info = backend.GetPerimeterSMTPInfo();
-            info.PerimeterSMTPRecieveType = val == 1 ? PerimeterSMTPRecieveType.RecieveAndForward : PerimeterSMTPRecieveType.OnlyRecieve;
-            backend.SetPerimeterSMTPInfo(info);
+            UpdatePerimeters(info => info.PerimeterSMTPRecieveType = val == 1 ? PerimeterSMTPRecieveType.RecieveAndForward : PerimeterSMTPRecieveType.OnlyRecieve);
         }
-        public void SetMAXPerimeters(int iVal)
-        {
-            IRemotingHelper backend = Backend();
-            PerimeterSMTPServersObj info = backend.GetPerimeterSMTPInfo();
-            info.IsFilteredByMax = iVal != 0;
-            backend.SetPerimeterSMTPInfo(info);
-        }
+        public void SetMAXPerimeters(int iVal) { UpdatePerimeters(info => info.IsFilteredByMax = iVal != 0); }
         public void SetDNSServer(DNS_Server dns)
         {
             DNSServerObj info = new DNSServerObj();
@@ -338,13 +341,7 @@ namespace SelraNix.ML.MECS
         public void AddToWhitelistSender(string sEmail) { throw new NotSupportedException(); }
         public void SetQuarSiteId(int iSiteId) { throw new NotSupportedException(); }
         /// <summary>The quarantine's URL, which the user digests link to.</summary>
-        public void SetQuarURL(int iSiteId, string url)
-        {
-            IRemotingHelper backend = Backend();
-            QuarantineSettingsObj qs = backend.GetQuarantineSettings();
-            qs.UserSettingsObj.QuarantineUrl = url;
-            backend.SaveQuarantineSettings(qs);
-        }
+        public void SetQuarURL(int iSiteId, string url) { UpdateQuarantineSettings(qs => qs.UserSettingsObj.QuarantineUrl = url); }
         public void SetQuarantinePath(string quarantinePath) { throw new NotSupportedException(); }
     }
 }
