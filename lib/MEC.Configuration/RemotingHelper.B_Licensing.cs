@@ -469,7 +469,7 @@ namespace MEC.Configuration
 					IRuleValueList list = plugins.GetValueEx(VSE_PLUGINS.VSE_PLUGIN);
 					for (int i = 0; i < list.Count; i++)
 					{
-						if (string.Equals(Convert.ToString(list.GetValue(VSE_PLUGINS.VSE_PLUGIN_PLUGINRULEID, i)), engineID, StringComparison.OrdinalIgnoreCase))
+						if (string.Equals(Convert.ToString(list.GetValue(VSE_PLUGINS.VSE_PLUGIN_PLUGINRULEID, i)), "Rule://virusscan/" + engineID, StringComparison.OrdinalIgnoreCase))
 						{
 							pluginName = Convert.ToString(list.GetValue(VSE_PLUGINS.VSE_PLUGIN_PLUGINNAME, i));
 							pluginDll = Convert.ToString(list.GetValue(VSE_PLUGINS.VSE_PLUGIN_PLUGINDLL, i));

@@ -39,6 +39,8 @@ namespace BackEnd.Tests.FEViews
 				"Antispam/config.mdb\" \"INSERT INTO domain_list VALUES (7, 'dkim.example', 'Signed', 0, '', '', '', 604800, 0, 0, 0, 0, 0)\"") { UseShellExecute = false }))
 				sqlite.WaitForExit();
 			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
+			// the engine's information from its plug-in row (Rule://virusscan/avira) and its updater
+			Assert.Contains("<DISPLAYINFO name=\"Avira AntiVirus\"><ENTRY", helper.GetEngineInfo("avira", null));
 			int id = helper.GetDomainDKIMSettings().Find(d => d.Entry == "dkim.example").ID;
 			Assert.Contains("<a href='OutgoingEmailSecurity.aspx?Id=" + id + "'>dkim.example</a>", Page(port, "OutgoingEmailSecurityList.aspx"));
 			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/OutgoingEmailSecurity.aspx?Id=" + id;
