@@ -32,6 +32,7 @@ namespace BackEnd.Tests.FEViews
 			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/trojanengine.aspx";
 			page = Get(ref url);
 			Assert.Contains("value=\"RB_Medium\" checked=\"checked\"", page);
+			Assert.Contains("Only notify that updates are available</option>", page);
 			PostBack(ref url, page, "ctl00$ContentPlaceHolder1$pv1$level", "RB_High", "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
 			Assert.Contains("value=\"RB_Medium\" checked=\"checked\"", Page(port, "trojanengine.aspx"));
 			// The DKIM domains are the local domains of the anti-spam configuration database; a domain's page saves its signed headers.
