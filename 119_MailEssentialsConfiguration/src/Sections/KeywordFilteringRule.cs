@@ -79,7 +79,7 @@ namespace MailEssentials.Configuration.Sections
         /// </summary>
         public bool BlockPGPEncryptedEmails
         {
-            get { return GetValue<bool>("checkpgp"); }
+            get { return GetValue<bool>("chkpgp"); }
             set { SetValue("chkpgp", value); }
         }
 
