@@ -41,7 +41,7 @@ using System.Diagnostics;
             }
 
             // Getting source DB file name
-            string tempDbPath = srcDbPath.Substring(srcDbPath.LastIndexOf("\\") + 1);
+            string tempDbPath = srcDbPath.Substring(srcDbPath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 
             // Create target DB file path
             string targetDbPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + tempDbPath);

@@ -1,5 +1,6 @@
 using System.Text;
 using System.Runtime.InteropServices;
+using static LANDETRO.Common.PrivateProfile;
 
 
 /*
@@ -15,9 +16,6 @@ namespace ReportsMigration
       string filename);
     [DllImport("Kernel32.dll")]
     private static extern int GetPrivateProfileInt(string section, string key, int dflt, string filename);
-    [DllImport("Kernel32.dll")]
-    private static extern int GetPrivateProfileString(string section, string key,
-      string dflt, StringBuilder buf, int nBufLen, string filename);
 
     private string iniFileName;
     private string currentSection = "Settings";

@@ -21,9 +21,9 @@ namespace ReportsMigration
         {
             Log.Info("Reading registrykey.ini...");
             string sProductDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            sProductDir = sProductDir.Substring(0, sProductDir.LastIndexOf("\\") + 1);
+            sProductDir = sProductDir.Substring(0, sProductDir.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             string s = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            s = s.Substring(0, s.LastIndexOf("\\") + 1) + "registrykey.ini";
+            s = s.Substring(0, s.LastIndexOf(Path.DirectorySeparatorChar) + 1) + "registrykey.ini";
             IniFile IRegistryINI = new IniFile(s);
             
             IRegistryINI.Section = "registrykey";
