@@ -23,7 +23,7 @@ namespace BackEnd.Tests.InstallerActions
 			}
 		}
 
-		static string Sqlite(string db, string sql)
+		internal static string Sqlite(string db, string sql)
 		{
 			var psi = new ProcessStartInfo("sqlite3", "\"" + db + "\" \"" + sql + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
 			using (var p = Process.Start(psi))
@@ -50,6 +50,31 @@ namespace BackEnd.Tests.InstallerActions
 			Assert.Equal(0, Run("MigrateRepAutopurge \"CustomActionData=InstallDir=" + dir + "\"", out output));
 			Assert.Contains("Reading reporting autopurge settings from AS db", output);
 			Assert.Equal("1|1", Sqlite(Path.Combine(dir, "config.mdb"), "SELECT EnableRetention, RetentionPeriod FROM dledb WHERE id=1"));
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
+		public void UserModeUpgradeMergesTheOldUserTableIntoTheUserListAndMovesTheRulesUsers()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "usermode" + Process.GetCurrentProcess().Id);
+			string data = Path.Combine(dir, "mec", "EmailSecurity", "Data");
+			Directory.CreateDirectory(data);
+			Directory.CreateDirectory(Path.Combine(dir, "msec", "Data"));
+			string root = AttendantServiceTests.Root;
+			Sqlite(Path.Combine(data, "userlist.mdb"), ".read " + Path.Combine(root, "114_MECReportingGenerator", "db", "userlist.sql"));
+			Sqlite(Path.Combine(data, "userlist.mdb"), "INSERT INTO usertable VALUES ('1', 'ann@example.test'), ('5', 'dave@example.test');");
+			Sqlite(Path.Combine(data, "avapicfg.mdb"), ".read " + Path.Combine(root, "014_MECConfigurationServices", "config.sql"));
+			Sqlite(Path.Combine(data, "avapicfg.mdb"), "INSERT INTO tb_ruleusers (userid, ruletype, ruleid) VALUES ('7', 'contcheck', 'r1'), ('5', 'contcheck', 'r2');");
+			// the old product's user table: ann under another id, bob new, carol under an id the new list gives dave
+			Sqlite(Path.Combine(dir, "msec", "Data", "userlist.mdb"), "CREATE TABLE usertable (id TEXT PRIMARY KEY, mail TEXT); INSERT INTO usertable VALUES ('7', 'ann@example.test'), ('2', 'bob@example.test'), ('5', 'carol@example.test');");
+
+			string output;
+			Assert.Equal(0, Run("UserMode.Upgrade \"CustomActionData=MEPath=" + dir + "/me;MEMode=ADO;MSECPath=" + dir + "/msec;MSECMode=ADO;MECPath=" + dir + "/mec;MECMode=2\"", out output));
+			Assert.Contains("umu.Upgrade() returned True", output);
+			string guid = Sqlite(Path.Combine(data, "userlist.mdb"), "SELECT id FROM usertable WHERE mail = 'carol@example.test'");
+			Assert.Equal(36, guid.Length);
+			Assert.Equal("1|ann@example.test\n2|bob@example.test\n5|dave@example.test", Sqlite(Path.Combine(data, "userlist.mdb"), "SELECT * FROM usertable WHERE id <> '" + guid + "' ORDER BY id"));
+			Assert.Equal("1|r1\n" + guid + "|r2", Sqlite(Path.Combine(data, "avapicfg.mdb"), "SELECT userid, ruleid FROM tb_ruleusers ORDER BY ruleid"));
 			Directory.Delete(dir, true);
 		}
 
