@@ -1,29 +1,37 @@
+using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using BackEnd.Tests.AttendantService;
 using BackEnd.Tests.InstallerActions;
+using FirebirdSql.Data.FirebirdClient;
+using MailEssentials.Configuration;
 using Xunit;
 
 namespace BackEnd.Tests.ReportsMigration
 {
 	/// <summary>
 	/// The reports migration as the README starts it (mono bin/ReportsMigration.exe old.mdb) on an old reports database
-	/// laid from 033's script: it reads registrykey.ini of the product folder (the folder above its own), opens its writer
-	/// on the reporting queue in that folder's MiddleQueue, copies the database and drops its relationships; it stops
-	/// at the compaction, whose ODBC installer and kernel32 calls this machine lacks.
+	/// laid from 033's script: it copies and compacts the database (ODBC installer stand-in) and submits each message to
+	/// the reporting queue of the product folder; then, from the program's start with reporting on (Firebird,
+	/// Data/REPORTS.FDB), the reporting activity (018) writes them into the reporting database.
 	/// </summary>
+	[Collection("Program start")]
 	public class ReportsMigrationTests
 	{
 		[Fact]
-		public void OpensTheReportingQueueOfTheProductFolder_AndStopsAtTheCompaction()
+		public void OldMessagesGoThroughTheReportingQueueIntoTheReportingDatabase()
 		{
 			string root = AttendantServiceTests.Root, db = Path.Combine(Path.GetTempPath(), "oldreports" + Process.GetCurrentProcess().Id + ".mdb");
+			string queue = Path.Combine(root, "MiddleQueue", "landetromereportq"), reports = Path.Combine(root, "Data", "REPORTS.FDB");
+			bool hadReports = File.Exists(reports);
 			CustomActionTests.Sqlite(db, ".read " + Path.Combine(root, "033_ReportsMigration", "db", "oldreports.sql"));
 			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(root, "bin", "ReportsMigration.exe") + "\" \"" + db + "\"")
 				{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = Path.GetTempPath() };
 			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
 			psi.EnvironmentVariables["MONO_TRACE_LISTENER"] = "Console.Out"; // its log is trace output
 			string output;
+			int queued = Directory.Exists(queue) ? Directory.GetFiles(queue).Length : 0;
 			using (var p = Process.Start(psi))
 			{
 				p.StandardInput.Close();
@@ -32,11 +40,36 @@ namespace BackEnd.Tests.ReportsMigration
 			}
 			File.Delete(db);
 
-			Assert.Contains("ReportsMigration: INFO: Product Path : " + root + "/", output);
-			Assert.Contains("ReportsMigration: INFO: Initializing MiddleMan...ok", output);
-			Assert.True(Directory.Exists(Path.Combine(root, "MiddleQueue", "landetromereportq")));
-			Assert.Contains("Dropping relationships...\nCompacting DB...", output.Replace("\r", ""));
-			Assert.Contains("System.EntryPointNotFoundException: GetShortPathName", output);
+			Assert.Contains("CompactAccessDb - Success = [True]", output);
+			Assert.Contains("Emails Processed: 3 of 3", output);
+			Assert.Equal(queued + 3, Directory.GetFiles(queue).Length);
+
+			using (IConfiguration configuration = ConfigurationFactory.Open(root))
+				configuration.Reporting.IsEnabled = true;
+			try
+			{
+				// the activity takes the items off its queue and writes them: wait until the queue is empty (at most a minute)
+				AttendantServiceTests.RunHost(root, "Plugin ReportingActivity started.", () =>
+				{
+					for (DateTime end = DateTime.Now.AddSeconds(60); DateTime.Now < end && Directory.GetFiles(queue).Length + Directory.GetFiles(queue + ".inflight").Length > 0; )
+						Thread.Sleep(500);
+				});
+				using (var connection = new FbConnection(new FbConnectionStringBuilder { Database = reports, UserID = "SYSDBA", Password = "masterkey", ServerType = FbServerType.Embedded, Pooling = false }.ToString()))
+				{
+					connection.Open();
+					Func<string, string> one = sql => { using (var c = new FbCommand(sql, connection)) return Convert.ToString(c.ExecuteScalar()); };
+					Assert.Equal("3", one("SELECT COUNT(*) FROM \"meces_processed\" WHERE \"uniqueguid\" STARTING WITH '{0A000000-0000-0000-0000-00000000000'"));
+					Assert.Equal("Blocked by the SPF check", one("SELECT b.\"blockreason\" FROM \"meces_spam\" s JOIN \"meces_blockreasons\" b ON b.\"id\" = s.\"blockreasonid\" WHERE s.\"uniqueguid\" = '{0A000000-0000-0000-0000-000000000002}'"));
+					Assert.Equal("EICAR-Test-File", one("SELECT b.\"blockreason\" FROM \"meces_malware\" m JOIN \"meces_blockreasons\" b ON b.\"id\" = m.\"blockreasonid\" WHERE m.\"uniqueguid\" = '{0A000000-0000-0000-0000-000000000003}'"));
+				}
+			}
+			finally
+			{
+				using (IConfiguration configuration = ConfigurationFactory.Open(root))
+					configuration.Reporting.IsEnabled = false;
+				if (!hadReports)
+					File.Delete(reports);
+			}
 		}
 	}
 }
