@@ -62,6 +62,12 @@ using (var fs = System.IO.File.Create("'"$bin"'/Usermanagement.xml"))
 fi
 mkdir -p "$bin/Attendant/Data"
 ln -sfn ../../CSettings.xml "$bin/Attendant/Data/csettings.xml"
+# The admin site's bin (Configuration/bin, copies the build makes of assemblies in bin/): links to bin/, so that the site's
+# domain (no shadow copy, its web.config) loads the same files as the back end's, as Mono needs to pass by-value data
+# such as the quarantine store's item data between two domains of the program.
+for f in Configuration/bin/*; do
+  if cmp -s "$f" "bin/${f##*/}"; then ln -sfn "../../bin/${f##*/}" "$f"; fi
+done
 # The service host's plug-ins read registrykey.ini in the host's ProductPath, the checkout root (the coordinators,
 # the log action plug-in).
 ln -sfn bin/registrykey.ini registrykey.ini

@@ -8,6 +8,7 @@ using System.IO;
 using System.Net;
 using System.Threading;
 using System.Web;
+using System.Web.Configuration;
 using System.Web.Hosting;
 
 namespace LANDETRO.Common.Cassini
@@ -61,6 +62,10 @@ namespace LANDETRO.Common.Cassini
 
 		public void Start(int port, string virtualPath, string physicalPath)
 		{
+			// Mono's ASP.NET reads the site's <hostingEnvironment> only for a site at "/" (at another path, the root's,
+			// shadow copying on): a site whose web.config turns shadowCopyBinAssemblies off loads its bin/ where it lies.
+			if (!((HostingEnvironmentSection)WebConfigurationManager.GetSection("system.web/hostingEnvironment", virtualPath)).ShadowCopyBinAssemblies)
+				AppDomain.CurrentDomain.SetShadowCopyPath("");
 			listener = new HttpListener();
 			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			listener.Start();
