@@ -78,7 +78,7 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains(tag + " opened", item);
 
 			string data = url.Substring(0, url.IndexOf('?')) + "?contentType=Application/x-msdownload&fileName=item.eml&partNumber=-1&itemID=" + HttpUtility.UrlEncode(id);
-			Assert.Contains("body of " + tag + " opened", Get(ref data));
+			Assert.Equal("From: dave" + tag + "@ext.com\r\nTo: bob@corp.com\r\nSubject: " + tag + " opened\r\n\r\nbody of " + tag + " opened\r\n", Get(ref data)); // the .eml as quarantined
 
 			PostBack(ref url, item, "DeleteButton", "Delete");
 			Assert.EndsWith("/Quarantine/quarantine.aspx?searchuser=dave" + tag, url); // back to the list it came from
