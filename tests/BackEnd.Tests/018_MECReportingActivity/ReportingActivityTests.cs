@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Runtime.Remoting;
 using BackEnd.Tests.RemotingHost;
 using FirebirdSql.Data.FirebirdClient;
-using MailEssentials.Configuration.Model;
+using MailEssentials.Configuration;
 using MEC;
 using MEC.Configuration.Base;
 using MEC.ReportingActivity;
@@ -15,12 +14,13 @@ namespace BackEnd.Tests.ReportingActivity
 {
 	/// <summary>
 	/// The reporting activity (018) in a plug-in domain of its own that reaches the configuration back end of a
-	/// remoting host, as the service host's domains do. Its settings come from the configuration store; the test
-	/// hands it settings of its own instead: reporting on, Firebird, a database file. Items are the ones the reporting queue carries.
+	/// remoting host, as the service host's domains do. Its settings are read from the configuration databases that the
+	/// fixture lays, where the test turns reporting on with a database file and a local domain. Items are the ones the reporting queue carries.
 	/// </summary>
 	[Collection("Remoting host")]
 	public class ReportingActivityTests : IDisposable
 	{
+		readonly RemotingHostFixture fx;
 		readonly AppDomain domain;
 		readonly ActivityProcess activity;
 		readonly string config = Path.Combine(Path.GetTempPath(), "rep" + Guid.NewGuid().ToString("N") + ".config");
@@ -28,6 +28,13 @@ namespace BackEnd.Tests.ReportingActivity
 
 		public ReportingActivityTests(RemotingHostFixture fx)
 		{
+			this.fx = fx;
+			using (IConfiguration configuration = ConfigurationFactory.Open(fx.Dir))
+			{
+				configuration.Reporting.IsEnabled = true;
+				configuration.Reporting.Path = db;
+				configuration.LocalDomains.Add("corp.test");
+			}
 			File.WriteAllText(config, "<configuration><system.runtime.remoting><application><client>" +
 				"<wellknown type=\"MEC.Configuration.Base.IRemotingHelper, MEC.Configuration.Base\" url=\"tcp://127.0.0.1:" + fx.Port + "/RemotingHelper\"/>" +
 				"</client></application></system.runtime.remoting></configuration>");
@@ -41,6 +48,12 @@ namespace BackEnd.Tests.ReportingActivity
 		public void Dispose()
 		{
 			AppDomain.Unload(domain);
+			using (IConfiguration configuration = ConfigurationFactory.Open(fx.Dir))
+			{
+				configuration.Reporting.IsEnabled = false;
+				configuration.Reporting.Path = "Data/REPORTS.FDB";
+				configuration.LocalDomains.Clear();
+			}
 			File.Delete(config);
 			File.Delete(db);
 		}
@@ -48,7 +61,7 @@ namespace BackEnd.Tests.ReportingActivity
 		[Fact]
 		public void QueueItemsOfTwoDirectionsAreWrittenWithSendersRecipientsAndThreats()
 		{
-			activity.Configure(db);
+			activity.Configure(fx.Dir);
 			activity.Process("{11111111-0000-0000-0000-000000000001}", "a@corp.test", "x@out.test", (int)MessageDirection.Outbound, "Report one", null, 0, null);
 			activity.Process("{11111111-0000-0000-0000-000000000002}", "x@out.test", "smtp:a@corp.test;b@corp.test", (int)MessageDirection.Inbound, "Cheap pills", "DNSBL listed", (int)ReportingAntispamPluginId.Dnsbl, null);
 			activity.Process("{11111111-0000-0000-0000-000000000003}", "a@corp.test", "y@out.test", (int)MessageDirection.Outbound, "Infected",
@@ -76,7 +89,7 @@ namespace BackEnd.Tests.ReportingActivity
 		[Fact]
 		public void RefusedEntryIsRetriedThreeTimesThenDropped()
 		{
-			activity.Configure(db);
+			activity.Configure(fx.Dir);
 			Assert.Equal("written or dropped", activity.ProcessAgain("{22222222-0000-0000-0000-000000000001}", null));
 			Assert.Equal("FbException 0", activity.ProcessAgain("{22222222-0000-0000-0000-000000000001}", null));
 			Assert.Equal("FbException 2", activity.ProcessAgain("{22222222-0000-0000-0000-000000000001}", 1));
@@ -89,14 +102,11 @@ namespace BackEnd.Tests.ReportingActivity
 	{
 		MEC.ReportingActivity.ReportingActivity activity;
 
-		public void Configure(string db)
+		public void Configure(string suitePath)
 		{
 			RemotingConfiguration.Configure(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, false);
-			var configuration = (ReportingActivityConfiguration)Activator.CreateInstance(typeof(ReportingActivityConfiguration),
-				BindingFlags.Instance | BindingFlags.NonPublic, null,
-				new object[] { true, new[] { "corp.test" }, ReportingBackendType.FirebirdDb, null, db, "admin@corp.test", null, null }, null);
 			activity = new MEC.ReportingActivity.ReportingActivity();
-			activity.ApplyConfiguration(configuration);
+			activity.ApplyConfiguration(ReportingActivityConfiguration.Load(suitePath));
 		}
 
 		public void Process(string id, string sender, string to, int direction, string subject, string blockReason, int pluginId, string threatReport)

@@ -1,36 +1,38 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
-using System.Runtime.Serialization;
+using BackEnd.Tests.RemotingHost;
+using MailEssentials.Configuration;
 using MailEssentials.Configuration.Sections;
 using Xunit;
 
 namespace BackEnd.Tests.MailEssentialsConfiguration
 {
+    [Collection("Remoting host")]
     public class SmtpRelayConfigTests
     {
-        // The generator loads its settings from the anti-spam database (smtp_config) in its constructor; the settings
-        // of each case are put in its settings cache directly.
-        static string Generate(Dictionary<string, string> stored)
+        readonly RemotingHostFixture fx;
+
+        public SmtpRelayConfigTests(RemotingHostFixture fx)
         {
-            SmtpServerSettings settings = (SmtpServerSettings)FormatterServices.GetUninitializedObject(typeof(SmtpServerSettings));
-            typeof(SmtpServerSettings).GetField("_cachedConfig", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, stored);
-            SmtpIniFileGenerator generator = (SmtpIniFileGenerator)FormatterServices.GetUninitializedObject(typeof(SmtpIniFileGenerator));
-            typeof(SmtpIniFileGenerator).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(generator, settings);
-            return generator.GenerateIniContent();
+            this.fx = fx;
         }
 
         [Fact]
         public void GeneratedIniIsReadBackByTheImportParser()
         {
-            string ini = Generate(new Dictionary<string, string>
+            // The settings are written into the anti-spam database that the fixture lays (smtp_config); the generator
+            // loads them from there.
+            string ini;
+            using (IConfiguration configuration = ConfigurationFactory.Open(fx.Dir))
             {
-                { "hostname", "mx.example.com" },
-                { "listen", "starttls://0.0.0.0:587\n127.0.0.1:25" },
-                { "allowed_nets", "" },
-                { "remotes", "smtp://relay.example.com:25" },
-                { "max_connections", "100" }
-            });
+                SmtpServerSettings settings = new SmtpServerSettings(configuration);
+                settings.Hostname = "mx.example.com";
+                settings.Listen = "starttls://0.0.0.0:587\n127.0.0.1:25";
+                settings.AllowedNets = "";
+                settings.Remotes = "smtp://relay.example.com:25";
+                settings.MaxConnections = 100;
+                ini = new SmtpIniFileGenerator(configuration.GetAntispamConfDb()).GenerateIniContent();
+            }
 
             Hashtable parsed = SmtpIniParser.ParseString(ini);
 
