@@ -16,9 +16,9 @@ namespace BackEnd.Tests.AttendantService
 
 		/// <summary>
 		/// Enter is sent at once, or once a line holds waitFor (or the output ends; at most 60 s) and running has run.
-		/// A host that must end then and does not fails the test; one that may not end is killed after 60 s.
+		/// A host that has not ended 60 s later is killed and fails the test.
 		/// </summary>
-		internal static string RunHost(string productDir, string waitFor = null, Action running = null, bool ends = true)
+		internal static string RunHost(string productDir, string waitFor = null, Action running = null)
 		{
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Root, "bin", "SelraNix.ML.SVC.exe") + "\"");
 			info.WorkingDirectory = productDir;
@@ -44,12 +44,15 @@ namespace BackEnd.Tests.AttendantService
 				if (running != null)
 					running();
 				try { host.StandardInput.WriteLine(); } catch (IOException) { }
-				if (!host.WaitForExit(60000) && !ends)
+				bool ended = host.WaitForExit(60000);
+				if (!ended)
 					host.Kill();
-				Assert.True(host.WaitForExit(60000));
 				host.WaitForExit();
 				lock (output)
+				{
+					Assert.True(ended, "The host did not end on Enter:\n" + output);
 					return output.ToString();
+				}
 			}
 		}
 

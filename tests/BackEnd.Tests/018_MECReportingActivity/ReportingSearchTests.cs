@@ -18,7 +18,7 @@ namespace BackEnd.Tests.ReportingActivity
 	/// <summary>
 	/// From the program's start with reporting turned on in the configuration database that setup lays (Firebird,
 	/// Data/REPORTS.FDB) and a local domain: the activity (018) writes the items of its queue landetromereportq into the reporting database,
-	/// and the report manager (065 with 114) that the reporting pages ask finds the sender in the user-communication search.
+	/// and the report manager (065 with 114) that the reporting pages ask finds the sender in the user-communication search; the program then ends on Enter.
 	/// </summary>
 	[Collection("Program start")]
 	public class ReportingSearchTests
@@ -70,7 +70,7 @@ namespace BackEnd.Tests.ReportingActivity
 						if (status.Progress == PROGRESS.DONE && status.Users.GetXml().Contains(sender))
 							users = status.Users;
 					}
-				}, ends: false); // after a search the program does not end on Enter (README)
+				});
 				Assert.True(users != null, output);
 			}
 			finally
