@@ -2,7 +2,8 @@
 // What it really does: RadTabStrip renders its tabs as a row of links; clicking one posts back
 // (__doPostBack with the tab index), the strip selects that tab and the RadPageView of the same
 // index in its MultiPage. RadMultiPage renders every RadPageView (the unselected ones hidden with
-// display:none, so their form fields still post back). Tabs and selection are kept in ViewState.
+// display:none, so their form fields still post back). Tabs, selection and the page views
+// that code removed are kept in ViewState.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -266,6 +267,7 @@ namespace Telerik.Web.UI
             int i = IndexOf(view);
             if (i < 0) return;
             _owner.Controls.Remove(view);
+            _owner.Removed = (_owner.Removed == null ? "" : _owner.Removed + ",") + view.ID;
             if (_owner.SelectedIndex > i) _owner.SelectedIndex--;
         }
         public IEnumerator GetEnumerator() { return Views.GetEnumerator(); }
@@ -300,6 +302,26 @@ namespace Telerik.Web.UI
 
         public bool RenderSelectedPageOnly { get; set; }
         public string Skin { get; set; }
+
+        /// <summary>The ids of the page views that code removed, kept in ViewState as the strip keeps its tabs.</summary>
+        internal string Removed
+        {
+            get { return (string)ViewState["Removed"]; }
+            set { ViewState["Removed"] = value; }
+        }
+
+        // A page removes page views on its first request only: on a postback they are removed again before the
+        // children's view state is loaded, so the view state meets the tree it was saved from.
+        protected override void LoadViewState(object savedState)
+        {
+            base.LoadViewState(savedState);
+            if (Removed == null) return;
+            foreach (string id in Removed.Split(','))
+            {
+                RadPageView pv = FindPageViewByID(id);
+                if (pv != null) Controls.Remove(pv);
+            }
+        }
 
         protected override void AddParsedSubObject(object obj)
         {

@@ -1,0 +1,46 @@
+using System.IO;
+using Xunit;
+
+namespace BackEnd.Tests.FEViews
+{
+	/// <summary>general.aspx (109 General3 with its tabs) over the rules database, logged in as a full administrator.</summary>
+	public partial class SiteTests
+	{
+		[Fact]
+		public void GeneralPageAddsALocalDomainAndSavesTheProxy()
+		{
+			string ini = Path.Combine(backEnd.Dir, "registrykey.ini"); // names the suite key that holds the relay mode (no SMTP binding tab)
+			File.Copy(Path.Combine(BackEnd.Tests.RemotingHost.RemotingHostFixture.Root, "bin", "registrykey.ini"), ini, true);
+			try
+			{
+				int port = Start();
+				LogIn(port, "root", "secret");
+				string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/general.aspx";
+				string page = Get(ref url);
+				Assert.Contains("value=\"8080\" size=\"6\" name=\"ctl00$ContentPlaceHolder1$pv2$TXB_ProxyPort\"", page); // as the rules database is laid
+				Assert.DoesNotContain("<td>mail.example.test</td>", page);
+
+				// The tabs that the first request removed stay removed on the postbacks (their view state is the page's).
+				const string Ld = "ctl00$ContentPlaceHolder1$pv3$", Up = "ctl00$ContentPlaceHolder1$pv2$";
+				page = PostBack(ref url, page, Ld + "txtDomain", "localhost", Ld + "btnAddDomain", "Add");
+				Assert.Contains("class=\"error\">Enter a valid domain.</span>", page);
+				page = PostBack(ref url, page, Ld + "txtDomain", "mail.example.test", Ld + "txtDescription", "Head office", Ld + "btnAddDomain", "Add");
+				Assert.Contains("<td>mail.example.test</td>", page);
+				// the Microsoft 365 tab is saved too and needs the gateway's public address
+				page = PostBack(ref url, page, Up + "TXB_ProxyServer", "proxy.example.test", Up + "TXB_ProxyPort", "3128",
+					"ctl00$ContentPlaceHolder1$pv6$TxbGatewayIps", "8.8.8.8", "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
+				Assert.Contains(">Settings saved.</span>", page);
+
+				page = Page(port, "general.aspx");
+				Assert.Contains("<td>mail.example.test</td>", page);
+				Assert.Contains("<td>Head office</td>", page);
+				Assert.Contains("value=\"proxy.example.test\" name=\"ctl00$ContentPlaceHolder1$pv2$TXB_ProxyServer\"", page);
+				Assert.Contains("value=\"3128\" size=\"6\" name=\"ctl00$ContentPlaceHolder1$pv2$TXB_ProxyPort\"", page);
+			}
+			finally
+			{
+				File.Delete(ini);
+			}
+		}
+	}
+}
