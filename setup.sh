@@ -12,6 +12,8 @@
 # Mono's registry tells value names by case, Windows' does not: the suite's path is written as both names that readers use.
 # The user mode (EmailSecurity\Config\usermode): the installer's USERMODE 2 on a machine outside a domain, ADO (local users in userlist.mdb).
 # The MiddleMan queue of the older QAS coordinator (005), which names no queue itself: <usekey>\MiddleMan.
+# The anti-spam settings key <usekey>\antispam\Config, where the REST API (127) keeps the grey listing periods (it writes
+# only into a key that is there).
 # It maps Firebird's embedded client (fbembed) to Debian's libfbclient for Mono, and creates the e-mail log
 # database Data/LOGS.FDB with LogsFDBCreator and lays the report definitions in Data/, as the installer does.
 set -euo pipefail
@@ -43,6 +45,7 @@ Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\MiddleMan", "MidManDir
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\MiddleMan", "qname_base", "antispamqueue");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\antispam", "Path", "'"$(pwd)/Antispam/"'");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\antispam\Engines\ENGCFG", "Refresh", 0);
+Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\LANDETRO\MailEssentials\antispam\Config").Close();
 Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\MSECGW\ProductName", "MajorVer", "1");
 Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\MSECGW\ProductName", "MinorVer", "0");
 Microsoft.Win32.Registry.SetValue(hklm + @"SelraNix\MailSecurity\StandardSchema\MSECGW\ProductName", "Long", "MailGuard Server");

@@ -104,9 +104,12 @@ namespace BackEnd.Tests.RestApi
 			Assert.Contains("\"SpamRazerConfiguration\":{\"ActionType\":", Send("GET", "actions"));
 			Send("POST", "greylist/update", "{\"UseIpWhitelist\":false}");
 			Assert.Contains("\"useIpWhitelist\": false", Send("GET", "greylist"));
+			// the periods are kept in the anti-spam settings key of the registry
+			Send("POST", "greylist/update", "{\"BlockPeriod\":20}");
+			Assert.Contains("\"blockPeriod\": 20,", Send("GET", "greylist"));
 			WebException bad = Assert.Throws<WebException>(() => Send("POST", "greylist/update", "{\"BlockPeriod\":-5}"));
 			Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)bad.Response).StatusCode);
-			Send("POST", "greylist/update", "{\"UseIpWhitelist\":true}");
+			Send("POST", "greylist/update", "{\"UseIpWhitelist\":true,\"BlockPeriod\":10}");
 		}
 
 		[Fact]
