@@ -1,7 +1,8 @@
 // Part of the Jet OLE DB provider stand-in. Really does: turns the few Jet SQL forms that the callers write and SQLite
 // does not read into SQLite's: "SELECT @@IDENTITY" reads the connection's last inserted row id; "SELECT TOP n" gets
 // "LIMIT n" at the end of the statement; a table prefix on a column that UPDATE sets is dropped; a named parameter
-// marker ("@p1", which Jet binds by position like "?") becomes "?". Text in quotes or brackets is left as it is.
+// marker ("@p1", which Jet binds by position like "?") becomes "?"; a COUNTER column of CREATE TABLE (Jet's numbering) becomes
+// INTEGER, which SQLite numbers as the row id when it is the primary key. Text in quotes or brackets is left as it is.
 using System;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -14,6 +15,7 @@ namespace Microsoft.Jet.OLEDB
 
 		static readonly Regex Top = new Regex(@"^(\s*SELECT\s+(?:DISTINCT\s+)?)TOP\s+(\d+)\s+(.*?)(\s*;?\s*)$", Opts);
 		static readonly Regex Update = new Regex(@"^(\s*UPDATE\s+.*?\s+SET\s+)(.*?)(\s+WHERE\s+.*)?$", Opts);
+		static readonly Regex Counter = new Regex(@"^(\s*CREATE\s+TABLE\s.*?[\s)\]])COUNTER\b", Opts);
 		static readonly Regex SetColumn = new Regex(@"(^|,)\s*(\[[^\]]+\]|\w+)\s*\.\s*(\[[^\]]+\]|\w+)\s*=", Opts);
 
 		public static string ToSqlite(string sql)
@@ -26,6 +28,8 @@ namespace Microsoft.Jet.OLEDB
 			Match top = Top.Match(sql);
 			if (top.Success)
 				sql = top.Groups[1].Value + top.Groups[3].Value + " LIMIT " + top.Groups[2].Value + top.Groups[4].Value;
+
+			sql = Counter.Replace(sql, "$1INTEGER");
 
 			Match update = Update.Match(sql);
 			if (update.Success)
