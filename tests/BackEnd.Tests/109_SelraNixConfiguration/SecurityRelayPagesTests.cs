@@ -54,7 +54,7 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
-		public void SmtpRelayPageSavesIntoTheAntiSpamDatabaseAndItsHistoryListsTheChange()
+		public void SmtpRelayPageSavesIntoTheAntiSpamDatabaseAndItsDialogsListTheChanges()
 		{
 			string ini = Path.Combine(backEnd.Dir, "registrykey.ini"); // names the suite key that holds the relay mode
 			File.Copy(Path.Combine(BackEnd.Tests.RemotingHost.RemotingHostFixture.Root, "bin", "registrykey.ini"), ini, true);
@@ -69,6 +69,13 @@ namespace BackEnd.Tests.FEViews
 				page = PostBack(ref url, page, "RadPanelBarBasic$i0$i0$BasicSettingsControl$txtHostname", "relay.example.test", "btnSave", "Save");
 				Assert.Contains("value=\"relay.example.test\" name=\"RadPanelBarBasic$i0$i0$BasicSettingsControl$txtHostname\"", Page(port, "SmtpServerConfiguration.aspx"));
 				Assert.Contains("relay.example.test", Page(port, "SmtpHistoryDialog.aspx"));
+				// a second save: the history lists the change from the first value, the current configuration the second; snapshots are
+				// made only on request (history dialog), so there is none
+				page = Get(ref url);
+				PostBack(ref url, page, "RadPanelBarBasic$i0$i0$BasicSettingsControl$txtHostname", "mx.example.test", "btnSave", "Save");
+				Assert.Contains("<td>hostname</td><td>relay.example.test</td><td>mx.example.test</td><td>UPDATE</td>", Page(port, "SmtpHistoryDialog.aspx"));
+				Assert.Contains("<td>hostname</td><td>mx.example.test</td><td>String</td>", Page(port, "SmtpCurrentConfigDialog.aspx"));
+				Assert.Contains("No snapshots available yet.", Page(port, "SmtpSnapshotsDialog.aspx"));
 				// The import dialog checks the file first.
 				url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/SmtpImportDialog.aspx";
 				page = Get(ref url);
