@@ -37,6 +37,7 @@ namespace LANDETRO.Common.Cassini
 			if (source != target)
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Delete(target); // a link to the source (setup.sh links the site's bin to bin/): copied through, it would empty the source
 				File.Copy(source, target, true);
 			}
 			host = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), virtualPath, physicalPath);
