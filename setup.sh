@@ -14,6 +14,8 @@
 # The MiddleMan queue of the older QAS coordinator (005), which names no queue itself: <usekey>\MiddleMan.
 # The anti-spam settings key <usekey>\antispam\Config, where the REST API (127) keeps the grey listing periods (it writes
 # only into a key that is there).
+# The admin site's address (<usekey>\WEBAddress), which the quarantine actions (026, 094) give quarantined items for
+# their links when the quarantine settings name no address.
 # It maps Firebird's embedded client (fbembed) to Debian's libfbclient for Mono, and creates the e-mail log
 # database Data/LOGS.FDB with LogsFDBCreator and lays the report definitions in Data/, as the installer does.
 set -euo pipefail
@@ -24,6 +26,7 @@ var hklm = @"HKEY_LOCAL_MACHINE\SOFTWARE\LANDETRO\";
 Microsoft.Win32.Registry.SetValue(hklm + "MailEssentials", "Path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\config", "PFBase", 32);
 Microsoft.Win32.Registry.SetValue(hklm + "MailEssentials", "Build", 20250101);
+Microsoft.Win32.Registry.SetValue(hklm + "MailEssentials", "WEBAddress", "http://127.0.0.1:49000/Configuration/");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\Attendant", "ParamME", 91);
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\WEBSITES\SALES", "EMAIL", "sales@contoso.example");
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\WEBSITES\ECOM", "URL", "http://127.0.0.1/redirect");
