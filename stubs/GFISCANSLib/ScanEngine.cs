@@ -8,9 +8,12 @@
 // the queue, and the item carries the agent's properties, a threat report naming the virus scanning
 // rule (Rule://virusscan/virusscan) and the quarantine action; the result flags say Quarantine
 // (0x10); the SMTP receive agent's item source (sourceid 5) gets the block verdict (0x100) instead and
-// nothing is queued; for the information-store scan (item source 4) it writes a security notice over the raw
+// nothing is quarantined; for the information-store scan (item source 4) it writes a security notice over the raw
 // data, which the scan attaches in place of the part. A clean message, or an item with no raw data (an SMTP command, before the message
-// arrives), gets no flags and is not queued.
+// arrives), gets no flags and is not queued. Each message with raw data from a transport agent (not the store scan's item
+// source 4) also goes into the reporting activity's queue landetromereportq (same folder) as a report entry: the agent's
+// unique e-mail id (else a new one), message id (else the header), sender and recipients (addrto), the Subject header, the
+// size of the raw data, the scan time, and for an infected one the threat report; no scan direction (the agents give none).
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -67,11 +70,14 @@ namespace GFISCANSLib
 			pFlags = 0;
 			if (raw.Length == 0)
 				return;
-			if (!IsInfected(raw))
-				return;
+			bool infected = IsInfected(raw);
 			object source;
 			lock (contexts)
 				source = contexts[ulContext];
+			if (Convert.ToUInt32(source ?? 0u) != StoreScanSource)
+				Report(props, raw, infected);
+			if (!infected)
+				return;
 			if (Convert.ToUInt32(source ?? 0u) == SmtpReceiveSource)
 			{
 				// an SMTP command is answered, not queued: the receive agent rejects it
@@ -139,18 +145,10 @@ namespace GFISCANSLib
 			Directory.CreateDirectory(dir);
 			string file = Guid.NewGuid().ToString("N") + ".eml";
 			File.WriteAllBytes(Path.Combine(dir, file), raw);
-
-			var settings = new LANDETRO.ML.MiddleMan.PropertyHolder();
-			object folder = dir, name = "midlayerqueue";
-			settings.Write(ItemSchema.LANDETRO_PROPID_MiddleManFolder, ref folder);
-			settings.Write(ItemSchema.LANDETRO_PROPID_QueueNameBase, ref name);
-			IMiddleManTx tx = new MiddleManTxClass();
-			tx.Init((LANDETRO.ML.MiddleMan.IPropertyBag)settings);
+			IMiddleManTx tx = Tx("midlayerqueue");
 
 			var item = new LANDETRO.ML.MiddleMan.PropertyHolder();
-			Dictionary<string, object> all = new Dictionary<string, object>();
-			foreach (KeyValuePair<string, object> p in props.All)
-				all[p.Key] = p.Value is Guid ? p.Value.ToString() : p.Value;
+			Dictionary<string, object> all = Properties(props);
 			string subject = Header(raw, "Subject");
 			string messageId = all.ContainsKey(ItemSchema.PROPID_ItemMessageId) ? Convert.ToString(all[ItemSchema.PROPID_ItemMessageId]) : Header(raw, "Message-ID");
 			string sender = all.ContainsKey(ItemSchema.PROPID_ItemSenderEmailAddress) ? Convert.ToString(all[ItemSchema.PROPID_ItemSenderEmailAddress]) : "";
@@ -158,15 +156,10 @@ namespace GFISCANSLib
 			all[ItemSchema.PROPID_ItemSubject] = subject;
 			all[ItemSchema.PROPID_ItemPartCount] = 0; // the threat is item-level: no parts of the message are reported
 			all[ItemSchema.MES_ACTIONS_PROP_CURRENT_ACTION] = 0x800;
-			List<string> recipients = new List<string>();
-			object to;
-			if (all.TryGetValue(ItemSchema.PROPID_ItemAddrTo, out to))
-				foreach (Match m in Regex.Matches(Convert.ToString(to), @"[^\[\];:,\s]+@[^\[\];:,\s]+"))
-					recipients.Add(m.Value);
+			List<string> recipients = Recipients(all);
 			recipients.Insert(0, recipients.Count.ToString());
 			string ns = ItemSchema.MES_ACTIONS_DEFINITIONS_NAMESPACE;
-			all[ItemSchema.PROPID_ItemThreatReport] = "<ThreatReport><threat><threatpluginid>" + ThreatPluginId +
-				"</threatpluginid><threatinfringedruleid>Rule://virusscan/virusscan</threatinfringedruleid><threatdetail>EICAR-Test-File</threatdetail><threaterror></threaterror><isitemlevel>true</isitemlevel></threat></ThreatReport>";
+			all[ItemSchema.PROPID_ItemThreatReport] = ThreatReport;
 			all[ItemSchema.MES_ACTIONS_PROP_MAIL_SENDER] = new[] { sender };
 			all[ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST] = recipients.ToArray();
 			all[ItemSchema.MES_ACTIONS_PROP_MAIL_SUBJECT] = subject;
@@ -183,8 +176,66 @@ namespace GFISCANSLib
 			tx.SubmitItem((LANDETRO.ML.MiddleMan.IPropertyBag)item, null);
 		}
 
+		/// <summary>Puts the scanned message into the reporting activity's queue as a report entry (an infected one with its threat).</summary>
+		static void Report(PropertyHolder props, byte[] raw, bool infected)
+		{
+			Dictionary<string, object> all = Properties(props);
+			object id, messageId, sender;
+			if (!all.TryGetValue(ItemSchema.PROPID_ItemUniqueEmailId, out id))
+				id = "{" + Guid.NewGuid() + "}";
+			if (!all.TryGetValue(ItemSchema.PROPID_ItemMessageId, out messageId))
+				messageId = Header(raw, "Message-ID");
+			all.TryGetValue(ItemSchema.PROPID_ItemSenderEmailAddress, out sender);
+			var item = new LANDETRO.ML.MiddleMan.PropertyHolder();
+			foreach (object[] p in new[] {
+				new object[] { ItemSchema.PROPID_ItemUniqueEmailId, id }, new object[] { ItemSchema.PROPID_ItemScanDateTime, DateTime.Now },
+				new object[] { ItemSchema.PROPID_ItemSubject, Header(raw, "Subject") }, new object[] { ItemSchema.PROPID_ItemMessageId, messageId },
+				new object[] { ItemSchema.PROPID_ItemSize, raw.Length }, new object[] { ItemSchema.PROPID_ItemSenderEmailAddress, Convert.ToString(sender) },
+				new object[] { ItemSchema.PROPID_ItemAddrTo, string.Join(",", Recipients(all)) }, new object[] { ItemSchema.PROPID_ItemThreatReport, infected ? ThreatReport : null } })
+			{
+				object v = p[1];
+				if (v != null)
+					item.Write((string)p[0], ref v);
+			}
+			Tx("landetromereportq").SubmitItem((LANDETRO.ML.MiddleMan.IPropertyBag)item, null);
+		}
+
+		/// <summary>The item's properties as the agent gave them (a Guid as its text).</summary>
+		static Dictionary<string, object> Properties(PropertyHolder props)
+		{
+			Dictionary<string, object> all = new Dictionary<string, object>();
+			foreach (KeyValuePair<string, object> p in props.All)
+				all[p.Key] = p.Value is Guid ? p.Value.ToString() : p.Value;
+			return all;
+		}
+
+		/// <summary>The addresses of the agent's recipient list (addrto, e.g. "SMTP:a@b;SMTP:c@d;").</summary>
+		static List<string> Recipients(Dictionary<string, object> all)
+		{
+			List<string> recipients = new List<string>();
+			object to;
+			if (all.TryGetValue(ItemSchema.PROPID_ItemAddrTo, out to))
+				foreach (Match m in Regex.Matches(Convert.ToString(to), @"[^\[\];:,\s]+@[^\[\];:,\s]+"))
+					recipients.Add(m.Value);
+			return recipients;
+		}
+
+		/// <summary>A writer of the named MiddleMan queue in the MiddleQueue folder.</summary>
+		static IMiddleManTx Tx(string queue)
+		{
+			var settings = new LANDETRO.ML.MiddleMan.PropertyHolder();
+			object folder = QueueFolder(), name = queue;
+			settings.Write(ItemSchema.LANDETRO_PROPID_MiddleManFolder, ref folder);
+			settings.Write(ItemSchema.LANDETRO_PROPID_QueueNameBase, ref name);
+			IMiddleManTx tx = new MiddleManTxClass();
+			tx.Init((LANDETRO.ML.MiddleMan.IPropertyBag)settings);
+			return tx;
+		}
+
 		/// <summary>The scan plug-in id the engine reports its virus findings under.</summary>
 		const int ThreatPluginId = 6;
+		static readonly string ThreatReport = "<ThreatReport><threat><threatpluginid>" + ThreatPluginId +
+			"</threatpluginid><threatinfringedruleid>Rule://virusscan/virusscan</threatinfringedruleid><threatdetail>EICAR-Test-File</threatdetail><threaterror></threaterror><isitemlevel>true</isitemlevel></threat></ThreatReport>";
 		const string UniqueEmailId = "http://schemas.landetro.com/mailessentials/mta/msgprops/UniqueEmailID";
 
 		static string Header(byte[] raw, string name)

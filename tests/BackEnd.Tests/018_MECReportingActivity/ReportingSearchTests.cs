@@ -1,24 +1,23 @@
 using System;
 using System.Data;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using BackEnd.Tests.AttendantService;
-using LANDETRO.ML.MiddleMan;
+using FirebirdSql.Data.FirebirdClient;
 using MailEssentials.Configuration;
-using MEC.Configuration.Base;
-using MailEssentials.Utilities.NativeWrappers;
-using MEC;
 using MEC.Reporting.Base;
 using IReporting = MEC.Reporting.Base.IReporting;
-using IPropertyBag = MailEssentials.Utilities.NativeWrappers.IPropertyBag;
 using Xunit;
 
 namespace BackEnd.Tests.ReportingActivity
 {
 	/// <summary>
 	/// From the program's start with reporting turned on in the configuration database that setup lays (Firebird,
-	/// Data/REPORTS.FDB) and a local domain: the activity (018) writes the items of its queue landetromereportq into the reporting database,
-	/// and the report manager (065 with 114) that the reporting pages ask finds the sender in the user-communication search; the program then ends on Enter.
+	/// Data/REPORTS.FDB) and a local domain: a clean and an infected message given to the routing agent (029) are scanned, the scan
+	/// engine queues a report item of each in landetromereportq, the activity (018) writes them into the reporting database (two
+	/// processed rows, one malware row), and the report manager (065 with 114) that the reporting pages ask finds the sender in the
+	/// user-communication search; the program then ends on Enter.
 	/// </summary>
 	[Collection("Program start")]
 	public class ReportingSearchTests
@@ -28,7 +27,8 @@ namespace BackEnd.Tests.ReportingActivity
 		{
 			string root = AttendantServiceTests.Root, db = Path.Combine(root, "Data", "REPORTS.FDB");
 			bool hadDb = File.Exists(db);
-			string sender = "s" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@corp.test";
+			string subject = Guid.NewGuid().ToString("N").Substring(0, 8), sender = "s" + subject + "@corp.test";
+			string queue = Path.Combine(root, "MiddleQueue", "landetromereportq");
 			using (IConfiguration configuration = ConfigurationFactory.Open(root))
 			{
 				configuration.Reporting.IsEnabled = true;
@@ -36,27 +36,15 @@ namespace BackEnd.Tests.ReportingActivity
 			}
 			try
 			{
-				IPropertyBag settings = PropertyBag.CreatePropertyBag();
-				object dir = Path.Combine(root, "MiddleQueue"), name = "landetromereportq";
-				settings.Write(ItemSchema.LANDETRO_PROPID_MiddleManFolder, ref dir);
-				settings.Write(ItemSchema.LANDETRO_PROPID_QueueNameBase, ref name);
-				IMiddleManTx tx = new MiddleManTxClass();
-				tx.Init((LANDETRO.ML.MiddleMan.IPropertyBag)settings);
-				IPropertyBag item = PropertyBag.CreatePropertyBag();
-				foreach (object[] p in new[] {
-					new object[] { ItemSchema.PROPID_ItemUniqueEmailId, "{" + Guid.NewGuid() + "}" }, new object[] { ItemSchema.PROPID_ItemMessageId, "<r1@corp.test>" },
-					new object[] { ItemSchema.PROPID_ItemSubject, "Quarterly" }, new object[] { ItemSchema.PROPID_ItemSize, 1234 },
-					new object[] { ItemSchema.PROPID_ItemSenderEmailAddress, sender }, new object[] { ItemSchema.PROPID_ItemAddrTo, "x@out.test" },
-					new object[] { ItemSchema.PROPID_ItemScanDateTime, DateTime.Now }, new object[] { ItemSchema.PROPID_ItemScanDirection, (int)MessageDirection.Outbound } })
-				{
-					object v = p[1];
-					item.Write((string)p[0], ref v);
-				}
-				tx.SubmitItem((LANDETRO.ML.MiddleMan.IPropertyBag)item, null);
-
 				DataSet users = null;
 				string output = AttendantServiceTests.RunHost(root, "Plugin ReportingActivity started.", () =>
 				{
+					// a clean and an infected message given to the routing agent (029) through the example host: the scan engine
+					// queues a report item of each; wait until the activity took them off its queue (at most a minute)
+					foreach (string body in new[] { "hello", ExchangeAgents.ExchangeAgentTests.Eicar })
+						Send(root, sender, "Subject: " + subject + "\r\n\r\n" + body + "\r\n");
+					for (DateTime until = DateTime.Now.AddSeconds(60); DateTime.Now < until && Directory.GetFiles(queue).Length + Directory.GetFiles(queue + ".inflight").Length > 0; )
+						Thread.Sleep(500);
 					IReporting reporting = (IReporting)Activator.GetObject(typeof(IReporting), "tcp://127.0.0.1:8013/ReportManager");
 					// the activity writes the item when it takes it off its queue: search until the sender shows (at most a minute)
 					for (DateTime end = DateTime.Now.AddSeconds(60); users == null && DateTime.Now < end; Thread.Sleep(2000))
@@ -72,6 +60,13 @@ namespace BackEnd.Tests.ReportingActivity
 					}
 				});
 				Assert.True(users != null, output);
+				using (var connection = new FbConnection(new FbConnectionStringBuilder { Database = db, UserID = "SYSDBA", Password = "masterkey", ServerType = FbServerType.Embedded, Pooling = false }.ToString()))
+				{
+					connection.Open();
+					Func<string, string> one = sql => { using (var c = new FbCommand(sql, connection)) { c.Parameters.Add("@s", subject); return Convert.ToString(c.ExecuteScalar()); } };
+					Assert.Equal("2", one("SELECT COUNT(*) FROM \"meces_processed\" WHERE \"subject\" = @s"));
+					Assert.Equal("EICAR-Test-File", one("SELECT b.\"blockreason\" FROM \"meces_processed\" p JOIN \"meces_malware\" m ON m.\"uniqueguid\" = p.\"uniqueguid\" JOIN \"meces_blockreasons\" b ON b.\"id\" = m.\"blockreasonid\" WHERE p.\"subject\" = @s"));
+				}
 			}
 			finally
 			{
@@ -83,6 +78,22 @@ namespace BackEnd.Tests.ReportingActivity
 				if (!hadDb)
 					File.Delete(db);
 			}
+		}
+
+		/// <summary>Gives the message to the routing agent (029) through the example host, as the README does.</summary>
+		static void Send(string root, string sender, string mime)
+		{
+			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".eml");
+			File.WriteAllText(file, mime);
+			var psi = new ProcessStartInfo("mono", "bin/ExchangeAgentHost.exe bin/MEC.ExchangeAgents.LandetroAvRoutingAgent.dll SubmittedMessage " + file + " " + sender + " x@out.test")
+				{ UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = root };
+			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+			using (var p = Process.Start(psi))
+			{
+				p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
+			}
+			File.Delete(file);
 		}
 	}
 }
