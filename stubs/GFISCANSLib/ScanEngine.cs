@@ -71,14 +71,14 @@ namespace GFISCANSLib
 			if (raw.Length == 0)
 				return;
 			bool infected = IsInfected(raw);
-			object source;
+			uint source;
 			lock (contexts)
-				source = contexts[ulContext];
-			if (Convert.ToUInt32(source ?? 0u) != StoreScanSource)
+				source = Convert.ToUInt32(contexts[ulContext] ?? 0u);
+			if (source != StoreScanSource)
 				Report(props, raw, infected);
 			if (!infected)
 				return;
-			if (Convert.ToUInt32(source ?? 0u) == SmtpReceiveSource)
+			if (source == SmtpReceiveSource)
 			{
 				// an SMTP command is answered, not queued: the receive agent rejects it
 				pFlags = FlagBlock;
@@ -86,7 +86,7 @@ namespace GFISCANSLib
 			}
 			Submit(props, raw);
 			pFlags = FlagQuarantine;
-			if (Convert.ToUInt32(source ?? 0u) == StoreScanSource)
+			if (source == StoreScanSource)
 				WriteNotice(pRawData);
 		}
 
@@ -145,12 +145,10 @@ namespace GFISCANSLib
 			Directory.CreateDirectory(dir);
 			string file = Guid.NewGuid().ToString("N") + ".eml";
 			File.WriteAllBytes(Path.Combine(dir, file), raw);
-			IMiddleManTx tx = Tx("midlayerqueue");
 
-			var item = new LANDETRO.ML.MiddleMan.PropertyHolder();
 			Dictionary<string, object> all = Properties(props);
 			string subject = Header(raw, "Subject");
-			string messageId = all.ContainsKey(ItemSchema.PROPID_ItemMessageId) ? Convert.ToString(all[ItemSchema.PROPID_ItemMessageId]) : Header(raw, "Message-ID");
+			string messageId = MessageId(all, raw);
 			string sender = all.ContainsKey(ItemSchema.PROPID_ItemSenderEmailAddress) ? Convert.ToString(all[ItemSchema.PROPID_ItemSenderEmailAddress]) : "";
 			all[ItemSchema.PROPID_ItemRawDataFile] = file;
 			all[ItemSchema.PROPID_ItemSubject] = subject;
@@ -168,36 +166,31 @@ namespace GFISCANSLib
 			all[ns + "quarantine/pluginid"] = ThreatPluginId;
 			all[ns + "quarantine/processtime"] = DateTime.Now;
 			all[ns + "quarantine/emailid"] = all.ContainsKey(UniqueEmailId) ? all[UniqueEmailId] : "{" + Guid.NewGuid() + "}";
-			foreach (KeyValuePair<string, object> p in all)
-			{
-				object v = p.Value;
-				item.Write(p.Key, ref v);
-			}
-			tx.SubmitItem((LANDETRO.ML.MiddleMan.IPropertyBag)item, null);
+			Submit("midlayerqueue", all);
 		}
 
 		/// <summary>Puts the scanned message into the reporting activity's queue as a report entry (an infected one with its threat).</summary>
 		static void Report(PropertyHolder props, byte[] raw, bool infected)
 		{
 			Dictionary<string, object> all = Properties(props);
-			object id, messageId, sender;
+			object id, sender;
 			if (!all.TryGetValue(ItemSchema.PROPID_ItemUniqueEmailId, out id))
 				id = "{" + Guid.NewGuid() + "}";
-			if (!all.TryGetValue(ItemSchema.PROPID_ItemMessageId, out messageId))
-				messageId = Header(raw, "Message-ID");
 			all.TryGetValue(ItemSchema.PROPID_ItemSenderEmailAddress, out sender);
-			var item = new LANDETRO.ML.MiddleMan.PropertyHolder();
-			foreach (object[] p in new[] {
-				new object[] { ItemSchema.PROPID_ItemUniqueEmailId, id }, new object[] { ItemSchema.PROPID_ItemScanDateTime, DateTime.Now },
-				new object[] { ItemSchema.PROPID_ItemSubject, Header(raw, "Subject") }, new object[] { ItemSchema.PROPID_ItemMessageId, messageId },
-				new object[] { ItemSchema.PROPID_ItemSize, raw.Length }, new object[] { ItemSchema.PROPID_ItemSenderEmailAddress, Convert.ToString(sender) },
-				new object[] { ItemSchema.PROPID_ItemAddrTo, string.Join(",", Recipients(all)) }, new object[] { ItemSchema.PROPID_ItemThreatReport, infected ? ThreatReport : null } })
-			{
-				object v = p[1];
-				if (v != null)
-					item.Write((string)p[0], ref v);
-			}
-			Tx("landetromereportq").SubmitItem((LANDETRO.ML.MiddleMan.IPropertyBag)item, null);
+			Dictionary<string, object> entry = new Dictionary<string, object> {
+				{ ItemSchema.PROPID_ItemUniqueEmailId, id }, { ItemSchema.PROPID_ItemScanDateTime, DateTime.Now },
+				{ ItemSchema.PROPID_ItemSubject, Header(raw, "Subject") }, { ItemSchema.PROPID_ItemMessageId, MessageId(all, raw) },
+				{ ItemSchema.PROPID_ItemSize, raw.Length }, { ItemSchema.PROPID_ItemSenderEmailAddress, Convert.ToString(sender) },
+				{ ItemSchema.PROPID_ItemAddrTo, string.Join(",", Recipients(all)) } };
+			if (infected)
+				entry[ItemSchema.PROPID_ItemThreatReport] = ThreatReport;
+			Submit("landetromereportq", entry);
+		}
+
+		/// <summary>The agent's message id, else the message's Message-ID header.</summary>
+		static string MessageId(Dictionary<string, object> all, byte[] raw)
+		{
+			return all.ContainsKey(ItemSchema.PROPID_ItemMessageId) ? Convert.ToString(all[ItemSchema.PROPID_ItemMessageId]) : Header(raw, "Message-ID");
 		}
 
 		/// <summary>The item's properties as the agent gave them (a Guid as its text).</summary>
@@ -220,8 +213,8 @@ namespace GFISCANSLib
 			return recipients;
 		}
 
-		/// <summary>A writer of the named MiddleMan queue in the MiddleQueue folder.</summary>
-		static IMiddleManTx Tx(string queue)
+		/// <summary>Submits an item of these properties to the named MiddleMan queue in the MiddleQueue folder.</summary>
+		static void Submit(string queue, Dictionary<string, object> properties)
 		{
 			var settings = new LANDETRO.ML.MiddleMan.PropertyHolder();
 			object folder = QueueFolder(), name = queue;
@@ -229,7 +222,13 @@ namespace GFISCANSLib
 			settings.Write(ItemSchema.LANDETRO_PROPID_QueueNameBase, ref name);
 			IMiddleManTx tx = new MiddleManTxClass();
 			tx.Init((LANDETRO.ML.MiddleMan.IPropertyBag)settings);
-			return tx;
+			var item = new LANDETRO.ML.MiddleMan.PropertyHolder();
+			foreach (KeyValuePair<string, object> p in properties)
+			{
+				object v = p.Value;
+				item.Write(p.Key, ref v);
+			}
+			tx.SubmitItem((LANDETRO.ML.MiddleMan.IPropertyBag)item, null);
 		}
 
 		/// <summary>The scan plug-in id the engine reports its virus findings under.</summary>
