@@ -83,20 +83,26 @@ namespace BackEnd.Tests.SMTPRelayManager
 			return false;
 		}
 
-		/// <summary>Kills the relays this test's manager started: the processes running our folder's smtprelay.exe.</summary>
-		int KillRelays()
+		/// <summary>The relays this test's manager started: the live processes running our folder's smtprelay.exe.</summary>
+		int[] Relays()
 		{
 			string exe = Path.Combine(dir, "smtprelay", "smtprelay.exe");
-			int[] pids = Directory.GetDirectories("/proc").Select(p => Path.GetFileName(p)).Where(p => p.All(char.IsDigit))
+			return Directory.GetDirectories("/proc").Select(p => Path.GetFileName(p)).Where(p => p.All(char.IsDigit))
 				.Where(p => { try { return File.ReadAllText("/proc/" + p + "/cmdline").Contains(exe); } catch (IOException) { return false; } catch (UnauthorizedAccessException) { return false; } })
 				.Select(int.Parse).ToArray();
+		}
+
+		/// <summary>Kills the relays this test's manager started; answers their process ids.</summary>
+		int[] KillRelays()
+		{
+			int[] pids = Relays();
 			foreach (int pid in pids)
 			{
 				try { System.Diagnostics.Process.GetProcessById(pid).Kill(); }
 				catch (ArgumentException) { }
 				catch (InvalidOperationException) { }
 			}
-			return pids.Length;
+			return pids;
 		}
 
 		[Fact]
@@ -115,10 +121,13 @@ namespace BackEnd.Tests.SMTPRelayManager
 				// The back end is not reachable from here: the ini stays as it is and the failure is reported.
 				Assert.Contains(host.Lines, l => l.StartsWith("exception SMTPRelayManager"));
 
-				Assert.NotEqual(0, KillRelays());
-				Thread.Sleep(1000);
-				Assert.False(Greets(port, 1));
+				int[] killed = KillRelays();
+				Assert.NotEmpty(killed);
+				// The monitor checks every 30 seconds, so it may start the relay again at once: a new process serves.
 				Assert.True(Greets(port, 45));
+				int[] running = Relays();
+				Assert.NotEmpty(running);
+				Assert.Empty(running.Intersect(killed));
 			}
 			finally
 			{
