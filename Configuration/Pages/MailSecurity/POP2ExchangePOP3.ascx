@@ -9,7 +9,9 @@
 <asp:CheckBox ID="chkSSL" runat="server" /> <asp:CheckBox ID="chkAcceptInvalidCertificate" runat="server" /><br />
 <asp:Label ID="lblLogin" runat="server" /> <asp:TextBox ID="txtLogin" runat="server" />
 <asp:Label ID="lblPassword" runat="server" /> <asp:TextBox ID="txtPassword" runat="server" TextMode="Password" />
-<asp:HiddenField ID="hdbPassword" runat="server" /><br />
+<asp:HiddenField ID="hdbPassword" runat="server" />
+<input type="button" id="btnAddMailbox" value="Add" onclick="addMailbox()" /> <input type="button" id="btnRemoveMailbox" value="Remove" onclick="removeSelected(document.getElementById('lstMailboxes'))" /><br />
+<select id="lstMailboxes" size="5"></select><br />
 <asp:Label ID="lblDeliveryDesc" runat="server" /><br />
 <asp:Label ID="lblAlternateAddress" runat="server" /> <asp:TextBox ID="txtAlternativeAddress" runat="server" /><br />
 <asp:Label ID="lblSendMailTo" runat="server" />
