@@ -50,6 +50,8 @@
   <asp:Label ID="lblSlaveConfigPort" runat="server" /> <asp:TextBox ID="txtSlaveConfigPort" runat="server" /><br />
   <asp:Label ID="lblSlaveQuarPort" runat="server" /> <asp:TextBox ID="txtSlaveQuarPort" runat="server" />
 </fieldset>
+<input type="button" id="btnTestMaster" value="Test master" onclick="testMaster()" /> <input type="button" id="btnTestSlave" value="Test connection to master" onclick="testSlave()" /><br />
 <asp:Label ID="lblNetwork" runat="server" /><br />
+<table id="tblNodes"></table>
 <asp:Label ID="lblStatusTitle" runat="server" /> <img id="imgStatus" runat="server" alt="" /> <asp:Label ID="lblStatus" runat="server" />
 <asp:Label ID="SuffixContainer" runat="server" />

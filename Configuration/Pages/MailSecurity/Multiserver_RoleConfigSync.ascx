@@ -13,4 +13,5 @@
 <asp:CheckBox ID="chkTransferDataFromThisMachine" runat="server" /> <asp:Label ID="lblTransferDataFromThisMachine" runat="server" /><br />
 <asp:Label ID="lblTransferWarning" runat="server" /><br />
 <asp:Label ID="lblSettingsHeader" runat="server" />
+<div id="syncFlags"></div>
 <asp:Label ID="SuffixContainer" runat="server" />
