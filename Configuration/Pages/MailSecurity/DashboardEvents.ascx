@@ -5,4 +5,5 @@
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblEventsTitle" runat="server" /><br />
+<table id="tblEvents"></table>
 <asp:Label ID="SuffixContainer" runat="server" />

@@ -5,4 +5,5 @@
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblPOPTitle" runat="server" /><br />
+<pre id="p2eLogs"></pre>
 <asp:Label ID="SuffixContainer" runat="server" />

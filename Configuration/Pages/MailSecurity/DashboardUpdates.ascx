@@ -6,7 +6,9 @@
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblAVUpdatesTitle" runat="server" /><br />
-<input type="button" id="btnUpdateAVs" runat="server" /><br />
+<input type="button" id="btnUpdateAVs" runat="server" onclick="PageMethods.TriggerAVUpdate(loadUpdates, failed)" /><br />
+<table id="tblAVUpdates"></table>
 <asp:Label ID="lblASUpdatesTitle" runat="server" /><br />
-<input type="button" id="btnUpdateASs" runat="server" /><br />
+<input type="button" id="btnUpdateASs" runat="server" onclick="PageMethods.TriggerASUpdate(loadUpdates, failed)" /><br />
+<table id="tblASUpdates"></table>
 <asp:Label ID="SuffixContainer" runat="server" />
