@@ -7,7 +7,7 @@
 <asp:Label ID="lblCurrentStatus" runat="server" /><br />
 <asp:Label ID="lblEWSTitle" runat="server" /><br />
 <asp:Label ID="lblUsername" runat="server" /><br />
-<asp:Label ID="lblUsernameValue" runat="server" /><br />
+<asp:Label ID="lblUsernameValue" runat="server" /> <input type="button" id="btnTestUser" value="Test" onclick="testEwsUser()" /><br />
 <asp:Label ID="lblTestMessage" runat="server" /><br />
 <asp:Label ID="lblConfigureUserDesc" runat="server" /><br />
 <asp:Label ID="lblURL" runat="server" /><br />

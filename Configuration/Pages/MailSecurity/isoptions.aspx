@@ -20,4 +20,14 @@
   <asp:Button ID="BTNCancel" runat="server" Text="Cancel" />
   <asp:Label ID="lblError" runat="server" Visible="false" />
   <asp:Panel ID="PN_Space" runat="server" />
+  <script type="text/javascript">
+    // LoadScanStatus and TestUser(isAutoDiscovery, url) are the page methods of the code-behind; both answer markup for the EWS tab's labels.
+    function $e(id) { return document.querySelector('[id$="' + id + '"]'); }
+    function ewsFailed(err) { $e('lblTestMessage').textContent = 'Error: ' + err.get_message(); }
+    function testEwsUser() {
+      $e('lblTestMessage').textContent = 'Testing...';
+      PageMethods.TestUser($e('rdbAutoDiscovery').checked, encodeURIComponent($e('txtManual').value), function (html) { $e('lblTestMessage').innerHTML = html; }, ewsFailed);
+    }
+    window.addEventListener('load', function () { PageMethods.LoadScanStatus(function (html) { $e('lblCurrentStatus').innerHTML = html; }, ewsFailed); });
+  </script>
 </asp:Content>
