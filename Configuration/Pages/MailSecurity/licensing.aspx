@@ -14,6 +14,17 @@
     <telerik:RadPageView ID="PageView1" runat="server"><uc:Licensing ID="pv1" runat="server" /></telerik:RadPageView>
   </telerik:RadMultiPage>
   <asp:Panel ID="PN_Space" runat="server" />
+  Licence key: <input type="text" id="txtManualKey" /> <input type="button" id="btnManualKey" value="Use this key" onclick="applyManualKey()" /> <span id="keyMsg"></span><br />
+  <script type="text/javascript">
+    // SetManualKey(key) is the page method of the code-behind: it leaves the key in the cookie that Apply reads, unless the key comes from the licence account.
+    function applyManualKey() {
+      var msg = document.getElementById('keyMsg');
+      PageMethods.SetManualKey(document.getElementById('txtManualKey').value, function (autoSync) {
+        if (autoSync) { msg.textContent = 'The key comes from the licence account; a key entered here is not used.'; return; }
+        document.querySelector('[id$="BTNApply"]').click();
+      }, function (err) { msg.textContent = err.get_statusCode() == 400 ? 'Enter a licence key.' : 'Error: ' + err.get_message(); });
+    }
+  </script>
   <asp:Button ID="BTNApply" runat="server" Text="Apply" />
   <asp:Button ID="BTNCancel" runat="server" Text="Cancel" />
   <asp:Label ID="lblError" runat="server" Visible="false" />
