@@ -16,7 +16,7 @@
     <telerik:RadPageView ID="PageView1" runat="server"><uc:MultiNodeSetup ID="pv1" runat="server" /></telerik:RadPageView>
     <telerik:RadPageView ID="PageView2" runat="server"><uc:Sync ID="pv2" runat="server" /></telerik:RadPageView>
   </telerik:RadMultiPage>
-  <input type="button" id="btnSave" value="Save" onclick="saveRole()" /> <span id="roleMsg"></span>
+  <input type="button" id="btnSave" value="Apply" onclick="saveRole()" /> <span id="roleMsg"></span>
   <asp:Panel ID="PN_Space" runat="server" />
   <asp:Label ID="lblError" runat="server" Visible="false" />
   <script type="text/javascript">

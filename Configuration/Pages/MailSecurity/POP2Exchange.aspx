@@ -12,7 +12,7 @@
     <telerik:RadPageView ID="PageView1" runat="server"><uc:POP3 ID="Pv1" runat="server" /></telerik:RadPageView>
     <telerik:RadPageView ID="Pageview2" runat="server"><uc:Dialup ID="Pv2" runat="server" /></telerik:RadPageView>
   </telerik:RadMultiPage>
-  <input type="button" id="btnSave" value="Save" onclick="saveP2E()" />
+  <input type="button" id="btnSave" value="Apply" onclick="saveP2E()" />
   <input type="button" id="btnDownload" value="Download now" onclick="PageMethods.DownloadPOP(function () { showMsg('Download started.'); }, failed)" />
   <span id="p2eMsg"></span>
   <asp:Label ID="lblError" runat="server" Visible="false" />
