@@ -118,7 +118,7 @@ namespace SelraNix.Configuration
                 obj.Dialup.Schedular.Day6 = "000000000000000000000000";
                 obj.Dialup.Schedular.Day7 = "000000000000000000000000";
 
-                string[] scheduleArray = schedules.Split(',');
+                string[] scheduleArray = schedules.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var day in scheduleArray)
                 {
                     var dayArray = day.Split('|');
