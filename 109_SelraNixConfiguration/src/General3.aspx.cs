@@ -564,8 +564,6 @@ namespace SelraNix.Configuration
                 }
             }
 
-            if (bdInfo.SharedGroupsManager != null) // the general tab (tbGen) fills it; its tab is not in the tree
-            {
             remoteClass.SetScanningGroupsInfo(bdInfo.SharedGroupsManager);
 
                 IRule r;
@@ -577,7 +575,6 @@ namespace SelraNix.Configuration
                 r.SetValue("ENABLED", bdInfo.SharedGroupsManager.IsContentFilteringEnabled);
                 m_cs.Write(r, false);
                 r.Close();
-            }
 
             if (String.IsNullOrEmpty(this.lblError.Text))
             {

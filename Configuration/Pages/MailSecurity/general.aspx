@@ -1,10 +1,11 @@
 <%@ Page Language="C#" MasterPageFile="default.Master" AutoEventWireup="false" Inherits="SelraNix.Configuration.General3" %>
+<%@ Register TagPrefix="uc" TagName="General" Src="General31.ascx" %>
 <%@ Register TagPrefix="uc" TagName="Updates" Src="Updates31.ascx" %>
 <%@ Register TagPrefix="uc" TagName="LocalDomains" Src="LocalDomains31.ascx" %>
 <%@ Register TagPrefix="uc" TagName="Bindings" Src="Bindings31.ascx" %>
 <%@ Register TagPrefix="uc" TagName="UserManager" Src="UserManager.ascx" %>
 <%@ Register TagPrefix="uc" TagName="Ms365" Src="Ms365Tab.ascx" %>
-<%-- General settings (109 General3): tabs general (tbGen; its tab control is not in the code), updates, local
+<%-- General settings (109 General3): tabs general (tbGen), updates, local
      domains, SMTP binding, local users and Microsoft 365; each TabPage gets and fills the shared settings object. --%>
 <asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
   <me:MEStringsProvider ID="StringsProvider1" runat="server" />
@@ -23,7 +24,7 @@
     </Tabs>
   </telerik:RadTabStrip>
   <telerik:RadMultiPage ID="RadMultiPage1" runat="server" SelectedIndex="0">
-    <telerik:RadPageView ID="PageView1" runat="server" />
+    <telerik:RadPageView ID="PageView1" runat="server"><uc:General ID="pv1" runat="server" /></telerik:RadPageView>
     <telerik:RadPageView ID="Pageview2" runat="server"><uc:Updates ID="pv2" runat="server" /></telerik:RadPageView>
     <telerik:RadPageView ID="Pageview3" runat="server"><uc:LocalDomains ID="pv3" runat="server" /></telerik:RadPageView>
     <telerik:RadPageView ID="Pageview4" runat="server"><uc:Bindings ID="pv4" runat="server" /></telerik:RadPageView>

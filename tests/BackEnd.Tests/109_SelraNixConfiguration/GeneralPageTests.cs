@@ -1,4 +1,5 @@
 using System.IO;
+using MEC.Configuration.Base;
 using Xunit;
 
 namespace BackEnd.Tests.FEViews
@@ -26,16 +27,21 @@ namespace BackEnd.Tests.FEViews
 				Assert.Contains("class=\"error\">Enter a valid domain.</span>", page);
 				page = PostBack(ref url, page, Ld + "txtDomain", "mail.example.test", Ld + "txtDescription", "Head office", Ld + "btnAddDomain", "Add");
 				Assert.Contains("<td>mail.example.test</td>", page);
-				// the Microsoft 365 tab is saved too and needs the gateway's public address
+				// the Microsoft 365 tab is saved too and needs the gateway's public address; the general tab holds the administrator's
+				// address and the scanning groups
+				const string Gen = "ctl00$ContentPlaceHolder1$pv1$";
 				page = PostBack(ref url, page, Up + "TXB_ProxyServer", "proxy.example.test", Up + "TXB_ProxyPort", "3128",
-					"ctl00$ContentPlaceHolder1$pv6$TxbGatewayIps", "8.8.8.8", "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
+					"ctl00$ContentPlaceHolder1$pv6$TxbGatewayIps", "8.8.8.8", Gen + "TXB_AdminEmail", "postmaster@example.test",
+					Gen + "CHK_AntiMalware", "on", Gen + "CHK_ContentFiltering", "on", Gen + "CHK_AntiSpam", "on", "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
 				Assert.Contains(">Settings saved.</span>", page);
+				Assert.Equal("postmaster@example.test", backEnd.Get<IRemotingHelper>("RemotingHelper").GetSharedSettingsInfo().AdministratorEmail);
 
 				page = Page(port, "general.aspx");
 				Assert.Contains("<td>mail.example.test</td>", page);
 				Assert.Contains("<td>Head office</td>", page);
 				Assert.Contains("value=\"proxy.example.test\" name=\"ctl00$ContentPlaceHolder1$pv2$TXB_ProxyServer\"", page);
 				Assert.Contains("value=\"3128\" size=\"6\" name=\"ctl00$ContentPlaceHolder1$pv2$TXB_ProxyPort\"", page);
+				Assert.Contains("value=\"postmaster@example.test\" size=\"40\" name=\"ctl00$ContentPlaceHolder1$pv1$TXB_AdminEmail\"", page);
 			}
 			finally
 			{
