@@ -96,6 +96,14 @@ namespace BackEnd.Tests.FEViews
 				tab + "txtFreeText", "^[0-9]+$", "ctl00$ContentPlaceHolder1$btnApply", "Apply");
 			Assert.EndsWith("/advancedfilteringlist.aspx", url);
 			Assert.Matches("Invoices</a></td><td[^>]*>Disabled<", page); // a new rule is off until enabled
+			// New keyword and attachment rules (their editors leave the rule's switch unset) are listed, off.
+			foreach (string editor in new[] { "contentchecking", "attachmentchecking" })
+			{
+				url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/" + editor + ".aspx?rule=new";
+				page = PostBack(ref url, Get(ref url), tab + "TXB_RuleName", "Payroll", "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
+				Assert.EndsWith("/" + editor + "list.aspx", url);
+				Assert.Matches("Payroll</a></td><td[^>]*>Disabled<", Page(port, editor + "list.aspx"));
+			}
 		}
 	}
 }
