@@ -1,5 +1,5 @@
 // Stand-in for the third-party ASP.NET AJAX control library's grid columns.
-// What it really does: a column tells the grid which data field goes into which cell (bound column),
+// What it really does: a column tells the grid which data field (a dictionary row's key) goes into which cell (bound column),
 // or instantiates templates into its cells (template column), or adds command buttons (button and
 // edit-command columns); it also builds the cell of the filter row (a TextBox and a Filter button)
 // and holds that column's current filter function and value.
@@ -144,7 +144,7 @@ namespace Telerik.Web.UI
         internal override void BindCell(TableCell cell, GridItem item)
         {
             if (string.IsNullOrEmpty(DataField) || item.DataItem == null) return;
-            object v = DataBinder.Eval(item.DataItem, DataField);
+            object v = item.DataItem is IDictionary ? ((IDictionary)item.DataItem)[DataField] : DataBinder.Eval(item.DataItem, DataField);
             string s = v == null || v is DBNull ? "" :
                 (string.IsNullOrEmpty(DataFormatString) ? Convert.ToString(v) : string.Format(DataFormatString, v));
             if (HtmlEncode) s = System.Web.HttpUtility.HtmlEncode(s);
