@@ -26,7 +26,7 @@ namespace BackEnd.Tests.FEViews
 	/// its registrykey_web.ini names the suite key whose product and company names setup.sh writes. Its remoting clients (web.config) reach a
 	/// remoting host of its own (073 with the configuration back end), whose user management is the one ./setup.sh lays
 	/// (directory off, root a full configuration administrator) with daemon added without an administrator role; both
-	/// log in with the password "secret". The site's SuitePath (white and block lists) is the suite folder.
+	/// log in with the password "secret". The site's SuitePath (white and block lists) and MEInstallPath (the relay's ini) are the suite folder.
 	/// One site serves all the tests of the class: Mono compiles each page at its first request, once per site.
 	/// </summary>
 	public sealed class SiteFixture : IDisposable
@@ -45,7 +45,8 @@ namespace BackEnd.Tests.FEViews
 			foreach (string file in new[] { "web.config" }.Concat(Directory.GetFiles(Path.Combine(Suite, "wwwconf", "settings"), "*.xml")))
 			{
 				string path = Path.Combine(Suite, "wwwconf", file);
-				File.WriteAllText(path, File.ReadAllText(path).Replace(":8013/", ":" + BackEnd.Port + "/").Replace("key=\"SuitePath\" value=\".\"", "key=\"SuitePath\" value=\"" + Suite + "\""));
+				File.WriteAllText(path, File.ReadAllText(path).Replace(":8013/", ":" + BackEnd.Port + "/").Replace("key=\"SuitePath\" value=\".\"", "key=\"SuitePath\" value=\"" + Suite + "\"")
+					.Replace("key=\"MEInstallPath\" value=\"./bin\"", "key=\"MEInstallPath\" value=\"" + Suite + "\""));
 			}
 			File.WriteAllLines(BackEnd.Dir + "data/shadow", new[] { "root:" + SiteTests.SecretHash + ":19000:0:99999:7:::", "daemon:" + SiteTests.SecretHash + ":19000:0:99999:7:::" });
 			UserManagement users;

@@ -69,7 +69,9 @@ namespace BackEnd.Tests.FEViews
 				string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/SmtpServerConfiguration.aspx";
 				string page = Get(ref url);
 				Assert.Contains("value=\"localhost.localdomain\" name=\"RadPanelBarBasic$i0$i0$BasicSettingsControl$txtHostname\"", page);
+				Directory.CreateDirectory(Path.Combine(suite, "smtprelay")); // the product folder's relay folder (MEInstallPath)
 				page = PostBack(ref url, page, "RadPanelBarBasic$i0$i0$BasicSettingsControl$txtHostname", "relay.example.test", "btnSave", "Save");
+				Assert.Contains("relay.example.test", File.ReadAllText(Path.Combine(suite, "smtprelay", "smtprelay.ini"))); // Save rewrites the relay's ini
 				Assert.Contains("value=\"relay.example.test\" name=\"RadPanelBarBasic$i0$i0$BasicSettingsControl$txtHostname\"", Page(port, "SmtpServerConfiguration.aspx"));
 				Assert.Contains("relay.example.test", Page(port, "SmtpHistoryDialog.aspx"));
 				// a second save: the history lists the change from the first value, the current configuration the second; snapshots are
@@ -79,6 +81,13 @@ namespace BackEnd.Tests.FEViews
 				Assert.Contains("<td>hostname</td><td>relay.example.test</td><td>mx.example.test</td><td>UPDATE</td>", Page(port, "SmtpHistoryDialog.aspx"));
 				Assert.Contains("<td>hostname</td><td>mx.example.test</td><td>String</td>", Page(port, "SmtpCurrentConfigDialog.aspx"));
 				Assert.Contains("No snapshots available yet.", Page(port, "SmtpSnapshotsDialog.aspx"));
+				// A snapshot taken (history dialog) is listed by its columns and previewed against the current settings.
+				backEnd.Get<IRemotingHelper>("RemotingHelper").CreateSmtpConfigSnapshot("root");
+				url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/SmtpSnapshotsDialog.aspx";
+				page = Get(ref url);
+				Assert.Matches("<td>[0-9-]+ [0-9:]+</td><td>Snapshot - [0-9-]+ [0-9:]+</td><td>root</td><td>[0-9]+</td>", page);
+				page = PostBack(ref url, page, "__EVENTTARGET", "grdSnapshots$ctl00$ctl04$lnkPreview", "__EVENTARGUMENT", "");
+				Assert.Contains("<td>hostname</td><td>mx.example.test</td><td>mx.example.test</td><td>NoChange</td>", page);
 				// The import dialog checks the file first.
 				url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/SmtpImportDialog.aspx";
 				page = Get(ref url);
