@@ -93,8 +93,8 @@ namespace BackEnd.Tests.FEViews
 			page = Page(port, "SenderPolicyFramework.aspx");
 			Assert.Contains("value=\"rdbDisabled\" checked=\"checked\"", page);
 			Assert.Contains(">192.0.2.7</td><td style=\"WORD-BREAK:BREAK-ALL;\">relay</td>", page); // the exception in the grid
-			// The languages tab lists the system's language groups through a Windows call.
-			Assert.Contains("EnumSystemLanguageGroups", Page(port, "HeaderChecking.aspx"));
+			// The languages tab lists the system's language groups through a Windows call (its stand-in: the 17 groups).
+			Assert.Equal(17, System.Text.RegularExpressions.Regex.Matches(Page(port, "HeaderChecking.aspx"), "pv2\\$cblLanguages\\$\\d+\" value=\"").Count);
 		}
 
 		[Fact]
