@@ -64,6 +64,19 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
+		public void SpamDigestApplyWithNoRecipientListChoiceTickedSaves()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/SpamDigest.aspx";
+			string page = Get(ref url);
+			// as a fresh install's form posts it: no button of the recipient list group (DigestList) ticked
+			page = PostBack(ref url, page, Tabs + "pv1$chkEnableAdminDigest", "on", Tabs + "pv1$ddlAdminTime", "5", Tabs + "btnApply", "Apply");
+			Assert.Contains("Settings saved.", page);
+			Assert.Equal(5, backEnd.Get<IRemotingHelper>("RemotingHelper").GetSpamDigestInfo().HourFrequencyForAdmin);
+		}
+
+		[Fact]
 		public void ReportingPageShowsItsDatabaseAndRssPageKeepsAFoldersFeed()
 		{
 			int port = Start();
