@@ -305,9 +305,9 @@ INSERT INTO [tb_system] ([schema]) VALUES ('<schema>
 </schema>');
 -- The rules of a fresh install: the administrator, the Exchange roles, the update proxy, the virus scanning rule that
 -- the scan engine names (block and quarantine, notify the administrator), the scan plug-in it reports as (6), the
--- plug-in groups and what the quarantine plug-ins read at start (directory harvesting and LDAP off); the information-store scan and the patch check are off.
+-- plug-in groups and what the quarantine plug-ins read at start (directory harvesting and LDAP off); the information-store scan, the patch check and reporting (ENABLEREPORTS, as in config.mdb's dledb) are off.
 INSERT INTO [tb_general] ([id], [SERIAL], [SMTPSERVER], [SMTPPORT], [MANAGEREMAIL], [SENDTOUSER], [QUARANTINEOPTION], [ENABLEQAF], [ENABLEREPORTS], [UIMODE], [RSSENABLED], [RSSOPMLGUID], [ENABLEQUARAUDIT], [QUARAUDITFNAME], [SMTPSVCINSTANCE])
-  VALUES ('<General>', '', '127.0.0.1', 25, 'administrator@contoso.example', '', 0, 0, 1, 0, 0, '', 0, '', 1);
+  VALUES ('<General>', '', '127.0.0.1', 25, 'administrator@contoso.example', '', 0, 0, 0, 0, 0, '', 0, '', 1);
 INSERT INTO [tb_exchenv] VALUES ('exchenv', 3, 0, 0, 1, 0, 0, 0, '', '');
 INSERT INTO [tb_autoupdate] ([id], [PROXYENABLED], [PROXYSERVER], [PROXYPORT], [PROXYAUTHENABLED], [PROXYUSER], [PROXYPW]) VALUES ('<global>', 0, '', 8080, 0, '', '');
 -- The decompression engine's two rules (<4> archive size, <5> compressed files) that 020's translator updates.

@@ -459,11 +459,12 @@ namespace MEC.Configuration
 			SaveSettings(B_ScanningGroupsFile, new ScanningGroupsManagerObj { IsAntiSpamEnabled = scanningGroups.IsAntiSpamEnabled });
 		}
 
-		/// <summary>Switches reporting on or off in the reporting settings.</summary>
+		/// <summary>Switches reporting on or off in the reporting settings; raises the refresh counter that the reporting activity reloads on.</summary>
 		public void SetReportingEnabled(bool enabled)
 		{
 			using (IConfiguration cfg = B_OpenConfiguration())
 				cfg.Reporting.IsEnabled = enabled;
+			AntiSpamWriteRefresh();
 		}
 
 		#endregion

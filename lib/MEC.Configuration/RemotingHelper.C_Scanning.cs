@@ -111,6 +111,7 @@ namespace MEC.Configuration
 				reporting.Username = rSettings.SQLUser;
 				reporting.Password = rSettings.SQLPassword;
 			}
+			AntiSpamWriteRefresh();
 			Log.Info("SetReportingSettings: {0}", rSettings.ReportingDatabaseType);
 		}
 	}

@@ -46,6 +46,7 @@ namespace BackEnd.Tests.AntispamCoordinator
 			other = NewRule("Other rule", false, 3);
 			quarantine = NewRule("Quarantine rule", false, 0);
 			CoordinatorTests.LocalDomain(rules, "corp.com", true);
+			Reports(true); // the log action's DLE line follows the reporting switch, off as setup lays it
 			string root = AttendantService.AttendantServiceTests.Root;
 			foreach (string d in new[] { "MiddleQueue", "pickup", "temp", "Templates/notifymanager", "Templates/notifyuser" })
 				Directory.CreateDirectory(dir + d);
@@ -82,6 +83,14 @@ namespace BackEnd.Tests.AntispamCoordinator
 			foreach (string rule in new[] { spam, other, quarantine })
 				rules.Delete(rule);
 			CoordinatorTests.LocalDomain(rules, "corp.com", false);
+			Reports(false);
+		}
+
+		void Reports(bool on)
+		{
+			IRule general = rules.Read("Rule://general/<General>");
+			general.SetValue("ENABLEREPORTS", on);
+			rules.Write(general, false);
 		}
 
 		/// <summary>A virus scanning rule written through ConfigurationService: it blocks, logs, and takes the action (0 quarantines; 3 neither quarantines nor deletes).</summary>

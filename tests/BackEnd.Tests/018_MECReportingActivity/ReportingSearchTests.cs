@@ -6,6 +6,7 @@ using System.Threading;
 using BackEnd.Tests.AttendantService;
 using FirebirdSql.Data.FirebirdClient;
 using MailEssentials.Configuration;
+using IRemotingHelper = MEC.Configuration.Base.IRemotingHelper;
 using MEC.Reporting.Base;
 using IReporting = MEC.Reporting.Base.IReporting;
 using Xunit;
@@ -13,8 +14,8 @@ using Xunit;
 namespace BackEnd.Tests.ReportingActivity
 {
 	/// <summary>
-	/// From the program's start with reporting turned on in the configuration database that setup lays (Firebird,
-	/// Data/REPORTS.FDB) and a local domain: a clean and an infected message given to the routing agent (029) are scanned, the scan
+	/// From the program's start with reporting off as setup lays it (Firebird, Data/REPORTS.FDB) and a local domain, reporting switched
+	/// on through the back end while the program runs (what the reporting page's Apply calls): a clean and an infected message given to the routing agent (029) are scanned, the scan
 	/// engine queues a report item of each in landetromereportq, the activity (018) writes them into the reporting database (two
 	/// processed rows, one malware row), and the report manager (065 with 114) that the reporting pages ask finds the sender in the
 	/// user-communication search; the program then ends on Enter.
@@ -31,7 +32,6 @@ namespace BackEnd.Tests.ReportingActivity
 			string queue = Path.Combine(root, "MiddleQueue", "landetromereportq");
 			using (IConfiguration configuration = ConfigurationFactory.Open(root))
 			{
-				configuration.Reporting.IsEnabled = true;
 				configuration.LocalDomains.Add("corp.test"); // the search lists the local users
 			}
 			try
@@ -39,6 +39,7 @@ namespace BackEnd.Tests.ReportingActivity
 				DataSet users = null;
 				string output = AttendantServiceTests.RunHost(root, "Plugin ReportingActivity started.", () =>
 				{
+					((IRemotingHelper)Activator.GetObject(typeof(IRemotingHelper), "tcp://127.0.0.1:8013/RemotingHelper")).SetReportingEnabled(true);
 					// a clean and an infected message given to the routing agent (029) through the example host: the scan engine
 					// queues a report item of each; wait until the activity took them off its queue (at most a minute)
 					foreach (string body in new[] { "hello", ExchangeAgents.ExchangeAgentTests.Eicar })
