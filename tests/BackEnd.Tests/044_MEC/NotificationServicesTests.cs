@@ -172,6 +172,19 @@ namespace BackEnd.Tests.Notifications
 			Assert.Single(Pickup());
 		}
 
+		[Fact]
+		public void EachTemplateTheBuiltCodeNamesShipsInBin()
+		{
+			string[] ids = { "notifymanager", "notifyuser", "QuarDigest", "quaractionform", "failedmails", "ReportingNotWorking", "scheduledreport", "patchsvcnewpatch",
+				"EWSInfoStoreScanMailboxFail", "EWSInfoStoreScanItemFail", "LowDiskSpace_ME", "outofspace_ME", "LowDiskSpace_MSEC", "outofspace_MSEC", "LowDiskSpace", "outofspace",
+				"auerrordownload", "auerrorupdate", "auerrorupdateerp", "auupdated", "auupdatederp", "aunewfilesavail",
+				"licevalexpired", "licevalexpirednfr", "licevalwillexpire", "licevalwillexpirenfr", "licavevalexpired", "licavevalexpirednfr",
+				"licavevalwillexpire", "licavevalwillexpirenfr", "licasevalexpired", "licasevalexpirednfr", "licasevalwillexpire", "licasevalwillexpirenfr",
+				"licgpstarted", "licgpexpired", "SubscriptionPreExpired", "SubscriptionExpired", "SubscriptionNoFiltering" };
+			string templates = Path.Combine(AttendantService.AttendantServiceTests.Root, "bin", "Templates");
+			Assert.Empty(ids.Where(id => !File.Exists(Path.Combine(templates, id, "subject.txt")) || !File.Exists(Path.Combine(templates, id, "text.txt"))));
+		}
+
 		/// <summary>Runs in the notifications AppDomain.</summary>
 		public class Runner : MarshalByRefObject
 		{

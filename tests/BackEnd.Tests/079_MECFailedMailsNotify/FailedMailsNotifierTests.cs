@@ -8,7 +8,7 @@ namespace BackEnd.Tests.FailedMailsNotify
 	/// <summary>
 	/// The failed-mails notifier as the README starts the program: it reads the administrator's address from the rules
 	/// database that setup lays and mails the count of the failed mails in the anti-spam failed-mail folder (under
-	/// SuitePath) through the template failedmails, which the installer ships (not in the tree: the test lays it).
+	/// SuitePath) through the template failedmails that the part ships into bin/Templates.
 	/// </summary>
 	[Collection("Program start")]
 	public class FailedMailsNotifierTests
@@ -18,10 +18,7 @@ namespace BackEnd.Tests.FailedMailsNotify
 		{
 			string root = AttendantServiceTests.Root;
 			string failed = Path.Combine(root, "Antispam", "FailedMails");
-			string template = Path.Combine(root, "Templates", "failedmails");
 			Directory.CreateDirectory(failed);
-			Directory.CreateDirectory(template);
-			File.WriteAllText(Path.Combine(template, "subject.txt"), "[FAILEDMAILSCOUNT] failed mails");
 			File.WriteAllText(Path.Combine(failed, "f1.txt"), "x");
 			File.WriteAllText(Path.Combine(failed, "f2.txt"), "y");
 			string pickup = Path.Combine(root, "pickup");
@@ -32,7 +29,7 @@ namespace BackEnd.Tests.FailedMailsNotify
 
 				Assert.Contains("Administrator email address: [administrator@contoso.example]", output);
 				Assert.Contains("ASFailedMailsList: New failedmails discovered: [2]", output);
-				string mail = Directory.GetFiles(pickup).Except(before).Select(File.ReadAllText).Single(m => m.Contains("Subject: 2 failed mails"));
+				string mail = Directory.GetFiles(pickup).Except(before).Select(File.ReadAllText).Single(m => m.Contains("] 2 failed mails"));
 				Assert.Contains("X-Sender: administrator@contoso.example", mail);
 				Assert.Contains("X-Receiver: administrator@contoso.example", mail);
 			}
@@ -40,7 +37,6 @@ namespace BackEnd.Tests.FailedMailsNotify
 			{
 				File.Delete(Path.Combine(failed, "f1.txt"));
 				File.Delete(Path.Combine(failed, "f2.txt"));
-				Directory.Delete(template, true);
 			}
 		}
 	}
