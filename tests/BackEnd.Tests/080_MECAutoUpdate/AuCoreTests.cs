@@ -1,7 +1,11 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Xml;
+using BackEnd.Tests.AttendantService;
 using BackEnd.Tests.Notifications;
 using LANDETRO.Common.AutoUpdate.Base;
 using MimeKit;
@@ -11,9 +15,10 @@ namespace BackEnd.Tests.AutoUpdate
 {
 	/// <summary>
 	/// The auto-update core as the driver (105) runs it for one engine: created by assembly name, handed the driver's
-	/// parameter table, with the licence (041) and notification (019) plug-ins that the service's config names. The
-	/// licence stand-in refuses every key, so nothing may be fetched from the update location, the download ends in
-	/// the invalid-key state and the administrator is mailed the download error.
+	/// parameter table, under the service's own settings (bin/MEC.AutoUpdate.AuSvc.exe.config) with the licence (041) and
+	/// notification (019) plug-ins that they name. The licence step reaches the licence stand-in, which refuses every key, so
+	/// nothing may be fetched from the update location, the download ends in the invalid-key state, the notification services
+	/// start and the administrator is mailed the download error through the shipped template auerrordownload.
 	/// </summary>
 	public class AuCoreTests : IDisposable
 	{
@@ -27,23 +32,21 @@ namespace BackEnd.Tests.AutoUpdate
 
 		AppDomain CreateDomain(bool licencePlugin)
 		{
-			Directory.CreateDirectory(dir + "Templates/auerrordownload");
-			Directory.CreateDirectory(dir + "temp");
-			File.WriteAllText(dir + "Templates/auerrordownload/subject.txt", "[ENGINE] update failed on [SERVERNAME]");
-			File.WriteAllText(dir + "Templates/auerrordownload/text.txt", "Error: [UPDATERERROR]");
-			File.WriteAllText(dir + "app.config",
-				"<configuration><appSettings>" +
-				(licencePlugin ? "<add key=\"AuLicensePlugin\" value=\"MEC.AutoUpdate.AuLicense, MEC.AutoUpdate.AuLicense\"/>" : "") +
-				"<add key=\"AuNotifyPlugin\" value=\"MEC.AutoUpdate.AuNotify, MEC.AutoUpdate.AuNotify\"/>" +
-				"<add key=\"ProductPath\" value=\"" + dir + "\"/>" +
-				"<add key=\"SettingsDir\" value=\"" + dir + "\"/>" +
-				"<add key=\"TemplatePath\" value=\"" + dir + "Templates\"/>" +
-				"<add key=\"TempPath\" value=\"" + dir + "temp\"/>" +
-				"<add key=\"PickupDirectoryPath\" value=\"" + dir + "pickup\"/>" +
-				"<add key=\"ModExch\" value=\"3\"/>" +
-				"</appSettings><system.runtime.remoting><application><channels>" +
-				"<channel ref=\"tcp\" name=\"notify-server\" port=\"" + NotificationServicesTests.FreePort() + "\" bindTo=\"127.0.0.1\"/>" +
-				"</channels></application></system.runtime.remoting></configuration>");
+			// the service's own settings, its relative folders resolved in bin/ where it runs; mail goes into the test's pickup
+			Directory.CreateDirectory(dir);
+			string bin = Path.Combine(AttendantServiceTests.Root, "bin");
+			XmlDocument config = new XmlDocument();
+			config.Load(Path.Combine(bin, "MEC.AutoUpdate.AuSvc.exe.config"));
+			foreach (XmlElement add in config.SelectNodes("/configuration/appSettings/add").Cast<XmlElement>().ToList())
+			{
+				if (add.GetAttribute("key") == "AuLicensePlugin" && !licencePlugin)
+					add.ParentNode.RemoveChild(add);
+				else if (add.GetAttribute("key") == "PickupDirectoryPath")
+					add.SetAttribute("value", dir + "pickup");
+				else if (add.GetAttribute("value").StartsWith("."))
+					add.SetAttribute("value", Path.GetFullPath(Path.Combine(bin, add.GetAttribute("value"))));
+			}
+			config.Save(dir + "app.config");
 			AppDomainSetup setup = new AppDomainSetup();
 			setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
 			setup.ConfigurationFile = dir + "app.config";
@@ -77,7 +80,10 @@ namespace BackEnd.Tests.AutoUpdate
 				CoreRunner runner = (CoreRunner)domain.CreateInstanceAndUnwrap(typeof(CoreRunner).Assembly.FullName, typeof(CoreRunner).FullName);
 				string outcome = runner.Update("http://127.0.0.1:" + port + "/", dir + "updater");
 
-				Assert.Equal("DOWNLOADUNSUCCESSFUL_KEYINVALID AU_UPDATE_FAILED", outcome);
+				Assert.StartsWith("DOWNLOADUNSUCCESSFUL_KEYINVALID AU_UPDATE_FAILED", outcome);
+				Assert.Contains("Notification services initializing...ok", outcome);
+				if (licencePlugin)
+					Assert.Contains("Failed to decode license key for product: 91", outcome);
 			}
 			if (!licencePlugin)
 				AppDomain.Unload(domain);
@@ -85,7 +91,7 @@ namespace BackEnd.Tests.AutoUpdate
 			string[] mails = Directory.GetFiles(dir + "pickup");
 			Assert.Single(mails);
 			using (FileStream fs = File.OpenRead(mails[0]))
-				Assert.StartsWith("EED Engine update failed on ", MimeMessage.Load(fs).Subject);
+				Assert.EndsWith("] EED Engine: update download failed", MimeMessage.Load(fs).Subject);
 		}
 	}
 
@@ -94,6 +100,8 @@ namespace BackEnd.Tests.AutoUpdate
 	{
 		public string Update(string remotePath, string workingDirectory)
 		{
+			StringWriter trace = new StringWriter();
+			Trace.Listeners.Add(new TextWriterTraceListener(trace));
 			IAUCore core = (IAUCore)Activator.CreateInstance("landetro.common.autoupdate.aucore", "LANDETRO.Common.AutoUpdate.AuCore").Unwrap();
 			core.Init();
 			Hashtable parm = new Hashtable();
@@ -116,7 +124,7 @@ namespace BackEnd.Tests.AutoUpdate
 			parm["MSECPROPERTY_PRODUCTSHORTNAME"] = "MailGuard";
 			core.DoUpdate(ref parm);
 			core.Uninit();
-			return parm["DOWNLOADFINALSTATE"] + " " + parm["UPDATEFINALSTATE"];
+			return parm["DOWNLOADFINALSTATE"] + " " + parm["UPDATEFINALSTATE"] + "\n" + trace;
 		}
 	}
 }
