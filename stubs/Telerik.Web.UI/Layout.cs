@@ -5,7 +5,8 @@
 // VisibleOnPageLoad is set (or a NavigateUrl in an <iframe>); RadSplitter/RadPane render their
 // panes side by side as <div>s (RadSplitBar is a thin divider); RadTreeView.LoadXml builds nodes
 // from <Tree><Node Text Value NavigateUrl ImageUrl Target ...> and renders them as nested lists
-// of links (the XML is kept in ViewState); RadPanelBar renders each item's header and its
+// of links (the XML is kept in ViewState), a node without NavigateUrl calling OnClientNodeClicked
+// with an args object whose get_node() answers its Value and Text; RadPanelBar renders each item's header and its
 // ContentTemplate, the header toggling the content.
 using System;
 using System.Collections;
@@ -327,6 +328,13 @@ namespace Telerik.Web.UI
                 if (n.Nodes.Count > 0)
                     writer.Write("<span style=\"cursor:pointer\" onclick=\"var u=this.parentNode.getElementsByTagName('ul')[0];if(u)u.style.display=u.style.display=='none'?'':'none';\">&#9656;</span> ");
                 if (!string.IsNullOrEmpty(n.NavigateUrl)) writer.AddAttribute(HtmlTextWriterAttribute.Href, ResolveUrl(n.NavigateUrl));
+                else if (!string.IsNullOrEmpty(OnClientNodeClicked))
+                {
+                    // the client click handler gets (the link, args) whose get_node() answers the node's value and text
+                    writer.AddAttribute(HtmlTextWriterAttribute.Href, "#");
+                    writer.AddAttribute(HtmlTextWriterAttribute.Onclick, OnClientNodeClicked + "(this, { get_node: function () { return { get_value: function () { return '"
+                        + HttpUtility.JavaScriptStringEncode(n.Value ?? "") + "'; }, get_text: function () { return '" + HttpUtility.JavaScriptStringEncode(n.Text ?? "") + "'; } }; } }); return false;");
+                }
                 if (!string.IsNullOrEmpty(n.Target)) writer.AddAttribute(HtmlTextWriterAttribute.Target, n.Target);
                 if (!string.IsNullOrEmpty(n.ToolTip)) writer.AddAttribute(HtmlTextWriterAttribute.Title, n.ToolTip);
                 if (n.Selected) writer.AddStyleAttribute("font-weight", "bold");
