@@ -1,7 +1,8 @@
 // Stand-in for the third-party ASP.NET AJAX control library's input controls: combo box, list box,
 // date/date-time pickers and numeric text box.
 // What they really do: RadComboBox renders a <select> (its items kept in ViewState, the chosen one
-// read back on postback); RadListBox renders a multi-line <select>; RadDatePicker and
+// read back on postback); RadListBox renders a multi-line <select> and posts back the options a
+// page's script added or removed; RadDatePicker and
 // RadDateTimePicker render an <input type="date"> / <input type="datetime-local"> and parse the
 // posted value into SelectedDate; RadNumericTextBox renders an <input type="number"> and parses
 // the posted value into Value. Popup-button tooltips and similar settings are plain properties.
@@ -279,6 +280,42 @@ namespace Telerik.Web.UI
         {
             writer.AddAttribute(HtmlTextWriterAttribute.Size, Math.Max(4, Math.Min(Items.Count, 12)).ToString());
             base.AddAttributesToRender(writer);
+        }
+
+        // Items a page's script adds to or removes from the <select> are posted back: the form's submit writes the
+        // options (value TAB text, one a line) into a hidden field, which LoadPostData turns into the items.
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (Page != null) Page.ClientScript.RegisterOnSubmitStatement(GetType(), ClientID, "var s = document.getElementById('" + ClientID
+                + "'), h = document.getElementById('" + ClientID + "_items'); if (s && h) { h.value = ''; for (var i = 0; i < s.options.length; i++) h.value += s.options[i].value + '\\t' + s.options[i].text + '\\n'; }");
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            string items = "";
+            foreach (RadListBoxItem i in Items) items += i.Value + "\t" + i.Text + "\n";
+            writer.Write("<input type=\"hidden\" id=\"" + ClientID + "_items\" name=\"" + UniqueID + "_items\" value=\"" + System.Web.HttpUtility.HtmlAttributeEncode(items) + "\" />");
+        }
+
+        public override bool LoadPostData(string postDataKey, NameValueCollection postCollection)
+        {
+            string posted = postCollection[postDataKey + "_items"];
+            if (posted != null)
+            {
+                List<RadListBoxItem> old = new List<RadListBoxItem>();
+                foreach (RadListBoxItem i in Items) old.Add(i);
+                Items.Clear();
+                foreach (string line in posted.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    string[] vt = line.Split('\t');
+                    RadListBoxItem item = old.Find(i => i.Value == vt[0] && i.Text == vt[1]) ?? new RadListBoxItem(vt[1], vt[0]);
+                    old.Remove(item);
+                    Items.Add(item);
+                }
+            }
+            return base.LoadPostData(postDataKey, postCollection);
         }
     }
 
