@@ -58,9 +58,9 @@
               <asp:ListItem Value="18">18:00</asp:ListItem><asp:ListItem Value="19">19:00</asp:ListItem><asp:ListItem Value="20">20:00</asp:ListItem>
               <asp:ListItem Value="21">21:00</asp:ListItem><asp:ListItem Value="22">22:00</asp:ListItem><asp:ListItem Value="23">23:00</asp:ListItem>
             </asp:DropDownList>
-            <asp:Button ID="btnAddSchedule" runat="server" />
+            <asp:Button ID="btnAddSchedule" runat="server" OnClientClick="addRule(); return false;" />
             <telerik:RadListBox ID="rblRuleList" runat="server" />
-            <asp:Button ID="btnRemoveRule" runat="server" /></td></tr>
+            <asp:Button ID="btnRemoveRule" runat="server" OnClientClick="removeRules(); return false;" /></td></tr>
           <tr><td colspan="2"><asp:Literal ID="lblCustomReportOutput" runat="server" /></td></tr>
           <tr><td><asp:RadioButton ID="rdbSendByEmail" runat="server" GroupName="output" Checked="true" /></td><td><asp:TextBox ID="txtSendByEmail" runat="server" /></td></tr>
           <tr><td><asp:RadioButton ID="rdbSaveToDisk" runat="server" GroupName="output" /></td><td><asp:TextBox ID="txtSaveToDisk" runat="server" /></td></tr>
@@ -78,6 +78,19 @@
         <img id="imgReportSample" runat="server" alt="" />
       </telerik:RadPageView>
     </telerik:RadMultiPage>
+    <script type="text/javascript">
+      // the schedule's items are "day;hour", as the save reads them
+      function addRule() {
+        var day = document.getElementById('<%= ddlFrequency.ClientID %>'), hour = document.getElementById('<%= ddlTime.ClientID %>');
+        var list = document.getElementById('<%= rblRuleList.ClientID %>'), value = day.value + ';' + hour.value;
+        for (var i = 0; i < list.options.length; i++) if (list.options[i].value == value) return;
+        list.options.add(new Option(day.options[day.selectedIndex].text + ' ' + hour.options[hour.selectedIndex].text, value));
+      }
+      function removeRules() {
+        var list = document.getElementById('<%= rblRuleList.ClientID %>');
+        for (var i = list.options.length - 1; i >= 0; i--) if (list.options[i].selected) list.remove(i);
+      }
+    </script>
     <asp:Timer ID="tmrGenerateCustom" runat="server" Interval="2000" Enabled="false" OnTick="tmrGenerateCustom_Tick" />
   </form>
 </body>
