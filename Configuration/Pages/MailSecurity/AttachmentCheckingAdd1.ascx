@@ -10,9 +10,9 @@
 <asp:CheckBox ID="CHK_Outbound" runat="server" />
 <asp:CheckBox ID="CHK_Internal" runat="server" />
 <asp:Literal ID="LtAttachmentBlocking" runat="server" />
-<asp:RadioButton ID="RB_BlockAll" runat="server" />
-<asp:RadioButton ID="RB_BlockList" runat="server" />
-<asp:RadioButton ID="RB_BlockExcept" runat="server" />
+<asp:RadioButton ID="RB_BlockAll" runat="server" GroupName="block" />
+<asp:RadioButton ID="RB_BlockList" runat="server" GroupName="block" />
+<asp:RadioButton ID="RB_BlockExcept" runat="server" GroupName="block" />
 <asp:Label ID="LbEnterFileNames" runat="server" />
 <asp:Label ID="LBL_ExtDesc" runat="server" />
 <asp:TextBox ID="TXB_AddExtension" runat="server" />

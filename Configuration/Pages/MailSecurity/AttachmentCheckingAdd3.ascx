@@ -1,8 +1,8 @@
 <%@ Control Language="C#" AutoEventWireup="false" Inherits="SelraNix.Configuration.AttachmentCheckingAdd31" %>
 <%-- Users tab of attachmentchecking.aspx: the rule applies to these users only or to all but them. --%>
 <me:MEStringsProvider ID="StringsProvider1" runat="server" />
-<asp:RadioButton ID="RB_Only" runat="server" />
-<asp:RadioButton ID="RB_AllExcept" runat="server" />
+<asp:RadioButton ID="RB_Only" runat="server" GroupName="users" />
+<asp:RadioButton ID="RB_AllExcept" runat="server" GroupName="users" />
 <asp:ListBox ID="lsbUsers" runat="server" />
 <asp:HiddenField ID="hdfEmailAddressesText" runat="server" />
 <asp:HiddenField ID="hdfEmailAddressesValue" runat="server" />

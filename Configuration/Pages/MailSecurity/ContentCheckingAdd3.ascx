@@ -4,10 +4,10 @@
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Literal ID="LtActions" runat="server" />
 <asp:CheckBox ID="CHK_Block" runat="server" />
-<asp:RadioButton ID="RB_Quarantine" runat="server" />
-<asp:RadioButton ID="RB_Delete" runat="server" />
-<asp:RadioButton ID="RB_DelMail" runat="server" />
-<asp:RadioButton ID="RB_MoveToFolder" runat="server" />
+<asp:RadioButton ID="RB_Quarantine" runat="server" GroupName="action" />
+<asp:RadioButton ID="RB_Delete" runat="server" GroupName="action" />
+<asp:RadioButton ID="RB_DelMail" runat="server" GroupName="action" />
+<asp:RadioButton ID="RB_MoveToFolder" runat="server" GroupName="action" />
 <asp:TextBox ID="TXB_Folder" runat="server" />
 <asp:CheckBox ID="chkAutoSanitize" runat="server" />
 <asp:Literal ID="LtNotificationOptions" runat="server" />

@@ -3,8 +3,8 @@
 <me:MEStringsProvider ID="StringsProvider1" runat="server" />
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="LBL_Desc1" runat="server" />
-<asp:RadioButton ID="RB_Only" runat="server" />
-<asp:RadioButton ID="RB_AllExcept" runat="server" />
+<asp:RadioButton ID="RB_Only" runat="server" GroupName="users" />
+<asp:RadioButton ID="RB_AllExcept" runat="server" GroupName="users" />
 <asp:TextBox ID="txtResolved" runat="server" />
 <asp:TextBox ID="txtUserOrGroup" runat="server" />
 <asp:ListBox ID="lsbUsers" runat="server" />

@@ -8,8 +8,8 @@
 <asp:TextBox ID="TXB_Condition" runat="server" />
 <asp:CheckBox ID="CHK_WholeWords" runat="server" />
 <asp:CheckBox ID="CHK_AttChk" runat="server" />
-<asp:RadioButton ID="RB_ThisList" runat="server" />
-<asp:RadioButton ID="RB_AllExcept" runat="server" />
+<asp:RadioButton ID="RB_ThisList" runat="server" GroupName="list" />
+<asp:RadioButton ID="RB_AllExcept" runat="server" GroupName="list" />
 <asp:ListBox ID="LB_Ext" runat="server" />
 <asp:TextBox ID="TXB_AddExtension" runat="server" />
 <asp:Label ID="LBL_Rules" runat="server" />

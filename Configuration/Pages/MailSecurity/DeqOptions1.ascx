@@ -5,7 +5,7 @@
 <asp:CheckBox ID="CHK_Enable" runat="server" />
 <asp:Literal ID="LtActions" runat="server" />
 <asp:Literal ID="LtPleaseSelectAction" runat="server" />
-<asp:RadioButton ID="RB_Quarantine" runat="server" />
-<asp:RadioButton ID="RB_Delete" runat="server" />
+<asp:RadioButton ID="RB_Quarantine" runat="server" GroupName="action" />
+<asp:RadioButton ID="RB_Delete" runat="server" GroupName="action" />
 <asp:CheckBox ID="chkAutoSanitize" runat="server" />
 <asp:Label ID="SuffixContainer" runat="server" />

@@ -9,8 +9,8 @@
 <asp:Label ID="LBL_Desc2" runat="server" />
 <asp:TextBox ID="TXB_Value" runat="server" />
 <asp:Literal ID="LtSelectActionToTake" runat="server" />
-<asp:RadioButton ID="RB_Quarantine" runat="server" />
-<asp:RadioButton ID="RB_Delete" runat="server" />
+<asp:RadioButton ID="RB_Quarantine" runat="server" GroupName="action" />
+<asp:RadioButton ID="RB_Delete" runat="server" GroupName="action" />
 <asp:CheckBox ID="chkAutoSanitize" runat="server" />
 <asp:Panel ID="pnlExclusions" runat="server"></asp:Panel>
 <asp:CheckBox ID="chkEnableExclusions" runat="server" />
