@@ -246,8 +246,8 @@ namespace BackEnd.Tests.FEViews
 			page = Get(ref url);
 			Assert.EndsWith("/Configuration/Pages/Default.aspx", url, StringComparison.OrdinalIgnoreCase);
 			Assert.Contains("<span id=\"lblUsername\">root</span>", page);
-			Assert.Contains("<a>Dashboard</a>", page);     // feconfig.xml, full administrator
-			Assert.Contains("<a>Access Control</a>", page);
+			Assert.Contains(">Dashboard</a>", page);     // feconfig.xml, full administrator
+			Assert.Contains(">Access Control</a>", page);
 		}
 
 		[Fact]

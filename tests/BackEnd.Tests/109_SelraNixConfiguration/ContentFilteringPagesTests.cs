@@ -76,7 +76,7 @@ namespace BackEnd.Tests.FEViews
 			page = Get(ref url);
 			Assert.Contains("value=\"100\" name=\"ctl00$ContentPlaceHolder1$Pv2$TXB_Value\"", page);
 			const string deq = "ctl00$ContentPlaceHolder1$Pv2$";
-			page = PostBack(ref url, page, deq + "CHK_Enable", "on", deq + "TXB_Value", "5000", deq + "RB_Delete", "RB_Delete", "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
+			page = PostBack(ref url, page, deq + "CHK_Enable", "on", deq + "TXB_Value", "5000", deq + "action", "RB_Delete", "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
 			Assert.EndsWith("/decompression.aspx", url);
 			Assert.Matches("Size of the uncompressed files</a></td><td[^>]*>Enabled<", page);
 			page = Page(port, "deqoptions.aspx?deqrule=4");
