@@ -1,6 +1,7 @@
 <%@ Page Language="C#" MasterPageFile="default.Master" AutoEventWireup="true" Inherits="SelraNix.Configuration.AutoReply" %>
 <%@ Register TagPrefix="uc" TagName="General" Src="AutoReplyGeneral.ascx" %>
-<%-- Auto-reply editor (109 AutoReply, ?Id=new|n): read and saved through the page methods Load and Save. --%>
+<%-- Auto-reply editor (109 AutoReply, ?Id=new|n): read on open and saved by Save through the page methods Load and Save
+     (strings URL-encoded, as Save decodes them); saved, it goes back to AutoReplyList.aspx. --%>
 <asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
   <me:MEStringsProvider ID="StringsProvider1" runat="server" />
   <asp:Label ID="expiry_label" runat="server" Visible="false" />
@@ -11,6 +12,37 @@
   <telerik:RadMultiPage ID="RadMultiPage1" runat="server" SelectedIndex="0">
     <telerik:RadPageView ID="PageView1" runat="server"><uc:General ID="pv1" runat="server" /></telerik:RadPageView>
   </telerik:RadMultiPage>
+  <input type="button" id="btnSave" value="Save" onclick="saveAutoReply();" />
+  <input type="button" value="Cancel" onclick="location.href = 'AutoReplyList.aspx';" />
+  <span id="lblSaved"></span>
   <asp:Panel ID="PN_Space" runat="server" />
   <asp:Label ID="lblError" runat="server" Visible="false" />
+  <script type="text/javascript">
+    function box(id) { return document.querySelector('[id$="' + id + '"]'); }
+    function say(text) { document.getElementById('lblSaved').innerHTML = text; }
+    window.onload = function () {
+      PageMethods.Load(function (a) {
+        box('txtSentTo').value = a.SentTo || '';
+        box('chkIsSubjectContains').checked = a.IsSubjectContains;
+        box('txtSubjectContains').value = a.SubjectContainsText || '';
+        box('txtFrom').value = a.From || '';
+        box('txtSubject').value = a.Subject || '';
+        box('txtText').value = a.Text || '';
+        var list = box('lstAttachments');
+        for (var i = 0; a.Attachments && i < a.Attachments.length; i++) list.options.add(new Option(a.Attachments[i], a.Attachments[i]));
+        box('chkTrackingNumber').checked = a.IsGenerateTrackingNumber;
+        box('chkIncludeEmailSent').checked = a.IsIncludeEmailSent;
+      }, function (e) { say(e.get_message()); });
+    };
+    function saveAutoReply() {
+      if (box('txtSentTo').value.indexOf('@') < 1) { say('Enter the address the auto-reply answers mail sent to.'); return; }
+      var attachments = [];
+      for (var i = 0; i < box('lstAttachments').options.length; i++) attachments.push(box('lstAttachments').options[i].value);
+      var e = encodeURIComponent;
+      PageMethods.Save(e(box('txtSentTo').value), box('chkIsSubjectContains').checked, e(box('txtSubjectContains').value),
+        e(box('txtFrom').value), e(box('txtSubject').value), e(box('txtText').value), e(attachments.join(',')),
+        box('chkTrackingNumber').checked, box('chkIncludeEmailSent').checked,
+        function () { location.href = 'AutoReplyList.aspx'; }, function (x) { say(x.get_message()); });
+    }
+  </script>
 </asp:Content>
