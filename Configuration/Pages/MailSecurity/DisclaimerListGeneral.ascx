@@ -2,6 +2,6 @@
 <%-- Disclaimers tab of DisclaimerList.aspx: the page's script fills the list from LoadList. --%>
 <me:MEStringsProvider ID="StringsProvider1" runat="server" />
 <asp:Label ID="PrefixContainer" runat="server" />
-<a href="Disclaimer.aspx?Id=new">+</a>
+<input type="button" value="+" onclick="addDisclaimer();" />
 <table id="disclaimers"></table>
 <asp:Label ID="SuffixContainer" runat="server" />
