@@ -7,16 +7,16 @@
 <asp:Label ID="lblDBLocationTitle" runat="server" /><br />
 <asp:Label ID="lblDBLocation" runat="server" /><br />
 <asp:Label ID="lblDBTableTitle" runat="server" /><br />
-<asp:DropDownList ID="ddlTable" runat="server" />
+<asp:DropDownList ID="ddlTable" runat="server" /> <input type="button" value="Create database" onclick="createDB();" /> <input type="button" value="List tables" onclick="loadTables();" />
 <asp:RadioButton ID="rdbMSAccess" runat="server" GroupName="DBType" />
 <asp:RadioButton ID="rdbMSSQL" runat="server" GroupName="DBType" />
 <asp:Label ID="lblFile" runat="server" /><br />
 <asp:TextBox ID="txtFile" runat="server" /><br />
 <asp:Label ID="lblNewDBDesc" runat="server" /><br />
 <asp:Label ID="lblServer" runat="server" /><br />
-<telerik:RadComboBox ID="ddlServer" runat="server" /><br />
+<telerik:RadComboBox ID="ddlServer" runat="server" /> <input type="button" value="List servers" onclick="loadServers();" /><br />
 <asp:Label ID="lblDatabase" runat="server" /><br />
-<telerik:RadComboBox ID="ddlDatabase" runat="server" /><br />
+<telerik:RadComboBox ID="ddlDatabase" runat="server" /> <input type="button" value="List databases" onclick="loadDatabases();" /><br />
 <asp:Label ID="lblUser" runat="server" /><br />
 <asp:TextBox ID="txtUser" runat="server" /><br />
 <asp:Label ID="lblPassword" runat="server" /><br />

@@ -2,7 +2,9 @@
 <%-- Footer tab of ListServer.aspx: the footer added to list mail. --%>
 <asp:Label ID="PrefixContainer" runat="server" /><br />
 <asp:Label ID="lblHTMLFooterHeader" runat="server" /><br />
+<textarea id="txtHTMLFooter"></textarea><br />
 <asp:Label ID="lblTextFooterHeader" runat="server" /><br />
+<textarea id="txtTextFooter"></textarea><br />
 <asp:ListBox ID="lsbVariables" runat="server">
   <asp:ListItem Value="[Email_To]" /><asp:ListItem Value="[FirstName_To]" /><asp:ListItem Value="[LastName_To]" />
   <asp:ListItem Value="[FullName_To]" /><asp:ListItem Value="[Company]" />

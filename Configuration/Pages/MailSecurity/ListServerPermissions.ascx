@@ -2,10 +2,10 @@
 <%-- Permissions tab of ListServer.aspx: who may post to the list. --%>
 <asp:Label ID="PrefixContainer" runat="server" /><br />
 <asp:Label ID="lblEmailAddress" runat="server" /><br />
-<asp:TextBox ID="txtEmail" runat="server" /><br />
+<asp:TextBox ID="txtEmail" runat="server" /> <input type="button" value="Add" onclick="addPermission();" /><br />
 <asp:Label ID="lblEmailList" runat="server" /><br />
 <asp:Label ID="lblDesc" runat="server" /><br />
-<asp:ListBox ID="lstPermissions" runat="server" />
+<asp:ListBox ID="lstPermissions" runat="server" /> <input type="button" value="Remove" onclick="removePermission();" />
 <asp:Label ID="lblOtherOptions" runat="server" /><br />
 <asp:CheckBox ID="chkPermissionPasswordRequired" runat="server" />
 <asp:TextBox ID="txtPermissionPassword" runat="server" TextMode="Password" /><br />

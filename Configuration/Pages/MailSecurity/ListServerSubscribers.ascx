@@ -1,5 +1,5 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.ListServerSubscribers" %>
-<%-- Subscribers tab of ListServer.aspx: the list members (paged through the page method LoadSubscribersPaging). --%>
+<%-- Subscribers tab of ListServer.aspx: the list members (listed by the page method LoadSubscribersPaging; Add and Remove are sent with Save). --%>
 <asp:Label ID="PrefixContainer" runat="server" /><br />
 <asp:Label ID="lblSubscriber" runat="server" /><br />
 <asp:Label ID="lblEmail" runat="server" /><br />
@@ -9,7 +9,8 @@
 <asp:Label ID="lblLastName" runat="server" /><br />
 <asp:TextBox ID="txtLastName" runat="server" /><br />
 <asp:Label ID="lblCompany" runat="server" /><br />
-<asp:TextBox ID="txtCompany" runat="server" /><br />
+<asp:TextBox ID="txtCompany" runat="server" /> <input type="button" value="Add" onclick="addSubscriber();" /><br />
+<select id="lstSubscribers" size="6"></select> <input type="button" value="Remove" onclick="removeSubscriber();" /><br />
 <asp:Label ID="lblEmailList" runat="server" /><br />
 <asp:Label ID="lblDesc" runat="server" /><br />
 <asp:TextBox ID="txtSubscribersDBType" runat="server" /><br />
