@@ -35,7 +35,6 @@
       }, function (e) { say(e.get_message()); });
     };
     function saveAutoReply() {
-      if (box('txtSentTo').value.indexOf('@') < 1) { say('Enter the address the auto-reply answers mail sent to.'); return; }
       var attachments = [];
       for (var i = 0; i < box('lstAttachments').options.length; i++) attachments.push(box('lstAttachments').options[i].value);
       var e = encodeURIComponent;

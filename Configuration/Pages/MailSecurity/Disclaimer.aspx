@@ -62,7 +62,6 @@
     };
     function addExclusion() {
       var address = box('Pv4_txtEmail').value;
-      if (address.indexOf('@') < 1) { say('Enter an e-mail address to exclude.'); return; }
       box('lsbEmailAddresses').options.add(new Option(address, address));
       box('Pv4_txtEmail').value = '';
     }
@@ -71,7 +70,6 @@
       if (list.selectedIndex >= 0) list.remove(list.selectedIndex);
     }
     function saveDisclaimer() {
-      if (box('txtName').value.trim() == '') { say('Enter a name.'); return; }
       var isDomain = box('rdbDomain').checked, exclusions = [], e = encodeURIComponent;
       for (var i = 0; i < box('lsbEmailAddresses').options.length; i++) exclusions.push(box('lsbEmailAddresses').options[i].value);
       PageMethods.Save(e(box('txtName').value), isDomain ? 0 : 1, e(isDomain ? box('ddlDomain').value : box('txtUserAddress').value),

@@ -49,12 +49,10 @@
     };
     function addRule() {
       var sender = box('txtSenderUserOrGroup').value, recipient = box('txtRecipientUserOrGroup').value;
-      if (sender == '' || recipient == '') { say('Enter a sender and a recipient.'); return; }
       addItem('lstRules', ['0', box('ddlSenderUserType').value, sender, box('ddlRecipientUserType').value, recipient].join('|'), sender + ' -> ' + recipient);
     }
     function addException(kind) {
       var value = box('txt' + kind + 'ExceptionUserOrGroup').value;
-      if (value == '') { say('Enter a user or an e-mail address.'); return; }
       addItem('lst' + kind + 'Exceptions', ['0', box('ddl' + kind + 'ExceptionUserType').value, value].join('|'), value);
     }
     function removeItem(list) { if (box(list).selectedIndex >= 0) box(list).remove(box(list).selectedIndex); }
@@ -64,7 +62,6 @@
       return encodeURIComponent(result.join(','));
     }
     function saveMailMonitoring() {
-      if (box('txtName').value.trim() == '') { say('Enter a name.'); return; }
       PageMethods.Save(encodeURIComponent(box('txtName').value), document.getElementById('radOutbound').checked ? 1 : 0,
         parseInt(box('ddlUserType').value), encodeURIComponent(box('txtUserOrGroup').value), values('lstRules'),
         values('lstSenderExceptions'), values('lstRecipientExceptions'),
