@@ -1,18 +1,23 @@
 /*
- * Source-ID plug-in of mail items (the transport agents' sources 151 and 154), listed in QssSrcIDPlugs.xml:
+ * Source-ID plug-in of mail items, listed in QssSrcIDPlugs.xml: the item sources the built agents and the store scan
+ * give the scan engine (FenroTia 1, ZalmeZa 2 and 4, the store scan 4 and 5, VelbeTia 5, the routing agent 151 and 154):
  * the item's threats come from its threat report (the ThreatReport data set of the QAS plug-ins, XML in the
  * item property), its sender and recipients are kept with its properties and shown as its display source and
- * destination, its data is its raw message. Resubmitting writes the raw message, with its envelope as
- * X-Sender/X-Receiver lines in front, as an .eml file into the SMTP pickup folder (app setting PickupDirectoryPath);
- * approving resubmits it and discards it from the store.
+ * destination, its data is its raw message, its parts are the message's MIME leaf parts (bodies and attachments, in
+ * order: content type, file name, decoded size), each part's data its decoded content (a text part's as UTF-8).
+ * Resubmitting writes the raw message, with its envelope as X-Sender/X-Receiver lines (bare addresses) in front, as an
+ * .eml file into the SMTP pickup folder (app setting PickupDirectoryPath); approving resubmits it and discards it.
  */
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using MEC;
 
 namespace SelraNix.ML.QSS.SrcIDPlugins.Mail
@@ -48,7 +53,7 @@ namespace SelraNix.ML.QSS.SrcIDPlugins.Mail
 
 		public int[] SourceIDHandled
 		{
-			get { return new int[] { 151, 154 }; }
+			get { return new int[] { 1, 2, 4, 5, 151, 154 }; }
 		}
 
 		public QSSRESULT getThreatReportDS(Hashtable itemProps, out DataSet threatReportDS)
@@ -78,7 +83,27 @@ namespace SelraNix.ML.QSS.SrcIDPlugins.Mail
 			}
 			itemPropsRecord["itemdisplaysrcaddr"] = DisplayAddresses(itemProps[ItemSchema.PROPID_ItemSenderEmailAddress] ?? itemProps[ItemSchema.PROPID_ItemSenderName]);
 			itemPropsRecord["itemdisplaydstaddr"] = DisplayAddresses(itemProps[ItemSchema.PROPID_ItemAddrTo] ?? itemProps[ItemSchema.PROPID_ItemDisplayTo]);
+			itemPropsRecord["itempartcount"] = Parts(itemData).Count;
 			return QSSRESULT.QSS_OK;
+		}
+
+		/// <summary>The message's MIME leaf parts (none for data that is no message).</summary>
+		private static List<MimeKit.MimePart> Parts(Stream data)
+		{
+			if (data == null)
+				return new List<MimeKit.MimePart>();
+			data.Seek(0, SeekOrigin.Begin);
+			MemoryStream copy = new MemoryStream();
+			data.CopyTo(copy);
+			copy.Position = 0;
+			try
+			{
+				return MimeKit.MimeMessage.Load(copy).BodyParts.OfType<MimeKit.MimePart>().ToList();
+			}
+			catch (FormatException)
+			{
+				return new List<MimeKit.MimePart>();
+			}
 		}
 
 		/// <summary>Addresses in the display form the pages and plug-ins read (as the store's directory services compose
@@ -90,12 +115,32 @@ namespace SelraNix.ML.QSS.SrcIDPlugins.Mail
 			StringBuilder display = new StringBuilder();
 			foreach (string address in addresses.ToString().Split(new char[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
 				if (address.Trim().Length > 0)
-					display.Append(address.Trim().StartsWith("[") ? address.Trim() : "[SMTP:" + address.Trim() + "]").Append(';');
+					display.Append(address.Trim().StartsWith("[") ? address.Trim() : "[SMTP:" + Bare(address) + "]").Append(';');
 			return display.ToString();
+		}
+
+		/// <summary>The bare address of an entry the agents write with its type ("SMTP:a@b", "RCPTLIST:9[SD0:a@b]").</summary>
+		private static string Bare(string address)
+		{
+			Match bare = Regex.Match(address, @"[^\[\];:,\s]+@[^\[\];:,\s]+");
+			return bare.Success ? bare.Value : address.Trim();
 		}
 
 		public QSSRESULT addItemParts(IQssCoreCtx qssCoreCtx, string itemId, string singlePartId, Hashtable itemProps, Stream itemData, ref ArrayList itemParts)
 		{
+			List<MimeKit.MimePart> parts = Parts(itemData);
+			for (int i = 0; i < parts.Count; i++)
+			{
+				// the row of the single part the store made is the first part
+				Hashtable row = i < itemParts.Count ? (Hashtable)itemParts[i] : new Hashtable { { "itemid", itemId }, { "partid", Guid.NewGuid().ToString() } };
+				row["partindex"] = i;
+				row["partcontenttype"] = parts[i].ContentType.MimeType;
+				row["partfilename"] = parts[i].FileName;
+				row["partdisplayname"] = parts[i].FileName;
+				row["partcontentlength"] = PartData(parts[i]).Length;
+				if (i >= itemParts.Count)
+					itemParts.Add(row);
+			}
 			return QSSRESULT.QSS_OK;
 		}
 
@@ -131,7 +176,25 @@ namespace SelraNix.ML.QSS.SrcIDPlugins.Mail
 
 		public QSSRESULT getItemPartData(IQuarManageItemBase manageItem, IQssCoreCtx qssCoreCtx, string itemId, int partIndex, out Stream itemPartData)
 		{
-			return getItemData(manageItem, qssCoreCtx, itemId, out itemPartData);
+			QSSRESULT res = getItemData(manageItem, qssCoreCtx, itemId, out itemPartData);
+			if (res != QSSRESULT.QSS_OK)
+				return res;
+			List<MimeKit.MimePart> parts = Parts(itemPartData);
+			if (partIndex < 0 || partIndex >= parts.Count)
+				return QSSRESULT.QSS_FAIL;
+			itemPartData = new DataStream(PartData(parts[partIndex]));
+			return QSSRESULT.QSS_OK;
+		}
+
+		/// <summary>A part's decoded content; a text part's text as UTF-8 (as the item page reads a body).</summary>
+		private static byte[] PartData(MimeKit.MimePart part)
+		{
+			if (part is MimeKit.TextPart)
+				return Encoding.UTF8.GetBytes(((MimeKit.TextPart)part).Text);
+			MemoryStream decoded = new MemoryStream();
+			if (part.Content != null)
+				part.Content.DecodeTo(decoded);
+			return decoded.ToArray();
 		}
 
 		public QSSRESULT discardItemPart(IQuarManageItemBase manageItem, IQssCoreCtx qssCoreCtx, string itemId, int partIndex)
@@ -154,7 +217,7 @@ namespace SelraNix.ML.QSS.SrcIDPlugins.Mail
 				if (props["itemsenderemailaddress"] != null)
 					envelope.Append("X-Sender: ").Append(props["itemsenderemailaddress"]).Append("\r\n");
 				foreach (string recipient in Convert.ToString(props["itemaddrto"]).Split(new char[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
-					envelope.Append("X-Receiver: ").Append(recipient.Trim()).Append("\r\n");
+					envelope.Append("X-Receiver: ").Append(Bare(recipient)).Append("\r\n");
 				byte[] head = Encoding.ASCII.GetBytes(envelope.ToString());
 				output.Write(head, 0, head.Length);
 				byte[] data = File.ReadAllBytes(file);

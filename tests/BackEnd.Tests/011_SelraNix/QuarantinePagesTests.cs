@@ -30,7 +30,6 @@ namespace BackEnd.Tests.FEViews
 			props[ItemSchema.PROPID_ItemAddrTo] = "bob@corp.com";
 			props[ItemSchema.PROPID_ItemDeliveryTime] = DateTime.Now;
 			props[ItemSchema.PROPID_ItemRawDataFile] = file;
-			props[ItemSchema.PROPID_ItemPartCount] = 0; // the mail source plug-in keeps no parts of its own
 			string id;
 			Assert.Equal(QSSRESULT.QSS_OK, backEnd.Get<IQuarantineStore>("QuarantineStore").getQuarInput().addQuarItem(props, file, out id));
 			return id;
@@ -76,6 +75,7 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("longID=" + id, Uri.UnescapeDataString(url));
 			Assert.Contains(">dave" + tag + "@ext.com<", item);
 			Assert.Contains(tag + " opened", item);
+			Assert.Contains("Text&nbsp;Body</a><input type=hidden id=\"tbtextHolder0\" value=\"body of " + tag + " opened", item); // the plain text body
 
 			string data = url.Substring(0, url.IndexOf('?')) + "?contentType=Application/x-msdownload&fileName=item.eml&partNumber=-1&itemID=" + HttpUtility.UrlEncode(id);
 			Assert.Equal("From: dave" + tag + "@ext.com\r\nTo: bob@corp.com\r\nSubject: " + tag + " opened\r\n\r\nbody of " + tag + " opened\r\n", Get(ref data)); // the .eml as quarantined

@@ -26,18 +26,18 @@ namespace BackEnd.Tests.QuarantineStore
 			store = fx.Get<IQuarantineStore>("QuarantineStore");
 		}
 
-		/// <summary>Quarantines a mail of the transport agent source (151) with a unique subject; returns its id.</summary>
+		/// <summary>Quarantines a mail of FenroTia's item source (1) with a unique subject; returns its id.</summary>
 		string Add(string sender, string subject)
 		{
 			string file = Path.Combine(fx.Dir, Guid.NewGuid().ToString("N") + ".eml");
 			File.WriteAllText(file, "From: " + sender + "\r\nTo: bob@corp.com\r\nSubject: " + subject + "\r\n\r\nbody of " + subject + "\r\n");
 			Hashtable props = new Hashtable();
 			props[ItemSchema.PROPID_ItemMultiPartType] = (uint)ItemSchema.ItemMultiPartType.Uni;
-			props[ItemSchema.PROPID_ItemSourceId] = 151u;
+			props[ItemSchema.PROPID_ItemSourceId] = 1u;
 			props[ItemSchema.PROPID_ItemSourceClassId] = "1";
 			props[ItemSchema.PROPID_ItemSubject] = subject;
 			props[ItemSchema.PROPID_ItemSenderEmailAddress] = sender;
-			props[ItemSchema.PROPID_ItemAddrTo] = "bob@corp.com";
+			props[ItemSchema.PROPID_ItemAddrTo] = "SMTP:bob@corp.com;"; // the agents' form: each address with its type
 			props[ItemSchema.PROPID_ItemDeliveryTime] = DateTime.Now;
 			props[ItemSchema.PROPID_ItemRawDataFile] = file;
 			string id;
@@ -87,6 +87,14 @@ namespace BackEnd.Tests.QuarantineStore
 			Stream data;
 			Assert.Equal(QSSRESULT.QSS_OK, items.getItemData(first, out data));
 			Assert.Contains("body of " + tag + " one", new StreamReader(data).ReadToEnd());
+			// the item page shows a text part without a file name as the body
+			Assert.Equal(1, Convert.ToInt32(props[ItemSchema.PROPID_ItemPartCount]));
+			Hashtable part;
+			Assert.Equal(QSSRESULT.QSS_OK, items.getItemPartProps(first, 0, out part));
+			Assert.Equal("text/plain", part[ItemSchema.PROPNAME_PartContentType]);
+			Stream body;
+			Assert.Equal(QSSRESULT.QSS_OK, items.getItemPartData(first, 0, out body));
+			Assert.Equal("body of " + tag + " one", new StreamReader(body).ReadToEnd().TrimEnd());
 		}
 
 		[Fact]
