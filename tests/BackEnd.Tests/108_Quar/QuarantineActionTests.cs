@@ -3,7 +3,6 @@ using System.Collections;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.Remoting;
 using MEC;
 using MEC.QAS;
 using Quar.QA;
@@ -15,19 +14,22 @@ namespace BackEnd.Tests.Quar
 	/// The quarantine action QAS plug-in (108) in an AppDomain of its own whose app settings name the
 	/// middle queue and the pre-quarantine setting (QuarPre = 1: save mail for the listed recipients
 	/// to QuarPreDir instead of the store), as the QAS coordinator loads it from qasc.xml.
-	/// The quarantine store (IQuar) is reached through RemotingActivator with its client settings row,
-	/// published by the runner as the remoting host (073) would.
+	/// The quarantine store (IQuar) is reached through RemotingActivator with its client settings row, the
+	/// remoting host's (073), whose store is the store server's (121).
 	/// </summary>
+	[Collection("Remoting host")]
 	public class QuarantineActionTests : IDisposable
 	{
+		readonly RemotingHost.RemotingHostFixture fx;
 		const int MoveToQuarantine = 0x800;
 		readonly string dir = Path.Combine(Path.GetTempPath(), "quar" + Guid.NewGuid().ToString("N")) + "/";
 		readonly AppDomain domain;
 		readonly Runner runner;
 		readonly int port = FreePort();
 
-		public QuarantineActionTests()
+		public QuarantineActionTests(RemotingHost.RemotingHostFixture fx)
 		{
+			this.fx = fx;
 			Directory.CreateDirectory(dir + "MiddleQueue");
 			File.WriteAllText(dir + "MiddleQueue/mail1.eml", "Subject: win\r\n\r\n" + new string('x', 1000) + "\r\n");
 			File.WriteAllText(dir + "app.config",
@@ -83,18 +85,26 @@ namespace BackEnd.Tests.Quar
 			Assert.Equal(File.ReadAllText(dir + "MiddleQueue/mail1.eml"), File.ReadAllText(saved[0]));
 		}
 
-		// Mail for others goes to the local quarantine store, under the e-mail id, for its recipient.
+		// Mail for others goes to the quarantine store, the store server's, under the e-mail id, for its recipient;
+		// the store's figures (the dashboard's "quarinfo") count it.
 		[Fact]
 		public void MailForOthersIsStoredInTheQuarantineStore()
 		{
-			runner.ServeStore(port, dir);
+			runner.UseStore(fx.Port, dir);
+			SelraNix.ML.Quar.IQuar quar = fx.Get<SelraNix.ML.Quar.IQuar>("Quar");
+			object before, after;
+			quar.ExecCommand("quarinfo", null, null, out before);
 			int action;
 			Assert.True(runner.Process(MoveToQuarantine, "Someone@corp.com", false, out action));
 
 			Assert.Equal(0, action);
 			Assert.Empty(PreQuarantined());
-			Assert.Equal(File.ReadAllText(dir + "MiddleQueue/mail1.eml"), File.ReadAllText(dir + "Quarantine/" + runner.LastEmailId + ".eml"));
+			Stream data = null;
+			quar.GetItemData(runner.LastEmailId, ref data);
+			Assert.Equal(File.ReadAllText(dir + "MiddleQueue/mail1.eml"), new StreamReader(data).ReadToEnd());
 			Assert.Equal(new[] { "someone@corp.com" }, runner.StoredUsers(runner.LastEmailId));
+			quar.ExecCommand("quarinfo", null, null, out after);
+			Assert.Equal(((SelraNix.ML.Quar.IQuarInfo)before).GetNumberItems() + 1, ((SelraNix.ML.Quar.IQuarInfo)after).GetNumberItems());
 		}
 
 		// When the store cannot be reached the item keeps its quarantine action and nothing is
@@ -132,14 +142,11 @@ namespace BackEnd.Tests.Quar
 
 			public string LastEmailId;
 
-			// Opens the channel of the app config, publishes the store at tcp://127.0.0.1:<port>/Quar and registers the client settings row
-			// for IQuar (the row 117_MEC/rclientsettings.xml gets, with this port).
-			public void ServeStore(int port, string dir)
+			// Opens the channel of the app config and registers the client settings row for IQuar (the row
+			// 117_MEC/rclientsettings.xml gets, with the remoting host's port).
+			public void UseStore(int port, string dir)
 			{
 				RemotingConfigurationHelper.AutoSetupRemotingFromConfigFile();
-				var store = new SelraNix.ML.Quar.QuarStore();
-				RemotingServices.Marshal(store, "Quar");
-				store.Init(dir);
 				File.WriteAllText(dir + "rclientsettings.xml",
 					"<RemotingClientSettings><Component><RemotableObject>SelraNix.ML.Quar.IQuar</RemotableObject>" +
 					"<Assembly>SelraNix.ML.Quar</Assembly><URL>tcp://127.0.0.1:" + port + "/Quar</URL></Component></RemotingClientSettings>");

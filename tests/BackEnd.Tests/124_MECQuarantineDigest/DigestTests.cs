@@ -1,13 +1,15 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting;
 using System.Threading;
 using BackEnd.Tests.RemotingHost;
+using MEC;
 using MEC.Configuration.Base;
 using ML.Svc;
-using SelraNix.ML.Quar;
+using SelraNix.ML.QSS;
 using Xunit;
 
 namespace BackEnd.Tests.QuarantineDigest
@@ -15,8 +17,9 @@ namespace BackEnd.Tests.QuarantineDigest
 	/// <summary>
 	/// The quarantine digest plug-in (124) loaded from bin/ into a domain of its own, as the service host
 	/// does, over the remoting host: the MECS configuration (040) gives it the user quarantine settings
-	/// of the configuration back end, the quarantine store (108) its users and items. Its digests are
-	/// resolved from a template and written to the pickup folder.
+	/// of the configuration back end, the quarantine store (108) the users and items of the store server
+	/// (121) that the quarantine actions fill. Its digests are resolved from a template and written to the
+	/// pickup folder.
 	/// </summary>
 	[Collection("Remoting host")]
 	public class DigestTests
@@ -35,7 +38,7 @@ namespace BackEnd.Tests.QuarantineDigest
 		[Fact]
 		public void EachRecipientButTheExcludedGetsADigestOfTheirItems()
 		{
-			var quar = host.Get<IQuar>("Quar");
+			var store = host.Get<IQuarantineStore>("QuarantineStore");
 			var helper = host.Get<IRemotingHelper>("RemotingHelper");
 			Directory.CreateDirectory(dir + "Templates/QuarDigest");
 			File.WriteAllText(dir + "Templates/QuarDigest/text.txt",
@@ -44,8 +47,15 @@ namespace BackEnd.Tests.QuarantineDigest
 			string raw = dir + "raw.eml";
 			File.WriteAllText(raw, "Subject: x\r\n\r\nbody\r\n");
 			string carol = "carol" + Guid.NewGuid().ToString("N") + "@corp.example", bob = "bob" + Guid.NewGuid().ToString("N") + "@corp.example";
+			// stored as the quarantine actions store an agent's item (recipients in the agent's form)
 			foreach (string[] m in new[] { new[] { carol, "Pills" }, new[] { carol, "Prize" }, new[] { bob, "Invoice" } })
-				quar.AddQuarItem(new[] { m[0] }, QuarItemProps.CreateQuarItemProps("<m@x>", m[0], "eve@spam.example", m[1], "Spam", 0, DateTime.Now.AddMinutes(-1), DateTime.Now, "HOST"), raw);
+			{
+				Hashtable props = new Hashtable { { ItemSchema.PROPID_ItemMultiPartType, (uint)ItemSchema.ItemMultiPartType.Uni },
+					{ ItemSchema.PROPID_ItemSourceId, 1u }, { ItemSchema.PROPID_ItemSubject, m[1] }, { ItemSchema.PROPID_ItemSenderEmailAddress, "eve@spam.example" },
+					{ ItemSchema.PROPID_ItemAddrTo, "SMTP:" + m[0] + ";" }, { ItemSchema.PROPID_ItemDeliveryTime, DateTime.Now.AddMinutes(-1) }, { ItemSchema.PROPID_ItemRawDataFile, raw } };
+				string id;
+				Assert.Equal(QSSRESULT.QSS_OK, store.getQuarInput().addQuarItem(props, raw, out id));
+			}
 
 			QuarantineSettingsObj saved = helper.GetQuarantineSettings();
 			QuarantineSettingsObj qs = helper.GetQuarantineSettings();
@@ -70,7 +80,7 @@ namespace BackEnd.Tests.QuarantineDigest
 			try
 			{
 				var runner = (Runner)domain.CreateInstanceFromAndUnwrap(typeof(Runner).Assembly.Location, typeof(Runner).FullName);
-				string[] mails = runner.Run(dir + "pickup", 1);
+				string[] mails = runner.Run(dir + "pickup", "To: " + carol);
 				string toCarol = mails.Single(t => t.Contains("To: " + carol));
 				string body = toCarol.Replace("=\r\n", "");
 				Assert.Contains("[Prize]", body);
@@ -88,15 +98,15 @@ namespace BackEnd.Tests.QuarantineDigest
 
 		public class Runner : MarshalByRefObject
 		{
-			// Starts the plug-in as the host does and returns the digests once the first check wrote them.
-			public string[] Run(string pickup, int expected)
+			// Starts the plug-in as the host does and returns the digests once the first check wrote the expected one.
+			public string[] Run(string pickup, string expected)
 			{
 				RemotingConfiguration.Configure(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, false);
 				Type type = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MEC.QuarantineDigest.dll")).GetType("MEC.QuarantineDigest.Digest");
 				IServicePlugin plugin = (IServicePlugin)Activator.CreateInstance(type);
 				if (!plugin.Init(null) || !plugin.Start())
 					throw new InvalidOperationException("the plug-in did not start");
-				for (int i = 0; i < 300 && (!Directory.Exists(pickup) || Directory.GetFiles(pickup).Length < expected); i++)
+				for (int i = 0; i < 300 && (!Directory.Exists(pickup) || !Directory.GetFiles(pickup).Any(f => File.ReadAllText(f).Contains(expected))); i++)
 					Thread.Sleep(100);
 				Thread.Sleep(1000);
 				plugin.Stop();

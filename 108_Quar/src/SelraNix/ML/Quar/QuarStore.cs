@@ -1,25 +1,26 @@
 /*
- * The local quarantine store as the remoting host publishes it (IQuar, URI "Quar").
- * The product's store is an ESE database, which does not exist here; it is replaced by the store
- * file that FilterManager reads (spamstore.xml in the quarantine folder) plus one <ID>.eml file per
- * message beside it. Each item keeps the users (recipients) that still hold a copy; deleting the
- * last user's copy, or deleting without a user, removes the item and its message.
+ * The local quarantine store as the remoting host publishes it (IQuar, URI "Quar"). The product's store is an ESE
+ * database, which does not exist here; the store is the quarantine store server's (121, reached through the client
+ * row of IQuarantineStore), the one store the quarantine actions (026, 094) fill and the quarantine pages read. An
+ * item's users are its recipients (lower case addresses, which are also their ids), its module the scan plug-in of
+ * its top threat, its reason that plug-in's name. The store server keeps one copy of an item for all its recipients,
+ * so deleting a user's copy discards the item.
  */
 using System;
+using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Xml;
+using System.Text.RegularExpressions;
+using MEC;
 using MEC.ML.QuarFilterManager;
 using SelraNix.ML.Quar.Base;
+using SelraNix.ML.QSS;
 
 namespace SelraNix.ML.Quar
 {
     public class QuarStore : MarshalByRefObject, IQuar, global::ML.Remoting.IRemotingComponent
     {
-        private static readonly object storeLock = new object();
-
         public bool Init(string configDir)
         {
             Directory.CreateDirectory(Config.GetQuarantinePath());
@@ -35,98 +36,63 @@ namespace SelraNix.ML.Quar
             return null;
         }
 
-        private static string DataFile(string id)
+        private static IQuarantineStore Store()
         {
-            return Path.Combine(Config.GetQuarantinePath(), id + ".eml");
+            return (IQuarantineStore)new RemotingActivator().GetObject(typeof(IQuarantineStore));
         }
 
-        private static XmlDocument Load()
+        /// <summary>Every item of the store server, with its users.</summary>
+        internal static List<QuarItemProps> Items()
         {
-            XmlDocument store = new XmlDocument();
-            if (File.Exists(FilterManager.StorePath))
-                store.Load(FilterManager.StorePath);
-            else
-                store.LoadXml("<QuarStore/>");
-            return store;
+            ArrayList page;
+            Store().getQuarFilterManager().getQuarSnapShotFromFilter(new QuarFilterDef(""), null, 0).getPage(1, out page);
+            return page.Cast<Hashtable>().Select(i => new QuarItemProps
+            {
+                ID = (string)i[ItemSchema.PROPNAME_ItemId],
+                ShortID = Convert.ToInt64(i[ItemSchema.PROPNAME_ItemIdShort]),
+                Received = i[ItemSchema.PROPNAME_ItemDeliveryTime] as DateTime?,
+                Sender = i[ItemSchema.PROPNAME_ItemSenderEmailAddress] as string,
+                Recipients = i[ItemSchema.PROPNAME_ItemAddrTo] as string,
+                Subject = i[ItemSchema.PROPNAME_ItemSubject] as string,
+                Module = i[ItemSchema.PROPNAME_ItemTopThreatPlugInId] as int?,
+                ThreatReport = i[ItemSchema.PROPNAME_ItemTopThreatPlugInDisplayName] as string,
+                Server = i[ItemSchema.PROPNAME_ItemServerName] as string,
+                Users = Regex.Matches(Convert.ToString(i[ItemSchema.PROPNAME_ItemAddrTo]), @"[^\[\];:,\s]+@[^\[\];:,\s]+").Cast<Match>()
+                    .Select(m => m.Value.ToLowerInvariant()).ToArray()
+            }).ToList();
         }
 
-        private static XmlElement Find(XmlDocument store, string id)
-        {
-            return store.DocumentElement.SelectNodes("Item").Cast<XmlElement>().FirstOrDefault(e => e.GetAttribute("ID") == id);
-        }
-
+        /// <summary>Stores the message in the store server as a mail item (the routing agent's source) for the recipients.</summary>
         public void AddQuarItem(string[] recipients, QuarItemProps props, string rawFile)
         {
-            lock (storeLock)
-            {
-                Directory.CreateDirectory(Config.GetQuarantinePath());
-                XmlDocument store = Load();
-                string id = string.IsNullOrEmpty(props.itemid) ? Guid.NewGuid().ToString() : props.itemid;
-                long shortId = store.DocumentElement.SelectNodes("Item").Cast<XmlElement>()
-                    .Select(e => e.HasAttribute("ShortID") ? long.Parse(e.GetAttribute("ShortID"), CultureInfo.InvariantCulture) : 0)
-                    .DefaultIfEmpty(0).Max() + 1;
-                File.Copy(rawFile, DataFile(id), true);
-
-                XmlElement item = store.CreateElement("Item");
-                item.SetAttribute("ID", id);
-                item.SetAttribute("ShortID", shortId.ToString(CultureInfo.InvariantCulture));
-                item.SetAttribute("MsgID", props.MsgID ?? string.Empty);
-                if (props.Received.HasValue)
-                    item.SetAttribute("Received", XmlConvert.ToString(props.Received.Value, XmlDateTimeSerializationMode.Unspecified));
-                item.SetAttribute("Sender", props.Sender ?? string.Empty);
-                item.SetAttribute("Recipients", props.Recipients ?? string.Empty);
-                item.SetAttribute("Subject", props.Subject ?? string.Empty);
-                if (props.Module.HasValue)
-                    item.SetAttribute("Module", props.Module.Value.ToString(CultureInfo.InvariantCulture));
-                item.SetAttribute("ThreatReport", props.ThreatReport ?? string.Empty);
-                foreach (string r in recipients)
-                {
-                    XmlElement user = store.CreateElement("User");
-                    user.InnerText = r.ToLowerInvariant();
-                    item.AppendChild(user);
-                }
-                store.DocumentElement.AppendChild(item);
-                store.Save(FilterManager.StorePath);
-            }
+            Hashtable item = new Hashtable();
+            item[ItemSchema.PROPID_ItemId] = props.itemid;
+            item[ItemSchema.PROPID_ItemMultiPartType] = (uint)ItemSchema.ItemMultiPartType.Uni;
+            item[ItemSchema.PROPID_ItemSourceId] = 151u;
+            item[ItemSchema.PROPID_ItemSubject] = props.Subject;
+            item[ItemSchema.PROPID_ItemSenderEmailAddress] = props.Sender;
+            item[ItemSchema.PROPID_ItemAddrTo] = string.Join(";", recipients);
+            item[ItemSchema.PROPID_ItemDeliveryTime] = props.Received ?? DateTime.Now;
+            item[ItemSchema.PROPID_ItemRawDataFile] = rawFile;
+            string id;
+            if (Store().getQuarInput().addQuarItem(item, rawFile, out id) != QSSRESULT.QSS_OK)
+                throw new IOException("The quarantine store server did not store the item.");
         }
 
         public void GetItemData(string id, ref Stream data)
         {
-            data = new MemoryStream(File.ReadAllBytes(DataFile(id)));
+            Store().getQuarManageItem().getItemData(id, out data);
         }
 
         public string[] GetQuarItemUsers(string id)
         {
-            lock (storeLock)
-            {
-                XmlElement item = Find(Load(), id);
-                return item == null ? null : item.SelectNodes("User").Cast<XmlElement>().Select(u => u.InnerText).ToArray();
-            }
+            QuarItemProps item = Items().FirstOrDefault(i => string.Equals(i.ID.Trim('{', '}'), id.Trim('{', '}'), StringComparison.OrdinalIgnoreCase));
+            return item == null ? null : item.Users;
         }
 
         public bool DeleteQuarItem(string id, string user)
         {
-            lock (storeLock)
-            {
-                XmlDocument store = Load();
-                XmlElement item = Find(store, id);
-                if (item == null)
-                    return false;
-                if (user != null)
-                {
-                    XmlElement copy = item.SelectNodes("User").Cast<XmlElement>().FirstOrDefault(u => u.InnerText == user.ToLowerInvariant());
-                    if (copy == null)
-                        return false;
-                    item.RemoveChild(copy);
-                }
-                if (user == null || item.SelectNodes("User").Count == 0)
-                {
-                    store.DocumentElement.RemoveChild(item);
-                    File.Delete(DataFile(id));
-                }
-                store.Save(FilterManager.StorePath);
-                return true;
-            }
+            return Store().getQuarManageItem().discardItem(id) == QSSRESULT.QSS_OK;
         }
 
         public IQuarSnapshot GetQuarSnapshot(int pageSize)
@@ -140,14 +106,10 @@ namespace SelraNix.ML.Quar
             return GetAllUsers().ContainsKey(user) ? user : null;
         }
 
-        /// <summary>The store keeps each user's copies under the user's address (lower case), which is also the id.</summary>
+        /// <summary>Each user's id is the user's address (lower case).</summary>
         public IDictionary<string, string> GetAllUsers()
         {
-            lock (storeLock)
-            {
-                return Load().DocumentElement.SelectNodes("Item/User").Cast<XmlElement>().Select(u => u.InnerText)
-                    .Distinct().ToDictionary(u => u, u => u);
-            }
+            return Items().SelectMany(i => i.Users).Distinct().ToDictionary(u => u, u => u);
         }
 
         public void ExecCommand(string command, object param1, object param2, out object result)
