@@ -224,7 +224,11 @@ namespace BackEnd.Tests.FEViews
 			Assert.DoesNotContain("patches that are not installed", Page(port, "dashboard.aspx"));
 
 			Assert.Equal("{\"d\":2}", PageMethod(port, "dashboard.aspx", "AddEmailToList", "{\"Email\":\"not an address\",\"Type\":0,\"IsWhiteList\":true}")); // EmailOrDomainInvalid
-			Assert.Contains("\"SpamEmailQuarantineInStore\":\"0\"", PageMethod(port, "dashboard.aspx", "LoadQuarantineStatistics", "{}"));
+			// the quarantine figures count the items of the one store (the store server's, which the Quar store serves)
+			Quarantine("dash@ext.com", "dashboard item");
+			string stats = PageMethod(port, "dashboard.aspx", "LoadQuarantineStatistics", "{}");
+			string malware = Regex.Match(stats, "\"MalwareEmailQuarantineInStore\":\"([1-9][0-9]*)\"").Groups[1].Value;
+			Assert.Contains("\"SpamEmailQuarantineInStore\":\"" + malware + "\"", stats);
 		}
 
 		[Fact]
