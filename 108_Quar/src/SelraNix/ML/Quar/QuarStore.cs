@@ -13,7 +13,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using MEC;
-using MEC.ML.QuarFilterManager;
 using SelraNix.ML.Quar.Base;
 using SelraNix.ML.QSS;
 
@@ -42,7 +41,7 @@ namespace SelraNix.ML.Quar
         }
 
         /// <summary>Every item of the store server, with its users.</summary>
-        internal static List<QuarItemProps> Items()
+        private static List<QuarItemProps> Items()
         {
             ArrayList page;
             Store().getQuarFilterManager().getQuarSnapShotFromFilter(new QuarFilterDef(""), null, 0).getPage(1, out page);
@@ -97,7 +96,7 @@ namespace SelraNix.ML.Quar
 
         public IQuarSnapshot GetQuarSnapshot(int pageSize)
         {
-            return new FilterManager().GetSnapshotWithXML(FilterDefinitionXML.Serialize(new FilterDefinitionXML()), pageSize);
+            return new QuarSnapshot(Items().OrderByDescending(i => i.Received ?? DateTime.MinValue).ToArray(), pageSize);
         }
 
         public string GetUserId(string email)
