@@ -124,7 +124,8 @@ namespace SelraNix.ML.QSS
 
 	/// <summary>
 	/// An item's data handed to a remote caller (getItemData): it travels by value, so the caller reads a copy of
-	/// its own (Mono's remoting does not hand a remote stream's Read buffer back to the caller).
+	/// its own (Mono's remoting does not hand a remote stream's Read buffer back to the caller); the copy travels by
+	/// value too when the caller hands it in again (an out argument that still holds the last part's data).
 	/// </summary>
 	public class DataStream : MemoryStream
 	{
@@ -163,7 +164,7 @@ namespace SelraNix.ML.QSS
 
 			public override object GetRealObject(StreamingContext context)
 			{
-				return new MemoryStream(m_data, false);
+				return new DataStream(m_data);
 			}
 		}
 	}
