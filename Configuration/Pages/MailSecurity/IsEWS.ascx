@@ -40,4 +40,16 @@
 <asp:Label ID="lblExcludedMailboxesTitle" runat="server" /><br />
 <asp:ListBox ID="lbxExclusions" runat="server" /><br />
 <asp:HiddenField ID="hdfEmailAddressesText" runat="server" /><br />
+<input type="text" id="txtEwsExclusion" /> <input type="button" value="Add" onclick="addEwsExclusion()" /> <input type="button" value="Remove" onclick="removeEwsExclusion()" /><br />
+<script type="text/javascript">
+  // the excluded mailboxes as the code reads and writes them: addresses separated by '|' in hdfEmailAddressesText
+  (function () {
+    var list = document.getElementById('<%= lbxExclusions.ClientID %>'), hidden = document.getElementById('<%= hdfEmailAddressesText.ClientID %>');
+    list.removeAttribute('name');
+    hidden.value.split('|').forEach(function (a) { if (a) list.options.add(new Option(a, a)); });
+    function keep() { hidden.value = Array.prototype.map.call(list.options, function (o) { return o.value; }).join('|'); }
+    window.addEwsExclusion = function () { var t = document.getElementById('txtEwsExclusion'); list.options.add(new Option(t.value, t.value)); t.value = ''; keep(); };
+    window.removeEwsExclusion = function () { if (list.selectedIndex >= 0) list.remove(list.selectedIndex); keep(); };
+  })();
+</script>
 <asp:Label ID="SuffixContainer" runat="server" /><br />
