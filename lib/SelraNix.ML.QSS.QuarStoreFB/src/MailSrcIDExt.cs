@@ -93,12 +93,9 @@ namespace SelraNix.ML.QSS.SrcIDPlugins.Mail
 			if (data == null)
 				return new List<MimeKit.MimePart>();
 			data.Seek(0, SeekOrigin.Begin);
-			MemoryStream copy = new MemoryStream();
-			data.CopyTo(copy);
-			copy.Position = 0;
 			try
 			{
-				return MimeKit.MimeMessage.Load(copy).BodyParts.OfType<MimeKit.MimePart>().ToList();
+				return MimeKit.MimeMessage.Load(data).BodyParts.OfType<MimeKit.MimePart>().ToList();
 			}
 			catch (FormatException)
 			{
