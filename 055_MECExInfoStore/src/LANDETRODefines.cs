@@ -14,8 +14,9 @@ namespace MEC.ExInfoStore
         internal const Int32 ITERATIONS = 2;
         internal const Int32 KEY_SIZE = 256;
         internal const string ALGO = "SHA1";
-        internal const string PASS_PHRASE = "PASS_PHRASE_PLACEHOLDER";
-        internal const string SALT = "SALT_PLACEHOLDER";
-        internal const string VECTOR = "IV_PLACEHOLDER16";
+        // the setup wizard's (064, MoveToExchangePage), which encrypts the password that this scan decrypts
+        internal const string PASS_PHRASE = "{PASSPHRASE-PLACEHOLDER}";
+        internal const string SALT = "{SALT-PLACEHOLDER}";
+        internal const string VECTOR = "@1B2c3D4e5F6g7H8";
     }
 }

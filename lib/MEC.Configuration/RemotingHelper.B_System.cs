@@ -524,7 +524,10 @@ namespace MEC.Configuration
 			if (sharedSettings.SharedGroupsManager != null)
 				SetScanningGroupsInfo(sharedSettings.SharedGroupsManager);
 			if (sharedSettings.LocalDomains != null)
+			{
 				B_SaveLocalDomains(sharedSettings.LocalDomains);
+				AntiSpamWriteRefresh(); // the plug-ins that keep the local domains (the reporting activity) reload them on it
+			}
 		}
 
 		private static void B_SaveLocalDomains(List<SharedSettingsDomainsObj> wanted)

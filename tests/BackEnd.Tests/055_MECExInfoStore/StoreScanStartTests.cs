@@ -43,12 +43,16 @@ namespace BackEnd.Tests.ExInfoStore
 					IRule rule = service.Read("Rule://ews/default");
 					rule.SetValue("ENABLED", 1);
 					service.Write(rule, false);
-					// the Exchange service account the scan connects as, its password encrypted as the scan decrypts it
-					Type encDec = Assembly.LoadFrom(Path.Combine(root, "bin", "MEC.ExInfoStore.Scan.dll")).GetType("MEC.ExInfoStore.EncDec", true);
-					Func<string, object> key = n => encDec.Assembly.GetType("MEC.ExInfoStore.ENCRYPTION").GetField(n, BindingFlags.Static | BindingFlags.NonPublic).GetRawConstantValue();
+					// the Exchange service account the scan connects as, its password encrypted as the setup wizard (064) stores it
+					Assembly wizard = Assembly.LoadFrom(Path.Combine(root, "bin", "e2k7wiz.exe"));
+					Type page = wizard.GetType("E2007Install.MoveToExchangePage", true);
+					object password = wizard.GetType("E2007Install.EncDec", true).GetMethod("Encrypt").Invoke(null, new object[] { "pw",
+						page.GetField("passPhrase", BindingFlags.Static | BindingFlags.NonPublic).GetRawConstantValue(),
+						page.GetField("saltValue", BindingFlags.Static | BindingFlags.NonPublic).GetRawConstantValue(), "SHA1", 2,
+						"@1B2c3D4e5F6g7H8" /* the page's initVector */, 256 });
 					rule = service.Read("Rule://exchenv/exchenv");
 					rule.SetValue("MOVETOEXCHUSER", "CORP\\mailscan");
-					rule.SetValue("MOVETOEXCHPW", encDec.GetMethod("Encrypt").Invoke(null, new[] { "pw", key("PASS_PHRASE"), key("SALT"), key("ALGO"), key("ITERATIONS"), key("VECTOR"), key("KEY_SIZE") }));
+					rule.SetValue("MOVETOEXCHPW", password);
 					service.Write(rule, false);
 				}
 				finally

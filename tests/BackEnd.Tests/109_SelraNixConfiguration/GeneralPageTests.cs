@@ -14,6 +14,9 @@ namespace BackEnd.Tests.FEViews
 			File.Copy(Path.Combine(BackEnd.Tests.RemotingHost.RemotingHostFixture.Root, "bin", "registrykey.ini"), ini, true);
 			try
 			{
+				// the anti-spam refresh counter, read as the reporting activity reads it (Mono's Registry.GetValue keeps the key it read)
+				System.Func<int> refresh = () => { using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\LANDETRO\MailEssentials\antispam\Engines\ENGCFG")) return (int)key.GetValue("Refresh"); };
+				int before = refresh();
 				int port = Start();
 				LogIn(port, "root", "secret");
 				string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/general.aspx";
@@ -34,6 +37,10 @@ namespace BackEnd.Tests.FEViews
 					"ctl00$ContentPlaceHolder1$pv6$TxbGatewayIps", "8.8.8.8", Gen + "TXB_AdminEmail", "postmaster@example.test",
 					Gen + "CHK_AntiMalware", "on", Gen + "CHK_ContentFiltering", "on", Gen + "CHK_AntiSpam", "on", "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
 				Assert.Contains(">Settings saved.</span>", page);
+				// the running plug-ins that keep the local domains reload them when the counter rises (Mono writes a changed key 3 s later)
+				for (int i = 0; i < 50 && refresh() == before; i++)
+					System.Threading.Thread.Sleep(200);
+				Assert.NotEqual(before, refresh());
 				Assert.Equal("postmaster@example.test", backEnd.Get<IRemotingHelper>("RemotingHelper").GetSharedSettingsInfo().AdministratorEmail);
 
 				page = Page(port, "general.aspx");
