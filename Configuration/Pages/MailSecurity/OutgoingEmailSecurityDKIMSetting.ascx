@@ -1,6 +1,31 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.OutgoingEmailSecurityDKIMSetting" %>
 <%-- DKIM tab of OutgoingEmailSecurity.aspx: headers to sign and the private key (certificate store or key file). --%>
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="lblHeaderToSignTitle" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.lblHeaderToSignTitle" />
+  <me:StringsProviderSetting ControlID="lblHeaderToSign" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.lblHeaderToSign" />
+  <me:StringsProviderSetting ControlID="chkSignFrom" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.chkSignFrom" />
+  <me:StringsProviderSetting ControlID="chkSignTo" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.chkSignTo" />
+  <me:StringsProviderSetting ControlID="chkSignMessageId" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.chkSignMessageId" />
+  <me:StringsProviderSetting ControlID="chkSignSubject" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.chkSignSubject" />
+  <me:StringsProviderSetting ControlID="chkSignDate" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.chkSignDate" />
+  <me:StringsProviderSetting ControlID="lblSource" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.lblSource" />
+  <me:StringsProviderSetting ControlID="lblCertificateName" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.lblCertificateName" />
+  <me:StringsProviderSetting ControlID="btnSelectCertificate" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.btnSelectCertificate" />
+  <me:StringsProviderSetting ControlID="lblLocalFolder" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.lblLocalFolder" />
+  <me:StringsProviderSetting ControlID="btnBrowse" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.btnBrowse" />
+  <me:StringsProviderSetting ControlID="lbDescImportKey" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.lbDescImportKey" />
+  <me:StringsProviderSetting ControlID="lblImportPrivateKey" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.lblImportPrivateKey" />
+  <me:StringsProviderSetting ControlID="btnImport" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.btnImport" />
+  <me:StringsProviderSetting ControlID="ltKeyStatus" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.ltKeyStatus" />
+  <me:StringsProviderSetting ControlID="ltKeyType" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.ltKeyType" />
+  <me:StringsProviderSetting ControlID="ltKeyBitLength" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.ltKeyBitLength" />
+  <me:StringsProviderSetting ControlID="ltKeyBitExpiration" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.ltKeyBitExpiration" />
+  <me:StringsProviderSetting ControlID="btnVerify" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.btnVerify" />
+  <me:StringsProviderSetting ControlID="btnSelectCert" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.btnSelectCert" />
+  <me:StringsProviderSetting ControlID="btnCancelCertSelect" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.btnCancelCertSelect" />
+  <me:StringsProviderSetting ControlID="btnSelectKeyFile" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.btnSelectKeyFile" />
+  <me:StringsProviderSetting ControlID="btnCancelKeyFileSelect" CustomStringID="/OutgoingEmailSecurityDKIMSetting_ascx.btnCancelKeyFileSelect" />
+</me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" /><br />
 <asp:Label ID="lblHeaderToSignTitle" runat="server" /><br />
 <asp:Label ID="lblHeaderToSign" runat="server" /><br />

@@ -1,6 +1,16 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.SpamDigestAdmin" %>
 <%-- Admin digest tab of SpamDigest.aspx: whether, how often and when the digest is sent, and what it holds. --%>
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="lblDesc" CustomStringID="/SpamDigestAdmin_ascx.lblDesc" />
+  <me:StringsProviderSetting ControlID="chkEnableAdminDigest" CustomStringID="/SpamDigestAdmin_ascx.chkEnableAdminDigest" />
+  <me:StringsProviderSetting ControlID="ltAdminOptions" CustomStringID="/SpamDigestAdmin_ascx.ltAdminOptions" />
+  <me:StringsProviderSetting ControlID="lblAdminFrequency" CustomStringID="/SpamDigestAdmin_ascx.lblAdminFrequency" />
+  <me:StringsProviderSetting ControlID="lblAdminDay" CustomStringID="/SpamDigestAdmin_ascx.lblAdminDay" />
+  <me:StringsProviderSetting ControlID="lblAdminTime" CustomStringID="/SpamDigestAdmin_ascx.lblAdminTime" />
+  <me:StringsProviderSetting ControlID="ltDigestContents" CustomStringID="/SpamDigestAdmin_ascx.ltDigestContents" />
+  <me:StringsProviderSetting ControlID="chkTotalAdminCount" CustomStringID="/SpamDigestAdmin_ascx.chkTotalAdminCount" />
+  <me:StringsProviderSetting ControlID="chkTotalSpamPerFilter" CustomStringID="/SpamDigestAdmin_ascx.chkTotalSpamPerFilter" />
+</me:MEStringsProvider>
 <telerik:RadAjaxManagerProxy ID="radAjaxManagerProxyLogs" runat="server" />
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblDesc" runat="server" /><br />

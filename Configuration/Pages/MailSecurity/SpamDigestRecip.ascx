@@ -1,6 +1,17 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.SpamDigestRecip" %>
 <%-- Recip digest tab of SpamDigest.aspx: whether, how often and when the digest is sent, and what it holds. --%>
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="lblDesc" CustomStringID="/SpamDigestRecip_ascx.lblDesc" />
+  <me:StringsProviderSetting ControlID="chkEnableRecipDigest" CustomStringID="/SpamDigestRecip_ascx.chkEnableRecipDigest" />
+  <me:StringsProviderSetting ControlID="ltRecipOptions" CustomStringID="/SpamDigestRecip_ascx.ltRecipOptions" />
+  <me:StringsProviderSetting ControlID="lblRecipFrequency" CustomStringID="/SpamDigestRecip_ascx.lblRecipFrequency" />
+  <me:StringsProviderSetting ControlID="lblRecipDay" CustomStringID="/SpamDigestRecip_ascx.lblRecipDay" />
+  <me:StringsProviderSetting ControlID="lblRecipTime" CustomStringID="/SpamDigestRecip_ascx.lblRecipTime" />
+  <me:StringsProviderSetting ControlID="ltDigestContents" CustomStringID="/SpamDigestRecip_ascx.ltDigestContents" />
+  <me:StringsProviderSetting ControlID="chkTotalRecipCount" CustomStringID="/SpamDigestRecip_ascx.chkTotalRecipCount" />
+  <me:StringsProviderSetting ControlID="chkTotalSpamPerFilter" CustomStringID="/SpamDigestRecip_ascx.chkTotalSpamPerFilter" />
+  <me:StringsProviderSetting ControlID="chkBlockedSpamList" CustomStringID="/SpamDigestRecip_ascx.chkBlockedSpamList" />
+</me:MEStringsProvider>
 <telerik:RadAjaxManagerProxy ID="radAjaxManagerProxyLogsForRecip" runat="server" />
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblDesc" runat="server" /><br />

@@ -2,7 +2,26 @@
 <%@ Register TagPrefix="uc" TagName="AutoPurge" Src="reportAutoPurge.ascx" %>
 <%-- Reporting settings (109 reportingnew): reporting on or off, the reporting database (Firebird file or SQL Server) and the auto-purge tab. --%>
 <asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
-  <me:MEStringsProvider ID="StringsProvider1" runat="server" />
+  <me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="LBL_Desc" CustomStringID="/reportingnew_aspx.LBL_Desc" />
+  <me:StringsProviderSetting ControlID="CHK_Enable" CustomStringID="/reportingnew_aspx.CHK_Enable" />
+  <me:StringsProviderSetting ControlID="LBL_CurrDbFS" CustomStringID="/reportingnew_aspx.LBL_CurrDbFS" />
+  <me:StringsProviderSetting ControlID="LBL_CurrDbType" CustomStringID="/reportingnew_aspx.LBL_CurrDbType" />
+  <me:StringsProviderSetting ControlID="LBL_CurrDbLoc" CustomStringID="/reportingnew_aspx.LBL_CurrDbLoc" />
+  <me:StringsProviderSetting ControlID="LBL_NewDbFS" CustomStringID="/reportingnew_aspx.LBL_NewDbFS" />
+  <me:StringsProviderSetting ControlID="LtDbType" CustomStringID="/reportingnew_aspx.LtDbType" />
+  <me:StringsProviderSetting ControlID="RB_Firebird" CustomStringID="/reportingnew_aspx.Firebird" />
+  <me:StringsProviderSetting ControlID="RB_SQL" CustomStringID="/reportingnew_aspx.MsSql" />
+  <me:StringsProviderSetting ControlID="LtMsSqlSerReporting" CustomStringID="/reportingnew_aspx.LtMsSqlSerReporting" />
+  <me:StringsProviderSetting ControlID="LBL_SQLServer" CustomStringID="/reportingnew_aspx.LBL_SQLServer" />
+  <me:StringsProviderSetting ControlID="LBL_SqlServerText" CustomStringID="/reportingnew_aspx.LBL_SqlServerText" />
+  <me:StringsProviderSetting ControlID="LBL_SQLUser" CustomStringID="/reportingnew_aspx.LBL_SQLUser" />
+  <me:StringsProviderSetting ControlID="LBL_SQLPassword" CustomStringID="/reportingnew_aspx.LBL_SQLPassword" />
+  <me:StringsProviderSetting ControlID="LBL_SQLDatabase" CustomStringID="/reportingnew_aspx.LBL_SQLDatabase" />
+  <me:StringsProviderSetting ControlID="LtMsAReporting" CustomStringID="/reportingnew_aspx.LtMsAReporting" />
+  <me:StringsProviderSetting ControlID="lblFirebirdNote" CustomStringID="/reportingnew_aspx.lblFirebirdNote" />
+  <me:StringsProviderSetting ControlID="LBL_FirebirdFile" CustomStringID="/reportingnew_aspx.LBL_FirebirdFile" />
+</me:MEStringsProvider>
   <script type="text/javascript">function validateInput() { return true; }</script>
   <asp:Label ID="expiry_label" runat="server" Visible="false" />
   <telerik:RadTabStrip ID="tsTabStrip" runat="server" MultiPageID="RadMultiPage1" SelectedIndex="0">

@@ -3,7 +3,11 @@
      (quarantine store filters); the folder table and its edit rows are built by the code (tableLabel). BTN_SubmitPostback
      saves one folder's feed from hId, hEnabled, hInterval and hMaximums. --%>
 <asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
-  <me:MEStringsProvider ID="StringsProvider1" runat="server" />
+  <me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="lbInfo" CustomStringID="/rss_aspx.lbInfo" />
+  <me:StringsProviderSetting ControlID="CHK_EnableRSS" CustomStringID="/rss_aspx.CHK_EnableRSS" />
+  <me:StringsProviderSetting ControlID="LtRssFeeds" CustomStringID="/rss_aspx.LtRssFeeds" />
+</me:MEStringsProvider>
   <script type="text/javascript">function closeAll() { return true; }</script>
   <asp:Label ID="expiry_label" runat="server" Visible="false" />
   <telerik:RadTabStrip ID="tsTabStrip" runat="server" MultiPageID="RadMultiPage1" SelectedIndex="0">

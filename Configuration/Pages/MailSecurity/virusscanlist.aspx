@@ -2,7 +2,12 @@
 <%-- Virus scanning engines (109 VirusscanList): the engines in priority order (move up/down through the ajax manager),
      scanning options and the engines' update state. --%>
 <asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
-  <me:MEStringsProvider ID="strProvider" runat="server" />
+  <me:MEStringsProvider ID="strProvider" runat="server">
+  <me:StringsProviderSetting ControlID="lblDesc" CustomStringID="/VirusscanList_aspx.lblDesc" />
+  <me:StringsProviderSetting ControlID="lblVirusScanOpt" CustomStringID="/VirusscanList_aspx.lblVirusScanOpt" />
+  <me:StringsProviderSetting ControlID="chkStopScanning" CustomStringID="/VirusscanList_aspx.chkStopScanning" />
+  <me:StringsProviderSetting ControlID="chkStopScanEngine" CustomStringID="/VirusscanList_aspx.chkStopScanEngine" />
+</me:MEStringsProvider>
   <telerik:RadAjaxManager ID="radAjaxManager" runat="server" />
   <input type="hidden" id="__EVENTTARGET" runat="server" />
   <input type="hidden" id="__EVENTARGUMENT" runat="server" />
@@ -35,8 +40,9 @@
           </MasterTableView>
         </telerik:RadGrid>
       </asp:Panel>
-      <asp:Button ID="btnEnable" runat="server" />
-      <asp:Button ID="btnDisable" runat="server" /><br />
+      <%-- btnEnable and btnDisable: no handler in the code (an engine is turned on or off on its own page) --%>
+      <asp:Button ID="btnEnable" runat="server" Visible="false" />
+      <asp:Button ID="btnDisable" runat="server" Visible="false" /><br />
       <asp:Label ID="lblVirusScanOpt" runat="server" /><br />
       <asp:CheckBox ID="chkStopScanning" runat="server" />
       <asp:TextBox ID="txtScanThreshold" runat="server" /><br />
