@@ -1,6 +1,24 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.AttachmentCheckingAdd1" %>
 <%-- General tab of attachmentchecking.aspx: rule name, directions, the extensions checked (import and export as XML) and sizes. --%>
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="LBL_RuleName" CustomStringID="/AttachmentCheckingAdd1_ascx.LBL_RuleName" />
+  <me:StringsProviderSetting ControlID="LtEmailChecking" CustomStringID="/AttachmentCheckingAdd1_ascx.LtEmailChecking" />
+  <me:StringsProviderSetting ControlID="CHK_Inbound" CustomStringID="/AttachmentCheckingAdd1_ascx.CHK_Inbound" />
+  <me:StringsProviderSetting ControlID="CHK_Outbound" CustomStringID="/AttachmentCheckingAdd1_ascx.CHK_Outbound" />
+  <me:StringsProviderSetting ControlID="CHK_Internal" CustomStringID="/AttachmentCheckingAdd1_ascx.CHK_Internal" />
+  <me:StringsProviderSetting ControlID="LtAttachmentBlocking" CustomStringID="/AttachmentCheckingAdd1_ascx.LtAttachmentBlocking" />
+  <me:StringsProviderSetting ControlID="RB_BlockAll" CustomStringID="/AttachmentCheckingAdd1_ascx.RB_BlockAll" />
+  <me:StringsProviderSetting ControlID="RB_BlockList" CustomStringID="/AttachmentCheckingAdd1_ascx.RB_BlockList" />
+  <me:StringsProviderSetting ControlID="RB_BlockExcept" CustomStringID="/AttachmentCheckingAdd1_ascx.RB_BlockExcept" />
+  <me:StringsProviderSetting ControlID="LbEnterFileNames" CustomStringID="/AttachmentCheckingAdd1_ascx.LbEnterFileNames" />
+  <me:StringsProviderSetting ControlID="BtnExportExt" CustomStringID="/AttachmentCheckingAdd1_ascx.BtnExportExt" />
+  <me:StringsProviderSetting ControlID="lbDescEmailUpload" CustomStringID="/AttachmentCheckingAdd1_ascx.lbDescEmailUpload" />
+  <me:StringsProviderSetting ControlID="BtnImportExension" CustomStringID="/AttachmentCheckingAdd1_ascx.BtnImportExension" />
+  <me:StringsProviderSetting ControlID="LtOptions" CustomStringID="/AttachmentCheckingAdd1_ascx.LtOptions" />
+  <me:StringsProviderSetting ControlID="CHK_FileSize" CustomStringID="/AttachmentCheckingAdd1_ascx.CHK_FileSize" />
+  <me:StringsProviderSetting ControlID="chkFileTypeSize" CustomStringID="/AttachmentCheckingAdd1_ascx.chkFileTypeSize" />
+  <me:StringsProviderSetting ControlID="lblFilterBy" CustomStringID="/AttachmentCheckingAdd1_ascx.lblFilterBy" />
+</me:MEStringsProvider>
 <asp:Literal ID="PrefixContainer" runat="server" />
 <asp:Literal ID="LBL_Title" runat="server" />
 <asp:Label ID="LBL_RuleName" runat="server" />

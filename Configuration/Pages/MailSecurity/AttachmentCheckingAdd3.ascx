@@ -1,6 +1,10 @@
 <%@ Control Language="C#" AutoEventWireup="false" Inherits="SelraNix.Configuration.AttachmentCheckingAdd31" %>
 <%-- Users tab of attachmentchecking.aspx: the rule applies to these users only or to all but them. --%>
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="LBL_Desc1" CustomStringID="/AttachmentCheckingAdd3_ascx.LBL_Desc1" />
+  <me:StringsProviderSetting ControlID="RB_Only" CustomStringID="/AttachmentCheckingAdd3_ascx.RB_Only" />
+  <me:StringsProviderSetting ControlID="RB_AllExcept" CustomStringID="/AttachmentCheckingAdd3_ascx.RB_AllExcept" />
+</me:MEStringsProvider>
 <asp:RadioButton ID="RB_Only" runat="server" GroupName="users" />
 <asp:RadioButton ID="RB_AllExcept" runat="server" GroupName="users" />
 <asp:ListBox ID="lsbUsers" runat="server" />

@@ -1,6 +1,10 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.ContentCheckingAdd4" %>
 <%-- Users tab of contentchecking.aspx: the rule applies to these users only or to all but them. --%>
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="LBL_Desc1" CustomStringID="/ContentCheckingAdd4_ascx.LBL_Desc1" />
+  <me:StringsProviderSetting ControlID="RB_Only" CustomStringID="/ContentCheckingAdd4_ascx.RB_Only" />
+  <me:StringsProviderSetting ControlID="RB_AllExcept" CustomStringID="/ContentCheckingAdd4_ascx.RB_AllExcept" />
+</me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="LBL_Desc1" runat="server" />
 <asp:RadioButton ID="RB_Only" runat="server" GroupName="users" />

@@ -1,6 +1,12 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.ContentCheckingAdd5" %>
 <%-- Body tab of contentchecking.aspx: body keyword conditions and the attachment extensions they apply to. --%>
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="CHK_CCBody" CustomStringID="/ContentCheckingAdd5_ascx.CHK_CCBody" />
+  <me:StringsProviderSetting ControlID="CHK_WholeWords" CustomStringID="/ContentCheckingAdd5_ascx.CHK_WholeWords" />
+  <me:StringsProviderSetting ControlID="CHK_AttChk" CustomStringID="/ContentCheckingAdd5_ascx.CHK_AttChk" />
+  <me:StringsProviderSetting ControlID="RB_ThisList" CustomStringID="/ContentCheckingAdd5_ascx.RB_ThisList" />
+  <me:StringsProviderSetting ControlID="RB_AllExcept" CustomStringID="/ContentCheckingAdd5_ascx.RB_AllExcept" />
+</me:MEStringsProvider>
 <asp:Label ID="LBL_Title" runat="server" />
 <input type="hidden" id="hiddenInput2" runat="server" />
 <asp:CheckBox ID="CHK_CCBody" runat="server" />
