@@ -1,6 +1,10 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.AdvancedFilteringUsers" %>
 <%-- Users tab of advancedfiltering.aspx: the rule applies to these users only or to all but them. --%>
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="LtInst" CustomStringID="/ContentCheckingAdd4_ascx.LBL_Desc1" />
+  <me:StringsProviderSetting ControlID="rbOnly" CustomStringID="/ContentCheckingAdd4_ascx.RB_Only" />
+  <me:StringsProviderSetting ControlID="rbAllExcept" CustomStringID="/ContentCheckingAdd4_ascx.RB_AllExcept" />
+</me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Literal ID="LtInst" runat="server" />
 <asp:RadioButton ID="rbOnly" runat="server" />

@@ -10,6 +10,16 @@
   <me:StringsProviderSetting ControlID="BTN_UpdateDns" />
   <me:StringsProviderSetting ControlID="lblEmailTestHeader" />
   <me:StringsProviderSetting ControlID="BTN_Test" />
+  <me:StringsProviderSetting ControlID="LBL_SrvrTitle" CustomStringID="/DirectoryHarvestingGeneral_ascx.LBL_SrvrTitle" />
+  <me:StringsProviderSetting ControlID="LBL_PortTitle" CustomStringID="/DirectoryHarvestingGeneral_ascx.LBL_PortTitle" />
+  <me:StringsProviderSetting ControlID="CHK_UseSSL" CustomStringID="/DirectoryHarvestingGeneral_ascx.CHK_UseSSL" />
+  <me:StringsProviderSetting ControlID="LBL_VersionTitle" CustomStringID="/DirectoryHarvestingGeneral_ascx.LBL_VersionTitle" />
+  <me:StringsProviderSetting ControlID="LBL_BaseDNTitle" CustomStringID="/DirectoryHarvestingGeneral_ascx.LBL_BaseDNTitle" />
+  <me:StringsProviderSetting ControlID="CHK_AnonymousBind" CustomStringID="/DirectoryHarvestingGeneral_ascx.CHK_AnonymousBind" />
+  <me:StringsProviderSetting ControlID="LBL_UserTitle" CustomStringID="/DirectoryHarvestingGeneral_ascx.LBL_UserTitle" />
+  <me:StringsProviderSetting ControlID="LBL_PasswordTitle" CustomStringID="/DirectoryHarvestingGeneral_ascx.LBL_PasswordTitle" />
+  <me:StringsProviderSetting ControlID="lblNonExistentTitle" CustomStringID="/DirectoryHarvestingGeneral_ascx.lblNonExistentTitle" />
+  <me:StringsProviderSetting ControlID="LBL_EmailTest" CustomStringID="/DirectoryHarvestingGeneral_ascx.LBL_EmailTest" />
 </me:MEStringsProvider>
 <asp:Literal ID="PrefixContainer" runat="server" />
 <asp:CheckBox ID="chkEnable" runat="server" /><br />

@@ -24,4 +24,15 @@
 <asp:Label ID="lblExistingFile" runat="server" /><br />
 <asp:TextBox ID="txtExistingFile" runat="server" /><br />
 <asp:Label ID="SuffixContainer" runat="server" /><br />
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="lblListServerDBSettings" CustomStringID="/ListServerDatabase_ascx.lblListServerDBSettings" />
+  <me:StringsProviderSetting ControlID="lblDBTableTitle" CustomStringID="/ListServerDatabase_ascx.lblDBTableTitle" />
+  <me:StringsProviderSetting ControlID="rdbMSAccess" CustomStringID="/ListServerDatabase_ascx.rdbMSAccess" />
+  <me:StringsProviderSetting ControlID="rdbMSSQL" CustomStringID="/ListServerDatabase_ascx.rdbMSSQL" />
+  <me:StringsProviderSetting ControlID="lblFile" CustomStringID="/ListServerDatabase_ascx.lblFile" />
+  <me:StringsProviderSetting ControlID="lblNewDBDesc" CustomStringID="/ListServerDatabase_ascx.lblNewDBDesc" />
+  <me:StringsProviderSetting ControlID="lblServer" CustomStringID="/ListServerDatabase_ascx.lblServer" />
+  <me:StringsProviderSetting ControlID="lblDatabase" CustomStringID="/ListServerDatabase_ascx.lblDatabase" />
+  <me:StringsProviderSetting ControlID="lblUser" CustomStringID="/ListServerDatabase_ascx.lblUser" />
+  <me:StringsProviderSetting ControlID="lblPassword" CustomStringID="/ListServerDatabase_ascx.lblPassword" />
+</me:MEStringsProvider>

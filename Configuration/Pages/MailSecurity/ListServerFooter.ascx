@@ -12,4 +12,7 @@
 <input type="hidden" id="hdnDialogType" runat="server" />
 <input type="hidden" id="hdnDialogText" runat="server" />
 <asp:Label ID="SuffixContainer" runat="server" /><br />
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="lblHTMLFooterHeader" CustomStringID="/ListServerFooter_ascx.lblHTMLFooterHeader" />
+  <me:StringsProviderSetting ControlID="lblTextFooterHeader" CustomStringID="/ListServerFooter_ascx.lblTextFooterHeader" />
+</me:MEStringsProvider>

@@ -18,4 +18,15 @@
 <asp:CheckBox ID="chkUnsubscribeNDRAndMove" runat="server" />
 <asp:TextBox ID="txtNDRFolder" runat="server" /><br />
 <asp:Label ID="SuffixContainer" runat="server" /><br />
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="lblDisplayNameTitle" CustomStringID="/ListServerGeneral_ascx.lblDisplayNameTitle" />
+  <me:StringsProviderSetting ControlID="lblDisplayName" CustomStringID="/ListServerGeneral_ascx.lblDisplayName" />
+  <me:StringsProviderSetting ControlID="lblListServerSettings" CustomStringID="/ListServerGeneral_ascx.lblListServerSettings" />
+  <me:StringsProviderSetting ControlID="lblType" CustomStringID="/ListServerGeneral_ascx.lblType" />
+  <me:StringsProviderSetting ControlID="rdbNewsletter" CustomStringID="/ListServerGeneral_ascx.rdbNewsletter" />
+  <me:StringsProviderSetting ControlID="rdbDiscussion" CustomStringID="/ListServerGeneral_ascx.rdbDiscussion" />
+  <me:StringsProviderSetting ControlID="lblListName" CustomStringID="/ListServerGeneral_ascx.lblListName" />
+  <me:StringsProviderSetting ControlID="lblDomain" CustomStringID="/ListServerGeneral_ascx.lblDomain" />
+  <me:StringsProviderSetting ControlID="lblOtherOptions" CustomStringID="/ListServerGeneral_ascx.lblOtherOptions" />
+  <me:StringsProviderSetting ControlID="chkUnsubscribeNDRAndMove" CustomStringID="/ListServerGeneral_ascx.chkUnsubscribeNDRAndMove" />
+</me:MEStringsProvider>

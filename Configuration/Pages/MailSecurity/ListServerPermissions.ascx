@@ -10,4 +10,10 @@
 <asp:CheckBox ID="chkPermissionPasswordRequired" runat="server" />
 <asp:TextBox ID="txtPermissionPassword" runat="server" TextMode="Password" /><br />
 <asp:Label ID="SuffixContainer" runat="server" /><br />
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="lblEmailAddress" CustomStringID="/ListServerPermissions_ascx.lblEmailAddress" />
+  <me:StringsProviderSetting ControlID="lblEmailList" CustomStringID="/ListServerPermissions_ascx.lblEmailList" />
+  <me:StringsProviderSetting ControlID="lblDesc" CustomStringID="/ListServerPermissions_ascx.lblDesc" />
+  <me:StringsProviderSetting ControlID="lblOtherOptions" CustomStringID="/ListServerPermissions_ascx.lblOtherOptions" />
+  <me:StringsProviderSetting ControlID="chkPermissionPasswordRequired" CustomStringID="/ListServerPermissions_ascx.chkPermissionPasswordRequired" />
+</me:MEStringsProvider>

@@ -24,4 +24,13 @@
 <asp:Label ID="lblOtherOptions" runat="server" /><br />
 <asp:CheckBox ID="chkDeleteUsersOnUnsubscribe" runat="server" />
 <asp:Label ID="SuffixContainer" runat="server" /><br />
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="lblSubscriber" CustomStringID="/ListServerSubscribers_ascx.lblSubscriber" />
+  <me:StringsProviderSetting ControlID="lblEmail" CustomStringID="/ListServerSubscribers_ascx.lblEmail" />
+  <me:StringsProviderSetting ControlID="lblFirstName" CustomStringID="/ListServerSubscribers_ascx.lblFirstName" />
+  <me:StringsProviderSetting ControlID="lblLastName" CustomStringID="/ListServerSubscribers_ascx.lblLastName" />
+  <me:StringsProviderSetting ControlID="lblCompany" CustomStringID="/ListServerSubscribers_ascx.lblCompany" />
+  <me:StringsProviderSetting ControlID="lblEmailList" CustomStringID="/ListServerSubscribers_ascx.lblEmailList" />
+  <me:StringsProviderSetting ControlID="lblOtherOptions" CustomStringID="/ListServerSubscribers_ascx.lblOtherOptions" />
+  <me:StringsProviderSetting ControlID="chkDeleteUsersOnUnsubscribe" CustomStringID="/ListServerSubscribers_ascx.chkDeleteUsersOnUnsubscribe" />
+</me:MEStringsProvider>

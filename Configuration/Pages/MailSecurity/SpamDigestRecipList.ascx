@@ -1,6 +1,11 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.SpamDigestRecipList" %>
 <%-- Recipient list tab of SpamDigest.aspx: the recipients who get (or do not get) the digest, with import and export. --%>
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="lblDesc" CustomStringID="/SpamDigestRecipList_ascx.lblDesc" />
+  <me:StringsProviderSetting ControlID="rdbOnlyList" CustomStringID="/SpamDigestRecipList_ascx.rdbOnlyList" />
+  <me:StringsProviderSetting ControlID="rdbExceptList" CustomStringID="/SpamDigestRecipList_ascx.rdbExceptList" />
+  <me:StringsProviderSetting ControlID="ltList" CustomStringID="/SpamDigestRecipList_ascx.ltList" />
+</me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblDesc" runat="server" /><br />
 <asp:RadioButton ID="rdbOnlyList" runat="server" GroupName="DigestList" /><br />
