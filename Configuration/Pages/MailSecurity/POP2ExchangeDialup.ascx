@@ -1,6 +1,17 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.POP2ExchangeDialup" %>
 <%-- Dial-up tab of POP2Exchange.aspx: the dial-up profile (the machine's phone book) and when to dial. --%>
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="chkIsDialogEnabled" CustomStringID="/POP2ExchangeDialup_ascx.chkIsDialogEnabled" />
+  <me:StringsProviderSetting ControlID="lblDialupProfile" CustomStringID="/POP2ExchangeDialup_ascx.lblDialupProfile" />
+  <me:StringsProviderSetting ControlID="rdbIfNoConDial" CustomStringID="/POP2ExchangeDialup_ascx.rdbIfNoConDial" />
+  <me:StringsProviderSetting ControlID="rdbProcessWhenCon" CustomStringID="/POP2ExchangeDialup_ascx.rdbProcessWhenCon" />
+  <me:StringsProviderSetting ControlID="rdbDialOnDemand" CustomStringID="/POP2ExchangeDialup_ascx.rdbDialOnDemand" />
+  <me:StringsProviderSetting ControlID="lblUsername" CustomStringID="/POP2ExchangeDialup_ascx.lblUsername" />
+  <me:StringsProviderSetting ControlID="lblPassword" CustomStringID="/POP2ExchangeDialup_ascx.lblPassword" />
+  <me:StringsProviderSetting ControlID="lblSchedule" CustomStringID="/POP2ExchangeDialup_ascx.lblSchedule" />
+  <me:StringsProviderSetting ControlID="lblSendEvery" CustomStringID="/POP2ExchangeDialup_ascx.lblSendEvery" />
+  <me:StringsProviderSetting ControlID="lblAt" CustomStringID="/POP2ExchangeDialup_ascx.lblAt" />
+</me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:CheckBox ID="chkIsDialogEnabled" runat="server" /><br />
 <asp:Label ID="lblMailboxes" runat="server" /><br />

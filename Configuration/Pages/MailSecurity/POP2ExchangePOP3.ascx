@@ -1,6 +1,24 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.POP2ExchangePOP3" %>
 <%-- POP3 tab of POP2Exchange.aspx: the mailboxes to download and the download options. --%>
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="chkIsPOPEnabled" CustomStringID="/POP2ExchangePOP3_ascx.chkIsPOPEnabled" />
+  <me:StringsProviderSetting ControlID="lblMailboxes" CustomStringID="/POP2ExchangePOP3_ascx.lblMailboxes" />
+  <me:StringsProviderSetting ControlID="lblServer" CustomStringID="/POP2ExchangePOP3_ascx.lblServer" />
+  <me:StringsProviderSetting ControlID="lblPort" CustomStringID="/POP2ExchangePOP3_ascx.lblPort" />
+  <me:StringsProviderSetting ControlID="chkSSL" CustomStringID="/POP2ExchangePOP3_ascx.chkSSL" />
+  <me:StringsProviderSetting ControlID="chkAcceptInvalidCertificate" CustomStringID="/POP2ExchangePOP3_ascx.chkAcceptInvalidCertificate" />
+  <me:StringsProviderSetting ControlID="lblLogin" CustomStringID="/POP2ExchangePOP3_ascx.lblLogin" />
+  <me:StringsProviderSetting ControlID="lblPassword" CustomStringID="/POP2ExchangePOP3_ascx.lblPassword" />
+  <me:StringsProviderSetting ControlID="lblDeliveryDesc" CustomStringID="/POP2ExchangePOP3_ascx.lblDeliveryDesc" />
+  <me:StringsProviderSetting ControlID="lblAlternateAddress" CustomStringID="/POP2ExchangePOP3_ascx.lblAlternateAddress" />
+  <me:StringsProviderSetting ControlID="lblSendMailTo" CustomStringID="/POP2ExchangePOP3_ascx.lblSendMailTo" />
+  <me:StringsProviderSetting ControlID="lblPOP3Options" CustomStringID="/POP2ExchangePOP3_ascx.lblPOP3Options" />
+  <me:StringsProviderSetting ControlID="lblCheckEvery" CustomStringID="/POP2ExchangePOP3_ascx.lblCheckEvery" />
+  <me:StringsProviderSetting ControlID="lblMinutes" CustomStringID="/POP2ExchangePOP3_ascx.lblMinutes" />
+  <me:StringsProviderSetting ControlID="lblDoNotDownload" CustomStringID="/POP2ExchangePOP3_ascx.lblDoNotDownload" />
+  <me:StringsProviderSetting ControlID="lblKB" CustomStringID="/POP2ExchangePOP3_ascx.lblKB" />
+  <me:StringsProviderSetting ControlID="lblIfLarger" CustomStringID="/POP2ExchangePOP3_ascx.lblIfLarger" />
+</me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:CheckBox ID="chkIsPOPEnabled" runat="server" /><br />
 <asp:Label ID="lblMailboxes" runat="server" /><br />
