@@ -43,5 +43,23 @@ namespace BackEnd.Tests.FEViews
 				Assert.Equal(!before, browser.Driver.FindElement(By.CssSelector("input[id$='chkOverrideOutlookJunk']")).Selected);
 			}
 		}
+
+		[Fact]
+		public void RuleEditorsOfferOnlyTheActionsTheCodeSavesEachWithItsText()
+		{
+			int port = Start();
+			using (Browser browser = new Browser())
+			{
+				browser.LogIn(port, "root", "secret");
+				foreach (string editor in new[] { "contentchecking", "attachmentchecking" })
+				{
+					browser.Driver.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/" + editor + ".aspx?rule=new");
+					// the actions tab's radio buttons and the text of each one's label
+					string radios = (string)browser.Driver.ExecuteScript("return Array.prototype.map.call(document.querySelectorAll('input[name$=\"$action\"]'), " +
+						"function (r) { var l = document.querySelector('label[for=\"' + r.id + '\"]'); return r.value + '=' + (l ? l.textContent : ''); }).join('|');");
+					Assert.Equal("RB_Quarantine=Quarantine the e-mail|RB_DelMail=Delete the e-mail|RB_MoveToFolder=Move to this folder:", radios);
+				}
+			}
+		}
 	}
 }

@@ -25,7 +25,10 @@ namespace BackEnd.Tests.FEViews
 			page = Page(port, "virusscanlist.aspx");
 			Assert.Contains("<a href='virusscan.aspx?engine=avira'>Avira AntiVirus</a>", page);
 			Assert.Contains("disabled=\"disabled\" id=\"ctl00_ContentPlaceHolder1_RadMultiPage1\"", page);
-			Assert.Contains("Avira AntiVirus", Page(port, "isoptions.aspx"));
+			page = Page(port, "isoptions.aspx");
+			Assert.Contains("Avira AntiVirus", page);
+			// the EWS tab's scan hour (SCHEDULETIME 2 of the rules database) in its time list
+			Assert.Contains("<option selected=\"selected\" value=\"2\">02:00</option>", page);
 			// An engine's page hands its rules proxy to the back end (GetEngineInfo): Mono's remoting cannot unmarshal it there.
 			Assert.Contains("Cannot cast from client type 'System.Runtime.Serialization.IObjectReference", Page(port, "virusscan.aspx?engine=avira"));
 			// The trojan scanner shows its rule's level; Apply saves nothing under the refused licence.
