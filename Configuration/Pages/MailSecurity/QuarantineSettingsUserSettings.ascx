@@ -1,6 +1,8 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.QuarantineSettingsUserSettings" %>
 <%-- User settings tab of QuarantineSettings.aspx: when users get their quarantine report, who gets it, the address list with its import and export. --%>
-<me:MEStringsProvider ID="stringsProvider" runat="server" />
+<me:MEStringsProvider ID="stringsProvider" runat="server">
+  <me:StringsProviderSetting ControlID="CbSendAtIntervals" CustomStringID="/QuarantineSettingsUserSettings_ascx.CbSendAtIntervals" />
+</me:MEStringsProvider>
 <asp:Literal ID="PrefixContainer" runat="server" />
 <asp:Label ID="LblDesc" runat="server" /><br />
 <asp:Literal ID="LbUserQuarantineReportTitle" runat="server" /><br />
