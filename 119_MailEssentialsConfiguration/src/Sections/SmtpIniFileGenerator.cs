@@ -86,7 +86,12 @@ namespace MailEssentials.Configuration.Sections
 
             // Relay
             AppendSection(sb, "Relay", new ConfigParam[] {
-                new ConfigParam("remotes", "Outgoing SMTP servers (space-separated URLs)", _settings.Remotes, "")
+                new ConfigParam("remotes", "Outgoing SMTP servers (space-separated URLs)", _settings.Remotes, ""),
+                new ConfigParam("mail_path", "Folder where each received message is saved", _settings.MailPath, ""),
+                new ConfigParam("command", "Program run for each received message", _settings.Command, ""),
+                new ConfigParam("webhook_url", "Web hook that each received message is posted to", _settings.WebhookUrl, ""),
+                new ConfigParam("webhook_secret", "Secret sent to the web hook", _settings.WebhookSecret, ""),
+                new ConfigParam("webhook_timeout", "Time the web hook has to answer (e.g., 30s)", _settings.WebhookTimeout, "")
             });
 
             return sb.ToString();

@@ -159,6 +159,36 @@ namespace MailEssentials.Configuration.Sections
             set => SetValue("remotes", value);
         }
 
+        public string MailPath
+        {
+            get => GetValue("mail_path", string.Empty);
+            set => SetValue("mail_path", value);
+        }
+
+        public string Command
+        {
+            get => GetValue("command", string.Empty);
+            set => SetValue("command", value);
+        }
+
+        public string WebhookUrl
+        {
+            get => GetValue("webhook_url", string.Empty);
+            set => SetValue("webhook_url", value);
+        }
+
+        public string WebhookSecret
+        {
+            get => GetValue("webhook_secret", string.Empty);
+            set => SetValue("webhook_secret", value);
+        }
+
+        public string WebhookTimeout
+        {
+            get => GetValue("webhook_timeout", string.Empty);
+            set => SetValue("webhook_timeout", value);
+        }
+
         private string GetValue(string key, string defaultValue)
         {
             try

@@ -31,6 +31,8 @@ namespace BackEnd.Tests.MailEssentialsConfiguration
                 settings.AllowedNets = "";
                 settings.Remotes = "smtp://relay.example.com:25";
                 settings.MaxConnections = 100;
+                settings.WebhookUrl = "http://127.0.0.1:8090/api/email/scan";
+                settings.MailPath = "mail";
                 ini = new SmtpIniFileGenerator(configuration.GetAntispamConfDb()).GenerateIniContent();
             }
 
@@ -40,6 +42,8 @@ namespace BackEnd.Tests.MailEssentialsConfiguration
             Assert.Equal("starttls://0.0.0.0:587 127.0.0.1:25", parsed["listen"]);
             Assert.Equal("", parsed["allowed_nets"]);                 // explicit empty value, not commented out
             Assert.Equal("smtp://relay.example.com:25", parsed["remotes"]);
+            Assert.Equal("http://127.0.0.1:8090/api/email/scan", parsed["webhook_url"]); // the relay hands each message to the web hook
+            Assert.Equal("mail", parsed["mail_path"]);
             Assert.False(parsed.ContainsKey("max_connections"));       // equal to the relay default: commented out
             Assert.Contains(";max_connections = 100", ini);
             Assert.Empty(SmtpIniParser.ValidateRequiredKeys(parsed));
