@@ -3,7 +3,7 @@
 <me:MEStringsProvider ID="StringsProvider1" runat="server" />
 <asp:Label ID="PrefixContainer" runat="server" /><br />
 <asp:Panel ID="PN_SecuritySettings" runat="server" /><br />
-<asp:TextBox ID="txtAllowedNetworks" runat="server" /><br />
+<asp:TextBox ID="txtAllowedNetworks" runat="server" TextMode="MultiLine" /><br />
 <asp:TextBox ID="txtAllowedSender" runat="server" /><br />
 <asp:TextBox ID="txtAllowedRecipients" runat="server" /><br />
 <asp:TextBox ID="txtAllowedUsersFile" runat="server" /><br />

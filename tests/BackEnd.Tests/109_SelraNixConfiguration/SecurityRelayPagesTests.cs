@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using MEC.Configuration.Base;
+using OpenQA.Selenium;
 using Xunit;
 
 namespace BackEnd.Tests.FEViews
@@ -93,6 +94,35 @@ namespace BackEnd.Tests.FEViews
 				page = Get(ref url);
 				page = PostBack(ref url, page, "txtIniPath", "/nonexistent/smtprelay.ini", "btnValidate", "Preview");
 				Assert.Contains("File not found", page);
+			}
+			finally
+			{
+				File.Delete(ini);
+			}
+		}
+
+		[Fact]
+		public void SmtpRelayPageSavesTwoAllowedNetworksTypedInABrowser()
+		{
+			string ini = Path.Combine(backEnd.Dir, "registrykey.ini"); // names the suite key that holds the relay mode
+			File.Copy(Path.Combine(BackEnd.Tests.RemotingHost.RemotingHostFixture.Root, "bin", "registrykey.ini"), ini, true);
+			try
+			{
+				int port = Start();
+				Directory.CreateDirectory(Path.Combine(suite, "smtprelay"));
+				using (Browser browser = new Browser())
+				{
+					browser.LogIn(port, "root", "secret");
+					browser.Driver.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/SmtpServerConfiguration.aspx");
+					IWebElement networks = browser.Driver.FindElement(By.Name("RadPanelBarSecurity$i0$i0$SecuritySettingsControl$txtAllowedNetworks"));
+					networks.Clear();
+					networks.SendKeys("127.0.0.0/8\n::1/128"); // one network a line, as the check reads them
+					browser.Driver.FindElement(By.Name("btnSave")).Click();
+					IAlert alert = browser.Until(d => { try { return d.SwitchTo().Alert(); } catch (NoAlertPresentException) { return null; } });
+					Assert.StartsWith("Configuration Saved", alert.Text);
+					alert.Accept();
+				}
+				Assert.Equal("127.0.0.0/8\r\n::1/128", backEnd.Get<IRemotingHelper>("RemotingHelper").GetSmtpRelayConfig()["allowed_nets"]);
 			}
 			finally
 			{
