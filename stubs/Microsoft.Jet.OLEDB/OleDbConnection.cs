@@ -134,6 +134,17 @@ namespace Microsoft.Jet.OLEDB
 			return table;
 		}
 
+		// Jet's schema collections (the list server's "Tables"), read from the SQLite file; a table's type in Jet's words
+		// ("TABLE", "SYSTEM TABLE").
+		public override DataTable GetSchema(string collectionName)
+		{
+			DataTable table = Inner.GetSchema(collectionName);
+			if (table.Columns.Contains("TABLE_TYPE"))
+				foreach (DataRow row in table.Rows)
+					row["TABLE_TYPE"] = Convert.ToString(row["TABLE_TYPE"]).ToUpperInvariant().Replace('_', ' ');
+			return table;
+		}
+
 		public new OleDbCommand CreateCommand()
 		{
 			return new OleDbCommand(null, this);

@@ -28,6 +28,8 @@ namespace BackEnd.Tests.FEViews
 			Assert.Equal("{\"d\":true}", PageMethod(port, "ListServer.aspx", "IsDBExist", "{\"type\":0,\"path\":\"" + path + "\",\"server\":\"\",\"database\":\"\",\"username\":\"\",\"password\":\"\"}"));
 			Assert.Equal("{\"d\":true}", PageMethod(port, "ListServer.aspx", "CreateDB", "{\"type\":0,\"path\":\"" + path + "\",\"jetTable\":\"news_subscribers\",\"sqlTable\":\"\"," +
 				"\"server\":\"\",\"database\":\"\",\"username\":\"\",\"password\":\"\"}"));
+			// "List tables": the file's tables, read through the Jet stand-in's schema
+			Assert.Contains("\"AvailableTables\":[\"news_subscribers\"]", PageMethod(port, "ListServer.aspx", "LoadExistingDB", "{\"type\":0,\"path\":\"" + path + "\",\"server\":\"\",\"database\":\"\",\"username\":\"\",\"password\":\"\"}"));
 			PageMethod(port, "ListServer.aspx", "Save", SaveList("News", "", path, "ann@example.test|Ann|Lee|Contoso|false"));
 			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
 			string id = helper.GetListServerList().Find(l => l.Name == "News").Id;
