@@ -1,12 +1,15 @@
 // Stand-in for the third-party ASP.NET AJAX control library's tab strip and multi-page controls.
-// What it really does: RadTabStrip renders its tabs as a row of links; clicking one posts back
-// (__doPostBack with the tab index), the strip selects that tab and the RadPageView of the same
-// index in its MultiPage. RadMultiPage renders every RadPageView (the unselected ones hidden with
-// display:none, so their form fields still post back). Tabs, selection and the page views
-// that code removed are kept in ViewState.
+// What it really does: RadTabStrip renders its tabs as a row of links. With a MultiPage (that renders
+// every view) and no AutoPostBack, clicking one switches in the browser: the tab is marked, the
+// RadPageView of the same index (or the tab's PageViewID) is shown and the others hidden, and the
+// tab's index goes into a hidden field, from which the next postback selects that tab and view.
+// Otherwise clicking one posts back (__doPostBack with the tab index) and selects them on the server.
+// RadMultiPage renders every RadPageView (the unselected ones hidden with display:none, so their form
+// fields still post back). Tabs, selection and the page views that code removed are kept in ViewState.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -105,7 +108,7 @@ namespace Telerik.Web.UI
 
     [ParseChildren(true)]
     [PersistChildren(false)]
-    public class RadTabStrip : WebControl, IPostBackEventHandler
+    public class RadTabStrip : WebControl, IPostBackEventHandler, IPostBackDataHandler
     {
         private RadTabCollection _tabs;
 
@@ -166,16 +169,41 @@ namespace Telerik.Web.UI
         public void RaisePostBackEvent(string eventArgument)
         {
             int i;
-            if (!int.TryParse(eventArgument, out i) || i < 0 || i >= Tabs.Count || !Tabs[i].Enabled || !Enabled) return;
+            if (!int.TryParse(eventArgument, out i) || !Select(i)) return;
+            if (TabClick != null) TabClick(this, new RadTabStripEventArgs(Tabs[i]));
+        }
+
+        /// <summary>The tab chosen in the browser (the hidden field named after the strip) is selected as a click's postback selects it.</summary>
+        bool IPostBackDataHandler.LoadPostData(string postDataKey, NameValueCollection postCollection)
+        {
+            int i;
+            if (int.TryParse(postCollection[postDataKey], out i) && i != SelectedIndex) Select(i);
+            return false;
+        }
+
+        void IPostBackDataHandler.RaisePostDataChangedEvent() { }
+
+        private bool Select(int i)
+        {
+            if (i < 0 || i >= Tabs.Count || !Tabs[i].Enabled || !Enabled) return false;
             SelectedIndex = i;
             RadMultiPage mp = MultiPage;
-            if (mp != null)
-            {
-                RadPageView pv = string.IsNullOrEmpty(Tabs[i].PageViewID) ? null : mp.FindPageViewByID(Tabs[i].PageViewID);
-                if (pv != null) mp.SelectedIndex = mp.PageViews.IndexOf(pv);
-                else if (i < mp.PageViews.Count) mp.SelectedIndex = i;
-            }
-            if (TabClick != null) TabClick(this, new RadTabStripEventArgs(Tabs[i]));
+            RadPageView pv = ViewOf(mp, i);
+            if (pv != null) mp.SelectedIndex = mp.PageViews.IndexOf(pv);
+            return true;
+        }
+
+        private RadPageView ViewOf(RadMultiPage mp, int i)
+        {
+            if (mp == null) return null;
+            RadPageView pv = string.IsNullOrEmpty(Tabs[i].PageViewID) ? null : mp.FindPageViewByID(Tabs[i].PageViewID);
+            return pv ?? (i < mp.PageViews.Count ? mp.PageViews[i] : null);
+        }
+
+        /// <summary>The multi-page whose views this strip switches in the browser, or null when a tab click posts back.</summary>
+        private RadMultiPage ClientMultiPage
+        {
+            get { RadMultiPage mp = AutoPostBack ? null : MultiPage; return mp == null || mp.RenderSelectedPageOnly ? null : mp; }
         }
 
         protected override object SaveViewState()
@@ -201,7 +229,14 @@ namespace Telerik.Web.UI
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
-            if (Page != null) Page.ClientScript.GetPostBackEventReference(this, "");
+            if (Page == null) return;
+            Page.ClientScript.GetPostBackEventReference(this, "");
+            Page.ClientScript.RegisterClientScriptBlock(typeof(RadTabStrip), "tabselect",
+                "function __tabStripSelect(link,index,viewId){var strip=link.parentNode.parentNode.parentNode,links=strip.getElementsByTagName('a');" +
+                "for(var i=0;i<links.length;i++){var on=links[i]==link;links[i].className=on?'rtsLink rtsSelected':'rtsLink';" +
+                "links[i].parentNode.className=on?'rtsLI rtsSelected':'rtsLI';links[i].style.fontWeight=on?'bold':'';}" +
+                "strip.getElementsByTagName('input')[0].value=index;var view=viewId&&document.getElementById(viewId);" +
+                "if(view)for(var v=view.parentNode.firstElementChild;v;v=v.nextElementSibling)v.style.display=v==view?'':'none';return false;}", true);
         }
 
         protected override void AddAttributesToRender(HtmlTextWriter writer)
@@ -213,6 +248,7 @@ namespace Telerik.Web.UI
 
         protected override void RenderContents(HtmlTextWriter writer)
         {
+            RadMultiPage mp = ClientMultiPage;
             writer.AddAttribute(HtmlTextWriterAttribute.Class, "rtsUL");
             writer.AddStyleAttribute("list-style", "none");
             writer.AddStyleAttribute("margin", "0");
@@ -227,8 +263,14 @@ namespace Telerik.Web.UI
                 writer.AddStyleAttribute("display", "inline-block");
                 writer.AddStyleAttribute("margin-right", "2px");
                 writer.RenderBeginTag(HtmlTextWriterTag.Li);
+                bool clickable = string.IsNullOrEmpty(t.NavigateUrl) && Enabled && t.Enabled && Page != null;
                 string href = !string.IsNullOrEmpty(t.NavigateUrl) ? ResolveUrl(t.NavigateUrl)
-                    : (Enabled && t.Enabled && Page != null ? Page.ClientScript.GetPostBackClientHyperlink(this, i.ToString()) : null);
+                    : (clickable ? (mp != null ? "#" : Page.ClientScript.GetPostBackClientHyperlink(this, i.ToString())) : null);
+                if (clickable && mp != null)
+                {
+                    RadPageView view = ViewOf(mp, i);
+                    writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "return __tabStripSelect(this," + i + ",'" + (view == null ? "" : view.ClientID) + "');");
+                }
                 if (href != null) writer.AddAttribute(HtmlTextWriterAttribute.Href, href);
                 if (!string.IsNullOrEmpty(t.Target)) writer.AddAttribute(HtmlTextWriterAttribute.Target, t.Target);
                 if (!string.IsNullOrEmpty(t.ToolTip)) writer.AddAttribute(HtmlTextWriterAttribute.Title, t.ToolTip);
@@ -239,6 +281,13 @@ namespace Telerik.Web.UI
                 writer.RenderEndTag();
                 writer.RenderEndTag();
             }
+            writer.RenderEndTag();
+            if (mp == null) return;
+            writer.AddAttribute(HtmlTextWriterAttribute.Type, "hidden");
+            writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID + "_ClientState");
+            writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
+            writer.AddAttribute(HtmlTextWriterAttribute.Value, SelectedIndex.ToString());
+            writer.RenderBeginTag(HtmlTextWriterTag.Input);
             writer.RenderEndTag();
         }
     }

@@ -27,15 +27,6 @@
     var inserted = [], deleted = [], isNew = /Id=new/i.test(location.search);
     function box(id) { return document.querySelector('[id$="' + id + '"]'); }
     function say(text) { document.getElementById('lblSaved').innerHTML = text; }
-    // tabs switch on the page: the tab strip's postback would reload the stored values over unsaved ones
-    function showTab(index) {
-      var views = box('RadMultiPage1').children, links = document.querySelectorAll('a.rtsLink');
-      for (var i = 0; i < views.length; i++) { views[i].style.display = i == index ? '' : 'none'; links[i].style.fontWeight = i == index ? 'bold' : ''; }
-    }
-    window.addEventListener('load', function () {
-      var links = document.querySelectorAll('a.rtsLink');
-      for (var i = 0; i < links.length; i++) links[i].href = 'javascript:showTab(' + i + ')';
-    });
     function fail(e) { say(e.get_message()); }
     function setOptions(id, values, chosen) {
       box(id).options.length = 0;

@@ -40,7 +40,7 @@
       PageMethods.Load(function (o) {
         if (!o) { showMsg('The settings could not be read.'); return; }
         var boxes = document.getElementById('lstMailboxes'), schedule = $e('lstSchedule'), day = $e('ddlFrequency');
-        // filled here, so the tab strip's postback leaves it out (the server did not render these hours and reads none)
+        // filled here, so a postback leaves it out (the server did not render these hours and reads none)
         schedule.removeAttribute('name'); boxes.length = 0; schedule.length = 0;
         $e('chkIsPOPEnabled').checked = o.POP.IsEnabled;
         o.POP.Mailboxes.forEach(function (m) {

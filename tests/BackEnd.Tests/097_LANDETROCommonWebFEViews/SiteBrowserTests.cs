@@ -23,7 +23,7 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
-		public void OutlookPluginPageSavesAFieldThroughItsPageMethodAndLoadsItBack()
+		public void OutlookPluginPageSavesAFieldTickedBeforeATabSwitchAndLoadsItBack()
 		{
 			int port = Start();
 			using (Browser browser = new Browser())
@@ -36,6 +36,8 @@ namespace BackEnd.Tests.FEViews
 				IWebElement box = browser.Driver.FindElement(By.CssSelector("input[id$='chkOverrideOutlookJunk']"));
 				bool before = box.Selected;
 				box.Click();
+				browser.Driver.FindElement(By.LinkText("Buttons")).Click(); // switched in the browser: no postback loads the stored value over it
+				Assert.False(box.Displayed);
 				browser.Driver.FindElement(By.Id("btnSave")).Click();
 				browser.Until(d => d.FindElement(By.Id("lblSaved")).Text == "Saved.");
 				browser.Driver.Navigate().GoToUrl(url);
