@@ -22,16 +22,20 @@
     function say(text) { document.getElementById('lblSaved').innerHTML = text; }
     window.onload = function () {
       PageMethods.Load(function (a) {
-        box('txtSentTo').value = a.SentTo || '';
-        box('chkIsSubjectContains').checked = a.IsSubjectContains;
-        box('txtSubjectContains').value = a.SubjectContainsText || '';
-        box('txtFrom').value = a.From || '';
-        box('txtSubject').value = a.Subject || '';
-        box('txtText').value = a.Text || '';
+        // the stored values fill the boxes on open only: after a postback (Import) they hold what was posted and imported
+        if (!box('hdnLoaded').value) {
+          box('txtSentTo').value = a.SentTo || '';
+          box('chkIsSubjectContains').checked = a.IsSubjectContains;
+          box('txtSubjectContains').value = a.SubjectContainsText || '';
+          box('txtFrom').value = a.From || '';
+          box('txtSubject').value = a.Subject || '';
+          box('txtText').value = a.Text || '';
+          box('chkTrackingNumber').checked = a.IsGenerateTrackingNumber;
+          box('chkIncludeEmailSent').checked = a.IsIncludeEmailSent;
+          box('hdnLoaded').value = '1';
+        }
         var list = box('lstAttachments');
         for (var i = 0; a.Attachments && i < a.Attachments.length; i++) list.options.add(new Option(a.Attachments[i], a.Attachments[i]));
-        box('chkTrackingNumber').checked = a.IsGenerateTrackingNumber;
-        box('chkIncludeEmailSent').checked = a.IsIncludeEmailSent;
       }, function (e) { say(e.get_message()); });
     };
     function saveAutoReply() {

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Threading;
 using OpenQA.Selenium;
 using Xunit;
 
@@ -43,6 +45,39 @@ namespace BackEnd.Tests.FEViews
 				browser.Driver.Navigate().GoToUrl(url);
 				browser.Until(d => d.FindElement(By.Id("btnSave")).Enabled);
 				Assert.Equal(!before, browser.Driver.FindElement(By.CssSelector("input[id$='chkOverrideOutlookJunk']")).Selected);
+			}
+		}
+
+		/// <summary>Opens an edit page, shows a tab, types into a box, imports a file through its file box and button (a
+		/// postback), and waits each time until the page's script has had the answer of the page method Load.</summary>
+		static void Import(Browser browser, string url, string tab, string typedBox, string typed, string fileBox, string button, string extension, string text)
+		{
+			string file = Path.Combine(Path.GetTempPath(), "import" + Guid.NewGuid().ToString("N") + extension);
+			File.WriteAllText(file, text);
+			Func<IWebDriver, bool> loaded = d => (bool)((IJavaScriptExecutor)d).ExecuteScript("return document.readyState == 'complete' && (typeof PageMethods == 'undefined' || " +
+				"performance.getEntriesByType('resource').some(function (e) { return /\\/Load$/.test(e.name); }));");
+			browser.Driver.Navigate().GoToUrl(url);
+			browser.Until(loaded);
+			Thread.Sleep(500);
+			if (tab != null) browser.Driver.FindElement(By.LinkText(tab)).Click();
+			browser.Driver.FindElement(By.CssSelector("[id$='" + typedBox + "']")).SendKeys(typed);
+			browser.Driver.FindElement(By.CssSelector("input[id$='" + fileBox + "']")).SendKeys(file);
+			browser.Driver.FindElement(By.CssSelector("input[id$='" + button + "']")).Click();
+			browser.Until(loaded);
+			Thread.Sleep(500);
+			File.Delete(file);
+		}
+
+		[Fact]
+		public void AutoReplyImportShowsTheFileTextAndKeepsWhatWasTyped()
+		{
+			int port = Start();
+			using (Browser browser = new Browser())
+			{
+				browser.LogIn(port, "root", "secret");
+				Import(browser, "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/AutoReply.aspx?Id=new", null, "txtSubject", "Thanks", "fuImport", "btnUpload", ".txt", "Thanks,\nwe reply soon.");
+				Assert.Equal("Thanks,\nwe reply soon.", browser.Driver.FindElement(By.CssSelector("textarea[id$='txtText']")).GetAttribute("value"));
+				Assert.Equal("Thanks", browser.Driver.FindElement(By.CssSelector("input[id$='txtSubject']")).GetAttribute("value"));
 			}
 		}
 	}
