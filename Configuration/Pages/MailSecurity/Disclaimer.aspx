@@ -1,4 +1,4 @@
-<%@ Page Language="C#" MasterPageFile="default.Master" AutoEventWireup="true" Inherits="SelraNix.Configuration.Disclaimer" %>
+<%@ Page Language="C#" MasterPageFile="default.Master" AutoEventWireup="true" ValidateRequest="false" Inherits="SelraNix.Configuration.Disclaimer" %>
 <%@ Register TagPrefix="uc" TagName="General" Src="DisclaimerGeneral.ascx" %>
 <%@ Register TagPrefix="uc" TagName="Html" Src="DisclaimerHTML.ascx" %>
 <%@ Register TagPrefix="uc" TagName="PlainText" Src="DisclaimerPlainText.ascx" %>
@@ -9,6 +9,7 @@
 <asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
   <me:MEStringsProvider ID="StringsProvider1" runat="server" />
   <asp:Label ID="expiry_label" runat="server" Visible="false" />
+  <asp:HiddenField ID="hdnLoaded" runat="server" />
   <telerik:RadTabStrip ID="RadTabStrip1" runat="server" MultiPageID="RadMultiPage1" SelectedIndex="0">
     <Tabs>
       <telerik:RadTab Value="General" />
@@ -39,15 +40,19 @@
     }
     window.onload = function () {
       PageMethods.Load(function (d) {
-        box('txtName').value = d.Name;
-        box(d.Type == 0 ? 'rdbDomain' : 'rdbUser').checked = true;
-        if (d.Type == 0) box('ddlDomain').value = d.UserOrGroupOrDomain; else box('txtUserAddress').value = d.UserOrGroupOrDomain;
+        if (!box('hdnLoaded').value) { // on open: after a postback (Import) the server's boxes hold what was posted and imported
+          box('txtName').value = d.Name;
+          box(d.Type == 0 ? 'rdbDomain' : 'rdbUser').checked = true;
+          if (d.Type == 0) box('ddlDomain').value = d.UserOrGroupOrDomain;
+          box('ddlPosition').value = d.Position + 1; // the list's values: 1 top, 2 bottom; Save takes 0 top, 1 bottom
+          box('Pv2_content').value = d.HTML;
+          encodingRadios('Pv2')[d.HTMLEncoding].checked = true;
+          box('txtPlainText').value = d.Text;
+          encodingRadios('Pv3')[d.TextEncoding].checked = true;
+          box('hdnLoaded').value = '1';
+        }
+        if (d.Type != 0) box('txtUserAddress').value = d.UserOrGroupOrDomain; // a plain box and a list filled here, which no postback carries
         enableDisableAndSet();
-        box('ddlPosition').value = d.Position + 1; // the list's values: 1 top, 2 bottom; Save takes 0 top, 1 bottom
-        box('Pv2_content').value = d.HTML;
-        encodingRadios('Pv2')[d.HTMLEncoding].checked = true;
-        box('txtPlainText').value = d.Text;
-        encodingRadios('Pv3')[d.TextEncoding].checked = true;
         for (var i = 0; i < d.Exclusions.length; i++) box('lsbEmailAddresses').options.add(new Option(d.Exclusions[i].Object, d.Exclusions[i].Object));
       }, function (e) { say(e.get_message()); });
     };

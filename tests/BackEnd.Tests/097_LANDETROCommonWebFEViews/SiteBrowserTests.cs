@@ -80,5 +80,19 @@ namespace BackEnd.Tests.FEViews
 				Assert.Equal("Thanks", browser.Driver.FindElement(By.CssSelector("input[id$='txtSubject']")).GetAttribute("value"));
 			}
 		}
+
+		[Fact]
+		public void DisclaimerHtmlImportPostsTheHtmlTabAndShowsTheFileThere()
+		{
+			int port = Start();
+			using (Browser browser = new Browser())
+			{
+				browser.LogIn(port, "root", "secret");
+				Import(browser, "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/Disclaimer.aspx?Id=new", "HTML", "Pv2_content", "<p>Draft</p>", "FuHTML", "Pv2_btnImport", ".html", "<p>Sent by <b>us</b></p>");
+				IWebElement html = browser.Driver.FindElement(By.CssSelector("textarea[id$='Pv2_content']"));
+				Assert.True(html.Displayed);
+				Assert.Equal("<p>Sent by <b>us</b></p>", html.GetAttribute("value"));
+			}
+		}
 	}
 }
