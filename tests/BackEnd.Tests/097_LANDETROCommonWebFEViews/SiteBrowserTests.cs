@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Threading;
 using OpenQA.Selenium;
 using Xunit;
 
@@ -23,7 +25,7 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
-		public void OutlookPluginPageSavesAFieldThroughItsPageMethodAndLoadsItBack()
+		public void OutlookPluginPageSavesAFieldTickedBeforeATabSwitchAndLoadsItBack()
 		{
 			int port = Start();
 			using (Browser browser = new Browser())
@@ -36,6 +38,8 @@ namespace BackEnd.Tests.FEViews
 				IWebElement box = browser.Driver.FindElement(By.CssSelector("input[id$='chkOverrideOutlookJunk']"));
 				bool before = box.Selected;
 				box.Click();
+				browser.Driver.FindElement(By.LinkText("Buttons")).Click(); // switched in the browser: no postback loads the stored value over it
+				Assert.False(box.Displayed);
 				browser.Driver.FindElement(By.Id("btnSave")).Click();
 				browser.Until(d => d.FindElement(By.Id("lblSaved")).Text == "Saved.");
 				browser.Driver.Navigate().GoToUrl(url);
@@ -59,6 +63,53 @@ namespace BackEnd.Tests.FEViews
 						"function (r) { var l = document.querySelector('label[for=\"' + r.id + '\"]'); return r.value + '=' + (l ? l.textContent : ''); }).join('|');");
 					Assert.Equal("RB_Quarantine=Quarantine the e-mail|RB_DelMail=Delete the e-mail|RB_MoveToFolder=Move to this folder:", radios);
 				}
+			}
+		}
+
+		/// <summary>Opens an edit page, shows a tab, types into a box, imports a file through its file box and button (a
+		/// postback), and waits each time until the page's script has had the answer of the page method Load.</summary>
+		static void Import(Browser browser, string url, string tab, string typedBox, string typed, string fileBox, string button, string extension, string text)
+		{
+			string file = Path.Combine(Path.GetTempPath(), "import" + Guid.NewGuid().ToString("N") + extension);
+			File.WriteAllText(file, text);
+			Func<IWebDriver, bool> loaded = d => (bool)((IJavaScriptExecutor)d).ExecuteScript("return document.readyState == 'complete' && (typeof PageMethods == 'undefined' || " +
+				"performance.getEntriesByType('resource').some(function (e) { return /\\/Load$/.test(e.name); }));");
+			browser.Driver.Navigate().GoToUrl(url);
+			browser.Until(loaded);
+			Thread.Sleep(500);
+			if (tab != null) browser.Driver.FindElement(By.LinkText(tab)).Click();
+			browser.Driver.FindElement(By.CssSelector("[id$='" + typedBox + "']")).SendKeys(typed);
+			browser.Driver.FindElement(By.CssSelector("input[id$='" + fileBox + "']")).SendKeys(file);
+			browser.Driver.FindElement(By.CssSelector("input[id$='" + button + "']")).Click();
+			browser.Until(loaded);
+			Thread.Sleep(500);
+			File.Delete(file);
+		}
+
+		[Fact]
+		public void AutoReplyImportShowsTheFileTextAndKeepsWhatWasTyped()
+		{
+			int port = Start();
+			using (Browser browser = new Browser())
+			{
+				browser.LogIn(port, "root", "secret");
+				Import(browser, "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/AutoReply.aspx?Id=new", null, "txtSubject", "Thanks", "fuImport", "btnUpload", ".txt", "Thanks,\nwe reply soon.");
+				Assert.Equal("Thanks,\nwe reply soon.", browser.Driver.FindElement(By.CssSelector("textarea[id$='txtText']")).GetAttribute("value"));
+				Assert.Equal("Thanks", browser.Driver.FindElement(By.CssSelector("input[id$='txtSubject']")).GetAttribute("value"));
+			}
+		}
+
+		[Fact]
+		public void DisclaimerHtmlImportPostsTheHtmlTabAndShowsTheFileThere()
+		{
+			int port = Start();
+			using (Browser browser = new Browser())
+			{
+				browser.LogIn(port, "root", "secret");
+				Import(browser, "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/Disclaimer.aspx?Id=new", "HTML", "Pv2_content", "<p>Draft</p>", "FuHTML", "Pv2_btnImport", ".html", "<p>Sent by <b>us</b></p>");
+				IWebElement html = browser.Driver.FindElement(By.CssSelector("textarea[id$='Pv2_content']"));
+				Assert.True(html.Displayed);
+				Assert.Equal("<p>Sent by <b>us</b></p>", html.GetAttribute("value"));
 			}
 		}
 	}
