@@ -105,3 +105,12 @@ jet 014_MECConfigurationServices/config.sql EmailSecurity/Data/avapicfg.mdb
 jet 119_MailEssentialsConfiguration/db/config.sql config.mdb
 jet 016_mesadmin/db/config.sql bin/config.mdb
 jet 114_MECReportingGenerator/db/userlist.sql bin/EmailSecurity/Data/userlist.mdb
+# The transport agents' settings (bin/<agent>.dll.config), as the installer writes them: an agent's product folder is
+# its component's folder under the suite (the host's SuitePath, .): EmailSecurity for the AV routing agent (029),
+# Antispam for FenroTia (050) and ZalmeZa (095). There it archives a failed mail (FailedMails, the folders the
+# failed-mails monitor 079 watches) and reads its client settings (data/rclientsettings.xml: the build's one).
+for a in MEC.ExchangeAgents.LandetroAvRoutingAgent:EmailSecurity SelraNix.ExchangeAgents.fenrotia:Antispam SelraNix.ExchangeAgents.zalmeza:Antispam; do
+  mkdir -p "${a#*:}/data"
+  ln -sfn ../../bin/data/rclientsettings.xml "${a#*:}/data/rclientsettings.xml"
+  echo "<configuration><appSettings><add key=\"ProductPath\" value=\"$(pwd)/${a#*:}\"/></appSettings></configuration>" > "bin/${a%%:*}.dll.config"
+done

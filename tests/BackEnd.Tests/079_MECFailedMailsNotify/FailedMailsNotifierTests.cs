@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using BackEnd.Tests.AttendantService;
@@ -8,7 +9,8 @@ namespace BackEnd.Tests.FailedMailsNotify
 	/// <summary>
 	/// The failed-mails notifier as the README starts the program: it reads the administrator's address from the rules
 	/// database that setup lays and mails the count of the failed mails in the anti-spam failed-mail folder (under
-	/// SuitePath) through the template failedmails that the part ships into bin/Templates.
+	/// SuitePath), where FenroTia archives a mail it failed to scan (its product folder as setup writes it), through the
+	/// template failedmails that the part ships into bin/Templates.
 	/// </summary>
 	[Collection("Program start")]
 	public class FailedMailsNotifierTests
@@ -19,12 +21,18 @@ namespace BackEnd.Tests.FailedMailsNotify
 			string root = AttendantServiceTests.Root;
 			string failed = Path.Combine(root, "Antispam", "FailedMails");
 			Directory.CreateDirectory(failed);
-			File.WriteAllText(Path.Combine(failed, "f1.txt"), "x");
-			File.WriteAllText(Path.Combine(failed, "f2.txt"), "y");
+			string[] old = Directory.GetFiles(failed);
+			// the scan engine's quarantine queue cannot be written (its folder is a file): the scans fail
+			string blocked = Path.GetTempFileName(), config = blocked + ".config";
+			File.WriteAllText(config, "<configuration><appSettings><add key=\"MalwareMiddleQueuePath\" value=\"" + blocked + "\"/></appSettings></configuration>");
+			AppDomain domain = AppDomain.CreateDomain("agent", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
 			string pickup = Path.Combine(root, "pickup");
 			string[] before = Directory.Exists(pickup) ? Directory.GetFiles(pickup) : new string[0];
 			try
 			{
+				((Agent)domain.CreateInstanceAndUnwrap(typeof(Agent).Assembly.FullName, typeof(Agent).FullName)).SendTwo();
+				Assert.Equal(2, Directory.GetFiles(failed, "*.txt").Except(old).Count());
+
 				string output = AttendantServiceTests.RunHost(root, "FailedMailsNotifier: SendNotification action executed successfully");
 
 				Assert.Contains("Administrator email address: [administrator@contoso.example]", output);
@@ -35,8 +43,22 @@ namespace BackEnd.Tests.FailedMailsNotify
 			}
 			finally
 			{
-				File.Delete(Path.Combine(failed, "f1.txt"));
-				File.Delete(Path.Combine(failed, "f2.txt"));
+				AppDomain.Unload(domain);
+				File.Delete(blocked);
+				File.Delete(config);
+				foreach (string f in Directory.GetFiles(failed).Except(old))
+					File.Delete(f);
+			}
+		}
+
+		/// <summary>FenroTia in a domain of its own, as Exchange loads it, given two infected messages.</summary>
+		public class Agent : MarshalByRefObject
+		{
+			public void SendTwo()
+			{
+				var agent = ExchangeAgents.ExchangeAgentTests.Agent<Microsoft.Exchange.Data.Transport.Routing.RoutingAgent>("SelraNix.ExchangeAgents.fenrotia.dll");
+				foreach (string id in new[] { "f1", "f2" })
+					agent.RaiseSubmittedMessage(ExchangeAgents.ExchangeAgentTests.Item("Message-ID: <" + id + "@x>\r\nSubject: " + id + "\r\n\r\n" + ExchangeAgents.ExchangeAgentTests.Eicar + "\r\n", "carol@corp.example"));
 			}
 		}
 	}
