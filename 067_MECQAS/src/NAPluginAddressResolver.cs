@@ -64,6 +64,13 @@ namespace MEC.QAS
             return exAddress;
         }
 
+        /// <summary>The addresses of FenroTia's recipient list ("RCPTLIST:22[SD0:a@b]"), joined by ';'; any other list as it is.</summary>
+        public static string JoinRecipientList(string addresses)
+        {
+            SelraNix.ExchangeAgents.RecipientList recipients = SelraNix.ExchangeAgents.RecipientList.Parse(addresses);
+            return recipients == null ? addresses : String.Join(";", recipients.ConvertAll(r => r.Address));
+        }
+
         private static bool TryFullyResolveAddress(string address, out string resolvedAddress)
         {
             resolvedAddress = null;

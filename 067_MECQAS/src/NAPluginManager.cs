@@ -243,7 +243,7 @@ namespace MEC.QAS
                     {
                         if (entry.Value != null)
                         {
-                            recipientsBuilder.Append(UnicodeStringHelper.GetUnicodedString(entry.Value.ToString()));
+                            recipientsBuilder.Append(NAPluginAddressResolver.JoinRecipientList(UnicodeStringHelper.GetUnicodedString(entry.Value.ToString())));
                             if (recipientsBuilder.Length > 0 && recipientsBuilder[recipientsBuilder.Length - 1] != EmailAddressEndingChar)
                             {
                                 recipientsBuilder.Append(EmailAddressEndingChar);

@@ -100,7 +100,7 @@ namespace MEC.QAS
 
             if (item.Properties[ItemSchema.PROPID_ItemAddrTo] != null)
             {
-                sb.Append(item.Properties[ItemSchema.PROPID_ItemAddrTo].ToString());
+                sb.Append(NAPluginAddressResolver.JoinRecipientList(item.Properties[ItemSchema.PROPID_ItemAddrTo].ToString()));
             }
 
             if (item.Properties[ItemSchema.PROPID_ItemAddrCc] != null)

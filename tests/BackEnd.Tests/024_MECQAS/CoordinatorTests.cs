@@ -64,6 +64,7 @@ namespace BackEnd.Tests.QasCoordinator
 				"<wellknown type=\"SelraNix.ML.QSS.QuarantineStoreServices, SelraNix.ML.QSS\" url=\"" + url + "QuarantineStore\"/>" +
 				"<wellknown type=\"SelraNix.ML.Quar.IQuar, SelraNix.ML.Quar\" url=\"" + url + "Quar\"/>" +
 				"<wellknown type=\"MEC.Configuration.Base.IRemotingHelper, MEC.Configuration.Base\" url=\"" + url + "RemotingHelper\"/>" +
+				"<wellknown type=\"SelraNix.ML.MECS.IConfiguration, SelraNix.ML.MECS\" url=\"" + url + "MECSConfiguration\"/>" +
 				"</client></application></system.runtime.remoting></configuration>");
 
 			AppDomainSetup setup = new AppDomainSetup();
@@ -206,9 +207,13 @@ namespace BackEnd.Tests.QasCoordinator
 				SetRuleValue(rules, "Rule://virusscan/virusscan", "NOTIFYUSER", true);
 				Assert.True(runner.Send("Subject: again " + subject + "\r\n\r\n" + ExchangeAgents.ExchangeAgentTests.Eicar + "\r\n"));
 				Enqueue("broken", "third@corp.example", "<ThreatReport><threat>");
+				// FenroTia gives its recipients as its own list (RCPTLIST:...): both notices name bob
+				Assert.True(runner.Send("Subject: list " + subject + "\r\n\r\n" + ExchangeAgents.ExchangeAgentTests.Eicar + "\r\n", "SelraNix.ExchangeAgents.fenrotia.dll", "bob@corp.example"));
 				WaitUntilQueueIsDone();
-				Assert.Equal(3, Mails().Length);
+				Assert.Equal(5, Mails().Length);
 				Assert.Contains(Mails(), m => m.Contains("Subject: notifyuser: Virus Scanning / again " + subject) && m.Contains("carol@corp.example"));
+				Assert.Contains(Mails(), m => m.Contains("Subject: notifyuser: Virus Scanning / list " + subject) && m.Contains("X-Receiver: bob@corp.example"));
+				Assert.Contains(Mails(), m => m.Contains("Subject: notifymanager: Virus Scanning / list " + subject) && m.Contains("bob@corp.example") && !m.Contains("RCPTLIST"));
 				// the malformed report was aborted to the failed queue
 				Assert.Single(Directory.GetFiles(Queue(".failed")));
 				Assert.Contains("PropertyDataCorrupt", runner.Errors);
@@ -276,11 +281,11 @@ namespace BackEnd.Tests.QasCoordinator
 					coordinator.Stop();
 			}
 
-			/// <summary>Gives the message to carol through the routing agent (029); true when the agent took it out of the mail flow.</summary>
-			public bool Send(string mime)
+			/// <summary>Gives the message to carol through the routing agent (029), or to the recipient through that agent; true when the agent took it out of the mail flow.</summary>
+			public bool Send(string mime, string agentAssembly = "MEC.ExchangeAgents.LandetroAvRoutingAgent.dll", string to = "carol@corp.example")
 			{
-				var agent = ExchangeAgents.ExchangeAgentTests.Agent<Microsoft.Exchange.Data.Transport.Routing.RoutingAgent>("MEC.ExchangeAgents.LandetroAvRoutingAgent.dll");
-				return agent.RaiseSubmittedMessage(ExchangeAgents.ExchangeAgentTests.Item(mime, "carol@corp.example")).Deleted;
+				var agent = ExchangeAgents.ExchangeAgentTests.Agent<Microsoft.Exchange.Data.Transport.Routing.RoutingAgent>(agentAssembly);
+				return agent.RaiseSubmittedMessage(ExchangeAgents.ExchangeAgentTests.Item(mime, to)).Deleted;
 			}
 
 			public string[] StoredUsers(string id)
