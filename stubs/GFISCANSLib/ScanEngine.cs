@@ -5,7 +5,7 @@
 // is handed into the product's quarantine queue through the MiddleMan Tx stand-in (queue
 // midlayerqueue in the MiddleQueue folder: app setting MalwareMiddleQueuePath, else <folder above
 // this assembly>/MiddleQueue), where the QAS coordinator takes it: the raw file is written beside
-// the queue, and the item carries the agent's properties, a threat report naming the virus scanning
+// the queue, and the item carries the agent's properties (its subject, else the raw data's Subject header), a threat report naming the virus scanning
 // rule (Rule://virusscan/virusscan) and the quarantine action; the result flags say Quarantine
 // (0x10); the SMTP receive agent's item source (sourceid 5) gets the block verdict (0x100) instead and
 // nothing is quarantined; for the information-store scan (item source 4) it writes a security notice over the raw
@@ -147,7 +147,7 @@ namespace GFISCANSLib
 			File.WriteAllBytes(Path.Combine(dir, file), raw);
 
 			Dictionary<string, object> all = Properties(props);
-			string subject = Header(raw, "Subject");
+			string subject = all.ContainsKey(ItemSchema.PROPID_ItemSubject) ? Convert.ToString(all[ItemSchema.PROPID_ItemSubject]) : Header(raw, "Subject");
 			string messageId = MessageId(all, raw);
 			string sender = all.ContainsKey(ItemSchema.PROPID_ItemSenderEmailAddress) ? Convert.ToString(all[ItemSchema.PROPID_ItemSenderEmailAddress]) : "";
 			all[ItemSchema.PROPID_ItemRawDataFile] = file;

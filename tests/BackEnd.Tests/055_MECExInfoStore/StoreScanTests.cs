@@ -59,7 +59,8 @@ namespace BackEnd.Tests.ExInfoStore
 			string infected = File.ReadAllText(Path.Combine(alice, "1.eml"));
 			Assert.DoesNotContain("EICAR", infected);
 			Assert.Contains("SecurityReport.html", infected);
-			Assert.Single(Directory.GetFiles(Path.Combine(dir, "queue", "midlayerqueue")));
+			// the queued item keeps the message's subject (the engine scans only the attachment)
+			Assert.Contains("item/subject\" t=\"String\">infected<", File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(dir, "queue", "midlayerqueue")))));
 			Assert.Equal(Message("clean", "harmless"), File.ReadAllText(Path.Combine(bob, "1.eml")));
 			Assert.True(File.Exists(Path.Combine(alice, "2.eml")));
 			Assert.Contains("Failure when getting item props for item", log);
