@@ -17,10 +17,10 @@ namespace BackEnd.Tests.FEViews
 	/// </summary>
 	public partial class SiteTests
 	{
-		string Quarantine(string sender, string subject)
+		string Quarantine(string sender, string subject, string rest = null)
 		{
 			string file = Path.Combine(backEnd.Dir, Guid.NewGuid().ToString("N") + ".eml");
-			File.WriteAllText(file, "From: " + sender + "\r\nTo: bob@corp.com\r\nSubject: " + subject + "\r\n\r\nbody of " + subject + "\r\n");
+			File.WriteAllText(file, "From: " + sender + "\r\nTo: bob@corp.com\r\nSubject: " + subject + "\r\n" + (rest ?? "\r\nbody of " + subject + "\r\n"));
 			Hashtable props = new Hashtable();
 			props[ItemSchema.PROPID_ItemMultiPartType] = (uint)ItemSchema.ItemMultiPartType.Uni;
 			props[ItemSchema.PROPID_ItemSourceId] = 151u;
@@ -84,6 +84,21 @@ namespace BackEnd.Tests.FEViews
 			Assert.EndsWith("/Quarantine/quarantine.aspx?searchuser=dave" + tag, url); // back to the list it came from
 			Hashtable props;
 			Assert.NotEqual(QSSRESULT.QSS_OK, backEnd.Get<IQuarantineStore>("QuarantineStore").getQuarManageItem().getItemProps(id, out props));
+		}
+
+		// the attachment, a part with no threat row of its own, opens with the text part and is listed
+		[Fact]
+		public void TheItemPageOfAMailWithAnAttachmentShowsBothPartsAndListsTheAttachment()
+		{
+			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+			Quarantine("gina" + tag + "@ext.com", tag + " attached", "Content-Type: multipart/mixed; boundary=b\r\n\r\n--b\r\nContent-Type: text/plain\r\n\r\nhello\r\n" +
+				"--b\r\nContent-Type: application/octet-stream\r\nContent-Disposition: attachment; filename=eicar.com\r\n\r\nX5O\r\n--b--\r\n");
+			string url;
+			string list = SearchQuarantine("gina" + tag, out url);
+			string item = PostBack(ref url, list, "__EVENTTARGET", "rowIDcontrol_ctl03", "__EVENTARGUMENT", "");
+			Assert.DoesNotContain("Error retrieving item part", item);
+			Assert.DoesNotContain("No attachments", item);
+			Assert.Contains("eicar.com", item);
 		}
 
 		[Fact]

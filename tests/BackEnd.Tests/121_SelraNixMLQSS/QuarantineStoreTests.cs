@@ -27,10 +27,10 @@ namespace BackEnd.Tests.QuarantineStore
 		}
 
 		/// <summary>Quarantines a mail of FenroTia's item source (1) with a unique subject; returns its id.</summary>
-		string Add(string sender, string subject, string rest = null)
+		string Add(string sender, string subject)
 		{
 			string file = Path.Combine(fx.Dir, Guid.NewGuid().ToString("N") + ".eml");
-			File.WriteAllText(file, "From: " + sender + "\r\nTo: bob@corp.com\r\nSubject: " + subject + "\r\n" + (rest ?? "\r\nbody of " + subject + "\r\n"));
+			File.WriteAllText(file, "From: " + sender + "\r\nTo: bob@corp.com\r\nSubject: " + subject + "\r\n\r\nbody of " + subject + "\r\n");
 			Hashtable props = new Hashtable();
 			props[ItemSchema.PROPID_ItemMultiPartType] = (uint)ItemSchema.ItemMultiPartType.Uni;
 			props[ItemSchema.PROPID_ItemSourceId] = 1u;
@@ -95,20 +95,6 @@ namespace BackEnd.Tests.QuarantineStore
 			Stream body;
 			Assert.Equal(QSSRESULT.QSS_OK, items.getItemPartData(first, 0, out body));
 			Assert.Equal("body of " + tag + " one", new StreamReader(body).ReadToEnd().TrimEnd());
-		}
-
-		// the item page opens each part: the attachment, a part with no threat of its own, has no top threat, which is no failure
-		[Fact]
-		public void EachPartOfAMailWithAnAttachmentOpens()
-		{
-			string id = Add("alice@ext.com", Tag(), "Content-Type: multipart/mixed; boundary=b\r\n\r\n--b\r\nContent-Type: text/plain\r\n\r\nhello\r\n" +
-				"--b\r\nContent-Type: application/octet-stream\r\nContent-Disposition: attachment; filename=eicar.com\r\n\r\nX5O\r\n--b--\r\n");
-			IQuarManageItem items = store.getQuarManageItem();
-			Hashtable part;
-			Assert.Equal(QSSRESULT.QSS_OK, items.getItemPartProps(id, 0, out part));
-			Assert.Equal("text/plain", part[ItemSchema.PROPNAME_PartContentType]);
-			Assert.Equal(QSSRESULT.QSS_OK, items.getItemPartProps(id, 1, out part));
-			Assert.Equal("eicar.com", part[ItemSchema.PROPNAME_PartFileName]);
 		}
 
 		[Fact]
