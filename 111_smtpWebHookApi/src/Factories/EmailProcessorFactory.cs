@@ -5,14 +5,14 @@ using smtpWebHookApi.Processors;
 namespace smtpWebHookApi.Factories
 {
     /// <summary>
-    /// The processors a message passes, in order. Of the product's checks, the tree holds the global
-    /// white and block lists; the scanning engines (anti-spam, anti-malware) are not in it.
+    /// The processors a message passes, in order: the global white and block lists, then the scan engine.
     /// </summary>
     public static class EmailProcessorFactory
     {
         public static IEnumerable<IEmailProcessor> GetProcessors(EmailDirection direction)
         {
             yield return new GlobalListsProcessor(direction);
+            yield return new ScanEngineProcessor();
         }
     }
 }

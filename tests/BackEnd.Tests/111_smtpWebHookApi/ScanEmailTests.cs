@@ -105,20 +105,26 @@ namespace BackEnd.Tests.SmtpWebHookApi
 			}
 		}
 
-		[Fact]
-		public void Scan_BlockedSenderIsRefused_WhitelistedIsAccepted_UnknownDirectionIs400()
+		/// <summary>Publishes the back end and starts the web hook (its scan engine's queues in dir/MiddleQueue); answers the scan URL.</summary>
+		string StartHook()
 		{
 			int port = FreePort();
 			backEnd = (PublishedBackEnd)NewDomain("backend", "<appSettings><add key=\"DbPath\" value=\"" + dir + "config.mdb\" /><add key=\"ProductPath\" value=\"" + dir + "\" /></appSettings>")
 				.CreateInstanceAndUnwrap(typeof(PublishedBackEnd).Assembly.FullName, typeof(PublishedBackEnd).FullName);
 			backEnd.Publish(dir, port);
 			string address = "http://127.0.0.1:" + FreePort() + "/";
-			hook = (WebHookRunner)NewDomain("webhook", "<appSettings><add key=\"SuitePath\" value=\"" + dir + "\" /></appSettings>" +
+			hook = (WebHookRunner)NewDomain("webhook", "<appSettings><add key=\"SuitePath\" value=\"" + dir + "\" /><add key=\"MalwareMiddleQueuePath\" value=\"" + dir + "MiddleQueue\" /></appSettings>" +
 				"<system.runtime.remoting><application><client><wellknown type=\"MEC.Configuration.Base.IRemotingHelper, MEC.Configuration.Base\" url=\"tcp://127.0.0.1:" + port + "/RemotingHelper\" />" +
 				"</client></application></system.runtime.remoting>")
 				.CreateInstanceAndUnwrap(typeof(WebHookRunner).Assembly.FullName, typeof(WebHookRunner).FullName);
 			hook.Start(address);
-			string scan = address + "api/email/scan";
+			return address + "api/email/scan";
+		}
+
+		[Fact]
+		public void Scan_BlockedSenderIsRefused_WhitelistedIsAccepted_UnknownDirectionIs400()
+		{
+			string scan = StartHook();
 			int status;
 
 			string blocked = Post(scan, "{\"Sender\":\"spam@bad.test\",\"Recipients\":[\"ann@example.test\"],\"EmlFilePath\":null}", out status);
@@ -138,6 +144,23 @@ namespace BackEnd.Tests.SmtpWebHookApi
 
 			Post(scan, "{\"Sender\":\"someone@else.test\",\"Recipients\":[\"bob@other.test\"],\"EmlFilePath\":null}", out status);
 			Assert.Equal(400, status);
+		}
+
+		[Fact]
+		public void Scan_TheScanEngineRefusesEicar_AcceptsACleanMessage()
+		{
+			string scan = StartHook();
+			File.WriteAllText(dir + "eicar.eml", "From: x@sender.test\r\nSubject: test\r\n\r\nX5O!P%@AP[4\\PZX54(P^)7CC)7}$EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*\r\n");
+			File.WriteAllText(dir + "clean.eml", "From: x@sender.test\r\nSubject: test\r\n\r\nHello\r\n");
+			int status;
+
+			string infected = Post(scan, "{\"Sender\":\"x@sender.test\",\"Recipients\":[\"ann@example.test\"],\"EmlFilePath\":\"" + dir + "eicar.eml\"}", out status);
+			Assert.Contains("\"IsRejected\":true", infected);
+			Assert.Contains("\"SmtpMessage\":\"550 5.7.1 Message quarantined\"", infected);
+			string clean = Post(scan, "{\"Sender\":\"x@sender.test\",\"Recipients\":[\"ann@example.test\"],\"EmlFilePath\":\"" + dir + "clean.eml\"}", out status);
+			Assert.Contains("\"IsRejected\":false", clean);
+			Assert.Contains("\"SmtpCode\":250", clean);
+			Assert.Single(Directory.GetFiles(dir + "MiddleQueue/midlayerqueue")); // the infected one went to the quarantine queue
 		}
 	}
 }
