@@ -1,7 +1,7 @@
 // Stand-in for the Cassini web server library (LANDETRO.Common.Cassini.Server), which is not served.
 // It really serves an ASP.NET application: an ASP.NET application domain is created for the
 // physical folder under the virtual path, and an HttpListener on 127.0.0.1:<port> inside that
-// domain hands every request to HttpRuntime.ProcessRequest. Its own assembly is copied into the
+// domain hands every request to HttpRuntime.ProcessRequest (a folder's address: its default page). Its own assembly is copied into the
 // site's bin folder so that ASP.NET can load it there.
 using System;
 using System.IO;
@@ -128,6 +128,15 @@ namespace LANDETRO.Common.Cassini
 					pathInfo = path.Substring(i);
 					break;
 				}
+			// a folder's address ("/vdir/") serves the folder's default page, as Cassini does
+			string folder = Path.Combine(physicalPath, path.Substring(Math.Min(vdir.Length + 1, path.Length)));
+			if (path.EndsWith("/") && Directory.Exists(folder))
+				foreach (string page in new[] { "default.aspx", "default.htm" })
+					if (File.Exists(Path.Combine(folder, page)))
+					{
+						filePath = path + page;
+						break;
+					}
 		}
 
 		public override string GetUriPath() { return filePath + pathInfo; }

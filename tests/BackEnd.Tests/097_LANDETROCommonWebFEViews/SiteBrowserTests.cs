@@ -23,6 +23,21 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
+		public void SiteAddressOpensTheConsoleAfterLogin()
+		{
+			int port = Start();
+			using (Browser browser = new Browser())
+			{
+				browser.Driver.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/"); // the README's address: the login first
+				browser.Driver.FindElement(By.Name("txtUsername")).SendKeys("root");
+				browser.Driver.FindElement(By.Name("txtPassword")).SendKeys("secret");
+				browser.Driver.FindElement(By.Name("btnSubmit")).Click();
+				browser.Until(d => d.Url.EndsWith("/Configuration/Pages/Default.aspx", StringComparison.OrdinalIgnoreCase));
+				Assert.Equal("root", browser.Driver.FindElement(By.Id("lblUsername")).Text);
+			}
+		}
+
+		[Fact]
 		public void OutlookPluginPageSavesAFieldThroughItsPageMethodAndLoadsItBack()
 		{
 			int port = Start();
