@@ -100,7 +100,7 @@ namespace SelraNix.Configuration
         {
             string script = @"function validateServer(strserver)
             {
-            	var serverregex = /(^[0-9A-Za-z][\\w\\.-]*[0-9A-Za-z]$)|([0-9]{1,3}\\.[0-9]{1,3}\\.[0-9]{1,3}\\.[0-9]{1,3})/;
+            	var serverregex = /(^[0-9A-Za-z][\w\.-]*[0-9A-Za-z]$)|([0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3})/;
             	if (serverregex.test(strserver)==true)
             	{
             		return true;
@@ -187,9 +187,9 @@ namespace SelraNix.Configuration
 	            {return false;}
             }
             strServer= '[' + strServer + ']';
-            document.getElementById(\"""+ textBox.ClientID+@"\"").value = strServer;
+            document.getElementById("""+ textBox.ClientID+@""").value = strServer;
             return true
-            }\r\n";
+            }";
 
 
             return script;
