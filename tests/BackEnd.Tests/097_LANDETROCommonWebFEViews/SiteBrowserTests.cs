@@ -38,6 +38,22 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
+		public void SenderPolicyApplyRunsThePageChecksWithoutAScriptError()
+		{
+			int port = Start();
+			using (Browser browser = new Browser())
+			{
+				browser.LogIn(port, "root", "secret");
+				browser.Driver.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/SenderPolicyFramework.aspx");
+				browser.Driver.ExecuteScript("window.before = 1;");
+				browser.Driver.FindElement(By.CssSelector("input[id$='btnApply']")).Click();
+				// its checks (trm, EnableDisableChildren, ... of the site's common script) ran: no alert of an error, the page posted
+				browser.Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return window.before;") == null);
+				Assert.Contains("IP Exceptions", browser.Driver.PageSource);
+			}
+		}
+
+		[Fact]
 		public void OutlookPluginPageSavesAFieldThroughItsPageMethodAndLoadsItBack()
 		{
 			int port = Start();
