@@ -691,6 +691,8 @@ namespace SelraNix.Configuration
             "\t\treturn true;\t}\r" +
             " return false;\r" +
             "}\r" +
+            "function checkactivenode() { return document.getElementById('" + activenode.ClientID + "').value == '1'; }\r" +
+            "function doApplyLogic() { return validate2() && callWarningPopup('1'); }\r" +
             "</SCRIPT>\r";
 
             if (!this.Page.ClientScript.IsClientScriptBlockRegistered("buttonWarningScripts"))

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using MEC.Configuration.Base;
+using OpenQA.Selenium;
 using Xunit;
 
 namespace BackEnd.Tests.FEViews
@@ -42,6 +44,41 @@ namespace BackEnd.Tests.FEViews
 				Assert.Contains("value=\"proxy.example.test\" name=\"ctl00$ContentPlaceHolder1$pv2$TXB_ProxyServer\"", page);
 				Assert.Contains("value=\"3128\" size=\"6\" name=\"ctl00$ContentPlaceHolder1$pv2$TXB_ProxyPort\"", page);
 				Assert.Contains("value=\"postmaster@example.test\" size=\"40\" name=\"ctl00$ContentPlaceHolder1$pv1$TXB_AdminEmail\"", page);
+			}
+			finally
+			{
+				File.Delete(ini);
+			}
+		}
+
+		[Fact]
+		public void GeneralPageApplyChecksTheProxyInTheBrowserAndSaves()
+		{
+			string ini = Path.Combine(backEnd.Dir, "registrykey.ini");
+			File.Copy(Path.Combine(BackEnd.Tests.RemotingHost.RemotingHostFixture.Root, "bin", "registrykey.ini"), ini, true);
+			try
+			{
+				int port = Start();
+				using (Browser browser = new Browser())
+				{
+					browser.LogIn(port, "root", "secret");
+					string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/general.aspx";
+					browser.Driver.Navigate().GoToUrl(url);
+					// the fields of the other tabs as a user fills them (the updates tab's proxy, the gateway address of Microsoft 365)
+					Func<string, string> set = (fields) => (string)browser.Driver.ExecuteScript("var f = " + fields + "; for (var id in f) { var e = document.querySelector('[id$=\"' + id + '\"]');" +
+						" e.disabled = false; if (e.type == 'checkbox') e.checked = f[id]; else e.value = f[id]; } return '';");
+					set("{CHK_EnableProxy: true, TXB_ProxyServer: 'proxy.example.test', TXB_ProxyPort: '70000', TxbGatewayIps: '8.8.8.8', TXB_AdminEmail: 'admin@example.test'}");
+					browser.Driver.FindElement(By.CssSelector("input[id$='BTNApply']")).Click();
+					// Apply's check (doApplyLogic: the updates tab's validate2) refuses the port
+					Assert.Equal("Enter a proxy port from 1 to 65535.", browser.Until(d => { try { return d.SwitchTo().Alert(); } catch (NoAlertPresentException) { return null; } }).Text);
+					browser.Driver.SwitchTo().Alert().Accept();
+					set("{TXB_ProxyPort: '3128'}");
+					browser.Driver.FindElement(By.CssSelector("input[id$='BTNApply']")).Click();
+					browser.Until(d => d.PageSource.Contains(">Settings saved.</span>"));
+					browser.Driver.Navigate().GoToUrl(url);
+					Assert.Equal("proxy.example.test", browser.Driver.FindElement(By.CssSelector("input[id$='TXB_ProxyServer']")).GetAttribute("value"));
+					Assert.Equal("3128", browser.Driver.FindElement(By.CssSelector("input[id$='TXB_ProxyPort']")).GetAttribute("value"));
+				}
 			}
 			finally
 			{
