@@ -5,8 +5,8 @@
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Literal ID="LBL_Title" runat="server" /><br />
 <asp:Literal ID="LtuEmail" runat="server" /> <asp:TextBox ID="TXB_AddUser" runat="server" />
-<input type="button" id="BtnAddUser" runat="server" value="Add" onclick="AddUser()" /><br />
+<input type="button" id="BtnAddUser" runat="server" value="Add" onclick="addUser()" /><br />
 <asp:ListBox ID="LB_Users" runat="server" Rows="8" SelectionMode="Multiple" />
-<input type="button" id="BtnRemoveUser" runat="server" value="Remove" onclick="RemoveUser()" />
+<input type="button" id="BtnRemoveUser" runat="server" value="Remove" onclick="removeUser()" />
 <input type="hidden" id="hiddenInput4" runat="server" />
 <asp:Label ID="SuffixContainer" runat="server" />
