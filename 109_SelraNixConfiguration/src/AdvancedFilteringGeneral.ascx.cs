@@ -50,6 +50,13 @@ namespace SelraNix.Configuration
 							"\t\treturn true;\r\n" +
 							"}\r\n" +
 							"\r\n" +
+							"function IsRegexValid()\r\n" +
+							"{\r\n" +
+							"\tif (document.getElementById(\"" + ddlTextPart.ClientID + "\").value != \"Matches Regex\")\r\n" +
+							"\t\treturn true;\r\n" +
+							"\ttry { new RegExp(document.getElementById(\"" + txtFreeText.ClientID + "\").value); return true; }\r\n" +
+							"\tcatch (e) { alert('" + StringsProvider1.GetString("/AdvancedFilteringGeneral_ascx.RegexError") + " ' + e.message); return false; }\r\n" +
+							"}\r\n" +
 							"</script>";
 		
 

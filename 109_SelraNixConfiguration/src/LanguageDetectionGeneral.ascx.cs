@@ -31,6 +31,11 @@ namespace SelraNix.Configuration
 			SuffixContainer.Text = MasterClass.getLowContainerHeader();
 			
 			
+			// Apply of LanguageDetection.aspx asks this tab whether a language is chosen when blocking is on
+			Page.ClientScript.RegisterClientScriptBlock(GetType(), "languages", "<script type=\"text/javascript\">\r\n" +
+				"function isAnyLanguageChecked()\r\n{\r\n" +
+				"\tif (!document.getElementById(\"" + chkBlockLanguages.ClientID + "\").checked || document.querySelector(\"#" + cblLanguages.ClientID + " input:checked\") != null)\r\n\t\treturn true;\r\n" +
+				"\talert('" + StringsProvider1.GetString("/HeaderCheckingLanguage_ascx.ChooseLanguageMessage") + "');\r\n\treturn false;\r\n}\r\n</script>");
 		}
 
 		public override void InitPage(string tabId, Object obj, bool postback)

@@ -44,6 +44,8 @@ namespace SelraNix.Configuration
         {
             string strExpire = "";
             this.BtnApply.Attributes.Add("onclick", "return(validateDKIMSettings());");
+            // the code checks what Apply saves (the key file's folder, getDomainToSave): the page refuses nothing before
+            this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "dkim", "function validateDKIMSettings() { return true; }", true);
 
             if (!MasterClass.GetPageLicenseInfo(ref strExpire, FeatureType.Any, this.StringsProvider1))
             {

@@ -196,6 +196,7 @@ namespace SelraNix.Configuration
                 "EnableDisableControl(btnKeywordsRemove, false); \n       " +
                 "EnableDisableControl(btnImport, false); \n       " +
                 "EnableDisableControl(btnExport, false); \n   }\n}\n" +
+                "function setKeywordImportsEnabled() { setBodyControls(); }\n" +
                 "function CheckUpload(elem) {\n" +
                 "    var validExtensions = new Array();\n" +
                 "    validExtensions[0] = 'xml';\n" +

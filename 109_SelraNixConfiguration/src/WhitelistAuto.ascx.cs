@@ -306,6 +306,7 @@ function CheckMaximumValue()
                     
                     //success message fades after 15 secs (15000 millisecs)
                     string tableClean = @"<script type=""text/javascript"">
+function ClearAutoWhiteListLabels() { document.getElementById('" + LbWhitelistAutoRemove.ClientID + @"').innerHTML = ''; }
 setTimeout('ClearAutoWhiteListLabels()', '15000');</script>";
 
                     Page.ClientScript.RegisterClientScriptBlock(GetType(), "clearTimeout", tableClean);

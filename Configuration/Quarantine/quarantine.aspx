@@ -8,6 +8,10 @@
 <html>
 <head runat="server">
   <title>Quarantined items</title>
+  <script type="text/javascript">
+    // the RSS link of a folder (the code's displayRSSLink) opens the page through the navigation, as qsubroot.aspx's does
+    function openLink(pagePath) { var fra = window.parent.frames['fraLeftFrame']; if (fra != null) fra.window.RefreshAndOpen(pagePath); }
+  </script>
 </head>
 <body>
   <form id="Form1" runat="server">

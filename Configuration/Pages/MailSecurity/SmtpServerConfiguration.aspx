@@ -9,6 +9,12 @@
 <html>
 <head runat="server">
   <title></title>
+  <script type="text/javascript">
+    // Save: the code checks the configuration (ValidateConfiguration) and alerts what is wrong (ShowErrorDialog), whose
+    // script then calls restoreActivePanels: the panels are rendered expanded on every answer, so none is to restore
+    function validateInput() { return true; }
+    function restoreActivePanels() { }
+  </script>
 </head>
 <body>
   <form id="form1" runat="server">

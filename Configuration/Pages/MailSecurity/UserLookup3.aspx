@@ -7,6 +7,8 @@
   <title></title>
   <script type="text/javascript">
     function checkLength() { return document.getElementById("TextBox1").value.replace(/\s/g, "") != ""; }
+    // ?OnlyOne: one user may be ticked
+    function UntickOthers(box) { var boxes = document.getElementsByName("UserCheckBox"); for (var i = 0; i < boxes.length; i++) if (boxes[i] != box) boxes[i].checked = false; }
   </script>
 </head>
 <body>

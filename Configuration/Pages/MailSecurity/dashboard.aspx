@@ -33,6 +33,8 @@
     // LoadCentralizationStatus, LoadEmailsLogs, AddEmailToList, LoadAVUpdates, LoadASUpdates, LoadEventLogs, LoadP2ELogs).
     function $e(id) { return document.querySelector('[id$="' + id + '"]'); }
     function failed(err) { document.getElementById('dashMsg').textContent = 'Error: ' + err.get_message(); }
+    // a quarantined e-mail of the logs: its view in a window of its own
+    function ShowQuarInformation(url) { window.open(url, '', 'scrollbars=yes,resizable=yes,height=600,width=800'); }
     function text(id, value) { document.getElementById(id).textContent = value == null ? '' : value; }
     // rows of cells: a cell given as {html: ...} is markup the code-behind made, anything else is text
     function fillTable(id, head, rows) {

@@ -4,7 +4,34 @@
      saves one folder's feed from hId, hEnabled, hInterval and hMaximums. --%>
 <asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
   <me:MEStringsProvider ID="StringsProvider1" runat="server" />
-  <script type="text/javascript">function closeAll() { return true; }</script>
+  <script type="text/javascript">function closeAll() { return true; }
+    // the folder table of the code (tableLabel): Edit opens a folder's row (htmlArray) or the OPML row (opmlContents) once
+    // the open ones are closed (closeAll keeps their values in the hidden fields that Apply posts)
+    function showRow(rowId, index) {
+      if (closeAll() == false) return;
+      document.getElementById(rowId).innerHTML = index < 0 ? opmlContents : htmlArray[index];
+      document.getElementById(index < 0 ? 'sopml' : 's' + index).style.visibility = 'hidden';
+    }
+    function newGuid() {
+      return 'xxxxxxxx-xxxx-4xxx-yxxx-xxxxxxxxxxxx'.replace(/[xy]/g, function (c) { var r = Math.random() * 16 | 0; return (c == 'x' ? r : r & 3 | 8).toString(16); });
+    }
+    // a new private id for a feed: its id field and the uniqueid of its address
+    function generateGuid(idBox, urlBox, check) {
+      idBox.value = newGuid();
+      urlBox.value = urlBox.value.replace(/uniqueid=[^&]*/, 'uniqueid=' + idBox.value);
+    }
+    function generateGuidFromCheckBox(idBox, urlBox, check) {
+      if (check.checked) generateGuid(idBox, urlBox, check);
+    }
+    // Reset all URLs: each folder's feed gets a new id (its closed row and the hidden field that Apply posts)
+    function generateAll() {
+      for (var i = 0; i < htmlArray.length; i++) {
+        var guid = newGuid();
+        htmlArray[i] = htmlArray[i].replace(/[0-9a-f]{8}-[0-9a-f]{4}-[0-9a-f]{4}-[0-9a-f]{4}-[0-9a-f]{12}/gi, guid);
+        document.getElementById('hprivacyguidnew' + i).value = guid;
+      }
+    }
+  </script>
   <asp:Label ID="expiry_label" runat="server" Visible="false" />
   <telerik:RadTabStrip ID="tsTabStrip" runat="server" MultiPageID="RadMultiPage1" SelectedIndex="0">
     <Tabs><telerik:RadTab /></Tabs>
