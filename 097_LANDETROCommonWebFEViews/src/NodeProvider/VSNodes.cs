@@ -15,7 +15,7 @@ namespace SelraNix.NodeProvider
 	/// <summary>
 	/// The navigation nodes of the virus scanning engines: one per engine rule listed in the
 	/// configuration DB (Rule://vse_plugins/plugins, VSE_PLUGIN list: PLUGINRULEID, PLUGININDEX),
-	/// in PLUGININDEX order, each named by its engine id and opening VirusScan.aspx?engine=&lt;engine id&gt;.
+	/// in PLUGININDEX order, each named by its engine id and opening virusscan.aspx?engine=&lt;engine id&gt;.
 	/// </summary>
 	public class VSNodes
 	{
@@ -35,7 +35,7 @@ namespace SelraNix.NodeProvider
 				string engine = ruleId.Substring(ruleId.LastIndexOf('/') + 1).Trim('<', '>');
 				nodes.Add(new NodeList
 				{
-					Value = "VirusScan.aspx?engine=" + engine,
+					Value = "virusscan.aspx?engine=" + engine,
 					Text = engine,
 					ImageUrl = "../img/tree_virus_engine.gif"
 				});
