@@ -1,5 +1,4 @@
 <%@ Page Language="C#" AutoEventWireup="false" Inherits="SelraNix.Quarantine.qSubRoot" %>
-<%@ Register TagPrefix="loc" Namespace="LANDETRO.Common.Web.Localization" Assembly="MailEssentials.StringsProvider" %>
 <%-- Quarantine search page (011 qSubRoot): the folders beside its node with their item counts, quick search by
      address, reason or subject (opens quarantine.aspx?searchuser=/searchreason=/searchsubject=; an empty field is
      refused), new search folder. --%>
@@ -10,7 +9,7 @@
 </head>
 <body>
   <form id="form1" runat="server">
-    <loc:StringsProvider ID="StringsProvider1" runat="server" />
+    <me:MEStringsProvider ID="StringsProvider1" runat="server" />
     <asp:Label ID="ContainerPrefix" runat="server" />
     <asp:Image ID="topleft" runat="server" Visible="false" />
     <asp:Image ID="topright" runat="server" Visible="false" />

@@ -55,6 +55,7 @@ namespace BackEnd.Tests.FEViews
 			string refused = SearchQuarantine(" ", out url);
 			Assert.EndsWith("/Quarantine/qsubroot.aspx", url);
 			Assert.Contains("Address field is empty. Please enter a keyword to search.", refused);
+			Assert.Contains(" of MailGuard ", refused); // the licence message with the product's name (MEStringsProvider)
 
 			string list = SearchQuarantine("alice" + tag, out url);
 			Assert.EndsWith("/Quarantine/quarantine.aspx?searchuser=alice" + tag, url);

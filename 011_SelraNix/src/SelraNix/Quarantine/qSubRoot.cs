@@ -22,7 +22,7 @@ namespace SelraNix.Quarantine
         protected System.Web.UI.WebControls.TextBox reportBox;
         protected System.Web.UI.WebControls.Image topleft;
         protected System.Web.UI.WebControls.Image topright;
-        protected LANDETRO.Common.Web.Localization.StringsProvider StringsProvider1;
+        protected MailEssentials.StringsProvider.MEStringsProvider StringsProvider1;
 		string remotingURI;
 		public IQuarantineStore serverClass;
 		
