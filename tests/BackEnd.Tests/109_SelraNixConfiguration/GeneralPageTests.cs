@@ -67,17 +67,17 @@ namespace BackEnd.Tests.FEViews
 					// the fields of the other tabs as a user fills them (the updates tab's proxy, the gateway address of Microsoft 365)
 					Func<string, string> set = (fields) => (string)browser.Driver.ExecuteScript("var f = " + fields + "; for (var id in f) { var e = document.querySelector('[id$=\"' + id + '\"]');" +
 						" e.disabled = false; if (e.type == 'checkbox') e.checked = f[id]; else e.value = f[id]; } return '';");
-					set("{CHK_EnableProxy: true, TXB_ProxyServer: 'proxy.example.test', TXB_ProxyPort: '70000', TxbGatewayIps: '8.8.8.8', TXB_AdminEmail: 'admin@example.test'}");
+					set("{CHK_EnableProxy: true, TXB_ProxyServer: 'gateway.example.test', TXB_ProxyPort: '70000', TxbGatewayIps: '8.8.8.8', TXB_AdminEmail: 'admin@example.test'}");
 					browser.Driver.FindElement(By.CssSelector("input[id$='BTNApply']")).Click();
 					// Apply's check (doApplyLogic: the updates tab's validate2) refuses the port
 					Assert.Equal("Enter a proxy port from 1 to 65535.", browser.Until(d => { try { return d.SwitchTo().Alert(); } catch (NoAlertPresentException) { return null; } }).Text);
 					browser.Driver.SwitchTo().Alert().Accept();
-					set("{TXB_ProxyPort: '3128'}");
+					set("{TXB_ProxyPort: '8080'}"); // the port as the rules database is laid, which the other general page test expects first
 					browser.Driver.FindElement(By.CssSelector("input[id$='BTNApply']")).Click();
 					browser.Until(d => d.PageSource.Contains(">Settings saved.</span>"));
 					browser.Driver.Navigate().GoToUrl(url);
-					Assert.Equal("proxy.example.test", browser.Driver.FindElement(By.CssSelector("input[id$='TXB_ProxyServer']")).GetAttribute("value"));
-					Assert.Equal("3128", browser.Driver.FindElement(By.CssSelector("input[id$='TXB_ProxyPort']")).GetAttribute("value"));
+					Assert.Equal("gateway.example.test", browser.Driver.FindElement(By.CssSelector("input[id$='TXB_ProxyServer']")).GetAttribute("value"));
+					Assert.Equal("8080", browser.Driver.FindElement(By.CssSelector("input[id$='TXB_ProxyPort']")).GetAttribute("value"));
 				}
 			}
 			finally

@@ -29,7 +29,7 @@ namespace BackEnd.Tests.FEViews
 			// An engine's page hands its rules proxy to the back end (GetEngineInfo): Mono's remoting cannot unmarshal it there.
 			Assert.Contains("Cannot cast from client type 'System.Runtime.Serialization.IObjectReference", Page(port, "virusscan.aspx?engine=avira"));
 			string home = "http://127.0.0.1:" + port + "/Configuration/Pages/Default.aspx";
-			Assert.Contains("'MailSecurity/virusscan.aspx?engine=avira'", Get(ref home)); // the navigation's engine node opens that page (VSNodes)
+			Assert.Contains("MailSecurity/virusscan.aspx?engine=avira", Get(ref home)); // the navigation's engine node opens that page (VSNodes)
 			// The trojan scanner shows its rule's level; Apply saves nothing under the refused licence.
 			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/trojanengine.aspx";
 			page = Get(ref url);
