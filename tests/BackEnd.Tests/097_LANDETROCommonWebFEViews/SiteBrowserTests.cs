@@ -25,6 +25,37 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
+		public void SiteAddressOpensTheConsoleAfterLogin()
+		{
+			int port = Start();
+			using (Browser browser = new Browser())
+			{
+				browser.Driver.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/"); // the README's address: the login first
+				browser.Driver.FindElement(By.Name("txtUsername")).SendKeys("root");
+				browser.Driver.FindElement(By.Name("txtPassword")).SendKeys("secret");
+				browser.Driver.FindElement(By.Name("btnSubmit")).Click();
+				browser.Until(d => d.Url.EndsWith("/Configuration/Pages/Default.aspx", StringComparison.OrdinalIgnoreCase));
+				Assert.Equal("root", browser.Driver.FindElement(By.Id("lblUsername")).Text);
+			}
+		}
+
+		[Fact]
+		public void SenderPolicyApplyRunsThePageChecksWithoutAScriptError()
+		{
+			int port = Start();
+			using (Browser browser = new Browser())
+			{
+				browser.LogIn(port, "root", "secret");
+				browser.Driver.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/SenderPolicyFramework.aspx");
+				browser.Driver.ExecuteScript("window.before = 1;");
+				browser.Driver.FindElement(By.CssSelector("input[id$='btnApply']")).Click();
+				// its checks (trm, EnableDisableChildren, ... of the site's common script) ran: no alert of an error, the page posted
+				browser.Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return window.before;") == null);
+				Assert.Contains("IP Exceptions", browser.Driver.PageSource);
+			}
+		}
+
+		[Fact]
 		public void OutlookPluginPageSavesAFieldTickedBeforeATabSwitchAndLoadsItBack()
 		{
 			int port = Start();
