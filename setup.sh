@@ -105,3 +105,10 @@ jet 014_MECConfigurationServices/config.sql EmailSecurity/Data/avapicfg.mdb
 jet 119_MailEssentialsConfiguration/db/config.sql config.mdb
 jet 016_mesadmin/db/config.sql bin/config.mdb
 jet 114_MECReportingGenerator/db/userlist.sql bin/EmailSecurity/Data/userlist.mdb
+# The anti-virus engines' update folders under the product Path, as the engines' packages lay them: meta/meta.xml with the
+# engine's display name (no vendor updater here), which the auto-update driver (105) reads before it hands an engine's
+# update to the core (the dashboard's update button); kept when there.
+for e in "Avira:Avira AntiVirus" "AVX:BitDefender AntiVirus" "sophos:Sophos AntiVirus"; do
+  mkdir -p "$bin/updater/${e%%:*}/meta"
+  [ -f "$bin/updater/${e%%:*}/meta/meta.xml" ] || echo "<avengine><DisplayName value=\"${e#*:}\"/></avengine>" > "$bin/updater/${e%%:*}/meta/meta.xml"
+done

@@ -1406,7 +1406,7 @@ namespace SelraNix.Configuration
                 "Rule://",
                 "autoupdate",
                 "/"));
-            cId = rule.GetValue("COMPONENTID").ToString();
+            cId = Convert.ToString(rule.GetValue("COMPONENTID"));
             rule.Close();
 
             if (!isDebugMode)

@@ -21,10 +21,18 @@ namespace BackEnd.Tests.AutoUpdate
 		readonly string dir = Path.Combine(Path.GetTempPath(), "audriver" + Guid.NewGuid().ToString("N")) + "/";
 		readonly AppDomain domain;
 
-		public AuDriverTests()
+		public AuDriverTests() : this(NotificationServicesTests.FreePort())
 		{
-			Directory.CreateDirectory(dir + "updater/Avira/meta");
-			File.WriteAllText(dir + "updater/Avira/meta/meta.xml", "<avengine><DisplayName value=\"Avira\"/></avengine>");
+		}
+
+		/// <summary>The domain with the core published on the given port (the dashboard's test publishes the driver there too).</summary>
+		internal AuDriverTests(int port)
+		{
+			foreach (string engine in new[] { "Avira", "AVX", "sophos" })
+			{
+				Directory.CreateDirectory(dir + "updater/" + engine + "/meta");
+				File.WriteAllText(dir + "updater/" + engine + "/meta/meta.xml", "<avengine><DisplayName value=\"" + engine + "\"/></avengine>");
+			}
 			File.Copy(Path.Combine(AttendantServiceTests.Root, "bin", "registrykey.ini"), dir + "registrykey.ini");
 			File.WriteAllText(dir + "app.config",
 				"<configuration><appSettings>" +
@@ -34,7 +42,7 @@ namespace BackEnd.Tests.AutoUpdate
 				"<add key=\"TempPath\" value=\"" + dir + "\"/>" +
 				"</appSettings><system.runtime.remoting><application><service>" +
 				"<wellknown mode=\"Singleton\" type=\"LANDETRO.Common.AutoUpdate.AuCore, landetro.common.autoupdate.aucore\" objectUri=\"AuCore\"/>" +
-				"</service><channels><channel ref=\"tcp\" port=\"" + NotificationServicesTests.FreePort() + "\" bindTo=\"127.0.0.1\"/>" +
+				"</service><channels><channel ref=\"tcp\" port=\"" + port + "\" bindTo=\"127.0.0.1\"/>" +
 				"</channels></application></system.runtime.remoting></configuration>");
 			AppDomainSetup setup = new AppDomainSetup();
 			setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
@@ -48,10 +56,15 @@ namespace BackEnd.Tests.AutoUpdate
 			Directory.Delete(dir, true);
 		}
 
+		internal DriverRunner Runner()
+		{
+			return (DriverRunner)domain.CreateInstanceAndUnwrap(typeof(DriverRunner).Assembly.FullName, typeof(DriverRunner).FullName);
+		}
+
 		[Fact]
 		public void EngineReadFromTheRulesReachesTheLicenceStep_AMissingEngineFailsToReadConfig()
 		{
-			DriverRunner runner = (DriverRunner)domain.CreateInstanceAndUnwrap(typeof(DriverRunner).Assembly.FullName, typeof(DriverRunner).FullName);
+			DriverRunner runner = Runner();
 			string log = runner.Update("AVIRA");
 			Assert.True(log.StartsWith("0\n"), log);
 			Assert.Contains("COMPONENTID: Avira", log);
@@ -75,6 +88,20 @@ namespace BackEnd.Tests.AutoUpdate
 			new ConfigurationService().Init(AttendantServiceTests.Root);
 			RemotingConfiguration.Configure(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, false);   // as the service (080) publishes the core
 			typeof(AuDriver).GetMethod("Init", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(driver, null);
+		}
+
+		/// <summary>Publishes the driver at the URI where the auto-update service (080) publishes it, keeping its trace.</summary>
+		public void Publish(string uri)
+		{
+			Trace.Listeners.Add(new TextWriterTraceListener(log));
+			RemotingServices.Marshal(driver, uri);
+		}
+
+		readonly StringWriter log = new StringWriter();
+
+		public string Log
+		{
+			get { Trace.Flush(); return log.ToString(); }
 		}
 
 		public string Update(string engine)

@@ -4,6 +4,7 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
+using System.Xml;
 using Microsoft.Win32;
 using Xunit;
 using BackEnd.Tests.RemotingHost;
@@ -229,6 +230,27 @@ namespace BackEnd.Tests.FEViews
 			string stats = PageMethod(port, "dashboard.aspx", "LoadQuarantineStatistics", "{}");
 			string malware = Regex.Match(stats, "\"MalwareEmailQuarantineInStore\":\"([1-9][0-9]*)\"").Groups[1].Value;
 			Assert.Contains("\"SpamEmailQuarantineInStore\":\"" + malware + "\"", stats);
+		}
+
+		[Fact]
+		public void DashboardUpdateButtonRunsTheAntiVirusEnginesThroughTheAutoUpdateDriverToTheLicenceStep()
+		{
+			// the driver where the remoting host's client row names it (the auto-update service's port); the folder rule
+			// Rule://autoupdate/ names no engine, so the button runs AVX, Avira and sophos, each stopped by the licence stand-in
+			XmlDocument config = new XmlDocument();
+			config.Load(Path.Combine(RemotingHostFixture.Root, "bin", "ML.Remoting.exe.config"));
+			Uri url = new Uri(((XmlElement)config.SelectSingleNode("//client/wellknown[@type='MEC.AutoUpdate.AuDriver, MEC.autoupdate.audriver']")).GetAttribute("url"));
+			using (AutoUpdate.AuDriverTests service = new AutoUpdate.AuDriverTests(url.Port))
+			{
+				AutoUpdate.DriverRunner driver = service.Runner();
+				driver.Publish(url.AbsolutePath.TrimStart('/'));
+				int port = Start();
+				LogIn(port, "root", "secret");
+				Assert.Equal("{\"d\":null}", PageMethod(port, "dashboard.aspx", "TriggerAVUpdate", "{}"));
+				string log = driver.Log;
+				foreach (string engine in new[] { "AVX", "Avira", "sophos" })
+					Assert.Contains(engine + ": download DOWNLOADUNSUCCESSFUL_KEYINVALID", log);
+			}
 		}
 
 		[Fact]
