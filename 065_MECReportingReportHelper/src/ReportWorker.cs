@@ -159,7 +159,13 @@ namespace MEC.Reporting.ReportHelper
             try
             {
                 MEC.Reporting.Generator.ReportGenerator reportGenerator = new MEC.Reporting.Generator.ReportGenerator();
-                return reportGenerator.GetReportingServers();
+                // its embedded Firebird connection opened and closed on a thread of its own, as the searches' are: closed on
+                // this long-lived remoting thread (or left to the exit's fb_shutdown on the main thread) the engine can spin (README)
+                List<FilterReportingServer> servers = null;
+                Thread thread = new Thread(() => servers = reportGenerator.GetReportingServers());
+                thread.Start();
+                thread.Join();
+                return servers;
             }
             catch (Exception ex)
             {

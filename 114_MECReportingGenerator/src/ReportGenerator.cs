@@ -2587,6 +2587,7 @@ namespace MEC.Reporting.Generator
             try
             {
                 ConnectionManager connection = new ConnectionManager();
+                using (connection.Connection)
                 using (DbCommand cmd = connection.Connection.CreateCommand())
                 {
                     cmd.CommandType = CommandType.Text;

@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using FirebirdSql.Data.FirebirdClient;
 using BackEnd.Tests.RemotingHost;
 using MEC.Reporting.Base;
 using Xunit;
@@ -33,6 +36,19 @@ namespace BackEnd.Tests.ReportManager
 				Assert.True(reporting.DeleteCustomReport(report.Id.ToString()));
 			}
 			Assert.DoesNotContain(reporting.GetCustomReports(), r => r.Name == report.Name);
+		}
+
+		[Fact]
+		public void ReportingServersAreReadWithoutLeavingTheReportingDatabaseAttached()
+		{
+			// the reporting store of the host's settings (config.mdb dledb: Data/REPORTS.FDB); an attachment left open is
+			// detached at exit by fb_shutdown on the main thread, where the engine spun and Enter did not end the program
+			Directory.CreateDirectory(fx.Dir + "Data");
+			FbConnection.CreateDatabase(new FbConnectionStringBuilder { Database = fx.Dir + "Data/REPORTS.FDB", UserID = "SYSDBA", Password = "masterkey", ServerType = FbServerType.Embedded, Pooling = false }.ToString());
+			fx.Get<IReporting>("ReportManager").GetReportingServers();
+			string pid = Directory.GetDirectories("/proc").Select(Path.GetFileName).First(p => { try { return File.ReadAllText("/proc/" + p + "/cmdline").Contains(fx.Dir + "bin/ML.Remoting.exe"); } catch (IOException) { return false; } catch (UnauthorizedAccessException) { return false; } });
+			using (Process ls = Process.Start(new ProcessStartInfo("ls", "-l /proc/" + pid + "/fd") { UseShellExecute = false, RedirectStandardOutput = true }))
+				Assert.DoesNotContain("REPORTS.FDB", ls.StandardOutput.ReadToEnd());
 		}
 	}
 }
