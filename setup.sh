@@ -114,3 +114,10 @@ for a in MEC.ExchangeAgents.LandetroAvRoutingAgent:EmailSecurity SelraNix.Exchan
   ln -sfn ../../bin/data/rclientsettings.xml "${a#*:}/data/rclientsettings.xml"
   echo "<configuration><appSettings><add key=\"ProductPath\" value=\"$(pwd)/${a#*:}\"/></appSettings></configuration>" > "bin/${a%%:*}.dll.config"
 done
+# The anti-virus engines' update folders under the product Path, as the engines' packages lay them: meta/meta.xml with the
+# engine's display name (no vendor updater here), which the auto-update driver (105) reads before it hands an engine's
+# update to the core (the dashboard's update button); kept when there.
+for e in "Avira:Avira AntiVirus" "AVX:BitDefender AntiVirus" "sophos:Sophos AntiVirus"; do
+  mkdir -p "$bin/updater/${e%%:*}/meta"
+  [ -f "$bin/updater/${e%%:*}/meta/meta.xml" ] || echo "<avengine><DisplayName value=\"${e#*:}\"/></avengine>" > "$bin/updater/${e%%:*}/meta/meta.xml"
+done
