@@ -486,7 +486,8 @@ namespace MEC.Configuration
 		/// <summary>
 		/// Stores the shared settings: administrator address and SMTP binding in the general rule,
 		/// proxy in the global auto-update rule, local domains in the anti-spam configuration
-		/// (new ones added, removed ones deleted), the anti-spam group switch.
+		/// (new ones added, removed ones deleted; the malware configuration's copy, the general rule's LOCALDOMAIN
+		/// list, is the page's to write), the anti-spam group switch.
 		/// </summary>
 		public void SetSharedSettingsInfo(SharedSettingsObj sharedSettings)
 		{
@@ -536,17 +537,10 @@ namespace MEC.Configuration
 				{
 					if (!wanted.Exists(d => string.Equals(d.Domain, domain.Domain, StringComparison.OrdinalIgnoreCase)))
 					{
-						// kept in both configuration databases, as LocalDomains.Add writes it
 						using (var command = cfg.GetAntispamConfDb().CreateCommand())
 						{
 							command.CommandText = "DELETE FROM [domain_list] WHERE [id] = ?";
 							command.Parameters.AddWithValue("@p1", domain.Id);
-							command.ExecuteNonQuery();
-						}
-						using (var command = cfg.GetMalwareConfDb().CreateCommand())
-						{
-							command.CommandText = "DELETE FROM [tb_general_localdomain] WHERE [item] = ?";
-							command.Parameters.AddWithValue("@p1", domain.Domain);
 							command.ExecuteNonQuery();
 						}
 					}
@@ -554,7 +548,7 @@ namespace MEC.Configuration
 				foreach (SharedSettingsDomainsObj domain in wanted)
 				{
 					if (!present.Exists(d => string.Equals(d.Domain, domain.Domain, StringComparison.OrdinalIgnoreCase)))
-						cfg.LocalDomains.Add(domain.Domain, domain.Description);
+						((LocalDomainsSettings)cfg.LocalDomains).Add(domain.Domain, domain.Description, false);
 				}
 			}
 		}

@@ -31,6 +31,15 @@ namespace MailEssentials.Configuration.Sections
         /// </summary>
         public override LocalDomain Add(string domain, string description = null)
         {
+            return Add(domain, description, true);
+        }
+
+        /// <summary>
+        /// Adds a local domain to the antispam configuration, and to the malware configuration when withMalware
+        /// (general.aspx writes that one itself, as the general rule's LOCALDOMAIN list).
+        /// </summary>
+        public LocalDomain Add(string domain, string description, bool withMalware)
+        {
             string key = domain.ToLower();
             if (_cache.ContainsKey(key))
             {
@@ -38,7 +47,8 @@ namespace MailEssentials.Configuration.Sections
             }
 
             LocalDomain localDomain = SaveDomain(Configuration.GetAntispamConfDb(), false, domain, description);
-            SaveDomain(Configuration.GetMalwareConfDb(), true, domain);
+            if (withMalware)
+                SaveDomain(Configuration.GetMalwareConfDb(), true, domain);
             _cache.Add(key, localDomain);
             return localDomain;
         }

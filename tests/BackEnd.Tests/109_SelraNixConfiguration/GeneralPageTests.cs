@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using MEC.ConfigurationServices;
 using MEC.Configuration.Base;
 using Xunit;
 
@@ -35,6 +37,9 @@ namespace BackEnd.Tests.FEViews
 					Gen + "CHK_AntiMalware", "on", Gen + "CHK_ContentFiltering", "on", Gen + "CHK_AntiSpam", "on", "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
 				Assert.Contains(">Settings saved.</span>", page);
 				Assert.Equal("postmaster@example.test", backEnd.Get<IRemotingHelper>("RemotingHelper").GetSharedSettingsInfo().AdministratorEmail);
+				// the back end keeps the anti-spam list, the page the general rule's list: each domain once in each
+				IRuleValueList domains = backEnd.Get<IRuleDb>("ConfigurationServices").Read("Rule://general/<General>").GetValueEx("LOCALDOMAIN");
+				Assert.Equal(1, Enumerable.Range(0, domains.Count).Count(i => (string)domains.GetValue("LOCALDOMAIN", i) == "mail.example.test"));
 
 				page = Page(port, "general.aspx");
 				Assert.Contains("<td>mail.example.test</td>", page);
