@@ -66,6 +66,19 @@ using (var fs = System.IO.File.Create("'"$bin"'/Usermanagement.xml"))
 ')
   [ -z "$out" ] || { echo "$out" >&2; exit 1; }
 fi
+# The quarantine's URL, which the user quarantine digest (124) reads through the MECS configuration (040) and links its
+# items to: the post-install wizard stores it (hlp_as2k.SetQuarURL, 040's SetQuarURL) in the configuration back end's
+# quarantine settings (bin/QuarantineSettings.xml); written here the same way, the admin site's address. The spam store
+# folder is left empty, which keeps the saved one (this process is not the program's folder).
+out=$(csharp -r:"$bin/MEC.Configuration.dll" -r:"$bin/MEC.Configuration.Base.dll" -e '
+var backEnd = new MEC.Configuration.RemotingHelper();
+var init = backEnd.Init("'"$bin"'/");
+var qs = backEnd.GetQuarantineSettings();
+qs.GeneralSettings.SpamQuarantineStoreFolder = null;
+qs.UserSettingsObj.QuarantineUrl = "http://127.0.0.1:49000/Configuration/";
+backEnd.SaveQuarantineSettings(qs);
+')
+[ -z "$out" ] || { echo "$out" >&2; exit 1; }
 mkdir -p "$bin/Attendant/Data"
 ln -sfn ../../CSettings.xml "$bin/Attendant/Data/csettings.xml"
 # The admin site's bin (Configuration/bin, copies the build makes of assemblies in bin/): links to bin/, so that the site's

@@ -59,7 +59,7 @@ namespace MEC.Configuration
 			return GetQuarantineSettings().UserSettingsObj;
 		}
 
-		/// <summary>Saves the settings; a spam store folder left empty keeps the saved one.</summary>
+		/// <summary>Saves the settings; a spam store folder or quarantine URL left empty keeps the saved one; the user list without its Delete entries.</summary>
 		public void SaveQuarantineSettings(QuarantineSettingsObj qs)
 		{
 			if (qs == null)
@@ -70,6 +70,12 @@ namespace MEC.Configuration
 				QuarantineSettingsObj toSave = new QuarantineSettingsObj();
 				toSave.GeneralSettings = qs.GeneralSettings ?? new QuarantineSettingsGeneralObj();
 				toSave.UserSettingsObj = qs.UserSettingsObj ?? new QuarantineSettingsUserSettingsObj();
+				// an address the page removed comes as an entry marked Delete: it is no longer kept
+				if (toSave.UserSettingsObj.Emails != null)
+					toSave.UserSettingsObj.Emails.RemoveAll(e => e.ActionToDo == EmailAction.Delete);
+				// the settings page has no field for the quarantine URL (setup and the wizard write it): left empty, the saved one stays
+				if (string.IsNullOrEmpty(toSave.UserSettingsObj.QuarantineUrl) && saved != null && saved.UserSettingsObj != null)
+					toSave.UserSettingsObj.QuarantineUrl = saved.UserSettingsObj.QuarantineUrl;
 				string folder = toSave.GeneralSettings.SpamQuarantineStoreFolder;
 				if (string.IsNullOrEmpty(folder) && saved != null && saved.GeneralSettings != null)
 					folder = saved.GeneralSettings.SpamQuarantineStoreFolder;

@@ -20,6 +20,10 @@ namespace BackEnd.Tests.FEViews
 			int port = Start();
 			LogIn(port, "root", "secret");
 			Assert.Contains("<a href=\"QuarantineSettings.aspx\"><span id=\"ctl00_ContentPlaceHolder1_LbSpamOptions\">Spam Quarantine</span></a>", Page(port, "QuarantineOptionsCategory.aspx"));
+			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
+			QuarantineSettingsObj installed = helper.GetQuarantineSettings();
+			installed.UserSettingsObj.QuarantineUrl = "http://127.0.0.1:49000/Configuration/"; // as setup writes it
+			helper.SaveQuarantineSettings(installed);
 			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/QuarantineSettings.aspx";
 			string page = Get(ref url);
 			page = PostBack(ref url, page, Tabs + "QuarantineSettingsGeneral1$TxtDaysToHoldQuarantine", "45",
@@ -31,9 +35,20 @@ namespace BackEnd.Tests.FEViews
 			page = Get(ref url);
 			Assert.Contains("value=\"45\"", page);
 			Assert.Matches("QuarantineSettingsUserSettings1_CbSendAtIntervals\" type=\"checkbox\"[^>]*checked=\"checked\"", page);
-			QuarantineSettingsObj saved = backEnd.Get<IRemotingHelper>("RemotingHelper").GetQuarantineSettings();
+			QuarantineSettingsObj saved = helper.GetQuarantineSettings();
 			Assert.Equal(45, saved.GeneralSettings.EmailRetention);
 			Assert.Equal(1, saved.UserSettingsObj.UserToReceiveReport);
+			Assert.Equal("http://127.0.0.1:49000/Configuration/", saved.UserSettingsObj.QuarantineUrl); // the page has no field for it
+			Assert.Matches("value=\"1\" checked=\"checked\" /><label [^>]*>Only the users in the list<", page); // as the digest reads 1
+
+			// two addresses saved, one removed (the page's script lists it in HfDeleteEmails): the other stays
+			const string User = Tabs + "QuarantineSettingsUserSettings1$";
+			page = PostBack(ref url, page, User + "RlbEmails_items", "Add\tann@example.com\nAdd\tbob@example.com\n", Tabs + "BTNApply", "Apply");
+			page = PostBack(ref url, Get(ref url), User + "RlbEmails_items", "Add\tann@example.com\n", User + "HfDeleteEmails", "bob@example.com;", Tabs + "BTNApply", "Apply");
+			Assert.Contains("Settings saved.", page);
+			page = Get(ref url);
+			Assert.Matches(">\\s*ann@example.com\\s*</option>", page);
+			Assert.DoesNotContain("bob@example.com", page);
 		}
 
 		[Fact]
