@@ -17,6 +17,14 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
+		/// <summary>
+		/// The encodings in the order of the disclaimer page's radio buttons, whose index the page sends and reads as
+		/// DisclaimerEncoding (HTML: UTF-8, HTML encoding, the e-mail's character set; text: UTF-8, the e-mail's
+		/// character set); a mode the page does not offer (placeholders) reads as UTF-8.
+		/// </summary>
+		private static readonly HtmlEncodingMode[] A_HtmlEncodings = { HtmlEncodingMode.ConvertToUtf8, HtmlEncodingMode.UseHtmlEncoding, HtmlEncodingMode.UseEmailCharacterSet };
+		private static readonly TextEncodingMode[] A_TextEncodings = { TextEncodingMode.ConvertToUtf8, TextEncodingMode.UseEmailCharacterSet };
+
 		public List<DisclaimerObj> GetDisclaimerList()
 		{
 			List<DisclaimerObj> result = new List<DisclaimerObj>();
@@ -66,8 +74,8 @@ namespace MEC.Configuration
 				disclaimer.Position = disclaimerInfo.Position == BaseDisclaimerPosition.Top ? SectionDisclaimerPosition.Top : SectionDisclaimerPosition.Bottom;
 				disclaimer.Html = disclaimerInfo.HTML ?? string.Empty;
 				disclaimer.Text = disclaimerInfo.Text ?? string.Empty;
-				disclaimer.HtmlEncoding = HtmlEncodingMode.ConvertToUtf8;
-				disclaimer.TextEncoding = TextEncodingMode.ConvertToUtf8;
+				disclaimer.HtmlEncoding = A_HtmlEncodings[(int)disclaimerInfo.HTMLEncoding];
+				disclaimer.TextEncoding = A_TextEncodings[(int)disclaimerInfo.TextEncoding];
 
 				A_DeleteDisclaimerExclusions(configuration, disclaimer.Id);
 				foreach (DisclaimerExclusion exclusion in disclaimerInfo.Exclusions)
@@ -147,9 +155,9 @@ namespace MEC.Configuration
 				UserOrGroupOrDomain = disclaimer.DisclaimerTarget,
 				Position = disclaimer.Position == SectionDisclaimerPosition.Top ? BaseDisclaimerPosition.Top : BaseDisclaimerPosition.Bottom,
 				HTML = disclaimer.Html,
-				HTMLEncoding = DisclaimerEncoding.utf8,
+				HTMLEncoding = (DisclaimerEncoding)Math.Max(0, Array.IndexOf(A_HtmlEncodings, disclaimer.HtmlEncoding)),
 				Text = disclaimer.Text,
-				TextEncoding = DisclaimerEncoding.utf8
+				TextEncoding = (DisclaimerEncoding)Math.Max(0, Array.IndexOf(A_TextEncodings, disclaimer.TextEncoding))
 			};
 			obj.TypeText = obj.Type.ToString();
 			obj.PositionText = obj.Position.ToString();

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace BackEnd.Tests.FEViews
@@ -55,8 +56,14 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("Name of the disclaimer", Page(port, "Disclaimer.aspx?Id=new"));
 			Assert.Contains("\"Name\":\"New disclaimer\"", PageMethod(port, "Disclaimer.aspx", "Load", "{}"));
 			PageMethod(port, "Disclaimer.aspx", "Save", "{\"name\":\"Legal\",\"type\":0," +
-				"\"userGroupOrDomain\":\"example.com\",\"position\":2,\"html\":\"x\",\"HTMLEncoding\":0,\"plainText\":\"y\",\"plainTextEncoding\":0,\"exclusions\":\"\"}");
-			Assert.Contains("\"Name\":\"Legal\"", PageMethod(port, "DisclaimerList.aspx", "LoadList", "{}"));
+				"\"userGroupOrDomain\":\"example.com\",\"position\":2,\"html\":\"x\",\"HTMLEncoding\":2,\"plainText\":\"y\",\"plainTextEncoding\":1,\"exclusions\":\"\"}");
+			string list = PageMethod(port, "DisclaimerList.aspx", "LoadList", "{}");
+			Assert.Contains("\"Name\":\"Legal\"", list);
+			// the encodings chosen (the page's radio indexes: HTML as the e-mail, text as the e-mail) are read back
+			Page(port, "Disclaimer.aspx?Id=" + Regex.Match(list, "\"Id\":(\\d+)").Groups[1].Value);
+			string legal = PageMethod(port, "Disclaimer.aspx", "Load", "{}");
+			Assert.Contains("\"HTMLEncoding\":2,", legal);
+			Assert.Contains("\"TextEncoding\":1,", legal);
 		}
 		[Fact]
 		public void ContentFilteringPagesCheckAndSaveRulesOfTheRulesDatabase()
