@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using MEC.ConfigurationServices;
 using MEC.Configuration.Base;
 using OpenQA.Selenium;
 using Xunit;
@@ -44,6 +46,9 @@ namespace BackEnd.Tests.FEViews
 					System.Threading.Thread.Sleep(200);
 				Assert.NotEqual(before, refresh());
 				Assert.Equal("postmaster@example.test", backEnd.Get<IRemotingHelper>("RemotingHelper").GetSharedSettingsInfo().AdministratorEmail);
+				// the back end keeps the anti-spam list, the page the general rule's list: each domain once in each
+				IRuleValueList domains = backEnd.Get<IRuleDb>("ConfigurationServices").Read("Rule://general/<General>").GetValueEx("LOCALDOMAIN");
+				Assert.Equal(1, Enumerable.Range(0, domains.Count).Count(i => (string)domains.GetValue("LOCALDOMAIN", i) == "mail.example.test"));
 
 				page = Page(port, "general.aspx");
 				Assert.Contains("<td>mail.example.test</td>", page);
