@@ -90,10 +90,10 @@ fi
 # Data, and Temp: the product folder's temporary folder (the store scan writes its threat reports there)
 mkdir -p Data Temp
 mono bin/LogsFDBCreator.exe
-# the report manager's definitions (kept when there: custom reports are saved into it)
-for f in MECES_Reporting.xml MECES_Reporting_Upg.xml; do
-  [ -f "Data/$f" ] || cp "099_MECReportingUtilities/Data/$f" Data/
-done
+# the report manager's definitions (kept when there: custom reports are saved into it) and the shipped ones of this
+# version (always laid: the report manager brings the predefined reports of a newer version into the kept file)
+[ -f Data/MECES_Reporting.xml ] || cp 099_MECReportingUtilities/Data/MECES_Reporting.xml Data/
+cp 099_MECReportingUtilities/Data/MECES_Reporting_Upg.xml Data/
 # The Jet (Access) databases: SQLite files that the Jet stand-in (stubs/Microsoft.Jet.OLEDB) opens at the paths the code
 # names, laid from the scripts that ship with their parts, as the installer lays its databases (kept when there).
 jet() { mkdir -p "$(dirname "$2")"; [ -f "$2" ] || sqlite3 "$2" < "$1"; }

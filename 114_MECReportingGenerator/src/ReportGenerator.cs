@@ -22,8 +22,8 @@ namespace MEC.Reporting.Generator
 
         //Manage Database Reports Queries
         private ReportUtils reportUtils;
-        private string spamTableName = " aldafen_spam";
-        private string malwareTableName = " aldafen_malware";
+        private string spamTableName = " meces_spam";
+        private string malwareTableName = " meces_malware";
         private string culture = "en";
 
         //reporting helper 
@@ -52,8 +52,8 @@ namespace MEC.Reporting.Generator
                 //Quoted table names for Firebird
                 if (connectionManager.ReportDB == REPORTDB.FIREBIRD)
                 {
-                    this.spamTableName = " \"aldafen_spam\"";
-                    this.malwareTableName = " \"aldafen_malware\"";
+                    this.spamTableName = " \"meces_spam\"";
+                    this.malwareTableName = " \"meces_malware\"";
                 }
 
                 //Initilizing the Report Utils

@@ -1,7 +1,7 @@
 /*
- * Writes report entries into the reporting database that Setup names: the message, its sender and recipients
- * (addresses kept once in meces_users) and its threats (reasons kept once in meces_blockreasons), in one
- * transaction per entry. ReportReader reads the oldest entries back (a node sends them to the reporting host)
+ * Writes report entries into the reporting database that Setup names: the message, its server (kept once in
+ * aldafen_servers), its sender and recipients (addresses kept once in meces_users) and its threats (reasons kept once
+ * in meces_blockreasons), in one transaction per entry. ReportReader reads the oldest entries back (a node sends them to the reporting host)
  * and deletes the ones sent.
  */
 using System;
@@ -121,6 +121,8 @@ namespace MailEssentials.Reporting
 					Q("meces_processed"), Q("uniqueguid"), Q("datetime"), Q("direction"), Q("messageid"), Q("size"), Q("subject")),
 				id, entry.ScanDateTime, (int)entry.Direction, Cut(entry.MessageId), (int)Math.Min(entry.Size, int.MaxValue), Cut(entry.Subject)))
 				command.ExecuteNonQuery();
+			if (!string.IsNullOrEmpty(entry.ServerName))
+				IdOf(connection, transaction, ReportingDataAccessLayerFactory.ServersTable, "servername", Cut(entry.ServerName), null);
 
 			if (entry.Sender != null && !string.IsNullOrEmpty(entry.Sender.Address))
 				InsertUser(connection, transaction, id, entry.Sender, SenderType);

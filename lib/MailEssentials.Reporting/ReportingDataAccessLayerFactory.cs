@@ -3,7 +3,8 @@
  * The schema is the one the reports, the search and the migration tool read: meces_processed (one row per
  * message), meces_users (e-mail addresses, local or not), meces_emailusers (sender type 2 / recipient type 1
  * of each message), meces_spam and meces_malware (threats, reasons in meces_blockreasons) and
- * landetro_dle_db_version. Firebird names are quoted lower case, as the search queries them.
+ * landetro_dle_db_version; beside them aldafen_servers (id, name of each server whose entries were written), which
+ * the report generator lists for its server filter. Firebird names are quoted lower case, as the search queries them.
  */
 using System;
 using System.Data.Common;
@@ -34,6 +35,9 @@ namespace MailEssentials.Reporting
 			"landetro_dle_db_version", "meces_blockreasons", "meces_emailusers", "meces_malware", "meces_processed", "meces_spam", "meces_users"
 		};
 
+		/// <summary>Not in Tables, against which the migration tool (033) checks an older database: laid by InitializeBackend alone.</summary>
+		internal const string ServersTable = "aldafen_servers";
+
 		public static IReportingDataAccessLayerFactory UsingFirebird(string databasePath)
 		{
 			if (string.IsNullOrEmpty(databasePath))
@@ -54,6 +58,8 @@ namespace MailEssentials.Reporting
 
 		protected abstract string[] TableDefinitions { get; }
 
+		protected abstract string ServersDefinition { get; }
+
 		protected abstract bool TableExists(DbConnection connection, string table);
 
 		public virtual void InitializeBackend()
@@ -70,6 +76,8 @@ namespace MailEssentials.Reporting
 						Execute(connection, string.Format("INSERT INTO {0} ({1}, {2}) VALUES ('reporting', {3})",
 							Quote(Tables[i]), Quote("id"), Quote("version"), SchemaVersion));
 				}
+				if (!TableExists(connection, ServersTable))
+					Execute(connection, string.Format(ServersDefinition, Quote(ServersTable)));
 			}
 		}
 
@@ -149,6 +157,11 @@ namespace MailEssentials.Reporting
 				}
 			}
 
+			protected override string ServersDefinition
+			{
+				get { return "CREATE TABLE {0} (\"id\" INTEGER NOT NULL PRIMARY KEY, \"servername\" VARCHAR(255) CHARACTER SET UTF8 NOT NULL)"; }
+			}
+
 			protected override bool TableExists(DbConnection connection, string table)
 			{
 				using (DbCommand command = connection.CreateCommand())
@@ -199,6 +212,11 @@ namespace MailEssentials.Reporting
 						"CREATE TABLE {0} ([emailaddress] nvarchar(255) NOT NULL, [id] int NOT NULL PRIMARY KEY, [islocal] bit)"
 					};
 				}
+			}
+
+			protected override string ServersDefinition
+			{
+				get { return "CREATE TABLE {0} ([id] int NOT NULL PRIMARY KEY, [servername] nvarchar(255) NOT NULL)"; }
 			}
 
 			protected override bool TableExists(DbConnection connection, string table)
