@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace MEC.Sid
 {
@@ -63,6 +64,16 @@ namespace MEC.Sid
 					}
 				}
 				return sb.Append(")").ToString();
+			}
+
+			/// <summary>Whether a mailbox outside a directory meets the conditions: the name condition's pattern ("*" any text,
+			/// \XX an escaped character) matches its alias, address or display name; it has no account state to test.</summary>
+			internal bool Matches(params string[] names)
+			{
+				IEnumerable<bool> met = filters.Select(f => f.Key != ADFilters.Alias_ProxyAddress_Mail_DisplayName || names.Any(n => Regex.IsMatch(n ?? "",
+					"^" + string.Join(".*", f.Value.Split('*').Select(p => Regex.Escape(Regex.Replace(p, @"\\([0-9a-fA-F]{2})", m => ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString())))) + "$",
+					RegexOptions.IgnoreCase)));
+				return op == ADOperator.AND ? met.All(m => m) : met.Any(m => m);
 			}
 		}
 
@@ -352,13 +363,25 @@ namespace MEC.Sid
 		#endregion
 
 		#region directory search
-		/// <summary>Mailbox users that match the filter, with the selected properties; none without a domain.</summary>
+		/// <summary>Mailbox users that match the filter, with the selected properties; without a domain the mailboxes that
+		/// GetAllNonTrustedMailboxes finds (the EWS store's), each named by the machine's account of its alias where there is one.</summary>
 		public static List<ADItem> GetADItems(FilterLogic filter, ObjectClassLogic objectClass, SelectPopertiesCollection properties, int maxResults, string searchRoot)
 		{
 			List<ADItem> items = new List<ADItem>();
 			string domain = DomainName();
 			if (domain == null)
-				return items;
+			{
+				List<UnixAccount> accounts = UnixAccounts();
+				foreach (string mail in GetAllNonTrustedMailboxes(-1, searchRoot))
+				{
+					string alias = mail.Substring(0, mail.IndexOf('@'));
+					UnixAccount account = accounts.FirstOrDefault(a => !a.IsGroup && string.Equals(a.Name, alias, StringComparison.OrdinalIgnoreCase));
+					string name = account != null && account.FullName != "" ? account.FullName : alias;
+					if (filter.Matches(alias, mail, name))
+						items.Add(new ADItem { DisplayName = name, PrimarySmtpEmail = mail });
+				}
+				return maxResults > 0 ? items.Take(maxResults).ToList() : items;
+			}
 			string[] ldapProps = properties.Properties.Select(p => p == SelectProperties.Display_Name ? "displayName" : "mail").ToArray();
 			using (DirectoryEntry root = new DirectoryEntry(string.IsNullOrEmpty(searchRoot) ? "LDAP://" + domain : searchRoot))
 			using (DirectorySearcher searcher = new DirectorySearcher(root, "(&" + objectClass.ToLdap() + filter.ToLdap() + ")", ldapProps))
