@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Security;
+using System.Net;
 using System.Web;
 using DevExpress.XtraReports.UI;
 
@@ -475,6 +476,8 @@ namespace MEC.Reporting.Base
         }
     }
 
+    // The SQL parts are kept HTML-encoded through WebUtility: Mono's HttpUtility puts the web configuration system in
+    // place of the domain's own, so a back-end domain that loaded report definitions read its app settings blank.
     [Serializable]
     public class Query
     {
@@ -484,8 +487,8 @@ namespace MEC.Reporting.Base
         /// </summary>
         public string Select
         {
-            get { return HttpUtility.HtmlDecode(select); }
-            set { select = HttpUtility.HtmlEncode(value); }
+            get { return WebUtility.HtmlDecode(select); }
+            set { select = WebUtility.HtmlEncode(value); }
         }
         
         private Where where = null;
@@ -504,8 +507,8 @@ namespace MEC.Reporting.Base
         /// </summary>
         public string GroupBy
         {
-            get { return HttpUtility.HtmlDecode(groupBy); }
-            set { groupBy = HttpUtility.HtmlEncode(value); }
+            get { return WebUtility.HtmlDecode(groupBy); }
+            set { groupBy = WebUtility.HtmlEncode(value); }
         }
 
         private string orderBy = string.Empty;
@@ -514,8 +517,8 @@ namespace MEC.Reporting.Base
         /// </summary>
         public string OrderBy
         {
-            get { return HttpUtility.HtmlDecode(orderBy); }
-            set { orderBy = HttpUtility.HtmlEncode(value); }
+            get { return WebUtility.HtmlDecode(orderBy); }
+            set { orderBy = WebUtility.HtmlEncode(value); }
         }
 
         private string selectGroupBy = string.Empty;
@@ -524,8 +527,8 @@ namespace MEC.Reporting.Base
         /// </summary>
         public string SelectGroupBy
         {
-            get { return HttpUtility.HtmlDecode(selectGroupBy); }
-            set { selectGroupBy = HttpUtility.HtmlEncode(value); }
+            get { return WebUtility.HtmlDecode(selectGroupBy); }
+            set { selectGroupBy = WebUtility.HtmlEncode(value); }
         }
     }
 
@@ -538,8 +541,8 @@ namespace MEC.Reporting.Base
         /// </summary>
         public string Direction
         {
-            get { return HttpUtility.HtmlDecode(direction); }
-            set { direction = HttpUtility.HtmlEncode(value); }
+            get { return WebUtility.HtmlDecode(direction); }
+            set { direction = WebUtility.HtmlEncode(value); }
         }
 
         private string email = string.Empty;
@@ -548,8 +551,8 @@ namespace MEC.Reporting.Base
         /// </summary>
         public string Email
         {
-            get { return HttpUtility.HtmlDecode(email); }
-            set { email = HttpUtility.HtmlEncode(value); }
+            get { return WebUtility.HtmlDecode(email); }
+            set { email = WebUtility.HtmlEncode(value); }
         }
 
         private string date = string.Empty;
@@ -558,8 +561,8 @@ namespace MEC.Reporting.Base
         /// </summary>
         public string Date
         {
-            get { return HttpUtility.HtmlDecode(date); }
-            set { date = HttpUtility.HtmlEncode(value); }
+            get { return WebUtility.HtmlDecode(date); }
+            set { date = WebUtility.HtmlEncode(value); }
         }
         
         private string serverId = string.Empty;
@@ -568,8 +571,8 @@ namespace MEC.Reporting.Base
         /// </summary>
         public string ServerId
         {
-            get { return HttpUtility.HtmlDecode(serverId); }
-            set { serverId = HttpUtility.HtmlEncode(value); }
+            get { return WebUtility.HtmlDecode(serverId); }
+            set { serverId = WebUtility.HtmlEncode(value); }
         }
     }
     

@@ -1081,7 +1081,7 @@ namespace MEC.Reporting.Generator
                 }
                 
                 //Adding the Direction rows for each type of email direction
-                foreach (FILTER_DIRECTION direction in Enum.GetValues(typeof(FILTER_DIRECTION)))
+                foreach (FILTER_DIRECTION direction in Enum.GetValues(typeof(FILTER_DIRECTION)).Cast<FILTER_DIRECTION>().Distinct())
                 {
                     dsEmailBlocked.ViewEmailsBlockedRow row = ds.ViewEmailsBlocked.NewViewEmailsBlockedRow();
                     if (direction == FILTER_DIRECTION.INBOUND)
@@ -1498,7 +1498,7 @@ namespace MEC.Reporting.Generator
                 }
             
                 //Adding the summary to the ds
-                foreach (FILTER_DIRECTION direction in Enum.GetValues(typeof(FILTER_DIRECTION)))
+                foreach (FILTER_DIRECTION direction in Enum.GetValues(typeof(FILTER_DIRECTION)).Cast<FILTER_DIRECTION>().Distinct())
                 {
                     if (direction == FILTER_DIRECTION.INBOUND)
                     {
@@ -1947,7 +1947,7 @@ namespace MEC.Reporting.Generator
                         adapter.Fill(dsData);
 
                         // Adding raw plugins readings.
-                        foreach (ANTISPAM plugin in Enum.GetValues(typeof(ANTISPAM)))
+                        foreach (ANTISPAM plugin in Enum.GetValues(typeof(ANTISPAM)).Cast<ANTISPAM>().Distinct())
                         {
                             dsSpamFilterGraph.RawDataRow row = ds.RawData.NewRawDataRow();
                             row.pluginId = Convert.ToInt32(plugin);
@@ -2518,7 +2518,7 @@ namespace MEC.Reporting.Generator
             QueryValues qv = new QueryValues();
             List<QueryValues> list = new List<QueryValues>();
 
-            foreach (FILTER_DIRECTION direction in Enum.GetValues(typeof(FILTER_DIRECTION)))
+            foreach (FILTER_DIRECTION direction in Enum.GetValues(typeof(FILTER_DIRECTION)).Cast<FILTER_DIRECTION>().Distinct())
             {
                 qv = new QueryValues();
                 switch (direction)
