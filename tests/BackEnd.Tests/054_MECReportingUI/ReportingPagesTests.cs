@@ -29,21 +29,21 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
-		public void CustomReportIsSavedListedAndGeneratedWithoutRows()
+		public void CustomReportOfAShippedReportIsSavedListedReopenedAndGeneratedWithoutRows()
 		{
 			IReporting reporting = backEnd.Get<IReporting>("ReportManager");
 			FullReporting before = reporting.GetFullReporting();
-			Report traffic = new Report { Id = "traffic", Name = "Traffic", ReportType = REPORTTYPE.EmailDirection };
-			traffic.Filter.Date = true;
-			Assert.True(reporting.UpdateReport(traffic));
 			try
 			{
 				int port = Start();
 				LogIn(port, "root", "secret");
 				string url = ReportSite(port, "CustomReport.aspx");
 				string page = Get(ref url);
+				Assert.Contains("value=\"EmailDirection\">Email direction</option>", page); // a shipped report of Data/MECES_Reporting.xml
 				string name = "Weekly " + Guid.NewGuid().ToString("N");
-				page = PostBack(ref url, page, "txtReportName", name, "DdlReportList", "traffic", "DdlDateRange", "3", "ddlFileType", "4", "output", "rdbSendByEmail", "btnSave", "Save");
+				string refused = PostBack(ref url, page, "txtReportName", name, "DdlReportList", "EmailDirection", "chkSchedule", "on", "output", "rdbSendByEmail", "txtSendByEmail", "boss", "btnSave", "Save");
+				Assert.Contains("<span id=\"lbError\">The e-mail address is not valid.</span>", refused);
+				page = PostBack(ref url, page, "txtReportName", name, "DdlReportList", "EmailDirection", "DdlDateRange", "3", "ddlFileType", "4", "output", "rdbSendByEmail", "btnSave", "Save");
 				Assert.Contains("/ReportSite/ReportList.aspx?CustomSaved=true", url);
 				CustomReport saved = reporting.GetCustomReports().Find(r => r.Name == name);
 				Assert.Contains("CustomReport.aspx?id=" + saved.Id + "'>" + name + "</a>", page);
@@ -51,6 +51,7 @@ namespace BackEnd.Tests.FEViews
 
 				url = ReportSite(port, "CustomReport.aspx?id=" + saved.Id);
 				page = Get(ref url);
+				Assert.Contains("<option selected=\"selected\" value=\"EmailDirection\">", page); // reopened with its base report
 				page = PostBack(ref url, page, "output", "rdbSendByEmail", "BtnGetCustomReport", "Generate");
 				page = Tick(ref url, page, "tmrGenerateCustom");
 				Assert.Contains("/ReportSite/viewreport.aspx?id=", url);

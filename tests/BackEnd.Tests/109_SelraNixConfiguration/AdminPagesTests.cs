@@ -294,7 +294,22 @@ namespace BackEnd.Tests.FEViews
 			page = Get(ref url);
 			page = PostBack(ref url, page, "TextBox1", "root", "BtnSearch", "Search");
 			Assert.Contains("id=\"usersList\"", page);
-			Assert.Equal("{\"d\":[]}", PageMethod(port, "MailBoxLookUp.aspx", "SearchUsers", "{\"searchText\":\"root\"}"));
+			// the mailbox look-up finds the EWS store's mailboxes by name (the store folder of the program's folder, EWSStore)
+			string tag = "mb" + Guid.NewGuid().ToString("N").Substring(0, 6), store = Path.GetFullPath("EWSStore");
+			string[] boxes = { tag + "ann@corp.test", tag + "bob@corp.test", "x" + Guid.NewGuid().ToString("N") + "@corp.test" };
+			foreach (string box in boxes)
+				Directory.CreateDirectory(Path.Combine(store, box));
+			try
+			{
+				Assert.Equal("{\"d\":[{\"__type\":\"MEC.Sid.ADItem\",\"DisplayName\":\"" + tag + "ann\",\"PrimarySmtpEmail\":\"" + tag + "ann@corp.test\"}," +
+					"{\"__type\":\"MEC.Sid.ADItem\",\"DisplayName\":\"" + tag + "bob\",\"PrimarySmtpEmail\":\"" + tag + "bob@corp.test\"}]}",
+					PageMethod(port, "MailBoxLookUp.aspx", "SearchUsers", "{\"searchText\":\"" + tag.ToUpperInvariant() + "\"}"));
+			}
+			finally
+			{
+				foreach (string box in boxes)
+					Directory.Delete(Path.Combine(store, box));
+			}
 		}
 
 		[Fact]
