@@ -301,8 +301,8 @@ namespace BackEnd.Tests.FEViews
 				Directory.CreateDirectory(Path.Combine(store, box));
 			try
 			{
-				Assert.Equal("{\"d\":[{\"__type\":\"MEC.Sid.ADItem\",\"DisplayName\":\"" + tag + "ann\",\"PrimarySmtpEmail\":\"" + tag + "ann@corp.test\"}," +
-					"{\"__type\":\"MEC.Sid.ADItem\",\"DisplayName\":\"" + tag + "bob\",\"PrimarySmtpEmail\":\"" + tag + "bob@corp.test\"}]}",
+				Assert.Equal("{\"d\":[{\"DisplayName\":\"" + tag + "ann\",\"PrimarySmtpEmail\":\"" + tag + "ann@corp.test\"}," +
+					"{\"DisplayName\":\"" + tag + "bob\",\"PrimarySmtpEmail\":\"" + tag + "bob@corp.test\"}]}",
 					PageMethod(port, "MailBoxLookUp.aspx", "SearchUsers", "{\"searchText\":\"" + tag.ToUpperInvariant() + "\"}"));
 			}
 			finally
