@@ -21,6 +21,9 @@ namespace BackEnd.Tests.SmtpWebHookApi
 		public void Start(string baseAddress)
 		{
 			RemotingConfiguration.Configure(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, false);
+			// the scan engine stand-in is in the product's bin/, beside the hook, not in the tests' folder
+			AppDomain.CurrentDomain.AssemblyResolve += (o, e) => e.Name.StartsWith("GFISCANSLib,")
+				? System.Reflection.Assembly.LoadFrom(Path.Combine(BackEnd.Tests.RemotingHost.RemotingHostFixture.Root, "bin", "GFISCANSLib.dll")) : null;
 			app = WebApp.Start<smtpWebHookApi.Startup>(baseAddress);
 		}
 
