@@ -102,7 +102,7 @@ namespace MEC.Reporting.ReportHelper
                 {
                     providerName = "FirebirdSql.Data.FirebirdClient";
                     reportDB = REPORTDB.FIREBIRD;
-                    connectionString = string.Format("User=SYSDBA;Password=masterkey;Database={0};DataSource=127.0.0.1;Port=3050;Dialect=3;Charset=NONE;Connection lifetime=15;Pooling=true;MinPoolSize=0;MaxPoolSize=50;Packet Size=8192;ServerType=1", cfgDb.FirebirdPath);
+                    connectionString = string.Format("User=SYSDBA;Password=masterkey;Database={0};DataSource=127.0.0.1;Port=3050;Dialect=3;Charset=NONE;Connection lifetime=15;Pooling=true;MinPoolSize=0;MaxPoolSize=50;Packet Size=8192;ServerType=1;Application Name=Reporting", cfgDb.FirebirdPath);
                     Log.SaveToLog("User=SYSDBA;Password=****;Database={0};DataSource=127.0.0.1;Port=3050;Dialect=3;Charset=NONE;Connection lifetime=15;Pooling=true;MinPoolSize=0;MaxPoolSize=50;Packet Size=8192;ServerType=1");
                 }
                

@@ -97,7 +97,7 @@ namespace MEC.Reporting.Utilities
                     // not pooled, as the other embedded Firebird connections: a pooled one is detached later on the pool's timer
                     // thread or at exit, where the Firebird 3.0 engine can spin for good (README)
                     connectionString = string.Format("User=SYSDBA;Password=masterkey;Database={0};DataSource=127.0.0.1;Port=3050;Dialect=3;"
-                        + "Charset=NONE;Connection lifetime=15;Pooling=false;MinPoolSize=0;MaxPoolSize=50;Packet Size=8192;ServerType=1",
+                        + "Charset=NONE;Connection lifetime=15;Pooling=false;MinPoolSize=0;MaxPoolSize=50;Packet Size=8192;ServerType=1;Application Name=Reporting",
                         settings.FirebirdPath);
 
                     Log.SaveToLog("User=SYSDBA;Password=****;Database={0};DataSource=127.0.0.1;Port=3050;Dialect=3;Charset=NONE;Connection lifetime=15;Pooling=false;MinPoolSize=0;MaxPoolSize=50;Packet Size=8192;ServerType=1");

@@ -31,7 +31,8 @@ namespace MEC.Configuration
 				UserID = "SYSDBA",
 				Password = "masterkey",
 				ServerType = FbServerType.Embedded,
-				Pooling = false
+				Pooling = false,
+				ApplicationName = "RemotingHelper" // named, as QuarStoreFB's FbStore says why
 			}.ToString());
 			connection.Open();
 			return connection;

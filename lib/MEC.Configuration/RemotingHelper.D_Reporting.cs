@@ -45,6 +45,7 @@ namespace MEC.Configuration
 					builder.Database = rSettings.FirebirdPath;
 					builder.ServerType = FbServerType.Embedded;
 					builder.Pooling = false;
+					builder.ApplicationName = "RemotingHelper"; // named, as QuarStoreFB's FbStore says why
 					using (FbConnection connection = new FbConnection(builder.ToString()))
 						connection.Open();
 					return true;

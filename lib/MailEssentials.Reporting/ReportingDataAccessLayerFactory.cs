@@ -117,7 +117,8 @@ namespace MailEssentials.Reporting
 					UserID = "SYSDBA",
 					Password = "masterkey",
 					ServerType = FbServerType.Embedded,
-					Pooling = false
+					Pooling = false,
+					ApplicationName = "Reporting" // named, as QuarStoreFB's FbStore says why
 				}.ToString();
 			}
 

@@ -50,7 +50,11 @@ namespace SelraNix.ML.QSS.DAL.FB
 				Password = "masterkey",
 				ServerType = FbServerType.Embedded,
 				Charset = "UTF8",
-				Pooling = false
+				Pooling = false,
+				// named: a connection without a name asks System.Web's hosting path once a part of the domain loaded System.Web
+				// (WCF does), and under Mono that starts HttpRuntime, which puts the web configuration system in place of the
+				// domain's own: its app settings then read blank
+				ApplicationName = "QuarStoreFB"
 			}.ToString();
 		}
 
