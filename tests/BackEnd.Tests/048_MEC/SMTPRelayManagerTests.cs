@@ -74,7 +74,7 @@ namespace BackEnd.Tests.SMTPRelayManager
 				{
 					using (TcpClient client = new TcpClient("127.0.0.1", port))
 					using (StreamReader reader = new StreamReader(client.GetStream()))
-						if (reader.ReadLine().StartsWith("220 "))
+						if ((reader.ReadLine() ?? "").StartsWith("220 ")) // a relay closing at once (port taken) sends no line
 							return true;
 				}
 				catch (SocketException) { }
