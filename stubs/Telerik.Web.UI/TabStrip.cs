@@ -231,7 +231,7 @@ namespace Telerik.Web.UI
             base.OnPreRender(e);
             if (Page == null) return;
             Page.ClientScript.GetPostBackEventReference(this, "");
-            Page.ClientScript.RegisterClientScriptBlock(typeof(RadTabStrip), "tabselect",
+            if (ClientMultiPage != null) Page.ClientScript.RegisterClientScriptBlock(typeof(RadTabStrip), "tabselect",
                 "function __tabStripSelect(link,index,viewId){var strip=link.parentNode.parentNode.parentNode,links=strip.getElementsByTagName('a');" +
                 "for(var i=0;i<links.length;i++){var on=links[i]==link;links[i].className=on?'rtsLink rtsSelected':'rtsLink';" +
                 "links[i].parentNode.className=on?'rtsLI rtsSelected':'rtsLI';links[i].style.fontWeight=on?'bold':'';}" +

@@ -70,9 +70,14 @@ namespace MEC.Sid
 			/// \XX an escaped character) matches its alias, address or display name; it has no account state to test.</summary>
 			internal bool Matches(params string[] names)
 			{
-				IEnumerable<bool> met = filters.Select(f => f.Key != ADFilters.Alias_ProxyAddress_Mail_DisplayName || names.Any(n => Regex.IsMatch(n ?? "",
-					"^" + string.Join(".*", f.Value.Split('*').Select(p => Regex.Escape(Regex.Replace(p, @"\\([0-9a-fA-F]{2})", m => ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString())))) + "$",
-					RegexOptions.IgnoreCase)));
+				IEnumerable<bool> met = filters.Select(f =>
+				{
+					if (f.Key != ADFilters.Alias_ProxyAddress_Mail_DisplayName)
+						return true;
+					Regex pattern = new Regex("^" + string.Join(".*", f.Value.Split('*').Select(p => Regex.Escape(Regex.Replace(p, @"\\([0-9a-fA-F]{2})",
+						m => ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString())))) + "$", RegexOptions.IgnoreCase);
+					return names.Any(n => pattern.IsMatch(n ?? ""));
+				});
 				return op == ADOperator.AND ? met.All(m => m) : met.Any(m => m);
 			}
 		}
