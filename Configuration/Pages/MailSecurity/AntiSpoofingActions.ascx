@@ -19,15 +19,14 @@
   <me:StringsProviderSetting ControlID="CHK_Log" CustomStringID="actions.CHK_Log" />
 </me:MEStringsProvider>
 <asp:Literal ID="PrefixContainer" runat="server" />
-<asp:Literal ID="LtToHideActions" runat="server" />
 <asp:Label ID="lblActionHeader" runat="server" /><br />
 <asp:RadioButton ID="RB_Quarantine" runat="server" GroupName="action" /><br />
 <asp:RadioButton ID="RB_DelMail" runat="server" GroupName="action" /><br />
 <asp:RadioButton ID="RB_PerformActions" runat="server" GroupName="action" /><br />
 <asp:CheckBox ID="chkDeliverToMailbox" runat="server" /><br />
 <asp:RadioButton ID="RB_Inbox" runat="server" GroupName="delivery" /><br />
-<asp:RadioButton ID="RB_ExchangeJunk" runat="server" GroupName="delivery" /><br />
-<asp:RadioButton ID="RB_ExchangeSub" runat="server" GroupName="delivery" /> <asp:TextBox ID="TXB_SubFolder" runat="server" /> <asp:Label ID="lbMoveExchangeSubDisabled" runat="server" Visible="false" /><br />
+<span id="<%= ClientID %>_ExchangeActions"><asp:RadioButton ID="RB_ExchangeJunk" runat="server" GroupName="delivery" /><br />
+<asp:RadioButton ID="RB_ExchangeSub" runat="server" GroupName="delivery" /> <asp:TextBox ID="TXB_SubFolder" runat="server" /> <asp:Label ID="lbMoveExchangeSubDisabled" runat="server" Visible="false" /><br /></span>
 <asp:CheckBox ID="chkSendToEmail" runat="server" /> <asp:TextBox ID="TXB_Email" runat="server" /><br />
 <asp:CheckBox ID="chkMoveToFolder" runat="server" /> <asp:TextBox ID="TXB_Folder" runat="server" /><br />
 <asp:CheckBox ID="chkTagEmail" runat="server" /> <asp:Label ID="lblSpecifyTag" runat="server" /> <asp:TextBox ID="TXB_Tag" runat="server" />
@@ -35,6 +34,9 @@
 <asp:CheckBox ID="chkAppendBlockReason" runat="server" /><br />
 <asp:Label ID="lblLoggingOptionsHeader" runat="server" /><br />
 <asp:CheckBox ID="CHK_Log" runat="server" /> <asp:TextBox ID="TXB_LogFile" runat="server" />
+<%-- Relay (SMTP) mode: no Exchange mailbox to move the e-mail into, so the code-behind calls HideAction. --%>
+<script type="text/javascript">function HideAction() { document.getElementById("<%= ClientID %>_ExchangeActions").style.display = "none"; }</script>
+<asp:Literal ID="LtToHideActions" runat="server" />
 <asp:HiddenField ID="hfJunkEmailPermanentlyDisabled" runat="server" />
 <asp:HiddenField ID="hfSubFolderPermanentlyDisabled" runat="server" />
 <asp:Literal ID="SuffixContainer" runat="server" />

@@ -19,6 +19,7 @@
   <me:StringsProviderSetting ControlID="chkFileTypeSize" CustomStringID="/AttachmentCheckingAdd1_ascx.chkFileTypeSize" />
   <me:StringsProviderSetting ControlID="lblFilterBy" CustomStringID="/AttachmentCheckingAdd1_ascx.lblFilterBy" />
 </me:MEStringsProvider>
+<script type="text/javascript" src="<%= ResolveUrl("~/scripts/jquery-1.7.1.min.js") %>"></script>
 <asp:Literal ID="PrefixContainer" runat="server" />
 <asp:Literal ID="LBL_Title" runat="server" />
 <asp:Label ID="LBL_RuleName" runat="server" />
@@ -37,7 +38,7 @@
 <asp:ListBox ID="LB_Ext" runat="server" />
 <asp:Button ID="BtnExportExt" runat="server" OnClick="BtnExportLExt_Click" />
 <asp:Label ID="lbDescEmailUpload" runat="server" />
-<asp:FileUpload ID="FuExtensions" runat="server" />
+<asp:FileUpload ID="FuExtensions" runat="server" onchange="CheckUpload(this);" />
 <asp:Label ID="LbError" runat="server" />
 <asp:Button ID="BtnImportExension" runat="server" OnClick="BtnImportExension_Click" />
 <asp:Literal ID="LtOptions" runat="server" />

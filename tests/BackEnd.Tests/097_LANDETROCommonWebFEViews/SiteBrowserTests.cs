@@ -97,6 +97,52 @@ namespace BackEnd.Tests.FEViews
 			}
 		}
 
+		[Fact]
+		public void AntiSpoofingActionsInRelayModeHideTheExchangeMailboxFolders()
+		{
+			int port = Start();
+			string ini = Path.Combine(backEnd.Dir, "registrykey.ini"); // the suite key of ./setup.sh, whose Config\use_local_smtp is 1
+			File.Copy(Path.Combine(BackEnd.Tests.RemotingHost.RemotingHostFixture.Root, "bin", "registrykey.ini"), ini);
+			try
+			{
+				using (Browser browser = new Browser())
+				{
+					browser.LogIn(port, "root", "secret");
+					browser.Driver.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/AntiSpoofing.aspx");
+					browser.Driver.FindElement(By.LinkText("Actions")).Click();
+					Assert.True(browser.Driver.FindElement(By.CssSelector("input[id$='RB_Inbox']")).Displayed);
+					Assert.False(browser.Driver.FindElement(By.CssSelector("input[id$='RB_ExchangeJunk']")).Displayed);
+				}
+			}
+			finally
+			{
+				File.Delete(ini);
+			}
+		}
+
+		[Fact]
+		public void AttachmentRuleFileBoxDropsAFileThatIsNoXmlList()
+		{
+			int port = Start();
+			string file = Path.Combine(Path.GetTempPath(), "extensions" + Guid.NewGuid().ToString("N") + ".txt");
+			File.WriteAllText(file, "exe");
+			using (Browser browser = new Browser())
+			{
+				browser.LogIn(port, "root", "secret");
+				browser.Driver.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/attachmentchecking.aspx?rule=new");
+				browser.Driver.FindElement(By.CssSelector("input[id$='RB_BlockList']")).Click(); // enables the file box
+				browser.Driver.FindElement(By.CssSelector("input[id$='FuExtensions']")).SendKeys(file);
+				browser.Until(d => ExpectedAlert(d)).Accept(); // the check's alert, then jQuery empties the box
+				Assert.Equal("", browser.Driver.FindElement(By.CssSelector("input[id$='FuExtensions']")).GetAttribute("value"));
+			}
+			File.Delete(file);
+		}
+
+		static IAlert ExpectedAlert(IWebDriver driver)
+		{
+			try { return driver.SwitchTo().Alert(); } catch (NoAlertPresentException) { return null; }
+		}
+
 		/// <summary>Opens an edit page, shows a tab, types into a box, imports a file through its file box and button (a
 		/// postback), and waits each time until the page's script has had the answer of the page method Load.</summary>
 		static void Import(Browser browser, string url, string tab, string typedBox, string typed, string fileBox, string button, string extension, string text)
