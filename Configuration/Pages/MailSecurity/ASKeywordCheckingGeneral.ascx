@@ -11,6 +11,10 @@
   <me:StringsProviderSetting ControlID="BTN_ConditionREMOVE" />
   <me:StringsProviderSetting ControlID="LtOptions" />
   <me:StringsProviderSetting ControlID="CHK_WholeWords" />
+  <me:StringsProviderSetting ControlID="LtConditionDesc" />
+  <me:StringsProviderSetting ControlID="lblSearch" />
+  <me:StringsProviderSetting ControlID="lbDescEmailUpload" />
+  <me:StringsProviderSetting ControlID="LbImportNote" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:CheckBox ID="CHK_CCBody" runat="server" /><br />

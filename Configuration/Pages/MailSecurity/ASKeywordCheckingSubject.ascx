@@ -10,6 +10,10 @@
   <me:StringsProviderSetting ControlID="LtCurrentConditions" />
   <me:StringsProviderSetting ControlID="BTN_ConditionREMOVESubject" />
   <me:StringsProviderSetting ControlID="chkScanSendersDisplay" />
+  <me:StringsProviderSetting ControlID="LtConditionDesc" />
+  <me:StringsProviderSetting ControlID="lblSearch" />
+  <me:StringsProviderSetting ControlID="lbDescEmailUpload" />
+  <me:StringsProviderSetting ControlID="LbImportNote" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:CheckBox ID="CHK_CCBody" runat="server" /><br />

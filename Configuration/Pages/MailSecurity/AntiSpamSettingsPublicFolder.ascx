@@ -36,6 +36,8 @@
   <me:StringsProviderSetting ControlID="lblWebServicesTest" />
   <me:StringsProviderSetting ControlID="lblWebServicesNote" />
   <me:StringsProviderSetting ControlID="lblSpamTagNote" />
+  <me:StringsProviderSetting ControlID="lblDAVUrlPart" />
+  <me:StringsProviderSetting ControlID="lblServicesUrlPart" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Panel ID="PN_Languages" runat="server">

@@ -20,6 +20,7 @@
   <me:StringsProviderSetting ControlID="LBL_PasswordTitle" CustomStringID="/DirectoryHarvestingGeneral_ascx.LBL_PasswordTitle" />
   <me:StringsProviderSetting ControlID="lblNonExistentTitle" CustomStringID="/DirectoryHarvestingGeneral_ascx.lblNonExistentTitle" />
   <me:StringsProviderSetting ControlID="LBL_EmailTest" CustomStringID="/DirectoryHarvestingGeneral_ascx.LBL_EmailTest" />
+  <me:StringsProviderSetting ControlID="LBL_PwNote" CustomStringID="/DirectoryHarvestingGeneral_ascx.LBL_PwNote" />
 </me:MEStringsProvider>
 <asp:Literal ID="PrefixContainer" runat="server" />
 <asp:CheckBox ID="chkEnable" runat="server" /><br />

@@ -10,6 +10,7 @@
   <me:StringsProviderSetting ControlID="BTN_EmailsREMOVE" />
   <me:StringsProviderSetting ControlID="lblOptionsHeader" />
   <me:StringsProviderSetting ControlID="chkEmailExcludeWhiteList" />
+  <me:StringsProviderSetting ControlID="lblEmailAddresses" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblEmailAddresses" runat="server" /><br />

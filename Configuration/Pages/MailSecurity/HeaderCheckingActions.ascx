@@ -15,6 +15,8 @@
   <me:StringsProviderSetting ControlID="chkAppendBlockReason" />
   <me:StringsProviderSetting ControlID="lblLoggingOptionsHeader" />
   <me:StringsProviderSetting ControlID="CHK_Log" />
+  <me:StringsProviderSetting ControlID="lbMoveExchangeSubDisabled" CustomStringID="actions.lbMoveExchangeSubDisabled" />
+  <me:StringsProviderSetting ControlID="lblSpecifyTag" CustomStringID="actions.lblSpecifyTag" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblActionHeader" runat="server" /><br />
@@ -25,7 +27,7 @@
 <asp:RadioButton ID="RB_Inbox" runat="server" GroupName="g1" /><br />
 <asp:RadioButton ID="RB_ExchangeJunk" runat="server" GroupName="g1" /><br />
 <asp:RadioButton ID="RB_ExchangeSub" runat="server" GroupName="g1" /><br />
-<asp:Label ID="lbMoveExchangeSubDisabled" runat="server" /><br />
+<asp:Label ID="lbMoveExchangeSubDisabled" runat="server" Visible="false" /><br />
 <asp:TextBox ID="TXB_SubFolder" runat="server" /><br />
 <asp:CheckBox ID="chkSendToEmail" runat="server" /><br />
 <asp:TextBox ID="TXB_Email" runat="server" /><br />

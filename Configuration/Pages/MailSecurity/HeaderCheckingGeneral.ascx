@@ -20,6 +20,19 @@
   <me:StringsProviderSetting ControlID="chkEmailSubjectContainsFirstPartOrRecipient" />
   <me:StringsProviderSetting ControlID="btnAddExcludedEmailAddress" />
   <me:StringsProviderSetting ControlID="btnDeleteExcludedEmailAddress" />
+  <me:StringsProviderSetting ControlID="lblEmptyMIMEFROM" />
+  <me:StringsProviderSetting ControlID="lblMalformedMIMEFROM" />
+  <me:StringsProviderSetting ControlID="lblMaxNumberOfRecipients" />
+  <me:StringsProviderSetting ControlID="lblMarkEmailDifToFieldsAsSpam" />
+  <me:StringsProviderSetting ControlID="lblMarkEmailDifFromFieldsAsSpam" />
+  <me:StringsProviderSetting ControlID="lblVerifySenderDomainValid" />
+  <me:StringsProviderSetting ControlID="lblMaxNumInMimeFrom" />
+  <me:StringsProviderSetting ControlID="lblEmailContainsEncodedIPs" />
+  <me:StringsProviderSetting ControlID="lblRemoteImagesOnly" />
+  <me:StringsProviderSetting ControlID="lblEmailContainsEmbeddedGIFs" />
+  <me:StringsProviderSetting ControlID="lblEmailContainsAttachmentSpam" />
+  <me:StringsProviderSetting ControlID="lblEmailSubjectContainsFirstPartOrRecipient" />
+  <me:StringsProviderSetting ControlID="lblExcludedEmailAddress" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblGeneralHeader" runat="server" /><br />

@@ -15,6 +15,10 @@
   <me:StringsProviderSetting ControlID="chkIsAddSenderToPWLEnabled" CustomStringID="/OutlookPluginSettings_ascx.chkIsAddSenderToPWLEnabled" />
   <me:StringsProviderSetting ControlID="chkIsAddDomainToPWLEnabled" CustomStringID="/OutlookPluginSettings_ascx.chkIsAddDomainToPWLEnabled" />
   <me:StringsProviderSetting ControlID="chkIsAddEmailToDiscussionEnabled" CustomStringID="/OutlookPluginSettings_ascx.chkIsAddEmailToDiscussionEnabled" />
+  <me:StringsProviderSetting ControlID="lblSpamButtonDesc" CustomStringID="/OutlookPluginSettings_ascx.lblSpamButtonDesc" />
+  <me:StringsProviderSetting ControlID="lblNotSpamButtonDesc" CustomStringID="/OutlookPluginSettings_ascx.lblNotSpamButtonDesc" />
+  <me:StringsProviderSetting ControlID="lblNoteTitle" CustomStringID="/OutlookPluginSettings_ascx.lblNoteTitle" />
+  <me:StringsProviderSetting ControlID="lblNote" CustomStringID="/OutlookPluginSettings_ascx.lblNote" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblDesc" runat="server" /><br />

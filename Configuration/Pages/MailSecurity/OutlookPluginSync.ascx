@@ -7,6 +7,7 @@
   <me:StringsProviderSetting ControlID="lblOtherSettingsTitle" CustomStringID="/OutlookPluginSync_ascx.lblOtherSettingsTitle" />
   <me:StringsProviderSetting ControlID="chkOverrideOutlookJunk" CustomStringID="/OutlookPluginSync_ascx.chkOverrideOutlookJunk" />
   <me:StringsProviderSetting ControlID="chkHideUserConsole" CustomStringID="/OutlookPluginSync_ascx.chkHideUserConsole" />
+  <me:StringsProviderSetting ControlID="lblJunkOverrideDesc" CustomStringID="/OutlookPluginSync_ascx.lblJunkOverrideDesc" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblSyncTitle" runat="server" /><br />

@@ -11,6 +11,8 @@
   <me:StringsProviderSetting ControlID="lblSchedule" CustomStringID="/POP2ExchangeDialup_ascx.lblSchedule" />
   <me:StringsProviderSetting ControlID="lblSendEvery" CustomStringID="/POP2ExchangeDialup_ascx.lblSendEvery" />
   <me:StringsProviderSetting ControlID="lblAt" CustomStringID="/POP2ExchangeDialup_ascx.lblAt" />
+  <me:StringsProviderSetting ControlID="lblMailboxes" CustomStringID="/POP2ExchangeDialup_ascx.lblMailboxes" />
+  <me:StringsProviderSetting ControlID="lblProcessEvery" CustomStringID="/POP2ExchangeDialup_ascx.lblProcessEvery" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:CheckBox ID="chkIsDialogEnabled" runat="server" /><br />

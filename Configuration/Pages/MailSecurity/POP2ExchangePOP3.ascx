@@ -18,6 +18,7 @@
   <me:StringsProviderSetting ControlID="lblDoNotDownload" CustomStringID="/POP2ExchangePOP3_ascx.lblDoNotDownload" />
   <me:StringsProviderSetting ControlID="lblKB" CustomStringID="/POP2ExchangePOP3_ascx.lblKB" />
   <me:StringsProviderSetting ControlID="lblIfLarger" CustomStringID="/POP2ExchangePOP3_ascx.lblIfLarger" />
+  <me:StringsProviderSetting ControlID="lblDoNotDownload2" CustomStringID="/POP2ExchangePOP3_ascx.lblDoNotDownload2" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:CheckBox ID="chkIsPOPEnabled" runat="server" /><br />

@@ -12,6 +12,8 @@
   <me:StringsProviderSetting ControlID="lblAttemptResultTitle" />
   <me:StringsProviderSetting ControlID="lblVersionTitle" />
   <me:StringsProviderSetting ControlID="btnDownloadNow" />
+  <me:StringsProviderSetting ControlID="lblMins" />
+  <me:StringsProviderSetting ControlID="lblDownloadDesc" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblAutoUpdateHeader" runat="server" /><br />

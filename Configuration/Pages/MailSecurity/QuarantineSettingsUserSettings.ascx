@@ -2,6 +2,13 @@
 <%-- User settings tab of QuarantineSettings.aspx: when users get their quarantine report, who gets it, the address list with its import and export. --%>
 <me:MEStringsProvider ID="stringsProvider" runat="server">
   <me:StringsProviderSetting ControlID="CbSendAtIntervals" CustomStringID="/QuarantineSettingsUserSettings_ascx.CbSendAtIntervals" />
+  <me:StringsProviderSetting ControlID="LblDesc" CustomStringID="/QuarantineSettingsUserSettings_ascx.LblDesc" />
+  <me:StringsProviderSetting ControlID="LbUserQuarantineReportTitle" CustomStringID="/QuarantineSettingsUserSettings_ascx.LbUserQuarantineReportTitle" />
+  <me:StringsProviderSetting ControlID="LbUserQuarantineSpecifyDayTime" CustomStringID="/QuarantineSettingsUserSettings_ascx.LbUserQuarantineSpecifyDayTime" />
+  <me:StringsProviderSetting ControlID="LbSendEvery" CustomStringID="/QuarantineSettingsUserSettings_ascx.LbSendEvery" />
+  <me:StringsProviderSetting ControlID="LbAt" CustomStringID="/QuarantineSettingsUserSettings_ascx.LbAt" />
+  <me:StringsProviderSetting ControlID="LbListOfEmailForReport" CustomStringID="/QuarantineSettingsUserSettings_ascx.LbListOfEmailForReport" />
+  <me:StringsProviderSetting ControlID="lbDescEmailUpload" CustomStringID="/QuarantineSettingsUserSettings_ascx.lbDescEmailUpload" />
 </me:MEStringsProvider>
 <asp:Literal ID="PrefixContainer" runat="server" />
 <asp:Label ID="LblDesc" runat="server" /><br />

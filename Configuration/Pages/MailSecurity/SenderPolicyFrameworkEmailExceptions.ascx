@@ -4,6 +4,10 @@
   <me:StringsProviderSetting ControlID="chkEmailException" />
   <me:StringsProviderSetting ControlID="btnAddEmail" />
   <me:StringsProviderSetting ControlID="btnDeleteEmail" />
+  <me:StringsProviderSetting ControlID="lblEmailException" />
+  <me:StringsProviderSetting ControlID="lblEmailExceptionItem" />
+  <me:StringsProviderSetting ControlID="lblEmailExceptionDescription" />
+  <me:StringsProviderSetting ControlID="lblEmailExceptionList" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:CheckBox ID="chkEmailException" runat="server" /><br />

@@ -9,6 +9,11 @@
   <me:StringsProviderSetting ControlID="chkEnableAdvance" />
   <me:StringsProviderSetting ControlID="rdbSoftFail" />
   <me:StringsProviderSetting ControlID="rdbAll" />
+  <me:StringsProviderSetting ControlID="lblBlockLevel" />
+  <me:StringsProviderSetting ControlID="lblDisabled" />
+  <me:StringsProviderSetting ControlID="lblEnabledSPF" />
+  <me:StringsProviderSetting ControlID="lblAdvanced" />
+  <me:StringsProviderSetting ControlID="lblEnabledAvanced" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblBlockLevel" runat="server" /><br />

@@ -4,6 +4,10 @@
   <me:StringsProviderSetting ControlID="chkIPException" />
   <me:StringsProviderSetting ControlID="btnAddIP" />
   <me:StringsProviderSetting ControlID="btnDeleteIP" />
+  <me:StringsProviderSetting ControlID="lblIPException" />
+  <me:StringsProviderSetting ControlID="lblIPExceptionItem" />
+  <me:StringsProviderSetting ControlID="lblIPExceptionDescription" />
+  <me:StringsProviderSetting ControlID="lblIPExceptionList" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:CheckBox ID="chkIPException" runat="server" /><br />

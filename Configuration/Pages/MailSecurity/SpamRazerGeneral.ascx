@@ -8,6 +8,9 @@
   <me:StringsProviderSetting ControlID="chkSPF" />
   <me:StringsProviderSetting ControlID="lblSPFDesc" />
   <me:StringsProviderSetting ControlID="lblLicensingHeader" />
+  <me:StringsProviderSetting ControlID="lblSpamRazer" />
+  <me:StringsProviderSetting ControlID="lblSPF" />
+  <me:StringsProviderSetting ControlID="lblLicensingStatus" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblDesc" runat="server" /><br />

@@ -12,6 +12,10 @@
   <me:StringsProviderSetting ControlID="lblAttemptResultTitle" />
   <me:StringsProviderSetting ControlID="lblVersionTitle" />
   <me:StringsProviderSetting ControlID="btnDownloadNow" />
+  <me:StringsProviderSetting ControlID="lblMins" />
+  <me:StringsProviderSetting ControlID="lblHr" />
+  <me:StringsProviderSetting ControlID="lbUpdateUnitHr" />
+  <me:StringsProviderSetting ControlID="lblDownloadDsec" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblAutoUpdateHeader" runat="server" /><br />
