@@ -94,3 +94,14 @@ function MoveDown(row) {
 function userfind(field1, field2) {
 	window.open('UserLookup3.aspx?field1=' + field1 + '&field2=' + field2, '', 'scrollbars=yes,resizable=yes,height=500,width=600');
 }
+
+// a user list's hidden fields: its options' texts and values, each joined by '|', as the tab's code reads them
+function syncHiddenFields(list, textField, valueField) {
+	var texts = [], values = [];
+	for (var i = 0; i < list.options.length; i++) {
+		texts.push(list.options[i].text);
+		values.push(list.options[i].value);
+	}
+	textField.value = texts.join('|');
+	valueField.value = values.join('|');
+}

@@ -4,6 +4,8 @@
   <me:StringsProviderSetting ControlID="LtInst" CustomStringID="/ContentCheckingAdd4_ascx.LBL_Desc1" />
   <me:StringsProviderSetting ControlID="rbOnly" CustomStringID="/ContentCheckingAdd4_ascx.RB_Only" />
   <me:StringsProviderSetting ControlID="rbAllExcept" CustomStringID="/ContentCheckingAdd4_ascx.RB_AllExcept" />
+  <me:StringsProviderSetting ControlID="btnAddUser" CustomStringID="/ContentCheckingAdd4_ascx.BTNAddUser" />
+  <me:StringsProviderSetting ControlID="btnRemoveUser" CustomStringID="/ContentCheckingAdd4_ascx.BtnRemove" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Literal ID="LtInst" runat="server" />
@@ -14,6 +16,16 @@
 <asp:ListBox ID="lsbUsers" runat="server" />
 <asp:HiddenField ID="hdfEmailAddressesText" runat="server" />
 <asp:HiddenField ID="hdfEmailAddressesValue" runat="server" />
-<input type="button" id="btnAddUser" runat="server" />
+<input type="button" id="btnAddUser" runat="server" onclick="adduser()" />
+<input type="button" id="btnRemoveUser" runat="server" onclick="removeuser()" />
 <input type="hidden" id="hiddenInput1" runat="server" />
 <asp:Label ID="SuffixContainer" runat="server" />
+<script type="text/javascript">
+  // Add: the address typed in the box joins the list; the hidden fields that SavePage reads follow the list
+  function adduser() {
+    var box = document.getElementById('<%= txtUserOrGroup.ClientID %>'), list = document.getElementById('<%= lsbUsers.ClientID %>'), address = box.value.trim();
+    if (address.length > 0) list.options.add(new Option(address, address));
+    box.value = '';
+    syncHiddenFields(list, document.getElementById('<%= hdfEmailAddressesText.ClientID %>'), document.getElementById('<%= hdfEmailAddressesValue.ClientID %>'));
+  }
+</script>
