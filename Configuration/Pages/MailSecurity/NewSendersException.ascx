@@ -7,6 +7,9 @@
   <me:StringsProviderSetting ControlID="lblEditEmailsTitle" />
   <me:StringsProviderSetting ControlID="lblEmailListHeader" />
   <me:StringsProviderSetting ControlID="lblCurrentEmailsTitle" />
+  <me:StringsProviderSetting ControlID="BTN_EmailsADD" />
+  <me:StringsProviderSetting ControlID="BTN_EmailsUPDATE" />
+  <me:StringsProviderSetting ControlID="BTN_EmailsREMOVE" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblDesc" runat="server" /><br />
@@ -14,11 +17,11 @@
 <asp:Label ID="lblEmailAddressHeader" runat="server" /><br />
 <asp:Label ID="lblEditEmailsTitle" runat="server" /><br />
 <asp:TextBox ID="TXB_Emails" runat="server" /><br />
-<input type="button" id="BTN_EmailsADD" runat="server" /><br />
-<input type="button" id="BTN_EmailsUPDATE" runat="server" /><br />
+<input type="button" id="BTN_EmailsADD" runat="server" onclick="addEmail()" /><br />
+<input type="button" id="BTN_EmailsUPDATE" runat="server" onclick="updateSelectedEmail()" /><br />
 <asp:Label ID="lblEmailListHeader" runat="server" /><br />
 <asp:Label ID="lblCurrentEmailsTitle" runat="server" /><br />
-<asp:ListBox ID="LB_Emails" runat="server"></asp:ListBox><br />
-<input type="button" id="BTN_EmailsREMOVE" runat="server" /><br />
+<asp:ListBox ID="LB_Emails" runat="server" onchange="editEmail()"></asp:ListBox><br />
+<input type="button" id="BTN_EmailsREMOVE" runat="server" onclick="removeEmail()" /><br />
 <asp:Label ID="SuffixContainer" runat="server" /><br />
 <input type="hidden" id="hiddenInput1" runat="server" /><br />
