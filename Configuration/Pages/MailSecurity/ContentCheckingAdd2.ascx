@@ -14,6 +14,8 @@
   <me:StringsProviderSetting ControlID="LtOptions" CustomStringID="/ContentCheckingAdd2_ascx.LtOptions" />
   <me:StringsProviderSetting ControlID="chkWholeWordsSubj" CustomStringID="/ContentCheckingAdd2_ascx.chkWholeWordsSubj" />
   <me:StringsProviderSetting ControlID="chkDisplayName" CustomStringID="/ContentCheckingAdd2_ascx.chkDisplayName" />
+  <me:StringsProviderSetting ControlID="lblKeywords" CustomStringID="/ContentCheckingAdd2_ascx.lblKeywords" />
+  <me:StringsProviderSetting ControlID="LbImportNote" CustomStringID="/ContentCheckingAdd2_ascx.LbImportNote" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:CheckBox ID="chkCCSubject" runat="server" />
