@@ -122,8 +122,11 @@ jet 114_MECReportingGenerator/db/userlist.sql bin/EmailSecurity/Data/userlist.md
 # its component's folder under the suite (the host's SuitePath, .): EmailSecurity for the AV routing agent (029),
 # Antispam for FenroTia (050) and ZalmeZa (095). There it archives a failed mail (FailedMails, the folders the
 # failed-mails monitor 079 watches) and reads its client settings (data/rclientsettings.xml: the build's one).
+# The folder is Data (the back end's and the site's name, where the control lists' ControlLists.sdf is); the agents'
+# data is a link to it: two folders told apart by case only are one for Mono's path mapping and two for SQLite.
 for a in MEC.ExchangeAgents.LandetroAvRoutingAgent:EmailSecurity SelraNix.ExchangeAgents.fenrotia:Antispam SelraNix.ExchangeAgents.zalmeza:Antispam; do
-  mkdir -p "${a#*:}/data"
+  mkdir -p "${a#*:}/Data"
+  [ -L "${a#*:}/data" ] || { [ ! -d "${a#*:}/data" ] || { cp -an "${a#*:}/data/." "${a#*:}/Data/"; rm -rf "${a#*:}/data"; }; ln -s Data "${a#*:}/data"; }
   ln -sfn ../../bin/data/rclientsettings.xml "${a#*:}/data/rclientsettings.xml"
   echo "<configuration><appSettings><add key=\"ProductPath\" value=\"$(pwd)/${a#*:}\"/></appSettings></configuration>" > "bin/${a%%:*}.dll.config"
 done
