@@ -4,6 +4,7 @@
   <me:StringsProviderSetting ControlID="chkPersonalizedBlocklistEnabled" />
   <me:StringsProviderSetting ControlID="lblPwblHeader" />
   <me:StringsProviderSetting ControlID="btnRemovePersonal" />
+  <me:StringsProviderSetting ControlID="lblUser" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:CheckBox ID="chkPersonalizedBlocklistEnabled" runat="server" /><br />

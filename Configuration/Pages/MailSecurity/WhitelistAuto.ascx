@@ -11,6 +11,7 @@
   <me:StringsProviderSetting ControlID="btnSearchAuto" />
   <me:StringsProviderSetting ControlID="btnRemoveAuto" />
   <me:StringsProviderSetting ControlID="btnClearAuto" />
+  <me:StringsProviderSetting ControlID="lblSearch" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblAutoWhitelistOptionsHeader" runat="server" /><br />

@@ -13,6 +13,14 @@
   <me:StringsProviderSetting ControlID="btnExport" />
   <me:StringsProviderSetting ControlID="btnImport" />
   <me:StringsProviderSetting ControlID="LbImportNote" />
+  <me:StringsProviderSetting ControlID="lblSearch" />
+  <me:StringsProviderSetting ControlID="lbDescEmailUpload" />
+  <me:StringsProviderSetting ControlID="lbLegend" />
+  <me:StringsProviderSetting ControlID="lblEmail" />
+  <me:StringsProviderSetting ControlID="lblMIME" />
+  <me:StringsProviderSetting ControlID="lblSMTP" />
+  <me:StringsProviderSetting ControlID="lblSender" />
+  <me:StringsProviderSetting ControlID="lblRecipient" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Literal ID="LtForJs" runat="server" />

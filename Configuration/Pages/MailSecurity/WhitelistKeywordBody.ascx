@@ -8,6 +8,10 @@
   <me:StringsProviderSetting ControlID="lblSubjectKeywordsHeader" />
   <me:StringsProviderSetting ControlID="lblSubjectKeywordPhraseTitle" />
   <me:StringsProviderSetting ControlID="chkMatchWholeWord" />
+  <me:StringsProviderSetting ControlID="lbKeyWordUp" />
+  <me:StringsProviderSetting ControlID="LbImportNote" />
+  <me:StringsProviderSetting ControlID="lbKeyWordUp2" />
+  <me:StringsProviderSetting ControlID="LbImportNote2" />
 </me:MEStringsProvider>
 <asp:Literal ID="PrefixContainer" runat="server" />
 <asp:CheckBox ID="chkBodyKeywordEnabled" runat="server" /><br />

@@ -4,6 +4,7 @@
   <me:StringsProviderSetting ControlID="chkPersonalizedWhitelistEnabled" />
   <me:StringsProviderSetting ControlID="lblPwlHeader" />
   <me:StringsProviderSetting ControlID="btnRemovePersonal" />
+  <me:StringsProviderSetting ControlID="lblUser" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:CheckBox ID="chkPersonalizedWhitelistEnabled" runat="server" /><br />
