@@ -141,6 +141,23 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
+		public void BlocklistPageListsAndExportsTheEntriesOfTheControlListsDatabase()
+		{
+			MailEssentials.ControlLists.GBL.CGBL_DBHandler blocklist = new MailEssentials.ControlLists.CDBFactory(MailEssentials.ControlLists.SetupType.Server).GetGlobalBlacklistDB();
+			Assert.True(blocklist.Init(backEnd.Dir + "Antispam/Data/")); // the back end's MEProductFolder, where the page reads
+			blocklist.AddOrUpdate(new System.Collections.Generic.List<MEC.Configuration.Base.ControlLists.GlobalBlacklist> {
+				new MEC.Configuration.Base.ControlLists.GlobalBlacklist { Email = "spam.example", Type = 1, Description = "block one" },
+				new MEC.Configuration.Base.ControlLists.GlobalBlacklist { Email = "bad@junk.example", Type = 3, Description = "block two" } });
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			string page = Page(port, "Blocklist.aspx");
+			Assert.Contains(">spam.example</td><td>block one</td>", page);
+			Assert.Contains(">bad@junk.example</td><td>block two</td>", page);
+			Assert.Contains("<z:row description='block two' entry='bad@junk.example' type='3'/>", Page(port, "BlocklistExport.aspx"));
+		}
+
+		[Fact]
 		public void WhitelistPageShowsTheBackEndsKeywordsAndTheFilterPagesWithoutCodeOnlyHoldTheirTabs()
 		{
 			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
