@@ -11,6 +11,7 @@
   <me:StringsProviderSetting ControlID="lblModules" />
   <me:StringsProviderSetting ControlID="lblFilterError" />
   <me:StringsProviderSetting ControlID="lblFiltering" />
+  <me:StringsProviderSetting ControlID="btnClearFilters1" CustomStringID="/DashboardLogs_ascx.btnClearFilters1" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblFiltersTitle" runat="server" /><br />

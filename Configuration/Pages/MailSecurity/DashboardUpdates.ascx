@@ -3,6 +3,8 @@
 <me:MEStringsProvider ID="StringsProvider1" runat="server">
   <me:StringsProviderSetting ControlID="lblAVUpdatesTitle" />
   <me:StringsProviderSetting ControlID="lblASUpdatesTitle" />
+  <me:StringsProviderSetting ControlID="btnUpdateAVs" CustomStringID="/DashboardUpdates_ascx.btnUpdateAVs" />
+  <me:StringsProviderSetting ControlID="btnUpdateASs" CustomStringID="/DashboardUpdates_ascx.btnUpdateASs" />
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblAVUpdatesTitle" runat="server" /><br />

@@ -18,6 +18,7 @@
   <me:StringsProviderSetting ControlID="rdbDaily" CustomStringID="/IsEWS_ascx.rdbDaily" />
   <me:StringsProviderSetting ControlID="lblDaily" CustomStringID="/IsEWS_ascx.lblDaily" />
   <me:StringsProviderSetting ControlID="rdbOn" CustomStringID="/IsEWS_ascx.rdbOn" />
+  <me:StringsProviderSetting ControlID="lblOn" CustomStringID="/IsEWS_ascx.lblOn" />
   <me:StringsProviderSetting ControlID="chkMon" CustomStringID="monday" />
   <me:StringsProviderSetting ControlID="chkTue" CustomStringID="tuesday" />
   <me:StringsProviderSetting ControlID="chkWed" CustomStringID="wednesday" />

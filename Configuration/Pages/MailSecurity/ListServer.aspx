@@ -50,6 +50,8 @@
         box('txtUser').value = l.DBSetting.User;
         box('txtPassword').value = l.DBSetting.Password;
         setOptions('ddlTable', [], l.DBSetting.Type == 1 ? l.DBSetting.SQLTable : l.DBSetting.JetTable);
+        box('lblDBType').textContent = document.querySelector('label[for="' + box(l.DBSetting.Type == 1 ? 'rdbMSSQL' : 'rdbMSAccess').id + '"]').textContent;
+        box('lblDBLocation').textContent = l.DBSetting.Type == 1 ? l.DBSetting.Server + ' / ' + l.DBSetting.Database : l.DBSetting.Path;
         document.getElementById('txtHTMLFooter').value = l.HTMLFooter;
         document.getElementById('txtTextFooter').value = l.PlainTextFooter;
         for (var i = 0; i < l.Permissions.length; i++) box('lstPermissions').options.add(new Option(l.Permissions[i].Email, l.Permissions[i].Id + '|' + l.Permissions[i].Email));

@@ -26,6 +26,8 @@
 <asp:Label ID="SuffixContainer" runat="server" /><br />
 <me:MEStringsProvider ID="StringsProvider1" runat="server">
   <me:StringsProviderSetting ControlID="lblListServerDBSettings" CustomStringID="/ListServerDatabase_ascx.lblListServerDBSettings" />
+  <me:StringsProviderSetting ControlID="lblDBTypeTitle" CustomStringID="/ListServerDatabase_ascx.lblDBTypeTitle" />
+  <me:StringsProviderSetting ControlID="lblDBLocationTitle" CustomStringID="/ListServerDatabase_ascx.lblDBLocationTitle" />
   <me:StringsProviderSetting ControlID="lblDBTableTitle" CustomStringID="/ListServerDatabase_ascx.lblDBTableTitle" />
   <me:StringsProviderSetting ControlID="rdbMSAccess" CustomStringID="/ListServerDatabase_ascx.rdbMSAccess" />
   <me:StringsProviderSetting ControlID="rdbMSSQL" CustomStringID="/ListServerDatabase_ascx.rdbMSSQL" />

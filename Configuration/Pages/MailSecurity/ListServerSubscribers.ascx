@@ -31,6 +31,7 @@
   <me:StringsProviderSetting ControlID="lblLastName" CustomStringID="/ListServerSubscribers_ascx.lblLastName" />
   <me:StringsProviderSetting ControlID="lblCompany" CustomStringID="/ListServerSubscribers_ascx.lblCompany" />
   <me:StringsProviderSetting ControlID="lblEmailList" CustomStringID="/ListServerSubscribers_ascx.lblEmailList" />
+  <me:StringsProviderSetting ControlID="lblDesc" CustomStringID="/ListServerSubscribers_ascx.lblDesc" />
   <me:StringsProviderSetting ControlID="lblOtherOptions" CustomStringID="/ListServerSubscribers_ascx.lblOtherOptions" />
   <me:StringsProviderSetting ControlID="chkDeleteUsersOnUnsubscribe" CustomStringID="/ListServerSubscribers_ascx.chkDeleteUsersOnUnsubscribe" />
 </me:MEStringsProvider>

@@ -1,6 +1,11 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.MailMonitoringExceptions" %>
 <%-- Exceptions tab of MailMonitoring.aspx: senders and recipients the rule leaves alone. --%>
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="lblSenderExceptionHeader" CustomStringID="/MailMonitoringExceptions_ascx.lblSenderExceptionHeader" />
+  <me:StringsProviderSetting ControlID="lblSenderExceptionTitle" CustomStringID="/MailMonitoringExceptions_ascx.lblSenderExceptionTitle" />
+  <me:StringsProviderSetting ControlID="lblRecipientExceptionHeader" CustomStringID="/MailMonitoringExceptions_ascx.lblRecipientExceptionHeader" />
+  <me:StringsProviderSetting ControlID="lblRecipientExceptionTitle" CustomStringID="/MailMonitoringExceptions_ascx.lblRecipientExceptionTitle" />
+</me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblSenderExceptionHeader" runat="server" /><br />
 <asp:Label ID="lblSenderExceptionTitle" runat="server" />

@@ -1,6 +1,13 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="SelraNix.Configuration.MailMonitoringGeneral" %>
 <%-- General tab of MailMonitoring.aspx: rule name, direction, the monitored user and the sender/recipient of the rules. --%>
-<me:MEStringsProvider ID="StringsProvider1" runat="server" />
+<me:MEStringsProvider ID="StringsProvider1" runat="server">
+  <me:StringsProviderSetting ControlID="lblMailMonitorName" CustomStringID="/MailMonitoringGeneral_ascx.lblMailMonitorName" />
+  <me:StringsProviderSetting ControlID="lblName" CustomStringID="/MailMonitoringGeneral_ascx.lblName" />
+  <me:StringsProviderSetting ControlID="lblMailMonitoringGeneralHeader" CustomStringID="/MailMonitoringGeneral_ascx.lblMailMonitoringGeneralHeader" />
+  <me:StringsProviderSetting ControlID="lblMonitoredEmailTitle" CustomStringID="/MailMonitoringGeneral_ascx.lblMonitoredEmailTitle" />
+  <me:StringsProviderSetting ControlID="lblSenderTitle" CustomStringID="/MailMonitoringGeneral_ascx.lblSenderTitle" />
+  <me:StringsProviderSetting ControlID="lblRecipientTitle" CustomStringID="/MailMonitoringGeneral_ascx.lblRecipientTitle" />
+</me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblMailMonitorName" runat="server" /><br />
 <asp:Label ID="lblName" runat="server" /> <asp:TextBox ID="txtName" runat="server" /><br />

@@ -1,7 +1,9 @@
 <%@ Page Language="C#" MasterPageFile="default.Master" AutoEventWireup="true" Inherits="SelraNix.Configuration.Decompression4" %>
 <%-- Decompression engine checks (109 Decompression4): the six checks of the rules database (deq/1..6), enabled or disabled; deqoptions.aspx?deqrule=n edits one. --%>
 <asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
-  <me:MEStringsProvider ID="StringsProvider1" runat="server" />
+  <me:MEStringsProvider ID="StringsProvider1" runat="server">
+    <me:StringsProviderSetting ControlID="lbDecompressionEngineDesc" CustomStringID="/Decompression_aspx.lbDecompressionEngineDesc" />
+  </me:MEStringsProvider>
   <asp:Label ID="expiry_label" runat="server" Visible="false" />
   <telerik:RadAjaxManager ID="radAjaxManager" runat="server" />
   <telerik:RadTabStrip ID="tsTabStrip" runat="server" MultiPageID="RadMultiPage1" SelectedIndex="0">
