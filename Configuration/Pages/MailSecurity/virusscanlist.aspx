@@ -51,7 +51,9 @@
       <asp:Label ID="lblSuffix" runat="server" />
       <asp:Label ID="lblSessionContainer" runat="server" style="display:none" />
     </telerik:RadPageView>
-    <telerik:RadPageView ID="pvEngineUpdate" runat="server">
+    <%-- pvEngineUpdate: no tab opens it (the code names one tab), and the code neither fills its labels nor handles btnUpdate
+         (the engine updates are VirusscanListUpdates.ascx's and the dashboard's) --%>
+    <telerik:RadPageView ID="pvEngineUpdate" runat="server" Visible="false">
       <asp:Label ID="lblPrefix2" runat="server" />
       <asp:Label ID="lblVirusStatus" runat="server" /><br />
       <asp:Label ID="lblVirusScanners" runat="server" /><br />
