@@ -16,6 +16,7 @@
 # only into a key that is there).
 # The admin site's address (<usekey>\WEBAddress), which the quarantine actions (026, 094) give quarantined items for
 # their links when the quarantine settings name no address.
+# The same address under suitekey (WebAddress): the multi-server page offers this machine by its host name as the quarantine host.
 # It maps Firebird's embedded client (fbembed) to Debian's libfbclient for Mono, and creates the e-mail log
 # database Data/LOGS.FDB with LogsFDBCreator and lays the report definitions in Data/, as the installer does.
 set -euo pipefail
@@ -34,6 +35,7 @@ Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>"
 Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>", "MAJORVER", 21);
 Microsoft.Win32.Registry.SetValue(hklm + "Suite", "path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm + "Suite", "Path", "'"$bin"'");
+Microsoft.Win32.Registry.SetValue(hklm + "Suite", "WebAddress", "http://127.0.0.1:49000/Configuration/");
 Microsoft.Win32.Registry.SetValue(hklm.Replace("SOFTWARE", @"SOFTWARE\Wow6432Node") + "MailEssentials", "path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm.Replace("SOFTWARE", @"SOFTWARE\Wow6432Node") + "Suite", "path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\Config", "use_local_smtp", 1);
