@@ -16,6 +16,7 @@
       <asp:ListItem Value="ReplaceAll">Replace all</asp:ListItem><asp:ListItem Value="MergeIniPriority" Selected="True">Merge, the file wins</asp:ListItem>
       <asp:ListItem Value="MergeDatabasePriority">Merge, the current settings win</asp:ListItem><asp:ListItem Value="ImportMissingOnly">Only missing settings</asp:ListItem>
     </asp:RadioButtonList>
+    <div id="divStrategyHelp" runat="server"></div>
     <telerik:RadGrid ID="grdPreview" runat="server" OnNeedDataSource="grdPreview_NeedDataSource" AutoGenerateColumns="true" />
     <asp:Label ID="lblPreviewSummary" runat="server" /><br />
     <asp:Button ID="btnImport" runat="server" Text="Import" OnClick="btnImport_Click" /><br />

@@ -94,9 +94,10 @@ namespace BackEnd.Tests.FEViews
 				Assert.Matches("<td>[0-9-]+ [0-9:]+</td><td>Snapshot - [0-9-]+ [0-9:]+</td><td>root</td><td>[0-9]+</td>", page);
 				page = PostBack(ref url, page, "__EVENTTARGET", "grdSnapshots$ctl00$ctl04$lnkPreview", "__EVENTARGUMENT", "");
 				Assert.Contains("<td>hostname</td><td>mx.example.test</td><td>mx.example.test</td><td>NoChange</td>", page);
-				// The import dialog checks the file first.
+				// The import dialog previews the relay's file with the help of its strategy, and checks a file first.
 				url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/SmtpImportDialog.aspx";
 				page = Get(ref url);
+				Assert.Contains("<strong>Merge (INI Priority):</strong>", page);
 				page = PostBack(ref url, page, "txtIniPath", "/nonexistent/smtprelay.ini", "btnValidate", "Preview");
 				Assert.Contains("File not found", page);
 			}
