@@ -23,7 +23,7 @@
       <tr><td><asp:Label ID="lblSubjectTitle" runat="server" /></td><td><asp:Label ID="lblSubject" runat="server" /></td></tr>
       <tr><td><asp:Label ID="lblScanDirectTitle" runat="server" /></td><td><asp:Label ID="lblScanDirect" runat="server" /></td></tr>
       <tr><td><asp:Label ID="lblScanResultTitle" runat="server" /></td><td><asp:Label ID="lblScanResult" runat="server" /></td></tr>
-      <tr id="trDkimStatus" runat="server"><td><asp:Label ID="lblDkimStatusTitle" runat="server" /></td><td><asp:Label ID="lblDkimStatus" runat="server" /></td></tr>
+      <tr id="trDkimStatus" runat="server" visible="false"><td><asp:Label ID="lblDkimStatusTitle" runat="server" /></td><td><asp:Label ID="lblDkimStatus" runat="server" /></td></tr>
     </table>
   </form>
 </body>
