@@ -10,7 +10,33 @@
 <body>
   <form id="form1" runat="server">
     <telerik:RadScriptManager ID="RadScriptManager1" runat="server" />
-    <me:MEStringsProvider ID="StringsProvider1" runat="server" />
+    <me:MEStringsProvider ID="StringsProvider1" runat="server">
+      <me:StringsProviderSetting ControlID="lblSelectUserTitle" CustomStringID="/MIChart_aspx.lblSelectUserTitle" />
+      <me:StringsProviderSetting ControlID="lblMIChartTitle" CustomStringID="/MIChart_aspx.lblMIChartTitle" />
+      <me:StringsProviderSetting ControlID="lblTotalContactsTitle" CustomStringID="/MIChart_aspx.lblTotalContactsTitle" />
+      <me:StringsProviderSetting ControlID="lblTotalInternalTitle" CustomStringID="/MIChart_aspx.lblTotalInternalTitle" />
+      <me:StringsProviderSetting ControlID="lblTopInternalTitle" CustomStringID="/MIChart_aspx.lblTopInternalTitle" />
+      <me:StringsProviderSetting ControlID="lblTotalExternalTitle" CustomStringID="/MIChart_aspx.lblTotalExternalTitle" />
+      <me:StringsProviderSetting ControlID="lblTopExternalTitle" CustomStringID="/MIChart_aspx.lblTopExternalTitle" />
+      <me:StringsProviderSetting ControlID="lblUserTrafficTitle" CustomStringID="/MIChart_aspx.lblUserTrafficTitle" />
+      <me:StringsProviderSetting ControlID="lblUserTrafficSubTitle" CustomStringID="/MIChart_aspx.lblUserTrafficSubTitle" />
+      <me:StringsProviderSetting ControlID="lblUserTrafficDesc" CustomStringID="/MIChart_aspx.lblUserTrafficDesc" />
+      <me:StringsProviderSetting ControlID="lblLargeEmailsTitle" CustomStringID="/MIChart_aspx.lblLargeEmailsTitle" />
+      <me:StringsProviderSetting ControlID="lblLargeEmailsSubTitle" CustomStringID="/MIChart_aspx.lblLargeEmailsSubTitle" />
+      <me:StringsProviderSetting ControlID="lblLargeEmailsDesc" CustomStringID="/MIChart_aspx.lblLargeEmailsDesc" />
+      <me:StringsProviderSetting ControlID="lblDataLeakageTitle" CustomStringID="/MIChart_aspx.lblDataLeakageTitle" />
+      <me:StringsProviderSetting ControlID="lblDataLeakageSubTitle" CustomStringID="/MIChart_aspx.lblDataLeakageSubTitle" />
+      <me:StringsProviderSetting ControlID="lblDataLeakageDesc" CustomStringID="/MIChart_aspx.lblDataLeakageDesc" />
+      <me:StringsProviderSetting ControlID="lblMoreTitle" CustomStringID="/MIChart_aspx.lblMoreTitle" />
+      <me:StringsProviderSetting ControlID="lblMoreSubTitle" CustomStringID="/MIChart_aspx.lblMoreSubTitle" />
+      <me:StringsProviderSetting ControlID="lblMoreDesc" CustomStringID="/MIChart_aspx.lblMoreDesc" />
+      <me:StringsProviderSetting ControlID="lblWebUsage" CustomStringID="/MIChart_aspx.lblWebUsage" />
+      <me:StringsProviderSetting ControlID="lblWebUsageDesc" CustomStringID="/MIChart_aspx.lblWebUsageDesc" />
+      <me:StringsProviderSetting ControlID="lblEmailResponsiveness" CustomStringID="/MIChart_aspx.lblEmailResponsiveness" />
+      <me:StringsProviderSetting ControlID="lblEmailResponsivenessDesc" CustomStringID="/MIChart_aspx.lblEmailResponsivenessDesc" />
+      <me:StringsProviderSetting ControlID="lblOutsideOffice" CustomStringID="/MIChart_aspx.lblOutsideOffice" />
+      <me:StringsProviderSetting ControlID="lblOutsideOfficeDesc" CustomStringID="/MIChart_aspx.lblOutsideOfficeDesc" />
+    </me:MEStringsProvider>
     <telerik:RadAjaxManager ID="radAjaxManager" runat="server" />
     <asp:Label ID="expiry_label" runat="server" Visible="false" />
     <telerik:RadTabStrip ID="TabStrip" runat="server" MultiPageID="RadMultiPage1" SelectedIndex="0">

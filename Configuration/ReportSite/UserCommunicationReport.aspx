@@ -12,7 +12,13 @@
   <form id="form1" runat="server">
     <telerik:RadStyleSheetManager ID="RadStyleSheetManager1" runat="server" />
     <telerik:RadScriptManager ID="RadScriptManager1" runat="server" />
-    <me:MEStringsProvider ID="stringsProvider" runat="server" />
+    <me:MEStringsProvider ID="stringsProvider" runat="server">
+      <me:StringsProviderSetting ControlID="lbSpecifySearchDateRange" CustomStringID="/UserCommunicationReport_aspx.lbSpecifySearchDateRange" />
+      <me:StringsProviderSetting ControlID="LbFilterDesc" CustomStringID="/UserCommunicationReport_aspx.LbFilterDesc" />
+      <me:StringsProviderSetting ControlID="LbStartDate" CustomStringID="/UserCommunicationReport_aspx.LbStartDate" />
+      <me:StringsProviderSetting ControlID="LbToDate" CustomStringID="/UserCommunicationReport_aspx.LbToDate" />
+      <me:StringsProviderSetting ControlID="LbExportUcrDesc" CustomStringID="/UserCommunicationReport_aspx.LbExportUcrDesc" />
+    </me:MEStringsProvider>
     <telerik:RadCodeBlock ID="RadCodeBlock2" runat="server" />
     <asp:Label ID="expiry_label" runat="server" Visible="false" />
     <telerik:RadTabStrip ID="rtb1" runat="server" MultiPageID="RadMultiPage1" SelectedIndex="0">

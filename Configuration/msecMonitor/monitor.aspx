@@ -12,23 +12,23 @@
     <loc:StringsProvider ID="StringsProvider1" runat="server" />
     <asp:Label ID="ContainerPrefix" runat="server" />
     <asp:Label ID="expiry_label" runat="server" />
-    <asp:Label ID="box1Title" runat="server" />
-    <asp:Label ID="numItems" runat="server" />
+    <asp:Label ID="box1Title" runat="server" Text="Counters" />
+    <asp:Label ID="numItems" runat="server" Text="Processed e-mails:" />
     <asp:Label ID="numPItems" runat="server" />
-    <asp:Label ID="numQuarantined" runat="server" />
+    <asp:Label ID="numQuarantined" runat="server" Text="Quarantined e-mails:" />
     <asp:Label ID="numQItems" runat="server" />
-    <asp:Label ID="numFailed" runat="server" />
+    <asp:Label ID="numFailed" runat="server" Text="Failed e-mails:" />
     <asp:Label ID="numFItems" runat="server" />
     <asp:Label ID="failedMsg" runat="server" />
     <asp:Label ID="failedMsgL" runat="server" />
-    <asp:Label ID="box2Title" runat="server" />
-    <asp:Label ID="dateTitle" runat="server" />
-    <asp:Label ID="detailsTitle" runat="server" />
+    <asp:Label ID="box2Title" runat="server" Text="Product log" />
+    <asp:Label ID="dateTitle" runat="server" Text="Date" />
+    <asp:Label ID="detailsTitle" runat="server" Text="Details" />
     <asp:Label ID="contentTable" runat="server" />
     <asp:Label ID="enableRefresh" runat="server" />
-    <asp:CheckBox ID="refreshCheckBox" runat="server" />
+    <asp:CheckBox ID="refreshCheckBox" runat="server" Text="Refresh the page every" />
     <asp:TextBox ID="refreshTextBox" runat="server" />
-    <asp:Label ID="refreshUnit" runat="server" />
+    <asp:Label ID="refreshUnit" runat="server" Text="seconds" />
     <asp:Button ID="RefreshButton" runat="server" Text="Refresh" />
     <asp:Label ID="ContainerSuffix" runat="server" />
   </form>

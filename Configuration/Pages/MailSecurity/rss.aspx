@@ -7,6 +7,7 @@
   <me:StringsProviderSetting ControlID="lbInfo" CustomStringID="/rss_aspx.lbInfo" />
   <me:StringsProviderSetting ControlID="CHK_EnableRSS" CustomStringID="/rss_aspx.CHK_EnableRSS" />
   <me:StringsProviderSetting ControlID="LtRssFeeds" CustomStringID="/rss_aspx.LtRssFeeds" />
+  <me:StringsProviderSetting ControlID="LtUnselectedWarning" CustomStringID="/rss_aspx.LtUnselectedWarning" />
 </me:MEStringsProvider>
   <script type="text/javascript">function closeAll() { return true; }
     // the folder table of the code (tableLabel): Edit opens a folder's row (htmlArray) or the OPML row (opmlContents) once
