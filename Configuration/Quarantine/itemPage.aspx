@@ -1,5 +1,4 @@
 <%@ Page Language="C#" AutoEventWireup="false" Inherits="SelraNix.Quarantine.itemPage" %>
-<%@ Register TagPrefix="loc" Namespace="LANDETRO.Common.Web.Localization" Assembly="MailEssentials.StringsProvider" %>
 <%-- A quarantined item (011 itemPage, ?longID=<item id>[&pastPageValue=&pastPageCategory=]): source, sender,
      recipients, date, subject, scan modules and threats, body parts and attachments; approve, delete, resubmit,
      approve stripped, delete and notify. ?itemID=&partNumber=-1&fileName=&contentType= sends the item's raw data. --%>
@@ -10,7 +9,7 @@
 </head>
 <body>
   <form id="form1" runat="server">
-    <loc:StringsProvider ID="StringsProvider1" runat="server" />
+    <me:MEStringsProvider ID="StringsProvider1" runat="server" />
     <asp:Label ID="ContainerPrefix" runat="server" />
     <asp:Label ID="Label1" runat="server" CssClass="message_warning" />
     <asp:Button ID="ApproveButton" runat="server" Text="Approve" />

@@ -1,5 +1,4 @@
 <%@ Page Language="C#" AutoEventWireup="false" Inherits="SelraNix.msecMonitor.monitor" %>
-<%@ Register TagPrefix="loc" Namespace="LANDETRO.Common.Web.Localization" Assembly="MailEssentials.StringsProvider" %>
 <%-- Realtime monitor (010): processed and quarantined counters, failed mails, the tail of the product log (remote
      monitor 071), the licence warning, and the page's auto-refresh. --%>
 <!DOCTYPE html>
@@ -9,7 +8,7 @@
 </head>
 <body>
   <form id="form1" runat="server">
-    <loc:StringsProvider ID="StringsProvider1" runat="server" />
+    <me:MEStringsProvider ID="StringsProvider1" runat="server" />
     <asp:Label ID="ContainerPrefix" runat="server" />
     <asp:Label ID="expiry_label" runat="server" />
     <asp:Label ID="box1Title" runat="server" Text="Counters" />

@@ -20,6 +20,7 @@ namespace BackEnd.Tests.FEViews
 			Assert.Matches("<span id=\"numPItems\"[^>]*>42</span>", page);
 			Assert.Matches("<span id=\"numQItems\"[^>]*>7</span>", page);
 			Assert.Contains("last line", page);
+			Assert.Contains(" of MailGuard ", page); // the licence message with the product's name (MEStringsProvider)
 		}
 	}
 }

@@ -74,6 +74,7 @@ namespace BackEnd.Tests.FEViews
 			string item = PostBack(ref url, list, "__EVENTTARGET", "rowIDcontrol_ctl03", "__EVENTARGUMENT", "");
 			Assert.Contains("/Quarantine/itemPage.aspx?", url);
 			Assert.Contains("longID=" + id, Uri.UnescapeDataString(url));
+			Assert.Contains(" of MailGuard ", item); // the licence message with the product's name (MEStringsProvider)
 			Assert.Contains(">dave" + tag + "@ext.com<", item);
 			Assert.Contains(tag + " opened", item);
 			Assert.Contains("Text&nbsp;Body</a><input type=hidden id=\"tbtextHolder0\" value=\"body of " + tag + " opened", item); // the plain text body

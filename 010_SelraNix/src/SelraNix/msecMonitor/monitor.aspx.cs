@@ -50,7 +50,7 @@ namespace SelraNix.msecMonitor
 		protected System.Web.UI.WebControls.Label refreshUnit;
 		protected System.Web.UI.WebControls.CheckBox refreshCheckBox;
 		protected System.Web.UI.WebControls.Label expiry_label;
-		protected StringsProvider StringsProvider1;
+		protected MailEssentials.StringsProvider.MEStringsProvider StringsProvider1;
 		protected System.Web.UI.WebControls.Label numFailed;
 		protected System.Web.UI.WebControls.Label numFItems;
 		protected System.Web.UI.WebControls.Label failedMsg;

@@ -50,7 +50,7 @@ namespace SelraNix.Quarantine
 		protected System.Web.UI.WebControls.Label txtSubject;
 		protected System.Web.UI.WebControls.Button Button1;
 		protected System.Web.UI.WebControls.Button BackButton;
-		protected LANDETRO.Common.Web.Localization.StringsProvider StringsProvider1;
+		protected MailEssentials.StringsProvider.MEStringsProvider StringsProvider1;
 		protected System.Web.UI.WebControls.Label downloadEmailTxtLabel;
 		protected System.Web.UI.WebControls.Label ContainerPrefix;
 		protected System.Web.UI.WebControls.Label ContainerSuffix;
