@@ -11,7 +11,7 @@
 <asp:Literal ID="LtInst" runat="server" />
 <asp:RadioButton ID="rbOnly" runat="server" />
 <asp:RadioButton ID="rbAllExcept" runat="server" />
-<asp:TextBox ID="txtResolved" runat="server" />
+<asp:TextBox ID="txtResolved" runat="server" Visible="false" />
 <asp:TextBox ID="txtUserOrGroup" runat="server" />
 <asp:ListBox ID="lsbUsers" runat="server" />
 <asp:HiddenField ID="hdfEmailAddressesText" runat="server" />

@@ -11,7 +11,7 @@
 <asp:Label ID="LBL_Desc1" runat="server" />
 <asp:RadioButton ID="RB_Only" runat="server" GroupName="users" />
 <asp:RadioButton ID="RB_AllExcept" runat="server" GroupName="users" />
-<asp:TextBox ID="txtResolved" runat="server" />
+<asp:TextBox ID="txtResolved" runat="server" Visible="false" />
 <asp:TextBox ID="txtUserOrGroup" runat="server" />
 <asp:ListBox ID="lsbUsers" runat="server" />
 <asp:HiddenField ID="hdfEmailAddressesText" runat="server" />

@@ -21,8 +21,8 @@
 <asp:TextBox ID="txtUser" runat="server" /><br />
 <asp:Label ID="lblPassword" runat="server" /><br />
 <asp:TextBox ID="txtPassword" runat="server" TextMode="Password" /><br />
-<asp:Label ID="lblExistingFile" runat="server" /><br />
-<asp:TextBox ID="txtExistingFile" runat="server" /><br />
+<asp:Label ID="lblExistingFile" runat="server" Visible="false" /><br />
+<asp:TextBox ID="txtExistingFile" runat="server" Visible="false" /><br />
 <asp:Label ID="SuffixContainer" runat="server" /><br />
 <me:MEStringsProvider ID="StringsProvider1" runat="server">
   <me:StringsProviderSetting ControlID="lblListServerDBSettings" CustomStringID="/ListServerDatabase_ascx.lblListServerDBSettings" />

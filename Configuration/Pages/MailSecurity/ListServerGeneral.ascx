@@ -12,8 +12,8 @@
 <asp:TextBox ID="txtListName" runat="server" /><br />
 <asp:Label ID="lblDomain" runat="server" /><br />
 <asp:DropDownList ID="ddlDomain" runat="server" />
-<asp:Label ID="lblListEmailAddress" runat="server" /><br />
-<asp:TextBox ID="txtListEmailAddresses" runat="server" /><br />
+<asp:Label ID="lblListEmailAddress" runat="server" Visible="false" /><br />
+<asp:TextBox ID="txtListEmailAddresses" runat="server" Visible="false" /><br />
 <asp:Label ID="lblOtherOptions" runat="server" /><br />
 <asp:CheckBox ID="chkUnsubscribeNDRAndMove" runat="server" />
 <asp:TextBox ID="txtNDRFolder" runat="server" /><br />

@@ -13,14 +13,14 @@
 <select id="lstSubscribers" size="6"></select> <input type="button" value="Remove" onclick="removeSubscriber();" /><br />
 <asp:Label ID="lblEmailList" runat="server" /><br />
 <asp:Label ID="lblDesc" runat="server" /><br />
-<asp:TextBox ID="txtSubscribersDBType" runat="server" /><br />
-<asp:TextBox ID="txtSubscribersDBPath" runat="server" /><br />
-<asp:TextBox ID="txtSubscribersDBServer" runat="server" /><br />
-<asp:TextBox ID="txtSubscribersDBDatabase" runat="server" /><br />
-<asp:TextBox ID="txtSubscribersDBUsername" runat="server" /><br />
-<asp:TextBox ID="txtSubscribersDBPassword" runat="server" TextMode="Password" /><br />
-<asp:TextBox ID="txtSubscribersDBTable" runat="server" /><br />
-<asp:Label ID="lblSubscriberCount" runat="server" /><br />
+<asp:TextBox ID="txtSubscribersDBType" runat="server" Visible="false" /><br />
+<asp:TextBox ID="txtSubscribersDBPath" runat="server" Visible="false" /><br />
+<asp:TextBox ID="txtSubscribersDBServer" runat="server" Visible="false" /><br />
+<asp:TextBox ID="txtSubscribersDBDatabase" runat="server" Visible="false" /><br />
+<asp:TextBox ID="txtSubscribersDBUsername" runat="server" Visible="false" /><br />
+<asp:TextBox ID="txtSubscribersDBPassword" runat="server" Visible="false" TextMode="Password" /><br />
+<asp:TextBox ID="txtSubscribersDBTable" runat="server" Visible="false" /><br />
+<asp:Label ID="lblSubscriberCount" runat="server" Visible="false" /><br />
 <asp:Label ID="lblOtherOptions" runat="server" /><br />
 <asp:CheckBox ID="chkDeleteUsersOnUnsubscribe" runat="server" />
 <asp:Label ID="SuffixContainer" runat="server" /><br />

@@ -23,7 +23,7 @@
 <asp:RadioButton ID="rdbDialOnDemand" runat="server" GroupName="DialOption" /><br />
 <asp:Label ID="lblUsername" runat="server" /> <asp:TextBox ID="txtUsername" runat="server" />
 <asp:Label ID="lblPassword" runat="server" /> <asp:TextBox ID="txtPassword" runat="server" TextMode="Password" /><br />
-<asp:Label ID="lblProcessEvery" runat="server" /> <asp:TextBox ID="txtProcessEvery" runat="server" /><br />
+<asp:Label ID="lblProcessEvery" runat="server" Visible="false" /> <asp:TextBox ID="txtProcessEvery" runat="server" Visible="false" /><br />
 <asp:Label ID="lblSchedule" runat="server" /><br />
 <asp:Label ID="lblSendEvery" runat="server" />
 <asp:DropDownList ID="ddlFrequency" runat="server"><asp:ListItem Value="0" /><asp:ListItem Value="1" /><asp:ListItem Value="2" /><asp:ListItem Value="3" /><asp:ListItem Value="4" /><asp:ListItem Value="5" /><asp:ListItem Value="6" /></asp:DropDownList>
