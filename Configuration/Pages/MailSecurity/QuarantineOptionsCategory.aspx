@@ -2,6 +2,7 @@
 <%-- Quarantine options category (109 QuarantineOptionsCategory): links to the quarantine settings pages. --%>
 <asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
   <me:MEStringsProvider ID="StringsProvider1" runat="server">
+    <me:StringsProviderSetting ControlID="page_container_label" />
     <me:StringsProviderSetting ControlID="LbSpamOptions" />
     <me:StringsProviderSetting ControlID="LbSpamOptionsDesc" />
     <me:StringsProviderSetting ControlID="LbMalwareOptions" />
