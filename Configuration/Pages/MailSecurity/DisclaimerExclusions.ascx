@@ -6,7 +6,7 @@
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="lblEmailAddress" runat="server" /> <asp:TextBox ID="txtEmail" runat="server" />
-<asp:TextBox ID="txtResolved" runat="server" /> <asp:TextBox ID="txtUserOrGroup" runat="server" />
+<asp:TextBox ID="txtResolved" runat="server" Visible="false" /> <asp:TextBox ID="txtUserOrGroup" runat="server" Visible="false" />
 <input type="button" value="Add" onclick="addExclusion();" /><br />
 <asp:ListBox ID="lsbEmailAddresses" runat="server" /> <input type="button" value="Remove" onclick="removeExclusion();" />
 <asp:HiddenField ID="hdfEmailAddressesText" runat="server" />

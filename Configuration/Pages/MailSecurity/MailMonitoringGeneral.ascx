@@ -15,10 +15,10 @@
 <input type="radio" name="direction" id="radInbound" /><asp:Label ID="rdbInbound" runat="server" />Inbound
 <input type="radio" name="direction" id="radOutbound" /><asp:Label ID="rdbOutbound" runat="server" />Outbound<br />
 <asp:Label ID="lblMonitoredEmailTitle" runat="server" />
-<asp:TextBox ID="txtUserResolved" runat="server" /> <asp:TextBox ID="txtUserOrGroup" runat="server" /> <asp:DropDownList ID="ddlUserType" runat="server"><asp:ListItem Value="0" /><asp:ListItem Value="1" /></asp:DropDownList><br />
+<asp:TextBox ID="txtUserResolved" runat="server" Visible="false" /> <asp:TextBox ID="txtUserOrGroup" runat="server" /> <asp:DropDownList ID="ddlUserType" runat="server"><asp:ListItem Value="0" /><asp:ListItem Value="1" /></asp:DropDownList><br />
 <asp:Label ID="lblSenderTitle" runat="server" />
-<asp:TextBox ID="txtSenderUserResolved" runat="server" /> <asp:TextBox ID="txtSenderUserOrGroup" runat="server" /> <asp:DropDownList ID="ddlSenderUserType" runat="server"><asp:ListItem Value="0" /><asp:ListItem Value="1" /><asp:ListItem Value="2" /></asp:DropDownList><br />
+<asp:TextBox ID="txtSenderUserResolved" runat="server" Visible="false" /> <asp:TextBox ID="txtSenderUserOrGroup" runat="server" /> <asp:DropDownList ID="ddlSenderUserType" runat="server"><asp:ListItem Value="0" /><asp:ListItem Value="1" /><asp:ListItem Value="2" /></asp:DropDownList><br />
 <asp:Label ID="lblRecipientTitle" runat="server" />
-<asp:TextBox ID="txtRecipientUserResolved" runat="server" /> <asp:TextBox ID="txtRecipientUserOrGroup" runat="server" /> <asp:DropDownList ID="ddlRecipientUserType" runat="server"><asp:ListItem Value="0" /><asp:ListItem Value="1" /><asp:ListItem Value="2" /></asp:DropDownList> <input type="button" value="Add" onclick="addRule();" /><br />
+<asp:TextBox ID="txtRecipientUserResolved" runat="server" Visible="false" /> <asp:TextBox ID="txtRecipientUserOrGroup" runat="server" /> <asp:DropDownList ID="ddlRecipientUserType" runat="server"><asp:ListItem Value="0" /><asp:ListItem Value="1" /><asp:ListItem Value="2" /></asp:DropDownList> <input type="button" value="Add" onclick="addRule();" /><br />
 <select id="lstRules" size="4"></select> <input type="button" value="Remove" onclick="removeItem('lstRules');" /><br />
 <asp:Label ID="SuffixContainer" runat="server" />

@@ -5,8 +5,7 @@
   <me:StringsProviderSetting ControlID="CHK_NotifyAdmin" CustomStringID="/ContentCheckingAdd3_ascx.CHK_NotifyManager" />
   <me:StringsProviderSetting ControlID="CHK_NotifyUser" CustomStringID="/ContentCheckingAdd3_ascx.CHK_NotifyUser" />
 </me:MEStringsProvider>
-<asp:TextBox ID="TXB_LogFile" runat="server" /><br />
-<asp:CheckBox ID="CHK_Log" runat="server" /><br />
+<asp:CheckBox ID="CHK_Log" runat="server" /> <asp:TextBox ID="TXB_LogFile" runat="server" /><br />
 <asp:CheckBox ID="CHK_NotifyAdmin" runat="server" /><br />
 <asp:CheckBox ID="CHK_NotifyUser" runat="server" /><br />
 <asp:Label ID="PrefixContainer" runat="server" /><br />
