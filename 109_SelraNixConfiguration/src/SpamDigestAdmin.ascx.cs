@@ -140,7 +140,7 @@ namespace SelraNix.Configuration
             {
                 case "1": ddlAdminDay.Enabled = false;
                           ddlAdminDay.Items.Clear();
-                          ddlAdminDay.Items.Add(new ListItem(StringsProvider1.GetString("/SpamDigestAdmin_ascx.EveryDay"), "0"));
+                          ddlAdminDay.Items.Add(new ListItem(string.Empty, "0"));
                           break;
 
                 case "2": ddlAdminDay.Enabled = true;

@@ -148,7 +148,7 @@ namespace SelraNix.Configuration
             {
                 case "1": ddlRecipDay.Enabled = false;
                     ddlRecipDay.Items.Clear();
-                    ddlRecipDay.Items.Add(new ListItem(StringsProvider1.GetString("/SpamDigestRecip_ascx.EveryDay"), "0"));
+                    ddlRecipDay.Items.Add(new ListItem(string.Empty, "0"));
                     break;
 
                 case "2": ddlRecipDay.Enabled = true;
