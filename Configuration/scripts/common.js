@@ -105,3 +105,11 @@ function syncHiddenFields(list, textField, valueField) {
 	textField.value = texts.join('|');
 	valueField.value = values.join('|');
 }
+
+// Add of a rule's users tab: the address typed in the tab's box joins its list; the hidden fields that SavePage reads follow the list
+function adduser(button) {
+	var tab = button.parentNode, box = tab.querySelector('[id$="_txtUserOrGroup"]'), list = tab.querySelector('[id$="_lsbUsers"]'), address = box.value.trim();
+	if (address.length > 0) list.options.add(new Option(address, address));
+	box.value = '';
+	syncHiddenFields(list, tab.querySelector('[id$="_hdfEmailAddressesText"]'), tab.querySelector('[id$="_hdfEmailAddressesValue"]'));
+}

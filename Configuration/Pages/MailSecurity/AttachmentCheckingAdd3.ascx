@@ -16,15 +16,6 @@
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Label ID="SuffixContainer" runat="server" />
 <asp:TextBox ID="txtUserOrGroup" runat="server" />
-<input type="button" id="BTNAddUser" runat="server" onclick="adduser()" />
+<input type="button" id="BTNAddUser" runat="server" onclick="adduser(this)" />
 <input type="button" id="BtnRemove" runat="server" onclick="removeuser()" />
 <asp:Label ID="LBL_Desc1" runat="server" />
-<script type="text/javascript">
-  // Add: the address typed in the box joins the list; the hidden fields that SavePage reads follow the list
-  function adduser() {
-    var box = document.getElementById('<%= txtUserOrGroup.ClientID %>'), list = document.getElementById('<%= lsbUsers.ClientID %>'), address = box.value.trim();
-    if (address.length > 0) list.options.add(new Option(address, address));
-    box.value = '';
-    syncHiddenFields(list, document.getElementById('<%= hdfEmailAddressesText.ClientID %>'), document.getElementById('<%= hdfEmailAddressesValue.ClientID %>'));
-  }
-</script>
