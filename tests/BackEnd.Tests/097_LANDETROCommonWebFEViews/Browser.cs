@@ -31,6 +31,12 @@ namespace BackEnd.Tests.FEViews
 			return new WebDriverWait(Driver, TimeSpan.FromMinutes(5)).Until(condition);
 		}
 
+		/// <summary>Waits (as Until) for the page's alert.</summary>
+		public IAlert UntilAlert()
+		{
+			return Until(d => { try { return d.SwitchTo().Alert(); } catch (NoAlertPresentException) { return null; } });
+		}
+
 		/// <summary>Logs in on the site's login page as a user does.</summary>
 		public void LogIn(int port, string user, string password)
 		{

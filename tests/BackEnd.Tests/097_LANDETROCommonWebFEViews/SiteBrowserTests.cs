@@ -132,15 +132,10 @@ namespace BackEnd.Tests.FEViews
 				browser.Driver.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/attachmentchecking.aspx?rule=new");
 				browser.Driver.FindElement(By.CssSelector("input[id$='RB_BlockList']")).Click(); // enables the file box
 				browser.Driver.FindElement(By.CssSelector("input[id$='FuExtensions']")).SendKeys(file);
-				browser.Until(d => ExpectedAlert(d)).Accept(); // the check's alert, then jQuery empties the box
+				browser.UntilAlert().Accept(); // the check's alert, then jQuery empties the box
 				Assert.Equal("", browser.Driver.FindElement(By.CssSelector("input[id$='FuExtensions']")).GetAttribute("value"));
 			}
 			File.Delete(file);
-		}
-
-		static IAlert ExpectedAlert(IWebDriver driver)
-		{
-			try { return driver.SwitchTo().Alert(); } catch (NoAlertPresentException) { return null; }
 		}
 
 		/// <summary>Opens an edit page, shows a tab, types into a box, imports a file through its file box and button (a

@@ -82,7 +82,7 @@ namespace BackEnd.Tests.FEViews
 					set("{CHK_EnableProxy: true, TXB_ProxyServer: 'gateway.example.test', TXB_ProxyPort: '70000', TxbGatewayIps: '8.8.8.8', TXB_AdminEmail: 'admin@example.test'}");
 					browser.Driver.FindElement(By.CssSelector("input[id$='BTNApply']")).Click();
 					// Apply's check (doApplyLogic: the updates tab's validate2) refuses the port
-					Assert.Equal("Enter a proxy port from 1 to 65535.", browser.Until(d => { try { return d.SwitchTo().Alert(); } catch (NoAlertPresentException) { return null; } }).Text);
+					Assert.Equal("Enter a proxy port from 1 to 65535.", browser.UntilAlert().Text);
 					browser.Driver.SwitchTo().Alert().Accept();
 					set("{TXB_ProxyPort: '8080'}"); // the port as the rules database is laid, which the other general page test expects first
 					browser.Driver.FindElement(By.CssSelector("input[id$='BTNApply']")).Click();

@@ -124,7 +124,7 @@ namespace BackEnd.Tests.FEViews
 					networks.Clear();
 					networks.SendKeys("127.0.0.0/8\n::1/128"); // one network a line, as the check reads them
 					browser.Driver.FindElement(By.Name("btnSave")).Click();
-					IAlert alert = browser.Until(d => { try { return d.SwitchTo().Alert(); } catch (NoAlertPresentException) { return null; } });
+					IAlert alert = browser.UntilAlert();
 					Assert.StartsWith("Configuration Saved", alert.Text);
 					alert.Accept();
 				}
