@@ -89,6 +89,9 @@ ln -sfn ../../CSettings.xml "$bin/Attendant/Data/csettings.xml"
 for f in Configuration/bin/*; do
   if cmp -s "$f" "bin/${f##*/}"; then ln -sfn "../../bin/${f##*/}" "$f"; fi
 done
+# The admin site's folder under the product's name for it, wwwconf (CSettings.xml's root), beside patches/, where the
+# updating page looks for the patch status that the patch checker (110) writes.
+ln -sfn Configuration wwwconf
 # The service host's plug-ins read registrykey.ini in the host's ProductPath, the checkout root (the coordinators,
 # the log action plug-in).
 ln -sfn bin/registrykey.ini registrykey.ini

@@ -327,6 +327,8 @@ INSERT INTO [tb_patchcheck] VALUES ('<patchcheck>', 0, 24);
 INSERT INTO [tb_reportingautopurge] VALUES ('<AutoPurge>', 0, 12);
 -- The preferred update site of the global auto-update rule, which the shared settings (general page, DKIM domains) read as a number.
 UPDATE [tb_autoupdate] SET [PREFERREDSITE] = '0' WHERE [id] = '<global>';
+-- Its one update site (the general page lists an entry of URLLIST for each, named by the centralized constants URLLIST_SRV and URLLIST_PATH).
+INSERT INTO [tb_autoupdate_urllist] ([parent_id], [SERVER], [PATH]) VALUES ('<global>', '', '');
 -- The disclaimers' priorities that the 119 configuration reads.
 CREATE TABLE [disclaimers] ([id] INTEGER PRIMARY KEY, [priority] INTEGER);
 -- The e-mail security and decompression rules that their pages read (virusscanlist, virusscan?engine=, trojanengine,

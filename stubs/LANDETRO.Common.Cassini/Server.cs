@@ -180,10 +180,19 @@ namespace LANDETRO.Common.Cassini
 			if (index == HeaderContentLength)
 				ctx.Response.ContentLength64 = long.Parse(value);
 			else if (index != HeaderTransferEncoding && index != HeaderConnection && index != HeaderKeepAlive)
-				ctx.Response.AppendHeader(GetKnownResponseHeaderName(index), value);
+				ctx.Response.AppendHeader(GetKnownResponseHeaderName(index), Typed(GetKnownResponseHeaderName(index), value));
 		}
 
-		public override void SendUnknownResponseHeader(string name, string value) { if (!closed) ctx.Response.AppendHeader(name, value); }
+		public override void SendUnknownResponseHeader(string name, string value) { if (!closed) ctx.Response.AppendHeader(name, Typed(name, value)); }
+
+		// Mono's HttpResponse sends a page's text type without the charset of the text it writes, which .NET adds: a
+		// browser then read the UTF-8 text as Windows-1252 (a copyright sign as two characters).
+		static string Typed(string name, string value)
+		{
+			return string.Equals(name, "Content-Type", StringComparison.OrdinalIgnoreCase) && value.StartsWith("text/") && value.IndexOf("charset=") < 0
+				? value + "; charset=" + HttpContext.Current.Response.Charset : value;
+		}
+
 		public override void SendResponseFromMemory(byte[] data, int length) { if (!closed) ctx.Response.OutputStream.Write(data, 0, length); }
 
 		public override void SendResponseFromFile(string filename, long offset, long length)

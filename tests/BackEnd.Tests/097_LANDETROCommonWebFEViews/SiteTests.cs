@@ -55,8 +55,7 @@ namespace BackEnd.Tests.FEViews
 			users.AddUser(GetSId.GetSID("daemon"), "BasicUser", false, "daemon");
 			using (FileStream fs = File.Create(BackEnd.Dir + "data/Usermanagement.xml"))
 				new XmlSerializer(typeof(UserManagement)).Serialize(fs, users);
-			File.WriteAllText(Path.Combine(Suite, "CSettings.xml"), "<CassiniSettings><Cassini><port>-1</port><vdir>/Configuration</vdir>" +
-				"<root>wwwconf</root><home>Configuration/default.aspx</home><optimize>false</optimize></Cassini></CassiniSettings>");
+			File.Copy(Path.Combine(repo, "115_MECCassiniHost", "CSettings.xml"), Path.Combine(Suite, "CSettings.xml")); // the site folder it names, as the program has it
 			string config = Path.Combine(Suite, "host.config");
 			File.WriteAllText(config, "<configuration><appSettings><add key=\"SuitePath\" value=\"" + Suite + "\" /></appSettings></configuration>");
 
@@ -149,6 +148,7 @@ namespace BackEnd.Tests.FEViews
 			{
 				string page = reader.ReadToEnd();
 				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+				Assert.Equal("text/html; charset=utf-8", response.ContentType); // a browser reads the page's UTF-8 text as such
 				Assert.EndsWith("/Configuration/Pages/Login.aspx", response.ResponseUri.AbsolutePath, StringComparison.OrdinalIgnoreCase);
 				Assert.Matches("<title>\\s*MailGuard - Log in\\s*</title>", page);
 				Assert.Contains("name=\"txtUsername\"", page);

@@ -27,6 +27,7 @@ namespace BackEnd.Tests.FEViews
 				string page = Get(ref url);
 				Assert.Contains("value=\"8080\" size=\"6\" name=\"ctl00$ContentPlaceHolder1$pv2$TXB_ProxyPort\"", page); // as the rules database is laid
 				Assert.DoesNotContain("<td>mail.example.test</td>", page);
+				Assert.Contains(">http://127.0.0.1/updates/</option>", page); // the global update rule's site, named by the centralized constants
 
 				// The tabs that the first request removed stay removed on the postbacks (their view state is the page's).
 				const string Ld = "ctl00$ContentPlaceHolder1$pv3$", Up = "ctl00$ContentPlaceHolder1$pv2$";
