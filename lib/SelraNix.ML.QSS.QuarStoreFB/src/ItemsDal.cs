@@ -198,10 +198,10 @@ namespace SelraNix.ML.QSS.DAL.FB
 			return QSSRESULT.QSS_OK;
 		}
 
-		/// <summary>The part's top threat; a part with no threat has none (an empty row, which the caller reads as no threat).</summary>
+		/// <summary>The part's top threat (its threat row of the highest priority); a part with no threat has none (an empty row, which the caller reads as no threat).</summary>
 		public QSSRESULT getItemPartTopThreat(string itemId, int partIndex, out Hashtable topThreat)
 		{
-			ArrayList rows = Rows("SELECT * FROM quaritemthreatparts WHERE itemid = @id AND partid IN " + PartById, "@id", FbStore.NormId(itemId), "@idx", partIndex);
+			ArrayList rows = Rows("SELECT * FROM quaritemthreats WHERE itemid = @id AND partid IN " + PartById + " ORDER BY threatpriority DESC", "@id", FbStore.NormId(itemId), "@idx", partIndex);
 			topThreat = rows.Count > 0 ? (Hashtable)rows[0] : new Hashtable();
 			return QSSRESULT.QSS_OK;
 		}
