@@ -402,15 +402,13 @@ namespace SelraNix.ML.QSS
         }
 
         /// <summary>
-        /// The filters of one context by context name: "RSS" gives the filters with an RSS feed, any other the saved filters.
+        /// The filters of one context by context name: every filter, the predefined and the saved ones ("RSS": the feeds page lists
+        /// them all, and switches each one's feed on or off).
         /// </summary>
         public System.Collections.Generic.IDictionary<string, Hashtable> getListDefinedFilterByContext(string context)
         {
             Hashtable filterDefList = null;
-            if (context == "RSS")
-                this.m_dal.getFilterDefListByMask(2UL, ref filterDefList);
-            else
-                this.m_dal.getFilterDefList(ref filterDefList);
+            this.m_dal.getFilterDefList(ref filterDefList);
             System.Collections.Generic.Dictionary<string, Hashtable> result = new System.Collections.Generic.Dictionary<string, Hashtable>();
             result[context] = filterDefList ?? new Hashtable();
             return result;

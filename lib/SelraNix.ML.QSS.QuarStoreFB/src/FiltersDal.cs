@@ -1,6 +1,6 @@
 /*
  * Filters DAL of the quarantine store (IQssDalQuarFilters, FiltersDalClass SelraNix.ML.QSS.DAL.FB.FiltersDal): the
- * saved filter definitions (search folders, RSS feeds, auto-purge) in filters/QSSFILTERS.FDB, table quarfiltersinfo.
+ * predefined and saved filter definitions (search folders, RSS feeds, auto-purge) in filters/QSSFILTERS.FDB, table quarfiltersinfo.
  * A created definition is saved by saveFilterDef; the mask of the list calls selects system filters (1), filters
  * with an RSS feed (2) and filters with auto-purge (4).
  */
@@ -27,6 +27,15 @@ namespace SelraNix.ML.QSS.DAL.FB
 				"CREATE TABLE quarfiltersinfo (filterid VARCHAR(100) NOT NULL PRIMARY KEY, filterdisplayname VARCHAR(400), sysfilter SMALLINT, " +
 				"autopurgeenabled SMALLINT, autopurgeinterval INTEGER, rssfeedenabled SMALLINT, rssfeedupdateinterval INTEGER, rssfeedmaxitems INTEGER, " +
 				"rssprivacyguidenabled SMALLINT, rssprivacyguid VARCHAR(100), filterdefstring BLOB SUB_TYPE TEXT, spamfilterdefstring BLOB SUB_TYPE TEXT)" });
+			// the predefined folders (system filters), which the pages and the resubmission load by these ids; the pages draw the
+			// dated ones' definitions themselves, "allitems" has none (every item); feed settings as a new search folder's
+			string[,] predefined = { { "today", "Today" }, { "yesterday", "Yesterday" }, { "thisweek", "This Week" }, { "allitems", "All Items" } };
+			for (int i = 0; i < predefined.GetLength(0); i++)
+			{
+				IQuarFilterDef def = null;
+				if (loadFilterDef(predefined[i, 0], ref def) != QSSRESULT.QSS_OK)
+					saveFilterDef(new QuarFilterDef(predefined[i, 0], predefined[i, 1], true, false, 0, false, 10, 100, false, "", "", ""));
+			}
 			return QSSRESULT.QSS_OK;
 		}
 

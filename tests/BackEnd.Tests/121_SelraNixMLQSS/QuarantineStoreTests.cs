@@ -27,7 +27,7 @@ namespace BackEnd.Tests.QuarantineStore
 		}
 
 		/// <summary>Quarantines a mail of FenroTia's item source (1) with a unique subject; returns its id.</summary>
-		string Add(string sender, string subject)
+		string Add(string sender, string subject, string threatReport = null)
 		{
 			string file = Path.Combine(fx.Dir, Guid.NewGuid().ToString("N") + ".eml");
 			File.WriteAllText(file, "From: " + sender + "\r\nTo: bob@corp.com\r\nSubject: " + subject + "\r\n\r\nbody of " + subject + "\r\n");
@@ -40,6 +40,7 @@ namespace BackEnd.Tests.QuarantineStore
 			props[ItemSchema.PROPID_ItemAddrTo] = "SMTP:bob@corp.com;"; // the agents' form: each address with its type
 			props[ItemSchema.PROPID_ItemDeliveryTime] = DateTime.Now;
 			props[ItemSchema.PROPID_ItemRawDataFile] = file;
+			props[ItemSchema.PROPID_ItemThreatReport] = threatReport;
 			string id;
 			Assert.Equal(QSSRESULT.QSS_OK, store.getQuarInput().addQuarItem(props, file, out id));
 			return id;
@@ -98,6 +99,17 @@ namespace BackEnd.Tests.QuarantineStore
 		}
 
 		[Fact]
+		public void APartOfAnInfectedItemGivesItsTopThreat()
+		{
+			string id = Add("gina@ext.com", Tag() + " infected", "<ThreatReport><threat><threatpluginid>6</threatpluginid><threatinfringedruleid>Rule://virusscan/virusscan</threatinfringedruleid>" +
+				"<threatdetail>EICAR-Test-File</threatdetail><threaterror>Virus found</threaterror><isitemlevel>true</isitemlevel></threat></ThreatReport>");
+			Hashtable part;
+			Assert.Equal(QSSRESULT.QSS_OK, store.getQuarManageItem().getItemPartProps(id, 0, out part));
+			Assert.Equal("Virus found", part[ItemSchema.PROPNAME_PartTopThreatError]);
+			Assert.NotEqual("N/A", Assert.IsType<string>(part[ItemSchema.PROPNAME_PartTopThreatPlugInDisplayName]));
+		}
+
+		[Fact]
 		public void ApproveWritesTheMailToThePickupFolderAndDiscardRemovesTheItem()
 		{
 			string tag = Tag();
@@ -133,6 +145,19 @@ namespace BackEnd.Tests.QuarantineStore
 			ArrayList page;
 			filters.getQuarSnapShotFromFilter(def.FilterId, null, 10).getPage(1, out page);
 			Assert.Equal(new[] { tag + " kept" }, page.Cast<Hashtable>().Select(i => (string)i["ItemSubject"]).Where(s => s.StartsWith(tag)));
+		}
+
+		[Fact]
+		public void TheRssContextGivesThePredefinedAndSavedFolders()
+		{
+			IQuarFilterManager filters = store.getQuarFilterManager();
+			IQuarFilterDef def;
+			filters.createFilterDef(out def);
+			def.FilterDisplayName = "No feed";
+			filters.saveFilterDef(def);
+			Hashtable rss = filters.getListDefinedFilterByContext("RSS")["RSS"];
+			Assert.All(new[] { "today", "yesterday", "thisweek", "allitems", def.FilterId }, id => Assert.Contains(id, rss.Keys.Cast<string>()));
+			Assert.True(((IQuarFilterDef)rss["allitems"]).SysFilter);
 		}
 
 		[Fact]
