@@ -15,7 +15,7 @@
 <input type="radio" name="direction" id="radInbound" /><asp:Label ID="rdbInbound" runat="server" />Inbound
 <input type="radio" name="direction" id="radOutbound" /><asp:Label ID="rdbOutbound" runat="server" />Outbound<br />
 <asp:Label ID="lblMonitoredEmailTitle" runat="server" />
-<asp:TextBox ID="txtUserResolved" runat="server" Visible="false" /> <asp:TextBox ID="txtUserOrGroup" runat="server" /> <asp:DropDownList ID="ddlUserType" runat="server"><asp:ListItem Value="0" /><asp:ListItem Value="1" /></asp:DropDownList><br />
+<asp:TextBox ID="txtUserResolved" runat="server" Visible="false" /> <asp:TextBox ID="txtUserOrGroup" runat="server" /> <asp:DropDownList ID="ddlUserType" runat="server"><asp:ListItem Value="0" /><asp:ListItem Value="1" /><asp:ListItem Value="2" Text="Group" /></asp:DropDownList><br />
 <asp:Label ID="lblSenderTitle" runat="server" />
 <asp:TextBox ID="txtSenderUserResolved" runat="server" Visible="false" /> <asp:TextBox ID="txtSenderUserOrGroup" runat="server" /> <asp:DropDownList ID="ddlSenderUserType" runat="server"><asp:ListItem Value="0" /><asp:ListItem Value="1" /><asp:ListItem Value="2" /></asp:DropDownList><br />
 <asp:Label ID="lblRecipientTitle" runat="server" />

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using MEC.Configuration.Base;
+using OpenQA.Selenium;
 using SelraNix.ML.QSS;
 using Xunit;
 
@@ -121,6 +123,38 @@ namespace BackEnd.Tests.FEViews
 			Assert.Equal(50, def.RssFeedMaxItems);
 		}
 	
+		[Fact]
+		public void NewMailMonitoringRulesSavedInABrowserKeepTheUserTypeChosen()
+		{
+			int port = Start();
+			using (Browser browser = new Browser())
+			{
+				browser.LogIn(port, "root", "secret");
+				IWebDriver d = browser.Driver;
+				foreach (string type in new[] { "2", "1" })
+				{
+					d.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/MailMonitoring.aspx?Id=new");
+					IWebElement name = d.FindElement(By.CssSelector("input[id$='txtName']"));
+					browser.Until(x => name.GetAttribute("value") != ""); // Load has filled the rule
+					Assert.Equal("2", d.FindElement(By.CssSelector("select[id$='ddlUserType']")).GetAttribute("value")); // the type Load gives a new rule
+					name.Clear();
+					name.SendKeys("Copy type " + type);
+					d.FindElement(By.CssSelector("select[id$='ddlUserType'] option[value='" + type + "']")).Click();
+					d.FindElement(By.CssSelector("input[id$='txtUserOrGroup']")).SendKeys("legal@corp.test");
+					d.FindElement(By.Id("btnSave")).Click();
+					browser.Until(x => x.Url.Contains("MailMonitoringList.aspx"));
+				}
+				List<MailMonitoringObj> rules = backEnd.Get<IRemotingHelper>("RemotingHelper").GetMailMonitoringList().FindAll(m => m.Name.StartsWith("Copy type "));
+				Assert.Equal(2, rules.Count);
+				foreach (MailMonitoringObj rule in rules)
+				{
+					d.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/MailMonitoring.aspx?Id=" + rule.Id);
+					browser.Until(x => x.FindElement(By.CssSelector("input[id$='txtName']")).GetAttribute("value") == rule.Name);
+					Assert.Equal(rule.Name.Substring(10), d.FindElement(By.CssSelector("select[id$='ddlUserType']")).GetAttribute("value"));
+				}
+			}
+		}
+
 		[Fact]
 		public void ServicePagesKeepWhatTheirPageMethodsSave()
 		{
