@@ -49,10 +49,11 @@
           encodingRadios('Pv2')[d.HTMLEncoding].checked = true;
           box('txtPlainText').value = d.Text;
           encodingRadios('Pv3')[d.TextEncoding].checked = true;
+          if (d.Type != 0) box('txtUserAddress').value = d.UserOrGroupOrDomain;
           box('hdnLoaded').value = '1';
         }
-        if (d.Type != 0) box('txtUserAddress').value = d.UserOrGroupOrDomain; // a plain box and a list filled here, which no postback carries
         enableDisableAndSet();
+        // a list filled here, which no postback carries
         for (var i = 0; i < d.Exclusions.length; i++) box('lsbEmailAddresses').options.add(new Option(d.Exclusions[i].Object, d.Exclusions[i].Object));
       }, function (e) { say(e.get_message()); });
     };

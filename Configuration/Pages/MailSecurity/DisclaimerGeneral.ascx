@@ -19,7 +19,7 @@
 <asp:RadioButton ID="rdbDomain" runat="server" GroupName="type" onclick="enableDisableAndSet();" />
 <asp:RadioButton ID="rdbUser" runat="server" GroupName="type" onclick="enableDisableAndSet();" />
 <table id="tblDomain"><tr><td><asp:Label ID="lblDomainTitle" runat="server" /></td><td><asp:DropDownList ID="ddlDomain" runat="server" /></td></tr></table>
-<table id="tblUserOrGroup"><tr><td><asp:Label ID="lblUserOrGroup" runat="server" /></td><td><asp:Label ID="txtResolved" runat="server" /> <asp:Label ID="txtUserOrGroup" runat="server" /> <input type="text" id="txtUserAddress" /></td></tr></table>
+<table id="tblUserOrGroup"><tr><td><asp:Label ID="lblUserOrGroup" runat="server" /></td><td><asp:Label ID="txtResolved" runat="server" /> <asp:Label ID="txtUserOrGroup" runat="server" /> <asp:TextBox ID="txtUserAddress" runat="server" /></td></tr></table>
 <asp:HiddenField ID="hdnResolvedUser" runat="server" />
 <asp:HiddenField ID="hdnUser" runat="server" />
 <asp:Label ID="lblPositionTitle" runat="server" />

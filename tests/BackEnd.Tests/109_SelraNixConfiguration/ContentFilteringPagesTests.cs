@@ -1,5 +1,8 @@
 using System;
+using System.IO;
 using System.Text.RegularExpressions;
+using MEC.Configuration.Base;
+using OpenQA.Selenium;
 using Xunit;
 
 namespace BackEnd.Tests.FEViews
@@ -64,6 +67,33 @@ namespace BackEnd.Tests.FEViews
 			string legal = PageMethod(port, "Disclaimer.aspx", "Load", "{}");
 			Assert.Contains("\"HTMLEncoding\":2,", legal);
 			Assert.Contains("\"TextEncoding\":1,", legal);
+		}
+		[Fact]
+		public void DisclaimerKeepsTheUserAddressTypedBeforeAnImport()
+		{
+			int port = Start();
+			string file = Path.Combine(Path.GetTempPath(), "signature" + Guid.NewGuid().ToString("N") + ".html");
+			File.WriteAllText(file, "<p>Imported signature</p>");
+			using (Browser browser = new Browser())
+			{
+				browser.LogIn(port, "root", "secret");
+				IWebDriver d = browser.Driver;
+				d.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/Disclaimer.aspx?Id=new");
+				browser.Until(x => x.FindElement(By.CssSelector("input[id$='hdnLoaded']")).GetAttribute("value") == "1");
+				d.FindElement(By.CssSelector("input[id$='txtName']")).SendKeys(" for ann");
+				d.FindElement(By.CssSelector("input[id$='rdbUser']")).Click();
+				d.FindElement(By.CssSelector("input[id$='txtUserAddress']")).SendKeys("ann@corp.test");
+				d.FindElement(By.LinkText("HTML")).Click();
+				d.FindElement(By.CssSelector("input[id$='FuHTML']")).SendKeys(file);
+				d.FindElement(By.CssSelector("input[id$='Pv2_btnImport']")).Click();
+				browser.Until(x => x.FindElement(By.CssSelector("textarea[id$='Pv2_content']")).GetAttribute("value").Contains("Imported signature"));
+				d.FindElement(By.Id("btnSave")).Click();
+				browser.Until(x => x.Url.Contains("DisclaimerList.aspx"));
+			}
+			File.Delete(file);
+			DisclaimerObj saved = backEnd.Get<IRemotingHelper>("RemotingHelper").GetDisclaimerList().Find(x => x.Name.EndsWith(" for ann"));
+			Assert.Equal(DisclaimerType.UserGroup, saved.Type);
+			Assert.Equal("ann@corp.test", saved.UserOrGroupOrDomain);
 		}
 		[Fact]
 		public void ContentFilteringPagesCheckAndSaveRulesOfTheRulesDatabase()
