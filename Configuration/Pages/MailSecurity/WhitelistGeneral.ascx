@@ -24,7 +24,8 @@
 </me:MEStringsProvider>
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Literal ID="LtForJs" runat="server" />
-<asp:CheckBox ID="chkWhitelistEnabled" runat="server" /><br />
+<asp:CheckBox ID="chkWhitelistEnabled" runat="server" onclick="setGeneralEnabled();" /><br />
+<table id="tblWhitelistEntry"><tr><td>
 <asp:Label ID="lblWhitelistEntryHeader" runat="server" /><br />
 <asp:Label ID="lblEmailDomainTitle" runat="server" /><br />
 <asp:TextBox ID="txtDomain" runat="server" /><br />
@@ -35,6 +36,8 @@
 <asp:Label ID="lblAddError" runat="server" /><br />
 <asp:Label ID="LbWhiteListGeneralAdd" runat="server" /><br />
 <asp:Button ID="btnAddDomain" runat="server" Text="Add" OnClick="BtnAddDomainClick" /><br />
+</td></tr></table>
+<table id="tblWhitelist"><tr><td>
 <asp:Label ID="lblWhitelistHeader" runat="server" /><br />
 <asp:Label ID="lblSearch" runat="server" /><br />
 <asp:TextBox ID="txtSearch" runat="server" /><br />
@@ -60,6 +63,7 @@
 <asp:FileUpload ID="FuWhitelist" runat="server" /><br />
 <asp:Label ID="LbWhiteListGeneralImport" runat="server" /><br />
 <asp:Button ID="btnImport" runat="server" Text="Import" OnClick="BtnImportClick" /><br />
+</td></tr></table>
 <asp:Label ID="LbImportNote" runat="server" /><br />
 <asp:Label ID="lbLegend" runat="server" /><br />
 <asp:Label ID="lblEmail" runat="server" /><br />

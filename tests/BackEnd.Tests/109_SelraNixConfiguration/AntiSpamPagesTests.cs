@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using MEC.Configuration.Base;
+using OpenQA.Selenium;
 using Xunit;
 
 namespace BackEnd.Tests.FEViews
@@ -178,6 +179,25 @@ namespace BackEnd.Tests.FEViews
 			page = Page(port, "ipdnsblocklist.aspx");
 			Assert.Contains("id=\"ctl00_ContentPlaceHolder1_pv1_chkIPDNSBlocklist\" type=\"checkbox\"", page);
 			Assert.DoesNotContain("checked=\"checked\"", page);
+		}
+
+		[Fact]
+		public void WhitelistBoxEnablesAndDisablesTheWhitelistTabsControls()
+		{
+			int port = Start();
+			using (Browser browser = new Browser())
+			{
+				browser.LogIn(port, "root", "secret");
+				IWebDriver d = browser.Driver;
+				d.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/Whitelist.aspx");
+				IWebElement box = d.FindElement(By.CssSelector("input[id$='chkWhitelistEnabled']"));
+				for (int i = 0; i < 2; i++)
+				{
+					box.Click();
+					foreach (string control in new[] { "txtDomain", "btnAddDomain", "txtSearch", "btnRemove", "btnImport" })
+						Assert.Equal(box.Selected, d.FindElement(By.CssSelector("[id$='pv1_" + control + "']")).Enabled);
+				}
+			}
 		}
 	}
 }
