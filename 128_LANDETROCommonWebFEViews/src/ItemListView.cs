@@ -1272,8 +1272,10 @@ namespace LANDETRO.Common.Web.FEViews
 			{
 				this.rdm = new ArrayList();
 			}
-			if (this.PlaceHolder1 == null)
+			if (this.PlaceHolder1 == null || this.PlaceHolder1.Parent == null)
 			{
+				//each build of the rows names the header ctl02 and the rows from ctl03 on, as they are read: Mono's grid table takes no automatic name, a place holder takes it
+				this.Controls.Add(new PlaceHolder());
 				this.PlaceHolder1 = new PlaceHolder();
 				this.Controls.Add(PlaceHolder1);
 			}
