@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Web;
+using OpenQA.Selenium;
 using MEC;
 using SelraNix.ML.QSS;
 using Xunit;
@@ -13,7 +14,7 @@ namespace BackEnd.Tests.FEViews
 	/// The quarantine pages (011, folder Quarantine/ of the site served as in SiteTests) over the quarantine store
 	/// server of the fixture's remoting host: the search page opens a sender's items in the list (an empty search is
 	/// refused), a row opens the item's page with its details and raw data, and the list's buttons act on the
-	/// selected items. Items are quarantined through the store's input, as the transport agents' source (151) does.
+	/// ticked items. Items are quarantined through the store's input, as the transport agents' source (151) does.
 	/// </summary>
 	public partial class SiteTests
 	{
@@ -103,15 +104,36 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("eicar.com", item);
 		}
 
+		// in a browser: the list's script (128) over its rows as drawn: Select all ticks every row, the ticked row is
+		// the one approved, a row click opens its item
 		[Fact]
-		public void ApprovingTheSelectedItemsOfTheListResubmitsThemIntoThePickupFolder()
+		public void TheListsSelectAllTicksAllRowsApproveResubmitsTheTickedItemAndARowOpensItsItem()
 		{
 			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+			Quarantine("erin" + tag + "@ext.com", tag + " kept");
 			Quarantine("erin" + tag + "@ext.com", tag + " approved");
-			string url;
-			string list = SearchQuarantine("erin" + tag, out url);
-			PostBack(ref url, list, "control$ctl03$ctl00$hiddenRowValue", "1", "appItems", "Approve");
-			Assert.Single(Directory.GetFiles(Path.Combine(backEnd.Dir, "pickup")).Select(File.ReadAllText).Where(m => m.Contains(tag + " approved")));
+			int port = Start();
+			using (Browser browser = new Browser())
+			{
+				browser.LogIn(port, "root", "secret");
+				browser.Driver.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Quarantine/quarantine.aspx?searchuser=erin" + tag);
+				var boxes = browser.Driver.FindElements(By.CssSelector("#control input[type=checkbox]")); // Select all, a box per row
+				Assert.Equal(3, boxes.Count);
+				boxes[0].Click();
+				Assert.All(boxes, b => Assert.True(b.Selected));
+				boxes[0].Click();
+				browser.Driver.FindElement(By.XPath("//table[@id='control']//tr[contains(., '" + tag + " approved')]//input[@type='checkbox']")).Click();
+				browser.Driver.ExecuteScript("window.before = 1;");
+				browser.Driver.FindElement(By.Id("appItems")).Click();
+				browser.Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return window.before;") == null); // the list again
+				string[] mails = Directory.GetFiles(Path.Combine(backEnd.Dir, "pickup")).Select(File.ReadAllText).ToArray();
+				Assert.Single(mails.Where(m => m.Contains(tag + " approved")));
+				Assert.DoesNotContain(mails, m => m.Contains(tag + " kept"));
+
+				browser.Driver.FindElement(By.XPath("//table[@id='control']//tr[contains(., '" + tag + " kept')]/td[3]")).Click();
+				browser.Until(d => d.Url.Contains("/Quarantine/itemPage.aspx?"));
+				Assert.Contains(tag + " kept", browser.Driver.PageSource);
+			}
 		}
 	}
 }
