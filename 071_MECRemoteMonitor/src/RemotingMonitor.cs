@@ -82,7 +82,7 @@ namespace MEC.RemoteMonitor
 		public bool Init(string ConfigDir)
 		{
 			productPath			= System.Configuration.ConfigurationSettings.AppSettings["ProductPath"];
-			failedMailsPath		= Path.Combine(productPath, "FailedMails");
+			failedMailsPath		= Path.Combine(productPath, "EmailSecurity", "FailedMails");
 			
 			return true;
 		}

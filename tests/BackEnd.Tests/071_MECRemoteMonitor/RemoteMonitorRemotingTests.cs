@@ -56,7 +56,7 @@ namespace BackEnd.Tests.RemoteMonitor
 		[Fact]
 		public void FailedMailStatsCountTextFilesAndTheLastDay()
 		{
-			string failed = fx.Dir + "FailedMails";
+			string failed = fx.Dir + "EmailSecurity/FailedMails";   // where the AV routing agent archives
 			File.WriteAllText(Path.Combine(failed, "a.txt"), "x");
 			File.WriteAllText(Path.Combine(failed, "b.TXT"), "x");
 			File.SetLastWriteTime(Path.Combine(failed, "b.TXT"), DateTime.Now.AddDays(-2));

@@ -30,7 +30,7 @@ namespace BackEnd.Tests.RemotingHost
 
 		public RemotingHostFixture()
 		{
-			foreach (string sub in new[] { "bin", "data", "transfers", "logs", "FailedMails" })
+			foreach (string sub in new[] { "bin", "data", "transfers", "logs", "EmailSecurity/FailedMails" })
 				Directory.CreateDirectory(Dir + sub);
 			foreach (string file in new[] { "ML.Remoting.exe", "ML.Svc.dll", "LANDETRO.Common.dll", "MEC.Configuration.Base.dll", "MEC.Reporting.Base.dll" })
 				File.Copy(Path.Combine(Root, "bin", file), Dir + "bin/" + file);
