@@ -1,8 +1,8 @@
 // Stand-in for Exchange's transport agent API (Microsoft.Exchange.Data.Transport): the mail item
 // that the transport service hands its agents (envelope sender and recipients, the MIME message,
 // per-item properties), agent factories and agents, and the server object. A mail item holds the
-// message file's bytes; its Message is parsed by MimeKit when first asked for, so a file that is
-// not MIME fails there (FormatException), in the agent that reads it. The write stream replaces the
+// message file's bytes; its Message is parsed by MimeKit when first asked for, and like Exchange's
+// reader it takes any text as a message (text that opens with no header is a body under no headers). The write stream replaces the
 // message when it is closed. The host (examples/ExchangeAgentHost) creates the factory from the
 // agent assembly, creates the agent, and raises its events.
 using System;
@@ -160,7 +160,7 @@ namespace Microsoft.Exchange.Data.Transport
 		public DateTime DateTimeReceived { get; private set; }
 		public IDictionary<string, object> Properties { get; private set; }
 
-		/// <summary>The MIME message (parsed on first use; a file that is not MIME throws FormatException).</summary>
+		/// <summary>The MIME message (parsed on first use; text that is not MIME is the body of a message with no headers).</summary>
 		public EmailMessage Message
 		{
 			get
@@ -206,10 +206,19 @@ namespace Microsoft.Exchange.Data.Transport
 
 		internal static MimeKit.MimeMessage Parse(byte[] bytes)
 		{
-			MimeKit.MimeMessage m = MimeKit.MimeMessage.Load(new MemoryStream(bytes));
-			if (m.Headers.Count == 0)
-				throw new FormatException("The message has no MIME headers");
-			return m;
+			try
+			{
+				return MimeKit.MimeMessage.Load(new MemoryStream(bytes));
+			}
+			catch (FormatException)
+			{
+				// no header block: an empty one before the text
+				byte[] body = new byte[bytes.Length + 2];
+				body[0] = (byte)'\r';
+				body[1] = (byte)'\n';
+				bytes.CopyTo(body, 2);
+				return MimeKit.MimeMessage.Load(new MemoryStream(body));
+			}
 		}
 	}
 

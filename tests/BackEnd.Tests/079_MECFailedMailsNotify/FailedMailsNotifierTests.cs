@@ -51,14 +51,15 @@ namespace BackEnd.Tests.FailedMailsNotify
 			}
 		}
 
-		/// <summary>FenroTia in a domain of its own, as Exchange loads it, given two infected messages.</summary>
+		/// <summary>FenroTia in a domain of its own, as Exchange loads it, given an infected message and a file that is not MIME
+		/// (Exchange takes it as a message with no headers).</summary>
 		public class Agent : MarshalByRefObject
 		{
 			public void SendTwo()
 			{
 				var agent = ExchangeAgents.ExchangeAgentTests.Agent<Microsoft.Exchange.Data.Transport.Routing.RoutingAgent>("SelraNix.ExchangeAgents.fenrotia.dll");
-				foreach (string id in new[] { "f1", "f2" })
-					agent.RaiseSubmittedMessage(ExchangeAgents.ExchangeAgentTests.Item("Message-ID: <" + id + "@x>\r\nSubject: " + id + "\r\n\r\n" + ExchangeAgents.ExchangeAgentTests.Eicar + "\r\n", "carol@corp.example"));
+				foreach (string mime in new[] { "Message-ID: <f1@x>\r\nSubject: f1\r\n\r\n" + ExchangeAgents.ExchangeAgentTests.Eicar + "\r\n", "not a MIME message\r\n" })
+					agent.RaiseSubmittedMessage(ExchangeAgents.ExchangeAgentTests.Item(mime, "carol@corp.example"));
 			}
 		}
 	}
