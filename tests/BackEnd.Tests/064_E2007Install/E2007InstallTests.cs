@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
 using System.Xml;
 using BackEnd.Tests.RemotingHost;
 using Microsoft.Win32;
@@ -94,6 +96,30 @@ namespace BackEnd.Tests.E2007Install
 			// The default action (move to the Exchange subfolder) is in the anti-spam configuration under the wizard's SuitePath.
 			using (MailEssentials.Configuration.IConfiguration suite = MailEssentials.Configuration.ConfigurationFactory.Open(fx.Dir))
 				Assert.Equal(1028, (int)suite.AntispamAction["antispam1"].Actions);
+		}
+
+		// The scan account page (e2k7wiz movetoexch): the user and password boxes lie inside the page, each under its title.
+		[Fact]
+		public void ScanAccountPageShowsTheUserAndPasswordBoxesUnderTheirTitles()
+		{
+			Assembly wizard = Assembly.LoadFrom(Path.Combine(Bin, "e2k7wiz.exe"));
+			object data = Activator.CreateInstance(wizard.GetType("E2007Install.GlobalData"));
+			data.GetType().GetField("MyManager").SetValue(data, new System.Resources.ResourceManager("E2007Install.resources", wizard));
+			Control page = (Control)Activator.CreateInstance(wizard.GetType("E2007Install.MoveToExchangePage"), data);
+			page.PerformLayout();
+			foreach (string[] box in new[] { new[] { "textBoxUser", "label2", "User" }, new[] { "textBoxPassword", "label3", "Password" } })
+			{
+				Control text = Field(page, box[0]), title = Field(page, box[1]);
+				Assert.True(text.Parent.ClientRectangle.Contains(text.Bounds), box[0]);
+				Assert.True(text.Parent.Parent.ClientRectangle.Contains(text.Parent.Bounds), box[0]);
+				Assert.Equal(box[2], title.Text);
+				Assert.True(title.Bottom <= text.Top && text.Top - title.Bottom < 8, box[0]);
+			}
+		}
+
+		static Control Field(Control page, string name)
+		{
+			return (Control)page.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
 		}
 	}
 }
