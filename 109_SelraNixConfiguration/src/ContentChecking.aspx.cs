@@ -368,6 +368,14 @@ namespace SelraNix.Configuration
                 ccInfo.extensions.Sort();
                 extensions.Close();
 
+                //Body conditions (the body tab shows them), from the rule's body list as the subject tab reads its own.
+                List<KeywordFilteringBody> bodyconditions = new List<KeywordFilteringBody>();
+                ContentCheckingHelper.PopulateBodyConditions(bodyconditions, MasterClass.GetRemotingHelperInstance().GetContentCheckBodyList(Request.QueryString["rule"].Substring(Request.QueryString["rule"].LastIndexOf('{'))));
+                foreach (KeywordFilteringBody condition in bodyconditions)
+                {
+                    ccInfo.bodyconditions.Add(condition.Word);
+                }
+
                 rule.Close();
 
             }
@@ -755,7 +763,7 @@ namespace SelraNix.Configuration
                 }
             }
 
-            if (Request.QueryString["rule"] == "new")
+            // new or not: the body tab has no list of its own that it writes at once (as the subject tab's grid), Apply saves it
             {
                 // before deleting the existing keys - we make sure there is really a difference first
                 Hashtable hashTable = MergeConditionArrayLists(oldBodyWordArr, newBodyWordArr);

@@ -113,3 +113,25 @@ function adduser(button) {
 	box.value = '';
 	syncHiddenFields(list, tab.querySelector('[id$="_hdfEmailAddressesText"]'), tab.querySelector('[id$="_hdfEmailAddressesValue"]'));
 }
+
+// Add and Remove of a rule tab's list whose hidden field holds its items each followed by ';', as the tab's SavePage reads
+// them (the keyword rule's body tab): box, list and hidden are the names of the tab's controls beside the button
+function additem(button, box, list, hidden) {
+	var tab = button.parentNode, field = tab.querySelector('[id$="_' + box + '"]'), item = field.value.trim();
+	if (item.length > 0) tab.querySelector('[id$="_' + list + '"]').options.add(new Option(item, item));
+	field.value = '';
+	syncitems(tab, list, hidden);
+}
+
+function removeitem(button, list, hidden) {
+	var options = button.parentNode.querySelector('[id$="_' + list + '"]');
+	if (options.selectedIndex > -1) options.remove(options.selectedIndex);
+	syncitems(button.parentNode, list, hidden);
+}
+
+function syncitems(tab, list, hidden) {
+	var options = tab.querySelector('[id$="_' + list + '"]').options, items = '';
+	for (var i = 0; i < options.length; i++)
+		items += options[i].value + ';';
+	tab.querySelector('[id$="_' + hidden + '"]').value = items;
+}

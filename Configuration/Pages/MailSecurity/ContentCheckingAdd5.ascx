@@ -12,11 +12,15 @@
 <asp:CheckBox ID="CHK_CCBody" runat="server" />
 <asp:ListBox ID="LB_Conditions" runat="server" />
 <asp:TextBox ID="TXB_Condition" runat="server" />
+<input type="button" value="Add" onclick="additem(this, 'TXB_Condition', 'LB_Conditions', 'hiddenInput3')" />
+<input type="button" value="Remove" onclick="removeitem(this, 'LB_Conditions', 'hiddenInput3')" />
 <asp:CheckBox ID="CHK_WholeWords" runat="server" />
 <asp:CheckBox ID="CHK_AttChk" runat="server" />
 <asp:RadioButton ID="RB_ThisList" runat="server" GroupName="list" />
 <asp:RadioButton ID="RB_AllExcept" runat="server" GroupName="list" />
 <asp:ListBox ID="LB_Ext" runat="server" />
 <asp:TextBox ID="TXB_AddExtension" runat="server" />
+<input type="button" value="Add" onclick="additem(this, 'TXB_AddExtension', 'LB_Ext', 'hiddenInput2')" />
+<input type="button" value="Remove" onclick="removeitem(this, 'LB_Ext', 'hiddenInput2')" />
 <asp:Label ID="LBL_Rules" runat="server" />
 <input type="hidden" id="hiddenInput3" runat="server" />
