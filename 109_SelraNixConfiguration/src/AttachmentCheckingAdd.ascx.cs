@@ -72,7 +72,10 @@ namespace SelraNix.Configuration
             "	EnableDisableControl(logBoxTxb, logBox.checked);\r\n" +
 			"}\r\n" +
 			"\r\n" +
-			"\r\n"+
+			"function validateInput()\r\n" +
+			"{\r\n" +
+			"	return CheckRuleName()==true && checkFileSize()==true && CheckLogFile()==true && CheckMoveToFolder()==true;\r\n" +
+			"}\r\n"+
 			"\r\n"+
 			"function CheckLogFile()\r\n"+
 			"{\r\n"+

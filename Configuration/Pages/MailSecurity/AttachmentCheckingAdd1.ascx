@@ -35,7 +35,9 @@
 <asp:Label ID="LbEnterFileNames" runat="server" />
 <asp:Label ID="LBL_ExtDesc" runat="server" />
 <asp:TextBox ID="TXB_AddExtension" runat="server" />
+<input type="button" id="BTNAdd" value="Add" onclick="addExtension()" />
 <asp:ListBox ID="LB_Ext" runat="server" />
+<input type="button" id="BTNRemove" value="Remove" onclick="removeExtension()" />
 <asp:Button ID="BtnExportExt" runat="server" OnClick="BtnExportLExt_Click" />
 <asp:Label ID="lbDescEmailUpload" runat="server" />
 <asp:FileUpload ID="FuExtensions" runat="server" onchange="CheckUpload(this);" />
