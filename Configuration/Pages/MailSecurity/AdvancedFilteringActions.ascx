@@ -17,12 +17,12 @@
 <asp:Label ID="PrefixContainer" runat="server" />
 <asp:Literal ID="LtActions" runat="server" />
 <asp:CheckBox ID="chkBlock" runat="server" />
-<asp:RadioButton ID="rbQuarantine" runat="server" />
-<asp:RadioButton ID="rbDelMail" runat="server" />
-<asp:RadioButton ID="rbMoveToFolder" runat="server" />
+<asp:RadioButton ID="rbQuarantine" runat="server" GroupName="action" />
+<asp:RadioButton ID="rbDelMail" runat="server" GroupName="action" />
+<asp:RadioButton ID="rbMoveToFolder" runat="server" GroupName="action" />
 <asp:TextBox ID="txtFolder" runat="server" />
 <asp:CheckBox ID="chkAutoSanitize" runat="server" />
-<asp:RadioButton ID="rbDelete" runat="server" Visible="false" />
+<asp:RadioButton ID="rbDelete" runat="server" GroupName="action" Visible="false" />
 <asp:Literal ID="LtNotifOptions" runat="server" />
 <asp:CheckBox ID="chkNotifyManager" runat="server" />
 <asp:CheckBox ID="chkNotifyUser" runat="server" />
