@@ -139,16 +139,18 @@ namespace BackEnd.Tests.FEViews
 			{
 				browser.LogIn(port, "root", "secret");
 				IWebDriver d = browser.Driver;
-				foreach (string action in new[] { "rbDelMail", "rbQuarantine" })
+				// one action clicked after the other: the last one clicked is saved
+				foreach (string[] actions in new[] { new[] { "rbQuarantine", "rbDelMail" }, new[] { "rbDelMail", "rbQuarantine" } })
 				{
 					string name = "adv" + Guid.NewGuid().ToString("N").Substring(0, 6);
 					d.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/advancedfiltering.aspx?rule=new");
 					d.FindElement(By.CssSelector("input[id$='txtRuleName']")).SendKeys(name);
 					d.FindElement(By.LinkText("Actions")).Click();
-					d.FindElement(By.CssSelector("input[id$='" + action + "']")).Click();
+					foreach (string action in actions)
+						d.FindElement(By.CssSelector("input[id$='" + action + "']")).Click();
 					d.FindElement(By.CssSelector("input[value='Apply']")).Click();
 					Reopen(browser, "advancedfiltering", name, "Actions");
-					Assert.Equal(action, d.FindElement(By.CssSelector("input[id$='rbQuarantine']:checked, input[id$='rbDelMail']:checked")).GetAttribute("value"));
+					Assert.Equal(actions[1], d.FindElement(By.CssSelector("input[id$='rbQuarantine']:checked, input[id$='rbDelMail']:checked")).GetAttribute("value"));
 				}
 			}
 		}
