@@ -432,7 +432,13 @@ namespace Telerik.Web.UI
             BuildItems(page, page.Count);
             RowCount = page.Count;
             _boundThisRequest = true;
+            List<GridColumn> cols = _master.RenderColumnList;
+            string[] titles = cols.ConvertAll(c => c.HeaderText).ToArray();
             OnDataBound(EventArgs.Empty);
+            // A title that a DataBound handler sets reaches its header cell (one without a template).
+            GridHeaderItem header = HeaderItem;
+            for (int c = 0; c < titles.Length; c++)
+                if (cols[c].HeaderText != titles[c] && header.Cells[c].Controls.Count == 0) { cols[c].InitializeCell(header.Cells[c], c, header); AddSortLink(header.Cells[c], cols[c]); }
         }
 
         protected virtual void OnDataBound(EventArgs e) { if (DataBound != null) DataBound(this, e); }
@@ -660,13 +666,13 @@ namespace Telerik.Web.UI
         // Sortable header: the header text becomes a link posting back "Sort$<UniqueName>".
         private void AddSortLinks(GridHeaderItem header, List<GridColumn> cols)
         {
-            if (!AllowSorting || Page == null) return;
-            for (int c = 0; c < cols.Count; c++)
-            {
-                TableCell cell = header.Cells[c];
-                if (!cols[c].AllowSorting || cell.Controls.Count > 0 || string.IsNullOrEmpty(cols[c].DataField)) continue;
-                cell.Text = "<a href=\"" + Page.ClientScript.GetPostBackClientHyperlink(this, "Sort$" + cols[c].UniqueName) + "\">" + cell.Text + "</a>";
-            }
+            for (int c = 0; c < cols.Count; c++) AddSortLink(header.Cells[c], cols[c]);
+        }
+
+        private void AddSortLink(TableCell cell, GridColumn col)
+        {
+            if (!AllowSorting || Page == null || !col.AllowSorting || cell.Controls.Count > 0 || string.IsNullOrEmpty(col.DataField)) return;
+            cell.Text = "<a href=\"" + Page.ClientScript.GetPostBackClientHyperlink(this, "Sort$" + col.UniqueName) + "\">" + cell.Text + "</a>";
         }
 
         protected virtual void OnItemCreated(GridItemEventArgs e) { if (ItemCreated != null) ItemCreated(this, e); }
@@ -826,6 +832,8 @@ namespace Telerik.Web.UI
 
             if (ItemCommand != null) ItemCommand(this, e);
             if (e.Canceled) { EditIndexes = editBefore; return; }
+            // A handler that bound the grid again discarded the clicked row: its new row stands for it.
+            if (item is GridDataItem && item.Parent != _master && item.ItemIndex < Items.Count) item = Items[item.ItemIndex];
 
             switch (name)
             {
