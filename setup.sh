@@ -71,13 +71,15 @@ fi
 # The quarantine's URL, which the user quarantine digest (124) reads through the MECS configuration (040) and links its
 # items to: the post-install wizard stores it (hlp_as2k.SetQuarURL, 040's SetQuarURL) in the configuration back end's
 # quarantine settings (bin/QuarantineSettings.xml); written here the same way, the admin site's address. The spam store
-# folder is left empty, which keeps the saved one (this process is not the program's folder).
+# folder is left empty, which keeps the saved one (this process is not the program's folder). A retention below the
+# settings page's least (1 day), as a fresh install's settings give it, is laid as that least.
 out=$(csharp -r:"$bin/MEC.Configuration.dll" -r:"$bin/MEC.Configuration.Base.dll" -e '
 var backEnd = new MEC.Configuration.RemotingHelper();
 var init = backEnd.Init("'"$bin"'/");
 var qs = backEnd.GetQuarantineSettings();
 qs.GeneralSettings.SpamQuarantineStoreFolder = null;
 qs.UserSettingsObj.QuarantineUrl = "http://127.0.0.1:49000/Configuration/";
+if (qs.GeneralSettings.EmailRetention < 1) qs.GeneralSettings.EmailRetention = 1;
 backEnd.SaveQuarantineSettings(qs);
 ')
 [ -z "$out" ] || { echo "$out" >&2; exit 1; }

@@ -5,7 +5,8 @@
 // page's script added or removed; RadDatePicker and
 // RadDateTimePicker render an <input type="date"> / <input type="datetime-local"> and parse the
 // posted value into SelectedDate; RadNumericTextBox renders an <input type="number"> and parses
-// the posted value into Value. Popup-button tooltips and similar settings are plain properties.
+// the posted value into Value, brought within MinValue..MaxValue (the browser is given no range, so
+// a value out of it never stops the form). Popup-button tooltips and similar settings are plain properties.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -465,8 +466,6 @@ namespace Telerik.Web.UI
             writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
             writer.AddAttribute(HtmlTextWriterAttribute.Value, Text);
             writer.AddAttribute("step", "any");
-            if (MinValue != double.MinValue) writer.AddAttribute("min", MinValue.ToString(CultureInfo.InvariantCulture));
-            if (MaxValue != double.MaxValue) writer.AddAttribute("max", MaxValue.ToString(CultureInfo.InvariantCulture));
             if (AutoPostBack && Page != null) writer.AddAttribute(HtmlTextWriterAttribute.Onchange, Page.ClientScript.GetPostBackEventReference(this, ""));
             base.AddAttributesToRender(writer);
         }
