@@ -152,6 +152,7 @@ namespace BackEnd.Tests.FEViews
 			LogIn(port, "root", "secret");
 
 			string page = Page(port, "Blocklist.aspx");
+			Assert.Contains(">E-mail address or domain</th>", page); // the titles its DataBound handler sets, on a plain opening
 			Assert.Contains(">spam.example</td><td>block one</td>", page);
 			Assert.Contains(">bad@junk.example</td><td>block two</td>", page);
 			Assert.Contains("<z:row description='block two' entry='bad@junk.example' type='3'/>", Page(port, "BlocklistExport.aspx"));

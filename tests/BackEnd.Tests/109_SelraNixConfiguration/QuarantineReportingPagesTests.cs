@@ -52,6 +52,24 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
+		public void QuarantineSettingsOfAFreshInstallAreAppliedInTheBrowser()
+		{
+			int port = Start();
+			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
+			QuarantineSettingsObj fresh = helper.GetQuarantineSettings();
+			fresh.GeneralSettings.EmailRetention = 0; // the int default that a fresh install's settings hold
+			helper.SaveQuarantineSettings(fresh);
+			using (Browser browser = new Browser())
+			{
+				browser.LogIn(port, "root", "secret");
+				browser.Driver.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/QuarantineSettings.aspx");
+				browser.Driver.FindElement(OpenQA.Selenium.By.CssSelector("input[id$='BTNApply']")).Click();
+				browser.Until(d => d.PageSource.Contains("Settings saved."));
+			}
+			Assert.Equal(1, helper.GetQuarantineSettings().GeneralSettings.EmailRetention); // the least the page's box takes
+		}
+
+		[Fact]
 		public void SpamDigestPageKeepsTheDigestSettingsAndRefusesAnInvalidRecipient()
 		{
 			int port = Start();
