@@ -13,17 +13,24 @@
 // arrives), gets no flags and is not queued. Each message with raw data from a transport agent (not the store scan's item
 // source 4) also goes into the reporting activity's queue landetromereportq (same folder) as a report entry: the agent's
 // unique e-mail id (else a new one), message id (else the header), sender and recipients (addrto), the Subject header, the
-// size of the raw data, the scan time, and for an infected one the threat report; no scan direction (the agents give none).
+// size of the raw data, the scan time, the scan direction (from the local domains of the configuration under SuitePath, else
+// the folder above this assembly: inbound from outside; from a local sender internal, outbound or mixed by its recipients),
+// and for an infected one the threat report. Each scanned message is counted (Processed, and Quarantined when queued) in
+// logs/counters.txt of that folder, which the monitor interface (vsmonint) reads, and gets a line (date, time, what was done,
+// sender, recipients, subject) in logs/monitor.log, the realtime monitor's log.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 using System.Text.RegularExpressions;
 using LANDETRO.ML.MiddleMan;
+using MailEssentials.Configuration;
 using MEC;
+using MEC.Configuration.Base;
 
 namespace GFISCANSLib
 {
@@ -76,6 +83,7 @@ namespace GFISCANSLib
 				source = Convert.ToUInt32(contexts[ulContext] ?? 0u);
 			if (source != StoreScanSource)
 				Report(props, raw, infected);
+			Monitor(props, raw, infected, infected && source != SmtpReceiveSource);
 			if (!infected)
 				return;
 			if (source == SmtpReceiveSource)
@@ -134,8 +142,52 @@ namespace GFISCANSLib
 		{
 			string dir = ConfigurationManager.AppSettings["MalwareMiddleQueuePath"];
 			if (string.IsNullOrEmpty(dir))
-				dir = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(typeof(ScanEngineClass).Assembly.Location)), "MiddleQueue");
+				dir = Path.Combine(ProductFolder(), "MiddleQueue");
 			return dir;
+		}
+
+		/// <summary>The product folder: the folder above this assembly.</summary>
+		static string ProductFolder()
+		{
+			return Path.GetDirectoryName(Path.GetDirectoryName(typeof(ScanEngineClass).Assembly.Location));
+		}
+
+		/// <summary>
+		/// Counts the scanned message (and a quarantined one) in the monitor's counters (logs/counters.txt of the product
+		/// folder, "Name=value" lines, which the monitor interface reads) and adds its line to the monitor's log
+		/// (logs/monitor.log): date and time, then what was done with the message.
+		/// </summary>
+		static void Monitor(PropertyHolder props, byte[] raw, bool infected, bool quarantined)
+		{
+			Dictionary<string, object> all = Properties(props);
+			object sender;
+			all.TryGetValue(ItemSchema.PROPID_ItemSenderEmailAddress, out sender);
+			string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + (!infected ? "Processed" : quarantined ? "Quarantined" : "Blocked") +
+				(infected ? " (Virus scanning: EICAR-Test-File)" : "") + ": e-mail from " + sender + " to " + string.Join(", ", Recipients(all)) +
+				", subject \"" + Header(raw, "Subject") + "\"\n";
+			string dir = Path.Combine(ProductFolder(), "logs");
+			Directory.CreateDirectory(dir);
+			FileStream fs = null;
+			// one writer at a time, also across the agents' processes
+			for (int attempt = 0; fs == null; attempt++)
+				try { fs = new FileStream(Path.Combine(dir, "counters.txt"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None); }
+				catch (IOException) when (attempt < 50) { System.Threading.Thread.Sleep(100); }
+			using (fs)
+			{
+				Dictionary<string, int> counters = new Dictionary<string, int> { { "Quarantined", 0 }, { "Processed", 0 }, { "Rules", 0 }, { "Critical", 0 } };
+				foreach (Match m in Regex.Matches(new StreamReader(fs).ReadToEnd(), @"^(\w+)=(\d+)", RegexOptions.Multiline))
+					counters[m.Groups[1].Value] = int.Parse(m.Groups[2].Value);
+				counters["Processed"]++;
+				if (quarantined)
+					counters["Quarantined"]++;
+				StringBuilder text = new StringBuilder();
+				foreach (KeyValuePair<string, int> c in counters)
+					text.Append(c.Key + "=" + c.Value + "\n");
+				byte[] bytes = Encoding.ASCII.GetBytes(text.ToString());
+				fs.SetLength(0);
+				fs.Write(bytes, 0, bytes.Length);
+				File.AppendAllText(Path.Combine(dir, "monitor.log"), line);
+			}
 		}
 
 		/// <summary>Puts the infected message into the QAS coordinator's quarantine queue.</summary>
@@ -181,10 +233,28 @@ namespace GFISCANSLib
 				{ ItemSchema.PROPID_ItemUniqueEmailId, id }, { ItemSchema.PROPID_ItemScanDateTime, DateTime.Now },
 				{ ItemSchema.PROPID_ItemSubject, Header(raw, "Subject") }, { ItemSchema.PROPID_ItemMessageId, MessageId(all, raw) },
 				{ ItemSchema.PROPID_ItemSize, raw.Length }, { ItemSchema.PROPID_ItemSenderEmailAddress, Convert.ToString(sender) },
-				{ ItemSchema.PROPID_ItemAddrTo, string.Join(",", Recipients(all)) } };
+				{ ItemSchema.PROPID_ItemAddrTo, string.Join(",", Recipients(all)) },
+				{ ItemSchema.PROPID_ItemScanDirection, (int)Direction(Convert.ToString(sender), Recipients(all)) } };
 			if (infected)
 				entry[ItemSchema.PROPID_ItemThreatReport] = ThreatReport;
 			Submit("landetromereportq", entry);
+		}
+
+		/// <summary>
+		/// The message's direction from the local domains of the configuration (SuitePath, else the product folder), an address
+		/// being local as the reporting activity reads it (its domain, in lower case, is a local domain): from outside, inbound;
+		/// from a local sender, internal when every recipient is local, outbound when none is, else mixed.
+		/// </summary>
+		static MessageDirection Direction(string sender, List<string> recipients)
+		{
+			List<string> domains;
+			using (IConfiguration configuration = ConfigurationFactory.Open(ConfigurationManager.AppSettings["SuitePath"] ?? ProductFolder()))
+				domains = configuration.LocalDomains.Select(ld => ld.Domain.ToLower()).ToList();
+			Func<string, bool> isLocal = address => address.IndexOf('@') != -1 && domains.Contains(address.Substring(address.IndexOf('@') + 1).ToLower());
+			int local = recipients.Count(isLocal);
+			if (!isLocal(sender))
+				return MessageDirection.Inbound;
+			return local == recipients.Count ? MessageDirection.Internal : local == 0 ? MessageDirection.Outbound : MessageDirection.Mixed;
 		}
 
 		/// <summary>The agent's message id, else the message's Message-ID header.</summary>

@@ -17,7 +17,7 @@ namespace BackEnd.Tests.ReportingActivity
 	/// From the program's start with reporting off as setup lays it (Firebird, Data/REPORTS.FDB) and a local domain, reporting switched
 	/// on through the back end while the program runs (what the reporting page's Apply calls): a clean and an infected message given to the routing agent (029) are scanned, the scan
 	/// engine queues a report item of each in landetromereportq, the activity (018) writes them into the reporting database (two
-	/// processed rows, one malware row), and the report manager (065 with 114) that the reporting pages ask finds the sender in the
+	/// processed rows, outbound, one malware row), and the report manager (065 with 114) that the reporting pages ask finds the sender in the
 	/// user-communication search; the program then ends on Enter.
 	/// </summary>
 	[Collection("Program start")]
@@ -65,7 +65,8 @@ namespace BackEnd.Tests.ReportingActivity
 				{
 					connection.Open();
 					Func<string, string> one = sql => { using (var c = new FbCommand(sql, connection)) { c.Parameters.Add("@s", subject); return Convert.ToString(c.ExecuteScalar()); } };
-					Assert.Equal("2", one("SELECT COUNT(*) FROM \"meces_processed\" WHERE \"subject\" = @s"));
+					// both outbound (1): the engine marks the direction from the local domains (a local sender, an outside recipient)
+					Assert.Equal("2", one("SELECT COUNT(*) FROM \"meces_processed\" WHERE \"subject\" = @s AND \"direction\" = 1"));
 					Assert.Equal("EICAR-Test-File", one("SELECT b.\"blockreason\" FROM \"meces_processed\" p JOIN \"meces_malware\" m ON m.\"uniqueguid\" = p.\"uniqueguid\" JOIN \"meces_blockreasons\" b ON b.\"id\" = m.\"blockreasonid\" WHERE p.\"subject\" = @s"));
 				}
 			}
