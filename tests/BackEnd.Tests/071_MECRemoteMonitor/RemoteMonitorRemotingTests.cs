@@ -48,6 +48,30 @@ namespace BackEnd.Tests.RemoteMonitor
 		}
 
 		[Fact]
+		public void MonitorCountsAndListsTheMessagesTheScanEngineScanned()
+		{
+			// a clean and an infected message given to the routing agent (029): the scan engine counts and logs them where
+			// the program's monitor page looks (logs of the product folder)
+			string logs = Path.Combine(AttendantService.AttendantServiceTests.Root, "logs"), subject = Guid.NewGuid().ToString("N");
+			string queue = Path.Combine(AttendantService.AttendantServiceTests.Root, "MiddleQueue", "midlayerqueue");
+			Directory.CreateDirectory(queue);
+			string[] queued = Directory.GetFiles(queue);
+			string q0, p0, q1, p1;
+			monitor.getUICounters(logs, out q0, out p0);
+			var agent = ExchangeAgents.ExchangeAgentTests.Agent<Microsoft.Exchange.Data.Transport.Routing.RoutingAgent>("MEC.ExchangeAgents.LandetroAvRoutingAgent.dll");
+			foreach (string body in new[] { "hello", ExchangeAgents.ExchangeAgentTests.Eicar })
+				agent.RaiseSubmittedMessage(ExchangeAgents.ExchangeAgentTests.Item("Subject: " + subject + "\r\n\r\n" + body + "\r\n", "carol@corp.example"));
+			foreach (string f in Directory.GetFiles(queue).Except(queued))
+				File.Delete(f);
+
+			monitor.getUICounters(logs, out q1, out p1);
+			Assert.Equal(new[] { int.Parse(q0) + 1, int.Parse(p0) + 2 }, new[] { int.Parse(q1), int.Parse(p1) });
+			string[] tail = monitor.getLoggedEvents(logs + "/", "monitor.log", 4);
+			Assert.EndsWith("Processed: e-mail from bob@corp.example to carol@corp.example, subject \"" + subject + "\"", tail[tail.Length - 3]);
+			Assert.EndsWith("Quarantined (Virus scanning: EICAR-Test-File): e-mail from bob@corp.example to carol@corp.example, subject \"" + subject + "\"", tail[tail.Length - 2]);
+		}
+
+		[Fact]
 		public void MissingLogFileGivesOneBlankLine()
 		{
 			Assert.Equal(new[] { " " }, monitor.getLoggedEvents(fx.Dir + "logs/", "nosuch.log", 4));
