@@ -342,10 +342,10 @@ namespace BackEnd.Tests.FEViews
 			string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/AIAssistant.aspx";
 			string page = Get(ref url);
 			Assert.Contains("value=\"Export rules\"", page);
-			// The rules are enumerated from the rules database, which is laid without content rules: an export without rules.
+			// The rules are enumerated from the rules database (laid without content rules; the rule editors' tests of the site add some).
 			page = PostBack(ref url, page, "ctl00$ContentPlaceHolder1$btnExportFile", "Export rules");
 			Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?>", page);
-			Assert.Matches("<advanced_content_filtering_rules />\\s*<keyword_filtering_rules />\\s*</content_rules>", page);
+			Assert.Matches("<advanced_content_filtering_rules[ />][\\s\\S]*<keyword_filtering_rules[ />][\\s\\S]*</content_rules>", page);
 
 			// Imports are checked against the schema first; rules that pass are written to the rules database.
 			page = Get(ref url);

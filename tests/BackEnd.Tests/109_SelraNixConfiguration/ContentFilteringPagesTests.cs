@@ -94,6 +94,7 @@ namespace BackEnd.Tests.FEViews
 			DisclaimerObj saved = backEnd.Get<IRemotingHelper>("RemotingHelper").GetDisclaimerList().Find(x => x.Name.EndsWith(" for ann"));
 			Assert.Equal(DisclaimerType.UserGroup, saved.Type);
 			Assert.Equal("ann@corp.test", saved.UserOrGroupOrDomain);
+			backEnd.Get<IRemotingHelper>("RemotingHelper").DeleteDisclaimerInfo(saved.Id); // the other disclaimer test starts from none
 		}
 		[Fact]
 		public void ContentFilteringPagesCheckAndSaveRulesOfTheRulesDatabase()
