@@ -6,7 +6,7 @@
 // midlayerqueue in the MiddleQueue folder: app setting MalwareMiddleQueuePath, else <folder above
 // this assembly>/MiddleQueue), where the QAS coordinator takes it: the raw file is written beside
 // the queue, and the item carries the agent's properties (its subject, else the raw data's Subject header), a threat report naming the virus scanning
-// rule (Rule://virusscan/virusscan) and the quarantine action; the result flags say Quarantine
+// rule (Rule://virusscan/virusscan), on the MIME part that carries the virus (else on the item), and the quarantine action; the result flags say Quarantine
 // (0x10); the SMTP receive agent's item source (sourceid 5) gets the block verdict (0x100) instead and
 // nothing is quarantined; for the information-store scan (item source 4) it writes a security notice over the raw
 // data, which the scan attaches in place of the part. A clean message, or an item with no raw data (an SMTP command, before the message
@@ -114,28 +114,37 @@ namespace GFISCANSLib
 
 		static bool IsInfected(byte[] raw)
 		{
-			if (Encoding.ASCII.GetString(raw).Contains(Eicar))
-				return true;
+			return Encoding.ASCII.GetString(raw).Contains(Eicar) || InfectedPart(raw) >= 0;
+		}
+
+		/// <summary>The index (among the message's MIME leaf parts) of the first part whose decoded content carries the
+		/// virus; -1 for none.</summary>
+		static int InfectedPart(byte[] raw)
+		{
 			try
 			{
 				MimeKit.MimeMessage m = MimeKit.MimeMessage.Load(new MemoryStream(raw));
+				int index = -1;
 				foreach (MimeKit.MimeEntity entity in m.BodyParts)
 				{
 					MimeKit.MimePart part = entity as MimeKit.MimePart;
-					if (part == null || part.Content == null)
+					if (part == null)
+						continue;
+					index++;
+					if (part.Content == null)
 						continue;
 					using (MemoryStream decoded = new MemoryStream())
 					{
 						part.Content.DecodeTo(decoded);
 						if (Encoding.ASCII.GetString(decoded.ToArray()).Contains(Eicar))
-							return true;
+							return index;
 					}
 				}
 			}
 			catch (FormatException)
 			{
 			}
-			return false;
+			return -1;
 		}
 
 		static string QueueFolder()
@@ -209,7 +218,7 @@ namespace GFISCANSLib
 			List<string> recipients = Recipients(all);
 			recipients.Insert(0, recipients.Count.ToString());
 			string ns = ItemSchema.MES_ACTIONS_DEFINITIONS_NAMESPACE;
-			all[ItemSchema.PROPID_ItemThreatReport] = ThreatReport;
+			all[ItemSchema.PROPID_ItemThreatReport] = ThreatReport(raw);
 			all[ItemSchema.MES_ACTIONS_PROP_MAIL_SENDER] = new[] { sender };
 			all[ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST] = recipients.ToArray();
 			all[ItemSchema.MES_ACTIONS_PROP_MAIL_SUBJECT] = subject;
@@ -236,7 +245,7 @@ namespace GFISCANSLib
 				{ ItemSchema.PROPID_ItemAddrTo, string.Join(",", Recipients(all)) },
 				{ ItemSchema.PROPID_ItemScanDirection, (int)Direction(Convert.ToString(sender), Recipients(all)) } };
 			if (infected)
-				entry[ItemSchema.PROPID_ItemThreatReport] = ThreatReport;
+				entry[ItemSchema.PROPID_ItemThreatReport] = ThreatReport(raw);
 			Submit("landetromereportq", entry);
 		}
 
@@ -303,8 +312,15 @@ namespace GFISCANSLib
 
 		/// <summary>The scan plug-in id the engine reports its virus findings under.</summary>
 		const int ThreatPluginId = 6;
-		static readonly string ThreatReport = "<ThreatReport><threat><threatpluginid>" + ThreatPluginId +
-			"</threatpluginid><threatinfringedruleid>Rule://virusscan/virusscan</threatinfringedruleid><threatdetail>EICAR-Test-File</threatdetail><threaterror></threaterror><isitemlevel>true</isitemlevel></threat></ThreatReport>";
+		/// <summary>The threat report of an infected message: the virus is reported on the MIME part that carries it (partid:
+		/// the part's index among the message's leaf parts, as the store's mail plug-in numbers them), else on the item.</summary>
+		static string ThreatReport(byte[] raw)
+		{
+			int part = InfectedPart(raw);
+			return "<ThreatReport><threat><threatpluginid>" + ThreatPluginId + "</threatpluginid><threatinfringedruleid>Rule://virusscan/virusscan</threatinfringedruleid>" +
+				"<threatdetail>EICAR-Test-File</threatdetail><threaterror></threaterror>" +
+				(part < 0 ? "<isitemlevel>true</isitemlevel>" : "<partid>" + part + "</partid><isitemlevel>false</isitemlevel>") + "</threat></ThreatReport>";
+		}
 		const string UniqueEmailId = "http://schemas.landetro.com/mailessentials/mta/msgprops/UniqueEmailID";
 
 		static string Header(byte[] raw, string name)

@@ -4,7 +4,8 @@
  * the item's threats come from its threat report (the ThreatReport data set of the QAS plug-ins, XML in the
  * item property), its sender and recipients are kept with its properties and shown as its display source and
  * destination, its data is its raw message, its parts are the message's MIME leaf parts (bodies and attachments, in
- * order: content type, file name, decoded size), each part's data its decoded content (a text part's as UTF-8).
+ * order: content type, file name, decoded size), each part's data its decoded content (a text part's as UTF-8); the
+ * single part the store makes for a mail item, which holds the item's threats, is the part the threat report names.
  * Resubmitting writes the raw message, with its envelope as X-Sender/X-Receiver lines (bare addresses) in front, as an
  * .eml file into the SMTP pickup folder (app setting PickupDirectoryPath); approving resubmits it and discards it.
  */
@@ -126,19 +127,34 @@ namespace SelraNix.ML.QSS.SrcIDPlugins.Mail
 		public QSSRESULT addItemParts(IQssCoreCtx qssCoreCtx, string itemId, string singlePartId, Hashtable itemProps, Stream itemData, ref ArrayList itemParts)
 		{
 			List<MimeKit.MimePart> parts = Parts(itemData);
+			// the row of the single part the store made (it holds the item's threats) is the part the threat report names, else the first
+			Hashtable single = itemParts.Count > 0 ? (Hashtable)itemParts[0] : null;
+			int threatPart = ThreatPart(itemProps, parts.Count);
 			for (int i = 0; i < parts.Count; i++)
 			{
-				// the row of the single part the store made is the first part
-				Hashtable row = i < itemParts.Count ? (Hashtable)itemParts[i] : new Hashtable { { "itemid", itemId }, { "partid", Guid.NewGuid().ToString() } };
+				Hashtable row = i == threatPart && single != null ? single : new Hashtable { { "itemid", itemId }, { "partid", Guid.NewGuid().ToString() } };
 				row["partindex"] = i;
 				row["partcontenttype"] = parts[i].ContentType.MimeType;
 				row["partfilename"] = parts[i].FileName;
 				row["partdisplayname"] = parts[i].FileName;
 				row["partcontentlength"] = PartData(parts[i]).Length;
-				if (i >= itemParts.Count)
+				if (row != single)
 					itemParts.Add(row);
 			}
 			return QSSRESULT.QSS_OK;
+		}
+
+		/// <summary>The part a threat of the item's threat report is found on (partid: its index among the message's
+		/// parts); the first part when every threat concerns the whole item.</summary>
+		private int ThreatPart(Hashtable itemProps, int partCount)
+		{
+			DataSet report;
+			getThreatReportDS(itemProps, out report);
+			int index;
+			foreach (MEC.QAS.ThreatReport.threatRow threat in ((MEC.QAS.ThreatReport)report).threat)
+				if (!threat.isitemlevel && int.TryParse(threat.partid, out index) && index >= 0 && index < partCount)
+					return index;
+			return 0;
 		}
 
 		public QSSRESULT getItemProps(Hashtable itemPropsRecord, ref Hashtable itemProps)

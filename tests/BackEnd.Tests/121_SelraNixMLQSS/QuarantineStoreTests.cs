@@ -26,11 +26,13 @@ namespace BackEnd.Tests.QuarantineStore
 			store = fx.Get<IQuarantineStore>("QuarantineStore");
 		}
 
-		/// <summary>Quarantines a mail of FenroTia's item source (1) with a unique subject; returns its id.</summary>
-		string Add(string sender, string subject, string threatReport = null)
+		/// <summary>Quarantines a mail of FenroTia's item source (1) with a unique subject (and an attachment eicar.com
+		/// of this content); returns its id.</summary>
+		string Add(string sender, string subject, string threatReport = null, string attachment = null)
 		{
 			string file = Path.Combine(fx.Dir, Guid.NewGuid().ToString("N") + ".eml");
-			File.WriteAllText(file, "From: " + sender + "\r\nTo: bob@corp.com\r\nSubject: " + subject + "\r\n\r\nbody of " + subject + "\r\n");
+			File.WriteAllText(file, "From: " + sender + "\r\nTo: bob@corp.com\r\nSubject: " + subject + "\r\n" + (attachment == null ? "\r\nbody of " + subject + "\r\n" :
+				"Content-Type: multipart/mixed; boundary=b\r\n\r\n--b\r\n\r\nbody of " + subject + "\r\n--b\r\nContent-Disposition: attachment; filename=eicar.com\r\n\r\n" + attachment + "\r\n--b--\r\n"));
 			Hashtable props = new Hashtable();
 			props[ItemSchema.PROPID_ItemMultiPartType] = (uint)ItemSchema.ItemMultiPartType.Uni;
 			props[ItemSchema.PROPID_ItemSourceId] = 1u;
@@ -99,14 +101,19 @@ namespace BackEnd.Tests.QuarantineStore
 		}
 
 		[Fact]
-		public void APartOfAnInfectedItemGivesItsTopThreat()
+		public void TheInfectedPartOfAnItemGivesItsTopThreat()
 		{
+			// the engine reports the virus on the attachment, the second MIME part
 			string id = Add("gina@ext.com", Tag() + " infected", "<ThreatReport><threat><threatpluginid>6</threatpluginid><threatinfringedruleid>Rule://virusscan/virusscan</threatinfringedruleid>" +
-				"<threatdetail>EICAR-Test-File</threatdetail><threaterror>Virus found</threaterror><isitemlevel>true</isitemlevel></threat></ThreatReport>");
+				"<threatdetail>EICAR-Test-File</threatdetail><threaterror>Virus found</threaterror><partid>1</partid><isitemlevel>false</isitemlevel></threat></ThreatReport>", "virus");
 			Hashtable part;
-			Assert.Equal(QSSRESULT.QSS_OK, store.getQuarManageItem().getItemPartProps(id, 0, out part));
+			ArrayList bodyThreats;
+			Assert.Equal(QSSRESULT.QSS_OK, store.getQuarManageItem().getItemPartProps(id, 1, out part));
+			Assert.Equal("eicar.com", part[ItemSchema.PROPNAME_PartFileName]);
 			Assert.Equal("Virus found", part[ItemSchema.PROPNAME_PartTopThreatError]);
 			Assert.NotEqual("N/A", Assert.IsType<string>(part[ItemSchema.PROPNAME_PartTopThreatPlugInDisplayName]));
+			Assert.Equal(QSSRESULT.QSS_OK, store.getQuarManageItem().getItemPartThreatList(id, 0, out bodyThreats));
+			Assert.Empty(bodyThreats);
 		}
 
 		[Fact]
