@@ -28,6 +28,19 @@ namespace BackEnd.Tests.RemotingHost
 		readonly StringBuilder output = new StringBuilder();
 		readonly ManualResetEvent running = new ManualResetEvent(false);
 
+		/// <summary>The Jet databases, laid from the scripts that ship with their parts where setup.sh lays them in the product folder.</summary>
+		public static void LayDatabases(string dir)
+		{
+			foreach (string[] db in new[] { new[] { "014_MECConfigurationServices/config.sql", "EmailSecurity/Data/avapicfg.mdb" },
+				new[] { "119_MailEssentialsConfiguration/db/antispam_config.sql", "Antispam/config.mdb" },
+				new[] { "119_MailEssentialsConfiguration/db/config.sql", "config.mdb" } })
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(dir + db[1]));
+				using (Process sqlite = Process.Start(new ProcessStartInfo("sqlite3", "\"" + dir + db[1] + "\" \".read " + Path.Combine(Root, db[0]) + "\"") { UseShellExecute = false }))
+					sqlite.WaitForExit();
+			}
+		}
+
 		public RemotingHostFixture()
 		{
 			foreach (string sub in new[] { "bin", "data", "transfers", "logs", "EmailSecurity/FailedMails" })
@@ -35,15 +48,7 @@ namespace BackEnd.Tests.RemotingHost
 			foreach (string file in new[] { "ML.Remoting.exe", "ML.Svc.dll", "LANDETRO.Common.dll", "MEC.Configuration.Base.dll", "MEC.Reporting.Base.dll" })
 				File.Copy(Path.Combine(Root, "bin", file), Dir + "bin/" + file);
 
-			// The Jet databases, laid from the scripts that ship with their parts where setup.sh lays them in the product folder.
-			foreach (string[] db in new[] { new[] { "014_MECConfigurationServices/config.sql", "EmailSecurity/Data/avapicfg.mdb" },
-				new[] { "119_MailEssentialsConfiguration/db/antispam_config.sql", "Antispam/config.mdb" },
-				new[] { "119_MailEssentialsConfiguration/db/config.sql", "config.mdb" } })
-			{
-				Directory.CreateDirectory(Path.GetDirectoryName(Dir + db[1]));
-				using (Process sqlite = Process.Start(new ProcessStartInfo("sqlite3", "\"" + Dir + db[1] + "\" \".read " + Path.Combine(Root, db[0]) + "\"") { UseShellExecute = false }))
-					sqlite.WaitForExit();
-			}
+			LayDatabases(Dir);
 
 			Port = FreePort();
 			XmlDocument config = new XmlDocument();

@@ -45,6 +45,7 @@ namespace BackEnd.Tests.SmtpWebHookApi
 		{
 			Directory.CreateDirectory(dir + "smtprelay");
 			File.WriteAllText(dir + "smtprelay/smtprelay.ini", "listen = 127.0.0.1:2525\nremotes = smtp://mail.example.test:25?recipient=example.test\n");
+			BackEnd.Tests.RemotingHost.RemotingHostFixture.LayDatabases(dir); // the scan engine reads the local domains of the suite's configuration
 			string lists = dir + "Antispam/Data";
 			using (CGBL_DBHandler blocklist = new CGBL_DBHandler())
 				Assert.True(blocklist.Init(lists) && blocklist.AddOrUpdate(new GlobalBlacklist("bad.test", (EmailType)5, "test")));
