@@ -9,6 +9,7 @@ using System;
 using System.Collections;
 using System.Configuration;
 using System.IO;
+using System.Threading;
 using FirebirdSql.Data.FirebirdClient;
 
 namespace SelraNix.ML.QSS.DAL.FB
@@ -75,10 +76,17 @@ namespace SelraNix.ML.QSS.DAL.FB
 			return column.Length > 31 ? column.Substring(0, 31) : column;
 		}
 
+		/// <summary>Embedded Firebird here hangs in a detach that runs beside another thread's attach or detach (two
+		/// quarantine actions adding items at once, a digest reading beside one): a connection is held by one thread at a time, until disposed.</summary>
+		private static readonly object Gate = new object();
+
 		public static FbConnection Open(string connectionString)
 		{
 			FbConnection c = new FbConnection(connectionString);
-			c.Open();
+			Monitor.Enter(Gate);
+			try { c.Open(); }
+			catch { Monitor.Exit(Gate); throw; }
+			c.Disposed += delegate { Monitor.Exit(Gate); };
 			return c;
 		}
 
