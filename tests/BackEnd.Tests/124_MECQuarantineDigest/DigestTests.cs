@@ -96,6 +96,48 @@ namespace BackEnd.Tests.QuarantineDigest
 			}
 		}
 
+		// A digest run reads the store (the users, then each one's snapshot) while the quarantine actions add items to it:
+		// each store call attaches and detaches embedded Firebird, and the run must end (it hung in a detach beside an attach).
+		[Fact]
+		public void TheDigestsReadsEndWhileItemsAreAdded()
+		{
+			var store = host.Get<IQuarantineStore>("QuarantineStore");
+			var quar = host.Get<SelraNix.ML.Quar.IQuar>("Quar");
+			Directory.CreateDirectory(dir);
+			string raw = dir + "raw.eml", ann = "ann" + Guid.NewGuid().ToString("N") + "@corp.example";
+			File.WriteAllText(raw, "Subject: x\r\n\r\nbody\r\n");
+			try
+			{
+				var adding = new Thread(() =>
+				{
+					for (int i = 0; i < 30; i++)
+					{
+						Hashtable props = new Hashtable { { ItemSchema.PROPID_ItemMultiPartType, (uint)ItemSchema.ItemMultiPartType.Uni },
+							{ ItemSchema.PROPID_ItemSourceId, 1u }, { ItemSchema.PROPID_ItemSubject, "EICAR " + i }, { ItemSchema.PROPID_ItemSenderEmailAddress, "eve@spam.example" },
+							{ ItemSchema.PROPID_ItemAddrTo, "SMTP:" + ann + ";" }, { ItemSchema.PROPID_ItemDeliveryTime, DateTime.Now }, { ItemSchema.PROPID_ItemRawDataFile, raw } };
+						string id;
+						store.getQuarInput().addQuarItem(props, raw, out id);
+					}
+				});
+				var reading = new Thread(() =>
+				{
+					for (int i = 0; i < 30; i++)
+					{
+						quar.GetUserId(ann);
+						quar.GetQuarSnapshot(10);
+					}
+				});
+				adding.Start();
+				reading.Start();
+				Assert.True(adding.Join(TimeSpan.FromMinutes(2)) && reading.Join(TimeSpan.FromMinutes(2)), "the store calls did not end");
+				Assert.Equal(ann, quar.GetUserId(ann));
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
 		public class Runner : MarshalByRefObject
 		{
 			// Starts the plug-in as the host does and returns the digests once the first check wrote the expected one.
