@@ -77,12 +77,13 @@ namespace GFISCANSLib
 			pFlags = 0;
 			if (raw.Length == 0)
 				return;
-			bool infected = IsInfected(raw);
+			string threats = ThreatReport(raw);
+			bool infected = threats != null;
 			uint source;
 			lock (contexts)
 				source = Convert.ToUInt32(contexts[ulContext] ?? 0u);
 			if (source != StoreScanSource)
-				Report(props, raw, infected);
+				Report(props, raw, threats);
 			Monitor(props, raw, infected, infected && source != SmtpReceiveSource);
 			if (!infected)
 				return;
@@ -92,7 +93,7 @@ namespace GFISCANSLib
 				pFlags = FlagBlock;
 				return;
 			}
-			Submit(props, raw);
+			Submit(props, raw, threats);
 			pFlags = FlagQuarantine;
 			if (source == StoreScanSource)
 				WriteNotice(pRawData);
@@ -110,11 +111,6 @@ namespace GFISCANSLib
 			raw.Seek(0, 0, IntPtr.Zero);
 			raw.SetSize(0);
 			raw.Write(notice, notice.Length, IntPtr.Zero);
-		}
-
-		static bool IsInfected(byte[] raw)
-		{
-			return Encoding.ASCII.GetString(raw).Contains(Eicar) || InfectedPart(raw) >= 0;
 		}
 
 		/// <summary>The index (among the message's MIME leaf parts) of the first part whose decoded content carries the
@@ -200,7 +196,7 @@ namespace GFISCANSLib
 		}
 
 		/// <summary>Puts the infected message into the QAS coordinator's quarantine queue.</summary>
-		static void Submit(PropertyHolder props, byte[] raw)
+		static void Submit(PropertyHolder props, byte[] raw, string threats)
 		{
 			string dir = QueueFolder();
 			Directory.CreateDirectory(dir);
@@ -218,7 +214,7 @@ namespace GFISCANSLib
 			List<string> recipients = Recipients(all);
 			recipients.Insert(0, recipients.Count.ToString());
 			string ns = ItemSchema.MES_ACTIONS_DEFINITIONS_NAMESPACE;
-			all[ItemSchema.PROPID_ItemThreatReport] = ThreatReport(raw);
+			all[ItemSchema.PROPID_ItemThreatReport] = threats;
 			all[ItemSchema.MES_ACTIONS_PROP_MAIL_SENDER] = new[] { sender };
 			all[ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST] = recipients.ToArray();
 			all[ItemSchema.MES_ACTIONS_PROP_MAIL_SUBJECT] = subject;
@@ -231,7 +227,7 @@ namespace GFISCANSLib
 		}
 
 		/// <summary>Puts the scanned message into the reporting activity's queue as a report entry (an infected one with its threat).</summary>
-		static void Report(PropertyHolder props, byte[] raw, bool infected)
+		static void Report(PropertyHolder props, byte[] raw, string threats)
 		{
 			Dictionary<string, object> all = Properties(props);
 			object id, sender;
@@ -244,8 +240,8 @@ namespace GFISCANSLib
 				{ ItemSchema.PROPID_ItemSize, raw.Length }, { ItemSchema.PROPID_ItemSenderEmailAddress, Convert.ToString(sender) },
 				{ ItemSchema.PROPID_ItemAddrTo, string.Join(",", Recipients(all)) },
 				{ ItemSchema.PROPID_ItemScanDirection, (int)Direction(Convert.ToString(sender), Recipients(all)) } };
-			if (infected)
-				entry[ItemSchema.PROPID_ItemThreatReport] = ThreatReport(raw);
+			if (threats != null)
+				entry[ItemSchema.PROPID_ItemThreatReport] = threats;
 			Submit("landetromereportq", entry);
 		}
 
@@ -312,11 +308,14 @@ namespace GFISCANSLib
 
 		/// <summary>The scan plug-in id the engine reports its virus findings under.</summary>
 		const int ThreatPluginId = 6;
-		/// <summary>The threat report of an infected message: the virus is reported on the MIME part that carries it (partid:
-		/// the part's index among the message's leaf parts, as the store's mail plug-in numbers them), else on the item.</summary>
+		/// <summary>The threat report of an infected message (null for a clean one): the virus is reported on the MIME part that
+		/// carries it (partid: the part's index among the message's leaf parts, as the store's mail plug-in numbers them), else
+		/// on the item.</summary>
 		static string ThreatReport(byte[] raw)
 		{
 			int part = InfectedPart(raw);
+			if (part < 0 && !Encoding.ASCII.GetString(raw).Contains(Eicar))
+				return null;
 			return "<ThreatReport><threat><threatpluginid>" + ThreatPluginId + "</threatpluginid><threatinfringedruleid>Rule://virusscan/virusscan</threatinfringedruleid>" +
 				"<threatdetail>EICAR-Test-File</threatdetail><threaterror></threaterror>" +
 				(part < 0 ? "<isitemlevel>true</isitemlevel>" : "<partid>" + part + "</partid><isitemlevel>false</isitemlevel>") + "</threat></ThreatReport>";
