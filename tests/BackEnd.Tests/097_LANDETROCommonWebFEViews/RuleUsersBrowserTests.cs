@@ -15,13 +15,9 @@ namespace BackEnd.Tests.FEViews
 			{
 				browser.LogIn(port, "root", "secret");
 				IWebDriver d = browser.Driver;
-				Func<string> users = () => (string)((IJavaScriptExecutor)d).ExecuteScript("return Array.prototype.map.call(document.querySelector(" +
-					"'select[id$=\"lsbUsers\"]').options, function (o) { return o.value; }).join(',');");
 				foreach (string editor in new[] { "contentchecking", "attachmentchecking", "advancedfiltering" })
 				{
 					string name = editor + Guid.NewGuid().ToString("N").Substring(0, 6);
-					// Apply goes back to the rule list, where the rule's link opens it again
-					Action reopen = () => { browser.Until(x => x.Url.Contains(editor + "list.aspx")); d.FindElement(By.PartialLinkText(name)).Click(); d.FindElement(By.LinkText("Users")).Click(); };
 					d.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/" + editor + ".aspx?rule=new");
 					d.FindElement(By.CssSelector("input[id$='RuleName']")).SendKeys(name);
 					d.FindElement(By.LinkText("Users")).Click();
@@ -31,13 +27,13 @@ namespace BackEnd.Tests.FEViews
 						d.FindElement(By.CssSelector("input[id$='BTNAddUser'], input[id$='btnAddUser']")).Click();
 					}
 					d.FindElement(By.CssSelector("input[value='Apply']")).Click();
-					reopen();
-					Assert.Equal("ann@corp.test,bob@corp.test", users());
+					Reopen(browser, editor, name, "Users");
+					Assert.Equal("ann@corp.test,bob@corp.test", Options(d, "lsbUsers"));
 					((IJavaScriptExecutor)d).ExecuteScript("document.querySelector('select[id$=\"lsbUsers\"]').selectedIndex = 0;");
 					d.FindElement(By.CssSelector("input[id$='BtnRemove'], input[id$='btnRemoveUser']")).Click();
 					d.FindElement(By.CssSelector("input[value='Apply']")).Click();
-					reopen();
-					Assert.Equal("bob@corp.test", users());
+					Reopen(browser, editor, name, "Users");
+					Assert.Equal("bob@corp.test", Options(d, "lsbUsers"));
 				}
 			}
 		}
