@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using SelraNix.ML.QSS;
 using Xunit;
@@ -40,6 +41,34 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("name=\"ItemDisplaySrcAddr\"", saved.FilterDefString);
 			foreach (IQuarFilterDef def in defs.Values)
 				Assert.NotEqual("empty", def.FilterDisplayName);
+		}
+
+		// the list of a saved folder: Edit opens it on the search folder page, whose Save tells the feeds (RemotingURIRSS)
+		// and goes on to the search page; Delete tells the feeds and goes on to the search page
+		[Fact]
+		public void ASavedSearchFolderIsEditedAndDeletedFromItsList()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string name = "From bob " + Guid.NewGuid().ToString("N"), url = "http://127.0.0.1:" + port + "/Configuration/Quarantine/newfilter.aspx";
+			PostBack(ref url, Get(ref url), "txtName", name, "Checkbox6", "on", "txtbxSender", "bob@", "butCreate", "Save");
+			IQuarFilterManager filters = backEnd.Get<IQuarantineStore>("QuarantineStore").getQuarFilterManager();
+			Hashtable defs;
+			filters.getFilterDefList(out defs);
+			IQuarFilterDef def = defs.Values.Cast<IQuarFilterDef>().Single(d => d.FilterDisplayName == name);
+			string list = "http://127.0.0.1:" + port + "/Configuration/Quarantine/quarantine.aspx?folderID=" + def.FilterId;
+			url = list;
+			string page = PostBack(ref url, Get(ref url), "editFilter", "Edit search folder");
+			Assert.Contains("/Quarantine/newfilter.aspx?editornew=edit&folderID=", url);
+			page = PostBack(ref url, page, "txtName", name + " edited", "Checkbox6", "on", "txtbxSender", "bob@", "butCreate", "Save");
+			Assert.Contains("/Quarantine/qsubroot.aspx')", page); // on to the search page (RefreshAndOpen), no error page
+			filters.loadFilterDef(def.FilterId, out def);
+			Assert.Equal(name + " edited", def.FilterDisplayName);
+
+			url = list;
+			page = PostBack(ref url, Get(ref url), "deleteFilter", "Delete search folder");
+			Assert.Contains("/Quarantine/qsubroot.aspx')", page);
+			Assert.NotEqual(QSSRESULT.QSS_OK, filters.loadFilterDef(def.FilterId, out def));
 		}
 	}
 }

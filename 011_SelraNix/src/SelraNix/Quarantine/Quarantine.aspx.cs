@@ -2211,7 +2211,7 @@ namespace SelraNix.Quarantine
 
                     qfmr.purgeFilterDef(folderID);
 
-                    string remotingURIlocal = "tcp://localhost:8013/SelraNix/RemoteRSS";
+                    string remotingURIlocal = Host.GetParameter("RemotingURIRSS");
 
                     System.Diagnostics.Trace.WriteLine("Calling update function on RSS Remote plugin.", _cat);
                     System.Diagnostics.Trace.WriteLine("Using URI :: " + remotingURIlocal, _cat);
