@@ -65,6 +65,29 @@ namespace BackEnd.Tests.FEViews
 			Assert.DoesNotContain(tag + " from carol", list);
 		}
 
+		// a folder's list is kept in the web cache; the store's change event marks it stale, so a deleted item leaves it at once
+		[Fact]
+		public void AnItemDeletedInTheStoreLeavesTheCachedFolderListAtOnce()
+		{
+			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+			string id = Quarantine("fred" + tag + "@ext.com", tag + " cached");
+			IQuarFilterManager filters = backEnd.Get<IQuarantineStore>("QuarantineStore").getQuarFilterManager();
+			IQuarFilterDef fdef;
+			filters.createFilterDef(out fdef);
+			QuarComplexFilter filter = new QuarComplexFilter(EXPRESSIONOPERATORS.AND); // a saved folder's root, as NewFilter saves it
+			filter.addCondition(new QuarSimpleFilter("ItemDisplaySrcAddr", FILTEROPERATORS.CONTAINS, "fred" + tag));
+			filter.SaveToFilterDef(fdef);
+			fdef.FilterDisplayName = tag;
+			filters.saveFilterDef(fdef);
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string url = "http://127.0.0.1:" + port + "/Configuration/Quarantine/quarantine.aspx?folderID=" + fdef.FilterId;
+			Assert.Contains(tag + " cached", Get(ref url));
+			backEnd.Get<IQuarantineStore>("QuarantineStore").getQuarManageItem().discardItem(id);
+			Assert.DoesNotContain(tag + " cached", Get(ref url));
+			filters.purgeFilterDef(fdef.FilterId);
+		}
+
 		[Fact]
 		public void QuarantinedItemOpensWithItsDetailsAndRawDataAndIsDeletedFromItsPage()
 		{

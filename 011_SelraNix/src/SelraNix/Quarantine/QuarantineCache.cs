@@ -1,19 +1,29 @@
 using System;
 using System.Collections;
 using System.Web;
+using SelraNix.ML.QSS;
 
 namespace SelraNix.Quarantine
 {
 	/// <summary>
-	/// Marks a cached folder page as stale: pages that change items (approve, delete, filter edits) set eventFired,
-	/// and the list page then reads the folder from the quarantine store again.
+	/// Marks a cached folder page as stale: the quarantine store at remotingURI fires QssEventDelta when items change
+	/// (added, approved, deleted), that sets eventFired, and the list page then reads the folder from the store again.
 	/// </summary>
 	public class QuarantineCacheDependency
 	{
 		public bool eventFired;
+		private QssEventDeltaProxy m_proxy = new QssEventDeltaProxy();
 
 		public QuarantineCacheDependency(string key, string remotingURI)
 		{
+			m_proxy.QssEventDelta += new QssEventDeltaHandler(OnQssEventDelta);
+			m_proxy.subscribeToServerEvent((IQuarantineStore)Activator.GetObject(typeof(IQuarantineStore), remotingURI));
+		}
+
+		private void OnQssEventDelta()
+		{
+			eventFired = true;
+			m_proxy.unsubscribeFromServerEvent();
 		}
 	}
 
