@@ -5,12 +5,13 @@
  * the user quarantine digest settings from the configuration back end (IRemotingHelper, the settings
  * the quarantine settings page saves); the remoting client rows of the calling program name both.
  * Only the time of the last sent digest is kept here, in the settings folder. The post-install wizard's
- * local domains, SMTP folders, Exchange roles, move-to-Exchange account and proxy are rules (general,
- * exchenv, autoupdate/<global>); its DNS server, perimeter servers (with the not-perimeter and
+ * SMTP folders, Exchange roles, move-to-Exchange account and proxy are rules (general, exchenv,
+ * autoupdate/<global>); its DNS server, perimeter servers (with the not-perimeter and
  * maximum-perimeters switches), user quarantine report switch and quarantine URL go to the configuration
- * back end (the settings its DNS, perimeter SMTP and quarantine pages show); the anti-spam actions by
- * filter id (flag, forward-to address, move-to folder) to the actions of the suite's anti-spam
- * configuration (MailEssentials.Configuration under the app setting SuitePath).
+ * back end (the settings its DNS, perimeter SMTP and quarantine pages show); its local domains (the list
+ * general.aspx shows, with the general rule's copy) and the anti-spam actions by filter id (flag,
+ * forward-to address, move-to folder) to the suite's anti-spam configuration (MailEssentials.Configuration
+ * under the app setting SuitePath).
  * Members that no built caller uses are not supported.
  */
 using System;
@@ -180,11 +181,9 @@ namespace SelraNix.ML.MECS
         public ArrayList GetLocalDomains()
         {
             ArrayList domains = new ArrayList();
-            IRule rule = Rules().Read(GeneralRule);
-            IRuleValueList list = rule.GetValueEx(GENERAL.LOCALDOMAIN);
-            for (int i = 0; i < list.Count; i++)
-                domains.Add(System.Convert.ToString(list.GetValue(GENERAL.LOCALDOMAIN, i)));
-            rule.Close();
+            using (MEConfig.IConfiguration suite = Suite())
+                foreach (MEConfig.Sections.LocalDomain domain in suite.LocalDomains)
+                    domains.Add(domain.Domain);
             return domains;
         }
         public ArrayList GetPerimeterIPsList()
@@ -263,16 +262,12 @@ namespace SelraNix.ML.MECS
         public void SetIsUserQuarEnabled(bool bVal) { UpdateQuarantineSettings(qs => qs.UserSettingsObj.SendUserQuarantineReports = bVal); }
         public void SetLocalDomains(ArrayList domains)
         {
-            IRuleDb rules = Rules();
-            IRule rule = rules.Read(GeneralRule);
-            IRuleValueList list = rule.GetValueEx(GENERAL.LOCALDOMAIN);
-            while (list.Count > 0)
-                list.DeleteValue(0);
-            foreach (object domain in domains)
-                list.AddValue(GENERAL.LOCALDOMAIN, domain);
-            rule.SetValueEx(GENERAL.LOCALDOMAIN, list);
-            rules.Write(rule, false);
-            rule.Close();
+            using (MEConfig.IConfiguration suite = Suite())
+            {
+                suite.LocalDomains.Clear();
+                foreach (object domain in domains)
+                    suite.LocalDomains.Add(System.Convert.ToString(domain));
+            }
         }
         /// <summary>The perimeter servers become the given addresses; the receive mode and the filter switch stay.</summary>
         public void SetPerimeterIPsList(ArrayList domains)

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
@@ -60,6 +61,8 @@ namespace BackEnd.Tests.E2007Install
 			Registry.LocalMachine.DeleteSubKeyTree(Roles + "MailboxRole", false);
 			Registry.LocalMachine.DeleteSubKeyTree(Roles + "HubTransportRole", false);
 			Directory.Delete(dir, true);
+			using (MailEssentials.Configuration.IConfiguration suite = MailEssentials.Configuration.ConfigurationFactory.Open(fx.Dir))
+				suite.LocalDomains.Clear(); // the accepted domain the run stored
 		}
 
 		[Fact]
@@ -93,9 +96,12 @@ namespace BackEnd.Tests.E2007Install
 			Assert.True(cfg.GetIsHubTransportServer());
 			Assert.Equal(new object[] { ((XmlElement)exchange.SelectSingleNode("//AcceptedDomain")).GetAttribute("DomainName") }, cfg.GetLocalDomains().ToArray());
 			Assert.Equal(Path.Combine(dir, "Pickup"), cfg.GetSMTPPickupFolder());
-			// The default action (move to the Exchange subfolder) is in the anti-spam configuration under the wizard's SuitePath.
+			// The default action (move to the Exchange subfolder) and the accepted domain are in the anti-spam configuration under the wizard's SuitePath.
 			using (MailEssentials.Configuration.IConfiguration suite = MailEssentials.Configuration.ConfigurationFactory.Open(fx.Dir))
+			{
 				Assert.Equal(1028, (int)suite.AntispamAction["antispam1"].Actions);
+				Assert.Equal(cfg.GetLocalDomains().ToArray(), suite.LocalDomains.Select(d => (object)d.Domain).ToArray());
+			}
 		}
 
 		// The scan account page (e2k7wiz movetoexch): the user and password boxes lie inside the page, each under its title.
