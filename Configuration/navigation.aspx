@@ -10,7 +10,8 @@
     function OpenURL(url) { contentFrame().location.href = url; }
     function SelectNode(href) { if (href) { window.name = 'fraLeftFrame'; OpenURL(href); } }
     function SelectSavedNode() { }
-    function RefreshAndOpen(pagePath) { window.location.reload(); OpenURL(pagePath); }
+    function Refresh() { window.location.reload(); }
+    function RefreshAndOpen(pagePath) { Refresh(); OpenURL(pagePath); }
   </script>
 </head>
 <body>

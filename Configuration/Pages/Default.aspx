@@ -1,6 +1,7 @@
 <%@ Page Language="C#" AutoEventWireup="true" Inherits="LANDETRO.Common.Web.FEViews.Pages.Default" %>
 <%-- The console: navigation tree (settings/feconfig.xml or feconfig-Basic.xml, edited by the page for the user's roles)
-     on the left, the chosen page in the content frame on the right. --%>
+     on the left, the chosen page in the content frame on the right; the page framework's tree frame (navigation.aspx,
+     hidden) beside it, through which the quarantine pages open a page in the content frame. --%>
 <!DOCTYPE html>
 <html>
 <head runat="server">
@@ -38,6 +39,7 @@
       <telerik:RadSplitBar ID="RadSplitBar2" runat="server" />
       <telerik:RadPane ID="RadPaneContent" runat="server" Scrolling="None">
         <iframe id="iFrameContent" runat="server" name="fraMainFrame" style="width: 100%; height: 100%; border: 0;"></iframe>
+        <iframe name="fraLeftFrame" src="../navigation.aspx" style="display: none;"></iframe>
       </telerik:RadPane>
     </telerik:RadSplitter>
     <telerik:RadWindowManager ID="RadWindowManager1" runat="server">

@@ -124,6 +124,27 @@ namespace LANDETRO.Common.Web.FECore
 			}
 		}
 
+		/// <summary>Adds a user node of the page beside the node of the requested page (in place of the user
+		/// nodes of that page, so a renamed search folder keeps one node) and saves the tree.</summary>
+		public void AddUserNode(string name, string page, string user)
+		{
+			lock (fileLock)
+			{
+				string file = MapPath(treeFile);
+				tree = Load(file);
+				node = FindNode(originalPath, HttpContext.Current.Request.QueryString);
+				foreach (XmlElement n in tree.SelectNodes("//Node[@User]"))
+					if (string.Equals(n.GetAttribute("Page"), page, StringComparison.OrdinalIgnoreCase))
+						n.ParentNode.RemoveChild(n);
+				XmlElement added = tree.CreateElement("Node");
+				added.SetAttribute("Name", name);
+				added.SetAttribute("Page", page);
+				added.SetAttribute("User", user);
+				node.ParentNode.AppendChild(added);
+				tree.Save(file);
+			}
+		}
+
 		/// <summary>The node whose page is the path and whose query values the request carries
 		/// (the one that names the most values when several match).</summary>
 		XmlElement FindNode(string requestPath, NameValueCollection query)

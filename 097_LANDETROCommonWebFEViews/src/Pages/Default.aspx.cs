@@ -332,7 +332,7 @@ namespace LANDETRO.Common.Web.FEViews.Pages
 												strId += "SpamFilterID=" + objQuarFilterDef.FilterId;
 											}
 										}
-										attr.Value = "Quarantine/QuarResults.aspx?" + strId;
+										attr.Value = "../Quarantine/quarantine.aspx?folderID=" + objQuarFilterDef.FilterId;
 										xmlnode.Attributes.Append(attr);
 										attr = _doc.CreateAttribute("Text");
 										attr.Value = objQuarFilterDef.FilterDisplayName;

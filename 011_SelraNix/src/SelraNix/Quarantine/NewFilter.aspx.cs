@@ -1065,6 +1065,7 @@ namespace SelraNix.Quarantine
 					fDef1.AutoPurgeEnabled=autoPurge;
 					fDef1.FilterDisplayName  = txtName.Text.Trim();
 					manager.saveFilterDef(fDef1);
+					base.Host.AddUserNode(fDef1.FilterDisplayName, "quarantine.aspx?folderID=" + fDef1.FilterId, Context.User.Identity.Name);
 
 					if(Request.QueryString["editornew"]!=null && Request.QueryString["editornew"].Equals("edit"))
 					{

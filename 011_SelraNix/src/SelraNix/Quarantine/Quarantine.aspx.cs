@@ -2210,6 +2210,7 @@ namespace SelraNix.Quarantine
 
 
                     qfmr.purgeFilterDef(folderID);
+                    Host.RemoveUserNode("quarantine.aspx?folderID=" + folderID);
 
                     string remotingURIlocal = "tcp://localhost:8013/SelraNix/RemoteRSS";
 

@@ -307,7 +307,7 @@ namespace SelraNix.Quarantine
 						
 						if(nlevel.Equals("0"))
 						{
-							bpage = bpage.Replace("qsubroot.aspx", "user/" + page);
+							bpage = bpage.Replace("qsubroot.aspx", page);
 						}
 						else if(nlevel.Equals("1"))
 						{
@@ -641,7 +641,7 @@ namespace SelraNix.Quarantine
 				}
 				else
 				{
-					Page.Response.Redirect(page.Replace("qsubroot.", "user/newfilter."));
+					Page.Response.Redirect(page.Replace("qsubroot.", "newfilter."));
 				}
 			}
 		}
