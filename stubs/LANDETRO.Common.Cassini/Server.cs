@@ -150,6 +150,9 @@ namespace LANDETRO.Common.Cassini
 		public override int GetRemotePort() { return ctx.Request.RemoteEndPoint.Port; }
 		public override string GetLocalAddress() { return ctx.Request.LocalEndPoint.Address.ToString(); }
 		public override int GetLocalPort() { return ctx.Request.LocalEndPoint.Port; }
+		// GATEWAY_INTERFACE reads CGI/1.1, as under IIS: for a server that gives none, Mono's HttpResponse frames an answer
+		// flushed without a length in chunks itself, and HttpListener, which sends it, framed it once more.
+		public override string GetServerVariable(string name) { return name == "GATEWAY_INTERFACE" ? "CGI/1.1" : base.GetServerVariable(name); }
 		public override string GetKnownRequestHeader(int index) { return ctx.Request.Headers[GetKnownRequestHeaderName(index)]; }
 		public override string GetUnknownRequestHeader(string name) { return ctx.Request.Headers[name]; }
 

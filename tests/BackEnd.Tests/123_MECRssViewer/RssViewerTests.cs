@@ -35,7 +35,7 @@ namespace BackEnd.Tests.FEViews
 
 			LogIn(port, "root", "secret");
 			url = feed;
-			Assert.Contains("<rss version=\"2.0\"><channel><title>Feed folder</title></channel></rss>", Get(ref url));
+			Assert.Equal("<rss version=\"2.0\"><channel><title>Feed folder</title></channel></rss>", Get(ref url)); // flushed: framed once
 		}
 	}
 }
