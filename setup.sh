@@ -17,6 +17,7 @@
 # The admin site's address (<usekey>\WEBAddress), which the quarantine actions (026, 094) give quarantined items for
 # their links when the quarantine settings name no address.
 # The same address under suitekey (WebAddress): the multi-server page offers this machine by its host name as the quarantine host.
+# The address of the site's RSS viewer under suitekey (RssWebAddress), before the feed names in the RSS page's and the OPML's links.
 # It maps Firebird's embedded client (fbembed) to Debian's libfbclient for Mono, and creates the e-mail log
 # database Data/LOGS.FDB with LogsFDBCreator and lays the report definitions in Data/, as the installer does.
 set -euo pipefail
@@ -36,6 +37,7 @@ Microsoft.Win32.Registry.SetValue(hklm + @"MailEssentials\PRODUCTNAME\<default>"
 Microsoft.Win32.Registry.SetValue(hklm + "Suite", "path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm + "Suite", "Path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm + "Suite", "WebAddress", "http://127.0.0.1:49000/Configuration/");
+Microsoft.Win32.Registry.SetValue(hklm + "Suite", "RssWebAddress", "http://127.0.0.1:49000/Configuration/RssViewer");
 Microsoft.Win32.Registry.SetValue(hklm.Replace("SOFTWARE", @"SOFTWARE\Wow6432Node") + "MailEssentials", "path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm.Replace("SOFTWARE", @"SOFTWARE\Wow6432Node") + "Suite", "path", "'"$bin"'");
 Microsoft.Win32.Registry.SetValue(hklm + @"Suite\Config", "use_local_smtp", 1);
@@ -107,8 +109,9 @@ if [ ! -f "$HOME/.mono/config" ]; then
 elif ! grep -q 'dll="fbembed"' "$HOME/.mono/config"; then
   sed -i "s|</configuration>|$map</configuration>|" "$HOME/.mono/config"
 fi
-# Data, and Temp: the product folder's temporary folder (the store scan writes its threat reports there)
-mkdir -p Data Temp
+# Data, Temp: the product folder's temporary folder (the store scan writes its threat reports there), and RSS, where
+# the RSS plug-in writes its feeds
+mkdir -p Data Temp RSS
 mono bin/LogsFDBCreator.exe
 # the report manager's definitions (kept when there: custom reports are saved into it) and the shipped ones of this
 # version (always laid: the report manager brings the predefined reports of a newer version into the kept file)

@@ -102,7 +102,7 @@ namespace SelraNix.Configuration
 
 				if(_rssValue)
 				{
-					LbOpmlInfoAndLink.Text = "<a target=\"_blank\" href=\"" + _rsswebaddress + "/default.aspx?feedName=foldersOPML.xml&uniqueid=" + "" + "\"><img border=\"0\" src=\"" + Page.ResolveUrl("~/Img/opml_button.gif") + "\"></a>&nbsp;" + StringsProvider1.GetString("/rss_aspx.tbOPML1");
+					LbOpmlInfoAndLink.Text = "<a target=\"_blank\" href=\"" + _rsswebaddress + "/Default.aspx?feedName=foldersOPML.xml&uniqueid=" + "" + "\"><img border=\"0\" src=\"" + Page.ResolveUrl("~/Img/opml_button.gif") + "\"></a>&nbsp;" + StringsProvider1.GetString("/rss_aspx.tbOPML1");
 				}
 				else
 				{
@@ -167,7 +167,7 @@ namespace SelraNix.Configuration
 				opmltable += "<span>" + StringsProvider1.GetString("/rss_aspx.tbOpmlDef") + "</span>";
 				opmltable += "<input id=\\\"enabledguidchkopml\\\" type=\\\"checkbox\\\" class=\\\"control_checkbox\\\" style=\\\"visibility:hidden\\\" onclick=\\\"generateGuidFromCheckBox(uniqueidopml, urlopml, enabledguidchkopml)\\\" checked>";
 				opmltable += "<br><br><span>" + StringsProvider1.GetString("/rss_aspx.tbOpmlInst") + "</span><br><br>";
-				opmltable += "<input type=\\\"text\\\" id=\\\"urlopml\\\" class=\\\"control_text\\\" style=\\\"width:90%\\\" value=\\\"" + _rsswebaddress + "/default.aspx?feedName=foldersOPML.xml&uniqueid=" + _rssOpmlGuid + "\\\" readonly>";
+				opmltable += "<input type=\\\"text\\\" id=\\\"urlopml\\\" class=\\\"control_text\\\" style=\\\"width:90%\\\" value=\\\"" + _rsswebaddress + "/Default.aspx?feedName=foldersOPML.xml&uniqueid=" + _rssOpmlGuid + "\\\" readonly>";
 				opmltable += "<br><input type=\\\"text\\\" id=\\\"uniqueidopml\\\" class=\\\"control_text\\\" style=\\\"visibility:hidden;width:1px\\\" value=\\\"" + _rssOpmlGuid + "\\\" readonly><br>";
 				opmltable += "<span>" + StringsProvider1.GetString("/rss_aspx.tbOpmlSecurityWarning") + "</span><br><br>";
 				opmltable += "<input class = \\\"control_button\\\" style=\\\"width:175px\\\" type=\\\"button\\\" value=\\\"" + StringsProvider1.GetString("/rss_aspx.tbOpmlBtnResetAllUrls") + "\\\" onclick=\\\"generateAll(); generateGuid(uniqueidopml, urlopml, enabledguidchkopml);\\\">";
@@ -189,7 +189,7 @@ namespace SelraNix.Configuration
 
 				if(_rssValue)
 				{
-					returnValue += "<a target=\"_blank\" href=\"" + _rsswebaddress + "/default.aspx?feedName=foldersOPML.xml&uniqueid=" + _rssOpmlGuid + "\"><img border=\"0\" src=\"" + Page.ResolveUrl("~/Img/opml_button.gif") + "\"></a>" + StringsProvider1.GetString("/rss_aspx.tbOmplSubInstruc");
+					returnValue += "<a target=\"_blank\" href=\"" + _rsswebaddress + "/Default.aspx?feedName=foldersOPML.xml&uniqueid=" + _rssOpmlGuid + "\"><img border=\"0\" src=\"" + Page.ResolveUrl("~/Img/opml_button.gif") + "\"></a>" + StringsProvider1.GetString("/rss_aspx.tbOmplSubInstruc");
 				}
 				else
 				{
@@ -279,7 +279,7 @@ namespace SelraNix.Configuration
 							guid = Guid.NewGuid().ToString();
 							currentQuarantineFolderDefinition.RssPrivacyGuid = guid;
 						}
-						returnValue += "<td class=\"itemtable_cell_item\"><a target=\"_blank\" href=\"" + _rsswebaddress + "/default.aspx?feedName=" + string.Format("{0}.xml&uniqueid={1}",currentQuarantineFolderDefinition.FilterId,guid) + "\"><img border=\"0\" src=\"" + Page.ResolveUrl("~/Img/rss_button.gif") + "\"></a>&nbsp;" + name + "</td><td class=\"itemtable_cell_item\">" + tempvalue + "</td><td class=\"itemtable_cell_item\" nowrap>" + currentQuarantineFolderDefinition.RssFeedUpdateInterval.ToString() + StringsProvider1.GetString("/rss_aspx.tbSetValueUnit") + "</td><td class=\"itemtable_cell_item\">" + currentQuarantineFolderDefinition.RssFeedMaxItems.ToString() + "</td><td class=\"itemtable_cell_item\"><span id=\"s" + i.ToString() +"\"><a href=\"javascript:showRow('r" + i.ToString() + "'," + i.ToString() + ")\">" + StringsProvider1.GetString("/rss_aspx.tbBtnEdit") + "</a></span></td>";
+						returnValue += "<td class=\"itemtable_cell_item\"><a target=\"_blank\" href=\"" + _rsswebaddress + "/Default.aspx?feedName=" + string.Format("{0}.xml&uniqueid={1}",currentQuarantineFolderDefinition.FilterId,guid) + "\"><img border=\"0\" src=\"" + Page.ResolveUrl("~/Img/rss_button.gif") + "\"></a>&nbsp;" + name + "</td><td class=\"itemtable_cell_item\">" + tempvalue + "</td><td class=\"itemtable_cell_item\" nowrap>" + currentQuarantineFolderDefinition.RssFeedUpdateInterval.ToString() + StringsProvider1.GetString("/rss_aspx.tbSetValueUnit") + "</td><td class=\"itemtable_cell_item\">" + currentQuarantineFolderDefinition.RssFeedMaxItems.ToString() + "</td><td class=\"itemtable_cell_item\"><span id=\"s" + i.ToString() +"\"><a href=\"javascript:showRow('r" + i.ToString() + "'," + i.ToString() + ")\">" + StringsProvider1.GetString("/rss_aspx.tbBtnEdit") + "</a></span></td>";
 					}
 					else
 					{
@@ -313,7 +313,7 @@ namespace SelraNix.Configuration
 						guida = Guid.NewGuid().ToString();
 						currentQuarantineFolderDefinition.RssPrivacyGuid = guida;
 					}
-					scriptBlock += "<input type=\\\"text\\\" id=\\\"url" + i.ToString() + "\\\" class=\\\"control_text\\\" style=\\\"width:98%\\\" value=\\\"" + _rsswebaddress + "/default.aspx?feedName=" + currentQuarantineFolderDefinition.FilterId + ".xml&uniqueid=" + guida + "\\\" readonly>";
+					scriptBlock += "<input type=\\\"text\\\" id=\\\"url" + i.ToString() + "\\\" class=\\\"control_text\\\" style=\\\"width:98%\\\" value=\\\"" + _rsswebaddress + "/Default.aspx?feedName=" + currentQuarantineFolderDefinition.FilterId + ".xml&uniqueid=" + guida + "\\\" readonly>";
 					scriptBlock += "<br><br>";
 					scriptBlock += "<span>" + StringsProvider1.GetString("/rss_aspx.tbOpmlSecurityWarning") + "</span><br>";
 					scriptBlock += "<input id=\\\"enabledguidchk" + i.ToString() + "\\\" type=\\\"checkbox\\\" class=\\\"control_checkbox\\\" style=\\\"visibility:hidden\\\" onclick=\\\"generateGuidFromCheckBox(uniqueid" + i.ToString() + ", url" + i.ToString() + ", enabledguidchk" + i.ToString() + ")\\\" checked>";

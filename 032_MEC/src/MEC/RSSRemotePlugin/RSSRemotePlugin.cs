@@ -154,7 +154,7 @@ namespace MEC.RSSRemotePlugin
                         "\" title=\"" +
                         HttpUtility.HtmlEncode(tempDef.FilterDisplayName.Replace("<", "_").Replace(">", "_")) +
                         "\" xmlUrl=\"" + _webFeedAddress +
-                        "/default.aspx?feedName=" +
+                        "/Default.aspx?feedName=" +
                         dicEnum.Key +
                         ".xml&amp;uniqueid=" +
                         tempDef.RssPrivacyGuid +
