@@ -105,9 +105,10 @@ namespace MEC.Configuration
 				throw new FileNotFoundException("Anti-spam database not found", C_AntispamDbPath);
 		}
 
+		/// <summary>The product folder, ending in its separator: callers append the names of its files and folders.</summary>
 		public string GetProductFolder()
 		{
-			return ProductPath;
+			return ProductPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 		}
 
 		public string GetSuiteFolder()

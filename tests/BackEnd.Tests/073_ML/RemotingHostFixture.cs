@@ -53,7 +53,8 @@ namespace BackEnd.Tests.RemotingHost
 			Port = FreePort();
 			XmlDocument config = new XmlDocument();
 			config.Load(Path.Combine(Root, "bin", "ML.Remoting.exe.config"));
-			((XmlElement)config.SelectSingleNode("//appSettings/add[@key='ProductPath']")).SetAttribute("value", Dir);
+			// The folder without its closing separator, as the host's ProductPath (.) names it.
+			((XmlElement)config.SelectSingleNode("//appSettings/add[@key='ProductPath']")).SetAttribute("value", Dir.TrimEnd('/'));
 			((XmlElement)config.SelectSingleNode("//appSettings/add[@key='SettingsDir']")).SetAttribute("value", Dir + "data/");
 			// The quarantine store's data-access layers load from the built bin/ (its store lies in the folder).
 			foreach (XmlElement dal in config.SelectNodes("//appSettings/add[contains(@key, 'DalAssemblyPath')]"))
