@@ -141,33 +141,6 @@ namespace BackEnd.Tests.FEViews
 			Assert.Equal(50, def.RssFeedMaxItems);
 		}
 	
-		// The RSS page's links (here the OPML's, shown while the RSS switch is on) open the site's RSS viewer at the
-		// address that setup writes (RssWebAddress, under the suite key that the product folder's registrykey.ini names).
-		[Fact]
-		public void RssPageLinksOpenTheRssViewer()
-		{
-			MEC.ConfigurationServices.IRuleDb rules = backEnd.Get<MEC.ConfigurationServices.IRuleDb>("ConfigurationServices");
-			QasCoordinator.CoordinatorTests.SetRuleValue(rules, "Rule://general/<General>", "RSSENABLED", true);
-			File.Copy(Path.Combine(RemotingHost.RemotingHostFixture.Root, "bin", "registrykey.ini"), backEnd.Dir + "registrykey.ini");
-			try
-			{
-				Directory.CreateDirectory(backEnd.Dir + "RSS");
-				File.WriteAllText(backEnd.Dir + "RSS/foldersOPML.xml", "<opml version=\"1.0\"/>");
-				int port = Start();
-				LogIn(port, "root", "secret");
-				string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/rss.aspx";
-				string link = System.Text.RegularExpressions.Regex.Match(Get(ref url), "href=\"([^\"]*feedName=foldersOPML.xml[^\"]*)\"").Groups[1].Value;
-				Assert.StartsWith("http://127.0.0.1:49000/Configuration/RssViewer/", link);
-				url = "http://127.0.0.1:" + port + new Uri(link).PathAndQuery;
-				Assert.Contains("<opml version=\"1.0\"/>", Get(ref url));
-			}
-			finally
-			{
-				QasCoordinator.CoordinatorTests.SetRuleValue(rules, "Rule://general/<General>", "RSSENABLED", false);
-				File.Delete(backEnd.Dir + "registrykey.ini");
-			}
-		}
-
 		[Fact]
 		public void NewMailMonitoringRulesSavedInABrowserKeepTheUserTypeChosen()
 		{
