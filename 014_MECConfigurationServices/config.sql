@@ -315,7 +315,7 @@ INSERT INTO [tb_virusscan] ([id], [DISPLAYNAME], [ENABLERULE], [ENABLED], [EXCLU
   VALUES ('virusscan', 'Virus Scanning', 1, 1, 0, 0, 1, 0, 1, 0, '', '', 0, 1, 1, 1);
 INSERT INTO [tb_scanplugins] VALUES ('plugins');
 INSERT INTO [tb_scanplugins_scanplugin] ([parent_id], [PLUGIN_ID], [PLUGIN_DISPLAYNAME], [PLUGIN_THREATPRIORITY], [PLUGIN_PARENT_ID], [PLUGIN_USE_PARENT_ID], [PLUGIN_USE_PARENT_DN])
-  VALUES ('plugins', 6, 'Virus Scanning', 1, 0, 0, 0);
+  VALUES ('plugins', 6, 'Virus Scanning Engines', 1, 0, 0, 0);
 INSERT INTO [tb_plugingroups] VALUES ('<AntiMalware>', 'AntiMalware', 1);
 INSERT INTO [tb_plugingroups] VALUES ('<ContentFiltering>', 'ContentFiltering', 1);
 INSERT INTO [tb_plugingroupmembership] VALUES ('<6>', 6, '<AntiMalware>');

@@ -3,7 +3,8 @@
 <%@ Register TagPrefix="fe" Namespace="LANDETRO.Common.Web.FEViews" Assembly="LANDETRO.Common.Web.FEViews" %>
 <%-- Quarantined items list (011 Today3): a folder (?folderID= canned or saved search folder) or a quick search
      (?searchuser=, ?searchreason=, ?searchsubject=); approve, delete, resubmit the selected items or the whole
-     folder; a row opens itemPage.aspx. --%>
+     folder; a row opens itemPage.aspx. A row's inputs after the selection column's three: its source class (1, an
+     Information Store item, is not approved or rescanned) and 1 for a virus item (approval asks first). --%>
 <!DOCTYPE html>
 <html>
 <head runat="server">
@@ -41,7 +42,7 @@
     <asp:Button ID="rsAllItems" runat="server" Text="Rescan all" />
     <fe:ItemListView ID="control" runat="server" AutoGenerateColumns="false" CssClass="optiontable">
       <Columns>
-        <asp:TemplateColumn><ItemTemplate><%# getValueFromKey(Container, "ItemIdShort", -1) %></ItemTemplate></asp:TemplateColumn>
+        <asp:TemplateColumn><ItemTemplate><input type="hidden" id="<%# getInputSourceId() %>" value="<%# getValueFromKey(Container, "ItemSourceClassId", -1) %>" /><input type="hidden" id="<%# getInputId() %>" value="<%# getBooleanValueFromKey(Container, "ItemTopThreatPlugInDisplayName") %>" /><%# getValueFromKey(Container, "ItemIdShort", -1) %></ItemTemplate></asp:TemplateColumn>
         <asp:TemplateColumn><ItemTemplate><%# getValueFromKey(Container, "ItemTopThreatPlugInDisplayName", 30) %></ItemTemplate></asp:TemplateColumn>
         <asp:TemplateColumn><ItemTemplate><%# getValueFromKey(Container, "ItemTopThreatError", 40) %></ItemTemplate></asp:TemplateColumn>
         <asp:TemplateColumn><ItemTemplate><%# getValueFromKey(Container, "ItemDisplaySrcAddr", 40) %></ItemTemplate></asp:TemplateColumn>
