@@ -18,14 +18,20 @@ namespace BackEnd.Tests.FEViews
 	/// </summary>
 	public partial class SiteTests
 	{
-		string Quarantine(string sender, string subject, string rest = null)
+		string Quarantine(string sender, string subject, string rest = null, string sourceClass = "10", bool virus = false)
 		{
 			string file = Path.Combine(backEnd.Dir, Guid.NewGuid().ToString("N") + ".eml");
 			File.WriteAllText(file, "From: " + sender + "\r\nTo: bob@corp.com\r\nSubject: " + subject + "\r\n" + (rest ?? "\r\nbody of " + subject + "\r\n"));
 			Hashtable props = new Hashtable();
 			props[ItemSchema.PROPID_ItemMultiPartType] = (uint)ItemSchema.ItemMultiPartType.Uni;
 			props[ItemSchema.PROPID_ItemSourceId] = 151u;
-			props[ItemSchema.PROPID_ItemSourceClassId] = "1";
+			props[ItemSchema.PROPID_ItemSourceClassId] = sourceClass;
+			if (virus) // a threat of the scan engine's plug-in (6)
+			{
+				MEC.QAS.ThreatReport report = new MEC.QAS.ThreatReport();
+				report.threat.AddthreatRow(6, "Rule://virusscan/virusscan", "EICAR-Test-File", "infected", "0", true);
+				props[ItemSchema.PROPID_ItemThreatReport] = report.GetXml();
+			}
 			props[ItemSchema.PROPID_ItemSubject] = subject;
 			props[ItemSchema.PROPID_ItemSenderEmailAddress] = sender;
 			props[ItemSchema.PROPID_ItemAddrTo] = "bob@corp.com";
@@ -133,6 +139,32 @@ namespace BackEnd.Tests.FEViews
 				browser.Driver.FindElement(By.XPath("//table[@id='control']//tr[contains(., '" + tag + " kept')]/td[3]")).Click();
 				browser.Until(d => d.Url.Contains("/Quarantine/itemPage.aspx?"));
 				Assert.Contains(tag + " kept", browser.Driver.PageSource);
+			}
+		}
+
+		// in a browser: Approve of a ticked virus item asks first, and with an Information Store item (source class 1)
+		// ticked too it is refused with the page's message; neither is approved
+		[Fact]
+		public void ApproveAsksFirstForAVirusItemAndRefusesAnInformationStoreItem()
+		{
+			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+			Quarantine("fay" + tag + "@ext.com", tag + " virus", virus: true);
+			Quarantine("fay" + tag + "@ext.com", tag + " store", sourceClass: "1");
+			int port = Start();
+			using (Browser browser = new Browser())
+			{
+				browser.LogIn(port, "root", "secret");
+				browser.Driver.Navigate().GoToUrl("http://127.0.0.1:" + port + "/Configuration/Quarantine/quarantine.aspx?searchuser=fay" + tag);
+				foreach (string[] row in new[] { new[] { " virus", "Approve the selected e-mails and send them to their recipients?" },
+					new[] { " store", "The requested action does not apply to one or more of the selected items. Approval and Rescanning of emails does not apply for Information Store items." } })
+				{
+					browser.Driver.FindElement(By.XPath("//table[@id='control']//tr[contains(., '" + tag + row[0] + "')]//input[@type='checkbox']")).Click();
+					browser.Driver.FindElement(By.Id("appItems")).Click();
+					IAlert alert = browser.UntilAlert();
+					Assert.Equal(row[1], alert.Text);
+					alert.Dismiss();
+				}
+				Assert.DoesNotContain(Directory.GetFiles(Path.Combine(backEnd.Dir, "pickup")).Select(File.ReadAllText), m => m.Contains(tag));
 			}
 		}
 	}
