@@ -148,8 +148,7 @@ namespace BackEnd.Tests.FEViews
 		public void ApproveAsksFirstForAVirusItemAndRefusesAnInformationStoreItem()
 		{
 			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-			Quarantine("fay" + tag + "@ext.com", tag + " virus", virus: true);
-			Quarantine("fay" + tag + "@ext.com", tag + " store", sourceClass: "1");
+			string[] ids = { Quarantine("fay" + tag + "@ext.com", tag + " virus", virus: true), Quarantine("fay" + tag + "@ext.com", tag + " store", sourceClass: "1") };
 			int port = Start();
 			using (Browser browser = new Browser())
 			{
@@ -164,7 +163,8 @@ namespace BackEnd.Tests.FEViews
 					Assert.Equal(row[1], alert.Text);
 					alert.Dismiss();
 				}
-				Assert.DoesNotContain(Directory.GetFiles(Path.Combine(backEnd.Dir, "pickup")).Select(File.ReadAllText), m => m.Contains(tag));
+				Hashtable props;
+				Assert.All(ids, id => Assert.Equal(QSSRESULT.QSS_OK, backEnd.Get<IQuarantineStore>("QuarantineStore").getQuarManageItem().getItemProps(id, out props))); // still quarantined
 			}
 		}
 	}
