@@ -9,7 +9,8 @@ namespace LANDETRO.Common.Localization
 {
 	/// <summary>
 	/// Strings by ID from the XML strings file beside the program (Strings.xml, or
-	/// Strings.&lt;culture&gt;.xml for the UI culture when there is one):
+	/// Strings.&lt;culture&gt;.xml for the UI culture when there is one; in a web site, which has
+	/// neither, the site's strings/strings.xml):
 	/// &lt;strings&gt;&lt;string id="..."&gt;text&lt;/string&gt;&lt;/strings&gt;.
 	/// An ID that the file lacks gives the ID itself back.
 	/// </summary>
@@ -48,6 +49,8 @@ namespace LANDETRO.Common.Localization
 			string file = Path.Combine(dir, "Strings." + culture.Name + ".xml");
 			if (culture.Name.Length == 0 || !File.Exists(file))
 				file = Path.Combine(dir, "Strings.xml");
+			if (!File.Exists(file))
+				file = Path.Combine(Path.Combine(dir, "strings"), "strings.xml");
 			lock (_files)
 			{
 				Dictionary<string, string> strings;
