@@ -234,7 +234,7 @@ namespace MEC.Reporting.UI
                                 TxtRdpFromDate.Enabled = false;
                                 TxtRdpToDate.Enabled = false;
                             }
-                            imgReportSample.Src = "../../reportImages/" + reportDefault.Id + ".png";
+                            imgReportSample.Src = "../reportImages/" + reportDefault.Id + ".png";
 
                             rdbSendByEmail.Checked = cr.SendReport;
                             txtSendByEmail.Text = cr.Recipient;
@@ -374,7 +374,7 @@ namespace MEC.Reporting.UI
                                 TxtRdpFromDate.Enabled = false;
                                 TxtRdpToDate.Enabled = false;
                             }
-                            imgReportSample.Src = "../../reportImages/" + r.Id + ".png";
+                            imgReportSample.Src = "../reportImages/" + r.Id + ".png";
                         }
                         catch (System.Exception ex)
                         {

@@ -52,6 +52,9 @@ namespace BackEnd.Tests.FEViews
 				url = ReportSite(port, "CustomReport.aspx?id=" + saved.Id);
 				page = Get(ref url);
 				Assert.Contains("<option selected=\"selected\" value=\"EmailDirection\">", page); // reopened with its base report
+				string sample = ReportSite(port, Regex.Match(page, "src=\"([^\"]+)\" id=\"imgReportSample\"").Groups[1].Value);
+				Assert.Contains("reportImages/EmailDirection.png", sample);
+				Get(ref sample); // the base report's sample image is served (a 404 throws)
 				page = PostBack(ref url, page, "output", "rdbSendByEmail", "BtnGetCustomReport", "Generate");
 				page = Tick(ref url, page, "tmrGenerateCustom");
 				Assert.Contains("/ReportSite/viewreport.aspx?id=", url);
