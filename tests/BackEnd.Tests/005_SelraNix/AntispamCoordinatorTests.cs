@@ -190,7 +190,7 @@ namespace BackEnd.Tests.AntispamCoordinator
 			// log action: one CSV line per item (both rules log to antispam.csv) and one DLE line with the CRC-32 of the message id
 			string[] csv = File.ReadAllLines(dir + "Logs/antispam.csv");
 			Assert.Equal(2, csv.Length);
-			Assert.Contains(csv, l => l.StartsWith("\"18/12/2026\",\"14:30:00\",\"Virus Scanning\",\"<" + tagged + "@bad.example>\",\"win a prize\",\"spammer@bad.example\",\"someone@corp.com; other@elsewhere.example\",\"found\""));
+			Assert.Contains(csv, l => l.StartsWith("\"18/12/2026\",\"14:30:00\",\"Virus Scanning Engines\",\"<" + tagged + "@bad.example>\",\"win a prize\",\"spammer@bad.example\",\"someone@corp.com; other@elsewhere.example\",\"found\""));
 			string dle = File.ReadAllText(dir + "Logs/dle.log");
 			Assert.Contains("QAS_LOGGING/Hash=" + (int)Crc32("<" + moved + "@bad.example>"), dle);
 			Assert.Contains("QAS_LOGGING/Recipients=someone@corp.com,True|other@elsewhere.example,False", dle);
