@@ -130,18 +130,13 @@ namespace LANDETRO.Common.Web.FECore
 		{
 			lock (fileLock)
 			{
-				string file = MapPath(treeFile);
-				tree = Load(file);
-				node = FindNode(originalPath, HttpContext.Current.Request.QueryString);
-				foreach (XmlElement n in tree.SelectNodes("//Node[@User]"))
-					if (string.Equals(n.GetAttribute("Page"), page, StringComparison.OrdinalIgnoreCase))
-						n.ParentNode.RemoveChild(n);
+				RemoveUserNode(page);
 				XmlElement added = tree.CreateElement("Node");
 				added.SetAttribute("Name", name);
 				added.SetAttribute("Page", page);
 				added.SetAttribute("User", user);
 				node.ParentNode.AppendChild(added);
-				tree.Save(file);
+				tree.Save(MapPath(treeFile));
 			}
 		}
 
