@@ -316,22 +316,6 @@ namespace LANDETRO.Common.Web.FEViews.Pages
 									{
 										XmlNode xmlnode = _doc.CreateElement("Node");
 										XmlAttribute attr = _doc.CreateAttribute("Value");
-										string strId = string.Empty;
-										if (!string.IsNullOrEmpty(objQuarFilterDef.FilterDefString))
-										{
-											strId = "MalwareFilterID=" + objQuarFilterDef.FilterId;
-										}
-										if (!string.IsNullOrEmpty(objQuarFilterDef.SpamFilterDefString))
-										{
-											if (!string.IsNullOrEmpty(strId))
-											{
-												strId += "&SpamFilterID=" + objQuarFilterDef.FilterId;
-											}
-											else
-											{
-												strId += "SpamFilterID=" + objQuarFilterDef.FilterId;
-											}
-										}
 										attr.Value = "../Quarantine/quarantine.aspx?folderID=" + objQuarFilterDef.FilterId;
 										xmlnode.Attributes.Append(attr);
 										attr = _doc.CreateAttribute("Text");
