@@ -234,12 +234,13 @@ namespace GFISCANSLib
 			if (!all.TryGetValue(ItemSchema.PROPID_ItemUniqueEmailId, out id))
 				id = "{" + Guid.NewGuid() + "}";
 			all.TryGetValue(ItemSchema.PROPID_ItemSenderEmailAddress, out sender);
+			List<string> recipients = Recipients(all);
 			Dictionary<string, object> entry = new Dictionary<string, object> {
 				{ ItemSchema.PROPID_ItemUniqueEmailId, id }, { ItemSchema.PROPID_ItemScanDateTime, DateTime.Now },
 				{ ItemSchema.PROPID_ItemSubject, Header(raw, "Subject") }, { ItemSchema.PROPID_ItemMessageId, MessageId(all, raw) },
 				{ ItemSchema.PROPID_ItemSize, raw.Length }, { ItemSchema.PROPID_ItemSenderEmailAddress, Convert.ToString(sender) },
-				{ ItemSchema.PROPID_ItemAddrTo, string.Join(",", Recipients(all)) },
-				{ ItemSchema.PROPID_ItemScanDirection, (int)Direction(Convert.ToString(sender), Recipients(all)) } };
+				{ ItemSchema.PROPID_ItemAddrTo, string.Join(",", recipients) },
+				{ ItemSchema.PROPID_ItemScanDirection, (int)Direction(Convert.ToString(sender), recipients) } };
 			if (threats != null)
 				entry[ItemSchema.PROPID_ItemThreatReport] = threats;
 			Submit("landetromereportq", entry);
