@@ -150,7 +150,8 @@ namespace Wizard.UI
 				return;
 			DialogResult = DialogResult.OK;
 			finished = true;
-			Close();
+			// Closed once the handlers that led here have returned: a silent run clicks Finish from inside the pages' SetActive.
+			BeginInvoke(new MethodInvoker(Close));
 		}
 
 		private bool finished;

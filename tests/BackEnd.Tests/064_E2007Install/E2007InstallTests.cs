@@ -75,9 +75,11 @@ namespace BackEnd.Tests.E2007Install
 			info.RedirectStandardError = true;
 			using (Process p = Process.Start(info))
 			{
-				p.StandardError.ReadToEndAsync();
-				p.StandardOutput.ReadToEnd();
+				System.Threading.Tasks.Task<string> errors = p.StandardError.ReadToEndAsync();
+				string output = p.StandardOutput.ReadToEnd();
 				Assert.True(p.WaitForExit(120000));
+				// The sheet outlives Finish until the pages' handlers return: the run ends without an exception.
+				Assert.DoesNotContain("Exception", output + errors.Result);
 			}
 			string record = File.ReadAllText(Path.Combine(dir, "powershell-record.txt"));
 			// Modes 5 to 7 on a hub server take the 2013 build of FenroTia.
