@@ -112,11 +112,11 @@ namespace SelraNix.ML.Cassini.Host
                 String path = root;
 
 
-                // The root is joined to ProductPath only when that joined path exists as a file.
+                // The root is joined to ProductPath only when that joined path exists as a folder.
                 // For example, "C:\Prod" and "web" are checked as "C:\Prod\web". Otherwise the
                 // root is used as it stands, and GetFullPath resolves it against the current
                 // directory.
-                if (File.Exists(prodpath + '\\' + path))
+                if (Directory.Exists(prodpath + '\\' + path))
                 {
                     //Path is relative to the product path and it exists
                     path = prodpath + '\\' + path;
