@@ -158,7 +158,13 @@ namespace SelraNix.ML.PS
 			RegistryKey hklm	= Registry.LocalMachine;
 			RegistryKey ver		= hklm.OpenSubKey( m_registryroot );
 
-			m_buildnumber = (uint)(int)ver.GetValue( "Build" );
+			if ( ver != null )
+			{
+				object build = ver.GetValue( "Build" );
+				if ( build != null )
+					m_buildnumber = (uint)(int)build;
+				ver.Close();
+			}
 			Trace.WriteLine( "build number: " + m_buildnumber, CATEGORY );
 		}
 
@@ -299,6 +305,7 @@ namespace SelraNix.ML.PS
 		private void ReadRegRdb()
 		{
 			m_salesemail = "sales@landetro.com";
+			REGRDBLib.REGDB db = null;
 			try
 			{
 				//
@@ -316,7 +323,7 @@ namespace SelraNix.ML.PS
 				m_registryroot = sb.ToString();
 				Trace.WriteLine( "registry root: " + m_registryroot, CATEGORY );
 
-				REGRDBLib.REGDB db = new REGRDBLib.REGDBClass();
+				db = new REGRDBLib.REGDBClass();
 
 				String a = "REGROOT=";
 				a += sb.ToString();
@@ -341,6 +348,11 @@ namespace SelraNix.ML.PS
 			catch( Exception e )
 			{
 				Trace.WriteLine( "exception: " + e.ToString(), CATEGORY );
+			}
+			finally
+			{
+				if ( db != null )
+					Marshal.ReleaseComObject( db );
 			}
 		}
 	
