@@ -293,8 +293,7 @@ namespace QAS
                     // check High & Next in HI
                     if (i + 1 < c)
                     {
-                        w = s[i + 1];
-                        if (w < 0xDC00 || w > 0xDFFF) // not a LO
+                        if (s[i + 1] < 0xDC00 || s[i + 1] > 0xDFFF) // not a LO
                             w = ' ';
                     }
                     else
@@ -314,8 +313,7 @@ namespace QAS
                     // check prev in HI & Cur in LO
                     if (i > 0)
                     {
-                        w = s[i - 1];
-                        if (w < 0xD800 || w > 0xDBFF) // not a HI
+                        if (s[i - 1] < 0xD800 || s[i - 1] > 0xDBFF) // not a HI
                             w = ' ';
                     }
                     else
