@@ -8,6 +8,7 @@ namespace SelraNix.ML.QAS
 	{
 		Hashtable _hashValues;
 		IEnumUsers _enumUsers;
+		int[] _enumRefs = new int[] { 1 };
 		public CachedRule(IRule rule)
 		{
 			_hashValues = new Hashtable();
@@ -18,6 +19,11 @@ namespace SelraNix.ML.QAS
 		{
 			_hashValues	= (Hashtable)rule._hashValues.Clone();
 				_enumUsers = rule._enumUsers ;
+			_enumRefs = rule._enumRefs;
+			lock (_enumRefs)
+			{
+				_enumRefs[0]++;
+			}
 		}
 		private void InitData(IRule rule)
 		{
@@ -66,6 +72,7 @@ namespace SelraNix.ML.QAS
 
 		public void Close()
 		{
+			Dispose();
 		}
 
 		public void DeleteUser(string strUserID)
@@ -91,7 +98,13 @@ namespace SelraNix.ML.QAS
 		{
 			if (_enumUsers != null)
 			{
-				_enumUsers.Close();
+				lock (_enumRefs)
+				{
+					if (--_enumRefs[0] == 0)
+					{
+						_enumUsers.Close();
+					}
+				}
 			}
 			_enumUsers = null;
 		}
