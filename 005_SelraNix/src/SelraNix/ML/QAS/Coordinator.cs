@@ -142,6 +142,7 @@ namespace SelraNix.ML.QAS
 			if(!LoadPlugins())
 			{
 				Trace.WriteLine("ERROR: Failed to initialize plugins", c_cat);
+				ReleaseAfterFailedStart();
 				return false;
 			}
 
@@ -157,6 +158,7 @@ namespace SelraNix.ML.QAS
 			// The recovery pass runs on its own thread, concurrently with the live-queue loop
 			// started below.
 			Thread th = new Thread(new ThreadStart(this.ProcessFailedItems));
+			_thRecovery = th;
 			th.Start();
 			Trace.WriteLine("ProcessFailed started, proceeding...", c_cat);
 
@@ -216,8 +218,10 @@ namespace SelraNix.ML.QAS
 						}
 					}
 
-					// The queues are uninitialized only after the main thread is gone, so nothing
-					// is still waiting on them.
+					// The queues are uninitialized only after the main and recovery threads are
+					// gone, so nothing is still waiting on them.
+					if(_thRecovery != null)
+						_thRecovery.Join(_stoptimeout.Add(TimeSpan.FromSeconds(1)));
 					_middleman.Uninit();
 					_middlemanRecovery.Uninit();
 					
@@ -259,6 +263,38 @@ namespace SelraNix.ML.QAS
 
 		}
 		
+		// Uninitializes the queues and any plugins already loaded when Start fails part way
+		private void ReleaseAfterFailedStart()
+		{
+			try
+			{
+				_middleman.Uninit();
+				_middlemanRecovery.Uninit();
+			}
+			catch(Exception e)
+			{
+				Trace.WriteLine(String.Format("ERROR: failed to uninitialize MiddleMan [{0}]", e.Message), c_cat);
+			}
+			if(_pluginslist == null)
+				return;
+			foreach(PluginContext paira in _pluginslist)
+			{
+				IPlugin pi = paira.plugin;
+				try
+				{
+					pi.Uninit();
+					IDisposable d = pi as IDisposable;
+					if(d != null)
+						d.Dispose();
+				}
+				catch(Exception e)
+				{
+					Trace.WriteLine(String.Format("Plugin[{0}] thrown an exception[{1}] while uninitializing...", pi.ToString(), e.Message), c_cat);
+				}
+			}
+			_pluginslist.Clear();
+		}
+
 		// Retrieves the name of the plugin
 		// No initialization is required
 		public string GetPluginName()
@@ -628,6 +664,7 @@ namespace SelraNix.ML.QAS
 
 		// shutdown management
 		private Thread _thProcess;
+		private Thread _thRecovery;
 		/// <summary>
 		/// Stays null until Start has opened the queues and loaded the plugins.
 		/// </summary>
