@@ -230,6 +230,15 @@ namespace BackEnd.Tests.AntispamCoordinator
 			Assert.Contains(",\"Quarantined\",", File.ReadAllLines(dir + "Logs/antispam.csv").Single());
 		}
 
+		[Fact]
+		public void ASubjectWithQuotesStaysOneFieldOfTheLogLine()
+		{
+			runner.Start(key, dir);
+			Enqueue("say \"hi\"", 6, other, 0);
+			WaitUntilQueueIsDone();
+			Assert.Contains(",\"say \"\"hi\"\"\",", File.ReadAllLines(dir + "Logs/antispam.csv").Single());
+		}
+
 		public class Runner : MarshalByRefObject, IServiceHost
 		{
 			IServicePlugin coordinator;

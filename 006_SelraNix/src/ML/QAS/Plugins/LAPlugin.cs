@@ -70,6 +70,10 @@ namespace SelraNix.ML.QAS.Plugins
 			catch(Exception e)
 			{
 				Trace.WriteLine(String.Format("ERROR: failed to load plugin list[{0}]",e.Message),_cat);
+				if(rulevalues != null)
+					rulevalues.Close();
+				if(rule != null)
+					rule.Close();
 				return false;
 			}
 			Trace.WriteLine("Initializing...ok",_cat);
@@ -150,8 +154,9 @@ namespace SelraNix.ML.QAS.Plugins
 				sTo += ";";
 			if(item.Properties[SelraNix.ML.ItemSchema.PROPID_ItemAddrCc] != null)
 				sTo += item.Properties[SelraNix.ML.ItemSchema.PROPID_ItemAddrCc].ToString().ToLower();
-			if(sTo.EndsWith(";"))
-				sTo = sTo.TrimEnd(';');
+			while(sTo.IndexOf(";;") != -1)
+				sTo = sTo.Replace(";;",";");
+			sTo = sTo.Trim(';');
 			string[] sRecipients = sTo.Split(';');
 			string sTxtRecips = string.Empty;
 			object[,] arrRecipients = new object[sRecipients.Length,2];
@@ -318,7 +323,10 @@ namespace SelraNix.ML.QAS.Plugins
 			if(index == -1)
 				return null;
 			string domain = sUser.Substring(index+1);
-			return _hashLocalDomains.ContainsKey(domain.ToLower());
+			lock(_hashLocalDomains)
+			{
+				return _hashLocalDomains.ContainsKey(domain.ToLower());
+			}
 		}
 		protected void DoLogPlainText(Item item,string sLogFile,string sPluginName,string sTxtRecips, string sThreat,string sActionPerformed,bool bTopThreat)
 		{
@@ -368,10 +376,10 @@ namespace SelraNix.ML.QAS.Plugins
 						sw.WriteLine("\"{0}\",\"{8}\",\"{1}\",\"{7}\",\"{2}\",\"{3}\",\"{4}\",\"{5}\",\"{6}\",\"{9}\"",
 							dt.ToString("dd/MM/yyyy"),
 							sPluginName,
-							item.Properties[SelraNix.ML.ItemSchema.PROPID_ItemSubject],
-							ExtractAddress(sSender),
-							sTxtRecips,
-							sThreat,
+							CsvField(item.Properties[SelraNix.ML.ItemSchema.PROPID_ItemSubject]),
+							CsvField(ExtractAddress(sSender)),
+							CsvField(sTxtRecips),
+							CsvField(sThreat),
 							sActionPerformed,
 							item.Properties[SelraNix.ML.ItemSchema.PROPID_ItemMessageId],
 							dt.ToString("HH:mm:ss"),
@@ -383,6 +391,12 @@ namespace SelraNix.ML.QAS.Plugins
 					Trace.WriteLine(String.Format("Error: Failed to log : {0}",e.Message),_cat);
 				}
 			}
+		}
+		private static string CsvField(object o)
+		{
+			if(o == null)
+				return string.Empty;
+			return o.ToString().Replace("\"","\"\"").Replace("\r"," ").Replace("\n"," ");
 		}
 		protected void DoLogDLE(Item item,int iPluginID,string sPluginName,object[,] arrRecipients, bool bTopThreat,object objHash)
 		{
