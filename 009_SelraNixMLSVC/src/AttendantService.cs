@@ -67,8 +67,8 @@ namespace SelraNix.ML.SVC
 		/// </summary>
 		private ArrayList	 arrPlugins = null;
 		/// <summary>
-		/// Every domain created for an enabled plugin whose type passed the checks, including
-		/// domains whose plugin later failed to initialize or start.
+		/// Every domain created for an enabled plugin whose type passed the checks; a domain whose
+		/// plugin fails to initialize or start is removed and unloaded.
 		/// </summary>
 		private ArrayList    _AppDomainsList = null;
 
@@ -468,7 +468,7 @@ namespace SelraNix.ML.SVC
 					AppDomain appHost = AppDomain.CreateDomain("Host plugin " + iDomain, null, domainInfo);
 
                     Trace.WriteLine("Domain '" + "Host plugin " + iDomain + "' created", strCat);
-					// Recorded before the plugin is created, so the domain stays listed even when
+					// Recorded before the plugin is created; it is removed and unloaded again if
 					// the plugin fails afterwards.
 					_AppDomainsList.Add(appHost);
 
@@ -489,6 +489,7 @@ namespace SelraNix.ML.SVC
                             
                             strMessage = string.Format(simpleStrings.GetString("Error.InitPlugin"), PlugInObject.GetPluginName());
                             LogWarning(strMessage, 1003);
+                            UnloadDomain(appHost);
                             continue;
                         }
 						//Start
@@ -498,6 +499,7 @@ namespace SelraNix.ML.SVC
                             Trace.WriteLine("OnStart. Cannot start: " + PlugInObject.GetPluginName(), strCat);
                             strMessage = string.Format(simpleStrings.GetString("Error.StartPlugin"), PlugInObject.GetPluginName());
                             LogWarning(strMessage, 1004);
+                            UnloadDomain(appHost);
                             continue;
                         }
 						//Add to the plugin list
@@ -515,6 +517,7 @@ namespace SelraNix.ML.SVC
                         Trace.WriteLine("Error: OnStart. Unhandled error: " + ex.ToString(), strCat);
                         strMessage = string.Format(simpleStrings.GetString("Error.Generic"), ex.Message);
                         LogError(strMessage, (int)RegisteredEvents.StartErrorException);
+                        UnloadDomain(appHost);
 					}
 				}
 			}
@@ -549,10 +552,12 @@ namespace SelraNix.ML.SVC
 					{
 						// A failure in one plugin's Stop or Dispose is logged with 3001, and the
 						// loop still reaches the earlier plugins.
+						string strPluginName = i.ToString();
 						try
 						{
 							PlugInObject = arrPlugins[i] as IServicePlugin;
-                            Trace.WriteLine("Stopping plugin: " + PlugInObject.GetPluginName(), strCat);
+							strPluginName = PlugInObject.GetPluginName();
+                            Trace.WriteLine("Stopping plugin: " + strPluginName, strCat);
 							PlugInObject.Stop();
 
 							// Dispose is called only on plugins whose object implements
@@ -563,9 +568,9 @@ namespace SelraNix.ML.SVC
 						}
 						catch (Exception ex)
 						{
-							Trace.WriteLine("OnStop. Cannot stop plugin: " + PlugInObject.GetPluginName() + " error: " + ex.Message, strCat);
+							Trace.WriteLine("OnStop. Cannot stop plugin: " + strPluginName + " error: " + ex.Message, strCat);
 
-                            strMessage = string.Format(simpleStrings.GetString("Error.StopPlugin"), PlugInObject.GetPluginName());
+                            strMessage = string.Format(simpleStrings.GetString("Error.StopPlugin"), strPluginName);
 							LogWarning( strMessage, (int)RegisteredEvents.StopErrorStopPlugin);
 						}
 					}
@@ -579,7 +584,26 @@ namespace SelraNix.ML.SVC
 				LogError(strMessage,(int)RegisteredEvents.StopErrorStopPlugin);
 			}
 
+            if (_AppDomainsList != null)
+            {
+                for (int i = _AppDomainsList.Count - 1; i >= 0; i--)
+                    UnloadDomain((AppDomain)_AppDomainsList[i]);
+            }
+
             arrPlugins.Clear();
+		}
+
+		private void UnloadDomain(AppDomain domain)
+		{
+			_AppDomainsList.Remove(domain);
+			try
+			{
+				AppDomain.Unload(domain);
+			}
+			catch (Exception ex)
+			{
+				Trace.WriteLine("Cannot unload domain: " + ex.Message, strCat);
+			}
 		}
 		
 		// Enable the service to live "forever". This avoids having the Singleton objects

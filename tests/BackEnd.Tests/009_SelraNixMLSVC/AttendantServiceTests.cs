@@ -115,6 +115,19 @@ namespace BackEnd.Tests.AttendantService
 			Assert.Equal("Second stopped\nFirst stopped\n", File.ReadAllText(Path.Combine(dir, "order.txt")));
 		}
 
+		// a plugin whose Stop fails and leaves it faulty does not keep the earlier plugins from stopping
+		[Fact]
+		public void APluginWhoseStopFailsFaultyDoesNotKeepTheEarlierOnesFromStopping()
+		{
+			string tests = typeof(AttendantServiceTests).Assembly.Location;
+			string dir = ProductWith(Row(tests, typeof(FirstPlugin).FullName) + Row(tests, typeof(StopBreaks).FullName));
+			File.WriteAllText(Path.Combine(dir, "order.txt"), "");
+
+			RunHost(dir);
+
+			Assert.Equal("First stopped\n", File.ReadAllText(Path.Combine(dir, "order.txt")));
+		}
+
 		static int Count(string text, string part)
 		{
 			int n = 0;
@@ -139,4 +152,10 @@ namespace BackEnd.Tests.AttendantService
 	public class StartThrows : TestPlugin { public override bool Start() { throw new InvalidOperationException("start failed"); } }
 	public class FirstPlugin : TestPlugin { public override string GetPluginName() { return "First"; } }
 	public class SecondPlugin : TestPlugin { public override string GetPluginName() { return "Second"; } }
+	public class StopBreaks : TestPlugin
+	{
+		bool broken;
+		public override string GetPluginName() { if (broken) throw new InvalidOperationException("broken"); return "StopBreaks"; }
+		public override void Stop() { broken = true; throw new InvalidOperationException("stop failed"); }
+	}
 }
