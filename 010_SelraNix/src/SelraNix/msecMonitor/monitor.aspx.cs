@@ -190,6 +190,15 @@ namespace SelraNix.msecMonitor
 								Session["refreshRate"] = refReqrate;
 							}
 						}
+						catch(System.OverflowException)
+						{
+							refreshCheckBox.Checked = false;
+							refreshTextBox.Enabled = true;
+
+							//Set default refresh rate.
+							refreshTextBox.Text = refReqrate;
+							Session["refreshRate"] = refReqrate;
+						}
 						catch(System.FormatException)
 						{
 							refreshCheckBox.Checked = false;
