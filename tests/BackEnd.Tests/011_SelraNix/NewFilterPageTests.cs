@@ -43,6 +43,23 @@ namespace BackEnd.Tests.FEViews
 				Assert.NotEqual("empty", def.FilterDisplayName);
 		}
 
+		// a date range of one day from one time to a later one is saved
+		[Fact]
+		public void NewFilterPageSavesADateRangeOfOneDayBetweenTwoTimes()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string name = "One day " + Guid.NewGuid().ToString("N"), url = "http://127.0.0.1:" + port + "/Configuration/Quarantine/newfilter.aspx";
+			string range = PostBack(ref url, Get(ref url), "Button1", "Range"); // from day ... to day
+			PostBack(ref url, range, "txtName", name, "CheckBox2", "on", "HiddenDayView", "on", "dateBox1", "01/15/2026", "dateBox2", "01/15/2026",
+				"CheckBox4", "on", "TextBox1", "9:00:00:AM", "CheckBox5", "on", "Textbox3", "5:00:00:PM", "butCreate", "Save");
+			Hashtable defs;
+			backEnd.Get<IQuarantineStore>("QuarantineStore").getQuarFilterManager().getFilterDefList(out defs);
+			IQuarFilterDef saved = defs.Values.Cast<IQuarFilterDef>().SingleOrDefault(d => d.FilterDisplayName == name);
+			Assert.NotNull(saved);
+			Assert.Contains("name=\"ItemDeliveryTime\"", saved.FilterDefString);
+		}
+
 		// the list of a saved folder: Edit opens it on the search folder page, whose Save tells the feeds (RemotingURIRSS)
 		// and goes on to the search page; Delete tells the feeds and goes on to the search page
 		[Fact]

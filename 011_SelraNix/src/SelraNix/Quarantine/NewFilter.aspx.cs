@@ -260,18 +260,20 @@ namespace SelraNix.Quarantine
 
 			// now interact with the server
 			string ruleString="";
+			IRule newRule=null;
+			IRuleValueList values=null;
 			try
 			{
 				System.Diagnostics.Trace.WriteLine("Composing rule string...","newFilter");
 				ruleString="Rule://scanplugins/plugins";
 				System.Diagnostics.Trace.WriteLine("Composed rule is ::"+ruleString,"newFilter");
 				System.Diagnostics.Trace.WriteLine("Querying by rule string...","newFilter");
-				IRule newRule=null;
+				newRule=null;
 				System.Diagnostics.Trace.WriteLine("Querying by rule 1...","newFilter");
 				newRule=serverClass.Read(ruleString);
 				System.Diagnostics.Trace.WriteLine("Querying by rule 2...","newFilter");
 				System.Diagnostics.Trace.WriteLine("Querying by rule 2...","newFilter");
-				IRuleValueList values=newRule.GetValueEx("SCANPLUGIN");
+				values=newRule.GetValueEx("SCANPLUGIN");
 				int valueCount=values.Count;
 				System.Diagnostics.Trace.WriteLine("Rule string returned "+valueCount+" plugins.","newFilter");
 				preSelectedIndex = DropDownList2.SelectedIndex;
@@ -302,12 +304,17 @@ namespace SelraNix.Quarantine
 					System.Diagnostics.Trace.WriteLine("Plugin with id "+i.ToString()+" and name "+pluginStrName+" has boolean value of "+getBoolString(infoStoreEnabled),"newFilter");
 					System.Diagnostics.Trace.WriteLine("Populating UI controls :: infoStoreEnabled","newFilter");
 				}
-				newRule.Close();
-				values.Close();
 			}
 			catch(Exception ex)
 			{
 				System.Diagnostics.Trace.WriteLine("Error populating UI controls :: "+ex.Message,"newFilter");
+			}
+			finally
+			{
+				if(newRule!=null)
+					newRule.Close();
+				if(values!=null)
+					values.Close();
 			}
 			#endregion
 		}
@@ -683,7 +690,7 @@ namespace SelraNix.Quarantine
 					error = 1;
 				}
 				else
-					if(string.Equals(sDate1,sDate2))
+					if(string.Equals(sDate1,sDate2) && sTime1.Length==0 && sTime2.Length==0)
 				{
 					Label1.Visible=true;
 					Label1.Text=StringsProvider1.GetString(null,"WARNING2_4");
@@ -823,6 +830,9 @@ namespace SelraNix.Quarantine
 					catch(Exception ex)
 					{
 						System.Diagnostics.Trace.WriteLine("error : "+ex.Message,"newFilter");
+						error=1;
+						generalWarning.Visible=true;
+						generalWarning.Text=HttpUtility.HtmlEncode(ex.Message)+"<br/>";
 					}
 					if(Checkbox8.Checked)
 					{
@@ -1047,6 +1057,12 @@ namespace SelraNix.Quarantine
 						catch(Exception ex)
 						{
 							System.Diagnostics.Trace.WriteLine("Error calling RSS remote plugin. ::>> "+ex.Message,"newFilter");
+							if(fDef1==null)
+							{
+								generalWarning.Visible=true;
+								generalWarning.Text=HttpUtility.HtmlEncode(ex.Message)+"<br/>";
+								return;
+							}
 						}
 					}
 					else
