@@ -868,7 +868,8 @@ namespace SelraNix.Quarantine
                                             res = qmi.approveItem(properties["ItemId"].ToString());
                                             if (res.Equals(QSSRESULT.ERR_PERMISSIONDENIED))
                                             {
-                                                this.Page.Response.Redirect(this.Page.ResolveUrl("~/maintanance.aspx"));
+                                                Response.Write("<script language=\"javascript\">window.location='" + this.Page.ResolveUrl("~/maintanance.aspx") + "';</script>");
+                                                Response.End();
                                             }
                                             
                                         }
@@ -877,7 +878,8 @@ namespace SelraNix.Quarantine
                                             res = qmi.discardItem(properties["ItemId"].ToString());
                                             if (res.Equals(QSSRESULT.ERR_PERMISSIONDENIED))
                                             {
-                                                this.Page.Response.Redirect(this.Page.ResolveUrl("~/maintanance.aspx"));
+                                                Response.Write("<script language=\"javascript\">window.location='" + this.Page.ResolveUrl("~/maintanance.aspx") + "';</script>");
+                                                Response.End();
                                             }
                                         }
                                         else if (mode == 2)
@@ -885,7 +887,8 @@ namespace SelraNix.Quarantine
                                             res = qmi.resubmitItem(properties["ItemId"].ToString());
                                             if (res.Equals(QSSRESULT.ERR_PERMISSIONDENIED))
                                             {
-                                                this.Page.Response.Redirect(this.Page.ResolveUrl("~/maintanance.aspx"));
+                                                Response.Write("<script language=\"javascript\">window.location='" + this.Page.ResolveUrl("~/maintanance.aspx") + "';</script>");
+                                                Response.End();
                                             }
                                         }
                                         
@@ -964,6 +967,7 @@ namespace SelraNix.Quarantine
                 QuarComplexFilter filter = new QuarComplexFilter(EXPRESSIONOPERATORS.OR);
                 filter.addCondition(new QuarSimpleFilter("ItemDisplaySrcAddr", FILTEROPERATORS.CONTAINS, searchuser));
                 filter.addCondition(new QuarSimpleFilter("ItemDisplayDstAddr", FILTEROPERATORS.CONTAINS, searchuser));
+                qfmr.createFilterDef(out fdef);
                 fdef.AutoPurgeEnabled = false;
                 filter.SaveToFilterDef(fdef);
             }
@@ -971,6 +975,7 @@ namespace SelraNix.Quarantine
             {
                 System.Diagnostics.Trace.WriteLine("Whole folder operation on a search for reason :: "+searchreason, _cat);
                 QuarSimpleFilter filter = new QuarSimpleFilter("ThreatDetail", FILTEROPERATORS.CONTAINS, searchreason);
+                qfmr.createFilterDef(out fdef);
                 fdef.AutoPurgeEnabled = false;
                 filter.SaveToFilterDef(fdef);
             }
@@ -978,6 +983,7 @@ namespace SelraNix.Quarantine
             {
                 System.Diagnostics.Trace.WriteLine("Whole folder operation on a search for subject :: " + searchsubject, _cat);
                 QuarSimpleFilter filter = new QuarSimpleFilter("ItemSubject", FILTEROPERATORS.CONTAINS, searchsubject);
+                qfmr.createFilterDef(out fdef);
                 fdef.AutoPurgeEnabled = false;
                 filter.SaveToFilterDef(fdef);
             }
@@ -1183,7 +1189,8 @@ namespace SelraNix.Quarantine
                     System.Diagnostics.Trace.WriteLine("FDEF loaded.", _cat);
                     setSelectModeVisibility(fdef);
                     autopurgeLabel.Visible = false;
-                    autopurgeLabel.Text = getAutoPurgeMessage(fdef.AutoPurgeEnabled, fdef.AutoPurgeInterval);
+                    if (fdef != null)
+                        autopurgeLabel.Text = getAutoPurgeMessage(fdef.AutoPurgeEnabled, fdef.AutoPurgeInterval);
                     if (autopurgeLabel.Text.Length > 0)
                         autopurgeLabel.Visible = true;
 
@@ -2256,7 +2263,7 @@ namespace SelraNix.Quarantine
 			this.Server.ClearError();
 
 			this.Page.Response.Clear();
-			this.Page.Response.Write( sr.sendWarningResponse("Page Error." + this.Session["itemsPerPage"].ToString(),this.Page));
+			this.Page.Response.Write( sr.sendWarningResponse("Page Error." + Convert.ToString(this.Session["itemsPerPage"]),this.Page));
 			this.Page.Response.Flush();
         }
 
