@@ -110,10 +110,12 @@ namespace SelraNix.Quarantine
 
 		private StringBuilder getStreamString(Stream partData,int codePageValue)
 		{
-			Encoding eReader = new UTF8Encoding(true);
+			Encoding eReader = codePageValue > 0 ? Encoding.GetEncoding(codePageValue) : new UTF8Encoding(true);
+			Decoder decoder = eReader.GetDecoder();
 			StringBuilder sb = new StringBuilder();
 			System.Diagnostics.Trace.WriteLine(eReader.EncodingName,"QFE_ItemDetails");
 			byte[] buffer = new byte[51200];
+			char[] chars = new char[eReader.GetMaxCharCount(buffer.Length)];
 			int dataLength = 0;
 			while(true)
 			{
@@ -122,7 +124,8 @@ namespace SelraNix.Quarantine
 				{
 					break;
 				}
-				sb.Append(eReader.GetString(buffer,0,dataLength));
+				int charCount = decoder.GetChars(buffer,0,dataLength,chars,0);
+				sb.Append(chars,0,charCount);
 			}
 			return sb;
 		}
@@ -302,6 +305,8 @@ namespace SelraNix.Quarantine
 			}
 			System.Diagnostics.Trace.WriteLine("encoded filename before adding to header is :: "+filename,"QFE_ItemDetails");
 
+			try
+			{
 			if(itemStream.Length>0)
 			{
 				Response.Clear();		
@@ -327,6 +332,11 @@ namespace SelraNix.Quarantine
 				byte[] buffer = new byte[0];
 				Response.BinaryWrite(buffer);
 				Response.Close();
+			}
+			}
+			finally
+			{
+				itemStream.Close();
 			}
 		}
 
@@ -615,7 +625,7 @@ namespace SelraNix.Quarantine
 
 							sb.Append("<tr>");
 							sb.Append("<td class=\"monitortable_cell_header\">");
-							if(msg_InfoStoreMailbox.Length>0)
+							if(ht[ItemSchema.PROPID_ItemMailboxName]!=null)
 							{
 								sb.Append(StringsProvider1.GetString(null,"txtMailboxLabel"));
 								sb.Append("</td>");
@@ -999,6 +1009,7 @@ namespace SelraNix.Quarantine
 									"<tr><td class='monitortable_cell_header'>Plugin</td><td  class='monitortable_cell_header'>Threat</td></tr>" + partStringReport + "</table>";
 								
 								partStringReport = HttpUtility.HtmlEncode(partStringReport);
+								viewThreatDetailsHtml = HttpUtility.HtmlEncode(viewThreatDetailsHtml);
 							}
 							if(ht!=null)
 							{
@@ -1049,7 +1060,15 @@ namespace SelraNix.Quarantine
 										{
 											Page.Response.Redirect(Page.ResolveUrl("~/maintanance.aspx"));
 										}
-										StringBuilder partBody = getStreamString(partData,0);
+										StringBuilder partBody;
+										try
+										{
+											partBody = getStreamString(partData,0);
+										}
+										finally
+										{
+											partData.Close();
+										}
 										finalBodyString = cleanScript(partBody,pType);
 
 										/* Retrieve Report field */
@@ -1249,7 +1268,7 @@ namespace SelraNix.Quarantine
 						System.Diagnostics.Trace.WriteLine("Processing Item level threats ", "QFE_ItemDetails");
 						ArrayList itemLevelThreats = null;
 						manager.getItemRootThreatList(itemID,out itemLevelThreats);
-						System.Diagnostics.Trace.WriteLine("Item level threat list has " + itemLevelThreats.Count, "QFE_ItemDetails");
+						System.Diagnostics.Trace.WriteLine("Item level threat list has " + (itemLevelThreats!=null ? itemLevelThreats.Count : 0), "QFE_ItemDetails");
 						if(itemLevelThreats!=null && itemLevelThreats.Count>0)
 						{
 							Hashtable firstThreat = (Hashtable)itemLevelThreats[0];
