@@ -42,7 +42,7 @@ namespace BackEnd.Tests.FEViews
 			Assert.EndsWith("/Configuration/Quarantine/newfilter.aspx", url);
 			PostBack(ref url, page, "txtName", tag, "Checkbox6", "on", "txtbxSender", "fred" + tag, "butCreate", "Save");
 			url = search;
-			string id = Regex.Match(Get(ref url), "folderID=([^']+)'\\);\" >" + tag + "</span></td><td class=\"monitortable_cell_item\">1</td><td").Groups[1].Value; // below the search node, with auto-purging
+			string id = Regex.Match(Get(ref url), "folderID=([^']+)'\\);\" >" + tag + "</A></td><td class=\"monitortable_cell_item\">1</td><td").Groups[1].Value; // below the search node, with auto-purging
 			Assert.NotEmpty(id);
 
 			url = "http://127.0.0.1:" + port + "/Configuration/Pages/Default.aspx";

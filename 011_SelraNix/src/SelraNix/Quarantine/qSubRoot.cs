@@ -321,7 +321,7 @@ namespace SelraNix.Quarantine
 
 						str_out = str_out + @"<tr><td class=""monitortable_cell_item""><A href=""javascript:openLink('" + bpage + "');\" " +
 															 getToolTipCode(fullname,shortname) + @">" + 
-															shortname + "</span></td>"; 
+															shortname + "</A></td>"; 
 						
 						//get the count of items in this folder
 						string enabledString="";
@@ -415,12 +415,14 @@ namespace SelraNix.Quarantine
 					else
 					{
 						numItems = 0;
+						enabledString = "";
 						System.Diagnostics.Trace.WriteLine("Filter definition does not exist. QuarFilterManager.loadFilterDef returned null.", "QFE_Root");	
 					}
 				}
 				catch(Exception qe)
 				{
 					numItems = 0;
+					enabledString = "";
 					System.Diagnostics.Trace.WriteLine("Error :: " + qe.Message,"QFE_Root");			
 				}
 			
@@ -500,7 +502,7 @@ namespace SelraNix.Quarantine
 					Label1.Text = Label1.Text + @"<table class=""grouptable""><tr><td class=""grouptable_cell_header"">" + StringsProvider1.GetString(null, "subtitle")+ @"</td></tr>" +
 																@"<tr><td class=""grouptable_cell_item"">";
 
-					if (nlevel.Equals("0") )
+					if ("0".Equals(nlevel) )
 					{
 						Label1.Text = Label1.Text + "<table class=\"monitortable\">" + 
 							"<tr><td class=\"monitortable_cell_header\">" + getLocalText("filterName") + "</TD>" + 
@@ -528,7 +530,7 @@ namespace SelraNix.Quarantine
 
 								Label1.Text = Label1.Text + @"<tr><td class=""monitortable_cell_item"" width = ""60%""><A href=""javascript:openLink('" 
 											+ bpage + "');\" " + getToolTipCode(name,label) + ">" + label 
-											+ "</span></td>"; 
+											+ "</A></td>"; 
 
 								string enabledString = "";
 								int numItems = getNumItemsFromFolder(folderID, out enabledString);
@@ -548,7 +550,7 @@ namespace SelraNix.Quarantine
 							Label1.Text = Label1.Text + this.processSearchFolders(subNodeList, nlevel);
 						}
 					}
-					else if(nlevel.Equals("1"))
+					else if("1".Equals(nlevel))
 					{
 						Label1.Text = Label1.Text + this.processSearchFolders(nodeList, nlevel) ;
 					}
