@@ -74,6 +74,9 @@ namespace MEC.ExchangeAgents
                 WriteStream.Close();
                 WriteStream = null;
 
+                if (ReadStream != null)
+                    ReadStream.Close();
+
                 if (m_mailitem != null)
                     ReadStream = m_mailitem.GetMimeReadStream();
                 else
@@ -233,8 +236,7 @@ namespace MEC.ExchangeAgents
             pstatstg.grfMode = 2;
 
             // Reported lock type.
-            pstatstg.grfLocksSupported =
-                    (int)System.Runtime.InteropServices.ComTypes.LOCKTYPE.LOCK_EXCLUSIVE;
+            pstatstg.grfLocksSupported = 0;
         }
 
         public void UnlockRegion(
