@@ -97,6 +97,8 @@ namespace MEC.ExchangeAgents
                 try
                 {
                     ppScanEngine = new ScanEngineClass();
+                    Marshal.ReleaseComObject(ppScanEngine);
+                    ppScanEngine = null;
                 }
                 catch (COMException e)
                 {
@@ -113,6 +115,7 @@ namespace MEC.ExchangeAgents
                     try
                     {
                         pScanEngine = new ScanEngineClass();
+                        hr = (UInt32)(ErrorCodes.S_OK);
                     }
                     catch (COMException e)
                     {
@@ -284,6 +287,11 @@ namespace MEC.ExchangeAgents
                                 Trace.WriteLine("error Uninitializing Scan Engine...COMException: " + e.ToString(), CATEGORY);
                                 hr = (uint)e.ErrorCode;
                             }
+                            catch (Exception e)
+                            {
+                                Trace.WriteLine("error Uninitializing Scan Engine...EXCEPTION[0]: " + e.ToString(), CATEGORY);
+                                hr = (uint)(ErrorCodes.E_FAIL);
+                            }
 
                             try
                             {
@@ -371,7 +379,7 @@ namespace MEC.ExchangeAgents
                 Trace.WriteLine("getScanEngine...FAILED [NULL]", CATEGORY);
                 Trace.WriteLine("Restarting Scan Engine...", CATEGORY);
                 hr = initScanEngine(ulScanEngineUsn);
-		        if (FAILED(hr))
+		        if (FAILED(hr) && getScanEngine(out ulScanEngineContext, out ulScanEngineUsn) == null)
 		        {
                     Trace.WriteLine("error Restarting Scan Engine...FAILED: " + hr.ToString("X"), CATEGORY);
                     return hr;
@@ -425,7 +433,10 @@ namespace MEC.ExchangeAgents
                 Trace.WriteLine("Restarting Scan Engine...", CATEGORY);
 
 		        // to make sure that scan engine is properly uninitialize
-		        hr = uninitScanEngine();
+		        lock (m_LockScanEngine)
+		        {
+			        hr = (m_ulScanEngineUsn == ulScanEngineUsn) ? uninitScanEngine() : (uint)(ErrorCodes.S_OK);
+		        }
 		        // A failed Uninit is only traced; the restart goes ahead because uninitScanEngine
 		        // clears the shared reference regardless.
 		        if (FAILED(hr))
@@ -437,7 +448,7 @@ namespace MEC.ExchangeAgents
 		        // another thread started an engine in between, the old stamp no longer matches and
 		        // no second engine is started.
 		        hr = initScanEngine(ulScanEngineUsn);
-		        if (FAILED(hr))
+		        if (FAILED(hr) && getScanEngine(out ulScanEngineContext, out ulScanEngineUsn) == null)
 		        {
                     Trace.WriteLine("error Restarting Scan Engine...FAILED " + hr.ToString("X"), CATEGORY);
 		        }
