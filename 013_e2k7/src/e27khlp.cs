@@ -17,8 +17,10 @@ namespace e2k7
         private string exchangepssnapin = "";
         private ICollection<PSObject> InvokeCommand(string cmd)
         {
-            RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-            return scriptInvoker.Invoke(cmd);
+            using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
+            {
+                return scriptInvoker.Invoke(cmd);
+            }
         }
         private ICollection<PSObject> InvokeCommand(Command cmd)
         {
@@ -29,6 +31,7 @@ namespace e2k7
             {
                 Trace.WriteLine("Info : Invoking Command : " + cmd, CATEGORY);
                 runspace.Open();
+                runspace.CreatePipeline("Add-PSSnapin " + exchangepssnapin).Invoke();
                 Trace.WriteLine("Creating pipeline...", CATEGORY);
                 pipeLine = runspace.CreatePipeline();
                 pipeLine.Commands.Add(cmd);
@@ -68,11 +71,13 @@ namespace e2k7
 
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
+                {
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
 
-                ICollection<PSObject> agents = scriptInvoker.Invoke("Get-TransportAgent -Identity " + QuoteArgument(strAgentIdentity));
-                bAgentRegistered = agents.Count > 0;
+                    ICollection<PSObject> agents = scriptInvoker.Invoke("Get-TransportAgent -Identity " + QuoteArgument(strAgentIdentity));
+                    bAgentRegistered = agents.Count > 0;
+                }
             }
             catch (Exception x)
             {
@@ -89,21 +94,23 @@ namespace e2k7
 
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-
-                ICollection<PSObject> agents =
-                    scriptInvoker.Invoke("Get-TransportAgent -Identity " + QuoteArgument(strAgentIdentity));
-                foreach (PSObject agent in agents)
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
                 {
-                    PSPropertyInfo prop = agent.Properties["Enabled"];
-                    if (prop != null)
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+
+                    ICollection<PSObject> agents =
+                        scriptInvoker.Invoke("Get-TransportAgent -Identity " + QuoteArgument(strAgentIdentity));
+                    foreach (PSObject agent in agents)
                     {
-                        bAgentEnabled = (bool)prop.Value;
-                    }
-                    else
-                    {
-                        Trace.WriteLine("error: prop is null", CATEGORY);
+                        PSPropertyInfo prop = agent.Properties["Enabled"];
+                        if (prop != null)
+                        {
+                            bAgentEnabled = (bool)prop.Value;
+                        }
+                        else
+                        {
+                            Trace.WriteLine("error: prop is null", CATEGORY);
+                        }
                     }
                 }
             }
@@ -120,17 +127,19 @@ namespace e2k7
 
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-
-                ICollection<PSObject> agents =
-                    scriptInvoker.Invoke("Get-TransportAgent -Identity " + QuoteArgument(strAgentIdentity));
-                foreach (PSObject agent in agents)
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
                 {
-                    PSPropertyInfo prop = agent.Properties["Priority"];
-                    if (prop != null)
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+
+                    ICollection<PSObject> agents =
+                        scriptInvoker.Invoke("Get-TransportAgent -Identity " + QuoteArgument(strAgentIdentity));
+                    foreach (PSObject agent in agents)
                     {
-                        Priority = (int)prop.Value;
+                        PSPropertyInfo prop = agent.Properties["Priority"];
+                        if (prop != null)
+                        {
+                            Priority = (int)prop.Value;
+                        }
                     }
                 }
             }
@@ -146,17 +155,20 @@ namespace e2k7
 
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-                string strCommand = "Install-TransportAgent -Name " + QuoteArgument(strAgentIdentity) + " -AssemblyPath "
-                    + QuoteArgument(strAssemblyPath) + "  -TransportAgentFactory " + QuoteArgument(strAgentFactory);
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
+                {
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+                    string strCommand = "Install-TransportAgent -Name " + QuoteArgument(strAgentIdentity) + " -AssemblyPath "
+                        + QuoteArgument(strAssemblyPath) + "  -TransportAgentFactory " + QuoteArgument(strAgentFactory);
 
-                Trace.WriteLine("executing: " + strCommand, CATEGORY);
-                scriptInvoker.Invoke(strCommand);
+                    Trace.WriteLine("executing: " + strCommand, CATEGORY);
+                    scriptInvoker.Invoke(strCommand);
+                }
             }
             catch (Exception x)
             {
                 Trace.WriteLine("error: RegisterAgent exception: " + x.Message, CATEGORY);
+                throw;
             }
         }
 
@@ -164,25 +176,29 @@ namespace e2k7
         {
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-
-                string strCommand = "Uninstall-TransportAgent -Identity "
-                    + QuoteArgument(strAgentIdentity) + " -Confirm:$false";
-
-                Trace.WriteLine("executing: " + strCommand, CATEGORY);
-                try
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
                 {
-                    scriptInvoker.Invoke(strCommand);
-                }
-                catch (CmdletInvocationException e)
-                {
-                    Trace.WriteLine("error: CmdletInvocationException: " + e.ToString(), CATEGORY);
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+
+                    string strCommand = "Uninstall-TransportAgent -Identity "
+                        + QuoteArgument(strAgentIdentity) + " -Confirm:$false";
+
+                    Trace.WriteLine("executing: " + strCommand, CATEGORY);
+                    try
+                    {
+                        scriptInvoker.Invoke(strCommand);
+                    }
+                    catch (CmdletInvocationException e)
+                    {
+                        Trace.WriteLine("error: CmdletInvocationException: " + e.ToString(), CATEGORY);
+                        throw;
+                    }
                 }
             }
             catch (Exception x)
             {
                 Trace.WriteLine("error: UnregisterAgent exception: " + x.Message, CATEGORY);
+                throw;
             }
         }
 
@@ -190,12 +206,14 @@ namespace e2k7
         {
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-                string strCommand = "Enable-TransportAgent -Identity " + QuoteArgument(strAgentIdentity);
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
+                {
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+                    string strCommand = "Enable-TransportAgent -Identity " + QuoteArgument(strAgentIdentity);
 
-                Trace.WriteLine("executing: " + strCommand, CATEGORY);
-                scriptInvoker.Invoke(strCommand);
+                    Trace.WriteLine("executing: " + strCommand, CATEGORY);
+                    scriptInvoker.Invoke(strCommand);
+                }
             }
             catch (Exception x)
             {
@@ -207,12 +225,14 @@ namespace e2k7
         {
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-                string strCommand = "Set-TransportAgent -Identity " + QuoteArgument(strAgentIdentity) + " –priority " + priority;
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
+                {
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+                    string strCommand = "Set-TransportAgent -Identity " + QuoteArgument(strAgentIdentity) + " –priority " + priority;
 
-                Trace.WriteLine("executing: " + strCommand, CATEGORY);
-                scriptInvoker.Invoke(strCommand);
+                    Trace.WriteLine("executing: " + strCommand, CATEGORY);
+                    scriptInvoker.Invoke(strCommand);
+                }
             }
             catch (Exception x)
             {
@@ -224,19 +244,21 @@ namespace e2k7
         {
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-                string strCommand = "Disable-TransportAgent -Identity "
-                    + QuoteArgument(strAgentIdentity) + " -Confirm:$false";
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
+                {
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+                    string strCommand = "Disable-TransportAgent -Identity "
+                        + QuoteArgument(strAgentIdentity) + " -Confirm:$false";
 
-                Trace.WriteLine("executing: " + strCommand, CATEGORY);
-                try
-                {
-                    scriptInvoker.Invoke(strCommand);
-                }
-                catch (CmdletInvocationException e)
-                {
-                    Trace.WriteLine("error: CmdletInvocationException: " + e.ToString(), CATEGORY);
+                    Trace.WriteLine("executing: " + strCommand, CATEGORY);
+                    try
+                    {
+                        scriptInvoker.Invoke(strCommand);
+                    }
+                    catch (CmdletInvocationException e)
+                    {
+                        Trace.WriteLine("error: CmdletInvocationException: " + e.ToString(), CATEGORY);
+                    }
                 }
             }
             catch (Exception x)
@@ -291,16 +313,18 @@ namespace e2k7
         {
             bool IsMailboxServer = false;
 
-            RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-            scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-
-            ICollection<PSObject> agents = scriptInvoker.Invoke("Get-ExchangeServer -Identity " + QuoteArgument(HostDNSName));
-            foreach (PSObject agent in agents)
+            using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
             {
-                PSPropertyInfo prop = agent.Properties["IsMailboxServer"];
-                if (prop != null)
+                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+
+                ICollection<PSObject> agents = scriptInvoker.Invoke("Get-ExchangeServer -Identity " + QuoteArgument(HostDNSName));
+                foreach (PSObject agent in agents)
                 {
-                    IsMailboxServer = (bool)prop.Value;
+                    PSPropertyInfo prop = agent.Properties["IsMailboxServer"];
+                    if (prop != null)
+                    {
+                        IsMailboxServer = (bool)prop.Value;
+                    }
                 }
             }
             return IsMailboxServer;
@@ -313,16 +337,18 @@ namespace e2k7
 
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-
-                ICollection<PSObject> agents = scriptInvoker.Invoke("Get-ExchangeServer -Identity " + QuoteArgument(HostDNSName));
-                foreach (PSObject agent in agents)
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
                 {
-                    PSPropertyInfo prop = agent.Properties["IsEdgeServer"];
-                    if (prop != null)
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+
+                    ICollection<PSObject> agents = scriptInvoker.Invoke("Get-ExchangeServer -Identity " + QuoteArgument(HostDNSName));
+                    foreach (PSObject agent in agents)
                     {
-                        IsEdgeServer = (bool)prop.Value;
+                        PSPropertyInfo prop = agent.Properties["IsEdgeServer"];
+                        if (prop != null)
+                        {
+                            IsEdgeServer = (bool)prop.Value;
+                        }
                     }
                 }
             }
@@ -340,16 +366,18 @@ namespace e2k7
 
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-
-                ICollection<PSObject> agents = scriptInvoker.Invoke("Get-ExchangeServer -Identity " + QuoteArgument(HostDNSName));
-                foreach (PSObject agent in agents)
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
                 {
-                    PSPropertyInfo prop = agent.Properties["IsHubTransportServer"];
-                    if (prop != null)
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+
+                    ICollection<PSObject> agents = scriptInvoker.Invoke("Get-ExchangeServer -Identity " + QuoteArgument(HostDNSName));
+                    foreach (PSObject agent in agents)
                     {
-                        IsHubTransportServer = (bool)prop.Value;
+                        PSPropertyInfo prop = agent.Properties["IsHubTransportServer"];
+                        if (prop != null)
+                        {
+                            IsHubTransportServer = (bool)prop.Value;
+                        }
                     }
                 }
             }
@@ -367,16 +395,18 @@ namespace e2k7
 
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-
-                ICollection<PSObject> agents = scriptInvoker.Invoke("Get-ExchangeServer -Identity " + QuoteArgument(HostDNSName));
-                foreach (PSObject agent in agents)
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
                 {
-                    PSPropertyInfo prop = agent.Properties["IsUnifiedMessagingServer"];
-                    if (prop != null)
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+
+                    ICollection<PSObject> agents = scriptInvoker.Invoke("Get-ExchangeServer -Identity " + QuoteArgument(HostDNSName));
+                    foreach (PSObject agent in agents)
                     {
-                        IsUnifiedMessagingServer = (bool)prop.Value;
+                        PSPropertyInfo prop = agent.Properties["IsUnifiedMessagingServer"];
+                        if (prop != null)
+                        {
+                            IsUnifiedMessagingServer = (bool)prop.Value;
+                        }
                     }
                 }
             }
@@ -394,16 +424,18 @@ namespace e2k7
 
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-
-                ICollection<PSObject> agents = scriptInvoker.Invoke("Get-ExchangeServer -Identity " + QuoteArgument(HostDNSName));
-                foreach (PSObject agent in agents)
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
                 {
-                    PSPropertyInfo prop = agent.Properties["IsClientAccessServer"];
-                    if (prop != null)
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+
+                    ICollection<PSObject> agents = scriptInvoker.Invoke("Get-ExchangeServer -Identity " + QuoteArgument(HostDNSName));
+                    foreach (PSObject agent in agents)
                     {
-                        IsClientAccessServer = (bool)prop.Value;
+                        PSPropertyInfo prop = agent.Properties["IsClientAccessServer"];
+                        if (prop != null)
+                        {
+                            IsClientAccessServer = (bool)prop.Value;
+                        }
                     }
                 }
             }
@@ -420,17 +452,19 @@ namespace e2k7
             try
             {
                 sc.Clear();
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-
-                ICollection<PSObject> domains = scriptInvoker.Invoke("Get-AcceptedDomain");
-                foreach (PSObject domain in domains)
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
                 {
-                    PSPropertyInfo prop = domain.Properties["DomainName"];
-                    if (prop != null)
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+
+                    ICollection<PSObject> domains = scriptInvoker.Invoke("Get-AcceptedDomain");
+                    foreach (PSObject domain in domains)
                     {
-                        sc.Remove(prop.Value.ToString());
-                        sc.Add(prop.Value.ToString(), "");
+                        PSPropertyInfo prop = domain.Properties["DomainName"];
+                        if (prop != null)
+                        {
+                            sc.Remove(prop.Value.ToString());
+                            sc.Add(prop.Value.ToString(), "");
+                        }
                     }
                 }
             }
@@ -445,16 +479,18 @@ namespace e2k7
             string pickup = null;
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-
-                ICollection<PSObject> transportservers = scriptInvoker.Invoke("get-transportServer -Identity " + QuoteArgument(HostDNSName));
-                foreach (PSObject transportserver in transportservers)
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
                 {
-                    PSPropertyInfo prop = transportserver.Properties["PickUpDirectoryPath"];
-                    if (prop != null)
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+
+                    ICollection<PSObject> transportservers = scriptInvoker.Invoke("get-transportServer -Identity " + QuoteArgument(HostDNSName));
+                    foreach (PSObject transportserver in transportservers)
                     {
-                        pickup = prop.Value.ToString();
+                        PSPropertyInfo prop = transportserver.Properties["PickUpDirectoryPath"];
+                        if (prop != null)
+                        {
+                            pickup = prop.Value.ToString();
+                        }
                     }
                 }
             }
@@ -470,16 +506,18 @@ namespace e2k7
             string replay = null;
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-
-                ICollection<PSObject> transportservers = scriptInvoker.Invoke("get-transportServer -Identity " + QuoteArgument(HostDNSName));
-                foreach (PSObject transportserver in transportservers)
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
                 {
-                    PSPropertyInfo prop = transportserver.Properties["ReplayDirectoryPath"];
-                    if (prop != null)
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+
+                    ICollection<PSObject> transportservers = scriptInvoker.Invoke("get-transportServer -Identity " + QuoteArgument(HostDNSName));
+                    foreach (PSObject transportserver in transportservers)
                     {
-                        replay = prop.Value.ToString();
+                        PSPropertyInfo prop = transportserver.Properties["ReplayDirectoryPath"];
+                        if (prop != null)
+                        {
+                            replay = prop.Value.ToString();
+                        }
                     }
                 }
             }
@@ -494,9 +532,11 @@ namespace e2k7
         {
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-                scriptInvoker.Invoke("Stop-Service MSExchangeTransport");
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
+                {
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+                    scriptInvoker.Invoke("Stop-Service MSExchangeTransport");
+                }
             }
             catch (Exception x)
             {
@@ -508,9 +548,11 @@ namespace e2k7
         {
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-                scriptInvoker.Invoke("Start-Service MSExchangeTransport");
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
+                {
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+                    scriptInvoker.Invoke("Start-Service MSExchangeTransport");
+                }
             }
             catch (Exception x)
             {
@@ -528,9 +570,11 @@ namespace e2k7
             Trace.WriteLine("Restarting '" + strService + "' service", CATEGORY);
             try
             {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke();
-                scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
-                scriptInvoker.Invoke("Restart-Service " + QuoteArgument(strService) + " -force");
+                using (RunspaceInvoke scriptInvoker = new RunspaceInvoke())
+                {
+                    scriptInvoker.Invoke("Add-PSSnapin " + exchangepssnapin);
+                    scriptInvoker.Invoke("Restart-Service " + QuoteArgument(strService) + " -force");
+                }
             }
             catch (Exception x)
             {

@@ -110,6 +110,12 @@ namespace System.Management.Automation.Runspaces
 				throw new InvalidOperationException("The runspace is not opened.");
 			return new Pipeline();
 		}
+		public Pipeline CreatePipeline(string command)
+		{
+			Pipeline pipeline = CreatePipeline();
+			pipeline.Commands.Add(ExchangeShell.Parse(command));
+			return pipeline;
+		}
 		public void Dispose() { opened = false; }
 	}
 
