@@ -97,6 +97,8 @@ namespace MEC.ConfigurationServices
 				{
 				Trace.WriteLine("ConfigurationService::Delete(\"" + strRuleID + "\")",CATEGORY);
                 NGFIRuleDB.Delete(strRuleID);
+                TriggerUSNUpdate();
+                InternalContextValue++;
 				}
 
             public object GetDBValue(int iValueID)
