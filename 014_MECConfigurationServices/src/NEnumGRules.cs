@@ -21,7 +21,9 @@ namespace MEC.ConfigurationServices
 
         public void Clone(ref NEnumGRules ppenum)
         {
-           ppenum.Rules=Rules;
+           ppenum = new NEnumGRules();
+           ppenum.Rules = new List<NGFIRule>(Rules);
+           ppenum.ruleIndex = ruleIndex;
         }
 
         public void Next(Int32 celt, ref NGFIRule rgelt, ref Int32 pceltFetched)
