@@ -18,7 +18,10 @@ namespace MEC.ConfigurationServices
 
         public void Clone(ref NEnumGUsers ppenum)
             {
-            ppenum.UserIds = UserIds;
+            if (ppenum == null)
+                ppenum = new NEnumGUsers();
+            ppenum.UserIds = new List<string>(UserIds);
+            ppenum.userIndex = userIndex;
             }
 
         public void Next(int celt, string[] rgelt, ref int pceltFetched)
