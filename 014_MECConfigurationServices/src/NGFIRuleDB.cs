@@ -75,6 +75,7 @@ namespace MEC.ConfigurationServices
 			{
 Trace.WriteLine("Error: Delete() - " + sb, NGFIRuleDB.logCategory);
 Trace.WriteLine("Error: Delete() - " + e, NGFIRuleDB.logCategory);
+				throw;
 			}
 		}
 
@@ -576,6 +577,11 @@ Trace.WriteLine("Error: SQL - " + sb, NGFIRuleDB.logCategory);
 											
 												opLink.ParameterName = string.Format("@{0}", field.Alias);
 												opLink.Value = lpRule.CachedSettings[field.Alias];
+												
+												if (opLink.Value == null)
+												{
+													opLink.Value = DBNull.Value;
+												}
 											
 												switch (field.Type)
 												{
@@ -788,7 +794,7 @@ Trace.WriteLine("Error: Write() - " + sb, NGFIRuleDB.logCategory);
 										
 											case SchemaFieldType.DateTime:
 											{
-												op.OleDbType = System.Data.OleDb.OleDbType.DBTimeStamp;
+												op.OleDbType = System.Data.OleDb.OleDbType.Date;
 												break;
 											}
 										
@@ -831,6 +837,7 @@ Trace.WriteLine(string.Format("Error: Write() - {0} - {1}", sb, e.ToString()), N
 			catch (Exception e)
 			{
 Trace.WriteLine("Error: Write() - " + e, NGFIRuleDB.logCategory);
+				throw;
 			}
 		}
 
@@ -1231,7 +1238,7 @@ Trace.WriteLine("Error: ExecuteCustomReaderSQL() - " + e, NGFIRuleDB.logCategory
 		
 		public static object ExecuteCustomScalarSQL(string sql)
 		{
-			object obj = new object();
+			object obj = null;
 			
 			try
 			{						

@@ -88,6 +88,20 @@ namespace BackEnd.Tests.MECConfigurationServices
 		}
 
 		[Fact]
+		public void WriteThatMayNotReplaceARuleFailsOnARuleThatIsThere()
+		{
+			File.Copy(Path.Combine(RemotingHostFixture.Root, "EmailSecurity", "Data", "avapicfg.mdb"), Path.Combine(dir, "config.mdb"));
+			ConfigurationService cs = StartService();
+			IRule rule = cs.GetNewRule("Rule://attachauth");
+			rule.SetValue("DISPLAYNAME", "first");
+			cs.Write(rule, true);
+
+			rule.SetValue("DISPLAYNAME", "second");
+			Assert.ThrowsAny<Exception>(() => cs.Write(rule, true));
+			Assert.Equal("first", cs.Read((string)rule.GetValue("RECORDID")).GetValue("DISPLAYNAME"));
+		}
+
+		[Fact]
 		public void LocalDomainsOfTheEmailSecurityConfigurationAreTheGeneralRulesLocalDomains()
 		{
 			// The three databases of the 119 configuration under the folder, laid by their scripts as setup.sh lays them.
