@@ -42,7 +42,14 @@ namespace MailEssentials.StringsProvider
                 reg = regKey;
             }
 
-            return (int)reg.GetValue(key);
+            try
+            {
+                return (int)reg.GetValue(key);
+            }
+            finally
+            {
+                if (reg != null && reg != regKey) reg.Close();
+            }
         }
         /// <summary>
         /// Gets a string valiu at a registry key/value pair.
@@ -62,7 +69,14 @@ namespace MailEssentials.StringsProvider
                 reg = regKey;
             }
 
-            return (string)reg.GetValue(key).ToString();
+            try
+            {
+                return (string)reg.GetValue(key).ToString();
+            }
+            finally
+            {
+                if (reg != null && reg != regKey) reg.Close();
+            }
         }
     }
     #endregion
