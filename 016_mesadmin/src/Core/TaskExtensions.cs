@@ -64,7 +64,7 @@ namespace mesadmin.Core
 
                     // Conversion errors, such as "abc" for an int property, and exceptions thrown
                     // by the property setter itself reach the caller unchanged.
-                    object convertedValue = Convert.ChangeType(value, propertyType);
+                    object convertedValue = Convert.ChangeType(value, Nullable.GetUnderlyingType(propertyType) ?? propertyType);
                     parameter.Value.Property.SetValue(task, convertedValue, null);
                 }
             }
