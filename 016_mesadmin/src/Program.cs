@@ -121,9 +121,10 @@ namespace mesadmin
             }
             catch (InvalidSwitchException isException)
             {
-                // A parse error is only logged; the run goes on, and the task lookup and binding
-                // below decide the outcome.
+                // A parse error is logged, the usage text is shown and the task is not run.
                 Trace.TraceError("Failed to parse arguments: {0}", isException.Message);
+                DisplayUsage();
+                return;
             }
 
 

@@ -34,6 +34,14 @@ namespace BackEnd.Tests.Mesadmin
 		}
 
 		[Fact]
+		public void AMisspelledSwitchShowsTheUsageAndRunsNoTask()
+		{
+			string output = Run("test -str a -int 3 -nosuch x");
+			Assert.Contains("  Task: test", output);
+			Assert.DoesNotContain("StringVal", output);
+		}
+
+		[Fact]
 		public void QuarantineAdministratorsAreAddedOnceIntoTheConfigurationDatabase()
 		{
 			// a value that starts with '/' is read as a switch, and a relative path is taken from the program's folder (bin/)
