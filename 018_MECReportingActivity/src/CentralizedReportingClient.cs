@@ -59,7 +59,7 @@ namespace MEC.ReportingActivity
             var lastModified = helper.GetCentralizationLastModified();
             Log.Info("Centralization last modified: {0}", lastModified.HasValue ? lastModified.Value.ToString() : "<null>");
 
-            if (centralizationLastModified == null || lastModified != centralizationLastModified)
+            if (centralizationLastModified == null || lastModified != centralizationLastModified || _centralizationSettings == null)
             {
                 Log.Info("Loading centralized reporting configuration ...");
 
