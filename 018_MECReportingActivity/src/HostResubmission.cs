@@ -60,6 +60,7 @@ namespace MEC.ReportingActivity
 
         public void Start()
         {
+            this._stop = false;
             ResubmissionTimer.Start();
         }
 
@@ -99,12 +100,13 @@ namespace MEC.ReportingActivity
                     }
                     finally
                     {
-                        _resubmissionTimer.Start();
+                        if (!_stop) _resubmissionTimer.Start();
                     }
                 }
                 else
                 {
                     Log.Info("HostResubmission::resubmissionTimer_Elapsed() :: not configured ");
+                    if (!_stop) _resubmissionTimer.Start();
                 }
                 Log.Info("HostResubmission::resubmissionTimer_Elapsed() << ");
             };
