@@ -184,7 +184,7 @@ namespace MEC.ReportingActivity
             }
             finally
             {
-                if (timer.Enabled == false)
+                if (timer.Enabled == false && !_stop)
                 {
                     timer.Start();
                     Log.Info("Recovery Queue Timer was re-started...");
@@ -368,7 +368,10 @@ namespace MEC.ReportingActivity
                 }
 
                 // increase our counter
-                Interlocked.Increment(ref recoveryQueueItemCount);
+                if (!fromRecoveryPoll)
+                {
+                    Interlocked.Increment(ref recoveryQueueItemCount);
+                }
                 Log.Info("Items posted to recovery queue: " + recoveryQueueItemCount);
 
                 // Check that we're not over the limit
@@ -430,6 +433,7 @@ namespace MEC.ReportingActivity
         public bool Start()
         {
             Log.Info("ReportingActivityServicePlugin::Start >>");
+            _stop = false;
 
             Log.Info("Initializing MiddleMan ...");
             if (!MiddleManHelper.InitializeReader(out _middleManRx,
