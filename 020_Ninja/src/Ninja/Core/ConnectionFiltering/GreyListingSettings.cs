@@ -169,7 +169,7 @@ namespace Ninja.Core.ConnectionFiltering
 			get{return this._smtpResponseText;}
 			set
 			{
-				if(value != null || value != string.Empty)
+				if(value != null && value != string.Empty)
 					this._smtpResponseText = value;
 			}
 		}
