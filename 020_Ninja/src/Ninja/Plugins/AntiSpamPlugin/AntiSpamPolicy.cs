@@ -83,6 +83,8 @@ namespace Ninja.Plugins.AntiSpamPlugin
             BlockedFolder = policy.BlockedFolder;
             DeleteMessagesFromBlockedSenders = policy.DeleteMessagesFromBlockedSenders;
             UseOutlookForms = policy.UseOutlookForms;
+            TreatMismatchedSenderAsSpoofed = policy.TreatMismatchedSenderAsSpoofed;
+            SpoofedHandling = policy.SpoofedHandling;
         }
 
         #region Properties
