@@ -59,7 +59,7 @@ namespace Ninja.Plugins.Disclaimers
 
 			if(obj is ADVariable)
 			{
-				retval = this.ToString().CompareTo(obj.ToString());
+				retval = string.Compare(this._name, ((ADVariable)obj)._name);
 			}
 
 			return retval;
