@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Runtime.Serialization;
 
 namespace Ninja.Plugins.Disclaimers
 {
@@ -31,6 +32,12 @@ namespace Ninja.Plugins.Disclaimers
 		private bool _removeTokenFound;
         [NonSerialized()]
         private ReaderWriterLock _readerWriterLock;
+
+        [OnDeserialized()]
+        private void OnDeserialized(StreamingContext context)
+        {
+            this._readerWriterLock = new ReaderWriterLock();
+        }
 
         public ReaderWriterLock ReaderWriterLock
         {
