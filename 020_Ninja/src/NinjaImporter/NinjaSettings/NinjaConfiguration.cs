@@ -103,11 +103,12 @@ namespace NinjaImporter.NinjaSettings
             foreach ( var domain in LocalDomains ) 
             {
                 // Build a collection of all Users *and* their proxyAddresses
-                var ds = new DirectorySearcher {
+                using ( var searchRoot = GetSearchRootForSpecifiedDomain(domain.Name) )
+                using ( var ds = new DirectorySearcher {
                     PageSize = 999,
                     CacheResults = false,
-                    SizeLimit = 1000,
-                    SearchRoot = GetSearchRootForSpecifiedDomain(domain.Name),
+                    SizeLimit = 0,
+                    SearchRoot = searchRoot,
                     PropertiesToLoad = {
                         ActiveDirectoryAttribute,
                         "name",
@@ -116,8 +117,8 @@ namespace NinjaImporter.NinjaSettings
                         "objectGUID"
                     },
                     Filter = "(&(objectClass=user)(proxyAddresses=smtp:*)(!(name=SystemMailbox*)))"
-                };
-                var matchingObjects = ds.FindAll();
+                } )
+                using ( var matchingObjects = ds.FindAll() )
                 foreach ( SearchResult current in matchingObjects ) 
                 {
                     var userInfo = new UserInfo();
@@ -134,6 +135,8 @@ namespace NinjaImporter.NinjaSettings
                         userInfo.Id = new Guid(bytes);
                     }
                     userInfo.Path = current.Path;
+                    if ( !_userPolicyMap.ContainsKey(userInfo) )
+                        _userPolicyMap[userInfo] = new List<Policy>();
 
                     // Apply the platform defaults in case we don't find a 
                     // policy assigned to this user for this type.
