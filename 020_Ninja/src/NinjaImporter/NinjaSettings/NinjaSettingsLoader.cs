@@ -46,9 +46,11 @@ namespace NinjaImporter.NinjaSettings
 
             var type = xmlSerializerSection.GetAttribute("type");
             // Keeps the text before the first comma, so "A.B.Settings, SomeAssembly" becomes
-            // "A.B.Settings"; an attribute without a comma makes Remove throw
-            // ArgumentOutOfRangeException.
-            type = type.Remove(type.IndexOf(','));
+            // "A.B.Settings"; an attribute without a comma is reported as unsupported.
+            var commaIndex = type.IndexOf(',');
+            if (commaIndex < 0)
+                return false;
+            type = type.Remove(commaIndex);
             
             Type t = Assembly.GetExecutingAssembly().GetType(type);
             if(t == null)
