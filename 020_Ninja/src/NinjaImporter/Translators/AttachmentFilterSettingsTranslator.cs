@@ -216,7 +216,8 @@ namespace NinjaImporter.Translators
 
                 foreach (var filetype in rule.FileTypes)
                 {
-                    var cmd = targetConfiguration.GetMalwareConfDb().CreateCommand();
+                    using (var cmd = targetConfiguration.GetMalwareConfDb().CreateCommand())
+                    {
                     cmd.CommandText = "INSERT INTO [tb_attachauth_attachlist] ([parent_id], [item]) VALUES (?, ?)";
                     cmd.Parameters.Clear();
                     cmd.Parameters.Add(new OleDbParameter("parent_id", tbattachmentrule.Id.ToString("B")));
@@ -307,6 +308,7 @@ namespace NinjaImporter.Translators
                     {
                         Log.Error("Error Occured. Error Message: [{0}]", ex.Message);
                         Log.Error("Error Occured. Stack Trace: [{0}]", ex.StackTrace);
+                    }
                     }
                 }
 
