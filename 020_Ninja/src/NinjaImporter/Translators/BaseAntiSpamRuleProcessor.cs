@@ -130,7 +130,7 @@ namespace NinjaImporter.Translators
                     switch (rule.CustomRuleField)
                     {
                         case CustomRuleFieldTypes.HeaderContentType:
-                            settings.SearchString = "ContentType: " + rule.SearchString;
+                            settings.SearchString = "Content-Type: " + rule.SearchString;
                             break;
                         case CustomRuleFieldTypes.HeaderReturnPath:
                             settings.SearchString = "Return-Path: " + rule.SearchString;
@@ -145,6 +145,8 @@ namespace NinjaImporter.Translators
 
                     break;
                 case CustomRuleFieldTypes.BodyText:
+                    settings.CheckBody = true;
+                    settings.SearchString = rule.SearchString;
                     break;
             }
 
