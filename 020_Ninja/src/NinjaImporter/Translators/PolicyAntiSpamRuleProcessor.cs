@@ -83,7 +83,7 @@ namespace NinjaImporter.Translators
                                                    {
                                                        Log.Info("Adding [{0}] to [{1} / {2}] personal blocklist",
                                                           address, userinfo.Name, userinfo.Sid);
-                                                       _handler.AddToBlacklist(userinfo.Sid.ToString(), rule.SearchString);
+                                                       _handler.AddToBlacklist(userinfo.Sid.ToString(), address);
                                                    });
                                            break;
                                        case AntiSpamRuleActions.Allow:
@@ -92,7 +92,7 @@ namespace NinjaImporter.Translators
                                                {
                                                    Log.Info("Adding [{0}] to [{1} / {2}] personal whitelist",
                                                       address, userinfo.Name, userinfo.Sid);
-                                                   _handler.AddToWhitelist(userinfo.Sid.ToString(), rule.SearchString);
+                                                   _handler.AddToWhitelist(userinfo.Sid.ToString(), address);
                                                });
                                            break;
                                         // nothing to do for modify points
