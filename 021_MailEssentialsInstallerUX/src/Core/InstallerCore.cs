@@ -136,7 +136,7 @@ namespace MailEssentials.Installer.UX.Core
                 else
                 {
                     Log.Info("Apply complete, shutting down installer");
-                    Engine.Quit(0);
+                    Engine.Quit(applyCompleteEventArgs.Status);
                 }
             }
         }
@@ -180,6 +180,7 @@ namespace MailEssentials.Installer.UX.Core
             else
             {
                 Log.Error("Planning failed - {0:X}", planCompleteEventArgs.Status);
+                Engine.Quit(planCompleteEventArgs.Status);
             }
         }
 
@@ -235,6 +236,7 @@ namespace MailEssentials.Installer.UX.Core
                 else
                 {
                     Log.Warn("Something's up with the detection logic");
+                    Engine.Quit(detectCompleteEventArgs.Status);
                 }
             }
         }
