@@ -24,6 +24,7 @@ namespace MailEssentials.Installer.UX.Core
                 {
                     Log.Error("Exception: {0}", ex);
                 }
+                return;
                 
 
             }
