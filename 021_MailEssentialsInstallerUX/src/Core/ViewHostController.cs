@@ -71,6 +71,7 @@ namespace MailEssentials.Installer.UX.Core
                     {
                         Log.Warn("Content host not found, initializing a new one");
                         contentHost = new ContentControl();
+                        contentHost.Name = "contentHost";
                         ((Panel) _viewHost.Content).Children.Add(contentHost);
                     }
 
@@ -94,6 +95,7 @@ namespace MailEssentials.Installer.UX.Core
                 catch (Exception e)
                 {
                     Log.Error("Exception: {0}", e);
+                    throw;
                 }
             }
         }
@@ -126,7 +128,8 @@ namespace MailEssentials.Installer.UX.Core
 
                     contentHost.Content = control;
                     _viewHost.DataContext = control.DataContext;
-                    if (modal)
+                    // A failed uninstall finds the host already shown (only an install hides it), and ShowDialog throws on a shown window.
+                    if (modal && !_viewHost.IsVisible)
                         _viewHost.ShowDialog();
                     else
                         _viewHost.Show();
@@ -142,11 +145,12 @@ namespace MailEssentials.Installer.UX.Core
                 try
                 {
                     Log.Info("Invoking on UI thread (2)...");
-                    ViewModelManager.UiDispatcher.Invoke(new Action<Action<TViewModel>>(LoadViewModel<TViewModel>), initializer);
+                    ViewModelManager.UiDispatcher.Invoke(new Action<Action<TViewModel>, bool>(LoadViewModel<TViewModel>), initializer, modal);
                 }
                 catch (Exception e)
                 {
                     Log.Error("Exception: {0}", e);
+                    throw;
                 }
             }
         }
