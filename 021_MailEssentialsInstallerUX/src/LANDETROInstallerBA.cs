@@ -39,6 +39,8 @@ namespace MailEssentials.Installer.UX
             catch (Exception e)
             {
                 _logger.Error("Exception: {0}", e);
+                Engine.Quit(e.HResult);
+                return;
             }
 
             Log.Info("Invoking Detection");
