@@ -194,7 +194,9 @@ namespace MailEssentials.CentralizedReporting
             if (!CheckServiceStatus())
                 return false;
 
-            Timer serviceStatusTimer = new Timer(new TimeSpan(0, 0, 2, 0).TotalMilliseconds);
+            if (serviceStatusTimer != null)
+                serviceStatusTimer.Dispose();
+            serviceStatusTimer = new Timer(new TimeSpan(0, 0, 2, 0).TotalMilliseconds);
             serviceStatusTimer.Elapsed += new ElapsedEventHandler(serviceStatusTimer_Elapsed);
             serviceStatusTimer.Start();
 
@@ -208,6 +210,12 @@ namespace MailEssentials.CentralizedReporting
         public void Stop()
         {
             log.Info("CentralizedReportingPlugin::Stop >>");
+            if (serviceStatusTimer != null)
+            {
+                serviceStatusTimer.Stop();
+                serviceStatusTimer.Dispose();
+                serviceStatusTimer = null;
+            }
             if (serviceHost != null)
             {
                 serviceHost.Close();
@@ -239,7 +247,7 @@ namespace MailEssentials.CentralizedReporting
             {
                 DateTime? centralizationLastModifiedDateTime = RemotingHelper.GetCentralizationLastModified();
 
-                if (centralizationLastModifiedDateTime != this.oldLastModified)
+                if (centralizationLastModifiedDateTime != this.oldLastModified || (this.serviceHost != null && this.serviceHost.State == CommunicationState.Faulted))
                 {
                     CentralizationObj centralizationSettings = RemotingHelper.GetCentralizationSettings();
 
@@ -292,5 +300,6 @@ namespace MailEssentials.CentralizedReporting
             return true;
         }
         private DateTime? oldLastModified = DateTime.MinValue;
+        private Timer serviceStatusTimer;
     }
 }
