@@ -96,6 +96,7 @@ namespace MailEssentials.CentralizedReporting
             catch (Exception ex)
             {
                 Log.Error("ForceReportingHostRegistration - {0}", ex);
+                throw new FaultException("Failed to force reporting host registration.");
             }
 
             Log.Debug("ForceReportingHostRegistration() <<");
