@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Threading;
 using MEC.ConfigurationServices;
 
 namespace MEC.QAS
@@ -8,6 +9,7 @@ namespace MEC.QAS
 	{
 		Hashtable _hashValues;
 		IEnumUsers _enumUsers;
+		int[] _enumUsersRefs = new int[] { 1 };
 		public CachedRule(IRule rule)
 		{
 			_hashValues = new Hashtable();
@@ -19,6 +21,9 @@ namespace MEC.QAS
 			// make memmory copy of rule data
 			_hashValues = (Hashtable) rule._hashValues.Clone();
 			_enumUsers = rule._enumUsers;
+			_enumUsersRefs = rule._enumUsersRefs;
+			if( _enumUsers != null )
+				Interlocked.Increment(ref _enumUsersRefs[0]);
 		}
 
 		void InitData(IRule rule)
@@ -72,6 +77,7 @@ namespace MEC.QAS
 
 		public void Close()
 		{
+			Dispose();
 		}
 
 		public void DeleteUser(string strUserID)
@@ -95,7 +101,7 @@ namespace MEC.QAS
 
         public void Dispose()
         {
-            if( _enumUsers != null )
+            if( _enumUsers != null && Interlocked.Decrement(ref _enumUsersRefs[0]) == 0 )
                 _enumUsers.Close();
             _enumUsers = null;
         }
