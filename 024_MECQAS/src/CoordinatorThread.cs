@@ -129,6 +129,7 @@ namespace MEC.QAS
 			Trace.WriteLine("ProcessMessage: acquiring reader lock...", _cat);
 
 			MEC.Item	item	= null;
+			Hashtable	hashInfringingRules	= new Hashtable();
 
 			try
 			{
@@ -240,7 +241,6 @@ namespace MEC.QAS
 						throw new ApplicationException("An item without infringed rules found in quarantine");
 					}
 
-					Hashtable	hashInfringingRules	= new Hashtable();
           // Holds the lock state from an upgrade so that the finally block can downgrade back to a
           // reader lock.
           LockCookie lc = new LockCookie();
@@ -273,7 +273,9 @@ namespace MEC.QAS
                 if(!_cacheLock.IsWriterLockHeld)
 									lc	= _cacheLock.UpgradeToWriterLock(-1);
 
-                cachedrule = new CachedRule(rule);
+                cachedrule = (CachedRule)_hashRules[threatrow.threatinfringedruleid];
+                if(cachedrule == null)
+                  cachedrule = new CachedRule(rule);
 				
 								_hashRules[threatrow.threatinfringedruleid] = cachedrule;
 
@@ -326,10 +328,10 @@ namespace MEC.QAS
 					{
 						PluginContext plugcont = (PluginContext)_pluginslist[j];
 
-						// Plugin IDs are matched as decimal substrings of the stored list; a
+						// Plugin IDs are matched as whole "ID;" entries of the stored list; a
 						// plugin found there is skipped, so an item that is retried does not reach
 						// it twice.
-						if( (strPlugListOnMsg.IndexOf( Convert.ToString( plugcont.pluginData.PluginID, 10 )) >= 0 ) && ( strPlugListOnMsg.Length > 0 ))
+						if( ((";" + strPlugListOnMsg).IndexOf( ";" + Convert.ToString( plugcont.pluginData.PluginID, 10 ) + ";") >= 0 ) && ( strPlugListOnMsg.Length > 0 ))
 						{
               Trace.WriteLine(string.Format("ProcessMessage: plugin[{0}] already processed the message, skipping...", 
                 plugcont.pluginData.StartupObject), _cat);
@@ -383,6 +385,7 @@ namespace MEC.QAS
 						// disposed only when the cache is cleared.
 						rule2.Close();
 					}
+					hashInfringingRules.Clear();
 
 
 					Trace.WriteLine(string.Format("ProcessMessage: commiting transaction..."), _cat);
@@ -425,6 +428,10 @@ namespace MEC.QAS
             _host.LogException(_plugname, new CoordinatorException(CoordinatorErrorsEnum.PluginProcessingFailed, r1));
 					else if(iExc == _iMaxExceptionsLog)
             _host.LogException(_plugname, new CoordinatorException(CoordinatorErrorsEnum.LoggingStopped));
+
+					foreach(IRule rule3 in hashInfringingRules.Values)
+						rule3.Close();
+					hashInfringingRules.Clear();
 				}
 
 				finally
@@ -458,8 +465,7 @@ namespace MEC.QAS
 					// surrogate, becomes a space.
 					if(i + 1 < iSize) 					
 					{ 						
-						ch = s[i + 1];						
-						if(ch < 0xDC00 || ch > 0xDFFF) 							
+						if(s[i + 1] < 0xDC00 || s[i + 1] > 0xDFFF)
 							ch = ' ';                     
 					} 
 					else 						
@@ -476,8 +482,7 @@ namespace MEC.QAS
 					// surrogate, becomes a space.
 					if(i > 0) 
 					{ 						
-						ch = s[i - 1];						
-						if(ch < 0xD800 || ch > 0xDBFF) 							
+						if(s[i - 1] < 0xD800 || s[i - 1] > 0xDBFF)
 							ch = ' ';                     
 					} 
 					else 						
