@@ -89,7 +89,15 @@ namespace MEC.QAS
 				linkKey = regKey;
 			// The value must be stored as a DWORD, and a missing value makes the unboxing cast
 			// throw.
-			return (int)linkKey.GetValue(key);
+			try
+			{
+				return (int)linkKey.GetValue(key);
+			}
+			finally
+			{
+				if (linkKey != null && linkKey != regKey)
+					linkKey.Close();
+			}
 		}
 		//Get a string value from the registry
 		public string GetStringVal(string relPath, string key)
@@ -99,7 +107,15 @@ namespace MEC.QAS
 				linkKey = regKey.OpenSubKey(relPath);
 			else
 				linkKey = regKey;
-			return linkKey.GetValue(key).ToString();
+			try
+			{
+				return linkKey.GetValue(key).ToString();
+			}
+			finally
+			{
+				if (linkKey != null && linkKey != regKey)
+					linkKey.Close();
+			}
 		}
 	}// class
 }
