@@ -45,11 +45,12 @@ namespace MEC.AutoUpdate
 			}			
 			string srcFolder = (string) parm["DOWNLOADFINALUPDATEDIRECTORY"];
 			Trace.WriteLine("update dir=\""+srcFolder+"\"", CATEGORY);
+			IRepository rep = null;
 			
 			
 			try
 			{
-				IRepository rep = new RepositoryClass();			
+				rep = new RepositoryClass();			
 				object value = srcFolder;
 				bag.Write("http://schemas.landetro.com/selranix/repository/srcfolder",
 					ref value);
@@ -121,6 +122,18 @@ namespace MEC.AutoUpdate
 			catch(Exception e)
 			{
 				Trace.WriteLine("Error updating local files: " + e.Message, CATEGORY);
+
+				if (rep != null)
+				{
+					try
+					{
+						Marshal.ReleaseComObject(rep);
+					}
+					catch(Exception re)
+					{
+						Trace.WriteLine("error: repository exception: " + re.Message, CATEGORY);
+					}
+				}
 
 				// read optional erplevel
 				try
