@@ -159,8 +159,9 @@ namespace MEC.QAS
                         }
 
                         // Zero pages means the local quarantine is empty. This is the normal way
-                        // the loop ends once everything has moved.
-                        if (iNumPages == 0)
+                        // the loop ends once everything has moved. A page past the last one means
+                        // only items that stay local are left.
+                        if (iNumPages == 0 || page > iNumPages)
                         {
                             Trace.WriteLine("Number of pages are 0", _cat);
                             resubmitted = false;
@@ -188,6 +189,8 @@ namespace MEC.QAS
 
                             foreach (Hashtable htMessage in alMessages)
                             {
+                                try
+                                {
                                 // A stopping plugin ends the foreach. The cleared flag then also
                                 // ends the outer while through the check after the page.
                                 if (Plugin.isStopping)
@@ -291,7 +294,7 @@ namespace MEC.QAS
                                 {
                                     // This is an unboxing cast, so the stored value must be a
                                     // boxed int. Any other type throws InvalidCastException, which
-                                    // the page-level catch turns into the end of the pass.
+                                    // the per-item catch turns into skipping that item.
                                     topThreatPlugInId = (int)htMessage["ItemTopThreatPlugInId"]; //this returns int 
                                 }
 
@@ -382,8 +385,8 @@ namespace MEC.QAS
                                         stream.Position = 0;
                                         item.Subject = subject;
                                         // Guid.Parse throws FormatException if ItemId was missing
-                                        // and guidEntity stayed empty. That exception ends the
-                                        // pass through the page-level catch.
+                                        // and guidEntity stayed empty. That exception skips the
+                                        // item through the per-item catch.
                                         item.Id = System.Guid.Parse(guidEntity);
                                         item.Direction = (SCANDIRECTION)Convert.ToInt32(htMessage1["itemscandirection"]);
                                         item.DeliveryTime = deliveryTime;
@@ -498,6 +501,11 @@ namespace MEC.QAS
                                         }
                                     }
                                 }
+                                }
+                                catch (Exception ex)
+                                {
+                                    Trace.WriteLine("Error: while parsing the item: " + ex, _cat);
+                                }
                             }
 
                             // When a page had items but none were removed, they would fill the
@@ -514,7 +522,7 @@ namespace MEC.QAS
                         }
                         catch (Exception ex)
                         {
-                            // Any exception while reading or sending an item ends the whole pass.
+                            // Any other exception while handling the page ends the whole pass.
                             // Items not yet handled stay local until the next tick.
                             Trace.WriteLine("Error: while parsing the items: " + ex, _cat);
                             resubmitted = false;
