@@ -71,7 +71,14 @@ namespace MEC.QAS
                 curKey = regKey;
             }
 
-            return (int)curKey.GetValue(key);
+            try
+            {
+                return (int)curKey.GetValue(key);
+            }
+            finally
+            {
+                if (curKey != null && curKey != regKey) curKey.Close();
+            }
         }
 
         public string GetStringVal(string relPath, string key)
@@ -86,7 +93,14 @@ namespace MEC.QAS
                 curKey = regKey;
             }
 
-            return (string)curKey.GetValue(key).ToString();
+            try
+            {
+                return (string)curKey.GetValue(key).ToString();
+            }
+            finally
+            {
+                if (curKey != null && curKey != regKey) curKey.Close();
+            }
         }
     }
 }
