@@ -667,9 +667,11 @@ namespace MEC.QAS
                             client.Add(quarItem);
                         }
                         notificationRecipient = client.GetNotificationRecipient();
+                        ((ICommunicationObject)client).Close();
                     }
                     catch (Exception exp)
                     {
+                        ((ICommunicationObject)client).Abort();
                         Trace.WriteLine(string.Format("Error: {0}", exp), _cat);
                         throw exp;
                     }                   
@@ -793,7 +795,7 @@ namespace MEC.QAS
 
                     else
                         sb.AppendFormat("<{0}><![CDATA[{1}]]></{0}>", key,
-                            this.ValidateUnicodeString(de.Value.ToString()));
+                            this.ValidateUnicodeString(de.Value.ToString()).Replace("]]>", "]]]]><![CDATA[>"));
                 }
             }
 
@@ -1033,11 +1035,12 @@ namespace MEC.QAS
         public void ReloadDSSettings( )
         {
             System.Diagnostics.Trace.WriteLine( "ReloadDSSettings: >>", _cat );
+            MEC.ConfigurationServices.IRule rule = null;
             try
             {
                 bool isCLSID;
                 string sConnectionString;
-                MEC.ConfigurationServices.IRule rule = (MEC.ConfigurationServices.IRule)_cfg.Read( "Rule://ldapsettings/1" );
+                rule = (MEC.ConfigurationServices.IRule)_cfg.Read( "Rule://ldapsettings/1" );
                 if( (bool)rule.GetValue( "ENABLED" ) )
                 {
                     System.Diagnostics.Trace.WriteLine( "ReloadDSSettings: LDAP is enabled, loading parameters...", _cat );
@@ -1086,6 +1089,7 @@ namespace MEC.QAS
                     isCLSID = false;
                 }
                 rule.Close( );
+                rule = null;
                 //trace - don't show the password in the logs
                 string sTmpConnStr = sConnectionString;
                 int iIndex = -1;
@@ -1110,15 +1114,15 @@ namespace MEC.QAS
                             db.Close( );
                             this._userLookups = null;
                         }
-                        _connectionString = sConnectionString;
                         Type cls = typeof( LANDETROUserDBClass );
                         if( isCLSID )
                         {
                             cls = Type.GetTypeFromCLSID( new Guid( "982D9AAA-AC1C-4186-92CA-215140D51E6D" ) );
                         }
                         db = (IGFIDB)Activator.CreateInstance( cls );
-                        db.Open(  0, _connectionString );
+                        db.Open(  0, sConnectionString );
                         this._userLookups = (IGFIUserLocator)db;
+                        _connectionString = sConnectionString;
                     }
                     finally
                     {
@@ -1136,6 +1140,10 @@ namespace MEC.QAS
             }
             finally
             {
+                if( null != rule )
+                {
+                    rule.Close( );
+                }
                 System.Diagnostics.Trace.WriteLine( "ReloadDSSettings: <<", _cat );
             }
         }
@@ -1225,7 +1233,10 @@ namespace MEC.QAS
                 return false;
             }
             string domain = sUser.Substring( iPos + 1 );
-            return _hashLocalDomains.ContainsKey( domain.ToLower( ) );
+            lock( _hashLocalDomains )
+            {
+                return _hashLocalDomains.ContainsKey( domain.ToLower( ) );
+            }
         }
 
         private void DoLogPlainText( MEC.Item item, string sLogFile,
