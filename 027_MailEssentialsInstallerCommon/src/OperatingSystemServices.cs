@@ -25,6 +25,10 @@ namespace MailEssentials.Installer.Common
             {
                 return false;
             }
+            catch (System.InvalidOperationException)
+            {
+                return false;
+            }
         }
 
         public bool Is64BitEnvironment()
