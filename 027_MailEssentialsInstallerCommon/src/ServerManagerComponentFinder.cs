@@ -48,12 +48,15 @@ namespace MailEssentials.Installer.Common
             })
             {
                 Log.Info("Starting servermanagercmd: {0}", process.StartInfo.Arguments);
+                File.Delete(xmlfile);
                 process.Start();
                 process.WaitForExit();
                 var exitCode = process.ExitCode;
-                if (exitCode != 0)
+                if (exitCode != 0 || !File.Exists(xmlfile))
                 {
                     Log.Error("ServerManagerCmd failed to query system for installed components -> {0}", exitCode);
+                    Log.Info("ServerManagerComponentFinder::Initialize() << ");
+                    return;
                 }
             }
             var xmldoc = new XDocument();
