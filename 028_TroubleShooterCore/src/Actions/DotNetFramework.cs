@@ -130,9 +130,14 @@ namespace TroubleShooter.Core.Actions
                     {
                         foreach (string dotnetInstallPath in dotnetInstallPaths) 
                         {
-                            GetDotNetVersion(installedVersions.OpenSubKey(versionName), versionName, versions, dotnetInstallPath);
-                            GetDotNetVersion(installedVersions.OpenSubKey(versionName).OpenSubKey("Client"), versionName, versions, dotnetInstallPath);
-                            GetDotNetVersion(installedVersions.OpenSubKey(versionName).OpenSubKey("Full"), versionName, versions, dotnetInstallPath);
+                            using (RegistryKey versionKey = installedVersions.OpenSubKey(versionName))
+                            using (RegistryKey clientKey = versionKey.OpenSubKey("Client"))
+                            using (RegistryKey fullKey = versionKey.OpenSubKey("Full"))
+                            {
+                                GetDotNetVersion(versionKey, versionName, versions, dotnetInstallPath);
+                                GetDotNetVersion(clientKey, versionName, versions, dotnetInstallPath);
+                                GetDotNetVersion(fullKey, versionName, versions, dotnetInstallPath);
+                            }
                         }
                     }
                 }                                
