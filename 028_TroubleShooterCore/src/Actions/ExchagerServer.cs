@@ -119,8 +119,10 @@ namespace TroubleShooter.Core.Actions
                     }
                 }
             }
-            catch(Exception)
-            {                
+            catch(Exception ex)
+            {
+                Log.Error(string.Format("Error: ExchangeServer command {0} failed with error: {1}", psCmd, ex));
+                throw;
             }
             finally
             {
@@ -165,11 +167,10 @@ namespace TroubleShooter.Core.Actions
                 String configurationNamingContext = rootDSE.Properties["configurationNamingContext"].Value.ToString();
                 rootDSE.Dispose();
 
-                DirectoryEntry exchRoot = new DirectoryEntry("LDAP://" + domain + "/" + configurationNamingContext);
-
                 // find any Exchange servers in the same site as this computer, running Exchange 2013 or later
                 string serverFilter = "(&(objectClass=msExchExchangeServer)(versionNumber>=1937801568)(msExchServerSite=" + siteName + "))";
 
+                using (DirectoryEntry exchRoot = new DirectoryEntry("LDAP://" + domain + "/" + configurationNamingContext))
                 using (DirectorySearcher searcher = new DirectorySearcher(
                                                                 exchRoot,
                                                                 serverFilter,
@@ -177,7 +178,7 @@ namespace TroubleShooter.Core.Actions
                                                                 SearchScope.Subtree))
                 {                
                     searcher.PageSize = 1000;
-                    SearchResultCollection searchResultCollection = searcher.FindAll();
+                    using (SearchResultCollection searchResultCollection = searcher.FindAll())
                     foreach (SearchResult searchResult in searchResultCollection)
                     {
                         int serverRoles = (int)searchResult.Properties["msexchcurrentserverroles"][0];
@@ -199,8 +200,6 @@ namespace TroubleShooter.Core.Actions
                     }
                 } 
 
-                exchRoot.Dispose();
-
                 if (string.IsNullOrEmpty(casServerName))
                 {
                     throw new Exception("Failed to Locate CAS Exchange Server");
@@ -208,8 +207,9 @@ namespace TroubleShooter.Core.Actions
 
                 return "http://" + casServerName + "/Powershell";
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error(string.Format("Error: Remote powershell URL lookup failed with error: {0}", ex));
                 return null;
             }            
         }
