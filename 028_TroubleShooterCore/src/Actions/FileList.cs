@@ -152,7 +152,14 @@ namespace TroubleShooter.Core.Actions
             Parallel.ForEach(Directory.GetDirectories(directory),
                                            dir =>
                                            {
-                                               ProcessDirectories(dir, directories);
+                                               try
+                                               {
+                                                   ProcessDirectories(dir, directories);
+                                               }
+                                               catch (UnauthorizedAccessException uae)
+                                               {
+                                                   Log.Warn(string.Format("Could not get access to {0}. Will not list its content. Reason: {1}", dir, uae.Message));
+                                               }
                                            });
 
             #endregion Get child directories info
