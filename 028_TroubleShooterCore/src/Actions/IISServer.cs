@@ -40,9 +40,11 @@ namespace TroubleShooter.Core.Actions
                     outFile.WriteLine("==============================================================================");
                     outFile.WriteLine();
 
-                    DirectoryEntry de = new DirectoryEntry("IIS://LocalHost/w3svc");
-                    ct.ThrowIfCancellationRequested();
-                    GetIISServerInfo(de, outFile);
+                    using (DirectoryEntry de = new DirectoryEntry("IIS://LocalHost/w3svc"))
+                    {
+                        ct.ThrowIfCancellationRequested();
+                        GetIISServerInfo(de, outFile);
+                    }
 
                     outFile.Flush();
                 }
@@ -116,7 +118,10 @@ namespace TroubleShooter.Core.Actions
             {
                 foreach (DirectoryEntry child in de.Children)
                 {
-                    GetIISServerInfo(child, outFile);
+                    using (child)
+                    {
+                        GetIISServerInfo(child, outFile);
+                    }
                 }
             }
         }
