@@ -31,10 +31,10 @@ namespace TroubleShooter.Core.Actions
             StreamWriter outFile = null;
             List<String> servers = new List<String>();
 
-            ct.ThrowIfCancellationRequested();
-
             try
             {
+                ct.ThrowIfCancellationRequested();
+
                 using (outFile = new StreamWriter(Path.Combine(model.TargetFolder, action.File)))
                 {
                     outFile.WriteLine();
@@ -47,7 +47,7 @@ namespace TroubleShooter.Core.Actions
 
                     using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
                     {
-                        RegistryKey instances = hklm.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL", false);
+                        using (RegistryKey instances = hklm.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL", false))
                         if (instances != null)
                         {
                             foreach (String sqlInstance in instances.GetValueNames())
