@@ -96,8 +96,8 @@ namespace TroubleShooter.Core.Actions
                             outFile.WriteLine(StringExt.InfoLine("Peak Paged Memory", p.PeakPagedMemorySize64));
 
                             WMIInfo info = wmiInfoList.Find(x => x.ProcessID == p.Id);
-                            outFile.WriteLine(StringExt.InfoLine("Page Faults", info.PageFaults));
-                            outFile.WriteLine(StringExt.InfoLine("Command Line", info.CommandLine));
+                            outFile.WriteLine(StringExt.InfoLine("Page Faults", info != null ? info.PageFaults : string.Empty));
+                            outFile.WriteLine(StringExt.InfoLine("Command Line", info != null ? info.CommandLine : string.Empty));
 
                             outFile.WriteLine(Environment.NewLine);
                         }
@@ -142,6 +142,7 @@ namespace TroubleShooter.Core.Actions
         {
             ManagementObjectSearcher searcher = null;
             ManagementObjectCollection collection = null;
+            wmiInfoList.Clear();
 
             try
             {
@@ -160,8 +161,9 @@ namespace TroubleShooter.Core.Actions
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Log.Error(string.Format("Error: RunningProcesses WMI query failed with error: {0}", e));
                 return;
             }
             finally
