@@ -51,10 +51,10 @@ namespace TroubleShooter.Core.Actions
 
                     foreach (ServiceController p in collection)
                     {
+                        ct.ThrowIfCancellationRequested();
+
                         try
                         {
-                            ct.ThrowIfCancellationRequested();
-
                             RunningService = p.DisplayName;
                             outFile.WriteLine(StringExt.InfoLine("NAME", p.DisplayName));
                             outFile.WriteLine(StringExt.InfoLine("Service Name", p.ServiceName));
@@ -90,6 +90,11 @@ namespace TroubleShooter.Core.Actions
                 if (outFile != null)
                 {
                     outFile.Dispose();
+                }
+
+                foreach (ServiceController p in collection)
+                {
+                    p.Dispose();
                 }
             }
         }
