@@ -89,8 +89,11 @@ namespace TroubleShooter.Core.EventLogs
 
         private void FinishTask()
         {
-            Log.Info("Eventlog Export marked as Done >>>");
-            EventLog.Status = TASK_STATUS.Done;
+            if (EventLog.Status != TASK_STATUS.Failed && EventLog.Status != TASK_STATUS.Cancelled)
+            {
+                Log.Info("Eventlog Export marked as Done >>>");
+                EventLog.Status = TASK_STATUS.Done;
+            }
             MRES.Set();
         }
 
@@ -126,12 +129,13 @@ namespace TroubleShooter.Core.EventLogs
             try
             {
                 IntPtr handle = OpenEventLog(Environment.MachineName, EventLog.LogName);
+                bool success = false;
                 if (IntPtr.Zero != handle)
                 {
-                    bool success = BackupEventLog(handle, TargetFile);
+                    success = BackupEventLog(handle, TargetFile);
                     CloseEventLog(handle);
                 }
-                return true;
+                return success;
             }
             catch (Exception)
             { return false; }
