@@ -85,13 +85,19 @@ namespace TroubleShooter.Core.ExternalProcesses
                         sw.WriteLine(externalProc.Command.ToString());
                         sw.WriteLine("==============================================================================");
                         sw.WriteLine();
+                        string errorText = null;
+                        Thread errThread = new Thread(() => errorText = process.StandardError.ReadToEnd());
+                        errThread.IsBackground = true;
+                        errThread.Start();
                         while ((line = process.StandardOutput.ReadLine()) != null)
                         {
                             sw.WriteLine(line);
                         }
                         sw.Flush();
                         ct.ThrowIfCancellationRequested();
-                        while ((line = process.StandardError.ReadLine()) != null)
+                        errThread.Join();
+                        StringReader errReader = new StringReader(errorText ?? string.Empty);
+                        while ((line = errReader.ReadLine()) != null)
                         {
                             sw.WriteLine(line);
                         }

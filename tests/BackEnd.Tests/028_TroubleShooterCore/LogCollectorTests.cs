@@ -56,5 +56,33 @@ namespace BackEnd.Tests.TroubleShooterCore
 					Assert.Contains("process-output", r.ReadToEnd());
 			}
 		}
+
+		// Runs the example over a model of the given task lists, with product/ as install path and Support/ as target.
+		void Collect(string tasks, Action<ProcessStartInfo> setup = null)
+		{
+			Directory.CreateDirectory(Path.Combine(dir, "product"));
+			string config = Path.Combine(dir, "model.xml");
+			File.WriteAllText(config, "<ProductModel>" + tasks + "<TargetFolder>" + Path.Combine(dir, "Support") + "</TargetFolder><InstallPath>" + Path.Combine(dir, "product") + "</InstallPath></ProductModel>");
+			var psi = new ProcessStartInfo("mono", "LogCollectorExample.exe \"" + config + "\"") { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Bin };
+			setup?.Invoke(psi);
+			using (var p = Process.Start(psi))
+			{
+				var output = p.StandardOutput.ReadToEndAsync();
+				bool ended = p.WaitForExit(60000);
+				if (!ended)
+					p.Kill();
+				Assert.True(ended, "the collector hangs");
+				Assert.True(p.ExitCode == 0, output.Result);
+			}
+		}
+
+		[Fact]
+		public void CollectsAProcessThatWritesMuchToStandardError()
+		{
+			Collect("<ExternalProcesses><ExternalProcess Name='sh' File='sh.txt' IsEnabled='true' Command='sh' Parameters='-c &quot;seq 30000 &gt;&amp;2; echo process-output&quot;' IsOutputStreamed='true' /></ExternalProcesses>");
+			string text = File.ReadAllText(Path.Combine(dir, "Support", "sh.txt"));
+			Assert.Contains("process-output", text);
+			Assert.Contains("30000", text);
+		}
 	}
 }
