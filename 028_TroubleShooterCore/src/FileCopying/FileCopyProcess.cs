@@ -109,8 +109,10 @@ namespace TroubleShooter.Core.FileCopying
                             FileInfo fileInfo = new FileInfo(file);
                             if (IsFileValid(fileInfo, fileCopy))
                             {
+                                string destination = file.Replace(fileCopy.SourceFolder, targetFolder);
+                                Directory.CreateDirectory(Path.GetDirectoryName(destination));
                                 File.Copy(
-                                    file, file.Replace(fileCopy.SourceFolder, targetFolder), true);
+                                    file, destination, true);
                             }
                         }
                         catch

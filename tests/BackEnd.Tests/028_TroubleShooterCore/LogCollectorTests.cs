@@ -84,5 +84,14 @@ namespace BackEnd.Tests.TroubleShooterCore
 			Assert.Contains("process-output", text);
 			Assert.Contains("30000", text);
 		}
+
+		[Fact]
+		public void RecursiveCopyKeepsTheFilesOfSubfolders()
+		{
+			Directory.CreateDirectory(Path.Combine(dir, "product", "Logs", "old"));
+			File.WriteAllText(Path.Combine(dir, "product", "Logs", "old", "c.log"), "third");
+			Collect("<FileCopyProcesses><FileCopy Name='Logs' Folder='Logs' IsEnabled='true' SourceFolder='Logs' Recursive='true' IsProductFilesCopy='true'><IncludeFiles><Include>*.log</Include></IncludeFiles></FileCopy></FileCopyProcesses>");
+			Assert.Equal("third", File.ReadAllText(Path.Combine(dir, "Support", "Logs", "old", "c.log")));
+		}
 	}
 }
