@@ -37,6 +37,10 @@ namespace TroubleShooter.Core.FileCopying
                 string tempLocation = Environment.ExpandEnvironmentVariables(installLogCopy.SourceFolder);
                 DirectoryInfo tempDirectory = new DirectoryInfo(tempLocation);
                 tempLocation = GetTempLocation(tempDirectory);
+                if (string.IsNullOrEmpty(tempLocation))
+                {
+                    tempLocation = tempDirectory.FullName;
+                }
 
                 SearchOption searchOption = SearchOption.TopDirectoryOnly;
                 if (installLogCopy.Recursive)
@@ -81,7 +85,7 @@ namespace TroubleShooter.Core.FileCopying
         /// </summary>
         private string GetTempLocation(DirectoryInfo di)
         {
-            if (string.IsNullOrWhiteSpace(di.Name))
+            if (di == null || string.IsNullOrWhiteSpace(di.Name))
             {
                 return string.Empty;
             }

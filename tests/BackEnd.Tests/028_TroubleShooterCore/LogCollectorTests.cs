@@ -93,5 +93,16 @@ namespace BackEnd.Tests.TroubleShooterCore
 			Collect("<FileCopyProcesses><FileCopy Name='Logs' Folder='Logs' IsEnabled='true' SourceFolder='Logs' Recursive='true' IsProductFilesCopy='true'><IncludeFiles><Include>*.log</Include></IncludeFiles></FileCopy></FileCopyProcesses>");
 			Assert.Equal("third", File.ReadAllText(Path.Combine(dir, "Support", "Logs", "old", "c.log")));
 		}
+
+		[Fact]
+		public void CopiesInstallLogsFromATempFolderOfAnotherName()
+		{
+			string setup = Path.Combine(dir, "setup");
+			Directory.CreateDirectory(setup);
+			File.WriteAllText(Path.Combine(setup, "install.log"), "installed");
+			Collect("<FileCopyProcesses><FileCopy Name='Setup' Folder='Setup' IsEnabled='true' SourceFolder='%TEMP%'><IncludeFiles><Include>*.log</Include></IncludeFiles></FileCopy></FileCopyProcesses>",
+				psi => psi.EnvironmentVariables["TEMP"] = setup);
+			Assert.Equal("installed", File.ReadAllText(Path.Combine(dir, "Support", "Setup", "install.log")));
+		}
 	}
 }
