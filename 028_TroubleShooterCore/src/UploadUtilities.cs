@@ -19,6 +19,11 @@ namespace TroubleShooter.Core
 
         #endregion
 
+        private static bool ValidateServerCertificate(Object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        {
+            return sslPolicyErrors == SslPolicyErrors.None;
+        }
+
         #region internal method(s)
 
         internal static TASK_STATUS FTPUpload(string archiveFilePath, CancellationToken ct, FTP ftp)
@@ -27,7 +32,7 @@ namespace TroubleShooter.Core
             {
                 //Determine the filename and build the destination upload URI
                 string filename = Path.GetFileName(archiveFilePath);
-                string destinationFile = string.Format("{0}:{1}/{2}", ftp.Server, ftp.Port, filename);
+                string destinationFile = new UriBuilder(ftp.Scheme, ftp.Server, ftp.Port, string.Format("{0}{1}{2}", ftp.Path, Path.DirectorySeparatorChar, filename)).ToString();
 
                 //Create an FTP request and set needed settings
                 FtpWebRequest ftpRequest = (FtpWebRequest)WebRequest.Create(destinationFile);
@@ -37,6 +42,7 @@ namespace TroubleShooter.Core
                 ftpRequest.Method = WebRequestMethods.Ftp.UploadFile;
                 ftpRequest.Credentials = new NetworkCredential(ftp.User, ftp.Password);
                 ftpRequest.UsePassive = false;
+                ftpRequest.ContentLength = new FileInfo(archiveFilePath).Length;
 
                 //Read all buffer/content from the file to upload and segment it by default buffer size.
                 //Write the content into the request stream, upload over FTP aka wait for a response
@@ -48,7 +54,6 @@ namespace TroubleShooter.Core
                     {
                         ct.ThrowIfCancellationRequested();
                         Byte[] buffer = reader.ReadBytes(defaultBufferSize);
-                        ftpRequest.ContentLength = buffer.Length;
                         requestStream.Write(buffer, 0, buffer.Length);
                     }
                 }
@@ -74,14 +79,8 @@ namespace TroubleShooter.Core
                 string filename = Path.GetFileName(archiveFilePath);
 
                 //Validate the server certificate.
-                ServicePointManager.ServerCertificateValidationCallback += delegate(
-                    Object sender,
-                    X509Certificate cert,
-                    X509Chain chain,
-                    SslPolicyErrors sslPolicyErrors)
-                {
-                    return sslPolicyErrors == SslPolicyErrors.None;
-                };
+                ServicePointManager.ServerCertificateValidationCallback -= ValidateServerCertificate;
+                ServicePointManager.ServerCertificateValidationCallback += ValidateServerCertificate;
 
                 //Make us an Uri with all required landetro web storage parameters
                 UriBuilder destinationFileUri = new UriBuilder();
@@ -103,6 +102,7 @@ namespace TroubleShooter.Core
                 //CORE-4015
                 ftpRequest.EnableSsl = true;
                 Log.Info("User for authentication: " + ftp.User);
+                ftpRequest.ContentLength = new FileInfo(archiveFilePath).Length;
 
                 //Read all buffer/content from the file to upload and segment it by default buffer size.
                 //Write the content into the request stream, upload over FTP aka wait for a response
@@ -114,7 +114,6 @@ namespace TroubleShooter.Core
                     {
                         ct.ThrowIfCancellationRequested();
                         Byte[] buffer = reader.ReadBytes(defaultBufferSize);
-                        ftpRequest.ContentLength = buffer.Length;
                         requestStream.Write(buffer, 0, buffer.Length);
                     }
                 }
