@@ -22,6 +22,7 @@ namespace TroubleShooter.Core
         #region instance variables
         private TASK_STATUS compressionStatus;
         internal Thread compressionWorker;
+        private Process compressionProcess;
 
         #endregion
        
@@ -35,7 +36,7 @@ namespace TroubleShooter.Core
                 ProductModel productModel = null;
                 XmlSerializer serializer = new XmlSerializer(typeof(ProductModel));
 
-                using (FileStream reader = new FileStream(filePath, FileMode.Open))
+                using (FileStream reader = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                     productModel = (ProductModel)serializer.Deserialize(reader);
 
                 // Remove the Action tasks from the list if they are not enabled in the config file
@@ -277,7 +278,7 @@ namespace TroubleShooter.Core
                 ProductModel productModel = null;
                 XmlSerializer serializer = new XmlSerializer(typeof(ProductModel));
 
-                using (FileStream reader = new FileStream(filePath, FileMode.Open))
+                using (FileStream reader = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                     productModel = (ProductModel)serializer.Deserialize(reader);
 
                 //check if we have a hive, if not, default to LocalMachine key.
@@ -485,12 +486,13 @@ namespace TroubleShooter.Core
             try
             {
                 Process process = new Process();
+                compressionProcess = process;
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 process.StartInfo.FileName = "Compressor.exe";
                 process.StartInfo.Arguments = string.Format(@"""{0}"" ""{1}""", sourcePath, zipArchivePath);
                 process.Start();
                 process.WaitForExit();
-                compressionStatus = TASK_STATUS.Done;
+                compressionStatus = process.ExitCode == 0 ? TASK_STATUS.Done : TASK_STATUS.Failed;
             }
             catch (Exception ex)
             {
@@ -511,6 +513,14 @@ namespace TroubleShooter.Core
             {
                 compressionStatus = TASK_STATUS.Cancelled;
                 compressionWorker.Abort();
+                try
+                {
+                    if (compressionProcess != null)
+                        compressionProcess.Kill();
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
