@@ -95,6 +95,37 @@ namespace BackEnd.Tests.ExchangeAgents
 			File.Delete(added);
 		}
 
+		// A scan fails when the scan engine cannot write its queues; the agent archives the message with its properties.
+		[Fact]
+		public void RoutingAgentArchivesTheItemPropertiesOfAFailedScan()
+		{
+			string failed = Path.Combine(AttendantService.AttendantServiceTests.Root, "EmailSecurity", "FailedMails");
+			Directory.CreateDirectory(failed);
+			string[] before = Directory.GetFiles(failed);
+			string config = Path.Combine(Path.GetTempPath(), "failscan" + Guid.NewGuid().ToString("N") + ".config");
+			File.WriteAllText(config, "<configuration><appSettings><add key='MalwareMiddleQueuePath' value='/dev/null' /></appSettings></configuration>");
+			AppDomain domain = AppDomain.CreateDomain("failscan", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+			try
+			{
+				domain.DoCallBack(SubmitPlainMessage);
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+				File.Delete(config);
+			}
+			string[] added = Directory.GetFiles(failed).Except(before).ToArray();
+			long length = new FileInfo(added.Single(f => f.EndsWith(".PROP"))).Length;
+			foreach (string f in added)
+				File.Delete(f);
+			Assert.NotEqual(0, length);
+		}
+
+		static void SubmitPlainMessage()
+		{
+			Agent<RoutingAgent>("MEC.ExchangeAgents.LandetroAvRoutingAgent.dll").RaiseSubmittedMessage(Item("Message-ID: <p@x>\r\nSubject: plain\r\n\r\nbody\r\n", "carol@corp.example"));
+		}
+
 		[Fact]
 		public void ListAgentStampsJunkScoreOnMailMarkedForJunk()
 		{

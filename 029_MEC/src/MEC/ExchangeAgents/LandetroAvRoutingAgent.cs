@@ -83,7 +83,8 @@ namespace MEC.ExchangeAgents
 				// log message
 				Trace.WriteLine("message uid: " + messageUid.ToString("B"), CATEGORY);
 					
-				this.ArchiveMailBefore(e.MailItem.GetMimeReadStream(), iSourceId, e);
+				using (Stream mimeBefore = e.MailItem.GetMimeReadStream())
+					this.ArchiveMailBefore(mimeBefore, iSourceId, e);
 
 				ExMessageStream messageStream;
 				bool bSMTPSubmission = false;
@@ -246,6 +247,7 @@ namespace MEC.ExchangeAgents
 					// Capture original Message-ID BEFORE archiving (ArchiveMailFailed mutates the header to X-OldMsgId)
 					string szOriginalMessageId = GetMessageIDHeaderValue(e.MailItem);
 					// Archive the failed mail (renames the Message-ID header first)
+					stream.Position = 0;
 					ArchiveMailFailed(e.MailItem, e.MailItem.MimeStreamLength, stream, iSourceId, e);
 					// Restore the original Message-ID header
 					RestoreMessageIDHeader(e.MailItem, szOriginalMessageId);
@@ -264,7 +266,8 @@ namespace MEC.ExchangeAgents
 						messageStream.Commit(0);
 					}
 
-					this.ArchiveMailAfter(e.MailItem.GetMimeReadStream(), iSourceId, e);
+					using (Stream mimeAfter = e.MailItem.GetMimeReadStream())
+						this.ArchiveMailAfter(mimeAfter, iSourceId, e);
 
 					if ((result_core_flags & (uint) 1) == (uint) 1)
 					{
@@ -356,7 +359,8 @@ namespace MEC.ExchangeAgents
 			// Rename the Message-ID header to X-OldMsgId before archiving
 			RenameMessageIDHeader(mailitem);
 
-			ArchiveMail(m_settings.FailedMailPath, mailitem.GetMimeReadStream(), StreamLength, pPropertyBag, "src" + source + "_failed", e);
+			using (Stream mimeFailed = mailitem.GetMimeReadStream())
+				ArchiveMail(m_settings.FailedMailPath, mimeFailed, StreamLength, pPropertyBag, "src" + source + "_failed", e);
 		}
 
 		private void ArchiveMailBefore(Stream pMailMsg, uint source, QueuedMessageEventArgs e)
@@ -483,7 +487,8 @@ namespace MEC.ExchangeAgents
 			{
 				if (stm != null)
 				{
-					FileStream ofs = new FileStream(szFileName, FileMode.Create, FileAccess.Write);
+					using (FileStream ofs = new FileStream(szFileName, FileMode.Create, FileAccess.Write))
+					{
 		
 					if (write_xsendrec == true)
 					{
@@ -512,6 +517,7 @@ namespace MEC.ExchangeAgents
 					}		
 		
 					ofs.Close();
+					}
 				}
 			}
 			catch(Exception ex)
