@@ -79,6 +79,8 @@ namespace MEC.ExchangeAgents
             catch (Exception ex)
             {
                 Trace.WriteLine("FATAL LandetroAvRoutingAgentFactory::Settings.Init FAILED: " + ex.ToString(), CATEGORY);
+                m_itemsourcecontext151.uninitItemSourceContext();
+                m_itemsourcecontext154.uninitItemSourceContext();
                 try { Trace.Flush(); } catch { }
                 throw;
             }
@@ -96,6 +98,8 @@ namespace MEC.ExchangeAgents
             catch (Exception ex)
             {
                 Trace.WriteLine("FATAL LandetroAvRoutingAgentFactory::AssemblyResolver.Init FAILED: " + ex.ToString(), CATEGORY);
+                m_itemsourcecontext151.uninitItemSourceContext();
+                m_itemsourcecontext154.uninitItemSourceContext();
                 try { Trace.Flush(); } catch { }
                 throw;
             }
