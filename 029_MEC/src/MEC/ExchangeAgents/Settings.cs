@@ -24,7 +24,7 @@ namespace MEC.ExchangeAgents
 	{
 		// Members
 		string m_strModulePath = "";
-		string m_strProductPath = ""; static object m_LockProductPath = new object(); static bool m_bProductPathIntitialized = false; // Shared
+		string m_strProductPath = ""; static object m_LockProductPath = new object(); static bool m_bProductPathIntitialized = false; static string m_strSharedProductPath = ""; // Shared
 		string m_strSuitePath = "";
 		string m_strFailedMailPath = "";
 		string m_strSourceArchivesPath = "";
@@ -119,10 +119,11 @@ namespace MEC.ExchangeAgents
 				return;
 			}
 
+			IRule r = null;
 			try
 			{
 				Trace.WriteLine("Reading exchange environment rule", CATEGORY);
-				IRule r = rtmp.Read("Rule://exchenv/exchenv");
+				r = rtmp.Read("Rule://exchenv/exchenv");
 				
 				Trace.WriteLine("Reading edge server status", CATEGORY);
 				m_bIsEdgeServer = (bool)r.GetValue("ISEDGESERVER");
@@ -140,6 +141,7 @@ namespace MEC.ExchangeAgents
 			catch(Exception e)
 			{
 				Trace.WriteLine("error: read_cs(): " + e.ToString(), CATEGORY);
+				if( r != null ) r.Close();
 				return;
 			}
 		}
@@ -357,6 +359,7 @@ namespace MEC.ExchangeAgents
 		{
 			try
 			{
+				lock( m_LockStaticInit )
 				if(!m_remoting_initiazed)
 				{
 					LoadComponents(file);
@@ -419,6 +422,7 @@ namespace MEC.ExchangeAgents
 		{
 			try
 			{
+				lock( m_LockStaticInit )
 				if(!m_diagnostic_initiazed)
 				{
 					m_diagnostic_initiazed = true;
@@ -428,7 +432,8 @@ namespace MEC.ExchangeAgents
 
 						XmlDocument doc = new XmlDocument();
 						doc.XmlResolver = null;
-						doc.Load(srdr);
+						using( srdr )
+							doc.Load(srdr);
 
 						XPathDocument xpdoc = new XPathDocument(file);
 						XPathNavigator nav = xpdoc.CreateNavigator();
@@ -478,6 +483,7 @@ namespace MEC.ExchangeAgents
 			}
 		}
 		static bool m_diagnostic_initiazed = false; // static
+		static object m_LockStaticInit = new object(); // static
 
 		void read_config_file()
 		{
@@ -528,11 +534,12 @@ namespace MEC.ExchangeAgents
 				{
 					if( !m_bProductPathIntitialized )
 					{
-						m_strProductPath = ( appconfig.Settings["ProductPath"]?.Value ?? m_strSuitePath );
+						m_strSharedProductPath = ( appconfig.Settings["ProductPath"]?.Value ?? m_strSuitePath );
 						// remove trailing backslashes
-						m_strProductPath = m_strProductPath.TrimEnd(chr);
+						m_strSharedProductPath = m_strSharedProductPath.TrimEnd(chr);
 						m_bProductPathIntitialized = true;
 					}
+					m_strProductPath = m_strSharedProductPath;
 				}
 				
 				Trace.WriteLine("Product path: " + m_strProductPath, CATEGORY);
