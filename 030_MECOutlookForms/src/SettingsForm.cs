@@ -227,8 +227,11 @@ namespace MEC.Outlook.Forms
             {
                 // Worker threads start with their own culture, so the form's culture is applied
                 // before any localized resource is read.
-                System.Threading.Thread.CurrentThread.CurrentUICulture = globalCulture;
-                System.Threading.Thread.CurrentThread.CurrentCulture = globalCulture;
+                if (globalCulture != null)
+                {
+                    System.Threading.Thread.CurrentThread.CurrentUICulture = globalCulture;
+                    System.Threading.Thread.CurrentThread.CurrentCulture = globalCulture;
+                }
 
                 if (!string.IsNullOrWhiteSpace(Settings.ClientProperties.EncUsername))
                 {
@@ -281,13 +284,19 @@ namespace MEC.Outlook.Forms
                 }
 
                 //Initialise Combo Box with Language information
-                cmbBoxLang.DataSource = SupportedLanguages.GetLanguageNames();
+                InvokeForUI(new MethodInvoker(delegate()
+                {
+                    cmbBoxLang.DataSource = SupportedLanguages.GetLanguageNames();
+                }));
                
                 // The stored culture is lowered before the lookup, and its position in the culture
                 // list becomes the combo index, selecting the name at that same position. A
                 // culture that is not found gives -1, leaving the box with no selection.
                 int languageIndex = SupportedLanguages.GetLanguageCultures().IndexOf(Settings.Language.ToLowerInvariant());
-                cmbBoxLang.SelectedIndex = languageIndex;
+                InvokeForUI(new MethodInvoker(delegate()
+                {
+                    cmbBoxLang.SelectedIndex = languageIndex;
+                }));
 
                 if (Settings.ClientProperties.IgnoreSSLErros)
                 {
@@ -339,8 +348,11 @@ namespace MEC.Outlook.Forms
                 AcceptChanges = true;
 
                 //Set the culture in addin
-                System.Threading.Thread.CurrentThread.CurrentUICulture = globalCulture;
-                System.Threading.Thread.CurrentThread.CurrentCulture = globalCulture;
+                if (globalCulture != null)
+                {
+                    System.Threading.Thread.CurrentThread.CurrentUICulture = globalCulture;
+                    System.Threading.Thread.CurrentThread.CurrentCulture = globalCulture;
+                }
 
                 // Validation of Location Setting
                 if (!ValidateLocationUrl())
@@ -357,10 +369,10 @@ namespace MEC.Outlook.Forms
                 }
 
                 // Validation of Credentials
-                AuthCheck credentialStatus = ValidateCredentials();
-                // ValidateCredentials has already run at this point even if an earlier step
-                // failed, so the Manager check is still made and may update Settings. This guard
-                // only decides whether its result is reported.
+                AuthCheck credentialStatus = AcceptChanges ? ValidateCredentials() : AuthCheck.Failure;
+                // ValidateCredentials runs only when the earlier steps passed, so a rejected
+                // address never reaches the Manager check. This guard only decides whether its
+                // result is reported.
                 if (AcceptChanges && credentialStatus != AuthCheck.Success)
                 {
                     // Only non-success values reach GetMessage here, so it returns the credentials
@@ -380,7 +392,8 @@ namespace MEC.Outlook.Forms
             {
                 //Log error
                 Log.Write(string.Format("Error: Failure whilst setting WebService URL with error: {0}", ex.Message));
-                // An exception shows the URL warning and leaves AcceptChanges unchanged.
+                // An exception shows the URL warning and clears AcceptChanges.
+                AcceptChanges = false;
                 ManageError(Properties.Resources.Settings_FormTitle, Properties.Resources.WebServiceUrl_Fail);
             }
         }
@@ -530,13 +543,14 @@ namespace MEC.Outlook.Forms
                     // First we check if the user has specified a domain 
                     string[] Usernames = txtUserName.Text.Split(separators);
                     // Exactly two parts means a domain was given: CORP\jsmith gives domain CORP
-                    // and user jsmith, and with an at sign the part before it is likewise taken as
+                    // and user jsmith, while with an at sign the part after it is taken as
                     // the domain. Any other count, such as a plain name or a\b\c, keeps the whole
                     // text as the user name with no domain.
                     if (Usernames.Length == 2)
                     {
-                        domain = Usernames[0];                        
-                        encUsername = Crypt.EncryptString(Crypt.ToSecureString(Usernames[1]));
+                        bool atForm = txtUserName.Text.IndexOf('@') >= 0;
+                        domain = atForm ? Usernames[1] : Usernames[0];
+                        encUsername = Crypt.EncryptString(Crypt.ToSecureString(atForm ? Usernames[0] : Usernames[1]));
                     }
                     else
                     {
@@ -580,9 +594,11 @@ namespace MEC.Outlook.Forms
                 {
                     Log.Write("Warning: Authentication Failed!");
                 }
-                // Runs after either outcome, so the save flag follows the check box even after a
-                // failed check, and also with Windows login, where it was cleared above.
-                Settings.SaveCredentials = chkBoxSaveCredentials.Checked;
+                // Runs after either outcome, so Windows login keeps saving off, as cleared above.
+                if (Settings.ClientProperties.IsWindowsAuth)
+                {
+                    Settings.SaveCredentials = false;
+                }
             }
             catch (Exception ex)
             {
