@@ -63,7 +63,6 @@ namespace MEC.RSSRemotePlugin
 
         private void UpdateFilterTimers()
 		{
-            StopRSS();
             Hashtable currentFilterDefs = GetFilterDefList();
             GenerateOPMLFeed(currentFilterDefs);
             lock (filterTimers)
@@ -103,11 +102,11 @@ namespace MEC.RSSRemotePlugin
                     }
                 }
 
-                //remove any that were deleted and dispose their timers
+                //remove any that were deleted or disabled and dispose their timers
                 ArrayList removekeys = new ArrayList();
                 foreach (string timerkey in filterTimers.Keys)
                 {
-                    if (!currentFilterDefs.ContainsKey(timerkey))
+                    if (!currentFilterDefs.ContainsKey(timerkey) || !((IQuarFilterDef)currentFilterDefs[timerkey]).RssFeedEnabled)
                     {
                         removekeys.Add(timerkey);
                     }
@@ -225,6 +224,8 @@ namespace MEC.RSSRemotePlugin
                 Trace.WriteLine("error: generateFilterFeed::Exception creating feed- " + e.Message, LogFileName);
                 Trace.WriteLine("error: previous exception info - FilterId: " + fstate.filterid + " filterStateId: " + fstate.filterDef.FilterId, LogFileName);
 			}
+            if (string.IsNullOrEmpty(xml))
+                return;
 
 			//draw to disk
             try
@@ -266,8 +267,11 @@ namespace MEC.RSSRemotePlugin
                     try
                     {
                         Trace.WriteLine("Opening stream for " + feedName, LogFileName);
-                        StreamReader sr = new StreamReader(_remotingConfiguration.GetProductFolder() + "RSS\\" + feedName, Encoding.UTF8);
-                        string result = sr.ReadToEnd();
+                        string result;
+                        using (StreamReader sr = new StreamReader(_remotingConfiguration.GetProductFolder() + "RSS\\" + feedName, Encoding.UTF8))
+                        {
+                            result = sr.ReadToEnd();
+                        }
                         Trace.WriteLine("Returning stream", LogFileName);
                         return result;
                     }
@@ -294,8 +298,11 @@ namespace MEC.RSSRemotePlugin
                     try
                     {
                         Trace.WriteLine("Opening stream for foldersOPML.xml", LogFileName);
-                        StreamReader sr = new StreamReader(_remotingConfiguration.GetProductFolder() + "RSS\\foldersOPML.xml");
-                        string result = sr.ReadToEnd();
+                        string result;
+                        using (StreamReader sr = new StreamReader(_remotingConfiguration.GetProductFolder() + "RSS\\foldersOPML.xml"))
+                        {
+                            result = sr.ReadToEnd();
+                        }
                         Trace.WriteLine("Returning stream", LogFileName);
                         return result;
                     }
@@ -669,6 +676,7 @@ namespace MEC.RSSRemotePlugin
                 catch (Exception e)
                 {
                     Trace.WriteLine("error: creating rss fields" + filterdef.FilterDisplayName + " with error: " + e, LogFileName);
+                    return string.Empty;
                 }
 
                 Trace.WriteLine("All items are part of string", LogFileName);
@@ -678,6 +686,7 @@ namespace MEC.RSSRemotePlugin
             catch (Exception ex)
             {
                 Trace.WriteLine("ItemID=" + itemIdFirst + "-" + shortIdFirst + " -- " + ex.Message, LogFileName);
+                return string.Empty;
             }
             return sb.ToString();
         }
@@ -866,6 +875,7 @@ namespace MEC.RSSRemotePlugin
         void IRemotingComponent.UnInit()
 		{
             _feedTimer.Stop();
+            StopRSS();
 			Trace.WriteLine("RSS Remoteplugin uninit.", LogFileName);
 		}
 
