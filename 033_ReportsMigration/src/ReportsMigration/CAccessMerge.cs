@@ -124,6 +124,7 @@ namespace ReportsMigration
 				Console.WriteLine( "Error Occured - Source: [{0}]", e.Source );
 				Console.WriteLine( "Error Occured - Error Message: [{0}]", e.Message );
 				Console.WriteLine( "Error Occured - Stack Trace: [{0}]", e.StackTrace );
+				return false;
 			}
 			finally
 			{
@@ -201,6 +202,8 @@ namespace ReportsMigration
 					write_spam_command.Transaction =
 					write_malware_command.Transaction = transaction;
 
+					OleDbDataReader readEmailUsers = null, userInfo = null, readBlockReasons = null, readBlockReasons2 = null;
+
 					#region Transaction
 					try
 					{
@@ -219,7 +222,7 @@ namespace ReportsMigration
 
 						#region Write Email User
 						read_emailuser_command.Parameters.Add( new OleDbParameter("emailid", read_process_info["uniqueguid"]));
-						OleDbDataReader readEmailUsers = read_emailuser_command.ExecuteReader();
+						readEmailUsers = read_emailuser_command.ExecuteReader();
 						while (readEmailUsers.Read())
 						{
 							#region Check if email user is in user table or not...
@@ -235,7 +238,7 @@ namespace ReportsMigration
 							{
 								read_user_command.Parameters.Add(new OleDbParameter("id", readEmailUsers["userid"]));
 
-								OleDbDataReader userInfo = read_user_command.ExecuteReader();
+								userInfo = read_user_command.ExecuteReader();
 
 								while (userInfo.Read())
 								{
@@ -271,7 +274,7 @@ namespace ReportsMigration
 
 						#region Write Block Reason
 						read_spam_command.Parameters.Add(new OleDbParameter("uniqueguid", read_process_info["uniqueguid"]));
-						OleDbDataReader readBlockReasons = read_spam_command.ExecuteReader();
+						readBlockReasons = read_spam_command.ExecuteReader();
 						while (readBlockReasons.Read())
 						{
 							#region Read reason
@@ -317,7 +320,7 @@ namespace ReportsMigration
 
 						#region Write Malware Block Reason
 						read_malware_command.Parameters.Add(new OleDbParameter("uniqueguid", read_process_info["uniqueguid"]));
-						OleDbDataReader readBlockReasons2 = read_malware_command.ExecuteReader();
+						readBlockReasons2 = read_malware_command.ExecuteReader();
 						while (readBlockReasons2.Read())
 						{
 							#region Read reason
@@ -373,6 +376,25 @@ namespace ReportsMigration
 						Console.WriteLine("Error Message [{0}]", exc.Message );
 
 						Console.WriteLine("Insertion for this message only failed. Will continue inserting the remaining records");
+
+						if (userInfo != null) userInfo.Close();
+						if (readEmailUsers != null) readEmailUsers.Close();
+						if (readBlockReasons != null) readBlockReasons.Close();
+						if (readBlockReasons2 != null) readBlockReasons2.Close();
+
+						insert_to_proc_command.Parameters.Clear();
+						read_emailuser_command.Parameters.Clear();
+						check_user_command.Parameters.Clear();
+						read_user_command.Parameters.Clear();
+						write_user_command.Parameters.Clear();
+						write_emailuser_command.Parameters.Clear();
+						read_spam_command.Parameters.Clear();
+						read_blockreason_command.Parameters.Clear();
+						check_blockreason_command.Parameters.Clear();
+						write_blockreason_command.Parameters.Clear();
+						write_spam_command.Parameters.Clear();
+						read_malware_command.Parameters.Clear();
+						write_malware_command.Parameters.Clear();
 
 						transaction.Rollback();
 					}
