@@ -68,6 +68,11 @@ using System.Diagnostics;
             {
                 Console.WriteLine(e.ToString());
             }
+            finally
+            {
+                if (File.Exists(targetDbPath))
+                    File.Delete(targetDbPath);
+            }
         }
 
         private void LoadAllDetails()
@@ -306,7 +311,7 @@ using System.Diagnostics;
                             string emailFrom = string.Empty;
 
                             watch.Restart();
-                            foreach (EmailUser eId in dicEmailUsers[uniqueGUID])
+                            foreach (EmailUser eId in dicEmailUsers.ContainsKey(uniqueGUID) ? dicEmailUsers[uniqueGUID] : new List<EmailUser>())
                             {
                                 if (eId.Type == EmailUserType.From || eId.Type == EmailUserType.Sender)
                                 {
@@ -429,8 +434,9 @@ using System.Diagnostics;
                                     this.middleManTx.SubmitItem((LANDETRO.ML.MiddleMan.IPropertyBag)pb, null);
                                     retry = false;
                                 }
-                                catch
+                                catch (Exception ex)
                                 {
+                                    Log.Error("Failed to submit item [{0}]: {1}", uniqueGUID, ex.Message);
                                     retry = true;
                                     System.Threading.Thread.Sleep(5000);
                                 }

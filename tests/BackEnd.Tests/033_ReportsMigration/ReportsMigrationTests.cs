@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using BackEnd.Tests.AttendantService;
 using BackEnd.Tests.InstallerActions;
@@ -70,6 +71,33 @@ namespace BackEnd.Tests.ReportsMigration
 				if (!hadReports)
 					File.Delete(reports);
 			}
+		}
+
+		[Fact]
+		public void AnEmailWithoutSenderOrRecipientRowsIsMigratedWithTheOthers()
+		{
+			string root = AttendantServiceTests.Root, db = Path.Combine(Path.GetTempPath(), "oldreports-nousers" + Process.GetCurrentProcess().Id + ".mdb");
+			string queue = Path.Combine(root, "MiddleQueue", "landetromereportq");
+			CustomActionTests.Sqlite(db, ".read " + Path.Combine(root, "033_ReportsMigration", "db", "oldreports.sql"));
+			CustomActionTests.Sqlite(db, "INSERT INTO meces_processed VALUES ('{0B000000-0000-0000-0000-000000000004}', '2011-03-03 08:00:00', 'No users', '<m4@example.test>', 512, 1)");
+			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(root, "bin", "ReportsMigration.exe") + "\" \"" + db + "\"")
+				{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = Path.GetTempPath() };
+			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+			string[] queued = Directory.Exists(queue) ? Directory.GetFiles(queue) : new string[0];
+			string output;
+			using (var p = Process.Start(psi))
+			{
+				p.StandardInput.Close();
+				output = p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
+			}
+			File.Delete(db);
+			string[] added = Directory.GetFiles(queue).Except(queued).ToArray();
+			foreach (string item in added) // the reporting activity is not run here: the items are taken off again
+				File.Delete(item);
+
+			Assert.Contains("Emails Processed: 4 of 4", output);
+			Assert.Equal(4, added.Length);
 		}
 	}
 }
