@@ -270,7 +270,7 @@ namespace ReportsMigration
                             
                     
                             watch.Restart();
-                            foreach (EmailUser item in dicEmailUsers[uniqueID])
+                            foreach (EmailUser item in dicEmailUsers.ContainsKey(uniqueID) ? dicEmailUsers[uniqueID] : new List<EmailUser>())
                             {
                                 if (item.Type == EmailUserType.Sender || item.Type == EmailUserType.LDAPAlias)
                                 {
@@ -384,9 +384,10 @@ namespace ReportsMigration
                                     middleManTx.SubmitItem(wItem as LANDETRO.ML.MiddleMan.IPropertyBag, null);
                                     error = false;
                                 }
-                                catch
+                                catch (Exception ex)
                                 {
                                     error = true;
+                                    Log.Error("Failed to submit email " + uniqueID + " to the queue (attempt " + (attempts + 1) + "): " + ex.ToString());
                                     //5 sec sleep to wait for MiddleMan to recreate the message queue after it might have failed
                                     Thread.Sleep(5000);
                                 }
@@ -394,6 +395,8 @@ namespace ReportsMigration
                                 if (!error)
                                     break;
                             } while (++attempts < 10);
+                            if (error)
+                                Log.Error("Email " + uniqueID + " was not submitted to the queue after all attempts");
                             
                             Console.SetCursorPosition(0, 19);
                             double percent = (++processed / (double)total) * 100;
@@ -433,8 +436,9 @@ namespace ReportsMigration
                 ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_PerfFormattedData_msmq_MSMQQueue");
                 ManagementScope scope = new ManagementScope(machine);
                 scope.Connect();
-                ManagementObjectSearcher mos = new ManagementObjectSearcher(scope, query);
-                ManagementObjectCollection queueObjectCollection = mos.Get();
+                using (ManagementObjectSearcher mos = new ManagementObjectSearcher(scope, query))
+                using (ManagementObjectCollection queueObjectCollection = mos.Get())
+                {
                 var propertyValuesCollection = queueObjectCollection.Cast<ManagementObject>()
                                     .Where(q => q.GetPropertyValue("Name").ToString().ToLowerInvariant().Equals(queuePath))
                                     .Select(q=>q.GetPropertyValue("MessagesInQueue"));
@@ -446,6 +450,7 @@ namespace ReportsMigration
                         return Convert.ToInt32(propertyValue);
                     }
                 }                
+                }
             }
             return -1;
         }
