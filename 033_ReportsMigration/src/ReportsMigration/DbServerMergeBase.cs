@@ -106,7 +106,7 @@ namespace ReportsMigration
                             {
                                 recipientString.Length--;
                             }
-                            value = recipientString;
+                            value = recipientString.ToString();
                             bag.Write(ItemSchema.PROPID_ItemAddrTo, ref value);
 
                             dicEmailUsers.Remove(uniqueId);
@@ -139,7 +139,7 @@ namespace ReportsMigration
                                     dupBag.Write(ItemSchema.PROPID_ItemScanDirection, ref value);
                                     value = internalSender;
                                     dupBag.Write(ItemSchema.PROPID_ItemSenderEmailAddress, ref value);
-                                    value = recipientString;
+                                    value = recipientString.ToString();
                                     dupBag.Write(ItemSchema.PROPID_ItemAddrTo, ref value);
                                     using (IDbCommand cmdBlockReasons = GetCommand(string.Format(
                                                                                       "SELECT blockreason FROM meces_blockreasons WHERE id = {0}",
@@ -255,17 +255,19 @@ namespace ReportsMigration
                 ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_PerfFormattedData_msmq_MSMQQueue");
                 ManagementScope managementScope = new ManagementScope(scope);
                 managementScope.Connect();
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(managementScope, query);
-
-                object size = searcher.Get()
-                    .Cast<ManagementObject>()
-                    .Where(q => q.GetPropertyValue("Name").ToString().ToLowerInvariant().Equals(queueName))
-                    .Select(q => q.GetPropertyValue("MessagesInQueue"))
-                    .FirstOrDefault();
-
-                if (size != null)
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(managementScope, query))
+                using (ManagementObjectCollection results = searcher.Get())
                 {
-                    return Convert.ToInt32(size);
+                    object size = results
+                        .Cast<ManagementObject>()
+                        .Where(q => q.GetPropertyValue("Name").ToString().ToLowerInvariant().Equals(queueName))
+                        .Select(q => q.GetPropertyValue("MessagesInQueue"))
+                        .FirstOrDefault();
+
+                    if (size != null)
+                    {
+                        return Convert.ToInt32(size);
+                    }
                 }
             }
             return -1;
