@@ -91,10 +91,11 @@ namespace ReportsMigration
                     SqlConnectionStringBuilder connBuilder = new SqlConnectionStringBuilder();
                     connBuilder.DataSource = dataSource ?? string.Empty;
                     connBuilder.InitialCatalog = catalog ?? string.Empty;
-                    connBuilder.IntegratedSecurity = true;
+                    connBuilder.IntegratedSecurity = false;
                     connBuilder.UserID = userId ?? string.Empty;
                     connBuilder.Password = password ?? string.Empty;
                     sqlConnString = connBuilder.ConnectionString;
+                    mt = MergeType.SqlToSql;
                 }
                 else
                 {
@@ -102,7 +103,14 @@ namespace ReportsMigration
                     if (Mode == ProgramMode.FullVersion)
                     {
                         Console.Write("1) Merge 2 Microsoft Access Databases\n2) Merge from Microsoft Access to Firebird\n\nYour choice: ");
-                        mt = (MergeType)Convert.ToInt32(Console.ReadLine());
+                        int choice;
+                        if (!int.TryParse(Console.ReadLine(), out choice) || (choice != (int)MergeType.AccessToAccess && choice != (int)MergeType.AccessToFirebird))
+                        {
+                            Console.WriteLine("Invalid choice.\n\nPress any key to exit.");
+                            Console.ReadKey();
+                            return;
+                        }
+                        mt = (MergeType)choice;
                     }
 
                     Console.Write("Please input source database path: ");
