@@ -6,6 +6,7 @@ using System.Management.Automation.Runspaces;
 using System.Security;
 using System.Diagnostics;
 using System.Text;
+using System.Threading;
 
 namespace e2k7
 {
@@ -60,9 +61,11 @@ namespace e2k7
 
 		private Collection<PSObject> InvokeCommandLocal(string cmd)
 		{
-			RunspaceInvoke runspace = new RunspaceInvoke();
-			Collection<PSObject> res = runspace.Invoke(cmd);
-			return res;
+			using (RunspaceInvoke runspace = new RunspaceInvoke())
+			{
+				Collection<PSObject> res = runspace.Invoke(cmd);
+				return res;
+			}
 		}
 
 		private Collection<PSObject> GetTransportAgent(string strAgentIdentity)
@@ -393,8 +396,11 @@ namespace e2k7
 
 			using (Process p = Process.Start(psi))
 			{
+				string error = null;
+				Thread errorThread = new Thread(() => { error = p.StandardError.ReadToEnd(); });
+				errorThread.Start();
 				string output = p.StandardOutput.ReadToEnd();
-				string error = p.StandardError.ReadToEnd();
+				errorThread.Join();
 				p.WaitForExit();
 
 				if (!string.IsNullOrEmpty(error))
@@ -525,6 +531,7 @@ namespace e2k7
 					if (IsAgentRegistered(strAgent))
 					{
 						Trace.WriteLine("error: InstallAgent: could not unregister existing agent '" + strAgent + "'; keeping the existing registration", CATEGORY);
+						EnableAgent(strAgent);
 						return;
 					}
 
@@ -1081,7 +1088,7 @@ namespace e2k7
 				}
 				sb.Append("if (-not (Get-ManagementRoleAssignment 'LANDETRO_MRA_UMP' -ErrorAction SilentlyContinue)) { New-ManagementRoleAssignment -Name 'LANDETRO_MRA_UMP' -Role ApplicationImpersonation -User '" + escapedIdentity + "' -CustomRecipientWriteScope 'LANDETRO_MA_UMP' }; ");
 
-				string encodedCommand = Convert.ToBase64String(Encoding.Unicode.GetBytes(sb.ToString()));
+				string encodedCommand = Convert.ToBase64String(Encoding.Unicode.GetBytes(WrapForStrictErrors(sb.ToString())));
 				var psi = new ProcessStartInfo
 				{
 					FileName = "powershell.exe",
@@ -1097,19 +1104,25 @@ namespace e2k7
 					if (proc == null)
 						return false;
 
-					string stdout;
-					string stderr;
+					string stdout = null;
+					string stderr = null;
 					using (var reader = proc.StandardOutput)
 					using (var errReader = proc.StandardError)
 					{
-						stdout = reader.ReadToEnd();
-						stderr = errReader.ReadToEnd();
+						Thread outThread = new Thread(() => { stdout = reader.ReadToEnd(); });
+						Thread errThread = new Thread(() => { stderr = errReader.ReadToEnd(); });
+						outThread.Start();
+						errThread.Start();
 						bool exited = proc.WaitForExit(30000);
 						if (!exited)
 						{
 							try { proc.Kill(); } catch { }
+							outThread.Join();
+							errThread.Join();
 							return false;
 						}
+						outThread.Join();
+						errThread.Join();
 					}
 
 					Trace.WriteLine("External EMS stdout: " + stdout, CATEGORY);
