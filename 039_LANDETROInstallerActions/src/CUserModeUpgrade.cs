@@ -50,10 +50,10 @@ namespace LANDETRO.Installer.Actions
                     this.session.Log("CUserModeUpgrade : Mode.SMTP != MEMode");
                     flag = this.RemoveME();
                 }
-                else if (Mode.SMTP != this.MSecMode)
+                if (Mode.SMTP != this.MSecMode)
                 {
                     this.session.Log("CUserModeUpgrade : Mode.SMTP != MSecMode");
-                    flag = this.RemoveMSec();
+                    flag = this.RemoveMSec() && (flag || Mode.SMTP == this.MEMode);
                 }
                 this.GenerateReport();
             }
@@ -65,10 +65,10 @@ namespace LANDETRO.Installer.Actions
                     this.session.Log("CUserModeUpgrade : Mode.AD != MEMode");
                     flag = this.RemoveME();
                 }
-                else if (Mode.AD != this.MSecMode)
+                if (Mode.AD != this.MSecMode)
                 {
                     this.session.Log("CUserModeUpgrade : Mode.AD != MSecMode");
-                    flag = this.RemoveMSec();
+                    flag = this.RemoveMSec() && (flag || Mode.AD == this.MEMode);
                 }
                 this.GenerateReport();
             }
@@ -124,6 +124,7 @@ namespace LANDETRO.Installer.Actions
             }
             bCleanUp = false;
             OleDbDataAdapter adapter = null;
+            transaction = null;
             DataTable dtDisclaimers = new DataTable();
             try
             {
@@ -147,7 +148,10 @@ namespace LANDETRO.Installer.Actions
             {
                 this.session.Log(string.Format("CUserModeUpgrade: RemoveME() - Disclaimers - Error - Message = {0}", exc2.Message));
                 this.session.Log(string.Format("CUserModeUpgrade: RemoveME() - Disclaimers - Error - Stack Trace = {0}", exc2.StackTrace));
-                transaction.Rollback();
+                if (transaction != null)
+                {
+                    transaction.Rollback();
+                }
             }
             finally
             {
@@ -453,7 +457,7 @@ namespace LANDETRO.Installer.Actions
             if (this.MailMonitoring.Count > 0)
             {
                 sw.WriteLine("The following Mail Monitoring rules where deleted: ");
-                foreach (string s in this.MailMonitoring)
+                foreach (object s in this.MailMonitoring)
                 {
                     sw.WriteLine(s);
                 }

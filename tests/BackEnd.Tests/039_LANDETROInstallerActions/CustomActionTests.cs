@@ -79,6 +79,31 @@ namespace BackEnd.Tests.InstallerActions
 		}
 
 		[Fact]
+		public void UserModeUpgradeFromTwoDirectoryModeProductsToSmtpModeRemovesTheUsersOfBoth()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "usermodead" + Process.GetCurrentProcess().Id);
+			string data = Path.Combine(dir, "mec", "EmailSecurity", "Data");
+			Directory.CreateDirectory(data);
+			Directory.CreateDirectory(Path.Combine(dir, "mec", "Antispam"));
+			string root = AttendantServiceTests.Root;
+			// the old anti-spam product's users: one remote commands user, no disclaimers or mail monitoring profiles
+			Sqlite(Path.Combine(dir, "mec", "Antispam", "config.mdb"), "CREATE TABLE adbr_users (id INTEGER); INSERT INTO adbr_users VALUES (1); CREATE TABLE Disclaimers (id INTEGER, displayname TEXT); CREATE TABLE disclaimers_exclusions (id INTEGER);"
+				+ " CREATE TABLE mm_sender_exclude (profile_id INTEGER, object_type INTEGER); CREATE TABLE mm_recipient_exclude (profile_id INTEGER, object_type INTEGER);"
+				+ " CREATE TABLE mm_rules (profile_id INTEGER, sender_object_type INTEGER, recipient_object_type INTEGER); CREATE TABLE mm_profiles (id INTEGER, displayname TEXT, object_type INTEGER);");
+			// the old security product's rule users
+			Sqlite(Path.Combine(data, "avapicfg.mdb"), ".read " + Path.Combine(root, "014_MECConfigurationServices", "config.sql"));
+			Sqlite(Path.Combine(data, "avapicfg.mdb"), "INSERT INTO tb_contcheck (id, enabled) VALUES ('r1', 1); INSERT INTO tb_ruleusers (userid, ruletype, ruleid) VALUES ('7', 'contcheck', 'r1');");
+
+			string output;
+			Assert.Equal(0, Run("UserMode.Upgrade \"CustomActionData=MEPath=" + dir + "/me;MEMode=AD;MSECPath=" + dir + "/msec;MSECMode=AD;MECPath=" + dir + "/mec;MECMode=2\"", out output));
+			Assert.Contains("umu.Upgrade() returned True", output);
+			Assert.Equal("0", Sqlite(Path.Combine(dir, "mec", "Antispam", "config.mdb"), "SELECT COUNT(*) FROM adbr_users"));
+			Assert.Equal("0", Sqlite(Path.Combine(data, "avapicfg.mdb"), "SELECT COUNT(*) FROM tb_ruleusers"));
+			Assert.Equal("0", Sqlite(Path.Combine(data, "avapicfg.mdb"), "SELECT enabled FROM tb_contcheck WHERE id = 'r1'"));
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
 		public void ActionsReadPropertiesWriteThemBackAndLogAndAMissingPropertyFails()
 		{
 			string output;
