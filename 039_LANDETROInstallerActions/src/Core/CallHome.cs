@@ -119,10 +119,12 @@ namespace LANDETRO.Installer.Actions.Core
 			//Wait for responce...
 			try
 			{
-				HttpWebResponse httpResponce = (HttpWebResponse)httpRequest.GetResponse();
+				using (HttpWebResponse httpResponce = (HttpWebResponse)httpRequest.GetResponse())
+				{
 				if(httpResponce.StatusCode != HttpStatusCode.OK)
 				{
 					Log.Warn("Failed to submit call home [{0}]", httpResponce.StatusCode);
+				}
 				}
 			}
 			catch(Exception e)
