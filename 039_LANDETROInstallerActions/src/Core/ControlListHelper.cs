@@ -18,6 +18,8 @@ namespace LANDETRO.Installer.Actions.Core
 			while ((readLine = reader.ReadLine()) != null)
 			{
 				int index = readLine.LastIndexOf(',');
+				if (index < 0)
+					continue;
 				string email = readLine.Substring(0, index).Trim('\"');
 				int type = int.Parse(readLine.Substring(index + 1));
 				entities.Add(entityFactory(email, type));
