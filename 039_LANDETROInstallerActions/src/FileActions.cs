@@ -36,7 +36,8 @@ namespace LANDETRO.Installer.Actions
                 TableInfo tableDefn = session.Database.Tables["DeferredFileActions"];
                 string sql = tableDefn.SqlSelectString;
                 log.Info("SQL: {0}",sql);
-                var view = session.Database.OpenView(sql);
+                using (var view = session.Database.OpenView(sql))
+                {
                 view.Execute();
 
                 Record record = null;
@@ -72,6 +73,11 @@ namespace LANDETRO.Installer.Actions
                     {
                         log.Error("Error while invoking custom actions: {0}", ex);
                     }
+                    finally
+                    {
+                        record.Dispose();
+                    }
+                }
                 }
                 log.Info("SetupDeferredFileActions <<<");
                 return ActionResult.Success;
@@ -124,7 +130,7 @@ namespace LANDETRO.Installer.Actions
             }
             else if (customData.Count != 2)
             {
-                log.Error("Missing parameters (2-reqd, %d provided)",customData.Count);
+                log.Error("Missing parameters (2-reqd, {0} provided)",customData.Count);
                 log.Info("SetupManagedTracingImpl <<<");
                 return ActionResult.Success;
             }
@@ -190,7 +196,15 @@ namespace LANDETRO.Installer.Actions
 
                             // create an xml doc for this fragment and extract the element
                             XmlDocument commentDoc = new XmlDocument();
-                            commentDoc.LoadXml(listener.Value.Trim());
+                            try
+                            {
+                                commentDoc.LoadXml(listener.Value.Trim());
+                            }
+                            catch (XmlException ex)
+                            {
+                                log.Warn("Skipping listener comment that could not be parsed: {0}", ex.Message);
+                                continue;
+                            }
                             element = (XmlElement)commentDoc.ChildNodes[0];
                         }
                         
