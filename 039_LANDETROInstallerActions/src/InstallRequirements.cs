@@ -244,6 +244,10 @@ namespace LANDETRO.Installer.Actions
                 session.Log($"CheckFeatureInstalled: WCF HTTP Activation registry key was not retrieved. Exception thrown: {ex}");
                 session["NETFX_WCF_HTTP_ACTIVATION"] = "0";
             }
+            finally
+            {
+                baseKey.Dispose();
+            }
         }
 
         #region Event Handlers
@@ -318,9 +322,11 @@ namespace LANDETRO.Installer.Actions
                 return ActionResult.NotExecuted;
             }
 
-            View listBoxesView;
-            View installRequirementsView;
+            View listBoxesView = null;
+            View installRequirementsView = null;
 
+            try
+            {
             CreateViews(session, out listBoxesView, out installRequirementsView);
 
             bool allRequirementsMet = true;
@@ -370,6 +376,12 @@ namespace LANDETRO.Installer.Actions
             SetCallHomeLeadId(session, callHome);
             callHome.Execute();
             return ActionResult.Success;
+            }
+            finally
+            {
+                listBoxesView?.Close();
+                installRequirementsView?.Close();
+            }
         }
 
         /// <summary>
