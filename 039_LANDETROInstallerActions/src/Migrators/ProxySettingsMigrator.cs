@@ -46,6 +46,8 @@ namespace LANDETRO.Installer.Actions.Migrators
                     configuration.ProxySettings.ForceSave();
                     break;
             }
+
+            configuration.Dispose();
         }
     }
 }
