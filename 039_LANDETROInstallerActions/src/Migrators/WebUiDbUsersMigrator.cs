@@ -60,10 +60,9 @@ namespace LANDETRO.Installer.Actions.Migrators
                             if (reader == null || !reader.Read())
                             {
                                 // Nothing to query, no quarantine admins exist
-                                setupLogger.Info("No quarantine admins found, won't be setting anything");
-                                return;
+                                setupLogger.Info("No quarantine admins found, none will be migrated");
                             }
-
+                            else
                             do
                             {
                                 string email = (string)reader["Email"];
@@ -89,7 +88,6 @@ namespace LANDETRO.Installer.Actions.Migrators
                     catch (Exception ex)
                     {
                         setupLogger.Error("Could not process quarantine admins list: {0}", ex);
-                        return;
                     }
 
                     // Add administrators group
