@@ -176,6 +176,7 @@ namespace LANDETRO.Installer.Actions.Migrators
             {
                 // Rename the web config file for MSEC! This fixes a bug with IIS when installing to default /MSEC, /SMTPRELAY or /DIGEST site in IIS
                 log.Info("Renaming MSEC web.config file (fixes issue with IIS and product-specific web sites)");
+                File.Delete(webapiFile + ".old");
                 File.Move(webapiFile, webapiFile + ".old");
             }
 
