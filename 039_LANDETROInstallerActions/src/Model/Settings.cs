@@ -261,7 +261,19 @@ namespace LANDETRO.Installer.Actions.Model
                 else
                 {
                     var rolenametmp = new List<String>();
-                    rolenametmp.AddRange(role);
+                    foreach (String s in role)
+                    {
+                        if ("FullConfigAdmin".Equals(s))
+                        {
+                            rolenametmp.Clear();
+                            rolenametmp.Add(s);
+                            break;
+                        }
+                        if (validateRole(s) && !rolenametmp.Contains(s))
+                        {
+                            rolenametmp.Add(s);
+                        }
+                    }
                     UserList.Add(new User(ssid, rolenametmp));
                 }
                 return true;
@@ -308,6 +320,10 @@ namespace LANDETRO.Installer.Actions.Model
             try
             {
                 int index = ContainsKey(sid);
+                if (index < 0)
+                {
+                    return UsingActiveDirectory ? new[] { "BasicUser" } : new String[0];
+                }
                 var roles = UserList[index].RoleName.ToArray();
                 if (UsingActiveDirectory)
                 {
@@ -339,7 +355,7 @@ namespace LANDETRO.Installer.Actions.Model
 
             if (index >= 0)
             {
-                return UserList[index].RoleName.Remove(role);
+                return !UserList[index].Locked && UserList[index].RoleName.Remove(role);
             }
             return false;
         }
