@@ -182,7 +182,7 @@ namespace LANDETRO.Installer.Actions
 			var isVSAPIModuleRequired = false;
 			try
 			{
-				var regkey = hkcr.OpenSubKey( @"SYSTEM\CurrentControlSet\Services\MSExchangeIS\VirusScan" );
+				using ( var regkey = hkcr.OpenSubKey( @"SYSTEM\CurrentControlSet\Services\MSExchangeIS\VirusScan" ) )
 				if ( regkey != null )
 				{
 					var virusScannerName = (string)regkey.GetValue( "Library" );
@@ -214,6 +214,10 @@ namespace LANDETRO.Installer.Actions
 			catch ( Exception ex )
 			{
 				log.Error( "Exception while getting VSAPI state [{0}]", ex );
+			}
+			finally
+			{
+				hkcr.Dispose();
 			}
 
 			session["THIRDPARTY_VSAPI"] = isVSAPIModuleRequired ? "1" : "0";
