@@ -1269,6 +1269,7 @@ namespace LANDETRO.Installer.Actions
                 log.Info("Could not restore SmtpRelay allow/deny lists: {0}", ex.Message);
             }
 
+            conf.Dispose();
             return ActionResult.Success;
         }
 
@@ -1405,7 +1406,14 @@ namespace LANDETRO.Installer.Actions
                 XmlDocument xmlAppConfigFile = new XmlDocument();
                 XmlTextReader xmlAppConfigReader = new XmlTextReader(sAppConfigFile);
                 xmlAppConfigReader.XmlResolver = null;
-                xmlAppConfigFile.Load(xmlAppConfigReader);
+                try
+                {
+                    xmlAppConfigFile.Load(xmlAppConfigReader);
+                }
+                finally
+                {
+                    xmlAppConfigReader.Close();
+                }
 
                 // Check that node exists in file
                 XmlNodeList xmlTraceNodes = xmlAppConfigFile.SelectNodes(sXPathTraceNode);
@@ -1423,7 +1431,7 @@ namespace LANDETRO.Installer.Actions
                 }
 
                 // Setting the trace setting for the specified process
-                foreach (XmlNode xmlNode in xmlTraceNodes[0].ChildNodes)
+                foreach (XmlNode xmlNode in xmlTraceNodes[0].ChildNodes.Cast<XmlNode>().ToList())
                 {
                     switch (xmlNode.NodeType)
                     {
