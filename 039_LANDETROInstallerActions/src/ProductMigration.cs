@@ -378,7 +378,9 @@ namespace LANDETRO.Installer.Actions
                 record[3] = prodName;
                 record[4] = prodName;
                 view.Modify(ViewModifyMode.InsertTemporary, record);
+                record.Close();
             }
+            view.Close();
             session.Log("PopulateUnsupportedProducts: <<");
             return ActionResult.Success;
         }
