@@ -59,8 +59,8 @@ namespace LANDETRO.Installer.Actions
 						session.Log("MigrateListServerDatabase: enumerating list server databases ");
 						while (reader != null && reader.Read())
 						{
-							var listId = (string)reader["listid"] ?? string.Empty;
-							var dbPath = (string)reader["dbpath"] ?? string.Empty;
+							var listId = reader["listid"] as string ?? string.Empty;
+							var dbPath = reader["dbpath"] as string ?? string.Empty;
 							if (!String.IsNullOrWhiteSpace(listId) 
 							    && dbPath.StartsWith(mesInstallPath, StringComparison.OrdinalIgnoreCase) 
 							    && File.Exists(dbPath))
@@ -76,6 +76,18 @@ namespace LANDETRO.Installer.Actions
 					var oldDbPath = database.Value;
 					var newDbPath = database.Value.Substring(mesInstallPath.Length);
 					newDbPath = Path.Combine(antispamPath, newDbPath);
+					session.Log("MigrateListServerDatabase: Moving listserv db: ({2}){0} -> {1}", oldDbPath, newDbPath, database.Key);
+					try
+					{
+						Directory.CreateDirectory(Path.GetDirectoryName(newDbPath));
+						File.Move(oldDbPath, newDbPath);
+					}
+					catch (Exception ex)
+					{
+						session.Log("MigrateListServerDatabase: Could not move database, ignoring migration of list: {0}", ex.Message);
+						continue;
+					}
+
 					session.Log("MigrateListServerDatabase: Updating list configuration: ({0})", database.Key);
 
 					using (var command = conn.CreateCommand())
@@ -87,12 +99,10 @@ namespace LANDETRO.Installer.Actions
 						if (command.ExecuteNonQuery() == 0)
 						{
 							session.Log("MigrateListServerDatabase: Could not update database path, ignoring migration of list");
+							File.Move(newDbPath, oldDbPath);
 							continue;
 						}
 					}
-
-					session.Log("MigrateListServerDatabase: Moving listserv db: ({2}){0} -> {1}", oldDbPath, newDbPath, database.Key);
-					File.Move(oldDbPath, newDbPath);
 				}
 			}
 
@@ -236,6 +246,7 @@ namespace LANDETRO.Installer.Actions
 				if (!Int32.TryParse(buf.ToString(), out mesSmtpsvcInstnace))
 				{
 					log.Info("Could not convert smtpsvc instance value to a number [{0}]", buf);
+					mesSmtpsvcInstnace = -1;
 				}
 			}
 

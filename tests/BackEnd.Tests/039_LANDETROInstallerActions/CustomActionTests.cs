@@ -104,6 +104,25 @@ namespace BackEnd.Tests.InstallerActions
 		}
 
 		[Fact]
+		public void ListServerDatabaseMovesIntoASubfolderTheNewInstallHasNotYet()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "listserv" + Process.GetCurrentProcess().Id);
+			string oldDb = Path.Combine(dir, "old", "ListServer", "news.mdb");
+			Directory.CreateDirectory(Path.GetDirectoryName(oldDb));
+			Directory.CreateDirectory(Path.Combine(dir, "new"));
+			File.WriteAllText(oldDb, "list");
+			Sqlite(Path.Combine(dir, "new", "config.mdb"), "CREATE TABLE ls_settings (listid TEXT, dbpath TEXT); INSERT INTO ls_settings VALUES ('news', '" + oldDb + "');");
+
+			string output;
+			Assert.Equal(0, Run("MigrateListServerDatabase \"CustomActionData=AntispamPath=" + dir + "/new;OldMesInstallPath=" + dir + "/old/\"", out output));
+			string newDb = Path.Combine(dir, "new", "ListServer", "news.mdb");
+			Assert.True(File.Exists(newDb));
+			Assert.False(File.Exists(oldDb));
+			Assert.Equal(newDb, Sqlite(Path.Combine(dir, "new", "config.mdb"), "SELECT dbpath FROM ls_settings WHERE listid = 'news'"));
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
 		public void ActionsReadPropertiesWriteThemBackAndLogAndAMissingPropertyFails()
 		{
 			string output;
