@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Deployment.WindowsInstaller;
 using System.ServiceProcess;
+using System.ComponentModel;
 using LANDETRO.Installer.Actions.Core;
 using MailEssentials.Utilities.Collections;
 using System.IO;
@@ -124,9 +125,21 @@ namespace LANDETRO.Installer.Actions
 
                     log.Info("({0}): Service new state [{1}]", serviceName, service.Status);
                 }
-                catch
+                catch (InvalidOperationException ex)
                 {
+                    // ERROR_SERVICE_DOES_NOT_EXIST
+                    var win32 = ex.InnerException as Win32Exception;
+                    if (win32 == null || win32.NativeErrorCode != 1060)
+                    {
+                        log.Error("({0}): Could not stop service: [{1}]", serviceName, ex);
+                        throw;
+                    }
                     log.Info("({0}): service not found", serviceName);
+                }
+                catch (Exception ex)
+                {
+                    log.Error("({0}): Could not stop service: [{1}]", serviceName, ex);
+                    throw;
                 }
             }
         }
