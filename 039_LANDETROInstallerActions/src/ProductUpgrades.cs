@@ -66,8 +66,10 @@ namespace LANDETRO.Installer.Actions
                     log.Info("Setting StatusNotifications and AdvancedRequests flags for [{0}]", r);
                     key.SetValue("StatusNotifications", 0);
                     key.SetValue("AdvancedRequests", 0);
+                    key.Close();
                 }
             }
+            reg32.Close();
             return ActionResult.Success;
         }
 
@@ -138,7 +140,7 @@ namespace LANDETRO.Installer.Actions
             }
 
             var productConfig = new XmlDocument();
-            productConfig.Load(File.OpenRead(productConfigFilepath));
+            productConfig.Load(productConfigFilepath);
             var qsNode = (XmlElement)productConfig.SelectSingleNode("appSettings/add[@key='QuarStorePath']");
 
             // Should never hit this
