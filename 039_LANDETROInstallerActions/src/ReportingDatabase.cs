@@ -170,6 +170,7 @@ namespace LANDETRO.Installer.Actions
 				if (connection.State != System.Data.ConnectionState.Open)
 				{
 					log.Warn("Failed to open DB Connection (not open)");
+					connection.Dispose();
 					return ActionResult.Success;
 				}
 				try
@@ -190,6 +191,10 @@ namespace LANDETRO.Installer.Actions
 				catch (Exception ex)
 				{
 					log.Error("Exception while updating reporting schema: {0}", ex);
+				}
+				finally
+				{
+					connection.Dispose();
 				}
 			}
 
