@@ -110,7 +110,7 @@ namespace LANDETRO.Installer.Actions
             byte[] sid = null;
             uint cbSid = 0;
             var referencedDomainName = new StringBuilder();
-            uint cchReferencedDomainName = (uint)referencedDomainName.Capacity;
+            uint cchReferencedDomainName = 0;
             int err = 0;
 
             SID_NAME_USE sidUse;
