@@ -34,9 +34,9 @@ namespace Troubleshooter
 		private System.Windows.Forms.TextBox txtMoreInformation;
 		private System.Windows.Forms.ProgressBar progressBar1;
 		private GlobalData LocalWizardGlobalData;
-		private bool WorkerThreadFinished;
-		private bool TroubleShooterQuiting;
-		private bool CollectingMSInfo;
+		private volatile bool WorkerThreadFinished;
+		private volatile bool TroubleShooterQuiting;
+		private volatile bool CollectingMSInfo;
 
 		private delegate void myperformstepdelegate();
 		private delegate void CheckStateChangeDelegate(int Count);
@@ -246,8 +246,10 @@ namespace Troubleshooter
 
 					while (CollectingMSInfo == true)
 					{
+						// Keep handling messages so calls from the worker thread can complete
+						Application.DoEvents();
 						//sleep a bit
-						System.Threading.Thread.Sleep(1000);
+						System.Threading.Thread.Sleep(100);
 					}
 				}
 					e.Cancel = false;
@@ -362,7 +364,8 @@ namespace Troubleshooter
 				XmlDocument XmlDoc = ReadXmlFile("troublecfg.xml");
 
 				// Open up the output stream for writing
-				StreamWriter sw = File.AppendText(LocalWizardGlobalData.SupportFolderPath + @"\troubleshooter.txt");
+				using (StreamWriter sw = File.AppendText(LocalWizardGlobalData.SupportFolderPath + @"\troubleshooter.txt"))
+				{
 
 				
 					sw.Write("\r\n"); 
@@ -434,6 +437,8 @@ namespace Troubleshooter
 
 					sw.Flush();
 					sw.Close();
+
+				}
 
 					this.Invoke(new SetWizardButtonsDelegate(SetButtons));
 			}
@@ -930,18 +935,24 @@ namespace Troubleshooter
 
 						// Call the external program, Shut it down if we are exiting
 						string Command = Environment.GetFolderPath(System.Environment.SpecialFolder.CommonProgramFiles) + @"\Microsoft Shared\MSInfo\msinfo32";
-						Process Program = new Process();
-						Program.StartInfo.CreateNoWindow = true;
-						Program.StartInfo.WorkingDirectory = LocalWizardGlobalData.SupportFolderPath;
-						Program.StartInfo.FileName = Command;
-						Program.StartInfo.Arguments = Params;
-						Program.Start();
-
-						Program.WaitForExit(TimeLimit);
-						if(!Program.HasExited)
+						using (Process Program = new Process())
 						{
-							Program.Kill();
-							CollectingMSInfo = false;
+							Program.StartInfo.CreateNoWindow = true;
+							Program.StartInfo.WorkingDirectory = LocalWizardGlobalData.SupportFolderPath;
+							Program.StartInfo.FileName = Command;
+							Program.StartInfo.Arguments = Params;
+							Program.Start();
+
+							int Waited = 0;
+							while (!Program.WaitForExit(1000) && !TroubleShooterQuiting && Waited < TimeLimit)
+							{
+								Waited += 1000;
+							}
+							if(!Program.HasExited)
+							{
+								Program.Kill();
+								CollectingMSInfo = false;
+							}
 						}
 					}
 					catch (Exception)
@@ -1089,7 +1100,7 @@ namespace Troubleshooter
 							// if we are here, we need to do the file copy based on the filename not the wildcard
 							CF += String.Format("Copying {0} file from {1} to {2} folder.\r\n\r\n", fileName, innerText, destination);
 
-							CF += FileCopy(innerText, supportLocation + "\\" + fileName, true);
+							CF += FileCopy(innerText + "\\" + fileName, supportLocation + "\\" + fileName, true);
 
 							CF += "\r\n";
 						}
@@ -1402,6 +1413,10 @@ namespace Troubleshooter
 										{
 											string Temp2 = objTemp.ToString();
 											int RetVal = Temp2.IndexOf(".");
+											// Only trim the fraction from numeric values
+											long Whole;
+											if (RetVal > 1 && !long.TryParse(Temp2.Substring(0, RetVal), out Whole))
+												RetVal = -1;
 
 											if (RetVal > 1)
 											{
@@ -1566,9 +1581,11 @@ namespace Troubleshooter
 						RegistryKey  rk = null;
 						rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(WebsiteNum_location);
 					    
-						innerText = innerText.Replace("[$WebsiteNum$]", rk.GetValue(WebsiteNum_value).ToString());
+						if (rk != null && rk.GetValue(WebsiteNum_value) != null)
+							innerText = innerText.Replace("[$WebsiteNum$]", rk.GetValue(WebsiteNum_value).ToString());
 
-						rk.Close();
+						if (rk != null)
+							rk.Close();
 					}
 
 					if (innerText.IndexOf("[$VirtualDir$]") > -1)
@@ -1592,9 +1609,11 @@ namespace Troubleshooter
 						RegistryKey  rk = null;
 						rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(VirtualDir_location);
 					    
-						innerText = innerText.Replace("[$VirtualDir$]", rk.GetValue(VirtualDir_value).ToString());
+						if (rk != null && rk.GetValue(VirtualDir_value) != null)
+							innerText = innerText.Replace("[$VirtualDir$]", rk.GetValue(VirtualDir_value).ToString());
 
-						rk.Close();
+						if (rk != null)
+							rk.Close();
 					}
 
 					IIS += displayLabel +" [" + innerText + "] \r\n\r\n";
@@ -1670,10 +1689,12 @@ namespace Troubleshooter
 
 					DNFI += String.Format("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\.NETFramework - InstallRoot [{0}]\r\n",InstallRoot);
 
+					rk.Close();
 					rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\.NETFramework\policy");
 
 					string[] SubKeys = null;
 					SubKeys = rk.GetSubKeyNames();
+					rk.Close();
 
 					for (int i=0;i<SubKeys.Length;i++)
 					{
@@ -1682,6 +1703,7 @@ namespace Troubleshooter
 							rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\.NETFramework\policy\"+SubKeys[i]);
 							string[] ValueNames = null;
 							ValueNames = rk.GetValueNames();
+							rk.Close();
 							
 							string TempString = InstallRoot + SubKeys[i] + "." + ValueNames[0] + "\\config\\machine.config";
 
@@ -2011,7 +2033,15 @@ namespace Troubleshooter
 			// Load the file
 			XmlDocument myNewXmlDoc = new XmlDocument();
 			myNewXmlDoc.XmlResolver = null;
-			myNewXmlDoc.Load(vr);
+			try
+			{
+				myNewXmlDoc.Load(vr);
+			}
+			finally
+			{
+				vr.Close();
+				tr.Close();
+			}
 			
 			// Return the file
 			return myNewXmlDoc;
