@@ -78,7 +78,14 @@ namespace Troubleshooter
 
 				XmlDocument doc = new XmlDocument();
 				doc.XmlResolver = null;
-				doc.Load(v);
+				try
+				{
+					doc.Load(v);
+				}
+				finally
+				{
+					v.Close();
+				}
 
 				UseKey = doc.SelectSingleNode("//Classes//usekey").InnerText;
 				SuiteKey = doc.SelectSingleNode("//Classes//suitekey").InnerText;
@@ -107,6 +114,7 @@ namespace Troubleshooter
 				// Get the product path
 				key = Registry.LocalMachine.OpenSubKey(UseKey);
 				WizardGlobalData.ProductPath = key.GetValue("path").ToString();
+				key.Close();
 				if(!WizardGlobalData.ProductPath.EndsWith(@"\"))
 				{
 					WizardGlobalData.ProductPath += @"\";
@@ -116,6 +124,7 @@ namespace Troubleshooter
 				// Get the suite path
 				key = Registry.LocalMachine.OpenSubKey(SuiteKey);
 				WizardGlobalData.SuitePath = key.GetValue("path").ToString();
+				key.Close();
 				if(!WizardGlobalData.SuitePath.EndsWith(@"\"))
 				{
 					WizardGlobalData.SuitePath += @"\";
@@ -171,7 +180,7 @@ namespace Troubleshooter
 											i++;
 										}
 									}
-									commandLine.Add(parameterName, parameterValue);
+									commandLine[parameterName] = parameterValue;
 								}
 								else
 								{
