@@ -78,7 +78,14 @@ namespace Troubleshooter
 			reader.XmlResolver = null;
 
 			XmlDocument doc = new XmlDocument();
-			doc.Load(reader);
+			try
+			{
+				doc.Load(reader);
+			}
+			finally
+			{
+				reader.Close();
+			}
 			return doc;
 		}
 
@@ -91,7 +98,7 @@ namespace Troubleshooter
 			XmlDocument doc = readXmlFile("siconfig.xml");
 			// processCollectSystemInformation resets only Minimum and Value, so it keeps the
 			// Maximum set here.
-			pB.Maximum = 6;
+			pB.Maximum = 8;
 
 			string output = "";
 			output = doc.SelectSingleNode("//systemInfo//description").InnerText;
@@ -105,7 +112,9 @@ namespace Troubleshooter
 		/// </summary>
 		public void WMISlaveProc()
 		{
-			WMIResult = "";
+			// Built locally and copied to the field at the end, so only the current worker's text
+			// reaches the caller.
+			string WMIResult = "";
 			string WClassname = wmisubelement.ChildNodes[0].InnerText.ToString();
 			string WQuerystring = wmisubelement.ChildNodes[1].InnerText.ToString();
 			int WActforitem = int.Parse(wmisubelement.ChildNodes[2].InnerText.ToString());
@@ -201,8 +210,16 @@ namespace Troubleshooter
 				}
 				WMIResult += string.Format("\r\n");
 			}
-			// Set last so the caller reads WMIResult only once it is complete.
-			wmiSlaveReady = true;
+			// Set last so the caller reads WMIResult only once it is complete. A worker that is no
+			// longer the current one leaves the shared fields untouched.
+			lock(this)
+			{
+				if(wmiSlaveThread == Thread.CurrentThread)
+				{
+					this.WMIResult = WMIResult;
+					wmiSlaveReady = true;
+				}
+			}
 		}
 
 		/// <summary>
@@ -225,7 +242,10 @@ namespace Troubleshooter
 					// OpenSubKey returns null for a sub-key that cannot be opened, and the nested
 					// call then throws; the registry-key section catches this as "Failed to
 					// enumerate".
-					WOutput += getKeyListing(rk.OpenSubKey(subKeys[subKeyCount]));
+					using(Microsoft.Win32.RegistryKey subKey = rk.OpenSubKey(subKeys[subKeyCount]))
+					{
+						WOutput += getKeyListing(subKey);
+					}
 				}
 			}
 
@@ -339,19 +359,23 @@ namespace Troubleshooter
 				{
 					try
 					{
-						Microsoft.Win32.RegistryKey PRK = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(WKey);
-						string[] subKeys = PRK.GetSubKeyNames();
-						for(int i=0; i < subKeys.Length; i++)
+						using(Microsoft.Win32.RegistryKey PRK = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(WKey))
 						{
-							Microsoft.Win32.RegistryKey kkk = PRK.OpenSubKey(subKeys[i]);
-							// Every sub-key needs both Description and InstalledDate values. A
-							// missing one throws, which stops the listing for the item and adds
-							// one "not found" block after any entries already written.
-							string key1v = kkk.GetValue("Description").ToString();
-							string key2v = kkk.GetValue("InstalledDate").ToString();
-							output = output + string.Format("Description: {0}\r\n", key1v);
-							output = output + string.Format("Installed Date: {0}\r\n", key2v);
-							output = output + string.Format("\r\n");
+							string[] subKeys = PRK.GetSubKeyNames();
+							for(int i=0; i < subKeys.Length; i++)
+							{
+								using(Microsoft.Win32.RegistryKey kkk = PRK.OpenSubKey(subKeys[i]))
+								{
+									// Every sub-key needs both Description and InstalledDate values. A
+									// missing one throws, which stops the listing for the item and adds
+									// one "not found" block after any entries already written.
+									string key1v = kkk.GetValue("Description").ToString();
+									string key2v = kkk.GetValue("InstalledDate").ToString();
+									output = output + string.Format("Description: {0}\r\n", key1v);
+									output = output + string.Format("Installed Date: {0}\r\n", key2v);
+									output = output + string.Format("\r\n");
+								}
+							}
 						}
 					}
 					catch(Exception)
@@ -389,8 +413,11 @@ namespace Troubleshooter
 				{
 					try
 					{
-						Microsoft.Win32.RegistryKey PRK = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(WKey);
-						string WObjectValue = PRK.GetValue(WObject).ToString();
+						string WObjectValue;
+						using(Microsoft.Win32.RegistryKey PRK = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(WKey))
+						{
+							WObjectValue = PRK.GetValue(WObject).ToString();
+						}
 
 						output = output + string.Format("Key: {0}\r\n", WKey);
 						output = output + string.Format("Object: {0}\r\n", WObject);
@@ -437,28 +464,38 @@ namespace Troubleshooter
 						// listing empty, and the display name is still printed.
 						if(WKeyType == "HKEY_LOCAL_MACHINE")
 						{
-							Microsoft.Win32.RegistryKey PRK = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(WKey);
-							WObjectValue += getKeyListing(PRK);
+							using(Microsoft.Win32.RegistryKey PRK = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(WKey))
+							{
+								WObjectValue += getKeyListing(PRK);
+							}
 						}
 						else if (WKeyType == "HKEY_CLASSES_ROOT")
 						{
-							Microsoft.Win32.RegistryKey PRK = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(WKey);
-							WObjectValue += getKeyListing(PRK);
+							using(Microsoft.Win32.RegistryKey PRK = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(WKey))
+							{
+								WObjectValue += getKeyListing(PRK);
+							}
 						}
 						else if (WKeyType == "HKEY_CURRENT_USER")
 						{
-							Microsoft.Win32.RegistryKey PRK = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(WKey);
-							WObjectValue += getKeyListing(PRK);
+							using(Microsoft.Win32.RegistryKey PRK = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(WKey))
+							{
+								WObjectValue += getKeyListing(PRK);
+							}
 						}
 						else if (WKeyType == "HKEY_USERS")
 						{
-							Microsoft.Win32.RegistryKey PRK = Microsoft.Win32.Registry.Users.OpenSubKey(WKey);
-							WObjectValue += getKeyListing(PRK);
+							using(Microsoft.Win32.RegistryKey PRK = Microsoft.Win32.Registry.Users.OpenSubKey(WKey))
+							{
+								WObjectValue += getKeyListing(PRK);
+							}
 						}
 						else if (WKeyType == "HKEY_CURRENT_CONFIG")
 						{
-							Microsoft.Win32.RegistryKey PRK = Microsoft.Win32.Registry.CurrentConfig.OpenSubKey(WKey);
-							WObjectValue += getKeyListing(PRK);
+							using(Microsoft.Win32.RegistryKey PRK = Microsoft.Win32.Registry.CurrentConfig.OpenSubKey(WKey))
+							{
+								WObjectValue += getKeyListing(PRK);
+							}
 						}
 						output = output + string.Format("Display Name: {0}\r\n", WDisplayName);
 						output = output + string.Format("Key Listing: {0}\r\n", WObjectValue);
@@ -580,8 +617,11 @@ namespace Troubleshooter
 				wmitxb = txb;
 				int count = 0;
 
-				wmiSlaveReady = false;
-				wmiSlaveThread = new Thread(new ThreadStart(this.WMISlaveProc));
+				lock(this)
+				{
+					wmiSlaveReady = false;
+					wmiSlaveThread = new Thread(new ThreadStart(this.WMISlaveProc));
+				}
 				wmiSlaveThread.Start();
 
 				// Polls once a second. With timeToLive 10, the loop sleeps at most 10 times, about
@@ -943,9 +983,16 @@ namespace Troubleshooter
 			OutputString = OutputString + string.Format("---------------------------------------------------------------------------\r\n");
 			OutputString = OutputString + string.Format("Path: {0}\r\n", strPath);
 			OutputString = OutputString + string.Format("{0}\r\n", WObjectValue);
-			// Directory.GetDirectories is not wrapped in a handler, so a folder that cannot be
-			// listed throws out of the recursion.
-			string[] dirs = Directory.GetDirectories(strPath);
+			// A folder whose subfolders cannot be listed is reported without them.
+			string[] dirs;
+			try
+			{
+				dirs = Directory.GetDirectories(strPath);
+			}
+			catch(Exception)
+			{
+				dirs = new string[0];
+			}
 			for(int a=0; a < dirs.Length; a++)
 			{
 				GetACLSRecursive(ref OutputString, dirs[a]);
