@@ -38,6 +38,11 @@ namespace MEC.NotificationServices
 
 		public void CreateInstance(string url)
 		{
+			if(_ntfSubsystem != null)
+			{
+				_ntfSubsystem.FreeInstance(_iInstance);
+			}
+
 			NotificationServices service = new NotificationServices();
 			_ntfSubsystem = service.GetNotifications();
 
