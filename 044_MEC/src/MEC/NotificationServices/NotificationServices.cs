@@ -131,7 +131,7 @@ namespace MEC.NotificationServices
 
                 // Lets get the RegKey that exists in our ini from our installation.
                 string regKey = null;
-                StringBuilder sfsmProps = new StringBuilder();
+                StringBuilder sfsmProps = new StringBuilder(1024);
                 GetPrivateProfileString ("registrykey", "antispamkey", null, sfsmProps, 1024, Path.Combine (_sProductPath, "registrykey.ini"));
                 regKey = sfsmProps.ToString();
 
@@ -158,10 +158,10 @@ namespace MEC.NotificationServices
 
                 if (EventLogConfigs == null)
                 {
-                    string settingsDir = ConfigurationManager.AppSettings["SettingsDir"];
-                    string filename = Path.Combine(settingsDir, "EventLogConfig.xml");
                     try
                     {
+                        string settingsDir = ConfigurationManager.AppSettings["SettingsDir"];
+                        string filename = Path.Combine(settingsDir, "EventLogConfig.xml");
                         using (FileStream fs = new FileStream(filename, FileMode.Open))
                         {
                             XmlSerializer serializer = new XmlSerializer(typeof(List<EventLogConfig>));
@@ -172,6 +172,14 @@ namespace MEC.NotificationServices
                     catch (FileNotFoundException)
                     {
                         // Lets accept this failure, and assume that event log from notification service is not to be used.
+                        EventLogConfigs = null;
+                    }
+                    catch (DirectoryNotFoundException)
+                    {
+                        EventLogConfigs = null;
+                    }
+                    catch (ArgumentNullException)
+                    {
                         EventLogConfigs = null;
                     }
                 }
