@@ -50,7 +50,7 @@ namespace MEC.NotificationServices
                             
                             // write to message object
                             message.Write(buff2);
-                            break; // buffer was holding all the contents of the stream
+                            continue; // keep reading until the stream reports no more bytes
                         }
                         
                         // write to message object
@@ -107,6 +107,7 @@ namespace MEC.NotificationServices
                 Trace.WriteLine("ERROR: Message: " + ex.Message, CATEGORY);
                 Trace.WriteLine("ERROR: Stack Trace: " + ex.StackTrace, CATEGORY);
                 Trace.WriteLine("ERROR: Source: " + ex.Source, CATEGORY);
+                throw;
             }
         }
 
