@@ -326,7 +326,12 @@ namespace MEC.NotificationServices
 			try
 			{
 				_lock.AcquireWriterLock(Timeout.Infinite);
+				Message msg = _msgInstances[iInstance] as Message;
 				_msgInstances.Remove(iInstance);
+				if (msg != null)
+				{
+					msg.Dispose();
+				}
 			}
 			finally
 			{
