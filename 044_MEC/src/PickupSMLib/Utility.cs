@@ -171,6 +171,7 @@ namespace MEC.NotificationServices
             catch
             {
                 /* some non-generic error occurred */
+                throw;
             }
             finally
             {
@@ -350,7 +351,7 @@ namespace MEC.NotificationServices
         {
             for (int i = 0; i < _months.Length; i++)
             {
-                if (month == _months[i])
+                if (String.Equals(month, _months[i], StringComparison.OrdinalIgnoreCase))
                     return i+1;
             }
             return -1;
