@@ -173,6 +173,7 @@ namespace MECSwitchBoard {
 		}
 		private static int CheckMSECAgents() {
 			bool agentEnabled = true;
+			if (pIE2kxBase == null) { Trace.WriteLine("Error: Exchange helper not loaded", CATEGORY); return ERROR; }
 			agentEnabled = pIE2kxBase.IsAgentEnabled("LandetroAvRoutingAgent");
 			Console.WriteLine("LandetroAvRoutingAgent" + "..." + string.Format("{0}", agentEnabled));
 			if (!agentEnabled) {

@@ -89,6 +89,14 @@ namespace BackEnd.Tests.SwitchBoard
 		}
 
 		[Fact]
+		public void CheckWithoutAnExchangeHelperEndsWithTheErrorCode()
+		{
+			// modexch 1 names no helper, so no agent can be asked
+			string output;
+			Assert.Equal(255, Run(1, "-msec -check", out output));
+		}
+
+		[Fact]
 		public void MissingHelperAssemblyEndsTheRunBeforeAnyCommand()
 		{
 			// modexch 4 names e2k10hlp, which the product does not ship: its load fails and is rethrown.
