@@ -202,7 +202,7 @@ namespace MEC.PatchService
             catch (Exception e)
             {
                 Trace.WriteLine("Exception during cpatchupdates(3): " + e, CATEGORY);
-                return;
+                throw;
             }
 
             return;
@@ -230,6 +230,7 @@ namespace MEC.PatchService
             catch (Exception e)
             {
                 Trace.WriteLine("Exception during cpatchupdates(4): " + e, CATEGORY);
+                throw;
             }
 
             return;
@@ -260,6 +261,7 @@ namespace MEC.PatchService
             catch (Exception e)
             {
                 Trace.WriteLine("Exception during cpatchupdates(7): " + e, CATEGORY);
+                throw;
             }
 
             return;

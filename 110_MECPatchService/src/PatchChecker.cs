@@ -68,7 +68,16 @@ namespace MEC.PatchService
 					throw new InvalidOperationException("Failed to initialize patch checking component");
 
 				int count = 0;
-				autoPatchCheck.CheckPatchUpdates(ctx.ProductID, ctx.BuildNumber, ref count);
+				try
+				{
+					autoPatchCheck.CheckPatchUpdates(ctx.ProductID, ctx.BuildNumber, ref count);
+				}
+				catch (Exception exc)
+				{
+					// no list to show: the check failed
+					Trace.WriteLine("Failed to check for new patches: " + exc.Message, CATEGORY);
+					count = 0;
+				}
 				for (uint i = 0; i < count; i++)
 				{
 					PATCHENTRY patchEntry = new PATCHENTRY();
