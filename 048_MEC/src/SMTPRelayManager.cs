@@ -327,7 +327,7 @@ namespace MEC
                 _processLock.AcquireReaderLock(TimeSpan.FromSeconds(5));
                 try
                 {
-                    Process process = Utils.FindSMTPRelayProcess(_smtpRelayExePath, _smtpRelayWorkDir);
+                    using (Process process = Utils.FindSMTPRelayProcess(_smtpRelayExePath, _smtpRelayWorkDir))
                     
                     if (process != null && !process.HasExited)
                     {
