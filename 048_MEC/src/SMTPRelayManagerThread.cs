@@ -294,9 +294,11 @@ namespace MEC
                     {
                         Trace.WriteLine("SMTP Relay did not exit gracefully, killing process...", _cat);
                         _smtpRelayProcess.Kill();
+                        _smtpRelayProcess.WaitForExit();
                     }
 
                     Log.Info("Stopped SMTP Relay process with PID: " + _smtpRelayProcess.Id);
+                    _smtpRelayProcess.Dispose();
                     _smtpRelayProcess = null;
                     return true;
                 }
@@ -388,6 +390,11 @@ namespace MEC
                 // Check if our process is still running
                 if (_smtpRelayProcess == null || _smtpRelayProcess.HasExited)
                 {
+                    if (_smtpRelayProcess != null)
+                    {
+                        _smtpRelayProcess.Dispose();
+                        _smtpRelayProcess = null;
+                    }
                     // First check for any other existing process before starting a new one
                     _smtpRelayProcess = FindExistingSMTPRelayProcess();
 
