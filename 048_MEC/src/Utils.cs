@@ -66,7 +66,7 @@ namespace MEC
                             catch (ArgumentException)
                             {
                                 // Process ended between query and GetProcessById
-                                break;
+                                continue;
                             }
                         }
                     }
@@ -109,7 +109,7 @@ namespace MEC
                                 catch (ArgumentException)
                                 {
                                     // Process ended between query and GetProcessById
-                                    break;
+                                    continue;
                                 }
                             }
                         }
