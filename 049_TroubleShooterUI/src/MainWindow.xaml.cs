@@ -49,6 +49,7 @@ namespace TroubleShooter.UI
 
                 MessageBox.Show(reason, "LANDETRO LogCollector", MessageBoxButton.OK, MessageBoxImage.Warning);
                 Application.Current.Shutdown();
+                return;
             }
 
             // Pages reach this model through WizardStatics, so it must exist before the first page
