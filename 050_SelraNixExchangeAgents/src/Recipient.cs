@@ -64,7 +64,10 @@ namespace SelraNix.ExchangeAgents
             int nameIndex = rawEntry.IndexOf(':');
 
             string address = rawEntry.Substring(nameIndex + 1);
-            address = address.Trim(new char[] { ']' });
+            if (address.EndsWith("]"))
+            {
+                address = address.Substring(0, address.Length - 1);
+            }
 
             Recipient rcpt = null;
             switch (rawEntry[1])
@@ -94,6 +97,8 @@ namespace SelraNix.ExchangeAgents
                     rcpt.Response = RecipientResponse.RejectsMessage;
                     break;
             }
+
+            rcpt._modified = false;
 
             rcpt.Id = int.Parse(rawEntry.Substring(3, nameIndex - 3));
 
