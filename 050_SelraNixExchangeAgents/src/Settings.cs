@@ -260,7 +260,18 @@ namespace SelraNix.ExchangeAgents
                                     int.TryParse((string)rawMajor, out majorVersion);
                                 }
 
-                                if (majorVersion == 2)
+                                int buildVersion = -1;
+                                object rawBuild = key.GetValue("MsiBuildMajor");
+                                if (rawBuild is int)
+                                {
+                                    buildVersion = (int)rawBuild;
+                                }
+                                else if (rawBuild is string)
+                                {
+                                    int.TryParse((string)rawBuild, out buildVersion);
+                                }
+
+                                if (majorVersion == 2 && buildVersion >= minVersion.Build)
                                 {
                                     return true;
                                 }
