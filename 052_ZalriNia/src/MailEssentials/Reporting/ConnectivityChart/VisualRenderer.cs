@@ -58,45 +58,57 @@ namespace MailEssentials.Reporting.ConnectivityChart
 
         public void Save(FrameworkElement element, string bitmapFormat, Stream targetStream, double dpi = DefaultDpi)
         {
-            // Wrap element in a Grid
-            Grid container = new Grid
+            // Wrap a detached element in a Grid
+            FrameworkElement source = element;
+            Grid container = null;
+            if (element.Parent == null)
             {
-                Width = element.Width,
-                Height = element.Height,
-                Background = new SolidColorBrush(Colors.White)
-            };
-            container.Children.Add(element);
-            container.UpdateLayout();
-            element = container;
-            
-            bitmapFormat = bitmapFormat.TrimStart(new[] { '.' });
-            Func<BitmapEncoder> encoderFactory;
-            if (!BitmapEncoders.TryGetValue(bitmapFormat, out encoderFactory))
-                throw new InvalidOperationException("The specified extension, \""
-                    + bitmapFormat + "\", is not recognized as a valid bitmap format.");
-            BitmapEncoder encoder = encoderFactory();
-           
-            double ratio = dpi / DefaultDpi;
-            RenderTargetBitmap targetBitmap = new RenderTargetBitmap(
-                (int)(element.Width * ratio),
-                (int)(element.Height * ratio),
-                dpi, dpi,PixelFormats.Pbgra32);
+                container = new Grid
+                {
+                    Width = element.Width,
+                    Height = element.Height,
+                    Background = new SolidColorBrush(Colors.White)
+                };
+                container.Children.Add(element);
+                container.UpdateLayout();
+                element = container;
+            }
+            try
+            {
+                bitmapFormat = bitmapFormat.TrimStart(new[] { '.' });
+                Func<BitmapEncoder> encoderFactory;
+                if (!BitmapEncoders.TryGetValue(bitmapFormat, out encoderFactory))
+                    throw new InvalidOperationException("The specified extension, \""
+                        + bitmapFormat + "\", is not recognized as a valid bitmap format.");
+                BitmapEncoder encoder = encoderFactory();
+               
+                double ratio = dpi / DefaultDpi;
+                RenderTargetBitmap targetBitmap = new RenderTargetBitmap(
+                    (int)(element.Width * ratio),
+                    (int)(element.Height * ratio),
+                    dpi, dpi,PixelFormats.Pbgra32);
 
-            // Draw a white background rectangle first.
-            Size shadowSize = new Size(
-                targetBitmap.Width,
-                targetBitmap.Height
-            );
+                // Draw a white background rectangle first.
+                Size shadowSize = new Size(
+                    targetBitmap.Width,
+                    targetBitmap.Height
+                );
 
-            DrawingVisual shadowVisual = new DrawingVisual();
-            using (DrawingContext context = shadowVisual.RenderOpen())
-                context.DrawRectangle(Brushes.White, null, new Rect(shadowSize));
+                DrawingVisual shadowVisual = new DrawingVisual();
+                using (DrawingContext context = shadowVisual.RenderOpen())
+                    context.DrawRectangle(Brushes.White, null, new Rect(shadowSize));
 
-            targetBitmap.Render(shadowVisual);
-            targetBitmap.Render(element);
-            
-            encoder.Frames.Add(BitmapFrame.Create(targetBitmap));
-            encoder.Save(targetStream);
+                targetBitmap.Render(shadowVisual);
+                targetBitmap.Render(element);
+                
+                encoder.Frames.Add(BitmapFrame.Create(targetBitmap));
+                encoder.Save(targetStream);
+            }
+            finally
+            {
+                if (container != null)
+                    container.Children.Remove(source);
+            }
         }
         
         #endregion
