@@ -202,10 +202,12 @@ namespace MEC.Cassini.Launcher
 
 		private void PerformInitialRequest(string url)
 		{
-			WebClient req = new WebClient();
-			// The returned stream is never read; opening it is enough to make the server handle
-			// the first request.
-			req.OpenRead(url);
+			using (WebClient req = new WebClient())
+			{
+				// The returned stream is never read; opening it is enough to make the server handle
+				// the first request.
+				req.OpenRead(url).Close();
+			}
 		}
 
 		private void StartIE(string url)
