@@ -85,6 +85,7 @@ namespace MEC.Reporting.UI
         {
             stringsProvider.BeginInit();
             stringsProvider.EndInit();
+            base.OnInit(e);
         }
 
         protected void Page_Load(object sender, EventArgs e)
@@ -459,6 +460,9 @@ namespace MEC.Reporting.UI
                         catch (System.Exception cx)
                         {
                             System.Diagnostics.Trace.WriteLine("View Report Failed " + cx, "Reporting");
+                            lbError.Text = stringsProvider.GetString("/ReportList_aspx.ViewReportFailed");
+                            BtnGetCustomReport.Enabled = true;
+                            BtnGetCustomReport.ForeColor = System.Drawing.Color.Black;
                         }
                     }
                     else
@@ -651,7 +655,7 @@ namespace MEC.Reporting.UI
                         customReport.FilterValues.Date.DateRange = (FILTER_RANGE)int.Parse(DdlDateRange.SelectedValue);
                         if (customReport.FilterValues.Date.DateRange == FILTER_RANGE.custom)
                     {
-                            if (TxtRdpToDate.SelectedDate.Value < TxtRdpFromDate.SelectedDate.Value)
+                            if (!TxtRdpToDate.SelectedDate.HasValue || !TxtRdpFromDate.SelectedDate.HasValue || TxtRdpToDate.SelectedDate.Value < TxtRdpFromDate.SelectedDate.Value)
                         {
                             lbError.Text = stringsProvider.GetString("/ReportList_aspx.dateCompareValidatorErr");
                             return false;
