@@ -245,12 +245,12 @@ namespace MEC.Reporting.UI
                         lblTotalInternal.Text = retrievedRerport.InternalCount.ToString();
                         lblTotalInternalPercentage.Text = string.Format(StringsProvider1.GetString("/MIChart_aspx.PercentageContacts"),
                             retrievedRerport.InternalCountPercentage);
-                        lblTopInternal.Text = retrievedRerport.TopInternalContact;
+                        lblTopInternal.Text = Server.HtmlEncode(retrievedRerport.TopInternalContact);
                         lblTopInternalCount.Text = retrievedRerport.TopInternalCount.ToString();
                         lblTotalExternal.Text = retrievedRerport.ExternalCount.ToString();
                         lblTotalExternalPercentage.Text = string.Format(StringsProvider1.GetString("/MIChart_aspx.PercentageContacts"),
                             retrievedRerport.ExternalCountPercentage);
-                        lblTopExternal.Text = retrievedRerport.TopExternalContact;
+                        lblTopExternal.Text = Server.HtmlEncode(retrievedRerport.TopExternalContact);
                         lblTopExternalCount.Text = retrievedRerport.TopExternalCount.ToString();
                         imgChart.Visible = true;
                     }
