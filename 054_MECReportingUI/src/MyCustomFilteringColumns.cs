@@ -84,7 +84,9 @@ namespace MEC.Reporting.UI
 
         public override GridColumn Clone()
         {
-            return Owner.Columns[3];
+            MyCustomFilteringColumns res = new MyCustomFilteringColumns();
+            res.CopyBaseProperties(this);
+            return res;
            
         }
     }

@@ -71,6 +71,15 @@ namespace Telerik.Web.UI
 
         public virtual GridColumn Clone() { return (GridColumn)MemberwiseClone(); }
 
+        /// <summary>Copies the settings of another column into this one (a Clone override's new column).</summary>
+        public virtual void CopyBaseProperties(GridColumn fromColumn)
+        {
+            for (Type t = GetType(); t != null; t = t.BaseType)
+                if (t.IsInstanceOfType(fromColumn))
+                    foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                        f.SetValue(this, f.GetValue(fromColumn));
+        }
+
         /// <summary>Fills a cell of an item that was just created (templates, buttons, controls).</summary>
         public virtual void InitializeCell(TableCell cell, int columnIndex, GridItem inItem)
         {
