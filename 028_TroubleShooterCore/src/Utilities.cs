@@ -134,7 +134,7 @@ namespace TroubleShooter.Core
                 object obj = null;
                 XmlSerializer xmlSerializer = new XmlSerializer(type);
 
-                using (FileStream reader = new FileStream(fullPath, FileMode.Open))
+                using (FileStream reader = new FileStream(fullPath, FileMode.Open, FileAccess.Read))
                 {
                     obj = xmlSerializer.Deserialize(reader);
                 }
