@@ -1,6 +1,7 @@
 namespace TroubleShooter.Core.Actions
 {
     using System;
+    using Action = TroubleShooter.Core.Models.Action;
     using System.Collections.ObjectModel;
     using System.DirectoryServices;
     using System.DirectoryServices.ActiveDirectory;
