@@ -123,6 +123,7 @@ namespace MailEssentials.Installer.UX.Core
                     {
                         Log.Warn("Content host not found, initializing a new one");
                         contentHost = new ContentControl();
+                        contentHost.Name = "contentHost";
                         ((Panel)_viewHost.Content).Children.Add(contentHost);
                     }
 
@@ -169,6 +170,7 @@ namespace MailEssentials.Installer.UX.Core
                 catch (Exception e)
                 {
                     Log.Error("Exception: {0}", e);
+                    throw;
                 }
             }
             else
@@ -180,6 +182,7 @@ namespace MailEssentials.Installer.UX.Core
                 {
                     Log.Warn("Content host not found, initializing a new one");
                     contentHost = new ContentControl();
+                    contentHost.Name = "contentHost";
                     ((Panel) _viewHost.Content).Children.Add(contentHost);
                 }
 
