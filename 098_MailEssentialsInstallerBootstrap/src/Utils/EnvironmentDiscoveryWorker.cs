@@ -614,6 +614,7 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.Utils
                     if (!int.TryParse(sb.ToString(), out mesbinding))
                     {
                         _log.Info("Could not convert smtpsvc instance value to a number [{0}]", sb);
+                        mesbinding = -1;
                     }
                 }
             }
