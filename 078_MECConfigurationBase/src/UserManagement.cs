@@ -120,11 +120,15 @@ namespace MEC.Configuration.Base
                 }
                 else
                 {
-                    // A new SID gets a fresh list holding the array's entries as given. A null
-                    // array throws, here in AddRange or above in the foreach, and the catch
+                    // A new SID gets a fresh list holding the array's entries that validateRole
+                    // accepts, each once. A null array throws in either foreach, and the catch
                     // returns false.
                     List<string> roleList = new List<string>();
-                    roleList.AddRange(role);
+                    foreach (string r in role)
+                    {
+                        if (validateRole(r) && !roleList.Contains(r))
+                            roleList.Add(r);
+                    }
                     UserList.Add(new User(ssid, roleList));
                 }
 
@@ -193,9 +197,9 @@ namespace MEC.Configuration.Base
         {
             int index = ContainsKey(sid);
 
-            // False when the SID is unknown or the role is not held. List.Remove drops only the
-            // first matching name, and Locked is not checked here.
-            return index >= 0 && UserList[index].RoleName.Remove(role);
+            // False when the SID is unknown, the entry is locked or the role is not held.
+            // List.Remove drops only the first matching name.
+            return index >= 0 && !UserList[index].Locked && UserList[index].RoleName.Remove(role);
         }
 
         /// <summary>
