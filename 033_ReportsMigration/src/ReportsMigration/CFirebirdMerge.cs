@@ -490,9 +490,10 @@ using System.Diagnostics;
 
                 mngScope.Connect();
 
-                ManagementObjectSearcher prcObj = new ManagementObjectSearcher(mngScope, objQuery);
-
-                IEnumerable<object> matchingResult = prcObj.Get()
+                using (ManagementObjectSearcher prcObj = new ManagementObjectSearcher(mngScope, objQuery))
+                using (ManagementObjectCollection results = prcObj.Get())
+                {
+                IEnumerable<object> matchingResult = results
                                                           .Cast<ManagementObject>()
                                                           .Where(q => q.GetPropertyValue("Name").ToString().ToLowerInvariant().Equals(queuePath))
                                                           .Select(q => q.GetPropertyValue("MessagesInQueue"));
@@ -503,6 +504,7 @@ using System.Diagnostics;
                     {
                         return Convert.ToInt32(result);
                     }
+                }
                 }
             }
 
