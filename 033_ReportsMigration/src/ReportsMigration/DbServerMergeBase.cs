@@ -84,7 +84,7 @@ namespace ReportsMigration
                             string internalSender = string.Empty;
                             StringBuilder recipientString = new StringBuilder();
                             timer.Restart();
-                            foreach (EmailUser emailUser in dicEmailUsers[uniqueId])
+                            foreach (EmailUser emailUser in dicEmailUsers.ContainsKey(uniqueId) ? dicEmailUsers[uniqueId] : new List<EmailUser>())
                             {
                                 if ((emailUser.Type == EmailUserType.EmailSender || emailUser.Type == EmailUserType.IISSender))
                                 {
