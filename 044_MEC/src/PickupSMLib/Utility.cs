@@ -341,7 +341,7 @@ namespace MEC.NotificationServices
                 return 0;
             for (int i = 0; i < _oldTZs.Length; i++)
             {
-                if (tz == _oldTZs[i].sName)
+                if (String.Equals(tz, _oldTZs[i].sName, StringComparison.OrdinalIgnoreCase))
                     return _oldTZs[i].tzhour;
             }
             return -1;
