@@ -314,6 +314,7 @@ namespace MEC
                         if (!processByIdentification.WaitForExit(5000))
                         {
                             processByIdentification.Kill();
+                            processByIdentification.WaitForExit();
                         }
                         Log.Info("Stopped additional SMTP Relay process with PID: " + processByIdentification.Id);
                         return true;
