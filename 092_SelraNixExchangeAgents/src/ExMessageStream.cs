@@ -84,6 +84,9 @@ namespace SelraNix.ExchangeAgents
                 // append to the closed one.
                 WriteStream = null;
 
+                if (ReadStream != null)
+                    ReadStream.Close();
+
                 // The read stream is reopened so that later reads start at the beginning and see
                 // the committed content.
                 if (m_mailitem != null)
@@ -199,7 +202,7 @@ namespace SelraNix.ExchangeAgents
             // counted.
             pstatstg.cbSize = ReadStream.Length;
             pstatstg.grfMode = 2;	//STGM_READ				
-            pstatstg.grfLocksSupported = 2; //LOCK_EXCLUSIVE
+            pstatstg.grfLocksSupported = 0;
         }
 
         public void UnlockRegion( long libOffset, long cb, int dwLockType )
