@@ -162,6 +162,7 @@ namespace MEC.ExchangeAgents.Base
 			m_write.Flush();
 			m_write.Close();
 			m_write = null;
+			m_stream.Close();
 			m_stream = OpenRead();
 		}
 	}
