@@ -243,6 +243,11 @@ namespace SelraNix.ExchangeAgents
 						{
 							hr = (uint)ec.ErrorCode;
 						} 
+						catch( Exception e ) 
+						{
+							Trace.WriteLine( "error Uninitializing Scan Engine...EXCEPTION[0]: "+ e.Message, CATEGORY );
+							hr = (uint)ErrorCodes.E_FAIL;
+						}
 
 						try
 						{
@@ -327,7 +332,7 @@ namespace SelraNix.ExchangeAgents
 
                 Trace.WriteLine( "Restarting Scan Engine...", CATEGORY ); 
                 hr = initScanEngine( nScanEngineUsn );
-                if( FAILED( hr ) )
+                if( FAILED( hr ) && getScanEngine( out nScanEngineContext, out nScanEngineUsn ) == null )
                 {
                     Trace.WriteLine( "error Restarting Scan Engine...FAILED: "+ hr.ToString("X"), CATEGORY ); 
                     return hr; 
@@ -372,14 +377,17 @@ namespace SelraNix.ExchangeAgents
 
                 Trace.WriteLine( "Restarting Scan Engine...", CATEGORY ); 
 
-				hr = uninitScanEngine();
+				lock(m_LockScanEngine)
+				{
+					hr = ( m_ulScanEngineUsn == nScanEngineUsn ) ? uninitScanEngine() : 0;
+				}
 				if( FAILED(hr) ) 
 				{
 					Trace.WriteLine( "Uninit scan engine...FAILED "+ hr.ToString("X"), CATEGORY );
 				}
 
                 hr = initScanEngine( nScanEngineUsn );
-                if( FAILED(hr) )
+                if( FAILED(hr) && getScanEngine( out nScanEngineContext, out nScanEngineUsn ) == null )
                 {
                     Trace.WriteLine( "error Restarting Scan Engine...FAILED "+ hr.ToString("X"), CATEGORY ); 
                 }
