@@ -272,6 +272,11 @@ namespace SelraNix.ExchangeAgents
 						{
 							hr = (uint)ec.ErrorCode;
 						} 
+						catch( Exception e ) 
+						{
+							Trace.WriteLine( "error Uninitializing Scan Engine...EXCEPTION[0]: "+ e.Message, CATEGORY );
+							hr = (uint)ErrorCodes.E_FAIL;
+						}
 
 						try
 						{
