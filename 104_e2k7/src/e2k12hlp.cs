@@ -114,8 +114,8 @@ namespace e2k7
 
     private Collection<PSObject> InvokeCommandLocal(string cmd)
 	{		
-		RunspaceInvoke invoker = new RunspaceInvoke();
-		return invoker.Invoke(cmd);
+		using (RunspaceInvoke invoker = new RunspaceInvoke())
+			return invoker.Invoke(cmd);
 	}
 	
 	public bool IsAgentEnabled(string strAgentIdentity)
