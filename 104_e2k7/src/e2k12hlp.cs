@@ -774,6 +774,7 @@ namespace e2k7
 
                     script.Append("if (-not (Get-ManagementRoleAssignment 'LANDETRO_MRA_UMP' -ErrorAction SilentlyContinue)) { New-ManagementRoleAssignment -Name 'LANDETRO_MRA_UMP' -Role ApplicationImpersonation -User '" + escUser + "' -CustomRecipientWriteScope 'LANDETRO_MA_UMP' }; ");
                     script.Append("Remove-PSSession $sess; ");
+                    script.Insert(0, "$ErrorActionPreference = 'Stop'; try { ").Append(" } catch { [Console]::Error.WriteLine($_.ToString()); exit 1 }");
 
                     ProcessStartInfo psi = new ProcessStartInfo();
                     psi.FileName = "powershell.exe";
@@ -790,19 +791,25 @@ namespace e2k7
                             return false;
                         }
 
-                        string stdout;
-                        string stderr;
+                        string stdout = null;
+                        string stderr = null;
                         using (StreamReader so = proc.StandardOutput)
                         using (StreamReader se = proc.StandardError)
                         {
-                            stdout = so.ReadToEnd();
-                            stderr = se.ReadToEnd();
+                            System.Threading.Thread outThread = new System.Threading.Thread(() => { stdout = so.ReadToEnd(); });
+                            System.Threading.Thread errThread = new System.Threading.Thread(() => { stderr = se.ReadToEnd(); });
+                            outThread.Start();
+                            errThread.Start();
 
                             if (!proc.WaitForExit(30000))
                             {
                                 try { proc.Kill(); } catch { }
+                                outThread.Join();
+                                errThread.Join();
                                 return false;
                             }
+                            outThread.Join();
+                            errThread.Join();
                         }
 
                         Trace.WriteLine("External EMS stdout: " + stdout, CATEGORY);
