@@ -184,6 +184,7 @@ namespace e2k7
 		catch(Exception x) 
 		{ 
 			Trace.WriteLine("error: RegisterAgent exception: " + x.Message, CATEGORY );	
+			throw;
 		}
 	}
 	
@@ -204,11 +205,13 @@ namespace e2k7
 			catch(System.Management.Automation.CmdletInvocationException ex)
 			{
 				Trace.WriteLine("error: CmdletInvocationException: " + ex.ToString(), CATEGORY );	
+				throw;
 			}
 		}
 		catch(Exception x) 
 		{ 
 			Trace.WriteLine("error: UnregisterAgent exception: " + x.Message, CATEGORY );	
+			throw;
 		}
 	}
 	
