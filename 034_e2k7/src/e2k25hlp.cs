@@ -303,6 +303,7 @@ namespace e2k7
 				catch (Exception ex2)
 				{
 					Trace.WriteLine("error: UnregisterAgent external EMS exception: " + ex2.Message, CATEGORY);
+					throw;
 				}
 			}
 		}
