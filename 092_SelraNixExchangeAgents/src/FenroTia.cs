@@ -94,7 +94,8 @@ namespace SelraNix.ExchangeAgents
 
 				if (!m_settings.IsCSIntitialized)
 				{
-					ArchiveMailBefore(e.MailItem.GetMimeReadStream(), 1, e);
+					using (System.IO.Stream mime = e.MailItem.GetMimeReadStream())
+						ArchiveMailBefore(mime, 1, e);
 					Trace.WriteLine(@"error: CS not running. Please make sure that 'LANDETRO MailEssentials Managed Attentdant Service' is running.", CATEGORY);
 					return;
 				}
@@ -105,7 +106,8 @@ namespace SelraNix.ExchangeAgents
                 if ( SkipMailConnectorWhitelist(e.MailItem) == true )
                 {
                     Trace.WriteLine("Connector white listed, skipping scanning", CATEGORY);
-                    ArchiveMailBefore(e.MailItem.GetMimeReadStream(), 1, e);
+                    using (System.IO.Stream mime = e.MailItem.GetMimeReadStream())
+                        ArchiveMailBefore(mime, 1, e);
                     return;
                 }
                     
@@ -113,7 +115,8 @@ namespace SelraNix.ExchangeAgents
                 if ( IsJournalingMessage(e.MailItem.Message) == true )
                 {
                     Trace.WriteLine("Journing message, skipping scanning", CATEGORY);
-                    ArchiveMailBefore(e.MailItem.GetMimeReadStream(), 1, e);
+                    using (System.IO.Stream mime = e.MailItem.GetMimeReadStream())
+                        ArchiveMailBefore(mime, 1, e);
                     return;
                 }
 
@@ -121,10 +124,12 @@ namespace SelraNix.ExchangeAgents
                 if (e.MailItem.Message.TnefPart != null && m_settings.IsHubTransportServer == true)
                 {
                     Trace.WriteLine("Using MailRoute", CATEGORY);
-                    ArchiveMailBefore(e.MailItem.GetMimeReadStream(), 1, e);
+                    using (System.IO.Stream mime = e.MailItem.GetMimeReadStream())
+                        ArchiveMailBefore(mime, 1, e);
                     bool bDeleteFromSource;
                     ProcessMailRouteMessage(source, e, out bDeleteFromSource);
-                    ArchiveMailAfter(e.MailItem.GetMimeReadStream(), 1, e);
+                    using (System.IO.Stream mime = e.MailItem.GetMimeReadStream())
+                        ArchiveMailAfter(mime, 1, e);
 
                     if (bDeleteFromSource == true)
                     {
@@ -134,7 +139,8 @@ namespace SelraNix.ExchangeAgents
                     }
                 }
 
-                ArchiveMailBefore(e.MailItem.GetMimeReadStream(), 1, e);
+                using (System.IO.Stream mime = e.MailItem.GetMimeReadStream())
+                    ArchiveMailBefore(mime, 1, e);
 
                 // If message has a rule action ticket of skip scanning for spam rules then skip spam scanning
                 if (SkipMailSpam(e.MailItem.Message) == true)
@@ -258,6 +264,7 @@ namespace SelraNix.ExchangeAgents
 				if (ItemSourceContext.FAILED(hResult))
 				{
 					Trace.WriteLine("error: Failed to scan mail: " + hResult.ToString("X"), CATEGORY);
+                    stm.Position = 0;
                     ArchiveMailFailed(e.MailItem, e.MailItem.MimeStreamLength, stm, 1, e);
 					return;
 				}
@@ -371,7 +378,8 @@ namespace SelraNix.ExchangeAgents
                     }
 				}
 
-				ArchiveMailAfter(e.MailItem.GetMimeReadStream(), 1, e);
+				using (System.IO.Stream mime = e.MailItem.GetMimeReadStream())
+					ArchiveMailAfter(mime, 1, e);
 
 				if ((flags & CoreFlags.RemoveFromQueue) == CoreFlags.RemoveFromQueue)
 				{
@@ -546,7 +554,8 @@ namespace SelraNix.ExchangeAgents
 				catch (Exception ex) { Trace.WriteLine("error: Exception: " + ex.Message, CATEGORY); }
 			}
 			RenameMessageIDHeader(mailitem);
-			ArchiveMail(m_settings.FailedMailPath, mailitem.GetMimeReadStream(), StreamLength, pPropertyBag, "src" + source + "_failed", e);
+			using (System.IO.Stream mime = mailitem.GetMimeReadStream())
+				ArchiveMail(m_settings.FailedMailPath, mime, StreamLength, pPropertyBag, "src" + source + "_failed", e);
 		}
 		
 		/// <summary>
@@ -644,7 +653,8 @@ namespace SelraNix.ExchangeAgents
 			{
 				if (stm != null)
 				{
-					FileStream objDestFS = new FileStream(szFileName, FileMode.Create, FileAccess.Write);
+					using (FileStream objDestFS = new FileStream(szFileName, FileMode.Create, FileAccess.Write))
+					{
 
                     if(write_xsendrec == true)
                     {
@@ -667,6 +677,7 @@ namespace SelraNix.ExchangeAgents
 						objDestFS.Write(arrBuffer, 0, read);
 					}
 					objDestFS.Close();
+					}
                    
 				}
 			}
