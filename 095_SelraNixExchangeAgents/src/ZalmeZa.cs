@@ -190,7 +190,8 @@ namespace SelraNix.ExchangeAgents
 
                 if (bStatus.ShouldScan == true && bStatus.ScanSucceeded == true)
                 {
-                    ArchiveMailAfter(e.MailItem.GetMimeReadStream(), bStatus.SourceId, e);
+                    using (System.IO.Stream mime = e.MailItem.GetMimeReadStream())
+                        ArchiveMailAfter(mime, bStatus.SourceId, e);
                 }
             }
             catch (Exception ex)
@@ -272,7 +273,8 @@ namespace SelraNix.ExchangeAgents
                     return;
                 }
 
-                ArchiveMailBefore(e.MailItem.GetMimeReadStream(), sourceid, e);
+                using (System.IO.Stream mime = e.MailItem.GetMimeReadStream())
+                    ArchiveMailBefore(mime, sourceid, e);
                 scanStatus.ShouldScan = true;
                 scanStatus.SourceId = sourceid;
 
@@ -344,6 +346,7 @@ namespace SelraNix.ExchangeAgents
                     else
                     {
                         Trace.WriteLine("error: invalid sourceid " + sourceid, CATEGORY);
+                        ms_psb.Position = 0;
                         ArchiveMailFailed(e.MailItem, e.MailItem.MimeStreamLength, ms_psb, 1, e);
                         return;
                     }
@@ -359,6 +362,7 @@ namespace SelraNix.ExchangeAgents
                 if (ItemSourceContext.FAILED(result))
                 {
                     Trace.WriteLine("error: Failed to scan mail: " + result.ToString("X"), CATEGORY);
+                    ms_psb.Position = 0;
                     ArchiveMailFailed(e.MailItem, e.MailItem.MimeStreamLength, ms_psb, sourceid, e);
                 }
                 else
@@ -457,7 +461,8 @@ namespace SelraNix.ExchangeAgents
             }
 
             RenameMessageIDHeader(mailitem);
-            ArchiveMail(m_settings.FailedMailPath, mailitem.GetMimeReadStream(), StreamLength, pPropertyBag, "src" + source + "_failed", e);
+            using (System.IO.Stream mime = mailitem.GetMimeReadStream())
+                ArchiveMail(m_settings.FailedMailPath, mime, StreamLength, pPropertyBag, "src" + source + "_failed", e);
         }
 
         void ArchiveMailBefore(Stream pMailMsg, uint source, QueuedMessageEventArgs e)
@@ -566,7 +571,8 @@ namespace SelraNix.ExchangeAgents
                 if (stm != null)
                 {
                     
-                    FileStream fsr = new FileStream(szFileName, FileMode.Create, FileAccess.Write);
+                    using (FileStream fsr = new FileStream(szFileName, FileMode.Create, FileAccess.Write))
+                    {
                     if (write_xsendrec)
                     {
                         StreamWriter sw = new StreamWriter(fsr);
@@ -588,6 +594,7 @@ namespace SelraNix.ExchangeAgents
                         fsr.Write(buffer, 0, bytesRead);
                     }
                     fsr.Close();
+                    }
                 }
             }
             catch (Exception ex)
