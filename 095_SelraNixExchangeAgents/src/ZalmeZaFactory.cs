@@ -81,6 +81,8 @@ namespace SelraNix.ExchangeAgents
 			catch (Exception e)
 			{
 				Trace.WriteLine("FATAL ZalmeZaFactory::Settings.Init FAILED: " + e.ToString(), CATEGORY);
+				m_itemsourcecontext2.uninitItemSourceContext();
+				m_itemsourcecontext4.uninitItemSourceContext();
 				try { Trace.Flush(); } catch {}
 				throw;
 			}
