@@ -22,9 +22,18 @@ namespace MEC.ExchangeAgents
         {
             Trace.WriteLine("LandetroAvRoutingAgentFactory::LandetroAvRoutingAgentFactory()", CATEGORY);
             init_item_ctx();
-            m_settings.Init();
-            m_settings.Alk = Guid.NewGuid().ToString();
-            m_assemblyResolver.Init(m_settings.InstallationPath);
+            try
+            {
+                m_settings.Init();
+                m_settings.Alk = Guid.NewGuid().ToString();
+                m_assemblyResolver.Init(m_settings.InstallationPath);
+            }
+            catch
+            {
+                m_itemsourcecontext151.uninitItemSourceContext();
+                m_itemsourcecontext154.uninitItemSourceContext();
+                throw;
+            }
             Trace.WriteLine("Session ALK: " + m_settings.Alk, CATEGORY);
         }
 
