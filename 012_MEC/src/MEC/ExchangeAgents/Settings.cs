@@ -38,6 +38,8 @@ namespace MEC.ExchangeAgents
         #region static members
         private static Object m_LockProductPath = new Object();
         private static bool m_bProductPathIntitialized = false;
+        private static string m_strSharedProductPath = "";
+        private static Object m_LockStaticInit = new Object();
         #endregion
 
         #region Properties
@@ -114,10 +116,11 @@ namespace MEC.ExchangeAgents
                 return;
             }
 
+            ConfigurationServices.IRule exchenv_rule = null;
             try
             {
                 Trace.WriteLine("Reading exchange environment rule", CATEGORY);
-                ConfigurationServices.IRule exchenv_rule = ruleDb.Read("Rule://exchenv/exchenv");
+                exchenv_rule = ruleDb.Read("Rule://exchenv/exchenv");
 
                 Trace.WriteLine("Reading edge server status", CATEGORY);
                 m_bIsEdgeServer = (System.Boolean)exchenv_rule.GetValue(
@@ -137,6 +140,7 @@ namespace MEC.ExchangeAgents
             catch (Exception e)
             {
                 Trace.WriteLine("error: read_cs(): " + e.ToString(), CATEGORY);
+                if (exchenv_rule != null) exchenv_rule.Close();
             }
         }
 
@@ -167,6 +171,7 @@ namespace MEC.ExchangeAgents
         {
             try
             {
+                lock (m_LockStaticInit)
                 if (!m_remoting_initiazed)
                 {
                     m_remoting_initiazed = true;
@@ -211,6 +216,7 @@ namespace MEC.ExchangeAgents
         {
             try
             {
+                lock (m_LockStaticInit)
                 if (!m_diagnostic_initiazed)
                 {
                     m_diagnostic_initiazed = true;
@@ -219,7 +225,8 @@ namespace MEC.ExchangeAgents
                         StreamReader sr = new StreamReader(file);
                         XmlDocument doc1 = new XmlDocument();
                         doc1.XmlResolver = null;
-                        doc1.Load(sr);
+                        using (sr)
+                            doc1.Load(sr);
 
                         // set up trace listeners
                         XPathDocument doc = new XPathDocument(file);
@@ -289,10 +296,11 @@ namespace MEC.ExchangeAgents
                 {
                     if (!m_bProductPathIntitialized)
                     {
-                        m_strProductPath = appSettings.Settings["ProductPath"].Value;
-                        m_strProductPath = m_strProductPath.TrimEnd(backslash);
+                        m_strSharedProductPath = appSettings.Settings["ProductPath"].Value;
+                        m_strSharedProductPath = m_strSharedProductPath.TrimEnd(backslash);
                         m_bProductPathIntitialized = true;
                     }
+                    m_strProductPath = m_strSharedProductPath;
                 }
 
                 Trace.WriteLine("Product path: " + m_strProductPath, CATEGORY);
