@@ -83,8 +83,8 @@ namespace   SelraNix.ExchangeAgents
             // The first colon ends the Id, so the address itself may contain colons.
             int indexOfColon = rawEntry.IndexOf(':');
             string antemble = rawEntry.Substring(indexOfColon + 1);
-            // Trim strips ']' from both ends of the text after the colon, leaving the address.
-            string address = antemble.Trim(']');       
+            // The entry's closing ']' is cut off the text after the colon, leaving the address.
+            string address = antemble.EndsWith("]") ? antemble.Substring(0, antemble.Length - 1) : antemble;
  
             Recipient rcpt = null;
             // Parse protocol
@@ -105,6 +105,8 @@ namespace   SelraNix.ExchangeAgents
                 case 'R': rcpt.Response = RecipientResponse.RejectsMessage; break;
                 case 'D': rcpt.Response = RecipientResponse.DoesNotCare; break;
             }
+
+            rcpt._modified = false;
 
             // The Id is the text from index 3 up to the colon, so "[SR12:x@y]" gives 12.
             rcpt.Id = int.Parse(rawEntry.Substring(3, indexOfColon - 3));
