@@ -112,7 +112,7 @@ namespace SelraNix.ExchangeAgents
 		public enum ErrorCodes : uint
 		{
 			S_OK = 0,
-			E_FAIL = 0x80000001,
+			E_FAIL = 0x80004005,
 			EVENT_E_INTERNALEXCEPTION = 0x80040205,
 			RPC_E_SERVERFAULT = 0x80010105,
 			RPC_E_DISCONNECTED = 0x80010108,
