@@ -60,7 +60,7 @@ namespace SelraNix.ExchangeAgents
         public enum ErrorCodes : uint
         {
             S_OK = 0,
-            E_FAIL = 0x80000001,
+            E_FAIL = 0x80004005,
 
             EVENT_E_INTERNALEXCEPTION = 0x80040205,
             RPC_E_SERVERFAULT = 0x80010105,
@@ -487,7 +487,7 @@ namespace SelraNix.ExchangeAgents
 
         private EngineInstance acquireScanEngine(out uint hrgen)
         {
-            hrgen = 0x80000001;
+            hrgen = 0x80004005;
 
             for (int attempt = 1; attempt <= ScanEngineAcquireAttempts; attempt++)
             {
@@ -502,7 +502,7 @@ namespace SelraNix.ExchangeAgents
 
                     if (m_shutdown)
                     {
-                        hrgen = 0x80000001;
+                        hrgen = 0x80004005;
                         return null;
                     }
                 }
@@ -515,7 +515,7 @@ namespace SelraNix.ExchangeAgents
             }
 
             Trace.WriteLine("error getScanEngine...no Scan Engine instance after " + ScanEngineAcquireAttempts + " attempts", CATEGORY);
-            hrgen = 0x80000001;
+            hrgen = 0x80004005;
             return null;
         }
 
@@ -630,7 +630,7 @@ namespace SelraNix.ExchangeAgents
                 if (shutdown)
                 {
                     Trace.WriteLine("error Initializing Scan Engine...FAILED: item source context is shut down", CATEGORY);
-                    return 0x80000001;
+                    return 0x80004005;
                 }
 
                 try
@@ -693,7 +693,7 @@ namespace SelraNix.ExchangeAgents
                 if (shutdown)
                 {
                     Trace.WriteLine("error Initializing Scan Engine...FAILED: item source context is shut down", CATEGORY);
-                    return 0x80000001;
+                    return 0x80004005;
                 }
 
                 if (inUse > 0)
@@ -740,14 +740,14 @@ namespace SelraNix.ExchangeAgents
                     tearDownAndFinish(newInst);
                 }
 
-                return 0x80000001;
+                return 0x80004005;
             }
         }
 
         private uint createScanEngine(int attempts, out EngineInstance inst)
         {
             inst = null;
-            uint latestHr = 0x80000001;
+            uint latestHr = 0x80004005;
             IMailRouteWrapper engine = null;
 
             Trace.WriteLine("MailRouteItemSourceContext::__initScanEngine", CATEGORY);
@@ -759,7 +759,7 @@ namespace SelraNix.ExchangeAgents
                     engine = m_wrapperFactory();
                     if (engine == null)
                     {
-                        latestHr = 0x80000001;
+                        latestHr = 0x80004005;
                     }
                 }
                 catch (COMException e)
@@ -822,7 +822,7 @@ namespace SelraNix.ExchangeAgents
                 }
                 catch (Exception)
                 {
-                    return 0x80000001;
+                    return 0x80004005;
                 }
                 finally
                 {
@@ -867,7 +867,7 @@ namespace SelraNix.ExchangeAgents
                 }
                 catch (Exception e)
                 {
-                    latestError = 0x80000001;
+                    latestError = 0x80004005;
                     Trace.WriteLine("error Uninitializing Scan Engine...EXCEPTION[2]: " + e, CATEGORY);
                 }
             }
@@ -878,7 +878,7 @@ namespace SelraNix.ExchangeAgents
 
             if (!releaseComProxy(inst.Engine))
             {
-                latestError = 0x80000001;
+                latestError = 0x80004005;
             }
 
             Trace.WriteLine("MailRouteItemSourceContext::uninitScanEngine,...ok", CATEGORY);
