@@ -13,7 +13,7 @@ namespace SelraNix.ExchangeAgents
 
         public enum ErrorCodes : uint
         {
-            E_FAIL       = 0x80000001,
+            E_FAIL       = 0x80004005,
             S_OK         = 0x00000000,
             EVENT_E_INTERNALEXCEPTION  = 0x80040205,
             RPC_E_SERVERFAULT          = 0x80010105
