@@ -507,7 +507,7 @@ namespace MEC.ExchangeAgents
         /// </summary>
         public enum ErrorCodes : uint
         {
-            E_FAIL = 0x80000001,
+            E_FAIL = 0x80004005,
             S_OK = 0,
             EVENT_E_INTERNALEXCEPTION = 0x80040205,
             RPC_E_SERVERFAULT = 0x80010105
