@@ -41,7 +41,7 @@ namespace MEC.ExInfoStore
         /// </summary>
         uint InitScanEngine(ulong pUSN)
         {
-            uint hr = 0x80000001u;
+            uint hr = 0x80004005u;
             IScanEngine pScanEngine = null;
             uint pContext = 0;
             uint pUSNInst = 0;
@@ -95,7 +95,7 @@ namespace MEC.ExInfoStore
                 catch (Exception Ex)
                 {
                     Log.Error(string.Format("ItemSourceContext::InitScanEngine >> Exception during Scan Engine Init: {0}", Ex));
-                    hr = 0x80000001u;
+                    hr = 0x80004005u;
                 }
 
                 return hr;
@@ -105,7 +105,7 @@ namespace MEC.ExInfoStore
 
         uint CallInitScanEngine(out IScanEngine pScanEngine, out uint pContext, out uint pUSN)
         {
-            uint hr = 0x80000001u;
+            uint hr = 0x80004005u;
 
             pScanEngine = null;
             pContext = 0;
@@ -206,7 +206,7 @@ namespace MEC.ExInfoStore
                         catch (Exception Ex)
                         {
                             Log.Error(string.Format("ItemSourceContext::UninitScanEngine >> Exception encountered on Releasing Scan Engine: {0}", Ex));
-                            hr = 0x80000001u;
+                            hr = 0x80004005u;
                         }
 
                         scanEngine = null;
@@ -220,7 +220,7 @@ namespace MEC.ExInfoStore
                 catch (Exception Ex)
                 {
                     Log.Error(string.Format("ItemSourceContext::UninitScanEngine >> Exception encountered on Uninitializing Scan Engine: {0}", Ex));
-                    hr = 0x80000001u;
+                    hr = 0x80004005u;
                 }
 
                 return hr;
@@ -266,7 +266,7 @@ namespace MEC.ExInfoStore
         /// </summary>
         internal uint ProcessItem(IStream pProperties, IStream pRawData, out uint pFlags)
         {
-            uint hr = 0x80000001u;
+            uint hr = 0x80004005u;
 
             pFlags = 0;
 
@@ -297,7 +297,7 @@ namespace MEC.ExInfoStore
                 {
                     Log.Error("ItemSourceContext::ProcessItem >> Exception encountered on getting Scan Engine");
 
-                    return 0x80000001u;
+                    return 0x80004005u;
                 }
             }
             else
