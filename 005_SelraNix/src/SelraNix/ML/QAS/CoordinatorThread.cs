@@ -134,6 +134,8 @@ namespace SelraNix.ML.QAS
             try
             {  // acquire reader lock to be able to release
                Item item = null;
+               // local hashtable to store current rule set
+               Hashtable hashRules = new Hashtable();
                try
                {
                   if (context.bSubmitToFailed)
@@ -230,9 +232,6 @@ namespace SelraNix.ML.QAS
                   // loading rules
                   //
 
-                  // local hashtable to store current rule set
-                  Hashtable hashRules = new Hashtable();
-
                   Trace.WriteLine("ProcessMessage: loading infringed rules...", _cat);
                   // The cookie records the reader lock given up by UpgradeToWriterLock, so the
                   // finally can downgrade back to a reader lock before releasing it. The upgrade
@@ -256,7 +255,9 @@ namespace SelraNix.ML.QAS
                            // lock, so other threads may touch the cache between the two.
                            if (!_cacheLock.IsWriterLockHeld)
                               lc = _cacheLock.UpgradeToWriterLock(-1);
-                           cachedrule = new CachedRule(rule);
+                           cachedrule = (CachedRule)_hashRules[threat.threatinfringedruleid];
+                           if (cachedrule == null)
+                              cachedrule = new CachedRule(rule);
                            _hashRules[threat.threatinfringedruleid] = cachedrule;
                            
                            // The configuration rule is closed once wrapped, so the cache keeps
@@ -306,9 +307,9 @@ namespace SelraNix.ML.QAS
                   for (int ii = 0; ii < _pluginslist.Count; ii++)
                   {
                      PluginContext plugcontext = (PluginContext)_pluginslist[ii];
-                     // Skips a plugin when the decimal text of its PluginID occurs in the stored
+                     // Skips a plugin when its PluginID is a whole "ID;" entry of the stored
                      // list; with an empty list nothing is skipped.
-                     if (strAlreadyProcessed.IndexOf(System.Convert.ToString(plugcontext.pluginData.PluginID, 10)) >= 0
+                     if ((";" + strAlreadyProcessed).IndexOf(";" + System.Convert.ToString(plugcontext.pluginData.PluginID, 10) + ";") >= 0
                         && strAlreadyProcessed.Length > 0)
                      {
                         Trace.WriteLine(string.Format("ProcessMessage: plugin[{0}] already processed the message, skipping...",
@@ -393,6 +394,9 @@ namespace SelraNix.ML.QAS
                      _host.LogException(_plugname, new CoordinatorException(CoordinatorErrorsEnum.PluginProcessingFailed, e));
                   else if (iExcept == _iMaxExceptionsLog)
                      _host.LogException(_plugname, new CoordinatorException(CoordinatorErrorsEnum.LoggingStopped));
+
+                  foreach (IRule rule in hashRules.Values)
+                     rule.Close();
                }
             }
             finally
