@@ -75,6 +75,7 @@ namespace MEC.QAS
 		protected ArrayList  _pluginslist = new ArrayList( 4);
 		private string	_settingsdir;
 		private Thread _thProcess;
+		private Thread _thRecovery;
 		private ManualResetEvent _teStop = null;
 		private TimeSpan _stoptimeout = new TimeSpan(0, 0, 20 /*sec*/);
 		private ReaderWriterLock _stoplock;
@@ -164,6 +165,7 @@ namespace MEC.QAS
 			if( !LoadPlugins() )
 			{
 				Trace.WriteLine( "ERROR: Failed to initialize plugins", _cat);
+				ReleaseAfterFailedStart();
 				return false;
 			}
 
@@ -174,6 +176,7 @@ namespace MEC.QAS
 			_stoplock = new ReaderWriterLock();
 			_pluginlock = new ReaderWriterLock();
 			Thread th = new Thread( new ThreadStart(ProcessFailedItems));
+			_thRecovery = th;
 			th.Start();
 			Trace.WriteLine( "ProcessFailed started, proceeding...", _cat);
 
@@ -233,6 +236,8 @@ namespace MEC.QAS
 					}
 
 					// free pipe thread here so it can't access released objects
+					if( _thRecovery != null )
+						_thRecovery.Join( _stoptimeout.Add( TimeSpan.FromSeconds( 1)) );
 					_middleman.Uninit();
 					_middlemanRecovery.Uninit();
 
@@ -276,6 +281,35 @@ namespace MEC.QAS
 			{
 				Trace.WriteLine( "ERROR: cannot stop gracefully. " + e.Message, _cat);
 			}
+		}
+
+		// Uninitializes the queues and any plugins already loaded when Start fails part way
+		private void ReleaseAfterFailedStart()
+		{
+			try
+			{
+				_middleman.Uninit();
+				_middlemanRecovery.Uninit();
+			}
+			catch( Exception e )
+			{
+				Trace.WriteLine( string.Format( "ERROR: failed to uninitialize MiddleMan [{0}]", e.Message), _cat);
+			}
+			foreach( PluginContext pc in _pluginslist )
+			{
+				try
+				{
+					pc.plugin.Uninit();
+					IDisposable disposablePlugin = pc.plugin as IDisposable;
+					if( disposablePlugin != null )
+						disposablePlugin.Dispose();
+				}
+				catch( Exception e )
+				{
+					Trace.WriteLine( string.Format( "Plugin[{0}] thrown an exception[{1}] while uninitializing...", pc.plugin.ToString(), e.Message), _cat);
+				}
+			}
+			_pluginslist.Clear();
 		}
 
 		public string GetPluginName()
