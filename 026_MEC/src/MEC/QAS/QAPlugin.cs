@@ -1280,10 +1280,10 @@ namespace MEC.QAS
                     sr.WriteLine( "\"{0}\",\"{8}\",\"{1}\",\"{7}\",\"{2}\",\"{3}\",\"{4}\",\"{9}\",\"{5}\",\"{6}\"",
                         dtSource.ToString( "dd/MM/yyyy" ),
                         sPluginName,
-                        item.Properties[MEC.ItemSchema.PROPID_ItemSubject],
-                        this.ExtractAddress(sFrom),
-                        sTxtRecips, //[4]
-                        sThreat,// [5] 
+                        CsvField( item.Properties[MEC.ItemSchema.PROPID_ItemSubject] ),
+                        CsvField( this.ExtractAddress(sFrom) ),
+                        CsvField( sTxtRecips ), //[4]
+                        CsvField( sThreat ),// [5] 
                         sActionPerformed,// [6]
                         item.Properties[MEC.ItemSchema.PROPID_ItemMessageId],
                         dtSource.ToString( "HH:mm:ss" ),
@@ -1292,6 +1292,13 @@ namespace MEC.QAS
                 }
             }
 
+        }
+
+        private static string CsvField( object o )
+        {
+            if( null == o )
+                return string.Empty;
+            return o.ToString( ).Replace( "\"", "\"\"" ).Replace( "\r", " " ).Replace( "\n", " " );
         }
 
         private void AuditDHAction( MEC.Item item, Hashtable infringedRules )
@@ -1328,8 +1335,9 @@ namespace MEC.QAS
 
             if( null != item.Properties[MEC.ItemSchema.PROPID_ItemAddrCc] )
                 sAddresses += item.Properties[MEC.ItemSchema.PROPID_ItemAddrCc].ToString( ).ToLower( );
-            if( sAddresses.EndsWith( ";" ) )
-                sAddresses = sAddresses.TrimEnd( ';' );
+            while( -1 != sAddresses.IndexOf( ";;" ) )
+                sAddresses = sAddresses.Replace( ";;", ";" );
+            sAddresses = sAddresses.Trim( ';' );
 
             recipientsArray = sAddresses.Split( ';' );
 
