@@ -495,7 +495,7 @@ namespace SelraNix.ML.QAS.Plugins
 					}
 					else //all other properties are placed as is into xml
 					{
-						sb.AppendFormat("<{0}><![CDATA[{1}]]></{0}>",propkey, ValidateUnicodeString(de.Value.ToString()));
+						sb.AppendFormat("<{0}><![CDATA[{1}]]></{0}>",propkey, ValidateUnicodeString(de.Value.ToString()).Replace("]]>", "]]]]><![CDATA[>"));
 					}
 				}
 			}
@@ -786,10 +786,11 @@ namespace SelraNix.ML.QAS.Plugins
 		public void ReloadDSSettings()
 		{
 			Trace.WriteLine("ReloadDSSettings: >>", _cat);
+			IRule r = null;
 			try
 			{
 				//retrieve DS settings
-				IRule r = _cfg.Read("Rule://ldapsettings/1");
+				r = _cfg.Read("Rule://ldapsettings/1");
 
 				bool sql = false;
 				string sConnStr;
@@ -840,6 +841,7 @@ namespace SelraNix.ML.QAS.Plugins
 				
 
 				r.Close();
+				r = null;
 
 				
 				//do not write password to log window
@@ -868,8 +870,6 @@ namespace SelraNix.ML.QAS.Plugins
 						    _userLookups = null;
 					    }
 
-					    _connectionString = sConnStr;
-
 					    //instantiate new object
 					    Type tUserLookups = typeof(LANDETRO.UserLookups.LANDETROUserDBClass);
 					    if (sql)
@@ -878,9 +878,10 @@ namespace SelraNix.ML.QAS.Plugins
 					    }
 
 					    IGFIDB iorg1 = (IGFIDB) Activator.CreateInstance(tUserLookups);
-					    iorg1.Open(0, _connectionString);
+					    iorg1.Open(0, sConnStr);
 
 					    _userLookups = (IGFIUserLocator) iorg1;
+					    _connectionString = sConnStr;
                     }
                     finally
                     {
@@ -899,6 +900,10 @@ namespace SelraNix.ML.QAS.Plugins
 			}
 			finally
 			{
+				if (r != null)
+				{
+					r.Close();
+				}
 				Trace.WriteLine("ReloadDSSettings: <<", _cat);
 			}
 		}
@@ -1002,7 +1007,10 @@ namespace SelraNix.ML.QAS.Plugins
 			}
 			string sDomain = sUser.Substring(iDomainStart + 1);
 			
-			return _hashLocalDomains.ContainsKey(sDomain.ToLower());
+			lock(_hashLocalDomains)
+			{
+				return _hashLocalDomains.ContainsKey(sDomain.ToLower());
+			}
 		}
 
 		private void DoLogPlainText(Item item, string sLogFile, string sPluginName, string sTxtRecips, string sThreat, string sThreatPlugin, string sActionPerformed)
