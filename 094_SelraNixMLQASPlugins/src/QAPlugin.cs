@@ -1053,10 +1053,10 @@ namespace SelraNix.ML.QAS.Plugins
 					wrtr.WriteLine("\"{0}\",\"{8}\",\"{1}\",\"{7}\",\"{2}\",\"{3}\",\"{4}\",\"{9}\",\"{5}\",\"{6}\"",
 						dt.ToString("dd/MM/yyyy"),
 						sPluginName,
-						item.Properties[ItemSchema.PROPID_ItemSubject],
-						ExtractAddress(sSender),
-						sTxtRecips,
-						sThreat,
+						CsvField(item.Properties[ItemSchema.PROPID_ItemSubject]),
+						CsvField(ExtractAddress(sSender)),
+						CsvField(sTxtRecips),
+						CsvField(sThreat),
 						sActionPerformed,
 						item.Properties[ItemSchema.PROPID_ItemMessageId],
 						dt.ToString("HH:mm:ss"),
@@ -1064,6 +1064,15 @@ namespace SelraNix.ML.QAS.Plugins
 						);
 				}
 			}
+		}
+
+		private static string CsvField(object o)
+		{
+			if (o == null)
+			{
+				return string.Empty;
+			}
+			return o.ToString().Replace("\"", "\"\"").Replace("\r", " ").Replace("\n", " ");
 		}
 
 		void AuditDHAction(Item item, Hashtable infringedRules)
@@ -1106,10 +1115,11 @@ namespace SelraNix.ML.QAS.Plugins
 			{
 				sTo += item.Properties[ItemSchema.PROPID_ItemAddrCc].ToString().ToLower();
 			}
-			if (sTo.EndsWith(";"))
+			while (sTo.IndexOf(";;") != -1)
 			{
-				sTo = sTo.TrimEnd(';');
+				sTo = sTo.Replace(";;", ";");
 			}
+			sTo = sTo.Trim(';');
 
 			string sFullAddressString = sTo;
 			string[] sRecipients = sFullAddressString.Split(';');
