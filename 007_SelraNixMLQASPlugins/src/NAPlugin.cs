@@ -355,7 +355,8 @@ namespace SelraNix.ML.QAS.Plugins
 			if(index == -1)
 				return false;	//not an internet e-mail
 			string sDomain = sUser.Substring(index+1);
-			return _hashLocalDomains.ContainsKey(sDomain.ToLower());
+			lock(_hashLocalDomains)
+				return _hashLocalDomains.ContainsKey(sDomain.ToLower());
 		}
 
 		private string ExtractAddress(string sAddress)
