@@ -120,6 +120,7 @@ namespace MailEssentials.CentralizedReporting
             catch (Exception ex)
             {
                 Log.Error("ForceReportingHostLeave - {0}", ex);
+                throw new FaultException("Failed to force reporting host leave.");
             }
 
             Log.Debug("ForceReportingHostLeave() <<");
