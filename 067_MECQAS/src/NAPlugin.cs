@@ -26,7 +26,6 @@ namespace MEC.QAS
 
         private const string Category = "NAPlugin";
 
-        private readonly object _lockObject = new object();
         private readonly Hashtable _hashLocalDomains = new Hashtable(StringComparer.OrdinalIgnoreCase);
 
         private IRuleDb _config;
@@ -150,7 +149,7 @@ namespace MEC.QAS
 
                     rule = _config.Read(RuleConfigRuleId);
 
-                    lock (_lockObject)
+                    lock (_hashLocalDomains.SyncRoot)
                     {
                         _managerEmail = rule.GetValue(RuleManagerEmailKey).ToString();
                         _hashLocalDomains.Clear();

@@ -166,7 +166,10 @@ namespace MEC.QAS
             {
                 string domain = user.Substring(pos + 1);
 
-                return hashLocalDomains.Contains(domain);
+                lock (hashLocalDomains.SyncRoot)
+                {
+                    return hashLocalDomains.Contains(domain);
+                }
             }
 
             throw new ArgumentException(string.Format("user can't end with \"{0}\"", EmailDomainSplitter));
