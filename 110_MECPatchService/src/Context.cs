@@ -181,12 +181,18 @@ namespace MEC.PatchService
 		
 		private void read_buildnumber()
 		{
-			uint buildnumber;
+			uint buildnumber = 0;
 			Microsoft.Win32.RegistryKey objhklm = Microsoft.Win32.Registry.LocalMachine;
 			
 			Microsoft.Win32.RegistryKey objregkey = objhklm.OpenSubKey(this.m_registryroot);
 			
-			buildnumber = (uint) (int) objregkey.GetValue("Build");
+			if (objregkey != null)
+			{
+				object build = objregkey.GetValue("Build");
+				if (build != null)
+					buildnumber = (uint) (int) build;
+				objregkey.Close();
+			}
 			Trace.WriteLine("build number: " + buildnumber, CATEGORY);
 
 			this.m_buildnumber = buildnumber;
@@ -240,6 +246,7 @@ namespace MEC.PatchService
 		private void ReadRegRdb()
 		{
 			m_salesemail = "sales@vendor.example";
+			REGRDBLib.REGDB regDb = null;
 
 			try
 			{
@@ -249,7 +256,7 @@ namespace MEC.PatchService
 
 				Trace.WriteLine("registry root: " + m_registryroot, CATEGORY);	
 
-				REGRDBLib.REGDB regDb = new REGRDBLib.REGDBClass();
+				regDb = new REGRDBLib.REGDBClass();
 			
 				string configParam = "REGROOT=";
 				configParam += readbuffer;
@@ -271,6 +278,11 @@ namespace MEC.PatchService
 			catch (Exception exc)
 			{
 				Trace.WriteLine("exception: " + exc.ToString(), CATEGORY);
+			}
+			finally
+			{
+				if (regDb != null && Marshal.IsComObject(regDb))
+					Marshal.ReleaseComObject(regDb);
 			}
 		}
 
