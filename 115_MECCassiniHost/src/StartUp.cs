@@ -222,8 +222,8 @@ namespace MEC.Cassini.Host
 		{
 			Trace.WriteLine("PerformInitialRequest... " + url ,strCat);
 
-			WebClient webClient = new WebClient(); 
-			webClient.OpenRead(url);
+			using (WebClient webClient = new WebClient())
+				webClient.OpenRead(url).Close();
 
 			Trace.WriteLine("PerformInitialRequest...ok",strCat);
 		} 
