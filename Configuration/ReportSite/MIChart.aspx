@@ -73,7 +73,7 @@
           OnDataBound="grdChartTable_DataBound" OnItemDataBound="grdChartTable_ItemDataBound">
           <MasterTableView>
             <Columns>
-              <telerik:GridBoundColumn UniqueName="Email" DataField="Email" />
+              <telerik:GridBoundColumn UniqueName="Email" DataField="Email" HtmlEncode="true" />
               <telerik:GridBoundColumn UniqueName="SentEmailsCount" DataField="SentEmailsCount" />
               <telerik:GridBoundColumn UniqueName="ReceivedEmailsCount" DataField="ReceivedEmailsCount" />
               <telerik:GridBoundColumn UniqueName="TotalEmailsCount" DataField="TotalEmailsCount" />
