@@ -19,7 +19,14 @@ namespace MEC.QuarantineDigest
 				r = regKey.OpenSubKey(relPath);
 			else
 				r = regKey;
-			return (int)r.GetValue(key);
+			try
+			{
+				return (int)r.GetValue(key);
+			}
+			finally
+			{
+				if (r != null && r != regKey) r.Close();
+			}
 		}
 		
 		public string GetStringVal(string relPath, string key)
@@ -29,7 +36,14 @@ namespace MEC.QuarantineDigest
 				r = regKey.OpenSubKey(relPath);
 			else
 				r = regKey;
-			return r.GetValue(key).ToString();
+			try
+			{
+				return r.GetValue(key).ToString();
+			}
+			finally
+			{
+				if (r != null && r != regKey) r.Close();
+			}
 		}
 		
 		public string GetInstalledLanguage()
