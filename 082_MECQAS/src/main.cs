@@ -994,7 +994,14 @@ namespace MEC.QAS
             {
                 rk = regKey;
             }
-            return (int)(rk.GetValue(key));
+            try
+            {
+                return (int)(rk.GetValue(key));
+            }
+            finally
+            {
+                if (rk != null && rk != regKey) rk.Close();
+            }
         }
         public string GetStringVal(string relPath, string key)
         {
@@ -1007,7 +1014,14 @@ namespace MEC.QAS
             {
                 rk = regKey;
             }
-            return rk.GetValue(key).ToString();
+            try
+            {
+                return rk.GetValue(key).ToString();
+            }
+            finally
+            {
+                if (rk != null && rk != regKey) rk.Close();
+            }
         }
     }
 
