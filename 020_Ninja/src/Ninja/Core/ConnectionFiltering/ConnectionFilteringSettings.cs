@@ -12,7 +12,7 @@ namespace Ninja.Core.ConnectionFiltering
 	/// </summary>
 	[Serializable()]
 	[NinjaVersion("1.0")]
-	public class ConnectionFilteringSettings: NinjaImporter.NinjaSettings.INinjaSettings
+	public class ConnectionFilteringSettings: NinjaImporter.NinjaSettings.INinjaSettings, IDeserializationCallback
 	{
 		public ConnectionFilteringSettings()
 		{
