@@ -1,6 +1,7 @@
 using System;
 using System.Xml.Serialization;
 using System.Threading;
+using System.Runtime.Serialization;
 using Ninja.Core.ConnectionFiltering;
 
 namespace Ninja.Core.FriendlyIpHosts
@@ -27,6 +28,12 @@ namespace Ninja.Core.FriendlyIpHosts
 
         [NonSerialized()]
         private ReaderWriterLock _readerWriterLock;
+
+        [OnDeserialized()]
+        private void OnDeserialized(StreamingContext context)
+        {
+            this._readerWriterLock = new ReaderWriterLock();
+        }
 
 		private string _configurationPath = string.Empty;
 
