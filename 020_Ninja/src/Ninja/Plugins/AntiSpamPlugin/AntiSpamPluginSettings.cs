@@ -4,8 +4,9 @@
  * flags, trusted hosts, rules and a name-keyed collection of engine records. Constructors set
  * every default and create every collection, so elements missing from the XML leave those defaults
  * in place rather than nulls. Locks and regex objects are marked NonSerialized and exist only on
- * constructed instances. Rule classes derive from an abstract base that supplies a generated Id
- * and a name, and each derived rule must supply a version and an action.
+ * constructed instances (the global settings' lock also on deserialized ones). Rule classes
+ * derive from an abstract base that supplies a generated Id and a name, and each derived rule must
+ * supply a version and an action.
  */
 using System;
 using System.Collections;
@@ -431,12 +432,17 @@ namespace Ninja.Plugins.AntiSpamPlugin
     {
         #region Class Members
         /// <summary>
-        /// Created only in the constructor and never taken by this class; callers reach it through
-        /// the ReaderWriterLock property to coordinate access. Binary deserialization would leave
-        /// it null because no constructor runs.
+        /// Created in the constructor and after binary deserialization, never taken by this class;
+        /// callers reach it through the ReaderWriterLock property to coordinate access.
         /// </summary>
         [NonSerialized]
         private ReaderWriterLock _readerWriterLock;
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            _readerWriterLock = new ReaderWriterLock();
+        }
         #region Internal Settings
         /// <summary>
         /// Flag to determine whether the message should be scanned or not.
