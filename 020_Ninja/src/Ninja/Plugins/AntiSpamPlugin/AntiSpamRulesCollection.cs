@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Threading;
+using System.Runtime.Serialization;
 
 namespace Ninja.Plugins.AntiSpamPlugin
 {
@@ -21,6 +22,12 @@ namespace Ninja.Plugins.AntiSpamPlugin
 	{
 		private ArrayList _data;
 		[NonSerialized] private ReaderWriterLock _readerWriterLock;
+
+		[OnDeserialized]
+		private void OnDeserialized(StreamingContext context)
+		{
+			_readerWriterLock = new ReaderWriterLock();
+		}
 
 		public AntiSpamRulesCollection()
 		{
