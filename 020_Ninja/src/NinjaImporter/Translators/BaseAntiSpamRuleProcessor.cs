@@ -126,6 +126,7 @@ namespace NinjaImporter.Translators
                 case CustomRuleFieldTypes.HeaderReplyTo:
                 case CustomRuleFieldTypes.HeaderReturnPath:
                 case CustomRuleFieldTypes.HeaderContentType:
+                case CustomRuleFieldTypes.HeaderReceived:
                     settings.CheckHeaders = true;
                     switch (rule.CustomRuleField)
                     {
@@ -137,6 +138,9 @@ namespace NinjaImporter.Translators
                             break;
                         case CustomRuleFieldTypes.HeaderReplyTo:
                             settings.SearchString = "Reply-To: " + rule.SearchString;
+                            break;
+                        case CustomRuleFieldTypes.HeaderReceived:
+                            settings.SearchString = "Received: " + rule.SearchString;
                             break;
                         default:
                             settings.SearchString = rule.SearchString;
