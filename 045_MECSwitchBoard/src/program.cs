@@ -124,6 +124,7 @@ namespace MECSwitchBoard {
 		}
 		private static int CheckMEAgents() {
 			bool agentEnabled = true;
+			if (pIE2kxBase == null) { Trace.WriteLine("Error: Exchange helper not loaded", CATEGORY); return ERROR; }
 			agentEnabled = pIE2kxBase.IsAgentEnabled("ZalmeZa");
 			Console.WriteLine("ZalmeZa" + "..." + string.Format("{0}", agentEnabled));
 			if(!agentEnabled) {
