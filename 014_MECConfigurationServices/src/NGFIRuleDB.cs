@@ -417,7 +417,7 @@ Trace.WriteLine("Error: SQL - " + sb, NGFIRuleDB.logCategory);
 															
 															case SchemaFieldType.DateTime:
 															{
-																opLink.OleDbType = System.Data.OleDb.OleDbType.DBTimeStamp;
+																opLink.OleDbType = System.Data.OleDb.OleDbType.Date;
 																break;
 															}
 															
@@ -496,7 +496,7 @@ Trace.WriteLine("Error: SQL - " + sb, NGFIRuleDB.logCategory);
 															
 															case SchemaFieldType.DateTime:
 															{
-																opLink.OleDbType = System.Data.OleDb.OleDbType.DBTimeStamp;
+																opLink.OleDbType = System.Data.OleDb.OleDbType.Date;
 																break;
 															}
 															
@@ -593,7 +593,7 @@ Trace.WriteLine("Error: SQL - " + sb, NGFIRuleDB.logCategory);
 												
 													case SchemaFieldType.DateTime:
 													{
-														opLink.OleDbType = System.Data.OleDb.OleDbType.DBTimeStamp;
+														opLink.OleDbType = System.Data.OleDb.OleDbType.Date;
 														break;
 													}
 												
@@ -742,7 +742,7 @@ Trace.WriteLine("Error: Write() - " + sb, NGFIRuleDB.logCategory);
 													
 														case SchemaFieldType.DateTime:
 														{
-															opLink.OleDbType = System.Data.OleDb.OleDbType.DBTimeStamp;
+															opLink.OleDbType = System.Data.OleDb.OleDbType.Date;
 															break;
 														}
 													
