@@ -27,26 +27,14 @@ namespace BackEnd.Tests.TroubleShooterCore
 			Directory.CreateDirectory(Path.Combine(product, "Logs"));
 			File.WriteAllText(Path.Combine(product, "Logs", "a.log"), "first");
 			File.WriteAllText(Path.Combine(product, "Logs", "b.log"), "second");
-			string config = Path.Combine(dir, "model.xml");
-			File.WriteAllText(config,
-				"<ProductModel><ExternalProcesses>" +
+			string output = Collect(
+				"<ExternalProcesses>" +
 				"<ExternalProcess Name='echo' File='echo.txt' IsEnabled='true' Command='echo' Parameters='process-output' IsOutputStreamed='true' />" +
 				"</ExternalProcesses><FileCopyProcesses>" +
 				"<FileCopy Name='Logs' Folder='Logs' IsEnabled='true' SourceFolder='Logs' IsProductFilesCopy='true'><IncludeFiles><Include>*.log</Include></IncludeFiles></FileCopy>" +
 				"<FileCopy Name='Old' Folder='Old' IsEnabled='true' SourceFolder='OldLogs' IsProductFilesCopy='true'><IncludeFiles><Include>*.log</Include></IncludeFiles></FileCopy>" +
-				"</FileCopyProcesses><TargetFolder>" + target + "</TargetFolder><InstallPath>" + product + "</InstallPath></ProductModel>");
+				"</FileCopyProcesses>");
 
-			var psi = new ProcessStartInfo("mono", "LogCollectorExample.exe \"" + config + "\"") { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Bin };
-			string output;
-			int exit;
-			using (var p = Process.Start(psi))
-			{
-				output = p.StandardOutput.ReadToEnd();
-				p.WaitForExit();
-				exit = p.ExitCode;
-			}
-
-			Assert.True(exit == 0, output);
 			Assert.Contains("WARN " + Path.Combine(product, "OldLogs") + " doesn't exist, skipping copy.", output);
 			using (var archive = ZipFile.OpenRead(target + ".zip"))
 			{
@@ -57,8 +45,9 @@ namespace BackEnd.Tests.TroubleShooterCore
 			}
 		}
 
-		// Runs the example over a model of the given task lists, with product/ as install path and Support/ as target.
-		void Collect(string tasks, Action<ProcessStartInfo> setup = null)
+		// Runs the example over a model of the given task lists, with product/ as install path and Support/ as target;
+		// returns its output.
+		string Collect(string tasks, Action<ProcessStartInfo> setup = null)
 		{
 			Directory.CreateDirectory(Path.Combine(dir, "product"));
 			string config = Path.Combine(dir, "model.xml");
@@ -73,6 +62,7 @@ namespace BackEnd.Tests.TroubleShooterCore
 					p.Kill();
 				Assert.True(ended, "the collector hangs");
 				Assert.True(p.ExitCode == 0, output.Result);
+				return output.Result;
 			}
 		}
 

@@ -23,23 +23,11 @@ namespace BackEnd.Tests.ReportsMigration
 		[Fact]
 		public void OldMessagesGoThroughTheReportingQueueIntoTheReportingDatabase()
 		{
-			string root = AttendantServiceTests.Root, db = Path.Combine(Path.GetTempPath(), "oldreports" + Process.GetCurrentProcess().Id + ".mdb");
+			string root = AttendantServiceTests.Root;
 			string queue = Path.Combine(root, "MiddleQueue", "landetromereportq"), reports = Path.Combine(root, "Data", "REPORTS.FDB");
 			bool hadReports = File.Exists(reports);
-			CustomActionTests.Sqlite(db, ".read " + Path.Combine(root, "033_ReportsMigration", "db", "oldreports.sql"));
-			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(root, "bin", "ReportsMigration.exe") + "\" \"" + db + "\"")
-				{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = Path.GetTempPath() };
-			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-			psi.EnvironmentVariables["MONO_TRACE_LISTENER"] = "Console.Out"; // its log is trace output
-			string output;
 			int queued = Directory.Exists(queue) ? Directory.GetFiles(queue).Length : 0;
-			using (var p = Process.Start(psi))
-			{
-				p.StandardInput.Close();
-				output = p.StandardOutput.ReadToEnd();
-				p.WaitForExit();
-			}
-			File.Delete(db);
+			string output = Migrate("oldreports");
 
 			Assert.Contains("CompactAccessDb - Success = [True]", output);
 			Assert.Contains("Emails Processed: 3 of 3", output);
@@ -76,28 +64,38 @@ namespace BackEnd.Tests.ReportsMigration
 		[Fact]
 		public void AnEmailWithoutSenderOrRecipientRowsIsMigratedWithTheOthers()
 		{
-			string root = AttendantServiceTests.Root, db = Path.Combine(Path.GetTempPath(), "oldreports-nousers" + Process.GetCurrentProcess().Id + ".mdb");
-			string queue = Path.Combine(root, "MiddleQueue", "landetromereportq");
-			CustomActionTests.Sqlite(db, ".read " + Path.Combine(root, "033_ReportsMigration", "db", "oldreports.sql"));
-			CustomActionTests.Sqlite(db, "INSERT INTO meces_processed VALUES ('{0B000000-0000-0000-0000-000000000004}', '2011-03-03 08:00:00', 'No users', '<m4@example.test>', 512, 1)");
-			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(root, "bin", "ReportsMigration.exe") + "\" \"" + db + "\"")
-				{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = Path.GetTempPath() };
-			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+			string queue = Path.Combine(AttendantServiceTests.Root, "MiddleQueue", "landetromereportq");
 			string[] queued = Directory.Exists(queue) ? Directory.GetFiles(queue) : new string[0];
-			string output;
-			using (var p = Process.Start(psi))
-			{
-				p.StandardInput.Close();
-				output = p.StandardOutput.ReadToEnd();
-				p.WaitForExit();
-			}
-			File.Delete(db);
+			string output = Migrate("oldreports-nousers",
+				"INSERT INTO meces_processed VALUES ('{0B000000-0000-0000-0000-000000000004}', '2011-03-03 08:00:00', 'No users', '<m4@example.test>', 512, 1)");
 			string[] added = Directory.GetFiles(queue).Except(queued).ToArray();
 			foreach (string item in added) // the reporting activity is not run here: the items are taken off again
 				File.Delete(item);
 
 			Assert.Contains("Emails Processed: 4 of 4", output);
 			Assert.Equal(4, added.Length);
+		}
+
+		// Lays an old reports database from 033's script (and the given rows), runs the migration on it as the README
+		// starts it (mono bin/ReportsMigration.exe old.mdb) and returns its output.
+		static string Migrate(string name, string rows = null)
+		{
+			string root = AttendantServiceTests.Root, db = Path.Combine(Path.GetTempPath(), name + Process.GetCurrentProcess().Id + ".mdb");
+			CustomActionTests.Sqlite(db, ".read " + Path.Combine(root, "033_ReportsMigration", "db", "oldreports.sql"));
+			if (rows != null)
+				CustomActionTests.Sqlite(db, rows);
+			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(root, "bin", "ReportsMigration.exe") + "\" \"" + db + "\"")
+				{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = Path.GetTempPath() };
+			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+			psi.EnvironmentVariables["MONO_TRACE_LISTENER"] = "Console.Out"; // its log is trace output
+			using (var p = Process.Start(psi))
+			{
+				p.StandardInput.Close();
+				string output = p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
+				File.Delete(db);
+				return output;
+			}
 		}
 	}
 }
