@@ -33,7 +33,7 @@ namespace MEC.Reporting.UI
                 toDate = new DateTime(toDate.Year, toDate.Month, toDate.Day, 0, 0, 0, 0);
                 objReport.FilterDefaults.Date.ToDate = (toDate - new DateTime(1970, 1, 1)).TotalMilliseconds.ToString();
                 string dataToReturn = js.Serialize(objReport);
-                context.Response.ContentType = "json";
+                context.Response.ContentType = "application/json";
                 context.Response.Write(dataToReturn);
                 return;
             }
@@ -70,7 +70,7 @@ namespace MEC.Reporting.UI
                 }
                 JavaScriptSerializer js = new JavaScriptSerializer();
                 string dataToReturn = js.Serialize(objReport);
-                context.Response.ContentType = "json";
+                context.Response.ContentType = "application/json";
                 context.Response.Write(dataToReturn);
             }
         }
