@@ -254,11 +254,17 @@ namespace MEC.Reporting.UI
 				{
 					lbError.Text= stringsProvider.GetString("/UserCommunicationReport_aspx.DateError");
 					ViewState["SearchError"] = "2";
+					return;
 				}
 				
 				if(Session["tmpUcrUsers"] != null)
 				{
 					Session.Remove("tmpUcrUsers");
+				}
+
+				if(ViewState["reportId"] != null)
+				{
+					Session.Remove("UsersReport" + ViewState["reportId"]);
 				}
 
 				Guid rId = Guid.NewGuid();
@@ -318,6 +324,7 @@ namespace MEC.Reporting.UI
 				case PROGRESS.FAILED:
 					System.Diagnostics.Trace.WriteLine("User search failed!", "Reporting");
 					lbError.Text = stringsProvider.GetString("/UserCommunicationReport_aspx.FailedReport");
+					tmrUserSearch.Enabled = false;
 					ImgReportLoader.Style["display"] =  "none" ;
 					break;
 				default:
@@ -616,6 +623,7 @@ namespace MEC.Reporting.UI
 			catch(Exception ex)
 			{
 				System.Diagnostics.Trace.WriteLine("Error: BtnExportClick - "+ex, "Reporting");
+				lbError.Text = stringsProvider.GetString("/UserCommunicationReport_aspx.lbExportError");
 			}
 		}
 

@@ -85,6 +85,17 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
+		public void UserCommunicationReportRefusesAStartAfterTheEndWithoutSearching()
+		{
+			int port = Start();
+			LogIn(port, "root", "secret");
+			string url = ReportSite(port, "UserCommunicationReport.aspx");
+			string page = PostBack(ref url, Get(ref url), "TxtStartDate", "2024-01-31", "TxtEndDate", "2024-01-01", "btnUpdateFilter", "Search");
+			Assert.Contains("<span id=\"lbError\">The start date is after the end date.</span>", page);
+			Assert.Contains("{\"enabled\":false,\"interval\":2000,\"uniqueID\":\"tmrUserSearch\"}", page); // no search submitted
+		}
+
+		[Fact]
 		public void MailInsightsPageRefusesToGenerateWithoutAUser()
 		{
 			int port = Start();
