@@ -380,6 +380,7 @@ namespace MEC.ExInfoStore
                             }
                             catch (Exception ex)
                             {
+                                scanStatus.AddSecurityNotice = false;
                                 Log.Error(String.Format("AttachmentAVScan::CallScan:: Failure when generating threat report: {0}", ex));
                             }
                         }
@@ -496,6 +497,11 @@ namespace MEC.ExInfoStore
                         return x.ID.Equals(item.Attachments[i].Id, StringComparison.InvariantCultureIgnoreCase);
                     });
 
+                    if (scanStatus == null)
+                    {
+                        continue;
+                    }
+
                     if (scanStatus.DeleteParentItem)
                     {
                         // We are forced to delete whole item
@@ -520,21 +526,26 @@ namespace MEC.ExInfoStore
                     }
                 }
 
-                if (deleteItem)
+                try
                 {
-                    Log.Info(String.Format("AttachmentAVScan::CallScan:: Item with subject [{0}] will be deleted", item.Subject));
+                    if (deleteItem)
+                    {
+                        Log.Info(String.Format("AttachmentAVScan::CallScan:: Item with subject [{0}] will be deleted", item.Subject));
 
-                    item.Delete(DeleteMode.HardDelete);
+                        item.Delete(DeleteMode.HardDelete);
 
-                    Log.Info("AttachmentAVScan::CallScan:: Item deleted!");
+                        Log.Info("AttachmentAVScan::CallScan:: Item deleted!");
+                    }
+
+                    if (updateItem)
+                    {
+                        item.Update(ConflictResolutionMode.AlwaysOverwrite);
+
+                        Log.Info(String.Format("AttachmentAVScan::CallScan:: Item with subject [{0}] successfully updated with Security Notice", item.Subject));
+                    }
                 }
-
-                if (updateItem)
+                finally
                 {
-                    item.Update(ConflictResolutionMode.AlwaysOverwrite);
-
-                    Log.Info(String.Format("AttachmentAVScan::CallScan:: Item with subject [{0}] successfully updated with Security Notice", item.Subject));
-
                     // Cleaning up on uploaded Threat Report
                     foreach (ScanStatus scanStatus in ScanTracking)
                     {

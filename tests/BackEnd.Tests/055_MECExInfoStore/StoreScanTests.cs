@@ -66,6 +66,29 @@ namespace BackEnd.Tests.ExInfoStore
 			Assert.Contains("Failure when getting item props for item", log);
 		}
 
+		// The threat report cannot be written (no Temp folder): the infected attachment is still removed from the item.
+		[Fact]
+		public void ScanRemovesTheInfectedAttachmentWhenTheThreatReportCannotBeWritten()
+		{
+			string store = Path.Combine(dir, "store"), alice = Path.Combine(store, "alice@corp.example", "Inbox");
+			Directory.CreateDirectory(alice);
+			File.WriteAllText(Path.Combine(alice, "1.eml"), Message("infected", Eicar));
+			string config = Path.Combine(dir, "scan.config");
+			File.WriteAllText(config, "<configuration><appSettings><add key=\"EWSStoreFolder\" value=\"" + store + "\"/>" +
+				"<add key=\"MalwareMiddleQueuePath\" value=\"" + Path.Combine(dir, "queue") + "\"/></appSettings></configuration>");
+			AppDomain domain = AppDomain.CreateDomain("Store scan", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+			try
+			{
+				var runner = (Runner)domain.CreateInstanceFromAndUnwrap(typeof(Runner).Assembly.Location, typeof(Runner).FullName);
+				runner.Run(Path.Combine(AttendantService.AttendantServiceTests.Root, "bin"), dir, "alice@corp.example");
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
+			Assert.DoesNotContain("EICAR", File.ReadAllText(Path.Combine(alice, "1.eml")));
+		}
+
 		/// <summary>Runs in the scan's own domain (its settings file): the plug-in's sync for each mailbox, with its trace.</summary>
 		public class Runner : MarshalByRefObject
 		{
