@@ -37,7 +37,15 @@ namespace MEC.ExInfoStore
                 ProxyUtilities.CheckException(wex);
 
                 // retry autodiscovery
-                return AutoDiscover(settings);
+                try
+                {
+                    return AutoDiscover(settings);
+                }
+                catch (Exception retryEx)
+                {
+                    Log.Error(string.Format("Autodiscovery::GetExchangeService:: Failure encountered: {0}", retryEx));
+                    return null;
+                }
             }
             catch (Exception Ex)
             {
@@ -204,6 +212,7 @@ namespace MEC.ExInfoStore
                     catch
                     {
                         Log.Warn("Autodiscovery::Autodiscover:: Custom discovery URL failed.");
+                        return null;
                     }
                 }
 
