@@ -90,6 +90,20 @@ namespace MEC.ExInfoStore
                                 Log.Error(string.Format("ItemSourceContext::InitScanEngine >> Failure during Scan Engine Init: {0}", hr.ToString("X")));
                             }
                         }
+                        else if (!FAILED(hr) && pScanEngine != null)
+                        {
+                            try { pScanEngine.Uninit(propertyBag, pContext); }
+                            catch (Exception Ex)
+                            {
+                                Log.Error(string.Format("ItemSourceContext::InitScanEngine >> Exception encountered on Uninitializing unused Scan Engine: {0}", Ex));
+                            }
+
+                            try { Marshal.ReleaseComObject(pScanEngine); }
+                            catch (Exception Ex)
+                            {
+                                Log.Error(string.Format("ItemSourceContext::InitScanEngine >> Exception encountered on Releasing unused Scan Engine: {0}", Ex));
+                            }
+                        }
                     }
                 }
                 catch (Exception Ex)
