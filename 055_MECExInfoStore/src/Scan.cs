@@ -597,6 +597,9 @@ namespace MEC.ExInfoStore
             MailboxScanStatus mailboxScanStatus = null;
             SyncUtilities syncUtilities = new SyncUtilities();
             bool isDQ = false;
+            string syncGuid = null;
+            CancellationTokenSource tokenSource = this.tokenSource;
+            CancellationToken token = this.token;
             
             string webServiceURL = String.Empty;
 
@@ -607,6 +610,9 @@ namespace MEC.ExInfoStore
             {
                 try
                 {
+                    isDQ = false;
+                    syncGuid = null;
+
                     token.ThrowIfCancellationRequested();
 
                     //This will pause scanning if we hit our threshold
@@ -644,7 +650,7 @@ namespace MEC.ExInfoStore
                                         syncUtilities,
                                         mailboxScanStatus.ScanLocation);
 
-                        string syncGuid = System.Guid.NewGuid().ToString();
+                        syncGuid = System.Guid.NewGuid().ToString();
                         SyncCollection.TryAdd(syncGuid, sync);
 
                         Autodiscovery autodiscovery = new Autodiscovery();
@@ -692,6 +698,19 @@ namespace MEC.ExInfoStore
                 {
                     Log.InfoFailure(String.Format("Scan >> General Failure during Scanning of mailbox: {0}", mailboxScanStatus.Mailbox));
                     Log.Error(string.Format("Scan >> General Failure during Scanning: {0}", e));
+
+                    if (isDQ && mailboxScanStatus != null)
+                    {
+                        Sync failedSync;
+                        if (syncGuid != null && SyncCollection != null)
+                            SyncCollection.TryRemove(syncGuid, out failedSync);
+
+                        RemoveProcessScanItem(mailboxScanStatus.Mailbox);
+
+                        ConcurrentQueue<MailboxScanStatus> queue = MailboxesScanStatus;
+                        if (queue != null && !token.IsCancellationRequested)
+                            queue.Enqueue(new MailboxScanStatus(mailboxScanStatus.Mailbox, mailboxScanStatus.ScanLocation, SCAN_STATUS.Idle));
+                    }
                 }
             }            
         }
@@ -765,12 +784,18 @@ namespace MEC.ExInfoStore
         {
             try
             {
+                if (timer != null)
+                    timer.Stop();
+
+                StopScan(null, null);
+
                 if (MailboxesScanStatus != null)
                     MailboxesScanStatus = null;
 
                 if (this.ItemSourceContext != null)
                 {
                     this.ItemSourceContext.UninitItemSourceContext();
+                    this.ItemSourceContext = null;
                 }
             }
             catch { }
@@ -789,7 +814,7 @@ namespace MEC.ExInfoStore
 
         private void CheckForMailboxSetInterval()
         {
-            if (Configuration.MailboxSetCount == mailboxSetCounter)
+            if (Configuration.MailboxSetCount <= mailboxSetCounter)
             {
                 Log.Info("Entering sleep interval for mailbox set scan <<<");
                 MRE.WaitOne(Configuration.MailboxSetInterval * 1000);
