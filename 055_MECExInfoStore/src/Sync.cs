@@ -261,6 +261,10 @@ namespace MEC.ExInfoStore
                         Log.Warn(String.Format("ItemSync::Service Response Exception InvalidSyncStateData caught. Continuing with empty SyncState"));
                         folderSync.SyncState = String.Empty;
                     }
+                    else
+                    {
+                        throw;
+                    }
                 }
 
                 if (items != null)
