@@ -131,6 +131,7 @@ public class IMAPScan : IDisposable
             {
                 Module1.ov(ptr);
                 Module1.delete((void*)ptr);
+                this.m_imapscan = null;
             }
         }
     }
@@ -192,6 +193,7 @@ public class MAPIScan : IDisposable
             {
                 Module1.oo(ptr);
                 Module1.delete((void*)ptr);
+                this.m_mapiscan = null;
             }
         }
     }
