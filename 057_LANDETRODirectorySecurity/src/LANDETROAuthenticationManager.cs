@@ -72,7 +72,8 @@ namespace LANDETRO.Directory.Security
                     try
                     {
                         // Attempt to find the user in the builtin roles
-                        WindowsIdentity wIdentity = new WindowsIdentity(string.Format("{0}@{1}", winAuth[1], winAuth[0]));
+                        using (WindowsIdentity wIdentity = new WindowsIdentity(string.Format("{0}@{1}", winAuth[1], winAuth[0])))
+                        {
                         WindowsPrincipal wtPrincipal = new WindowsPrincipal(wIdentity);
 
                         // Check that the user is an administrator
@@ -80,6 +81,17 @@ namespace LANDETRO.Directory.Security
                         {
                             Debug("Authenticate: User found in built in roles Administrator");
                             message.Properties["Principal"] = AdminPrincipal;
+                        }
+                        else if (IsLocalAdministrator(winAuth))
+                        {
+                            message.Properties["Principal"] = AdminPrincipal;
+                            Debug("Authenticate: Principal Set to Admin Principal");
+                        }
+                        else
+                        {
+                            Debug("Warning: Authenticate: Could not verify user against local administrator group");
+                            message.Properties["Principal"] = new GFIDSPrincipal(new GFIDSIdentity(wndIdentity, new GFIDSError(LANDETRODirectoryError.InvalidUser)), null);
+                        }
                         }
                     }
                     catch (Exception ex)
@@ -273,6 +285,15 @@ namespace LANDETRO.Directory.Security
         }
 
         /// <summary>
+        /// Helper Method to get the domain or machine segment that precedes the account name in a WinNT path
+        /// </summary>
+        private static string GetPathDomain(string path)
+        {
+            string[] parts = path.Split('/');
+            return parts.Length >= 2 ? parts[parts.Length - 2] : string.Empty;
+        }
+
+        /// <summary>
         /// Helper Method to Check if User is in a specified group
         /// </summary>
         private bool IsUserInGroup(string username, System.DirectoryServices.DirectoryEntry admGroup, string domain = null)
@@ -303,7 +324,8 @@ namespace LANDETRO.Directory.Security
                         }
 
                         // Check if username is one of the members
-                        if (member != null && string.Equals(member.Name, username, StringComparison.OrdinalIgnoreCase))
+                        if (member != null && string.Equals(member.Name, username, StringComparison.OrdinalIgnoreCase) &&
+                            (string.IsNullOrEmpty(domain) || string.Equals(GetPathDomain(member.Path), domain, StringComparison.OrdinalIgnoreCase)))
                         {
                             Debug("IsUserInGroup: User [{0}] is administrator", member.Name);
                             return true;
