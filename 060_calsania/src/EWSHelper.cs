@@ -66,6 +66,11 @@ namespace calsania {
                 DirectorySearcher searcher = new DirectorySearcher(adRootEntry, "(&(objectCategory=User)(mailNickname=" + EscapeLdapFilter(mailbox) + "))", new string[] { "mail" }, SearchScope.Subtree);
 
                 SearchResult result = searcher.FindOne();
+                if (result == null) {
+                    searcher.Dispose();
+                    adRootEntry.Dispose();
+                    return string.Empty;
+                }
                 DirectoryEntry entry = result.GetDirectoryEntry();
 
                 string email = entry.Properties["mail"].Value.ToString();
@@ -111,6 +116,7 @@ namespace calsania {
 
         public uint init(string url, string mailbox, string username, string password, string domain) {
 
+            ServicePointManager.ServerCertificateValidationCallback -= new RemoteCertificateValidationCallback(CheckCert);
             ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(CheckCert);
 
             if (string.IsNullOrEmpty(domain)) {
@@ -280,11 +286,17 @@ namespace calsania {
                             // use FileOptions.DeleteOnClose when we are down using the stream
 
                             System.IO.FileStream fs = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, System.IO.FileShare.Read, 5 * 1024, FileOptions.DeleteOnClose);
-                            // write the contents of the file
-                            fs.Write(contents, 0, contents.Length);
-                            contents = null;
-                            // seek the stream
-                            fs.Seek(0, System.IO.SeekOrigin.Begin);
+                            try {
+                                // write the contents of the file
+                                fs.Write(contents, 0, contents.Length);
+                                contents = null;
+                                // seek the stream
+                                fs.Seek(0, System.IO.SeekOrigin.Begin);
+                            }
+                            catch {
+                                fs.Close();
+                                throw;
+                            }
                             // create an IStream from our stream
                             strm = new ManagedIStream(fs);
                             break;
