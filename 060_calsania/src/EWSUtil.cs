@@ -357,7 +357,7 @@ namespace calsania {
                     szFolderId = GetRootFolderId(esb);
                 }
                 // Find the subfolder based on the path array
-                result = GetFolder(esb, szFolderId, szFolders[i], FolderQueryTraversalType.Deep);
+                result = GetFolder(esb, szFolderId, szFolders[i], FolderQueryTraversalType.Shallow);
                 if (result == null) {
                     // A missing segment ends the walk with null instead of searching from the
                     // wrong parent.
