@@ -33,6 +33,7 @@ namespace e2k7
                         catch (System.Exception e)
                         {
                                 System.Diagnostics.Trace.WriteLine("error: SetAcceptedDomain exception: " + e, CATEGORY);
+                                throw;
                         }
                 }
                 public static StringDictionary GetAcceptedDomain()
@@ -45,7 +46,7 @@ namespace e2k7
                                 System.Collections.ArrayList al = cfg.GetLocalDomains();
                                 foreach (object o in al)
                                 {
-                                        sd.Add((string)o, "");
+                                        sd[(string)o] = "";
                                 }
                         }
                         catch (System.Exception e)
@@ -126,6 +127,7 @@ namespace e2k7
             catch (System.Exception e)
             {
                 System.Diagnostics.Trace.WriteLine("error: SetPerimeterIPs exception: " + e, CATEGORY);
+                throw;
             }
         }
         public static StringDictionary GetPerimeterIPsList()
@@ -164,6 +166,7 @@ namespace e2k7
                 catch (System.Exception e)
                 {
                         System.Diagnostics.Trace.WriteLine("error: SetEDTNotperimetersmtp exception: " + e, CATEGORY);
+                        throw;
 
                 }
         }
