@@ -17,6 +17,8 @@ namespace e2k7
             {
                 ConfigurationService service = ConfigurationService.CreateInstance();
                 IRule rule = service.Read("Rule://general/<General>");
+                try
+                {
                 IRuleValueList domains = rule.GetValueEx("LOCALDOMAIN");
                 while (domains.Count > 0)
                 {
@@ -31,11 +33,16 @@ namespace e2k7
 
                 rule.SetValueEx("LOCALDOMAIN", domains);
                 service.Write(rule, false);
-                rule.Close();
+                }
+                finally
+                {
+                    rule.Close();
+                }
             }
             catch (System.Exception e)
             {
                 Trace.WriteLine("error: SetAcceptedDomain exception: " + e, CATEGORY);
+                throw;
             }
         }
         public static void GetAcceptedDomain(StringDictionary sc)
@@ -66,6 +73,7 @@ namespace e2k7
                 IRule rule = service.Read("Rule://general/<General>");
                 rule.SetValue("PICKUPDIRECTORYPATH", pickupfolder);
                 service.Write(rule, false);
+                rule.Close();
                 bRetVal = true;
             }
             catch (System.Exception e)
@@ -85,6 +93,7 @@ namespace e2k7
                 IRule rule = service.Read("Rule://general/<General>");
                 rule.SetValue("REPLAYDIRECTORYPATH", pickupfolder);
                 service.Write(rule, false);
+                rule.Close();
                 bRetVal = true;
             }
             catch (System.Exception e)
@@ -103,6 +112,7 @@ namespace e2k7
 				IRule rule = service.Read("Rule://exchenv/exchenv");
 				rule.SetValue("ISMAILBOXSERVER", bVal);
 				service.Write(rule, false);
+				rule.Close();
 				bRetVal = true;
 			}
 			catch (System.Exception e)
@@ -121,6 +131,7 @@ namespace e2k7
 				IRule rule = service.Read("Rule://exchenv/exchenv");
 				rule.SetValue("ISEDGESERVER", bVal);
 				service.Write(rule, false);
+				rule.Close();
 				bRetVal = true;
 			}
 			catch (System.Exception e)
@@ -139,6 +150,7 @@ namespace e2k7
 				IRule rule = service.Read("Rule://exchenv/exchenv");
 				rule.SetValue("ISHUBTRANSPORTSERVER", bVal);
 				service.Write(rule, false);
+				rule.Close();
 				bRetVal = true;
 			}
 			catch (System.Exception e)
@@ -157,6 +169,7 @@ namespace e2k7
 				IRule rule = service.Read("Rule://exchenv/exchenv");
 				rule.SetValue("ISUNIFIEDMESSAGINGSERVER", bVal);
 				service.Write(rule, false);
+				rule.Close();
 				bRetVal = true;
 			}
 			catch (System.Exception e)
@@ -175,6 +188,7 @@ namespace e2k7
 				IRule rule = service.Read("Rule://exchenv/exchenv");
 				rule.SetValue("ISCLIENTACCESSSERVER", bVal);
 				service.Write(rule, false);
+				rule.Close();
 				bRetVal = true;
 			}
 			catch (System.Exception e)
@@ -196,6 +210,7 @@ namespace e2k7
                 IRule rule = service.Read("Rule://exchenv/exchenv");
                 rule.SetValue("MODEXCH", Val);
                 service.Write(rule, false);
+                rule.Close();
                 bRetVal = true;
                 
 
@@ -221,6 +236,8 @@ namespace e2k7
             {
                 using (Microsoft.Win32.RegistryKey isKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\MSExchangeIS", true))
                 {
+                    if (isKey == null)
+                        return false;
                     using (Microsoft.Win32.RegistryKey subKey = isKey.CreateSubKey("VirusScan"))
                     {
                         subKey.SetValue("", "LANDETRO AV scanner for Microsoft Exchange Information Store");
@@ -309,6 +326,7 @@ namespace e2k7
                 catch (System.Exception e)
                 {
                   Trace.WriteLine("error: SetProxySettings exception: " + e, CATEGORY);
+                  throw;
             }
 
         }
