@@ -99,8 +99,11 @@ namespace E2007Install
 				Trace.WriteLine("error: GatherInformation: " + ex.Message, CATEGORY);
 			}
 
-			this.SetWizardButtons(WizardButtons.Back | WizardButtons.Next);
-			this.ParentForm.Cursor = Cursors.Arrow;
+			this.Invoke(new MethodInvoker(delegate
+			{
+				this.SetWizardButtons(WizardButtons.Back | WizardButtons.Next);
+				this.ParentForm.Cursor = Cursors.Arrow;
+			}));
 
 			// is now complete, we can click the Next button again
 			WorkerThreadFinished = true;
