@@ -291,23 +291,25 @@ namespace E2007Install
 			// ensure use of 32bit registry view from here down
 			Trace.WriteLine(string.Format("Reading WebAddress from [{0}]", key), CATEGORY);
 
-			RegistryKey lmKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-			RegistryKey subKey = lmKey.OpenSubKey(key);
-			if (subKey == null)
+			using (RegistryKey lmKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+			using (RegistryKey subKey = lmKey.OpenSubKey(key))
 			{
-				Trace.WriteLine("Error: Could not open 32-bit HKLM", CATEGORY);
-				return "";
-			}
+				if (subKey == null)
+				{
+					Trace.WriteLine("Error: Could not open 32-bit HKLM", CATEGORY);
+					return "";
+				}
 
-			object strvalue = "";
-			strvalue = subKey.GetValue("WebAddress", strvalue);
-			if (strvalue == null)
-			{
-				Trace.WriteLine("Error: WebAddress value not found in registry", CATEGORY);
-				return "";
-			}
+				object strvalue = "";
+				strvalue = subKey.GetValue("WebAddress", strvalue);
+				if (strvalue == null)
+				{
+					Trace.WriteLine("Error: WebAddress value not found in registry", CATEGORY);
+					return "";
+				}
 
-			return (string)strvalue;
+				return (string)strvalue;
+			}
 		}
 
 		private void labelText2_Click(object sender, EventArgs e)
