@@ -59,6 +59,9 @@ namespace E2007Install
             catch (Exception ex)
             {
                 Trace.WriteLine("error: failed to set DNS server option" + ex.Message, CATEGORY);
+                MessageBox.Show(ex.Message, resources.WizardHeading,
+                    MessageBoxButtons.OK, MessageBoxIcon.Error);
+                e.Cancel = true;
             }
         }
 
