@@ -304,7 +304,7 @@ namespace E2007Install
             }
         }
 
-        readonly Regex emailRegex = new Regex("[^@]+@[^@]+", RegexOptions.Compiled);
+        readonly Regex emailRegex = new Regex(@"^[^@\s]+@[^@\s]+$", RegexOptions.Compiled);
         bool validate_email(string email)
         {
             return this.emailRegex.IsMatch(email);

@@ -125,6 +125,18 @@ namespace BackEnd.Tests.E2007Install
 			}
 		}
 
+		// The default actions page's forward address: text around an address is refused, not stored for every filter.
+		[Fact]
+		public void DefaultActionsPageRefusesAForwardAddressWithTextAroundIt()
+		{
+			Assembly wizard = Assembly.LoadFrom(Path.Combine(Bin, "e2k7wiz.exe"));
+			object data = Activator.CreateInstance(wizard.GetType("E2007Install.GlobalData"));
+			Control page = (Control)Activator.CreateInstance(wizard.GetType("E2007Install.DefaultASActionPage"), data);
+			MethodInfo check = page.GetType().GetMethod("validate_email", BindingFlags.NonPublic | BindingFlags.Instance);
+			Assert.True((bool)check.Invoke(page, new object[] { "spam@example.com" }));
+			Assert.False((bool)check.Invoke(page, new object[] { "spam@example.com and ham@example.com" }));
+		}
+
 		static Control Field(Control page, string name)
 		{
 			return (Control)page.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
