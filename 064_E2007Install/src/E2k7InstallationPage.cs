@@ -92,6 +92,7 @@ namespace E2007Install
             else
             {
                 ClickTheNextButton();
+                return;
             }
 
             if (this.LocalWizardGlobalData.IsWizardSilent)
@@ -187,11 +188,14 @@ namespace E2007Install
                 LocalWizardGlobalData.pIE2kxBase.RestartTransportService();
             }
 
-            //enable wizard button
-            this.SetWizardButtons(WizardButtons.Back | WizardButtons.Next);
+            this.Invoke((MethodInvoker)delegate
+            {
+                //enable wizard button
+                this.SetWizardButtons(WizardButtons.Back | WizardButtons.Next);
 
-            //Change the cursor back to normal shape.
-            this.ParentForm.Cursor = Cursors.Arrow;
+                //Change the cursor back to normal shape.
+                this.ParentForm.Cursor = Cursors.Arrow;
+            });
 
             WorkerThreadFinished = true;
 
