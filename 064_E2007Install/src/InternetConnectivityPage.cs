@@ -56,8 +56,6 @@ namespace E2007Install
                 {
                     if (proxysettings.address.Length > 0)
                     {
-                        hlp.SetProxySettings(true, proxysettings.address, proxysettings.port, proxysettings.use_credentials, proxysettings.username, LANDETROCrypto.SimpleEncrypt("PROXY_KEY_PLACEHOLDER", proxysettings.password), proxysettings.type);
-
                         //avapi
                         if (proxysettings.use_credentials == true)
                         {
@@ -65,8 +63,11 @@ namespace E2007Install
                             {
                                 System.Windows.Forms.MessageBox.Show(resources.PROXYSERVERMSG1, resources.WizardHeading, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                 e.Cancel = true;
+                                return;
                             }
                         }
+
+                        hlp.SetProxySettings(true, proxysettings.address, proxysettings.port, proxysettings.use_credentials, proxysettings.username, LANDETROCrypto.SimpleEncrypt("PROXY_KEY_PLACEHOLDER", proxysettings.password), proxysettings.type);
 
                         AuDriver audriver = new AuDriver();
                         hlp_avapi.SetProxySettings(true, proxysettings.address, proxysettings.port, proxysettings.use_credentials, audriver.Enc(proxysettings.username), audriver.Enc(proxysettings.password), proxysettings.type);
@@ -81,6 +82,8 @@ namespace E2007Install
             catch (System.Exception internetcon_ex)
             {                
                 Trace.WriteLine("error: InternetConnectivityPage: " + internetcon_ex.Message, CATEGORY);
+                MessageBox.Show(internetcon_ex.Message, resources.WizardHeading, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                e.Cancel = true;
             }
         }
 
