@@ -97,6 +97,7 @@ namespace E2007Install
 				{
 					// ignore ... goto next page.
 					ClickTheNextButton();
+					return;
 				}
 			}
 			// upgrade
@@ -736,12 +737,12 @@ namespace E2007Install
 			backgroundWorker.DoWork += new DoWorkEventHandler(BackgroundWorker_DoWork);
 			backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BackgroundWorker_RunWorkerCompleted);
 					
+			isRestartServices = true;
 			backgroundWorker.RunWorkerAsync();
 		}
 
 		private void BackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
-			isRestartServices = true;
 			ServiceHelper.RestartMEServices(CATEGORY);
 		}
 
