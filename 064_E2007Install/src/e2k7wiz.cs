@@ -667,9 +667,17 @@ namespace E2007Install
         private void buttonOk_Click(object sender, EventArgs e)
         {
             proxysettings.address = textBoxServer.Text;
-            // Non-numeric or empty port text throws FormatException here, before any validation
-            // runs.
-            proxysettings.port = System.Convert.ToInt32(textBoxPort.Text);
+            // Non-numeric or empty port text keeps the dialog open with a warning, before any
+            // other validation runs.
+            int port;
+            if (!int.TryParse(textBoxPort.Text, out port))
+            {
+                MessageBox.Show("Please enter a valid port number.",
+                    E2007Install.resources.WizardHeading, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                this.DialogResult = DialogResult.None;
+                return;
+            }
+            proxysettings.port = port;
             proxysettings.use_credentials = checkBoxUsecredentials.Checked;
             proxysettings.username = textBoxUsername.Text;
             proxysettings.password = textBoxPassword.Text;
@@ -778,6 +786,13 @@ namespace E2007Install
                 // Other failures land here, for example an empty server box, which gives ":8080"
                 // as the proxy address and makes the WebProxy constructor throw.
                 MessageBox.Show(string.Format(E2007Install.resources.ProxyServerTestMsgFailure2, ex.Message));
+            }
+            finally
+            {
+                if (response != null)
+                {
+                    response.Close();
+                }
             }
         }
 
