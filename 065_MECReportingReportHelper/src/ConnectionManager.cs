@@ -81,6 +81,7 @@ namespace MEC.Reporting.ReportHelper
                 if (cfgDb == null)
                 {
                     Log.SaveToLog("WARNING: Reporting Database configuration is NULL");
+                    throw new InvalidOperationException("Reporting Database configuration is NULL");
                 }
 
                 if (cfgDb.ReportingDatabaseType == ReportingDatabaseType.SQLSERVER)
