@@ -51,7 +51,10 @@ namespace MEC.Reporting.ReportHelper
             {
                 productPath = ConfigurationSettings.AppSettings["ProductPath"];
             }
-            binPath = Path.Combine(productPath, ConfigurationSettings.AppSettings["BinariesPath"]);
+            if (productPath != null && ConfigurationSettings.AppSettings["BinariesPath"] != null)
+            {
+                binPath = Path.Combine(productPath, ConfigurationSettings.AppSettings["BinariesPath"]);
+            }
             Log.SaveToLog(String.Format("Time to Live for Report is set at {0} hours", REPORT_TTL));    
         }
 
@@ -223,6 +226,8 @@ namespace MEC.Reporting.ReportHelper
             
             try
             {
+                PADLOCK.EnterReadLock();
+
                 for (int i = SharedProcess.GeneratedReports().Count - 1; i >= 0; i--)
                 {
                     if (SharedProcess.GeneratedReports()[i].Id == guid)
@@ -244,6 +249,13 @@ namespace MEC.Reporting.ReportHelper
                 Log.SaveToLog(String.Format(
                     "Error: Failure encountered whilst returning status of submitted report for generation at GetStatus(): {0}", e));
                 return reportStatus;
+            }
+            finally
+            {
+                if (PADLOCK.IsReadLockHeld)
+                {
+                    PADLOCK.ExitReadLock();
+                }
             }
         }
 
@@ -637,6 +649,7 @@ namespace MEC.Reporting.ReportHelper
             {
                 Log.SaveToLog("error: dbexception UserCommunicationReport GetEmails for Report method have failed when using Connection Type of " + 
                     connectionManager.ConnectionFactory.GetType().Name + " with the error message of " + dbe);
+                throw;
             }
             catch (Exception e)
             {
@@ -685,7 +698,7 @@ namespace MEC.Reporting.ReportHelper
 
                         if (newRowMECES_Processed.subject.Length > 75)
                         {
-                            _ReceiverEmailShortString = newRowMECES_Processed.subject.Remove(70) + "..."; //add 10 so that it will be less than SenderEmail
+                            _ReceiverEmailShortString = newRowMECES_Processed.subject.Remove(70); //add 10 so that it will be less than SenderEmail
                             _ReceiverEmailShortString += "...";
                             newRowMECES_Processed.subject = _ReceiverEmailShortString;
                         }
@@ -718,13 +731,16 @@ namespace MEC.Reporting.ReportHelper
                     newRowMECES_Processed.subject = sqlDataTable[i].Subject;
                 }
 
-                if (sqlDataTable[i].Direction == 1) //EmailDirection.Outgoing)
+                if (newRowMECES_Processed.direction != "SentReceived")
                 {
-                    newRowMECES_Processed.direction = "Sent";
-                }
-                else
-                {
-                    newRowMECES_Processed.direction = "Received";
+                    if (sqlDataTable[i].Direction == 1) //EmailDirection.Outgoing)
+                    {
+                        newRowMECES_Processed.direction = "Sent";
+                    }
+                    else
+                    {
+                        newRowMECES_Processed.direction = "Received";
+                    }
                 }
 
                 if (sqlDataTable[i].EmailType == 2 || sqlDataTable[i].EmailType == 3) //EmailUsersType.From
@@ -762,7 +778,7 @@ namespace MEC.Reporting.ReportHelper
 
                 if (newRowMECES_Processed.subject.Length > 75)
                 {
-                    _ReceiverEmailShortString = newRowMECES_Processed.subject.Remove(70) + "..."; //add 10 so that it will be less than SenderEmail
+                    _ReceiverEmailShortString = newRowMECES_Processed.subject.Remove(70); //add 10 so that it will be less than SenderEmail
                     _ReceiverEmailShortString += "...";
                     newRowMECES_Processed.subject = _ReceiverEmailShortString;
                 }
@@ -1196,7 +1212,7 @@ namespace MEC.Reporting.ReportHelper
 
                             if (newRowMECES_Processed.subject.Length > 75)
                             {
-                                _ReceiverEmailShortString = newRowMECES_Processed.subject.Remove(70) + "..."; //add 10 so that it will be less than SenderEmail
+                                _ReceiverEmailShortString = newRowMECES_Processed.subject.Remove(70); //add 10 so that it will be less than SenderEmail
                                 _ReceiverEmailShortString += "...";
                                 newRowMECES_Processed.subjectShort = _ReceiverEmailShortString;
                             }
@@ -1270,7 +1286,7 @@ namespace MEC.Reporting.ReportHelper
 
                     if (newRowMECES_Processed.subject.Length > 75)
                     {
-                        _ReceiverEmailShortString = newRowMECES_Processed.subject.Remove(70) + "..."; //add 10 so that it will be less than SenderEmail
+                        _ReceiverEmailShortString = newRowMECES_Processed.subject.Remove(70); //add 10 so that it will be less than SenderEmail
                         _ReceiverEmailShortString += "...";
                         newRowMECES_Processed.subjectShort = _ReceiverEmailShortString;
                     }
@@ -1294,24 +1310,27 @@ namespace MEC.Reporting.ReportHelper
 
         public bool GetEmails(string requestedUser, string from, List<UserCommunicationReportFilter> filters, DateTime startDate, DateTime endDate, SearchSorting sortBy, string extension)
         {
-            if (reportGenerated.ContainsKey(requestedUser))
+            lock (reportGenerated)
             {
-                if (ReportGenerationInProgress(requestedUser) != UcrResult.UCR_IN_PROGRESS)
+                if (reportGenerated.ContainsKey(requestedUser))
                 {
-                    reportGenerated.Remove(requestedUser);
+                    if (ReportGenerationInProgress(requestedUser) != UcrResult.UCR_IN_PROGRESS)
+                    {
+                        reportGenerated.Remove(requestedUser);
+                    }
+                    else
+                    {
+                        return false;
+                    }
                 }
-                else
-                {
-                    return false;
-                }
+                ReportGenSettings rSettings = new ReportGenSettings(requestedUser, from, filters, startDate, endDate, sortBy, extension);
+                reportGenerated.Add(requestedUser, new Ucr(true));
+                Thread reportGenerator = new Thread(new ParameterizedThreadStart(GetEmails));
+
+                reportGenerator.Start(rSettings);
+
+                return true;
             }
-            ReportGenSettings rSettings = new ReportGenSettings(requestedUser, from, filters, startDate, endDate, sortBy, extension);
-            reportGenerated.Add(requestedUser, new Ucr(true));
-            Thread reportGenerator = new Thread(new ParameterizedThreadStart(GetEmails));
-
-            reportGenerator.Start(rSettings);
-
-            return true;
         }
 
         private void GetEmails(object parameter)
@@ -1327,10 +1346,11 @@ namespace MEC.Reporting.ReportHelper
 
             ReportGenSettings rSettings = (ReportGenSettings)parameter;
 
-            dsUserCommunicationReport ds = GetEmails(rSettings.From, rSettings.Filters, rSettings.StartDate, rSettings.EndDate, rSettings.SortBy);
+            dsUserCommunicationReport ds = null;
 
             try
             {
+                ds = GetEmails(rSettings.From, rSettings.Filters, rSettings.StartDate, rSettings.EndDate, rSettings.SortBy);
                 UserCommunicationReport r = new UserCommunicationReport();
                 r.DataSource = ds;
 
@@ -1369,46 +1389,61 @@ namespace MEC.Reporting.ReportHelper
                             break;
                     }
 
-                    reportGenerated[rSettings.RequestedUser].ReportData = memoryStream.ToArray();
-                    reportGenerated[rSettings.RequestedUser].ReturnCode = UcrResult.UCR_UPDATE;
+                    lock (reportGenerated)
+                    {
+                        reportGenerated[rSettings.RequestedUser].ReportData = memoryStream.ToArray();
+                        reportGenerated[rSettings.RequestedUser].ReturnCode = UcrResult.UCR_UPDATE;
+                    }
                 }
                 Log.SaveToLog("Report Generated");
             }
             catch (OutOfMemoryException oeExcpt)
             {
-                reportGenerated[rSettings.RequestedUser].ReturnCode = UcrResult.UCR_INSUFFICIENT_MEMORY;
-                Log.SaveToLog("Error: generating report out of memory: " + oeExcpt + " number or records being processed: " + ds.MECES_Processed.Count);
+                lock (reportGenerated)
+                {
+                    reportGenerated[rSettings.RequestedUser].ReturnCode = UcrResult.UCR_INSUFFICIENT_MEMORY;
+                }
+                Log.SaveToLog("Error: generating report out of memory: " + oeExcpt + " number or records being processed: " + (ds != null ? ds.MECES_Processed.Count : 0));
             }
             catch (Exception e)
             {
-                reportGenerated[rSettings.RequestedUser].ReturnCode = UcrResult.UCR_UNKNOWN;
+                lock (reportGenerated)
+                {
+                    reportGenerated[rSettings.RequestedUser].ReturnCode = UcrResult.UCR_UNKNOWN;
+                }
                 Log.SaveToLog("Error: generating report: " + e);
             }
         }
 
         public UcrResult ReportGenerationInProgress(string requestedUser)
         {
-            if (reportGenerated.ContainsKey(requestedUser))
+            lock (reportGenerated)
             {
-                return reportGenerated[requestedUser].ReturnCode;
-            }
-            else
-            {
-                return UcrResult.UCR_REPORT_READY;
+                if (reportGenerated.ContainsKey(requestedUser))
+                {
+                    return reportGenerated[requestedUser].ReturnCode;
+                }
+                else
+                {
+                    return UcrResult.UCR_REPORT_READY;
+                }
             }
         }
 
         public byte[] GetReportGenerated(string requestedUser)
         {
-            if (reportGenerated.ContainsKey(requestedUser))
+            lock (reportGenerated)
             {
-                byte[] returnByte = reportGenerated[requestedUser].ReportData;
-                reportGenerated.Remove(requestedUser);
-                return returnByte;
-            }
-            else
-            {
-                return null;
+                if (reportGenerated.ContainsKey(requestedUser))
+                {
+                    byte[] returnByte = reportGenerated[requestedUser].ReportData;
+                    reportGenerated.Remove(requestedUser);
+                    return returnByte;
+                }
+                else
+                {
+                    return null;
+                }
             }
         }
         #endregion
