@@ -258,6 +258,7 @@ namespace MEC.Reporting.ReportHelper
             {
                 Log.SaveToLog("Started Reporting using the configDir " + configDir);
                 productConfig = configDir;
+                this.configDir = configDir;
 
                 timer = new Timer(timeInterval);
                 timer.Elapsed += new ElapsedEventHandler(CheckSchedule);
@@ -413,9 +414,9 @@ namespace MEC.Reporting.ReportHelper
                 for (int i = runningScheduledReports.Count - 1; i >= 0; i--)
                 {
                     reportStatus = GetStatus(runningScheduledReports[i].Id);
-                    if (reportStatus.Progress != PROGRESS.IN_PROGRESS)
+                    if (reportStatus == null || reportStatus.Progress != PROGRESS.IN_PROGRESS)
                     {
-                        if (reportStatus.Progress == PROGRESS.ERROR)
+                        if (reportStatus == null || reportStatus.Progress == PROGRESS.ERROR)
                         {
                             Log.SaveToLog(
                                 "Error: Scheduled report generation failed at ScheduledReportTick(). Check reporting logs.");
@@ -434,7 +435,13 @@ namespace MEC.Reporting.ReportHelper
                             }
 
                             ReportGenerator reportGenerator = new ReportGenerator(culture);
-                            CustomReport customReport = reportUtils.GetCustomReport(runningScheduledReports[i].ReportId.ToString());
+                            CustomReport customReport = GetCustomReport(runningScheduledReports[i].ReportId.ToString());
+                            if (customReport == null)
+                            {
+                                Log.SaveToLog("Error: Scheduled custom report could not be found at ScheduledReportTick().");
+                                runningScheduledReports.RemoveAt(i);
+                                continue;
+                            }
                             Report report = reportUtils.GetReport(customReport.ReportId);
 
                             XtraReport xtraReport = Activator.CreateInstance(report.GetReportType(report.ReportType)) as XtraReport;
@@ -645,7 +652,7 @@ namespace MEC.Reporting.ReportHelper
                     }
                 }
 
-                string templateXml = string.Format("<report><reportname>{0}</reportname><reportperiod>{1}</reportperiod></report>", scheduledReport.Name, period);
+                string templateXml = string.Format("<report><reportname>{0}</reportname><reportperiod>{1}</reportperiod></report>", System.Security.SecurityElement.Escape(scheduledReport.Name), System.Security.SecurityElement.Escape(period));
                 notification.ResolveTemplates(templateXml);
                 Log.SaveToLog(string.Format("Sending notification from [{0}] to at least [{1}]...", env.Sender, env.Recipients[0]));
                 notification.Submit(env);
