@@ -70,6 +70,8 @@ namespace MEC.Reporting.ReportHelper
                         Log.SaveToLog($"Thread culture for scheduled report tick event set to: [{culture}]");
                     }
 
+                    try
+                    {
                     //get scheduled report
                     CustomReport scheduledReport = reportUtils.GetCustomReport(runningScheduledReports[i].ReportId.ToString());
 
@@ -84,6 +86,8 @@ namespace MEC.Reporting.ReportHelper
 
                     //store report to disk
                     string reportFilePath = StoreReport(scheduledReport, rep);
+
+                    rep.Dispose();
 
                     if (File.Exists(reportFilePath) && scheduledReport.SendReport)
                     {
@@ -104,6 +108,12 @@ namespace MEC.Reporting.ReportHelper
                         {
                             Log.SaveToLog($"Error: Failure when sending scheduled report at ScheduledReportTick(): {ex}");
                         }
+                    }
+
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.SaveToLog($"Error: Failure when processing scheduled report at ScheduledReportTick(): {ex}");
                     }
 
                     runningScheduledReports.RemoveAt(i);
@@ -167,7 +177,7 @@ namespace MEC.Reporting.ReportHelper
                     Log.SaveToLog($"Error: Writing report to disk failed at StoreReport(): {ex}");
                 }
 
-                string fileName = $"ME_Rep_{scheduledReport.Name}_{DateTime.Now.ToString("yyyyMMddHHmmss")}";
+                string fileName = $"ME_Rep_{string.Join("_", scheduledReport.Name.Split(Path.GetInvalidFileNameChars()))}_{DateTime.Now.ToString("yyyyMMddHHmmss")}";
 
                 fileName = SupportUtils.ReportFullname(fileName, scheduledReport.FileType);
 
@@ -207,7 +217,7 @@ namespace MEC.Reporting.ReportHelper
                             }
                             else
                             {
-                                xtraReport.ExportToImage(fileStream);
+                                xtraReport.ExportToImage(fileStream, new ImageExportOptions(System.Drawing.Imaging.ImageFormat.Tiff));
                             }
                             break;
                         case FILETYPE.RTF:
@@ -300,7 +310,7 @@ namespace MEC.Reporting.ReportHelper
                     }
                 }
                 
-                string resolve = $"<report><reportname>{scheduledReport.Name}</reportname><reportperiod>{period}</reportperiod></report>";
+                string resolve = $"<report><reportname>{System.Security.SecurityElement.Escape(scheduledReport.Name)}</reportname><reportperiod>{period}</reportperiod></report>";
 
                 notificationObject.ResolveTemplates(resolve);
 

@@ -108,7 +108,10 @@ namespace DevExpress.XtraPrinting
 
     public class ImageExportOptions
     {
+        public ImageExportOptions() { }
+        public ImageExportOptions(System.Drawing.Imaging.ImageFormat format) { Format = format; }
         public ImageExportMode ExportMode { get; set; }
+        public System.Drawing.Imaging.ImageFormat Format { get; set; }
     }
 
     public class HtmlExportOptions
