@@ -56,7 +56,7 @@ namespace MEC.Reporting.ReportHelper
                     Log.SaveToLog($"Warning: Updating of Report status failed!");
                 }
 
-                return true;
+                return result;
             }
             catch (Exception ex)
             {
@@ -93,6 +93,7 @@ namespace MEC.Reporting.ReportHelper
                 else
                 {
                     Log.SaveToLog($"Warning: Updating of Mail Insights Report status failed!");
+                    return false;
                 }
             }
             catch (Exception ex)
@@ -117,6 +118,8 @@ namespace MEC.Reporting.ReportHelper
 
             try
             {
+                ReportLock.EnterWriteLock();
+
                 for (int i = 0; i < SharedProcess.GeneratedReports().Count; i++)
                 {
                     if (guid == SharedProcess.GeneratedReports()[i].Id)
@@ -136,6 +139,10 @@ namespace MEC.Reporting.ReportHelper
                 Log.SaveToLog($"Error: Failure encountered whilst updating status of submitted report for generation at UpdateStatus(): {ex}");
                 return retr;
             }
+            finally
+            {
+                if (ReportLock.IsWriteLockHeld) ReportLock.ExitWriteLock();
+            }
         }
 
         /// <summary>
@@ -149,6 +156,7 @@ namespace MEC.Reporting.ReportHelper
             try
             {
                 ReportStatus status = new ReportStatus(guid, threadId);
+                ReportLock.EnterWriteLock();
                 SharedProcess.GeneratedReports().Add(status);
                 LocalProcess.GeneratedThreads().Add(guid, thread);
 
@@ -158,6 +166,10 @@ namespace MEC.Reporting.ReportHelper
             {
                 Log.SaveToLog($"Error: Failure encountered whilst inserting status of submitted report for generation at InsertStatus(): {ex}");
                 return false;
+            }
+            finally
+            {
+                if (ReportLock.IsWriteLockHeld) ReportLock.ExitWriteLock();
             }
         }
 
