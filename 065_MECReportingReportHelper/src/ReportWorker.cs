@@ -15,6 +15,7 @@ namespace MEC.Reporting.ReportHelper
         private static double REPORT_TTL = 1;
         private static ReaderWriterLockSlim REPORT_LOCK = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
         private static ReaderWriterLockSlim SEARCH_LOCK = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
+        private static ReaderWriterLockSlim USERS_LOCK = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
 
         public override object InitializeLifetimeService()
         {
@@ -118,6 +119,7 @@ namespace MEC.Reporting.ReportHelper
             bool updated = false;
             try
             {
+                REPORT_LOCK.EnterWriteLock();
                 for ( int i = 0; i < SharedProcess.GeneratedReports().Count; i++)
                 {
                     if (guid == SharedProcess.GeneratedReports()[i].Id)
@@ -136,6 +138,13 @@ namespace MEC.Reporting.ReportHelper
                 Log.SaveToLog(string.Format("Error: Failure encountered whilst updating status of submitted report for generation at {0}(): {1}", System.Reflection.MethodBase.GetCurrentMethod().Name, e));
                 return updated;
             }
+            finally
+            {
+                if (REPORT_LOCK.IsWriteLockHeld)
+                {
+                    REPORT_LOCK.ExitWriteLock();
+                }
+            }
         }
         internal bool InsertStatus(Guid guid, int threadId, Thread thread)
         {
@@ -143,6 +152,7 @@ namespace MEC.Reporting.ReportHelper
             try
             {
                 ReportStatus rs = new ReportStatus(guid, threadId);
+                REPORT_LOCK.EnterWriteLock();
                 SharedProcess.GeneratedReports().Add(rs);
                 LocalProcess.GeneratedThreads().Add(guid, thread);
                 isInserted = true;
@@ -152,6 +162,13 @@ namespace MEC.Reporting.ReportHelper
             {
                 Log.SaveToLog(string.Format("Error: Failure encountered whilst inserting status of submitted report for generation at {0}(): {1}", System.Reflection.MethodBase.GetCurrentMethod().Name, e));
                 return isInserted;
+            }
+            finally
+            {
+                if (REPORT_LOCK.IsWriteLockHeld)
+                {
+                    REPORT_LOCK.ExitWriteLock();
+                }
             }
         }
         internal List<FilterReportingServer> CallGetReportingServers()
@@ -178,7 +195,7 @@ namespace MEC.Reporting.ReportHelper
             ReportStatus rs = new ReportStatus(guid, PROGRESS.ERROR, null);
             try
             {
-                REPORT_LOCK.TryEnterWriteLock(3000);
+                REPORT_LOCK.EnterWriteLock();
 
                 for ( int i = SharedProcess.GeneratedReports().Count - 1; i >= 0; i--)
                 {
@@ -223,7 +240,7 @@ namespace MEC.Reporting.ReportHelper
 
                 if (SharedProcess.GeneratedReports().Count > 0)
                 {
-                    REPORT_LOCK.TryEnterWriteLock(3000);
+                    REPORT_LOCK.EnterWriteLock();
 
                     for (int i = SharedProcess.GeneratedReports().Count - 1; i >= 0; i--)
                     {
@@ -457,6 +474,7 @@ namespace MEC.Reporting.ReportHelper
             bool updated = false;
             try
             {
+                USERS_LOCK.EnterWriteLock();
                 for (int i = 0; i < SharedProcess.UsersRetrieval().Count; i++)
                 {
                     if (guid == SharedProcess.UsersRetrieval()[i].Id)
@@ -474,6 +492,13 @@ namespace MEC.Reporting.ReportHelper
             {
                 Log.SaveToLog(string.Format("Error: Failure encountered whilst updating status of Users retrieval at {0}(): {1}", System.Reflection.MethodBase.GetCurrentMethod().Name, e));
                 return updated;
+            }
+            finally
+            {
+                if (USERS_LOCK.IsWriteLockHeld)
+                {
+                    USERS_LOCK.ExitWriteLock();
+                }
             }
         }
 
@@ -499,6 +524,7 @@ namespace MEC.Reporting.ReportHelper
             UsersStatus us = new UsersStatus(guid, PROGRESS.ERROR, null);
             try
             {
+                USERS_LOCK.EnterWriteLock();
                 for (int i = SharedProcess.UsersRetrieval().Count - 1; i >= 0; i--)
                 {
                     if (SharedProcess.UsersRetrieval()[i].Id == guid)
@@ -520,6 +546,13 @@ namespace MEC.Reporting.ReportHelper
             {
                 Log.SaveToLog(string.Format("Error: Failure encountered whilst returning status of submitted Users retrieval at {0}(): {1}", System.Reflection.MethodBase.GetCurrentMethod().Name, e));
                 return us;
+            }
+            finally
+            {
+                if (USERS_LOCK.IsWriteLockHeld)
+                {
+                    USERS_LOCK.ExitWriteLock();
+                }
             }
         }
 
