@@ -46,7 +46,7 @@ namespace MEC.Reporting.ReportHelper
                     Log.SaveToLog($"Warning: Updating of Search status failed!");
                 }
 
-                return true;
+                return result;
             }
             catch (Exception ex)
             {
@@ -69,6 +69,8 @@ namespace MEC.Reporting.ReportHelper
             {
                 bool retr = false;
 
+                SearchLock.EnterWriteLock();
+
                 for (int i = 0; i < SharedProcess.Searches().Count; i++)
                 {
                     if (guid == SharedProcess.Searches()[i].Id)
@@ -87,6 +89,10 @@ namespace MEC.Reporting.ReportHelper
                 Log.SaveToLog($"Error: Failure encountered whilst updating status of search at UpdateSearchStatus(): {ex}");
                 return false;
             }
+            finally
+            {
+                if (SearchLock.IsWriteLockHeld) SearchLock.ExitWriteLock();
+            }
         }
 
         /// <summary>
@@ -99,6 +105,7 @@ namespace MEC.Reporting.ReportHelper
         {
             try
             {
+                SearchLock.EnterWriteLock();
                 SearchStatus sr = new SearchStatus(guid);
                 SharedProcess.Searches().Add(sr);
                 LocalProcess.GeneratedThreads().Add(guid, thread);
@@ -109,6 +116,10 @@ namespace MEC.Reporting.ReportHelper
             {
                 Log.SaveToLog($"Error: Failure encountered whilst inserting status of serach generation at InsertSearchStatus(): {ex}");
                 return false;
+            }
+            finally
+            {
+                if (SearchLock.IsWriteLockHeld) SearchLock.ExitWriteLock();
             }
         }
 
@@ -123,7 +134,7 @@ namespace MEC.Reporting.ReportHelper
 
             try
             {
-                SearchLock.TryEnterWriteLock(3000);
+                SearchLock.EnterWriteLock();
 
                 for (int i = SharedProcess.Searches().Count - 1; i >= 0; i--)
                 {
