@@ -47,7 +47,7 @@ namespace MEC.Reporting.ReportHelper
                 return;
             }
 
-            ReportLock.TryEnterWriteLock(3000);
+            if (!ReportLock.TryEnterWriteLock(3000)) return;
 
             for (int i = SharedProcess.GeneratedReports().Count - 1; i >= 0; i--)
             {
@@ -82,7 +82,7 @@ namespace MEC.Reporting.ReportHelper
                 return;
             }
 
-            SearchLock.TryEnterWriteLock(3000);
+            if (!SearchLock.TryEnterWriteLock(3000)) return;
 
             for (int i = SharedProcess.Searches().Count - 1; i >= 0; i--)
             {
