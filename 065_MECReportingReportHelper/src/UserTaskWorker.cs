@@ -38,14 +38,14 @@ namespace MEC.Reporting.ReportHelper
                 if (result)
                 {
                     thread.Start(properties);
-                    Log.SaveToLog($"Submitted Users retrieval with parameter [Start Date={properties.UsersParams.StartDate}] and [End Date={properties.UsersParams.StartDate}]");
+                    Log.SaveToLog($"Submitted Users retrieval with parameter [Start Date={properties.UsersParams.StartDate}] and [End Date={properties.UsersParams.EndDate}]");
                 }
                 else
                 {
                     Log.SaveToLog($"Warning: Updating of Users retrieval status failed!");
                 }
 
-                return true;
+                return result;
             }
             catch (Exception ex)
             {
