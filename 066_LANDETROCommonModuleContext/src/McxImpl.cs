@@ -72,7 +72,7 @@ namespace LANDETRO.Common.ModuleContext
 
 		public void setProp(string propID, object objProp)
 		{
-            m_props.Add(propID, objProp);
+            m_props[propID] = objProp;
 		}
 
 		public void logDebugInfo(string info)
