@@ -180,7 +180,7 @@ namespace MEC.QAS
         private IRuleValueList GetAndFillLocalDomains(IRule rule)
         {
             Trace.WriteLine("ProcessItem: reloading local domains...", Category);
-            IRuleValueList ruleValues;
+            IRuleValueList ruleValues = null;
             try
             {
                 ruleValues = rule.GetValueEx(RuleLocalDomainKey);
@@ -195,6 +195,10 @@ namespace MEC.QAS
             catch (COMException e)
             {
                 Trace.WriteLine(String.Format("ERROR: ProcessItem: failed to reload localdomains[{0}, {1}]. More details: {2}", e.ErrorCode, e.Message, e.ToString()), Category);
+                if (ruleValues != null)
+                {
+                    ruleValues.Close();
+                }
                 throw;
             }
 
