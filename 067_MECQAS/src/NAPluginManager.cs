@@ -255,7 +255,7 @@ namespace MEC.QAS
                         continue;
                     }
 
-                    string value2 = UnicodeStringHelper.GetUnicodedString(entry.Value.ToString());
+                    string value2 = UnicodeStringHelper.GetUnicodedString(entry.Value == null ? string.Empty : entry.Value.ToString());
                     propsXmlBuilder.AppendFormat(CDataTemplate, keyName, EscapeCData(value2));
                 }
             }
