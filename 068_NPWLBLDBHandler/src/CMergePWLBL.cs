@@ -148,7 +148,8 @@ namespace NPWLBL_DBHandler
                         data.SaveXml(xmlPath + "\\pwlbl.xml");
                         // Lets erase the files, since we already check directory content
                         foreach (string FileName in xmlFiles)
-                            File.Delete(FileName);
+                            if (!string.Equals(Path.GetFullPath(FileName), Path.GetFullPath(xmlPath + "\\pwlbl.xml"), StringComparison.OrdinalIgnoreCase))
+                                File.Delete(FileName);
 
                         return;
                     }
@@ -188,21 +189,21 @@ namespace NPWLBL_DBHandler
                         if (dsComp.Tables["Blacklist"] != null)
                         {
                             threads[++maxThread] = new Thread(new ParameterizedThreadStart(CheckBlacklist));
-                            threads[maxThread].Start(dsComp);
+                            threads[maxThread].Start(dsComp.Copy());
                             System.Diagnostics.Trace.WriteLine("StartMerge() - Started Blacklist", cmCategory);
                         }
                         
                         if (dsComp.Tables["Whitelist_Delete"] != null)
                         {
                             threads[++maxThread] = new Thread(new ParameterizedThreadStart(CheckWhitelistDelete)); ;
-                            threads[maxThread].Start(dsComp);
+                            threads[maxThread].Start(dsComp.Copy());
                             System.Diagnostics.Trace.WriteLine("StartMerge() - Started Whitelist_Delete", cmCategory);
                         }
 
                         if (dsComp.Tables["Blacklist_Delete"] != null)
                         {
                             threads[++maxThread] = new Thread(new ParameterizedThreadStart(CheckBlacklistDelete));
-                            threads[maxThread].Start(dsComp);
+                            threads[maxThread].Start(dsComp.Copy());
                             System.Diagnostics.Trace.WriteLine("StartMerge() - Started Blacklist_Delete", cmCategory);
                         }
                     }
@@ -242,7 +243,8 @@ namespace NPWLBL_DBHandler
 
                     // Lets erase the source files, the merged output is already saved
                     foreach (string FileName in xmlFiles)
-                        File.Delete(FileName);
+                        if (!string.Equals(Path.GetFullPath(FileName), Path.GetFullPath(xmlPath + "\\pwlbl.xml"), StringComparison.OrdinalIgnoreCase))
+                            File.Delete(FileName);
 
                     #endregion
             }
