@@ -136,6 +136,11 @@ namespace NPWLBL_DBHandler
 			{
                 Trace.WriteLine("Error: An error occured. Error Message: " + ex.Message, cmCategory);
                 Trace.WriteLine("Error: Stack Trace: " + ex.StackTrace, cmCategory);
+                return false;
+			}
+			finally
+			{
+				mMREInit.Set();
 			}
 
 			mMREInit.Set();
@@ -207,9 +212,13 @@ namespace NPWLBL_DBHandler
                 return false;
             }
 
-            if (!mInstallationPath.ToLowerInvariant().EndsWith("data"))
+            if (!mInstallationPath.ToLowerInvariant().TrimEnd('\\').EndsWith("data"))
             {
                 mInstallationPath += @"data\";
+            }
+            else if (!mInstallationPath.EndsWith(@"\"))
+            {
+                mInstallationPath += @"\";
             }
 
 			return true;
@@ -535,9 +544,9 @@ namespace NPWLBL_DBHandler
 
         private bool ExecuteNonQuery(string sql, bool closeConn = true)
         {
-            bool retVal = true;
+            bool retVal = OpenConn();
 
-            if (OpenConn())
+            if (retVal)
             {
                 SqlCeCommand cmd = new SqlCeCommand(sql, mConnection);
 
@@ -571,10 +580,10 @@ namespace NPWLBL_DBHandler
 
         private bool ExecuteNonQuery(SqlCeCommand cmd, bool closeConn = true)
         {
-            bool retVal = true;
             mIsDuplicateEntry = false;
+            bool retVal = OpenConn();
 
-            if (OpenConn())
+            if (retVal)
             {
                 cmd.Connection = mConnection;
 
@@ -942,14 +951,14 @@ namespace NPWLBL_DBHandler
                 }
                 else
                 {
-                    Int64 authority = (sidBytes[1] + (sidBytes[2] << 8) + (sidBytes[3] << 16) + (sidBytes[4] << 24));
+                    Int64 authority = (((Int64)sidBytes[4] << 24) + (sidBytes[5] << 16) + (sidBytes[6] << 8) + sidBytes[7]);
 
                     strSid.Append("-");
                     strSid.Append(authority.ToString());
                 }
                 
                 // Get number of sub-authorities.
-                int subCount = Convert.ToInt32(sidBytes[7]);
+                int subCount = Convert.ToInt32(sidBytes[1]);
 
                 int pos = 0;
                 // Loop through Sub-Authorities.
@@ -1075,7 +1084,7 @@ namespace NPWLBL_DBHandler
             }
 
             SqlCeCommand cmd = new SqlCeCommand("SELECT COUNT(*) FROM [Whitelist]", mConnection);
-            object obj = ExecuteScalar(cmd, false);
+            object obj = ExecuteScalar(cmd);
 
             if (obj == null)
             {
@@ -1301,7 +1310,7 @@ namespace NPWLBL_DBHandler
             }
 
             SqlCeCommand cmd = new SqlCeCommand("SELECT COUNT(*) FROM [Blacklist]", mConnection);
-            object obj = ExecuteScalar(cmd, false);
+            object obj = ExecuteScalar(cmd);
 
             if (obj == null)
             {
@@ -1618,7 +1627,7 @@ namespace NPWLBL_DBHandler
             cmd.Parameters.Add(new SqlCeParameter("emailId", emailID));
             cmd.Parameters.Add(new SqlCeParameter("userId", userID));
 
-            if (!ExecuteNonQuery(cmd) && (mIsDuplicateEntry))
+            if (!ExecuteNonQuery(cmd))
             {
                 Trace.WriteLine("Failed to insert into whitelist..returning", cmCategory);
                 return false;
@@ -1708,7 +1717,7 @@ namespace NPWLBL_DBHandler
                 {
                     cmdInsertWhitelist.Parameters.Add(new SqlCeParameter("emailid", emailID));
                     cmdInsertWhitelist.Parameters.Add(new SqlCeParameter("userid", userID));
-                    if (!ExecuteNonQuery(cmdInsertWhitelist, false) && mIsDuplicateEntry)
+                    if (!ExecuteNonQuery(cmdInsertWhitelist, false))
                     {
                         Trace.WriteLine("AddToWhitelist(string user, List<string> emailsToWhitelist) - Insert Record Failed - mIsDuplicateEntry = " + mIsDuplicateEntry.ToString(), cmCategory);
                     }
@@ -1784,7 +1793,7 @@ namespace NPWLBL_DBHandler
             cmd.Parameters.Add(new SqlCeParameter("emailId", emailID));
             cmd.Parameters.Add(new SqlCeParameter("userId", userID));
 
-            if (!ExecuteNonQuery(cmd) && (mIsDuplicateEntry))
+            if (!ExecuteNonQuery(cmd))
             {
                 Trace.WriteLine("Failed to insert into blacklist..returning", cmCategory);
                 return false;
@@ -1875,7 +1884,7 @@ namespace NPWLBL_DBHandler
                 {
                     cmdInsertBlacklist.Parameters.Add(new SqlCeParameter("emailid", emailID));
                     cmdInsertBlacklist.Parameters.Add(new SqlCeParameter("userid", userID));
-                    if (ExecuteNonQuery(cmdInsertBlacklist, false) || (!mIsDuplicateEntry))
+                    if (ExecuteNonQuery(cmdInsertBlacklist, false))
                     {
                         ++numBlacklisted;
                     }
@@ -1914,7 +1923,7 @@ namespace NPWLBL_DBHandler
             SqlCeCommand cmd = new SqlCeCommand(sql);
             cmd.Parameters.Add(new SqlCeParameter("sid", sid));
 
-            if (!ExecuteNonQuery(cmd, closeConn) && mIsDuplicateEntry)
+            if (!ExecuteNonQuery(cmd, closeConn) && !mIsDuplicateEntry)
             {
                 return false;
             }
@@ -3021,7 +3030,7 @@ namespace NPWLBL_DBHandler
             }
             pat = pat.Replace("*", ".*");
             pat = pat.Replace("?", ".");
-            pat += "$";
+            pat = "^" + pat + "$";
             return pat;
         }
         #endregion
