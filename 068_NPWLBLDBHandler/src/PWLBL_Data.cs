@@ -265,7 +265,8 @@ namespace NPWLBL_DBHandler
 			{
 				m_dvUsers.RowFilter = "Sid = '" + EscapeFilterValue(sid) + "'";
 	
-				userID = Convert.ToInt32(m_dvUsers[0][0]);
+				if(m_dvUsers.Count > 0)
+					userID = Convert.ToInt32(m_dvUsers[0][0]);
 				m_dvUsers.RowFilter = "";
 			}
 			//return ID
@@ -280,6 +281,8 @@ namespace NPWLBL_DBHandler
 			Trace.WriteLine("RemoveDeleteWhitelist() >>", "PWLBL-DBHandling");
 			m_dvWhitelistDelete.RowFilter = "";
 			m_dvWhitelistDelete.Sort = "";
+			lock(m_WhitelistLock)
+			{
 			m_dvWhitelist.RowFilter = "";
 			m_dvWhitelist.Sort = "EmailId, UserId";
 			/////
@@ -303,6 +306,7 @@ namespace NPWLBL_DBHandler
 				}
 			}
 			m_dvWhitelist.Sort = "";
+			}
 			/////
 			//If ready to delete, delete delete
 			/////
@@ -324,6 +328,8 @@ namespace NPWLBL_DBHandler
 		{
 			m_dvBlacklistDelete.RowFilter = "";
 			m_dvBlacklistDelete.Sort = "";
+			lock(m_BlacklistLock)
+			{
 			m_dvBlacklist.RowFilter = "";
 			m_dvBlacklist.Sort = "EmailId, UserId";
 			/////
@@ -347,6 +353,7 @@ namespace NPWLBL_DBHandler
 				}
 			}
 			m_dvBlacklist.Sort = "";
+			}
 			/////
 			//If ready to delete, delete delete
 			/////
