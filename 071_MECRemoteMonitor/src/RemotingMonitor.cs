@@ -112,11 +112,21 @@ namespace MEC.RemoteMonitor
 			{
 				Trace.WriteLine("Initialising interface...", _cat);
 				int init = InitLogInterface(path);
+				if (init != 0)
+				{
+					Trace.WriteLine("Failed :: InitLogInterface returned " + init, _cat);
+					return;
+				}
 
 				Trace.WriteLine("Reading counters...", _cat);
 				CMonData MonData1;
 				int hr = ReadCountLog(out MonData1);
 				UninitLogInterface();
+				if (hr != 0)
+				{
+					Trace.WriteLine("Failed :: ReadCountLog returned " + hr, _cat);
+					return;
+				}
 
 				Trace.WriteLine("Parsing results...", _cat);
 				quarantined = MonData1.m_lQuar.ToString();
@@ -138,12 +148,22 @@ namespace MEC.RemoteMonitor
 			{
 				Trace.WriteLine("Init interface...", _cat);
 				int init = InitLogInterface(path);
+				if (init != 0)
+				{
+					Trace.WriteLine("Failed :: InitLogInterface returned " + init, _cat);
+					return;
+				}
 
 				Trace.WriteLine("Reading counters...", _cat);
 				CMonData MonData1;
 				int hr = ReadCountLog(out MonData1);
 				UninitLogInterface();
 				Trace.WriteLine("UnInit interface...ok", _cat);
+				if (hr != 0)
+				{
+					Trace.WriteLine("Failed :: ReadCountLog returned " + hr, _cat);
+					return;
+				}
 
 				quarantined = MonData1.m_lQuar;
 				processed	= MonData1.m_lProcessed;

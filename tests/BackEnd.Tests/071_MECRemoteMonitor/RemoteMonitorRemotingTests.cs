@@ -72,6 +72,14 @@ namespace BackEnd.Tests.RemoteMonitor
 		}
 
 		[Fact]
+		public void UnreadableCountersGiveNoCounts()
+		{
+			int q, rules, p;
+			monitor.getMonitorData(fx.Dir + "nosuchlogs", out q, out rules, out p);
+			Assert.Equal(new[] { -1, -1, -1 }, new[] { q, rules, p });
+		}
+
+		[Fact]
 		public void MissingLogFileGivesOneBlankLine()
 		{
 			Assert.Equal(new[] { " " }, monitor.getLoggedEvents(fx.Dir + "logs/", "nosuch.log", 4));
