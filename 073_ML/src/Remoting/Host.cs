@@ -45,7 +45,8 @@ namespace ML.Remoting
 
 			Host h = new Host();
 
-			h.Init(null);
+			if (!h.Init(null))
+				return;
 			h.Start();
 
 			System.Console.WriteLine("The host application is currently running. Press Enter to exit.");
@@ -168,11 +169,12 @@ namespace ML.Remoting
 				catch (Exception ex)
 				{
 					Trace.WriteLine("Warning: Remoting error: " + ex, _cat);
+					IChannel[] channels = ChannelServices.RegisteredChannels;
 					try
 					{
 						// Remoting failed, unregistering and retrying
 						Trace.WriteLine("Unregistering channels", _cat);
-						foreach (IChannel ichannel in ChannelServices.RegisteredChannels)
+						foreach (IChannel ichannel in channels)
 						{
 							ChannelServices.UnregisterChannel(ichannel);
 						}
@@ -193,6 +195,19 @@ namespace ML.Remoting
 					else
 					{
 						System.Threading.Thread.Sleep(TimeSpan.FromSeconds(5));
+						foreach (IChannel ichannel in channels)
+						{
+							try
+							{
+								ChannelServices.RegisterChannel(ichannel, false);
+								if (ichannel is IChannelReceiver)
+									((IChannelReceiver)ichannel).StartListening(null);
+							}
+							catch (Exception exx)
+							{
+								Trace.WriteLine("Error: Cannot register: " + exx, _cat);
+							}
+						}
 						continue;
 					}
 				}
@@ -306,7 +321,7 @@ namespace ML.Remoting
 						assembly = Assembly.Load(row.GCName);
 					}
 				}
-				catch (IOException ex)
+				catch (Exception ex)
 				{
 					Trace.WriteLine("Warning-LoadComponents. Assembly not found: " + assemblyRef + "\r\n" + ex, _cat);
 					if (hsParent != null)
