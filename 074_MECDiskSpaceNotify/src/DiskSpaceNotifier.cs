@@ -44,6 +44,7 @@ namespace MEC.DiskSpaceNotify
         private string msgSender;
         private string msgRecipient;
         private int timerLaps = 6;
+        private int malwareTimerLaps = 6;
         private ConfigurationService configurationServices = null;
         private IRemotingHelper remotingHelper = null;
         private int cfgUSN = -1;
@@ -124,15 +125,23 @@ namespace MEC.DiskSpaceNotify
         /// <param name="location">problem location</param>
         private void SendNotificationCheck(NotificationType notificationType, string location)
         {
-            if (timerLaps == 6)
+            bool isMalware = notificationType == NotificationType.MSECLowDiskSpace || notificationType == NotificationType.MSECNoDiskSpace;
+            int laps = isMalware ? malwareTimerLaps : timerLaps;
+
+            if (laps == 6)
             {
-                timerLaps = 1;
+                laps = 1;
                 SendNotification(notificationType, location);
             }
             else
             {
-                timerLaps++;
+                laps++;
             }
+
+            if (isMalware)
+                malwareTimerLaps = laps;
+            else
+                timerLaps = laps;
         }
 
         /// <summary>
@@ -308,13 +317,25 @@ namespace MEC.DiskSpaceNotify
                     remotingHelper.GetScanningGroupsInfo(ref scanningGroupsManagerObj);
 
                     IRule pluginIRule = this.configurationServices.Read("Rule://plugingroups/<AntiMalware>");
-                    scanningGroupsManagerObj.IsAntiMalwareEnabled = Convert.ToBoolean(pluginIRule.GetValue("ENABLED"));
+                    try
+                    {
+                        scanningGroupsManagerObj.IsAntiMalwareEnabled = Convert.ToBoolean(pluginIRule.GetValue("ENABLED"));
+                    }
+                    finally
+                    {
+                        pluginIRule.Close();
+                    }
 
                     pluginIRule = this.configurationServices.Read("Rule://plugingroups/<ContentFiltering>");
-                    scanningGroupsManagerObj.IsContentFilteringEnabled = Convert.ToBoolean(pluginIRule.GetValue("ENABLED"));
-
-                    //close rule
-                    pluginIRule.Close();
+                    try
+                    {
+                        scanningGroupsManagerObj.IsContentFilteringEnabled = Convert.ToBoolean(pluginIRule.GetValue("ENABLED"));
+                    }
+                    finally
+                    {
+                        //close rule
+                        pluginIRule.Close();
+                    }
                 }
                 catch (Exception ex)
                 {
