@@ -29,6 +29,11 @@ namespace MQR
             try
             {
                 strProductDir = ConfigurationSettings.AppSettings["ProductPath"];
+
+                if (strProductDir == null)
+                {
+                    throw new Exception("ProductPath");
+                }
             }
             catch (Exception)
             {
@@ -53,7 +58,7 @@ namespace MQR
                 {
                     dontCare1 = Console.ReadLine();
 
-                    if (dontCare1.ToUpper().CompareTo("Y") == 0)
+                    if (dontCare1 != null && dontCare1.ToUpper().CompareTo("Y") == 0)
                     {
                         strTargetDir = strProductDir;
 
