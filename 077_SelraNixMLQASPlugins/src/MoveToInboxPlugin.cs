@@ -132,6 +132,8 @@ namespace SelraNix.ML.QAS.Plugins
                 //2.2 Load Mime messages using Mimecom
                 IntPtr token = IntPtr.Zero;
                 MimeFactory.InitW(Path.GetTempPath(), ref token);
+                try
+                {
 
                 LANDETRO.MimeCOM.IMimeMessage msg = (LANDETRO.MimeCOM.IMimeMessage)MimeFactory.CreateMimeMessage(token);
 
@@ -154,8 +156,12 @@ namespace SelraNix.ML.QAS.Plugins
                         msg.Save(managedStream, false);
 
                         Trace.WriteLine("Rtp Saved.", CATEGORY);
-                        MimeFactory.Uninit(token);
                     }
+                }
+                }
+                finally
+                {
+                    MimeFactory.Uninit(token);
                 }
 
                 //2.3 Send mime message with modified properties
