@@ -1390,6 +1390,8 @@ namespace MEC.Configuration.Base
         /// Message bodyparts
         /// </summary>
         [System.Xml.Serialization.XmlArray("bodyparts")]
+        [System.Xml.Serialization.XmlArrayItem("body", typeof(BodyPart))]
+        [System.Xml.Serialization.XmlArrayItem("attachment", typeof(AttachmentPart))]
         public List<BodyPart> BodyParts { get; set; }
     }
 
