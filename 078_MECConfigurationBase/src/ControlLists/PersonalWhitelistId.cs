@@ -63,12 +63,12 @@ namespace MEC.Configuration.Base.ControlLists
 
             // The hash is the address hash XOR the Sid hash, and either is skipped when its string
             // is blank.
-            if (!string.IsNullOrEmpty(EmailId.EmailAddress) && !string.IsNullOrWhiteSpace(EmailId.EmailAddress))
+            if (EmailId != null && !string.IsNullOrEmpty(EmailId.EmailAddress) && !string.IsNullOrWhiteSpace(EmailId.EmailAddress))
             {
                 result = EmailId.EmailAddress.GetHashCode();
             }
 
-            if (!string.IsNullOrEmpty(UserId.Sid) && !string.IsNullOrWhiteSpace(UserId.Sid))
+            if (UserId != null && !string.IsNullOrEmpty(UserId.Sid) && !string.IsNullOrWhiteSpace(UserId.Sid))
             {
                 result = result ^ UserId.Sid.GetHashCode();
             }
@@ -77,7 +77,7 @@ namespace MEC.Configuration.Base.ControlLists
             // through. For example, EmailID 5 and UserId 3 then give 5 ^ 3 = 6.
             if (result != 0) return result;
 
-            return EmailId.EmailID ^ UserId.UserId;
+            return (EmailId == null ? 0 : EmailId.EmailID) ^ (UserId == null ? 0 : UserId.UserId);
         }
     }
 }
