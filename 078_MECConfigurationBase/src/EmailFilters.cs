@@ -28,9 +28,9 @@ namespace MEC.Configuration.Base
         {
             this.dtFromScanDate = fromScanDate;
             this.dtToScanDate = toScanDate;
-            this.sender = filterSender;
-            this.recipient = filterRecipient;
-            this.subject = filterSubject;
+            this.sender = filterSender ?? String.Empty;
+            this.recipient = filterRecipient ?? String.Empty;
+            this.subject = filterSubject ?? String.Empty;
             this.modules = modules;
             this.actionCat = filterActionCat;
         }
