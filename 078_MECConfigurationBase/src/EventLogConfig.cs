@@ -26,7 +26,8 @@ namespace MEC.Configuration.Base
                 {
                     int breakpos = this.Log.IndexOf("<br/>");
                     subject = breakpos >= 0 ? this.Log.Substring(0, breakpos) : this.Log;
-                    return subject.Length >= 500 ? subject.Substring(0, 496) + "..." : subject;
+                    subject = subject.Length >= 500 ? subject.Substring(0, 496) + "..." : subject;
+                    return subject;
                 }
                 return subject;
             }
