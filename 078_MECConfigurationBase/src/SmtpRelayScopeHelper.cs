@@ -16,6 +16,7 @@ namespace MEC.Configuration.Base
             var lines = SplitLines(iniText);
 
             var results = new List<SmtpRelayRemote>();
+            var inRemotes = false;
 
             foreach (var rawLine in lines)
             {
@@ -27,15 +28,26 @@ namespace MEC.Configuration.Base
                 if (line.StartsWith(";") || line.StartsWith("#"))
                     continue;
 
-                var eq = line.IndexOf('=');
-                if (eq <= 0)
-                    continue;
+                string value;
+                if (inRemotes && char.IsWhiteSpace(rawLine[0]))
+                {
+                    value = line;
+                }
+                else
+                {
+                    inRemotes = false;
 
-                var key = line.Substring(0, eq).Trim();
-                if (!key.Equals("remotes", StringComparison.OrdinalIgnoreCase))
-                    continue;
+                    var eq = line.IndexOf('=');
+                    if (eq <= 0)
+                        continue;
 
-                var value = line.Substring(eq + 1).Trim();
+                    var key = line.Substring(0, eq).Trim();
+                    if (!key.Equals("remotes", StringComparison.OrdinalIgnoreCase))
+                        continue;
+
+                    inRemotes = true;
+                    value = line.Substring(eq + 1).Trim();
+                }
                 if (value.Length == 0)
                     continue;
 
