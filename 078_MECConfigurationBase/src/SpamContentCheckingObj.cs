@@ -36,12 +36,12 @@ namespace MEC.Configuration.Base
         {
             get
             { // AND, AND NOT, OR, OR NOT
-                Condition = "\"" + Condition + "\"";
-                Condition = Condition.Replace(" OR ", "\" OR \"")
+                string quoted = "\"" + Condition + "\"";
+                quoted = quoted.Replace(" OR ", "\" OR \"")
                     .Replace(" AND ", "\" AND \"")
-                    .Replace(" OR NOT ", "\" OR NOT \"")
-                    .Replace(" AND NOT ", "\" AND NOT \"");
-                return Condition;
+                    .Replace(" OR \"NOT ", " OR NOT \"")
+                    .Replace(" AND \"NOT ", " AND NOT \"");
+                return quoted;
             }
         }
     }
