@@ -60,12 +60,13 @@ namespace MEC.FailedMailsNotify
             if (cfgUSN != (int)cfg.GetDBValue(DBQUERY.CONFIG_USN))
             {
                 Trace.WriteLine("Configuration change detected.", CATEGORY);
-                cfgUSN = (int)cfg.GetDBValue(DBQUERY.CONFIG_USN);
+                int newUSN = (int)cfg.GetDBValue(DBQUERY.CONFIG_USN);
 
                 IRule r = cfg.Read("Rule://general/<General>");
                 msgSender = r.GetValue("MANAGEREMAIL").ToString();
                 msgRecipient = msgSender;
                 r.Close();
+                cfgUSN = newUSN;
                 Trace.WriteLine(string.Format("GetConfigService: Administrator email address: [{0}].", msgRecipient),
                     CATEGORY); 
             }
