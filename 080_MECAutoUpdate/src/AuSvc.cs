@@ -154,6 +154,13 @@ namespace MEC.AutoUpdate
                 MEC.AutoUpdate.AuBase.IAuUpdateComponent driver = (MEC.AutoUpdate.AuBase.IAuUpdateComponent)handle.Unwrap();
                 this.m_audriver = (IAuUpdateComponent)ra.GetObject(driver.GetType());
 
+                if (m_StopEvent.WaitOne(0, false))
+                {
+                    // asked to stop while starting up
+                    Trace.WriteLine("Stop service requested", CATEGORY);
+                    return;
+                }
+
                 // do it
                 m_audriver.Run();
 			} 
