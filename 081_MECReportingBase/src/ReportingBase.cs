@@ -105,7 +105,7 @@ namespace MEC.Reporting.Base
         public string FilePath
         {
             get { return filePath; }
-            set { filePath = SecurityElement.Escape(value); }
+            set { filePath = value; }
         }
 
         private FILETYPE fileType = FILETYPE.None;

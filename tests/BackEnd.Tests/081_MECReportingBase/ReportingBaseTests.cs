@@ -44,6 +44,22 @@ namespace BackEnd.Tests.MECReportingBase
         }
 
         [Fact]
+        public void CustomReportSavePathKeepsAnAmpersandThroughTheXmlStore()
+        {
+            FullReporting reporting = new FullReporting();
+            CustomReport custom = new CustomReport();
+            custom.FilePath = "/srv/R&D reports";
+            reporting.CustomReports.Add(custom);
+
+            XmlSerializer serializer = new XmlSerializer(typeof(FullReporting));
+            StringWriter writer = new StringWriter();
+            serializer.Serialize(writer, reporting);
+            FullReporting back = (FullReporting)serializer.Deserialize(new StringReader(writer.ToString()));
+
+            Assert.Equal("/srv/R&D reports", back.CustomReports[0].FilePath);
+        }
+
+        [Fact]
         public void SearchResultCrossesRemotingAsTypedDataSet()
         {
             // SearchStatus.Report (dsDefault) travels from the report manager to the web pages by remoting.
