@@ -247,6 +247,7 @@ namespace MEC.QAS
                 catch (Exception ex)
                 {
                     Trace.WriteLine(String.Format("ERROR: Process: failed to create message[{0}]", ex.ToString()), _cat);
+                    return false;
                 }
 
                 Trace.WriteLine("Process: message was routed", _cat);
@@ -664,7 +665,10 @@ namespace MEC.QAS
 
             string sDomain = sUser.Substring(iPos + 1);
 
-            return _localDomains.ContainsKey(sDomain.ToLower());
+            lock (_localDomains)
+            {
+                return _localDomains.ContainsKey(sDomain.ToLower());
+            }
         }
 
         //-------------------------------------------------------------------
@@ -782,37 +786,39 @@ namespace MEC.QAS
                     Trace.WriteLine(String.Format("LookupUser: locator for source[{0}] is not yet loaded", uiSourceID), _cat);
 
                     // feed from registry
-                    LANDETRORegistry reg = new LANDETRORegistry(_sRegistryPath);
-                    string sRegPath = String.Format(@"sources\{0}", uiSourceID);
-                    string sClsid = reg.GetStringVal(sRegPath, "ul");
-
-                    if (sClsid == null || sClsid.Length == 0)
+                    using (LANDETRORegistry reg = new LANDETRORegistry(_sRegistryPath))
                     {
-                        Trace.WriteLine(String.Format("LookupUser: this source does not support userlookups"), _cat);
-                        return null;
-                    }
+                        string sRegPath = String.Format(@"sources\{0}", uiSourceID);
+                        string sClsid = reg.GetStringVal(sRegPath, "ul");
 
-                    Trace.WriteLine(String.Format("LookupUser: creating ul[{0}]...", sClsid), _cat);
-                    guidLocator = new Guid(sClsid);
+                        if (sClsid == null || sClsid.Length == 0)
+                        {
+                            Trace.WriteLine(String.Format("LookupUser: this source does not support userlookups"), _cat);
+                            return null;
+                        }
 
-                    // create userlocator
-                    try
-                    {
-                        Type t = Type.GetTypeFromCLSID(guidLocator);
-                        LANDETRO.UserLookups.IGFIDB cfg = (LANDETRO.UserLookups.IGFIDB)Activator.CreateInstance(t);
-						string connectionString = reg.GetStringVal(sRegPath, "connectionstring");
-						ADSettings adSettings = remotingHelper.GetADSettings();
-						if(!adSettings.IsLocalAD)
-						{
-							connectionString = $"{connectionString};server={adSettings.RemoteAD.Server}:{adSettings.RemoteAD.Port};user={adSettings.RemoteAD.Username};password={adSettings.RemoteAD.Password};ssl={adSettings.RemoteAD.IsSSL}";
-						}
-                        cfg.Open(0, connectionString);
-                        g = (LANDETRO.UserLookups.IGFIUserLocator)cfg;
-                    }
-                    catch (Exception ex)
-                    {
-                        Trace.WriteLine(String.Format("ERROR: LookupUser: failed to create/initialize ul instance[{0}]", ex.ToString()), _cat);
-                        return null;
+                        Trace.WriteLine(String.Format("LookupUser: creating ul[{0}]...", sClsid), _cat);
+                        guidLocator = new Guid(sClsid);
+
+                        // create userlocator
+                        try
+                        {
+                            Type t = Type.GetTypeFromCLSID(guidLocator);
+                            LANDETRO.UserLookups.IGFIDB cfg = (LANDETRO.UserLookups.IGFIDB)Activator.CreateInstance(t);
+							string connectionString = reg.GetStringVal(sRegPath, "connectionstring");
+							ADSettings adSettings = remotingHelper.GetADSettings();
+							if(!adSettings.IsLocalAD)
+							{
+								connectionString = $"{connectionString};server={adSettings.RemoteAD.Server}:{adSettings.RemoteAD.Port};user={adSettings.RemoteAD.Username};password={adSettings.RemoteAD.Password};ssl={adSettings.RemoteAD.IsSSL}";
+							}
+                            cfg.Open(0, connectionString);
+                            g = (LANDETRO.UserLookups.IGFIUserLocator)cfg;
+                        }
+                        catch (Exception ex)
+                        {
+                            Trace.WriteLine(String.Format("ERROR: LookupUser: failed to create/initialize ul instance[{0}]", ex.ToString()), _cat);
+                            return null;
+                        }
                     }
 
                     lock (_hashDS)
@@ -970,7 +976,7 @@ namespace MEC.QAS
 
 #region LANDETRORegistry
 
-    class LANDETRORegistry
+    class LANDETRORegistry : IDisposable
     {
         // private members
         RegistryKey regKey;
@@ -978,8 +984,18 @@ namespace MEC.QAS
         // constructor
         public LANDETRORegistry(string regpath)
         {
-            RegistryKey subKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            regKey = subKey.OpenSubKey(regpath);
+            using (RegistryKey subKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+            {
+                regKey = subKey.OpenSubKey(regpath);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (regKey != null)
+            {
+                regKey.Dispose();
+            }
         }
 
         // getters
