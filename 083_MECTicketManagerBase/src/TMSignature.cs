@@ -29,6 +29,7 @@ namespace MEC.TicketManager.Base {
             
             this.scanDateTicks = Convert.ToInt64(parts[0]);
             this.subjectHash = Convert.ToInt32(parts[1]);
+            this.signature = decryptedSignature;
         }
         
         public string Signature {
