@@ -33,7 +33,7 @@ namespace MailEssentials.Installer.Bootstrapper.Bayesian.Dictionaries
             Assembly assembly = Assembly.GetExecutingAssembly();
             foreach (CultureInfo culture in langList)
             {
-                string application = string.Format("/{0};component/Dictionaries/bootstrapper.{1}.xml", assembly.FullName, culture.Name);
+                string application = string.Format("/{0};component/Dictionaries/bootstrapper.{1}.xml", assembly.GetName().Name, culture.Name);
                 Log.Info("Loading dictionary for [{0}][{1}]", culture.Name, application);
 
                 try
@@ -45,8 +45,11 @@ namespace MailEssentials.Installer.Bootstrapper.Bayesian.Dictionaries
                         continue;
                     }
 
-                    SerializableLanguageStore serializableLanguageStore =
-                        SerializableLanguageStore.Load(resource.Stream);
+                    SerializableLanguageStore serializableLanguageStore;
+                    using (Stream stream = resource.Stream)
+                    {
+                        serializableLanguageStore = SerializableLanguageStore.Load(stream);
+                    }
 
                     XmlLocalizationDictionary dict = new XmlLocalizationDictionary(serializableLanguageStore);
                     LocalizationCore.RegisterDictionary(culture, dict);
