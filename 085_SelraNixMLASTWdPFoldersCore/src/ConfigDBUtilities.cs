@@ -28,7 +28,8 @@ using FenvoDex;
 
 					using( OleDbDataReader dataReader = cmd.ExecuteReader() )
 					{
-						dataReader.Read();
+						if( dataReader.Read() )
+						{
 
 						string host				=	dataReader.GetString( dataReader.GetOrdinal( "url" ) );
 						string username			=	dataReader.GetString( dataReader.GetOrdinal( "username" ) );
@@ -48,6 +49,7 @@ using FenvoDex;
 						pftSettings.username	=	username;
 						pftSettings.password	=	password;
 						pftSettings.domain		=	domain;
+						}
 					}
 				}
 
@@ -61,11 +63,13 @@ using FenvoDex;
 
 					using( OleDbDataReader dataReader = cmd.ExecuteReader() )
 					{
-						dataReader.Read();
+						if( dataReader.Read() )
+						{
 
 						pftSettings.enabled		=	( dataReader.GetInt32( dataReader.GetOrdinal( "enabled" ) ) != 0 );
 						pftSettings.timeout		=	dataReader.GetInt32( dataReader.GetOrdinal( "timeout" ) );
 						pftSettings.select_pf	=	dataReader.GetInt32( dataReader.GetOrdinal( "select_pf" ) );
+						}
 					}
 				}
 			}
