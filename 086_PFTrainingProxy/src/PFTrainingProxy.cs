@@ -80,6 +80,10 @@ namespace PFTrainingProxy
             try
             {
                 bool ret = pftrain.ScanNow();
+                if (!ret)
+                {
+                    return s_fail;
+                }
             }
             catch (Exception )
             {
