@@ -163,8 +163,9 @@ namespace MEC.Outlook.Core
                     WCFClient wcfClient = new WCFClient(clientProps.IgnoreSSLErros);
                     client = wcfClient.GetClient(clientProps);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Log.Write(string.Format("Warning: Web Service Client creation failed with error {0}", ex));
                     clientFailures++;
                     if (clientFailures > maxSessionFailures)
                     {
@@ -241,7 +242,7 @@ namespace MEC.Outlook.Core
         {
             if (ClientPermanentFailure)
             {
-                throw new SessionPermanentFailureException("Client Permanent Failure");
+                throw new ClientPermanentFailureException("Client Permanent Failure");
             }
         }
 
@@ -844,6 +845,7 @@ namespace MEC.Outlook.Core
         private MessageItem ThisIsSpamFull(MessageItem messageItem, CancellationToken ct)
         {
             RDOMail rdoMail = null;
+            string mimeFile = null;
             try
             {
                 Log.Write("Entering This Is Spam Full transfer procedure...");
@@ -856,7 +858,7 @@ namespace MEC.Outlook.Core
                 ThrowIfPermanentFailure();
 
                 rdoMail = Session().GetMessageFromID(messageItem.EntryID, messageItem.StoreID);
-                string mimeFile = Path.GetTempFileName();
+                mimeFile = Path.GetTempFileName();
                 rdoMail.SaveAs(mimeFile, rdoSaveAsType.olRFC822);
 
                 // Transfer entire message
@@ -902,7 +904,7 @@ namespace MEC.Outlook.Core
                                 complete = true;
                             }
                         }
-                        if (realRead != buffer.Length)
+                        if (!complete && realRead != buffer.Length)
                         {
                             result = Client().AddToSpam(null, ClientAccessChunkStat.AddToSpamEnd);
                             if (result == ClientAccessResult.NotSuccess)
@@ -918,7 +920,6 @@ namespace MEC.Outlook.Core
                     }
                     messageItem.Result = result;
                 }
-                File.Delete(mimeFile);
             }
             catch (OperationCanceledException)
             {
@@ -934,6 +935,10 @@ namespace MEC.Outlook.Core
                 if (rdoMail != null && Marshal.IsComObject(rdoMail))
                 {
                     Marshal.ReleaseComObject(rdoMail);
+                }
+                if (mimeFile != null)
+                {
+                    File.Delete(mimeFile);
                 }
             }
             return messageItem;
@@ -1190,10 +1195,7 @@ namespace MEC.Outlook.Core
                 FileInfo blocklistFileInfo = new FileInfo(blocklist);
                 blocklistFileInfo.Directory.Create();
                 List<string> currentBlockedSenders = Load(blocklist);
-                if (Save(emailAddresses, blocklist))
-                {
-                    Log.Write(string.Format("Outlook Blocked Senders saved on disk at: {0}", blocklist));
-                }
+                List<string> blockedSendersToSave = new List<string>(emailAddresses);
 
                 // remove all email addresses that are already synchronized
                 int index = -1;
@@ -1235,6 +1237,11 @@ namespace MEC.Outlook.Core
                 else
                 {
                     Log.Write("No valid Outlook Blocked Senders found to Remove");
+                }
+
+                if (Save(blockedSendersToSave, blocklist))
+                {
+                    Log.Write(string.Format("Outlook Blocked Senders saved on disk at: {0}", blocklist));
                 }
             }
             catch (OperationCanceledException)
@@ -1426,6 +1433,12 @@ namespace MEC.Outlook.Core
                     {
                         ct.ThrowIfCancellationRequested();
 
+                        if (contact != null && Marshal.IsComObject(contact))
+                        {
+                            Marshal.ReleaseComObject(contact);
+                        }
+                        contact = null;
+
                         if (contactsFolder.Items[i] is RDOContactItem)
                         {
                             contact = (RDOContactItem)contactsFolder.Items[i];
@@ -1449,13 +1462,14 @@ namespace MEC.Outlook.Core
                 // Recursively keep finding folders
                 for (int i = 1; i <= contactsFolder.Folders.Count; i++)
                 {
-                    contactsFolder = contactsFolder.Folders[i];
-                    OutlookContactsIterate(contactsFolder, ref emailAddresses, ct);
+                    RDOFolder subFolder = contactsFolder.Folders[i];
+                    OutlookContactsIterate(subFolder, ref emailAddresses, ct);
                 }
             }
             catch (Exception ex)
             {
                 Log.Write(string.Format("Error: Outlook Contacts Iterate failed: {0}", ex));
+                throw;
             }
             finally
             {
@@ -1474,10 +1488,7 @@ namespace MEC.Outlook.Core
                 FileInfo contactsFileInfo = new FileInfo(contacts);
                 contactsFileInfo.Directory.Create();
                 List<string> currentContacts = Load(contacts);
-                if (Save(emailAddresses, contacts))
-                {
-                    Log.Write(string.Format("Outlook Contacts saved on disk at: {0}", contacts));
-                }
+                List<string> contactsToSave = new List<string>(emailAddresses);
 
                 // remove all email addresses that are already synchronized
                 int index = -1;
@@ -1519,6 +1530,11 @@ namespace MEC.Outlook.Core
                 else
                 {
                     Log.Write("No valid Outlook Contacts found to Remove");
+                }
+
+                if (Save(contactsToSave, contacts))
+                {
+                    Log.Write(string.Format("Outlook Contacts saved on disk at: {0}", contacts));
                 }
             }
             catch (Exception ex)
@@ -1705,6 +1721,13 @@ namespace MEC.Outlook.Core
                 Log.Write(string.Format("Error: Failure during Get Default Browser Path {0}", ex));
                 return string.Empty;
             }
+            finally
+            {
+                if (userChoiceKey != null)
+                {
+                    userChoiceKey.Dispose();
+                }
+            }
 
             return urlAssociation;
         }
@@ -1840,7 +1863,7 @@ namespace MEC.Outlook.Core
                 ct.ThrowIfCancellationRequested();
                 Log.Write("Entering Call Home...");
                 EnvironmentData envData = new EnvironmentData();
-                envData.OS = string.Format("{0}.{1}", Environment.OSVersion.Version.Major.ToString(), Environment.OSVersion.Version.MajorRevision.ToString());
+                envData.OS = string.Format("{0}.{1}", Environment.OSVersion.Version.Major.ToString(), Environment.OSVersion.Version.Minor.ToString());
                 Version o = ParseOutlookVersion(version);
                 envData.OutlookVersion = string.Format("{0}.{1}", o.Major.ToString(), o.MajorRevision.ToString());
                 envData.OutlookBitness = GetOutlookBitness(envData.OutlookVersion);
