@@ -145,12 +145,14 @@ namespace MEC.Outlook.Core
                     this.tokenSource = new CancellationTokenSource();
                     this.token = tokenSource.Token;
 
-                    // Only EncUsername, EncPassword, Domain and URL are copied. IsWindowsAuth and
-                    // IgnoreSSLErros reach Helpers only through PushClient.
+                    // EncUsername, EncPassword, Domain, URL, IsWindowsAuth and IgnoreSSLErros are
+                    // copied.
                     GetHelpers().clientProps.EncUsername = clientProps.EncUsername;
                     GetHelpers().clientProps.EncPassword = clientProps.EncPassword;
                     GetHelpers().clientProps.Domain = clientProps.Domain;
                     GetHelpers().clientProps.URL = clientProps.URL;
+                    GetHelpers().clientProps.IsWindowsAuth = clientProps.IsWindowsAuth;
+                    GetHelpers().clientProps.IgnoreSSLErros = clientProps.IgnoreSSLErros;
                 }
 
             }
@@ -216,6 +218,8 @@ namespace MEC.Outlook.Core
                 {
                     if (synchTasks.OutlookContactsSynch || synchTasks.OutlookToMECSynch)
                     {
+                        if (timer != null)
+                            timer.Dispose();
                         timerCallBack = new TimerCallback(StartSynch);
                         // The first tick comes after 5 × 60000 = 300000 ms (five minutes), then
                         // one every 6 × 60 × 60000 = 21600000 ms (six hours). synchTasks travels
