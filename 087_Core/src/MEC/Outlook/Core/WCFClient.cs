@@ -26,7 +26,7 @@ namespace MEC.Outlook.Core
         public WCFClient(bool ignoreSSLErrors)
         {
             // Set ALL Tls protocols, regardles of the security protocol
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | TLS1_2Protocol | TLS1_1Protocol;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | TLS1_2Protocol | TLS1_1Protocol;
 
             Log.Write(String.Format("WCF Client Ignore SSL Errors being set to: {0}", ignoreSSLErrors));
             if(ignoreSSLErrors)
@@ -176,8 +176,16 @@ namespace MEC.Outlook.Core
                 clientServiceChannelFactory.Credentials.Windows.AllowedImpersonationLevel = TokenImpersonationLevel.Identification;
                 clientServiceChannelFactory.Credentials.Windows.ClientCredential = CredentialCache.DefaultNetworkCredentials;
                 clientServiceChannelFactory.Open();
-                clientAccess = clientServiceChannelFactory.CreateChannel();
-                clientAccess.HandShake();
+                try
+                {
+                    clientAccess = clientServiceChannelFactory.CreateChannel();
+                    clientAccess.HandShake();
+                }
+                catch
+                {
+                    clientServiceChannelFactory.Abort();
+                    throw;
+                }
                 Log.Write("WCF Client - Windows Auth successfull!");
                 return clientAccess;
             }
@@ -278,7 +286,14 @@ namespace MEC.Outlook.Core
 
                 XmlDocument metadataDocument = new XmlDocument();
                 metadataDocument.XmlResolver = null;
-                metadataDocument.Load(receiveStream);
+                try
+                {
+                    metadataDocument.Load(receiveStream);
+                }
+                finally
+                {
+                    webResponse.Close();
+                }
                 XmlNode x509Node = metadataDocument.GetElementsByTagName("X509Certificate")[0];
                 string certificateThumbprint = x509Node.InnerText;
                 
