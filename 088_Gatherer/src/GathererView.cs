@@ -52,8 +52,8 @@ namespace Gatherer
 
         public void FocusLastName()
         {
-            this.txtFirstName.SelectAll();
-            this.txtFirstName.Focus();
+            this.txtLastName.SelectAll();
+            this.txtLastName.Focus();
         }
 
         private void GathererView_Load(object sender, EventArgs e)
@@ -76,7 +76,11 @@ namespace Gatherer
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Error.", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                Application.Exit();
+            }
         }
 
         public bool LocalOnlyRequest()
