@@ -130,7 +130,7 @@ namespace Gatherer
                 {
                     if (regKey != null)
                     {
-                        ret = regKey.GetValue("Path").ToString();
+                        ret = Convert.ToString(regKey.GetValue("Path"));
                     }
                 }
             }
