@@ -241,7 +241,7 @@ namespace Gatherer.Types
             // Generic cancel caption. It is separate from disagree even though some languages use
             // similar words, so each can be changed without touching the other.
             LocalizedStrings.Add("cancel", new LocalizationString("Cancel",
-                                                                    "Ablehnen",
+                                                                    "Abbrechen",
                                                                     "Annuler",
                                                                     "Cancelar",
                                                                     "Annuleren",
@@ -383,10 +383,10 @@ namespace Gatherer.Types
             // path such as C:\Logs, the English text ends "You can find them here: C:\Logs".
             // IProgressView.UpdateStatusURL is documented to add a link to a log path.
             LocalizedStrings.Add("logsCollectedNotSent", new LocalizationString("Your logs have been collected, but not sent to support. You can find them here: {0}",
-                                                                        "ihre Logs wurden eingesammelt, aber noch nicht an den Support uebermittelt, Sie koennen sie hier finden",
+                                                                        "ihre Logs wurden eingesammelt, aber noch nicht an den Support uebermittelt, Sie koennen sie hier finden: {0}",
                                                                         "Vos fichiers de support ont été collectés, mais pas encore soumis au Support. Vous pouvez les consulter ici:  {0}",
                                                                         "Los ficheros de depuración han sido generados, pero no se han enviado al departamento de Soporte Técnico. Puede encontrarlos aqui:  {0}",
-                                                                        "Er is een probleem met de invoerknop. Neemt u alstublief contact op met LANDETRO Suppport hier:  {0}", //Dutch //nieuwe string
+                                                                        "Uw logs zijn verzameld, maar niet naar support verzonden. U kunt ze hier vinden: {0}", //Dutch //nieuwe string
                                                                         "I vostri log sono stati collezionati, ma non sono stati inviati all supporto tecnico. Li potete trovare qui: {0}"));
             // the {0} replacement field is a clickable itemlink
             LocalizedStrings.Add("OK", new LocalizationString("OK",
@@ -466,7 +466,7 @@ namespace Gatherer.Types
                                                                         "Bitte geben Sie eine gueltige E-Mail-Adresse ein",
                                                                         "Entrez un nouvelle adresse email SVP.",
                                                                         "Por favor introduzca una dirección de correo válida",
-                                                                        "Controlerend  of er een nieuwe versie is beschikbaar",//Dutch //nieuwe string
+                                                                        "Vul alstublieft een geldig e-mailadres in.",//Dutch //nieuwe string
                                                                         "Inserire un indirizzo email valido"));
 
             // Shown when no supported product is found; every language says the tool will now
@@ -484,7 +484,7 @@ namespace Gatherer.Types
                                                                         "Es wurde kein Produkt ausgewaehlt oder es sind keine Produkte auf diesem Computer installiert",
                                                                         "Aucun produit sélectionné ou aucun produit installé sur l’ordinateur.",
                                                                         "No ha seleccionado producto o no hay productos instalados en esta máquina.",
-                                                                        "Controlerend  of er een nieuwe versie is beschikbaar",//Dutch //nieuwe string
+                                                                        "Geen product geselecteerd of geen producten geïnstalleerd op deze computer.",//Dutch //nieuwe string
                                                                         "Nessun prodotto selezionato o nessun prodotto installato in questa macchina"));
             // Message for a failure of the tool itself. Contact details are fixed text inside each
             // literal, so a change to them must be repeated in all six.
