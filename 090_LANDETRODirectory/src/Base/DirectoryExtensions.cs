@@ -233,9 +233,12 @@ namespace LANDETRO.Directory.Base
             if (update)
             {
                 if (currentProxyAddresses != null && currentProxyAddresses.Count > 0)
-                    entry.Properties["proxyAddresses"].Clear(); //first empty existing value
+                    foreach (var item in entry.Properties["proxyAddresses"].Cast<object>().ToList())
+                        if (item.ToString().StartsWith("smtp:", StringComparison.Ordinal))
+                            entry.Properties["proxyAddresses"].Remove(item); //first remove existing secondary smtp values
 
-                entry.AddProxyAddresses(proxyAddresses); //add the new addresses
+                var remaining = entry.Properties["proxyAddresses"].Cast<object>().Select(v => v.ToString().ToLower()).ToList();
+                entry.AddProxyAddresses(proxyAddresses == null ? null : proxyAddresses.Where(a => !remaining.Contains(a.StartsWith("smtp:") ? a.ToLower() : "smtp:" + a.ToLower())).ToList()); //add the new addresses
             }
         }
         /// <summary>
@@ -344,7 +347,7 @@ namespace LANDETRO.Directory.Base
                     if((UAC & UF_PASSWORD_EXPIRED) == UF_PASSWORD_EXPIRED)
                         user.IsExpired = true;
 
-                    if ((UAC & UF_DONT_EXPIRE_PASSWD) == UF_DONT_EXPIRE_PASSWD)
+                    if (((UAC | entry.GetProperty<int>("userAccountControl")) & UF_DONT_EXPIRE_PASSWD) == UF_DONT_EXPIRE_PASSWD)
                         user.PasswordNeverExpires = true;
 
                     user.ProxyAddresses = new List<string>();
