@@ -19,7 +19,11 @@ namespace LANDETRO.Directory.Base
 		/// <returns>The SHA256 computed hash for the provided password input</returns>
         public static string SecurePassword(string pw, string salt)
         {
-            var pbuff = sha256.ComputeHash(Encoding.ASCII.GetBytes(pw + salt + Pepper));
+            byte[] pbuff;
+            lock (sha256)
+            {
+                pbuff = sha256.ComputeHash(Encoding.ASCII.GetBytes(pw + salt + Pepper));
+            }
             string hashedPW = Convert.ToBase64String(pbuff);
 
             return hashedPW;
