@@ -21,7 +21,9 @@ namespace LANDETRO.Directory.Base.Utility
         public static string RetrieveLDAPErrorCodeFromMessage(string extendedErrorMessage)
         {
             var startIdx = extendedErrorMessage.IndexOf("data") + 4;
-            var endIdx = extendedErrorMessage.IndexOf(",", startIdx);
+            var endIdx = startIdx < 4 ? -1 : extendedErrorMessage.IndexOf(",", startIdx);
+            if (endIdx < 0)
+                return String.Empty;
 
             return extendedErrorMessage.Substring(startIdx, endIdx - startIdx).Trim();
         }
@@ -49,7 +51,7 @@ namespace LANDETRO.Directory.Base.Utility
                 else
                 {
                     Diagnostic.Debug("Using entry with default credentials and SSL port", Category);
-                    de = new DirectoryEntry(server, username, password, AuthenticationTypes.Secure);
+                    de = new DirectoryEntry(server, username, password, AuthenticationTypes.Secure | AuthenticationTypes.SecureSocketsLayer);
                 }
             }
             else
