@@ -127,7 +127,15 @@ namespace LANDETRO.Directory.Base
                 // request credentials validation from this point forward
                 wcfHost.Authentication.ServiceAuthenticationManager = authManager;
 
-                wcfHost.Open();
+                try
+                {
+                    wcfHost.Open();
+                }
+                catch
+                {
+                    wcfHost.Abort();
+                    throw;
+                }
 
                 Diagnostic.Debug("PublishAssemblyOverWCF: ServiceHost opened <<", CAT, appName);
                 return wcfHost;
