@@ -189,7 +189,7 @@ namespace SelraNix.ExchangeAgents
 		{
 			
             uint hr = (uint)ErrorCodes.E_FAIL;
-            IMailRouteWrapper pScanEngine = null;
+            IMailRouteWrapper pScanEngine = m_pScanEngine;
 
 			uint nScanEngineContext;
 			uint nScanEngineUsn;
@@ -218,6 +218,7 @@ namespace SelraNix.ExchangeAgents
 					}
 					else if( ulScanEngineUsn == m_ulScanEngineUsn )
 					{
+						uninitScanEngine();
 						Trace.WriteLine( "MailRouteItemSourceContext::initScanEngine,__initScanEngine...", CATEGORY );
 						hr = __initScanEngine( out pScanEngine, out nScanEngineContext, out nScanEngineUsn );
 						if( 0 == (hr & 0x80000000) )
@@ -235,6 +236,7 @@ namespace SelraNix.ExchangeAgents
 					else
 					{
 						Trace.WriteLine( "MailRouteItemSourceContext::initScanEngine,Scan Engine restarted by another thread", CATEGORY );
+						hr = (uint)ErrorCodes.S_OK;
 					}	
 				} 
 				catch(Exception ex) 
@@ -372,8 +374,7 @@ namespace SelraNix.ExchangeAgents
 			try
 			{               
 					Trace.WriteLine( "MailRouteItemSourceContext::processItem,Scanning...", CATEGORY );  
-					_processItem(pScanEngine, sender, recipients, pRawData, out pFlags );
-					hr = 0;	
+					hr = _processItem(pScanEngine, sender, recipients, pRawData, out pFlags );
 			}
 			catch(System.Runtime.InteropServices.COMException com) 
 			{
@@ -412,12 +413,12 @@ namespace SelraNix.ExchangeAgents
                     Trace.WriteLine( "Restarting Scan Engine...ok", CATEGORY );    
                
                 
+                    try { Marshal.ReleaseComObject( pScanEngine ); } catch( Exception ) {}
                     pScanEngine = new MailRouteWrapperClass();
                     try
                     {               
                         Trace.WriteLine( "MailRouteItemSourceContext::processItem,Scanning...", CATEGORY );  
-                        _processItem( pScanEngine, sender, recipients, pRawData, out pFlags );
-                        hr = 0;	
+                        hr = _processItem( pScanEngine, sender, recipients, pRawData, out pFlags );
                     }
                     catch(System.Runtime.InteropServices.COMException com) 
                     {
@@ -440,6 +441,7 @@ namespace SelraNix.ExchangeAgents
                 Trace.WriteLine( "ScanResult "+ pFlags, CATEGORY );  
             }
 
+            try { Marshal.ReleaseComObject( pScanEngine ); } catch( Exception ) {}
 			    
             return hr;
         }
@@ -481,6 +483,8 @@ namespace SelraNix.ExchangeAgents
                 }
             }
             
+            try
+            {
             scanengine.SetSender(sender, (uint)FLAGS_RECIPIENT.rcpt_type_smtp);
             
 			
@@ -543,6 +547,12 @@ namespace SelraNix.ExchangeAgents
 
 				scanengine.DestroyMailRouteObject();
 				return (uint)ErrorCodes.S_OK;
+			}
+			catch( Exception )
+			{
+				try { scanengine.DestroyMailRouteObject(); } catch( Exception ) {}
+				throw;
+			}
 		}
 
 	}
