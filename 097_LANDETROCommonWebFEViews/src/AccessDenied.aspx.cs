@@ -12,6 +12,7 @@ namespace LANDETRO.Common.Web.FEViews
         {
             stringsProvider.BeginInit();
             stringsProvider.EndInit();
+            base.OnInit(e);
         }
 	}
 }
