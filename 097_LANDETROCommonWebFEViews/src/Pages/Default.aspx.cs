@@ -39,6 +39,7 @@ namespace LANDETRO.Common.Web.FEViews.Pages
 
 		private XmlDocument _doc;
 		private XPathNavigator _nav;
+		private static readonly object RemotingConfigLock = new object();
 
 		private void WriteToLog(string message)
 		{
@@ -91,7 +92,7 @@ namespace LANDETRO.Common.Web.FEViews.Pages
 							queryString += "&";
 						}
 
-						queryString += item + "=" + querystringNV[item.ToString()];
+						queryString += item + "=" + HttpUtility.UrlEncode(querystringNV[item.ToString()]);
 						count++;
 					}
 				}
@@ -143,9 +144,12 @@ namespace LANDETRO.Common.Web.FEViews.Pages
 
 			try
 			{
-				if (System.Runtime.Remoting.RemotingConfiguration.GetRegisteredWellKnownClientTypes().Length == 0)
+				lock (RemotingConfigLock)
 				{
-					System.Runtime.Remoting.RemotingConfiguration.Configure(Server.MapPath("~/web.config"), false);
+					if (System.Runtime.Remoting.RemotingConfiguration.GetRegisteredWellKnownClientTypes().Length == 0)
+					{
+						System.Runtime.Remoting.RemotingConfiguration.Configure(Server.MapPath("~/web.config"), false);
+					}
 				}
 				// This will register a javascript function, which without fail removes the loading bar.
 				// Actually this is a plan B in case the window.onload event gets messed up that might
@@ -168,7 +172,7 @@ namespace LANDETRO.Common.Web.FEViews.Pages
 					//Check if user has email --> If not redirect to accessdenied.aspx
 					if (!HasUserEmails())
 					{
-						Response.RedirectPermanent("../AccessDenied.aspx");
+						Response.Redirect("../AccessDenied.aspx");
 					}
 
 					_doc.Load(Server.MapPath("../settings/feconfig-Basic.xml"));
@@ -243,6 +247,7 @@ namespace LANDETRO.Common.Web.FEViews.Pages
 
 							int exchMode = Convert.ToInt32(ruleExch.GetValue("MODEXCH"));
 							bool isMailboxServer = Convert.ToBoolean(ruleExch.GetValue("ISMAILBOXSERVER"));
+							ruleExch.Close();
 							if (exchMode == 0 || exchMode >= 5 || (exchMode >= 3 && isMailboxServer == false))
 							{
 								//remove IS always on option
@@ -484,7 +489,10 @@ namespace LANDETRO.Common.Web.FEViews.Pages
 				{
 					if (Request.QueryString["longID"].EndsWith("__"))
 					{
-						iFrameContent.Attributes["src"] = "Quarantine/MalwareEmailView.aspx?" + Request.QueryString.ToString().Replace("longID=", "longID={").Replace("__", "}");
+						NameValueCollection malwareQuery = HttpUtility.ParseQueryString(Request.QueryString.ToString());
+						string longID = malwareQuery["longID"];
+						malwareQuery["longID"] = "{" + longID.Substring(0, longID.Length - 2) + "}";
+						iFrameContent.Attributes["src"] = "Quarantine/MalwareEmailView.aspx?" + malwareQuery.ToString();
 					}
 					else
 					{
