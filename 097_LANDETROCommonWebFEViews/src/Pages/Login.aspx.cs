@@ -115,6 +115,8 @@ namespace LANDETRO.Common.Web.FEViews.Pages
 			lblPasswordTitle.Text = stringsProvider.GetString("/LogIn_aspx.lblPasswordTitle");
 			// the text is replicated as it bugs out when displaying it in the title of the buttonbuttons
 			lblLogin.Text = btnSubmit.Text = stringsProvider.GetString("/LogIn_aspx.btnSubmit");
+
+			base.OnInit(e);
 		}
 		
 		private bool CanGetSID(string username)
