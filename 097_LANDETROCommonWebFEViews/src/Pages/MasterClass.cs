@@ -75,11 +75,20 @@ namespace LANDETRO.Common.Web.FEViews.Pages
             try
             {
                 ConfigurationService fsConfManager = GetConfigurationServiceInstance();
-                IRule generalRule;
-                generalRule = fsConfManager.Read("Rule://general/<General>");
-                isCassini = Convert.ToInt32(generalRule.GetValue("UIMODE"));
-                generalRule.Close();
-                fsConfManager.UnInit();
+                IRule generalRule = null;
+                try
+                {
+                    generalRule = fsConfManager.Read("Rule://general/<General>");
+                    isCassini = Convert.ToInt32(generalRule.GetValue("UIMODE"));
+                }
+                finally
+                {
+                    if (generalRule != null)
+                    {
+                        generalRule.Close();
+                    }
+                    fsConfManager.UnInit();
+                }
             }
             catch (Exception)
             {
