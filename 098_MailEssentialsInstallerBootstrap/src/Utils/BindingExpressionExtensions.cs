@@ -44,7 +44,7 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.Utils
                     break;
             }
 
-            return (T)current;
+            return current == null ? default(T) : (T)current;
         }
     }
 }
