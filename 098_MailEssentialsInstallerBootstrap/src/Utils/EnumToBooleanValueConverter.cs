@@ -29,7 +29,7 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.Utils
         {
             var useValue = (bool)value;
             if (useValue == false)
-                return null;
+                return Binding.DoNothing;
 
             if (parameter is string)
             {
