@@ -26,7 +26,7 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.Utils
                     sb.Append(" ");
                 }
             }
-            Process.Start(path, sb.ToString());
+            using (Process.Start(path, sb.ToString())) { }
         }
     }
 }
