@@ -40,8 +40,10 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.Utils
             }
             #endregion
 
-            var stream = this.RetrieveStream(this._assembly, Path.Combine("data", path));
-            return (T)serializer.Deserialize(stream);
+            using (var stream = this.RetrieveStream(this._assembly, Path.Combine("data", path)))
+            {
+                return (T)serializer.Deserialize(stream);
+            }
         }
 
         private string GetFilename<T>()
