@@ -318,6 +318,7 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
             if (Installer.TryGetStringVariable("RAD_USESSL", out radUseSsl))
             {
                 _useSsl = String.Compare(radUseSsl, bool.TrueString, StringComparison.OrdinalIgnoreCase) == 0;
+                OnPropertyChanged(x => x.UseSsl);
             }
 
             string radUseLandetroDirectory;
