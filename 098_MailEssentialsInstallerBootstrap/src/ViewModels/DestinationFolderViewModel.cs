@@ -58,8 +58,7 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
             {
                 installFolder = new DirectoryInfo(path);
 
-                if (installFolder.Exists 
-                    && !installFolder.Attributes.HasFlag(FileAttributes.Directory))
+                if (File.Exists(installFolder.FullName))
                 {
                     // If a file exists at the path always give the warning
                     return false;
