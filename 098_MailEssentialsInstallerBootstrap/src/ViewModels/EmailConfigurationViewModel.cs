@@ -243,8 +243,7 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
                                     directorySearcher.PropertiesToLoad.Add(@"gatewayproxy");
                                     directorySearcher.Filter = @"(objectClass=msExchRecipientPolicy)";
 
-                                    SearchResultCollection policies = directorySearcher.FindAll();
-
+                                    using (SearchResultCollection policies = directorySearcher.FindAll())
                                     foreach (SearchResult policy in policies)
                                     {
                                         foreach (string proxy in policy.Properties["gatewayproxy"])
