@@ -23,7 +23,8 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
                                   {
                                     var INSTALLDIR = Installer.GetStringVariable("INSTALLDIR");
                                     Log.Info("Launching post install wizard from [{0}]", INSTALLDIR);
-                                    Process.Start(Path.Combine(INSTALLDIR, "e2k7wiz.exe"), IsSilent ? "clean-silent" : "clean").WaitForExit();
+                                    using (var process = Process.Start(Path.Combine(INSTALLDIR, "e2k7wiz.exe"), IsSilent ? "clean-silent" : "clean"))
+                                        process.WaitForExit();
                                     Navigator.NavigateTo<SetupCompleteViewModel>();
                                   };
         }
