@@ -60,7 +60,11 @@ namespace MEC.Reporting.Utilities
                 Log.SaveToLog("Returning Reporting Database configuration <<<");
 
                 if (settings == null)
+                {
                     Log.SaveToLog("WARNING: Reporting Database configuration is NULL");
+                    Log.SaveToLog("<< SetUpConnection()");
+                    return;
+                }
 
 
                 //Both SQL types must have support for, Data Source, Initial Catalog, User Id and Password; do not change the order their
