@@ -108,7 +108,7 @@ namespace MEC.Reporting.Utilities
             {
                 DayOfWeek firstDayOfWeek = CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
                 DayOfWeek currentDayOfWeek = dt.DayOfWeek;
-                int days = firstDayOfWeek - currentDayOfWeek;
+                int days = -((7 + (currentDayOfWeek - firstDayOfWeek)) % 7);
                 DateTime newDt = dt.AddDays(days);
 
                 return newDt;
