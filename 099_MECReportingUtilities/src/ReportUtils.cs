@@ -187,7 +187,7 @@ namespace MEC.Reporting.Utilities
                 //delete unrequired reports 
                 for (int n = 0; n < deleteList.Count; n++)
                 {
-                    DeleteReport(deleteList[n]);
+                    reporting.Reports.RemoveAll(r => string.Equals(r.Id, deleteList[n], StringComparison.Ordinal));
                 }
                
                 //add new reports
@@ -297,6 +297,7 @@ namespace MEC.Reporting.Utilities
             catch (Exception exp)
             {
                 Log.SaveToLog(string.Format("Error: Failure when saving MECES_Reporting.xml at Save(): {0}", exp.Message));
+                throw;
             }
         }
         
