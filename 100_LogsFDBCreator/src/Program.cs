@@ -30,8 +30,13 @@ namespace LogsFDBCreator
         {
 			try 
 			{ 
-				AttachConsole (ATTACH_PARENT_PROCESS); 
-				Trace.WriteLine ("Attached Console", logCategory);
+				if (!AttachConsole (ATTACH_PARENT_PROCESS))
+				{
+					AllocConsole ();
+					Trace.WriteLine ("Alloc Console", logCategory);
+				}
+				else
+					Trace.WriteLine ("Attached Console", logCategory);
 			} 
 			catch 
 			{ 
