@@ -51,6 +51,11 @@ namespace LANDETRO.Directory.WCF
         /// </summary>
         private System.Timers.Timer tmrCheckAlive;
         private string clientIdentity = string.Empty;
+        /// <summary>
+        /// The factory this instance built when it is not cached; released when replaced or on
+        /// Dispose.
+        /// </summary>
+        private ChannelFactory<T> ownFactory;
         #endregion
 
         #region Public Properties
@@ -503,6 +508,14 @@ namespace LANDETRO.Directory.WCF
                     {
                         CacheFactory = myChannelFactory;
                     }
+                    else
+                    {
+                        if (ownFactory != null)
+                        {
+                            ownFactory.Abort();
+                        }
+                        ownFactory = myChannelFactory;
+                    }
                     // A new factory's channel sends no Alive here, so the connection opens on the
                     // first real call.
                     CreateClientChannel(myChannelFactory, false);
@@ -669,6 +682,12 @@ namespace LANDETRO.Directory.WCF
                             iClient.Abort();
                         }
                         Debug("Error: Failed to dispose: {0}. {1}", TypeFullName, ex.Message);
+                    }
+
+                    if (ownFactory != null)
+                    {
+                        ownFactory.Abort();
+                        ownFactory = null;
                     }
                 }           
             }
