@@ -198,8 +198,10 @@ namespace MEC.AutoUpdate
             {
                 Trace.WriteLine(String.Format("UpdateComponent({0}): Updater is not ready. Suspending for 2 minutes...", strComponent), CATEGORY);
                 int suspensionTime = 120000;
-                ManualResetEvent suspendThread = new ManualResetEvent(false);
-                if (suspendThread.WaitOne(suspensionTime, false)){
+                ManualResetEvent suspendThread = m_StopEvent;
+                if (suspendThread == null)
+                    Thread.Sleep(suspensionTime);
+                else if (suspendThread.WaitOne(suspensionTime, false)){
                     Trace.WriteLine("Stop service requested", CATEGORY);
                     return -1;
                 }
@@ -435,7 +437,7 @@ namespace MEC.AutoUpdate
             StreamReader sr = new StreamReader(path);
             XmlDocument xmlComponent = new XmlDocument();
             xmlComponent.XmlResolver = null;
-            xmlComponent.Load(sr);
+            try { xmlComponent.Load(sr); } finally { sr.Close(); }
             XmlReaderSettings readerSettings = new XmlReaderSettings();
             readerSettings.DtdProcessing = DtdProcessing.Parse;
             readerSettings.XmlResolver = null;
@@ -470,6 +472,8 @@ namespace MEC.AutoUpdate
         private bool ReadConfig(Hashtable parm)
         {
             Trace.WriteLine("ReadConfig()", CATEGORY);
+            IRule fileRule = null, engineRule = null, genRule = null, exchRule = null, AvMailGroupMembershipRule = null, AvMailGroupRule = null;
+            IRuleValueList urlListRules = null;
             try 
             {
                 get_application_directory(parm);
@@ -481,7 +485,7 @@ namespace MEC.AutoUpdate
                 parm["WORKINGDIRECTORYBASE"] = (string)parm["MSECPROPERTY_APPLICATIONPATH"] + "updater";
                 parm["DIFFERENTIALUPDATE"] = true;
 
-                IRule fileRule = m_configurationService.Read("Rule://autoupdate/<Global>");
+                fileRule = m_configurationService.Read("Rule://autoupdate/<Global>");
 
                 parm["PROXYENABLED"] = (bool)fileRule.GetValue("PROXYENABLED");
                 Trace.WriteLine("PROXYENABLED: " + ((bool)parm["PROXYENABLED"]).ToString(), CATEGORY);
@@ -509,7 +513,7 @@ namespace MEC.AutoUpdate
                     parm["PROXYPW"] = (string)Dec((string)parm["PROXYPW"]);
                 }
 
-                IRuleValueList urlListRules = fileRule.GetValueEx("URLLIST");
+                urlListRules = fileRule.GetValueEx("URLLIST");
                 var urlListCreds = GetUrlListCredentialsFromCentralizedConstants();
                 string fallbackPath = string.Empty;
                 string fallbackUser = string.Empty;
@@ -611,11 +615,13 @@ namespace MEC.AutoUpdate
                 if (urlListRules != null)
                 {
                     urlListRules.Close();
+                    urlListRules = null;
                 }
 
                 fileRule.Close();
+                fileRule = null;
 
-                IRule engineRule = m_configurationService.Read("Rule://autoupdate/" + (string)parm["ENGINEID"]);
+                engineRule = m_configurationService.Read("Rule://autoupdate/" + (string)parm["ENGINEID"]);
 
                 parm["MSECPROPERTY_COMPONENTID"] = (string)engineRule.GetValue("COMPONENTID");
                 Trace.WriteLine("COMPONENTID: " + (string)parm["MSECPROPERTY_COMPONENTID"], CATEGORY);
@@ -644,8 +650,9 @@ namespace MEC.AutoUpdate
                 parm["MSECPROPERTY_NOTIFYONSUCCESS"] = (bool)engineRule.GetValue("ENABLENOTIFYONSUCCESS");
 
                 engineRule.Close();
+                engineRule = null;
 
-                IRule genRule = m_configurationService.Read("Rule://general/<General>");
+                genRule = m_configurationService.Read("Rule://general/<General>");
 
                 parm["LICENSEKEY"] = (string)genRule.GetValue("SERIAL");
                 Trace.WriteLine("SERAILKEY: " + (string)parm["LICENSEKEY"], CATEGORY);
@@ -654,8 +661,9 @@ namespace MEC.AutoUpdate
                 Trace.WriteLine("MANAGEREMAIL: " + (string)parm["ADMINISTRATOREMAIL"], CATEGORY);
 
                 genRule.Close();
+                genRule = null;
 
-                IRule exchRule = m_configurationService.Read("Rule://exchenv/exchenv");
+                exchRule = m_configurationService.Read("Rule://exchenv/exchenv");
 
                 parm["EXCHSVRVER"] = (int)exchRule.GetValue("MODEXCH");
 
@@ -674,16 +682,19 @@ namespace MEC.AutoUpdate
                 parm["EXCHSVRROLES"] = roles;
 
                 exchRule.Close();
+                exchRule = null;
 
-                IRule AvMailGroupMembershipRule = m_configurationService.Read(string.Format("Rule://{0}/<13>", "plugingroupmembership"));
+                AvMailGroupMembershipRule = m_configurationService.Read(string.Format("Rule://{0}/<13>", "plugingroupmembership"));
                 string strPluginGroupId = (string)AvMailGroupMembershipRule.GetValue("PLUGINGROUPID");
                 Trace.WriteLine(String.Format("PLUGINGROUPMEMBERSHIP: {0}", strPluginGroupId), CATEGORY);
                 AvMailGroupMembershipRule.Close();
+                AvMailGroupMembershipRule = null;
 
-                IRule AvMailGroupRule = m_configurationService.Read(string.Format("Rule://{0}/{1}", "plugingroups", strPluginGroupId));
+                AvMailGroupRule = m_configurationService.Read(string.Format("Rule://{0}/{1}", "plugingroups", strPluginGroupId));
                 parm["MSECPROPERTY_GROUPENABLED"] = (bool)AvMailGroupRule.GetValue("ENABLED");
                 Trace.WriteLine(String.Format("GROUPENABLED: {0}", ((bool)parm["MSECPROPERTY_GROUPENABLED"])), CATEGORY);
                 AvMailGroupRule.Close();
+                AvMailGroupRule = null;
 
                 return true;
                 
@@ -692,6 +703,16 @@ namespace MEC.AutoUpdate
             {
                 Trace.WriteLine("error: ReadConfig() exception: " + ex.ToString(), CATEGORY);
                 return false;
+            }
+            finally
+            {
+                if (urlListRules != null) urlListRules.Close();
+                if (fileRule != null) fileRule.Close();
+                if (engineRule != null) engineRule.Close();
+                if (genRule != null) genRule.Close();
+                if (exchRule != null) exchRule.Close();
+                if (AvMailGroupMembershipRule != null) AvMailGroupMembershipRule.Close();
+                if (AvMailGroupRule != null) AvMailGroupRule.Close();
             }
         }
 
@@ -730,6 +751,9 @@ namespace MEC.AutoUpdate
 
                 rule = registrycenter.Read("Rule://WEBSITES/SALES");
                 parm["MSECPROPERTY_SALESEMAIL"] = (string)rule.GetValue("EMAIL");
+                if (System.Runtime.InteropServices.Marshal.IsComObject(rule))
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rule);
+                rule = null;
 
 
                 rule = registrycenter.Read("Rule://PRODUCTNAME/<default>");
@@ -798,6 +822,7 @@ namespace MEC.AutoUpdate
         {
             Trace.WriteLine("is_time_for_update()", CATEGORY);
 
+            lock (m_LastUpdated)
             try
             {
                 CultureInfo ci = new CultureInfo("");
@@ -832,6 +857,7 @@ namespace MEC.AutoUpdate
         private void SetUpdateChecked(string strComponetID)
         {
             CultureInfo ci = new CultureInfo("");
+            lock (m_LastUpdated)
             if (!m_LastUpdated.ContainsKey(strComponetID))
             {
                 m_LastUpdated.Add(strComponetID, DateTime.Now.ToString(ci));
