@@ -131,10 +131,12 @@ namespace MEC.ExchangeAgents
                 m_diagnostic_initiazed = true;
                 try
                 {
-                    StreamReader sr = new StreamReader(file);
                     XmlDocument xdocument = new XmlDocument();
                     xdocument.XmlResolver = null;
-                    xdocument.Load(sr);
+                    using (StreamReader sr = new StreamReader(file))
+                    {
+                        xdocument.Load(sr);
+                    }
 
                     XPathDocument xPathDoc = new XPathDocument(file);
                     XPathNavigator nav = xPathDoc.CreateNavigator();
