@@ -295,12 +295,17 @@ namespace IxraRel
         private void AdxOutlookEvents_ExplorerSelectionChange(object sender, object explorer)
         {
             object oItem = null;
+            Microsoft.Office.Interop.Outlook.Explorer oExplorer = null;
+            Microsoft.Office.Interop.Outlook.Selection oSelection = null;
 
             try
             {
-                if (this.OutlookApp.ActiveExplorer().Selection.Count == 1)
+                oExplorer = this.OutlookApp.ActiveExplorer();
+                oSelection = oExplorer.Selection;
+
+                if (oSelection.Count == 1)
                 {
-                    oItem = this.OutlookApp.ActiveExplorer().Selection[1];
+                    oItem = oSelection[1];
 
                     if (oItem is Microsoft.Office.Interop.Outlook.MailItem)
                     {
@@ -326,6 +331,16 @@ namespace IxraRel
                 if (oItem != null && Marshal.IsComObject(oItem))
                 {
                     Marshal.ReleaseComObject(oItem);
+                }
+
+                if (oSelection != null && Marshal.IsComObject(oSelection))
+                {
+                    Marshal.ReleaseComObject(oSelection);
+                }
+
+                if (oExplorer != null && Marshal.IsComObject(oExplorer))
+                {
+                    Marshal.ReleaseComObject(oExplorer);
                 }
             }
         }
@@ -753,6 +768,7 @@ namespace IxraRel
             catch (Exception ex)
             {
                 Log.Write(string.Format("Warning: Setting client config failed: {0}", ex));
+                throw;
             }
         }
 
@@ -762,6 +778,12 @@ namespace IxraRel
 
             try
             {
+                if (e.Error != null)
+                {
+                    this.EnableRibbonFeatures(false);
+                    return;
+                }
+
                 var result = (IClientAccessService)e.Result;
 
                 if (result == null)
