@@ -374,7 +374,8 @@ namespace IxraRel
             finally
             {
                 authFormDisplayed = false;
-                cd.Dispose();
+                if (!cd.Modal)
+                    cd.Dispose();
             }
         }
 
@@ -439,6 +440,7 @@ namespace IxraRel
                 adfs.ClientProperties.EncPassword = IxraRel.Properties.Settings.Default.Password;
                 adfs.ClientProperties.URL = IxraRel.Properties.Settings.Default.CustomMElocation;
                 adfs.ClientProperties.IgnoreSSLErros = IxraRel.Properties.Settings.Default.IgnoreSSLErrors;
+                adfs.ClientProperties.IsWindowsAuth = IxraRel.Properties.Settings.Default.WindowsAuth;
                 adfs.UseCustomMElocation = IxraRel.Properties.Settings.Default.UseCustomMElocation;
                 adfs.SaveCredentials = IxraRel.Properties.Settings.Default.CredentialsStored;
             }
@@ -501,7 +503,8 @@ namespace IxraRel
             finally
             {
                 settingsFormDisplayed = false;
-                cd.Dispose();
+                if (!cd.Modal)
+                    cd.Dispose();
             }
         }
 
@@ -542,7 +545,7 @@ namespace IxraRel
             try
             {
                 notificationForm = new NotificationForm(messageItem.NotificationTitle, messageItem.Notification, GetNotificationType(messageItem.Result));
-                synchronizationContext.Post(new SendOrPostCallback(UpdateUI), null);
+                synchronizationContext.Post(new SendOrPostCallback(UpdateUI), notificationForm);
             }
             catch (Exception ex)
             {
@@ -551,7 +554,7 @@ namespace IxraRel
         }
         private void UpdateUI(object state)
         {
-            notificationForm.ShowNotification(3);
+            ((NotificationForm)state).ShowNotification(3);
         }
 
         private NotificationType GetNotificationType(ClientAccessResult result)
