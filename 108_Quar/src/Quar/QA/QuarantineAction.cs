@@ -226,10 +226,12 @@ namespace Quar.QA
                                 quarantineStopped = true;
                             }
 
-                            FileStream fs = new FileStream(rawMsgBSFileName, FileMode.Open, FileAccess.Read);
-                            SelraNix.ML.Quar.SendMail.SendWholeEMail(fs, sendString, emailList.ToArray());
-                            fs.Close();
-                            fs.Dispose();
+                            using (FileStream fs = new FileStream(rawMsgBSFileName, FileMode.Open, FileAccess.Read))
+                            {
+                                SelraNix.ML.Quar.SendMail.SendWholeEMail(fs, sendString, emailList.ToArray());
+                                fs.Close();
+                                fs.Dispose();
+                            }
 
                             currentActions -= MES_ACTION_MOVE_TO_QUARANTINE;
                             item.Properties[ItemSchema.MES_ACTIONS_PROP_CURRENT_ACTION] = currentActions;
@@ -266,9 +268,10 @@ namespace Quar.QA
                                         string tostr = Guid.NewGuid() + ".txt";
                                         debug("PreQuar Saving Email to " + tostr);
 
-                                        FileStream tostream = new FileStream(Path.Combine(quarpreDir, tostr), FileMode.CreateNew);
-                                        SelraNix.ML.Quar.QuarHelp.CopyStream(fs, tostream);
-                                        tostream.Close();
+                                        using (FileStream tostream = new FileStream(Path.Combine(quarpreDir, tostr), FileMode.CreateNew))
+                                        {
+                                            SelraNix.ML.Quar.QuarHelp.CopyStream(fs, tostream);
+                                        }
                                         currentActions -= MES_ACTION_MOVE_TO_QUARANTINE;
                                         item.Properties[ItemSchema.MES_ACTIONS_PROP_CURRENT_ACTION] = currentActions;
                                         fs.Close();
@@ -496,6 +499,7 @@ namespace Quar.QA
                                         }
                                         catch (Exception e)
                                         {
+                                            isLastHostSubmissionSuccess = false;
                                             Trace.WriteLine(String.Format("Error: {0}", e), _cat);
                                             return false;
                                         }
