@@ -36,7 +36,7 @@ namespace SelraNix.ML.Quar
                     Array.Copy(b, nb, nBytesRead);
 
                     m.Write(mid, nb);
-                    break;
+                    continue;
                 }
 
                 m.Write(mid, b);
