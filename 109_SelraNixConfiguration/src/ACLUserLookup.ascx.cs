@@ -88,7 +88,7 @@ namespace SelraNix.Configuration
 							s1.Alias = StringsProvider1.GetString("/ACLUserLookup_ascx.NoAliases");
 						}
 
-						dt.Rows.Add(s1.Sid, s1.DisplayName, s1.IsGroup, imgurl, s1.Email, s1.Alias.Replace(";", "<br>"), s1.Username);
+						dt.Rows.Add(s1.Sid, s1.DisplayName, s1.IsGroup, imgurl, s1.Email, (s1.Alias ?? string.Empty).Replace(";", "<br>"), s1.Username);
 
 					}
 
