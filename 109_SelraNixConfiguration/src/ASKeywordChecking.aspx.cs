@@ -135,6 +135,7 @@ namespace SelraNix.Configuration
         {
             this.StringsProvider1.BeginInit();
             this.StringsProvider1.EndInit();
+            base.OnInit(e);
         }
     }
 
