@@ -137,6 +137,8 @@ namespace SelraNix.Configuration
             scriptSend = scriptSend + "	    EnableDisableControl(TxtFuConditions, false);" + Environment.NewLine;
             scriptSend = scriptSend + "	    EnableDisableControl(BtnConditionsImport, false);" + Environment.NewLine;
             scriptSend = scriptSend + "	    EnableDisableControl(tdBodyConditions, false);" + Environment.NewLine;
+            scriptSend = scriptSend + "	    EnableDisableControl(btnBodySearch, false);" + Environment.NewLine;
+            scriptSend = scriptSend + "	    EnableDisableControl(txtSearch, false);" + Environment.NewLine;
             scriptSend = scriptSend + "	    var labels = document.getElementsByTagName(\"label\");" + Environment.NewLine;
             scriptSend = scriptSend + "	    for (i=0; i<labels.length; i++)" + Environment.NewLine;
             scriptSend = scriptSend + "	    {" + Environment.NewLine;
@@ -343,6 +345,8 @@ namespace SelraNix.Configuration
                 foreach (Control child in control.Controls)
                 {
                     result = FindControl(child, controlName);
+                    if (result != null)
+                        break;
                 }
             }
 
@@ -566,7 +570,8 @@ namespace SelraNix.Configuration
                 this.ViewState["BodySearchClick"] = true;
                 var rslt = GetCurrentBody().Where(condition => condition.Condition.ToLower().Contains(txtSearch.Text.ToLower()));
 
-                GrdConditionList.CurrentPageIndex = 0;
+                if (sender != null)
+                    GrdConditionList.CurrentPageIndex = 0;
                 GrdConditionList.DataSource = rslt;
                 GrdConditionList.DataBind();
             }
