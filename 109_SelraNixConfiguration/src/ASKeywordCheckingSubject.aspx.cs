@@ -293,6 +293,7 @@ namespace SelraNix.Configuration
             catch (System.Exception ex)
             {
                 MasterClass.LogDebug("Error: BlockList Update: " + ex.ToString());
+                LbConditionSubjectError.Text = "Condition could not be updated. Select a condition in the list and try again.";
             }
         }
 
@@ -445,6 +446,7 @@ namespace SelraNix.Configuration
             catch (System.Exception XCp)
             {
                 MasterClass.LogDebug("Error: BtnConditionsImportClick " + XCp.ToString());
+                LbConditionSubjectError.Text = String.Format(StringsProvider1.GetString("ImportFailed"), 0);
             }
         }
 
