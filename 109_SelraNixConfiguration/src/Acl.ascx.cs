@@ -33,15 +33,16 @@ namespace SelraNix.Configuration
             SuffixContainer.Text = MasterClass.getLowContainer();
             if (!IsPostBack)
             {
-                Session["ACL"] = Application["ACL"] = MasterClass.GetRemotingHelperInstance().GetUserManagementObject();
+                Application["ACL"] = MasterClass.GetRemotingHelperInstance().GetUserManagementObject();
+                Session["ACL"] = MasterClass.GetRemotingHelperInstance().GetUserManagementObject();
                 GvSidRoles.Columns[1].HeaderText = StringsProvider1.GetString("/acl_ascx._ctl0:grdCol1");
                 GvSidRoles.Columns[2].HeaderText = StringsProvider1.GetString("/acl_ascx._ctl0:grdCol2");
                 GvSidRoles.Columns[3].HeaderText = StringsProvider1.GetString("/acl_ascx._ctl0:grdCol3");
                 GvSidRoles.Columns[4].HeaderText = StringsProvider1.GetString("/acl_ascx._ctl0:grdCol4");
                 GvSidRoles.Columns[5].HeaderText = StringsProvider1.GetString("/acl_ascx._ctl0:grdCol5");
                 GvSidRoles.Columns[6].HeaderText = StringsProvider1.GetString("/acl_ascx._ctl0:grdCol6");
-                ReBind();
                 lbError.Text = "";
+                ReBind();
                 string installType = MasterClass.GetRemotingHelperInstance().GetInstallType();
                 if (installType.ToLowerInvariant() == "gfiadcache")
                 {
@@ -116,8 +117,8 @@ namespace SelraNix.Configuration
                     }
                     else
                     {
-                        MasterClass.LogDebug(string.Format("Display name cannot be resolved with SID {0}. The user will not be shown.", u.Sid));
-                        invalidUsers.Add(u.Sid);
+                        MasterClass.LogDebug(string.Format("Display name cannot be resolved with SID {0}. The SID will be shown instead.", u.Sid));
+                        dt.Rows.Add(new object[] { u.Sid, u.Sid, u.Contains("FullConfigAdmin"), u.Contains("QuarAdmin"), u.Contains("ReportingAdmin"), u.Contains("RssAccess"), iGr, !u.Locked});
                     }
                 }
 			
@@ -141,6 +142,7 @@ namespace SelraNix.Configuration
             catch (Exception e)
             {
                 MasterClass.LogDebug("Error while loading acl.ascx: " + e);
+                lbError.Text = e.Message;
             }
         }
 
@@ -179,6 +181,9 @@ namespace SelraNix.Configuration
             catch (Exception e)
             {
                 MasterClass.LogDebug("Error during saving of UserManagment: " + e);
+                Session["ACL"] = _tmp;
+                lbError.Text = e.Message;
+                return;
             }
             try
             {
