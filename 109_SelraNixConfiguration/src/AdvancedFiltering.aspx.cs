@@ -484,6 +484,7 @@ namespace SelraNix.Configuration
 
                 strName = rule.GetValue("DISPLAYNAME").ToString();
                 string ruleId = rule.GetValue("RECORDID").ToString();
+                rule.Close();
                 if (strName == tempRuleName && ruleId != Request.QueryString["rule"])
                 {
                     found = true;
