@@ -227,7 +227,7 @@ namespace SelraNix.Configuration
                 catch (Exception ex)
                 {
                     System.Diagnostics.Trace.WriteLine("Error: radAjaxManager_AjaxRequest - Move up - " + ex.ToString(), "ConfigurationUI");
-                    Rebind(GetDataTable());
+                    LoadRulesFromDB();
                 }
             }
 
@@ -281,7 +281,7 @@ namespace SelraNix.Configuration
                 catch (Exception ex)
                 {
                     System.Diagnostics.Trace.WriteLine("Error: radAjaxManager_AjaxRequest - Move down - " + ex.ToString(), "ConfigurationUI");
-                    Rebind(GetDataTable());
+                    LoadRulesFromDB();
                 }
             }
             else if (e.Argument.Substring(0, 9) == "CheckItem")
@@ -612,6 +612,7 @@ namespace SelraNix.Configuration
                 string displayname2 = HttpUtility.HtmlEncode(displayname);
                 int priority = int.Parse(landetroRule.GetValue("PRIORITY").ToString());
                 string guid = landetroRule.GetValue("RECORDID").ToString();
+                landetroRule.Close();
                 displayname = String.Format("<a href='advancedfiltering.aspx?rule={0}'>{1}</a>", guid, displayname2);
                 dtrow[column] = false;
                 dtrow[column1] = displayname;
@@ -673,10 +674,12 @@ namespace SelraNix.Configuration
                 }
 
                 landetroBEnum.Close();
+                landetroRule.Close();
             }
             catch (Exception exUp)
             {
                 System.Diagnostics.Trace.WriteLine("Error: SaveMoveUpToDB - " + exUp.ToString(), "ConfigurationUI");
+                throw;
             }
         }
 
@@ -711,10 +714,12 @@ namespace SelraNix.Configuration
                 }
 
                 landetroBEnum.Close();
+                landetroRule.Close();
             }
             catch (Exception exDown)
             {
                 System.Diagnostics.Trace.WriteLine("Error: SaveMoveDownToDB - " + exDown.ToString(), "ConfigurationUI");
+                throw;
             }
         }
 
