@@ -16,6 +16,7 @@ namespace SelraNix.Configuration
             bool inClass = false;
             int classStart = -1;
             bool atomAllowed = false;
+            int quantifierAt = -2;
 
             for (int i = 0; i < pattern.Length; i++)
             {
@@ -115,11 +116,22 @@ namespace SelraNix.Configuration
                     case '*':
                     case '+':
                     case '?':
+                        if (quantifierAt == i - 1)
+                        {
+                            if (c == '*')
+                            {
+                                error = string.Format("Nested quantifier '{0}' at position {1}.", c, i + 1);
+                                return false;
+                            }
+                            atomAllowed = false; // lazy or possessive modifier; nothing further may repeat
+                            break;
+                        }
                         if (!atomAllowed)
                         {
                             error = string.Format("The quantifier '{0}' at position {1} has nothing to repeat.", c, i + 1);
                             return false;
                         }
+                        quantifierAt = i;
                         atomAllowed = true;
                         break;
 
