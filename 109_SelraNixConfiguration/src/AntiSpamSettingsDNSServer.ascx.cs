@@ -59,7 +59,7 @@ namespace SelraNix.Configuration
 				"   { \r\n" +
 				"       if(!CheckDNSAddress(dns)) \r\n" +
 				"       { \r\n" +
-				"           alert('" + StringsProvider1.GetString("dnsInvalid") + "'); \r\n" +
+				"           alert('" + StringsProvider1.GetString("dnsInvalid").Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n") + "'); \r\n" +
 				"           return false; \r\n" +
 				"       } \r\n" +
 				"   } \r\n" +
