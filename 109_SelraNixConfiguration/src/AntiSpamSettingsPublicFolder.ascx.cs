@@ -593,6 +593,14 @@ namespace SelraNix.Configuration
                 txtIMAPPort.Text = antiSpamInfo.PublicFolderScanning.PublicFolderIMAP.Port.ToString();
                 chkIMAPSSL.Checked = antiSpamInfo.PublicFolderScanning.PublicFolderIMAP.IsUseSSL;
                 txtIMAPUsername.Text = antiSpamInfo.PublicFolderScanning.PublicFolderIMAP.Username;
+                if (antiSpamInfo.PublicFolderScanning.PublicFolderIMAP.Password != "")
+                {
+                    pwIMAPempty = false;
+                }
+                else
+                {
+                    pwIMAPempty = true;
+                }
             }
             
             if (antiSpamInfo.PublicFolderScanning.PublicFolderWebDAV != null)
@@ -850,7 +858,8 @@ namespace SelraNix.Configuration
             if (txtIMAPPassword.Text == "****************" || txtIMAPPassword.Text == "")
             {
                 PublicFolderScanningObj pfs = antiSpamImp.GetPublicFolderScanningInfo();
-                password = antiSpamImp.DecryptMEPassword(MEEncryptKeys.PublicFolders, pfs.PublicFolderIMAP.Password);
+                if (pfs.PublicFolderIMAP != null)
+                    password = antiSpamImp.DecryptMEPassword(MEEncryptKeys.PublicFolders, pfs.PublicFolderIMAP.Password);
             }
             else
             {
@@ -881,7 +890,8 @@ namespace SelraNix.Configuration
                     if (txtIMAPPassword.Text == "****************" || txtIMAPPassword.Text == "")
                     {
                         PublicFolderScanningObj pfs = antiSpamImp.GetPublicFolderScanningInfo();
-                        password = antiSpamImp.DecryptMEPassword(MEEncryptKeys.PublicFolders, pfs.PublicFolderIMAP.Password);
+                        if (pfs.PublicFolderIMAP != null)
+                            password = antiSpamImp.DecryptMEPassword(MEEncryptKeys.PublicFolders, pfs.PublicFolderIMAP.Password);
                     }
                     else
                     {
