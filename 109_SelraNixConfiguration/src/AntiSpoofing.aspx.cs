@@ -121,6 +121,7 @@ namespace SelraNix.Configuration
         {
             StringsProvider1.BeginInit();
             StringsProvider1.EndInit();
+            base.OnInit(e);
         }
     }
 }
