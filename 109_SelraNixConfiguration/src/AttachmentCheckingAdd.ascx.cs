@@ -128,7 +128,7 @@ namespace SelraNix.Configuration
             "   var rExp = /^(?:[a-zA-Z]\\:)(\\\\.+)*\\\\?$/;                      \r\n" +
             "   if (MoveToFolderRB.checked == true && !FolderTextBox.value.match(rExp)) \r\n" +
             "   {                                                                           \r\n" +
-            "       alert('" + StringsProvider1.GetString("actionsInvalidPathError") + "'); \r\n" +
+            "       alert('" + StringsProvider1.GetString("actionsInvalidPathError").Replace("'", "\\'") + "'); \r\n" +
             "       return false;                                                           \r\n" +
             "   }                                                                           \r\n" +
             "	if (FolderTextBox.value.indexOf(\"/\")!=-1 || FolderTextBox.value.indexOf(\"*\")!=-1 || FolderTextBox.value.indexOf(\"?\")!=-1 || FolderTextBox.value.indexOf(\"<\")!=-1 || FolderTextBox.value.indexOf(\">\")!=-1 || FolderTextBox.value.indexOf(\"|\")!=-1)\r\n" +
