@@ -72,7 +72,7 @@ function CheckRuleName()
 	rulename.value=trm(rulename.value);
 	if (rulename.value == """")
 	{
-		alert('" + StringsProvider1.GetString("/AdvancedFilteringGeneral_ascx.RuleCannotBeEmpty") + @"');
+		alert('" + StringsProvider1.GetString("/AdvancedFilteringGeneral_ascx.RuleCannotBeEmpty").Replace("\\", "\\\\").Replace("'", "\\'") + @"');
 		return false;
 	}
 	else
@@ -88,7 +88,7 @@ function addExtension()
 	{
        if (!checkFileFormat(extensionstring)) 
        {
-           alert('" + StringsProvider1.GetString("invalidFileFormat") + @"');    
+           alert('" + StringsProvider1.GetString("invalidFileFormat").Replace("\\", "\\\\").Replace("'", "\\'") + @"');    
            return false;    
        }
 		if (checkIfExists(extensionstring)==true)
@@ -285,7 +285,7 @@ function IsFileNameListFull()
        return true; 
    else 
    { 
-       alert('" + StringsProvider1.GetString("noItemsExport") + @"'); 
+       alert('" + StringsProvider1.GetString("noItemsExport").Replace("\\", "\\\\").Replace("'", "\\'") + @"'); 
        return false; 
    } 
 }
@@ -414,7 +414,7 @@ function IsFileNameListFull()
 			LbError.Text = "";
 			if(FuExtensions.HasFile)
 			{
-				if(FuExtensions.FileName.EndsWith(".xml"))
+				if(FuExtensions.FileName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
 				{
 					try
 					{
@@ -459,7 +459,7 @@ function IsFileNameListFull()
 								}
 							}
 							LbError.ForeColor = Color.Black;
-							LbError.Text=string.Format(StringsProvider1.GetString("importedXItems"),iItemsCount);
+							LbError.Text=string.Format(StringsProvider1.GetString("importedXItems"),iItemsCount) + " " + LbError.Text;
 						}
 						else
 						{
