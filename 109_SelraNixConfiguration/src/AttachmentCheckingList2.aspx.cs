@@ -350,6 +350,7 @@ namespace SelraNix.Configuration
                 dr[5] = "";
                 dr[6] = ruleGuid;
                 dt.Rows.Add(dr);
+                rule.Close();
             }
 
             StoreDataTable(dt);
@@ -358,6 +359,7 @@ namespace SelraNix.Configuration
 
         protected override void SaveMoveUpToDB(string id)
         {
+            IEnumRules enumRules = null;
             try
             {
                 var ruleId = id.Substring(id.IndexOf("Rule://"), 56);
@@ -365,7 +367,7 @@ namespace SelraNix.Configuration
                 int iSelectedRulePriority = Convert.ToInt32(rule.GetValue("PRIORITY"));
 
                 int iNewPriority = -1;
-                var enumRules = m_cs.EnumRules("", "attachauth");
+                enumRules = m_cs.EnumRules("", "attachauth");
 
                 bool foundAbove = false;
                 while (enumRules.MoveNext())
@@ -513,16 +515,21 @@ namespace SelraNix.Configuration
                     }
                 }
 
-                enumRules.Close();
             }
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.WriteLine("Error: SaveMoveUpToDB - " + ex.ToString(), "ConfigurationUI");
             }
+            finally
+            {
+                if (enumRules != null)
+                    enumRules.Close();
+            }
         }
 
         protected override void SaveMoveDownToDB(string id)
         {
+            IEnumRules enumRules = null;
             try
             {
                 var ruleId = id.Substring(id.IndexOf("Rule://"), 56);
@@ -530,7 +537,7 @@ namespace SelraNix.Configuration
                 int iSelectedRulePriority = Convert.ToInt32(rule.GetValue("PRIORITY"));
 
                 int iNewPriority = Int32.MaxValue;
-                var enumRules = m_cs.EnumRules("", "attachauth");
+                enumRules = m_cs.EnumRules("", "attachauth");
                 while (enumRules.MoveNext())
                 {
                     var curRule = enumRules.CurrentRule;
@@ -670,11 +677,15 @@ namespace SelraNix.Configuration
                     }
                 }
 
-                enumRules.Close();
             }
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.WriteLine("Error: SaveMoveDownToDB - " + ex.ToString(), "ConfigurationUI");
+            }
+            finally
+            {
+                if (enumRules != null)
+                    enumRules.Close();
             }
         }
 
