@@ -42,10 +42,14 @@ namespace SelraNix.Configuration
         }
         #endregion
 
-        public static string ID { get; set; }
+        public static string ID
+        {
+            get { return HttpContext.Current.Session["AutoReplyId"] as string; }
+            set { HttpContext.Current.Session["AutoReplyId"] = value; }
+        }
         #region Web Methods
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static AutoReplyObj Load()
         {
             var arObj = new AutoReplyObj();
@@ -67,7 +71,7 @@ namespace SelraNix.Configuration
             return arObj;
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static void Save(string sentTo, bool isSubjectContains, string subjectContains, string from, string subject, string text,
             string attachments, bool isIncludeTrackingNumber, bool isIncludeEmailSent)
         {
@@ -115,6 +119,7 @@ namespace SelraNix.Configuration
             catch (Exception e)
             {
                 MasterClass.LogError("Error - " + e);
+                throw;
             }
         }
 
