@@ -183,6 +183,7 @@ namespace SelraNix.Configuration
 			else
 			{
 				LBL_BindingError.Visible = false;
+				txtError.Value = "";
 			}
 		}
         
