@@ -513,6 +513,8 @@ namespace SelraNix.Configuration
 				MEC.Configuration.Base.IRemotingHelper helper = MasterClass.GetRemotingHelperInstance();
 				m_cs = MasterClass.GetConfigurationServiceInstance();
 				MEC.ConfigurationServices.IRule rule = m_cs.Read("Rule://autoupdate/<global>");
+				try
+				{
 				bool ProxyAuthEnabled = Convert.ToBoolean(rule.GetValue("PROXYAUTHENABLED"));
 				string UserToken = Convert.ToString(rule.GetValue("PROXYUSER"));
 				string PasswordToken = Convert.ToString(rule.GetValue("PROXYPW"));
@@ -528,6 +530,8 @@ namespace SelraNix.Configuration
 					PasswordToken = helper.DecryptProxyString(PasswordToken);
 				}
 				html = helper.GetHtmlFromUrl(url,ProxyAuthEnabled,UserToken,PasswordToken,proxy,port);
+				}
+				finally { rule.Close(); }
 			}
 			catch(Exception ex)
 			{	
