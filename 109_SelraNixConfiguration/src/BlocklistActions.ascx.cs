@@ -373,12 +373,11 @@ function CheckOptions()
             {
                 blocklist.Actions.ActionType = ActionType.Quarantine;
             }
-            if (RB_DelMail.Checked)
+            else if (RB_DelMail.Checked)
             {
                 blocklist.Actions.ActionType = ActionType.DeleteMail;
             }
-            if (blocklist.Actions.ActionType != ActionType.Quarantine &&
-                blocklist.Actions.ActionType != ActionType.DeleteMail)
+            else
             {
                 blocklist.Actions.ActionType = ActionType.PerformActions;
             }
