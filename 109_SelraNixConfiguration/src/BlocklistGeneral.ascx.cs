@@ -332,6 +332,7 @@ namespace SelraNix.Configuration
             catch(Exception ex)
             {
                 MasterClass.LogDebug("Error: BlockList BtnRemoveClick: " + ex);
+                LbBlockListRemove.Text = StringsProvider1.GetString("unknownError");
             }
             Bind(0);
         }
@@ -343,7 +344,11 @@ namespace SelraNix.Configuration
 
         protected void BtnImportClick(object sender, EventArgs e)
         {
-            if (LbBlockListImport.Text == StringsProvider1.GetString("importBackground"))
+            if (_remotingHelper == null)
+            {
+                _remotingHelper = MasterClass.GetRemotingHelperInstance();
+            }
+            if (_remotingHelper.GetImportStatus(ItemInProgress.Blocklist).CurrentStatus == ImportStatus.InProgress)
             {
                 LbBlockListImport.Text = StringsProvider1.GetString("importAlreadyInProgress");
                 return;
@@ -391,6 +396,7 @@ namespace SelraNix.Configuration
             catch (Exception ex)
             {
                 MasterClass.LogDebug("Error: BlocklistGeneral BtnImportClick " + ex);
+                LbBlockListImport.Text = StringsProvider1.GetString("unknownError");
             }
             Bind(0);
         }
@@ -425,7 +431,7 @@ namespace SelraNix.Configuration
                 case ImportStatus.Complete:
                     if (Request.QueryString["import"] == null)
                     {
-                        Response.Redirect(Request.RawUrl + "?import=" + status.ProcessedItems);
+                        Response.Redirect(Request.RawUrl + (Request.RawUrl.Contains("?") ? "&" : "?") + "import=" + status.ProcessedItems);
                     }
                     else
                     {
