@@ -154,6 +154,7 @@ namespace Configuration
 			{
 				IRule gfirule = enumRules.CurrentRule;
 				rulename1 = gfirule.GetValue("DISPLAYNAME").ToString();
+				gfirule.Close();		// save handle
 				if( rulename1 == rulename2 )
 				{
 					exists = true;
