@@ -162,6 +162,7 @@ namespace Configuration
 					myRule.GetValue("RECORDID").ToString()		
 						 
 				}, true);
+				myRule.Close();
 				//update rows style [if enabled normal style if diabled use grayish style]
 				if(updateRowStyle)
 				{ 
