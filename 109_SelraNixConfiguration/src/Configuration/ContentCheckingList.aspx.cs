@@ -178,7 +178,7 @@ namespace Configuration
 				{
 					status = "<b>Disabled</b>";
 				}
-				myDT.LoadDataRow(new object[] {"<img src=\"" + Page.ResolveUrl("~/Img/contentchecking.gif") + "\">&nbsp;" + r.GetValue("DISPLAYNAME").ToString(), status, r.GetValue("PRIORITY").ToString(), r.GetValue("RECORDID").ToString()}, true);
+				myDT.LoadDataRow(new object[] {"<img src=\"" + Page.ResolveUrl("~/Img/contentchecking.gif") + "\">&nbsp;" + HttpUtility.HtmlEncode(r.GetValue("DISPLAYNAME").ToString()), status, r.GetValue("PRIORITY").ToString(), r.GetValue("RECORDID").ToString()}, true);
 				if (updateRowStyle)
 				{
 					if (enable == false)
