@@ -311,7 +311,7 @@ namespace Configuration
 
             if (accessDenied && !Request.RawUrl.Contains("AccessDenied.aspx"))
             {
-                Response.RedirectPermanent("~/AccessDenied.aspx");
+                Response.Redirect("~/AccessDenied.aspx");
             }
 
         }
