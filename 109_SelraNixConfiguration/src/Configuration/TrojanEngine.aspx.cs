@@ -171,6 +171,8 @@ namespace Configuration
 		private void SaveSettings( TrojanInfo trojanInfo)
 		{
 			IRule theRule = m_cs.Read("Rule://sed/sed");
+			try
+			{
 
 			// Starts at 100, so when no flag is set the saved level is high; for example, only
 			// securitymedium true gives 500, while medium and low both true give 2000.
@@ -196,7 +198,11 @@ namespace Configuration
 			// All values are set on the rule read above, then written in one call before the rule
 			// is closed.
 			m_cs.Write(theRule, false);
-			theRule.Close();
+			}
+			finally
+			{
+				theRule.Close();
+			}
 
 			// "Settings Saved" shows only after the write returns; an exception from the service
 			// skips it.
