@@ -1,6 +1,6 @@
 /*
  * A composite key for a personal whitelist row, built from an Email and a User, with value
- * equality over both parts. Equals compares EmailId and UserId through their own Equals.
+ * equality over both parts. Equals compares EmailId and UserId by their ids and texts.
  * GetHashCode mixes the address text with the user's Sid and falls back to the numeric ids when
  * both strings are blank.
  */
@@ -31,8 +31,23 @@ namespace MEC.Configuration.Base.ControlLists
                 return true;
             }
 
-            // The static object.Equals handles null parts, so two null EmailIds count as equal.
-            return Equals(EmailId, other.EmailId) && Equals(UserId, other.UserId);
+            // Two null parts count as equal and a null on only one side does not. Non-null parts
+            // are compared by their id and their address or SID text.
+            return SameEmail(EmailId, other.EmailId) && SameUser(UserId, other.UserId);
+        }
+
+        private static bool SameEmail(Email a, Email b)
+        {
+            if (ReferenceEquals(a, b)) return true;
+            if (ReferenceEquals(a, null) || ReferenceEquals(b, null)) return false;
+            return a.EmailID == b.EmailID && string.Equals(a.EmailAddress, b.EmailAddress);
+        }
+
+        private static bool SameUser(User a, User b)
+        {
+            if (ReferenceEquals(a, b)) return true;
+            if (ReferenceEquals(a, null) || ReferenceEquals(b, null)) return false;
+            return a.UserId == b.UserId && string.Equals(a.Sid, b.Sid);
         }
 
         public override bool Equals(object obj)
