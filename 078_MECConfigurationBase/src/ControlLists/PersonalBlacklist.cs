@@ -110,14 +110,13 @@ namespace MEC.Configuration.Base.ControlLists
         public override int GetHashCode()
         {
             int returnvalue = 0;
-            // EmailId and UserId must both be non-null, since they are dereferenced. The address
-            // hash is taken, then XORed with the SID hash, each only when that string has
-            // non-whitespace text.
-            if (!string.IsNullOrEmpty(EmailId.EmailAddress) && !string.IsNullOrWhiteSpace(EmailId.EmailAddress))
+            // A null EmailId or UserId adds nothing. The address hash is taken, then XORed with
+            // the SID hash, each only when that string has non-whitespace text.
+            if (EmailId != null && !string.IsNullOrEmpty(EmailId.EmailAddress) && !string.IsNullOrWhiteSpace(EmailId.EmailAddress))
             {
                 returnvalue = EmailId.EmailAddress.GetHashCode();
             }
-            if (!string.IsNullOrEmpty(UserId.Sid) && !string.IsNullOrWhiteSpace(UserId.Sid))
+            if (UserId != null && !string.IsNullOrEmpty(UserId.Sid) && !string.IsNullOrWhiteSpace(UserId.Sid))
             {
                 returnvalue = returnvalue ^ UserId.Sid.GetHashCode();
             }
@@ -126,7 +125,7 @@ namespace MEC.Configuration.Base.ControlLists
             if (returnvalue != 0)
                 return returnvalue;
 
-            return EmailId.EmailID ^ UserId.UserId;
+            return (EmailId == null ? 0 : EmailId.EmailID) ^ (UserId == null ? 0 : UserId.UserId);
         }
     }
 
