@@ -27,6 +27,16 @@ namespace BackEnd.Tests.MECConfigurationBase
         }
 
         [Fact]
+        public void ParseRemotesFromIni_ReadsRemotesOnIndentedContinuationLines()
+        {
+            var remotes = SmtpRelayScopeHelper.ParseRemotesFromIni(
+                "remotes = smtp://10.0.0.5:25\n  smtps://fabrikam.mail.protection.outlook.com:465?recipient=fabrikam.org\nlisten = 0.0.0.0:25\n  smtp://ignored:25\n");
+
+            Assert.Equal(new[] { "10.0.0.5", "fabrikam.mail.protection.outlook.com" }, remotes.Select(r => r.Hostname));
+            Assert.Equal("fabrikam.org", remotes[1].RecipientPattern);
+        }
+
+        [Fact]
         public void ComputeMs365EffectiveDomainsFromIni_KeepsGraphDomainsThatAMs365RecipientPatternMatches()
         {
             var effective = SmtpRelayScopeHelper.ComputeMs365EffectiveDomainsFromIni(
