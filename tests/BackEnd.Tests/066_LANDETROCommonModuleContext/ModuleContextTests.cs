@@ -28,5 +28,20 @@ namespace BackEnd.Tests.ModuleContext
 			mcx.logDebugInfo("info");
 			Assert.Equal(MRESULT.MCX_OK, mcx.uninitContext());
 		}
+
+		// A quarantine store that restarts initializes its context again and updates its folders.
+		[Fact]
+		public void SecondInitAndSetPropUpdateTheValue()
+		{
+			IMcx mcx = new McxImpl("QSS");
+			Assert.Equal(MRESULT.MCX_OK, mcx.initContext(TRACERTYPE.TRACER_DEBUG));
+			Assert.Equal(MRESULT.MCX_OK, mcx.initContext(TRACERTYPE.TRACER_DEBUG));
+
+			mcx.setProp("http://mcx_prop/qss/rawdatadir", "/q/raw");
+			mcx.setProp("http://mcx_prop/qss/rawdatadir", "/q/raw2");
+			object raw;
+			mcx.getProp("http://mcx_prop/qss/rawdatadir", out raw);
+			Assert.Equal("/q/raw2", raw);
+		}
 	}
 }
