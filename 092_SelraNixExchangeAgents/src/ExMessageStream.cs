@@ -109,15 +109,15 @@ namespace SelraNix.ExchangeAgents
                 throw new ObjectDisposedException("ReadStream");
             
             //Transfer the data
-            byte[] buffer = new byte[cb];
+            byte[] buffer = new byte[(int)Math.Min((ulong)cb, 81920UL)];
 
             Int64 totalBytesRead = 0;
             // Loops until cb bytes are copied or the source runs out. For example, with cb = 100
             // and 60 bytes left, it copies 60, the next Read returns 0, and 60 is reported.
-            while ( totalBytesRead < cb )
+            while ( (ulong)totalBytesRead < (ulong)cb )
             {    
                 // read a buffer
-                int read = ReadStream.Read(buffer, 0, (int)(cb-totalBytesRead));
+                int read = ReadStream.Read(buffer, 0, (int)Math.Min((ulong)buffer.Length, (ulong)cb - (ulong)totalBytesRead));
 
                 // end of stream reached?
                 if( read == 0 )
