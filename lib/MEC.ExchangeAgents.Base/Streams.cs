@@ -67,9 +67,9 @@ namespace MEC.ExchangeAgents.Base
 		{
 			byte[] buffer = new byte[16 * 1024];
 			long total = 0;
-			while (total < cb)
+			while ((ulong)total < (ulong)cb)
 			{
-				int read = m_stream.Read(buffer, 0, (int)Math.Min(buffer.Length, cb - total));
+				int read = m_stream.Read(buffer, 0, (int)Math.Min((ulong)buffer.Length, (ulong)cb - (ulong)total));
 				if (read <= 0)
 					break;
 				pstm.Write(buffer, read, IntPtr.Zero);
