@@ -103,13 +103,13 @@ namespace MEC.ExchangeAgents
             }
 
             // Copies in 16 KB chunks until cb bytes are copied or the source ends; for a cb of
-            // 40000 that means reads of 16384, 16384 and 7232 bytes. A cb of 0 or less copies
+            // 40000 that means reads of 16384, 16384 and 7232 bytes. cb is unsigned; a cb of 0 copies
             // nothing and leaves both counters unwritten.
-            if (cb > 0)
+            if (cb != 0)
             {
                 byte[] buffer = new byte[1024 * 16];
 
-                long remaining = cb;
+                ulong remaining = (ulong)cb;
 
                 int totalWritten = 0;
 
@@ -121,14 +121,14 @@ namespace MEC.ExchangeAgents
                     read = ReadStream.Read(
                         buffer,
                         0,
-                        Convert.ToInt32(Math.Min(1024 * 16, remaining)));
+                        Convert.ToInt32(Math.Min(1024UL * 16, remaining)));
 
                     if (0 >= read)
                     {
                         break;
                     }
 
-                    remaining -= read;
+                    remaining -= (ulong)read;
 
                     IntPtr numWritten = new IntPtr(0);
                     // The destination's own byte count is not requested, so both counters below
