@@ -739,7 +739,7 @@ namespace SelraNix.ExchangeAgents
                         else
                         {
                             Trace.WriteLine("ticket not found", CATEGORY);
-                            return false;
+                            continue;
                         }
                     }       
                 }
@@ -924,7 +924,7 @@ namespace SelraNix.ExchangeAgents
         {
             Trace.WriteLine("IsInLocalDomain(" + rec + "," + strLocalDomain + ")", CATEGORY);
             string szOriginalAddress = rec;
-            Regex address = new Regex(@"[^@]+@" + strLocalDomain, RegexOptions.IgnoreCase);
+            Regex address = new Regex(@"[^@]+@" + Regex.Escape(strLocalDomain ?? string.Empty) + "$", RegexOptions.IgnoreCase);
             Match m = address.Match(szOriginalAddress);
             if( m.Success == true )
             {
