@@ -92,8 +92,9 @@ namespace   SelraNix.ExchangeAgents
             {
                 case 'E': rcpt = new Recipient(address, RecipientType.Exchange); break;
                 case 'S': rcpt = new Recipient(address, RecipientType.Smtp); break;
+                case 'U': rcpt = new Recipient(address, RecipientType.Unknown); break;
             }
-            // An entry of kind U, or with any other letter, yields null, and RecipientList.Parse
+            // An entry with any other kind letter yields null, and RecipientList.Parse
             // stores that null as it is.
             if (rcpt == null)
                     return null;
