@@ -78,6 +78,9 @@ namespace SelraNix.ExchangeAgents
                 case 'S':
                     rcpt = new Recipient(address, RecipientType.Smtp);
                     break;
+                case 'U':
+                    rcpt = new Recipient(address, RecipientType.Unknown);
+                    break;
             }
 
             if (rcpt == null)
