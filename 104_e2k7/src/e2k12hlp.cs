@@ -957,8 +957,7 @@ namespace e2k7
 				using (System.DirectoryServices.DirectorySearcher searcher = new System.DirectoryServices.DirectorySearcher(entry, filter, new string[] { "msexchcurrentserverroles", "networkaddress", "serialnumber" }, System.DirectoryServices.SearchScope.Subtree))
 				{
 					searcher.PageSize = 1000;
-					System.DirectoryServices.SearchResultCollection result = searcher.FindAll();                
-
+					using (System.DirectoryServices.SearchResultCollection result = searcher.FindAll())
 					foreach (System.DirectoryServices.SearchResult s in result)
 					{
 						int roles = (int)s.Properties["msexchcurrentserverroles"][0];
