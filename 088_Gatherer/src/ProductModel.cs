@@ -1384,7 +1384,7 @@ namespace Gatherer
                 using (var searcher = new DirectorySearcher(deForest, query, new string[] { "msexchcurrentserverroles", "networkaddress", "serialnumber" }, SearchScope.Subtree))
                 {
                     searcher.PageSize = 1000;
-                    SearchResultCollection usersFound = searcher.FindAll();
+                    using (SearchResultCollection usersFound = searcher.FindAll())
                     foreach (SearchResult result in usersFound)
                     {
                         int serverRole = (int)result.Properties["msexchcurrentserverroles"][0];
