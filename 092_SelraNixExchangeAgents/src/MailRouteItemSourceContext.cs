@@ -351,7 +351,7 @@ namespace SelraNix.ExchangeAgents
 
 			IMailRouteWrapper pScanEngine = null;
 
-            uint        nScanEngineUsn = 0;
+            uint        nScanEngineUsn = m_ulScanEngineUsn;
  				
 			pScanEngine = new MailRouteWrapperClass();
 
@@ -397,7 +397,10 @@ namespace SelraNix.ExchangeAgents
 
                 Trace.WriteLine( "Restarting Scan Engine...", CATEGORY ); 
 
-				hr = uninitScanEngine();
+				lock(this)
+				{
+					hr = ( m_ulScanEngineUsn == nScanEngineUsn ) ? uninitScanEngine() : 0;
+				}
 	            if( FAILED(hr) ) 
 				{
 					Trace.WriteLine( "Uninit scan engine...FAILED "+ hr.ToString("X"), CATEGORY );
