@@ -307,8 +307,16 @@ namespace MEC.Outlook.Core
 
                 clientServiceChannelFactory.Credentials.ServiceCertificate.Authentication.CertificateValidationMode = X509CertificateValidationMode.None;
                 clientServiceChannelFactory.Open();
-                clientAccess = clientServiceChannelFactory.CreateChannel();
-                clientAccess.HandShake();
+                try
+                {
+                    clientAccess = clientServiceChannelFactory.CreateChannel();
+                    clientAccess.HandShake();
+                }
+                catch
+                {
+                    clientServiceChannelFactory.Abort();
+                    throw;
+                }
                 Log.Write("WCF Client - Forms Auth successfull!");
                 receiveStream.Close();
                 return clientAccess;
