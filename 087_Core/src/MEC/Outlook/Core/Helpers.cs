@@ -1323,11 +1323,7 @@ namespace MEC.Outlook.Core
                 // necessary e.g. someone may have a MEC whitelisted email in outlook trusted senders that he intends to keep
                 string contacts = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), company, product, contactsFile);
                 List<string> currentContacts = Load(contacts);
-
-                if (Save(emailAddresses, whitelist))
-                {
-                    Log.Write(string.Format("Outlook Trusted Senders saved on disk at: {0}", whitelist));
-                }
+                List<string> trustedSendersToSave = new List<string>(emailAddresses);
 
                 // remove all email addresses that are already synchronized
                 int index = -1;
@@ -1370,6 +1366,11 @@ namespace MEC.Outlook.Core
                         Client().DelFromPersonalWhitelist(currentTrustedSenders[i]);
                         Log.Write(string.Format("LANDETRO ME Personal Whitelist removed: {0}", currentTrustedSenders[i]));
                     }
+                }
+
+                if (Save(trustedSendersToSave, whitelist))
+                {
+                    Log.Write(string.Format("Outlook Trusted Senders saved on disk at: {0}", whitelist));
                 }
             }
             catch (OperationCanceledException)
