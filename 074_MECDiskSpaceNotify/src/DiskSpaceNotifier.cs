@@ -86,7 +86,7 @@ namespace MEC.DiskSpaceNotify
             if (cfgUSN != (int)this.configurationServices.GetDBValue(1))
             {
                 Trace.WriteLine("Configuration change detected.", CATEGORY);
-                cfgUSN = (int)this.configurationServices.GetDBValue(1);
+                int newUSN = (int)this.configurationServices.GetDBValue(1);
 
                 //change status
                 IRule rule = this.configurationServices.Read("Rule://general/<General>");
@@ -95,6 +95,7 @@ namespace MEC.DiskSpaceNotify
                 this.msgRecipient = this.msgSender;
 
                 rule.Close();
+                cfgUSN = newUSN;
 
                 Trace.WriteLine(String.Format("GetConfigService: Administrator email address: [{0}].", msgRecipient), CATEGORY);
             }
