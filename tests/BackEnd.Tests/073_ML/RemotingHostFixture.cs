@@ -85,6 +85,7 @@ namespace BackEnd.Tests.RemotingHost
 			AddComponent(settings, true, monitor, "MEC.RemoteMonitor.NoSuchType", "NoType");
 			AddComponent(settings, true, Path.Combine(Root, "bin", "ML.Remoting.exe"), "ML.Remoting.Host", "NotAComponent");
 			AddComponent(settings, false, monitor, "MEC.RemoteMonitor.RemotingMonitor", "DisabledMonitor");
+			AddComponent(settings, true, Path.Combine(Root, "bin", "RSettings.xml"), "Not.An.Assembly", "NotManaged");
 			settings.Save(Dir + "data/RSettings.xml");
 
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Dir + "bin/ML.Remoting.exe\"");

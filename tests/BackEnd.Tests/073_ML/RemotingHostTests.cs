@@ -40,5 +40,12 @@ namespace BackEnd.Tests.RemotingHost
 			Assert.DoesNotContain("Publish:NotAComponent", output);
 			Assert.DoesNotContain("Publish:DisabledMonitor", output);
 		}
+
+		[Fact]
+		public void ARowThatIsNotAnAssemblyIsReportedAndSkipped()
+		{
+			Assert.Contains("Assembly not found: " + RemotingHostFixture.Root + "/bin/RSettings.xml", fx.Output);
+			Assert.DoesNotContain("Publish:NotManaged", fx.Output);
+		}
 	}
 }
