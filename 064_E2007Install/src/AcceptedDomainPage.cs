@@ -81,8 +81,16 @@ namespace E2007Install
 				return;
 			}
 			Trace.WriteLine("AcceptedDomainPage: storing " + LocalWizardGlobalData.AcceptedDomains.Count + " domain(s)", CATEGORY);
-			e2k7.hlp.SetAcceptedDomain(LocalWizardGlobalData.AcceptedDomains);
-			e2k7.hlp_avapi.SetAcceptedDomain(LocalWizardGlobalData.AcceptedDomains);
+			try
+			{
+				e2k7.hlp.SetAcceptedDomain(LocalWizardGlobalData.AcceptedDomains);
+				e2k7.hlp_avapi.SetAcceptedDomain(LocalWizardGlobalData.AcceptedDomains);
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message, resources.WizardHeading, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				e.Cancel = true;
+			}
 		}
 	}
 
