@@ -308,6 +308,9 @@ namespace E2007Install
             {
                 //write to the log a error message
                 Trace.WriteLine("error: SMTPServerPage: " + ex.Message, CATEGORY);
+                MessageBox.Show(ex.Message, resources.WizardHeading,
+                    MessageBoxButtons.OK, MessageBoxIcon.Error);
+                e.Cancel = true;
             }
           
         }
