@@ -380,7 +380,7 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.Utils
                                         detectedLandetroProductBuilds.Add(string.Format("LANDETRO MailSecurity (unknown build/invalid configuration ({0}))", tmpVer));
                                     }
                                 }
-                                catch { }
+                                catch (Exception) { _log.Info("Could not convert EmailSecurity db version to a number [{0}]", esVer); }
                             }
                         }
                     }
