@@ -36,7 +36,9 @@ namespace MailEssentials.Installer.UX.Dictionaries
                         continue;
                     }
 
-                    SerializableLanguageStore languageStore = SerializableLanguageStore.Load(info.Stream);
+                    SerializableLanguageStore languageStore;
+                    using (Stream stream = info.Stream)
+                        languageStore = SerializableLanguageStore.Load(stream);
                     XmlLocalizationDictionary dictionary = new XmlLocalizationDictionary(languageStore);
                     LocalizationCore.RegisterDictionary(culture, dictionary);
                 }
