@@ -318,7 +318,7 @@ namespace SelraNix.ML.QAS.Plugins
 					}
 				}
 				else
-					sb.AppendFormat("<{0}><![CDATA[{1}]]></{0}>", sKey, EscapeCData(ValidateUnicodeString(pair.Value.ToString())));
+					sb.AppendFormat("<{0}><![CDATA[{1}]]></{0}>", sKey, EscapeCData(ValidateUnicodeString(pair.Value == null ? string.Empty : pair.Value.ToString())));
 			}
 			//trim trailing semicolons
 			if(sbRecipients.Length > 0 && sbRecipients[sbRecipients.Length-1] == ';')
