@@ -169,6 +169,8 @@ namespace SelraNix.ML.QAS.Plugins
                     forwardSubjectValue = item.Properties[ItemSchema.MES_ACTIONS_FORWARD_PROP_SUBJECT].ToString();
                 }
 
+                try
+                {
                 using (Stream rtpStream = new FileStream(rawDataFile, FileMode.Open))
                 {
                     using (ManagedIStream mStream = new ManagedIStream(rtpStream))
@@ -246,9 +248,13 @@ namespace SelraNix.ML.QAS.Plugins
                         rtpMsg.Save(mStream, false);
 
                         Trace.WriteLine("Rtp Saved.", traceCategory);
-                        MimeFactory.Uninit(nTmpDir);
 
                     }//using (ManagedIStream mStream = new ManagedIStream(rtpStream))
+                }
+                }
+                finally
+                {
+                    MimeFactory.Uninit(nTmpDir);
                 }
 
                 Trace.WriteLine("Removing actions from the current actions flag...", traceCategory);
