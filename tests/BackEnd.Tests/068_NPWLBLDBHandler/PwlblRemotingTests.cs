@@ -68,6 +68,15 @@ namespace BackEnd.Tests.Pwlbl
 		}
 
 		[Fact]
+		public void WildcardEntryMatchesFromTheStartOfTheAddress()
+		{
+			const string sid = "S-1-5-21-1-2-3-2005";
+			Assert.True(handler.AddToBlacklist(sid, "news*@wild.example"));
+			Assert.True(handler.IsEmailBlacklisted(sid, "news1@wild.example"));
+			Assert.False(handler.IsEmailBlacklisted(sid, "goodnews1@wild.example"));
+		}
+
+		[Fact]
 		public void PagesFollowTheOrderOfAddingAndTheLastPageIsShort()
 		{
 			const string sid = "S-1-5-21-1-2-3-2003";
