@@ -41,5 +41,19 @@ namespace BackEnd.Tests.PFTrainingCore
 			Assert.False(ConfigDBUtilities.AddBlacklist("*@spam.test", 1, connection));          // no wildcards
 			Assert.True(ConfigDBUtilities.CheckList("antispam2_whitelist", "friend@partner.test", connection));
 		}
+
+		[Fact]
+		public void WithoutAWebDavSettingsRowTheTrainingSettingsAreStillRead()
+		{
+			using (var db = new Microsoft.Jet.OLEDB.OleDbConnection(connection))
+			using (var cmd = new Microsoft.Jet.OLEDB.OleDbCommand("DELETE FROM webdav_settings", db))
+			{
+				db.Open();
+				cmd.ExecuteNonQuery();
+			}
+			Settings settings = new Settings();
+			ConfigDBUtilities.LoadSettings(settings, connection);
+			Assert.Equal(30, settings.timeout);
+		}
 	}
 }
