@@ -155,6 +155,7 @@ namespace NPWLBL_DBHandler
 
             if (!CreateLog())
             {
+                mMREInit.Set();
                 return false;
             }
 
@@ -166,6 +167,7 @@ namespace NPWLBL_DBHandler
             if (!CreateDB())
             {
                 Trace.WriteLine("CreateDB Failed...returning", cmCategory);
+                mMREInit.Set();
                 return false;
             }
 
