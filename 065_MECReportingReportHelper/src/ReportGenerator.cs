@@ -1242,13 +1242,16 @@ namespace MEC.Reporting.ReportHelper
                         newRowMECES_Processed.subject = sqlDataTable[i].Subject;
                     }
 
-                    if (sqlDataTable[i].Direction == 1) //EmailDirection.Outgoing)
+                    if (newRowMECES_Processed.direction != "SentReceived")
                     {
-                        newRowMECES_Processed.direction = "Sent";
-                    }
-                    else
-                    {
-                        newRowMECES_Processed.direction = "Received";
+                        if (sqlDataTable[i].Direction == 1) //EmailDirection.Outgoing)
+                        {
+                            newRowMECES_Processed.direction = "Sent";
+                        }
+                        else
+                        {
+                            newRowMECES_Processed.direction = "Received";
+                        }
                     }
 
                     if (sqlDataTable[i].EmailType == 2 || sqlDataTable[i].EmailType == 3) //EmailUsersType.From
