@@ -427,6 +427,7 @@ namespace MEC.Reporting.Generator
 
                     }
                     //Direction
+                    if (row.direction != "SentReceived")
                     switch (dt[i].Direction)
                     {
                         case 1:
