@@ -36,7 +36,10 @@ namespace MEC.Reporting.ReportHelper
             }
 
             productPath = ConfigurationSettings.AppSettings["ProductPath"];
-            binPath = Path.Combine(productPath, ConfigurationSettings.AppSettings["BinariesPath"]);
+            if (productPath != null && ConfigurationSettings.AppSettings["BinariesPath"] != null)
+            {
+                binPath = Path.Combine(productPath, ConfigurationSettings.AppSettings["BinariesPath"]);
+            }
             Log.SaveToLog(string.Format("Time to Live for Report is set at {0} hours", REPORT_TTL));
             
         }
