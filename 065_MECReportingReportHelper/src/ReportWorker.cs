@@ -274,7 +274,7 @@ namespace MEC.Reporting.ReportHelper
 
                 if (SharedProcess.Searches().Count > 0)
                 {
-                    SEARCH_LOCK.TryEnterWriteLock(3000);
+                    SEARCH_LOCK.EnterWriteLock();
 
                     for (int i = SharedProcess.Searches().Count - 1; i >= 0; i--)
                     {
@@ -360,6 +360,7 @@ namespace MEC.Reporting.ReportHelper
             bool updated = false;
             try
             {
+                SEARCH_LOCK.EnterWriteLock();
                 for (int i = 0; i < SharedProcess.Searches().Count; i++)
                 {
                     if (guid == SharedProcess.Searches()[i].Id)
@@ -378,6 +379,13 @@ namespace MEC.Reporting.ReportHelper
                 Log.SaveToLog(string.Format("Error: Failure encountered whilst updating status of search at {0}(): {1}", System.Reflection.MethodBase.GetCurrentMethod().Name, e));
                 return updated;
             }
+            finally
+            {
+                if (SEARCH_LOCK.IsWriteLockHeld)
+                {
+                    SEARCH_LOCK.ExitWriteLock();
+                }
+            }
         }
         internal bool InsertSearchStatus(Guid guid, int threadId, Thread thread)
         {
@@ -385,6 +393,7 @@ namespace MEC.Reporting.ReportHelper
             try
             {
                 SearchStatus ss = new SearchStatus(guid);
+                SEARCH_LOCK.EnterWriteLock();
                 SharedProcess.Searches().Add(ss);
                 LocalProcess.GeneratedThreads().Add(guid, thread);
                 isInserted = true;
@@ -395,13 +404,20 @@ namespace MEC.Reporting.ReportHelper
                 Log.SaveToLog(string.Format("Error: Failure encountered whilst inserting status of serach generation at {0}(): {1}", System.Reflection.MethodBase.GetCurrentMethod().Name, e));
                 return isInserted;
             }
+            finally
+            {
+                if (SEARCH_LOCK.IsWriteLockHeld)
+                {
+                    SEARCH_LOCK.ExitWriteLock();
+                }
+            }
         }
         internal static SearchStatus GetSearchStatus(Guid guid)
         {
             SearchStatus ss = new SearchStatus(guid, PROGRESS.ERROR, null);
             try
             {
-                SEARCH_LOCK.TryEnterWriteLock(3000);
+                SEARCH_LOCK.EnterWriteLock();
 
                 for (int i = SharedProcess.Searches().Count - 1; i >= 0; i--)
                 {
@@ -511,6 +527,7 @@ namespace MEC.Reporting.ReportHelper
             try
             {
                 UsersStatus us = new UsersStatus(guid);
+                USERS_LOCK.EnterWriteLock();
                 SharedProcess.UsersRetrieval().Add(us);
                 LocalProcess.GeneratedThreads().Add(guid, thread);
                 isInserted = true;
@@ -520,6 +537,13 @@ namespace MEC.Reporting.ReportHelper
             {
                 Log.SaveToLog(string.Format("Error: Failure encountered whilst inserting status of Users retrieval at {0}(): {1}", System.Reflection.MethodBase.GetCurrentMethod().Name, e));
                 return isInserted;
+            }
+            finally
+            {
+                if (USERS_LOCK.IsWriteLockHeld)
+                {
+                    USERS_LOCK.ExitWriteLock();
+                }
             }
         }
         internal static UsersStatus GetUsersStatus(Guid guid)
