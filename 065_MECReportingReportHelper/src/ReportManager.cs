@@ -434,6 +434,8 @@ namespace MEC.Reporting.ReportHelper
                                 Log.SaveToLog(string.Format("Thread culture for scheduled report tick event set to: [{0}]", culture));
                             }
 
+                            try
+                            {
                             ReportGenerator reportGenerator = new ReportGenerator(culture);
                             CustomReport customReport = GetCustomReport(runningScheduledReports[i].ReportId.ToString());
                             if (customReport == null)
@@ -448,6 +450,7 @@ namespace MEC.Reporting.ReportHelper
                             xtraReport.DataSource = reportStatus.Report;
 
                             string reportFilePath = StoreReport(customReport, xtraReport);
+                            xtraReport.Dispose();
 
                             if (File.Exists(reportFilePath) && customReport.SendReport)
                             {
@@ -465,6 +468,11 @@ namespace MEC.Reporting.ReportHelper
                                 {
                                     Log.SaveToLog(String.Format("Error: Failure when sending scheduled report at ScheduledReportTick(): {0}", ex));
                                 }
+                            }
+                            }
+                            catch (Exception ex)
+                            {
+                                Log.SaveToLog(String.Format("Error: Failure when processing scheduled report at ScheduledReportTick(): {0}", ex));
                             }
                             runningScheduledReports.RemoveAt(i);
                         }
@@ -539,7 +547,7 @@ namespace MEC.Reporting.ReportHelper
                 }
                 
 
-                string reportFile = SupportUtils.ReportFullname(string.Format("ME_Rep_{0}_{1}", scheduledReport.Name, DateTime.Now.ToString("yyyyMMddHHmmss")), scheduledReport.FileType);
+                string reportFile = SupportUtils.ReportFullname(string.Format("ME_Rep_{0}_{1}", string.Join("_", scheduledReport.Name.Split(Path.GetInvalidFileNameChars())), DateTime.Now.ToString("yyyyMMddHHmmss")), scheduledReport.FileType);
                 string reportFilePath = Path.Combine(scheduledReportLocation, reportFile);
 
                 if (File.Exists(reportFilePath))
