@@ -84,6 +84,7 @@ namespace MEC.Reporting.ReportHelper
                 else
                 {
                     Log.SaveToLog("Warning: Updating of Report status failed!");
+                    return false;
                 }
             }
             catch (Exception e)
@@ -126,6 +127,7 @@ namespace MEC.Reporting.ReportHelper
                 else
                 {
                     Log.SaveToLog("Warning: Updating of Mail Insights Report status failed!");
+                    return false;
                 }
             }
             catch (Exception e)
