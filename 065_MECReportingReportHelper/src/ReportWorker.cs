@@ -65,6 +65,7 @@ namespace MEC.Reporting.ReportHelper
                 else
                 {
                     Log.SaveToLog("Warning: Updating of Report status failed!");
+                    return false;
                 }
             }
 
@@ -102,6 +103,7 @@ namespace MEC.Reporting.ReportHelper
                 else
                 {
                     Log.SaveToLog("Warning: Updating of Mail Insights Report status failed!");
+                    return false;
                 }
             }
 
@@ -338,6 +340,7 @@ namespace MEC.Reporting.ReportHelper
                 else
                 {
                     Log.SaveToLog("Warning: Updating of Search status failed!");
+                    return false;
                 }
             }
 
@@ -471,6 +474,7 @@ namespace MEC.Reporting.ReportHelper
                 else
                 {
                     Log.SaveToLog("Warning: Updating of Users retrieval status failed!");
+                    return false;
                 }
             }
 
