@@ -348,6 +348,10 @@ namespace MEC.Reporting.UI
 				
 				if (count < 10000)
 				{
+					if(ViewState["searchId"] != null)
+					{
+						Session.Remove("DetailReport" + ViewState["searchId"]);
+					}
 					Guid sId =Guid.NewGuid();
 					ViewState["searchId"]= sId;
 
