@@ -150,11 +150,11 @@ namespace SelraNix.Configuration
 			{
                 asObj.Actions.ActionType = ActionType.Quarantine;
 			}
-			if (RB_DelMail.Checked)
+			else if (RB_DelMail.Checked)
 			{
                 asObj.Actions.ActionType = ActionType.DeleteEmail;
 			}
-            if (asObj.Actions.ActionType != ActionType.Quarantine && asObj.Actions.ActionType != ActionType.DeleteEmail)
+            else
 			{
                 asObj.Actions.ActionType = ActionType.PerformActions;
 			}
