@@ -391,11 +391,11 @@ function CheckOptions()
             {
                 config.Actions.ActionType = ActionType.Quarantine;
             }
-            if (RB_DelMail.Checked)
+            else if (RB_DelMail.Checked)
             {
                 config.Actions.ActionType = ActionType.DeleteMail;
             }
-            if ((config.Actions.ActionType != ActionType.Quarantine) && (config.Actions.ActionType != ActionType.DeleteMail))
+            else
             {
                 config.Actions.ActionType = ActionType.PerformActions;
             }
