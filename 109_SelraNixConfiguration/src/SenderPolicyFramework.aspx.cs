@@ -464,11 +464,11 @@ function CheckOptions()
             {
                 spfObj.Actions.ActionType = ActionType.Quarantine;
             }
-            if (RB_DelMail.Checked)
+            else if (RB_DelMail.Checked)
             {
                 spfObj.Actions.ActionType = ActionType.DeleteMail;
             }
-            if ((spfObj.Actions.ActionType != ActionType.Quarantine) && (spfObj.Actions.ActionType != ActionType.DeleteMail))
+            else
             {
                 spfObj.Actions.ActionType = ActionType.PerformActions;
             }
