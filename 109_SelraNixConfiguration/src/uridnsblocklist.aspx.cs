@@ -374,11 +374,11 @@ function CheckOptions()
             {
                 thisObj.Actions.ActionType = MEC.Configuration.Base.ActionType.QARANTINE_EMAIL;
             }
-            if (RB_DelMail.Checked)
+            else if (RB_DelMail.Checked)
             {
                 thisObj.Actions.ActionType = MEC.Configuration.Base.ActionType.DELETE_EMAIL;
             }
-            if ((thisObj.Actions.ActionType != MEC.Configuration.Base.ActionType.QARANTINE_EMAIL) && (thisObj.Actions.ActionType != MEC.Configuration.Base.ActionType.DELETE_EMAIL))
+            else
             {
                 thisObj.Actions.ActionType = MEC.Configuration.Base.ActionType.PERFORM_ACTIONS;
             }
