@@ -377,12 +377,11 @@ function CheckOptions()
 			{
 				objObj.Actions.ActionType = ActionType.QUARANTINE;
 			}
-			if (this.RB_DelMail.Checked)
+			else if (this.RB_DelMail.Checked)
 			{
 				objObj.Actions.ActionType = ActionType.DELETE_EMAIL;
 			}
-			if ((objObj.Actions.ActionType != ActionType.QUARANTINE) &&
-				(objObj.Actions.ActionType != ActionType.DELETE_EMAIL))
+			else
 			{
 				objObj.Actions.ActionType = ActionType.PERFORM_ACTIONS;
 			}
