@@ -285,6 +285,7 @@ namespace SelraNix.Configuration
             catch (Exception Ex)
             {
                 MasterClass.LogDebug("Error: BlockList Update: " + Ex.ToString());
+                LbConditionError.Text = "Condition could not be updated. Select a condition in the list and try again.";
             }
         }
 
@@ -437,6 +438,7 @@ namespace SelraNix.Configuration
             catch (Exception ex)
             {
                 MasterClass.LogDebug("Error: BtnConditionsImportClick " + ex.ToString());
+                LbConditionError.Text = String.Format(StringsProvider1.GetString("ImportFailed"), 0);
             }
         }
 
