@@ -420,6 +420,7 @@ function validateDomain()
 			catch (Exception ex)
 			{
 				MasterClass.LogDebug("Error: btnRemove_Click: " + ex);
+				this.LbWhiteListGeneralRemove.Text = this.StringsProvider1.GetString("unknownError");
 			}
 
             this.Bind(0);
@@ -447,7 +448,7 @@ function validateDomain()
 		protected void BtnImportClick(object sender, EventArgs e)
 		{
 			// Clean up the import result string
-			if (this.LbWhiteListGeneralImport.Text == this.StringsProvider1.GetString("importBackground"))
+			if (MasterClass.GetRemotingHelperInstance().GetImportStatus(ItemInProgress.WhiteList).CurrentStatus == ImportStatus.Busy)
 			{
 				this.LbWhiteListGeneralImport.Text = this.StringsProvider1.GetString("importAlreadyInProgress");
 				return;
@@ -502,6 +503,7 @@ function validateDomain()
 			catch (Exception ex)
 			{
 				MasterClass.LogDebug("Error: whitelistGeneral BtnImportClick " + ex);
+				this.LbWhiteListGeneralImport.Text = this.StringsProvider1.GetString("unknownError");
 			}
 
             this.Bind(0);
@@ -807,7 +809,7 @@ function validateDomain()
 				case ImportStatus.Done:
 					if (this.Request.QueryString["import"] == null)
 					{
-						this.Response.Redirect(this.Request.RawUrl + "?import=" + statusObj.ProcessedItems);
+						this.Response.Redirect(this.Request.RawUrl + (this.Request.RawUrl.Contains("?") ? "&" : "?") + "import=" + statusObj.ProcessedItems);
 					}
 					else
 					{
