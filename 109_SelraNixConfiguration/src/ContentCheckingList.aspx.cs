@@ -338,6 +338,7 @@ namespace SelraNix.Configuration
                 dr[_dc6] = id;
 
                 dt.Rows.Add(dr);
+                rule.Close();
             }
             StoreDataTable(dt);
             Rebind(dt);
