@@ -156,7 +156,7 @@ namespace Configuration
 					status="<b>Disabled</b>";
 				// The Rule column carries HTML: an icon followed by the rule's display name.
 				myDT.LoadDataRow(new Object[] {
-					"<img src=\"" + Page.ResolveUrl("~/Img/attachment.gif") + "\">&nbsp;" + myRule.GetValue("DISPLAYNAME").ToString(),
+					"<img src=\"" + Page.ResolveUrl("~/Img/attachment.gif") + "\">&nbsp;" + HttpUtility.HtmlEncode(myRule.GetValue("DISPLAYNAME").ToString()),
 					status,
 					myRule.GetValue("PRIORITY").ToString() ,
 					myRule.GetValue("RECORDID").ToString()		
