@@ -154,6 +154,8 @@ namespace SelraNix.Configuration
             {
                 IRule rule = m_cs.Read("Rule://sed/sed");
                 int internalLevel = 100;
+                try
+                {
                 if (trojanInfo.securityhigh)
                 {
                     internalLevel = 100;
@@ -176,7 +178,11 @@ namespace SelraNix.Configuration
                 rule.SetValue("LOG", trojanInfo.log);
                 rule.SetValue("LOGFILE", trojanInfo.logfile);
                 m_cs.Write(rule, false);
-                rule.Close();
+                }
+                finally
+                {
+                    rule.Close();
+                }
 
                 IRule updateRule = m_cs.Read("Rule://autoupdate/SED");
                 updateRule.SetValue("ENABLERULE", trojanInfo.enablechecks);
