@@ -472,6 +472,7 @@ namespace SelraNix.Configuration
         {
             this.StringsProvider1.BeginInit();
             this.StringsProvider1.EndInit();
+            base.OnInit(e);
         }
 
         protected void GrdConditionList_SelectedIndexChanged(object sender, EventArgs e)
