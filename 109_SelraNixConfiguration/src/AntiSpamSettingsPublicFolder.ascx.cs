@@ -915,6 +915,7 @@ namespace SelraNix.Configuration
         {
             ((System.ComponentModel.ISupportInitialize)(this.StringsProvider1)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.StringsProvider1)).EndInit();
+            base.OnInit(e);
         }
     }
 }
