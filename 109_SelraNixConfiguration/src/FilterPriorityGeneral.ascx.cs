@@ -569,6 +569,7 @@ function OnResponseEnd(sender, args)
             StringsProvider1.BeginInit();
 
             StringsProvider1.EndInit();
+            base.OnInit(e);
         }
 
         #endregion
