@@ -143,6 +143,7 @@ namespace SelraNix.Configuration
         {
             ((System.ComponentModel.ISupportInitialize)StringsProvider1).BeginInit();
             ((System.ComponentModel.ISupportInitialize)StringsProvider1).EndInit();
+            base.OnInit(e);
         }
     }
 	
