@@ -23,6 +23,7 @@ namespace SelraNix.Configuration
         {
             ((ISupportInitialize)StringsProvider1).BeginInit();
             ((ISupportInitialize)StringsProvider1).EndInit();
+            base.OnInit(e);
         }
 
         protected void Page_Load(object sender, EventArgs e)
