@@ -133,6 +133,7 @@ namespace SelraNix.Configuration
         {
             this.StringsProvider1.BeginInit();
             this.StringsProvider1.EndInit();
+            base.OnInit(e);
         }
 	}
 }
