@@ -211,6 +211,7 @@ namespace SelraNix.Configuration
         {
             this.stringsProvider.BeginInit();
             this.stringsProvider.EndInit();
+            base.OnInit(e);
         }
 
         protected void BtnExportEmails_Click(object sender, EventArgs e)
