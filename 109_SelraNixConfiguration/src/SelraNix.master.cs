@@ -168,6 +168,7 @@ namespace SelraNix.Configuration
             ((System.ComponentModel.ISupportInitialize)(this.StringsProvider1)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.StringsProvider1)).EndInit();
 
+            base.OnInit(e);
         }
 
         protected void RadGrid1_UpdateCommand(object source, Telerik.Web.UI.GridCommandEventArgs e)
@@ -395,6 +396,7 @@ namespace SelraNix.Configuration
             ((System.ComponentModel.ISupportInitialize)(this.StringsProvider1)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.StringsProvider1)).EndInit();
 
+            base.OnInit(e);
         }
         #endregion
     }
