@@ -516,6 +516,7 @@ function CheckOptions()
         {
             ((System.ComponentModel.ISupportInitialize)(this.StringsProvider1)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.StringsProvider1)).EndInit();
+            base.OnInit(e);
         }
     }
 }
