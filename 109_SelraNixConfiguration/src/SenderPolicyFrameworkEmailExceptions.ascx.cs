@@ -270,6 +270,7 @@ function CheckEmailEmpty()
         {
             ((ISupportInitialize)this.StringsProvider1).BeginInit();
             ((ISupportInitialize)this.StringsProvider1).EndInit();
+            base.OnInit(e);
         }
     }
 }
