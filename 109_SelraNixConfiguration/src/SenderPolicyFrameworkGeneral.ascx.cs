@@ -126,6 +126,7 @@ function setEnableDisableControls()
         {
             ((ISupportInitialize)this.StringsProvider1).BeginInit();
             ((ISupportInitialize)this.StringsProvider1).EndInit();
+            base.OnInit(e);
         }
     }
 }
