@@ -305,6 +305,7 @@ function RemoveConfirm()
         {
             ((ISupportInitialize)this.StringsProvider1).BeginInit();
             ((ISupportInitialize)this.StringsProvider1).EndInit();
+            base.OnInit(e);
         }
     }
 }
