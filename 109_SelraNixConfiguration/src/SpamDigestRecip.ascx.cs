@@ -137,6 +137,7 @@ namespace SelraNix.Configuration
         {
             ((ISupportInitialize)StringsProvider1).BeginInit();
             ((ISupportInitialize)StringsProvider1).EndInit();
+            base.OnInit(e);
         }
         #endregion
 
