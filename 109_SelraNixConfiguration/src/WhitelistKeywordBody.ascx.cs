@@ -942,6 +942,7 @@ namespace SelraNix.Configuration
         {
            ((System.ComponentModel.ISupportInitialize)(this.StringsProvider1)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.StringsProvider1)).EndInit();
+           base.OnInit(e);
         }
     }
 }
