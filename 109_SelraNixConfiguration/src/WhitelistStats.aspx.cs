@@ -99,6 +99,7 @@ namespace SelraNix.Configuration
 			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
 			((System.ComponentModel.ISupportInitialize)(this.StringsProvider1)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.StringsProvider1)).EndInit();
+			base.OnInit(e);
 		}
 	}
 }
