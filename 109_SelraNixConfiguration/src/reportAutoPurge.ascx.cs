@@ -64,6 +64,7 @@ namespace SelraNix.Configuration
         {
             stringsProvider.BeginInit();
             stringsProvider.EndInit();
+            base.OnInit(e);
         }
 
         protected void CbEnableAutoPurge_CheckedChanged(object sender, EventArgs e)
