@@ -415,6 +415,7 @@ namespace SelraNix.Configuration
 
                 StringsProvider1.BeginInit();
                 StringsProvider1.EndInit();
+                base.OnInit(e);
             }
         }
 }
