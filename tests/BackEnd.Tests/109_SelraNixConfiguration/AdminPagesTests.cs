@@ -112,6 +112,23 @@ namespace BackEnd.Tests.FEViews
 		}
 
 		[Fact]
+		public void AccessControlPageKeepsAnAccountWhoseNameCannotBeResolved()
+		{
+			MEC.Configuration.Base.IRemotingHelper helper = backEnd.Get<MEC.Configuration.Base.IRemotingHelper>("RemotingHelper");
+			MEC.Configuration.Base.UserManagement users = helper.GetUserManagementObject();
+			users.UserList.Add(new MEC.Configuration.Base.User("S-1-5-21-1-2-3-4242", "QuarAdmin", false));
+			helper.SaveUserManagementObject(users, true);
+			int port = Start();
+			LogIn(port, "root", "secret");
+
+			// Only viewed: the account the directory cannot name is listed by its SID and stays in the saved list.
+			Assert.Contains("<td>S-1-5-21-1-2-3-4242</td>", Page(port, "ACLManager.aspx"));
+			users = helper.GetUserManagementObject();
+			Assert.Equal(1, users.UserList.RemoveAll(u => u.Sid == "S-1-5-21-1-2-3-4242"));
+			helper.SaveUserManagementObject(users, true);
+		}
+
+		[Fact]
 		public void TemplatesPagesEditATemplateAndTheImageHandlerServesOnlyTemplateFiles()
 		{
 			string folder = Path.Combine(backEnd.Dir, "Templates", "Digest" + Guid.NewGuid().ToString("N").Substring(0, 6));
