@@ -59,6 +59,7 @@ namespace MEC.Reporting.UI
 			stringsProvider.EndInit();
 
 			this.SetLanguage();
+			base.OnInit(e);
 		}
 
 		#endregion
