@@ -61,14 +61,14 @@ namespace MEC.Configuration.Base.ControlLists
                    && SameUser(UserId, other.UserId);
         }
 
-        private static bool SameEmail(Email a, Email b)
+        internal static bool SameEmail(Email a, Email b)
         {
             if (ReferenceEquals(a, b)) return true;
             if (ReferenceEquals(a, null) || ReferenceEquals(b, null)) return false;
             return a.EmailID == b.EmailID && string.Equals(a.EmailAddress, b.EmailAddress);
         }
 
-        private static bool SameUser(User a, User b)
+        internal static bool SameUser(User a, User b)
         {
             if (ReferenceEquals(a, b)) return true;
             if (ReferenceEquals(a, null) || ReferenceEquals(b, null)) return false;

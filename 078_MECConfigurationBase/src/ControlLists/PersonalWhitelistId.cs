@@ -33,21 +33,7 @@ namespace MEC.Configuration.Base.ControlLists
 
             // Two null parts count as equal and a null on only one side does not. Non-null parts
             // are compared by their id and their address or SID text.
-            return SameEmail(EmailId, other.EmailId) && SameUser(UserId, other.UserId);
-        }
-
-        private static bool SameEmail(Email a, Email b)
-        {
-            if (ReferenceEquals(a, b)) return true;
-            if (ReferenceEquals(a, null) || ReferenceEquals(b, null)) return false;
-            return a.EmailID == b.EmailID && string.Equals(a.EmailAddress, b.EmailAddress);
-        }
-
-        private static bool SameUser(User a, User b)
-        {
-            if (ReferenceEquals(a, b)) return true;
-            if (ReferenceEquals(a, null) || ReferenceEquals(b, null)) return false;
-            return a.UserId == b.UserId && string.Equals(a.Sid, b.Sid);
+            return PersonalBlacklistId.SameEmail(EmailId, other.EmailId) && PersonalBlacklistId.SameUser(UserId, other.UserId);
         }
 
         public override bool Equals(object obj)
