@@ -143,7 +143,6 @@ namespace NPWLBL_DBHandler
 				mMREInit.Set();
 			}
 
-			mMREInit.Set();
 			return true;
         }
 
