@@ -129,6 +129,7 @@ SuffixContainer.Text=obj.getLowContainer();
          myDT.Columns.Add("ID");
          myDT.Columns.Add("Status");
          myDT.Columns.Add("Priority");
+         CloseVSRules();
          vseplugins = m_cs.Read(@"Rule://vse_plugins/plugins");
          vserules = vseplugins.GetValueEx("VSE_PLUGIN");
          int count=vserules.Count;
@@ -180,6 +181,15 @@ SuffixContainer.Text=obj.getLowContainer();
          control.setClearSelections(true);
          control.setLeftClickEvent(true);
          
+         }
+      private void CloseVSRules()
+         {
+         if (vseplugins != null)
+            vseplugins.Close();
+         if (vserules != null)
+            vserules.Close();
+         vseplugins = null;
+         vserules = null;
          }
       private void BindList()
          {
@@ -243,6 +253,7 @@ SuffixContainer.Text=obj.getLowContainer();
                  recordid="virusscan";
               string RedirectUrl=Host.GetOriginalPath();
               RedirectUrl=RedirectUrl.Replace("virusscanlist","virusscan");
+              CloseVSRules();
               Page.Response.Redirect(RedirectUrl + "?engine=" + recordid);
          }
 
@@ -289,6 +300,7 @@ SuffixContainer.Text=obj.getLowContainer();
             {
             string RedirectUrl=Host.GetOriginalPath();
             RedirectUrl=RedirectUrl.Replace("virusscanlist","virusscan");
+            CloseVSRules();
             Page.Response.Redirect(RedirectUrl + "?engine=" + recordid);
             }
          if (y==3)
@@ -364,6 +376,7 @@ SuffixContainer.Text=obj.getLowContainer();
          // ScanEngineID host parameter.
          string RedirectUrl=Host.GetOriginalPath();
          RedirectUrl=RedirectUrl.Replace("virusscanlist","virusscan");
+         CloseVSRules();
          Page.Response.Redirect(RedirectUrl);
          }
       private void EnableRule(string rule)
@@ -402,6 +415,7 @@ SuffixContainer.Text=obj.getLowContainer();
             }
          // Redirecting to the same path reloads the list with fresh state instead of rebinding
          // here.
+         CloseVSRules();
          Page.Response.Redirect(Host.GetOriginalPath());
          }
       private void BTN_Disable_Click(object sender, System.EventArgs e)
@@ -414,6 +428,7 @@ SuffixContainer.Text=obj.getLowContainer();
                DisableRule(myDT.Rows[i].ItemArray.GetValue(1).ToString());
             }
          // Same reload as after enabling, so the list shows the new status.
+         CloseVSRules();
          Page.Response.Redirect(Host.GetOriginalPath());
          }
       }
