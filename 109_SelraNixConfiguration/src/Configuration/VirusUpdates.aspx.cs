@@ -121,7 +121,18 @@ namespace Configuration
 
         private void BTN_DownloadNow_Click(object sender, System.EventArgs e)
         {
-            serverClass.UpdateComponent(componentid);
+            try
+            {
+                serverClass.UpdateComponent(componentid);
+            }
+            catch (System.Runtime.Remoting.RemotingException)
+            {
+                Page.RegisterStartupScript("DownloadNowError", "<script>alert('The update server could not be reached.');</script>");
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                Page.RegisterStartupScript("DownloadNowError", "<script>alert('The update server could not be reached.');</script>");
+            }
         }
 
 	}
