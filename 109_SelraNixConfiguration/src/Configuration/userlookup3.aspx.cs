@@ -133,14 +133,17 @@ window.close();
 			// a proxy, so connection errors surface at FindUser.
 			RemotingHelper serverClass = (RemotingHelper)Activator.GetObject(serverType, Host.GetParameter("RemotingUtil"));
 			ArrayList arr = new ArrayList();
-			// Any exception from FindUser is swallowed. arr then stays empty and the page shows
-			// only the header row.
+			// If FindUser throws, the page shows an error message instead of the result tables,
+			// and the close button stays hidden.
 			try
 			{
 				arr = serverClass.FindUser(TextBox1.Text,2);
 			}
 			catch
 			{
+				Button2.Visible=false;
+				LBL_Table.Text="The directory search failed. Please try again.";
+				return;
 			}
 			//include the title table
 			//include the table with the ADusers
