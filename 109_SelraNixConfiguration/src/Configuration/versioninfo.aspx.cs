@@ -55,10 +55,14 @@ namespace Configuration
 		private void GetCurrentState(ref VerInfo verInfo)
 		{
 
-			RegistryKey rKey1 = Registry.LocalMachine.OpenSubKey("SOFTWARE\\LANDETRO\\SelraNix\\MailSecurity");
+			RegistryKey rKey1 = null;
+			try
+			{
+			rKey1 = Registry.LocalMachine.OpenSubKey("SOFTWARE\\LANDETRO\\SelraNix\\MailSecurity");
 			string build = rKey1.GetValue("Build").ToString();
 
 
+			rKey1.Close();
 			rKey1 = Registry.LocalMachine.OpenSubKey("SOFTWARE\\LANDETRO\\SelraNix\\MailSecurity\\StandardSchema\\MSECGW\\ProductName");
 			string version = rKey1.GetValue("MajorVer").ToString() + "." + rKey1.GetValue("MinorVer").ToString();
 			string description = rKey1.GetValue("Long").ToString();
@@ -69,8 +73,15 @@ namespace Configuration
 			verInfo.description=description;
 
 			// The company name is the "Long" value of the sibling CompanyName key.
+			rKey1.Close();
 			rKey1 = Registry.LocalMachine.OpenSubKey("SOFTWARE\\LANDETRO\\SelraNix\\MailSecurity\\StandardSchema\\MSECGW\\CompanyName");
 			verInfo.companyname=rKey1.GetValue("Long").ToString();
+			}
+			finally
+			{
+				if (rKey1 != null)
+					rKey1.Close();
+			}
 
 		}
 
