@@ -536,12 +536,12 @@ namespace SelraNix.Configuration
                 attacheckingmode = 0;
             }
 
-            if (ccInfo.attchkthislist)
+            if (ccInfo.attchk && ccInfo.attchkthislist)
             {
                 rule.SetValue("ATTCHECKINGMODE", 1); // these
                 attacheckingmode = 1;
             }
-            if (ccInfo.attchkallexceptthislist)
+            if (ccInfo.attchk && ccInfo.attchkallexceptthislist)
             {
                 rule.SetValue("ATTCHECKINGMODE", 2); // all except
                 attacheckingmode = 2;
@@ -973,6 +973,7 @@ namespace SelraNix.Configuration
                 IRule rule = en.CurrentRule;
                 currentrulename = rule.GetValue("DISPLAYNAME").ToString();
                 string currentrecordid = rule.GetValue("RECORDID").ToString();
+                rule.Close();
                 if ((currentrulename == myrulename) && (currentrecordid != Request.QueryString["rule"]))
                 {
                     foundduplicate = true;

@@ -138,10 +138,16 @@ namespace BackEnd.Tests.FEViews
 			foreach (string editor in new[] { "contentchecking", "attachmentchecking" })
 			{
 				url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/" + editor + ".aspx?rule=new";
-				page = PostBack(ref url, Get(ref url), tab + "TXB_RuleName", "Payroll", "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
+				// (the keyword rule's body tab posts its list choice, ticked as the page shows it)
+				page = PostBack(ref url, Get(ref url), tab + "TXB_RuleName", "Payroll", "ctl00$ContentPlaceHolder1$Pv5$list", "RB_ThisList", "ctl00$ContentPlaceHolder1$BTNApply", "Apply");
 				Assert.EndsWith("/" + editor + "list.aspx", url);
 				Assert.Matches("Payroll</a></td><td[^>]*>Disabled<", Page(port, editor + "list.aspx"));
 			}
+			// the keyword rule, saved with its attachment check off, keeps it off (mode 0)
+			MEC.ConfigurationServices.IEnumRules rules = backEnd.Get<MEC.ConfigurationServices.IRuleDb>("ConfigurationServices").EnumRules("", "contentchecking");
+			while (rules.MoveNext())
+				if (rules.CurrentRule.GetValue("DISPLAYNAME").ToString() == "Payroll")
+					Assert.Equal(0, Convert.ToInt32(rules.CurrentRule.GetValue("ATTCHECKINGMODE")));
 		}
 	}
 }
