@@ -252,6 +252,7 @@ namespace SelraNix.Configuration
             catch (Exception ex)
             {
                 MasterClass.LogError("ContentCheckingAdd2 in Load Condition: " + ex);
+                this.Page.Response.Redirect("error.aspx?id=1", true);
             }
             return bodyconditions;
         }
@@ -421,6 +422,7 @@ namespace SelraNix.Configuration
             catch (Exception ex)
             {
                 MasterClass.LogDebug("Error: BtnImportKeywordsClick " + ex);
+                LbErrorSubject.Text = String.Format(StringsProvider1.GetString("ImportFailed"), 0);
             }
         }
 
@@ -473,8 +475,14 @@ namespace SelraNix.Configuration
                         }
                     }
 
+                    if (result != UpdateResults.Success)
+                    {
+                        Bind(this.GrdConditionSubjectList.CurrentPageIndex);
+                        return;
+                    }
+
                     if (keywordObjList.Count > 1)
-                        strOperand = keywordObjList[0].Operand + ";" + keywordObjList[1].Operand;
+                        strOperand = string.Join(";", keywordObjList.Select(k => k.Operand.ToString()).ToArray());
                     else
                         strOperand = keywordObjList[0].Operand;
                 }
