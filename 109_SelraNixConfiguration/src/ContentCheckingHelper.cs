@@ -257,7 +257,8 @@ namespace SelraNix.Configuration
         private static string GetParentId(HttpRequest request)
         {
             string qs = request.QueryString[ParamRule];
-            return qs.Substring(qs.IndexOf('{'));
+            int start = qs == null ? -1 : qs.IndexOf('{');
+            return start < 0 ? string.Empty : qs.Substring(start);
         }
 
         private static void CheckNull(object data, string paramName)
