@@ -39,6 +39,8 @@ namespace SelraNix.Configuration
 
         private static string PreviousFilter;
 
+        private static readonly object EmailLogsLock = new object();
+
         public static MEStringsProvider staticStringsProvider { get; set; }
 
         #endregion
@@ -876,6 +878,8 @@ namespace SelraNix.Configuration
 
                 MasterClass.LogDebug("DashboardLogs::Set email filter", _cat);
 
+                lock (EmailLogsLock)
+                {
                 int top5Id = -2, bottom10Id = -1;
                 if (LastLoadedId != null)
                     top5Id = LastLoadedId.Value;
@@ -961,6 +965,7 @@ namespace SelraNix.Configuration
                 }
                 else
                     dashedEmailLog = EmailLogs;
+                }
 
                 MasterClass.LogDebug("DashboardLogs::LoadLogs...ok", _cat);
 
@@ -1051,7 +1056,7 @@ namespace SelraNix.Configuration
                             //Handle  MS365  passthrought  
                             if (!DashboardHelper.HandleMs365PassthroughtQuarantine(emailLog, stringProvider))
                             {
-                                if (_centralizationSettings.QuarantineSettings.Status == CentralizationStatus.SLAVE && MasterClass.GetRemotingHelperInstance().IsQuarAndReportingConnectionAlive)
+                                if (_centralizationSettings.QuarantineSettings != null && _centralizationSettings.QuarantineSettings.Status == CentralizationStatus.SLAVE && MasterClass.GetRemotingHelperInstance().IsQuarAndReportingConnectionAlive)
                                 {
                                     emailLog.ScanResultString = string.Format("<a style='text-decoration:underline;cursor:pointer;color:black' href='{5}/pages/quarantine/MalwareEmailView.aspx?longID={2}{0}{3}&pfrom=dashboard' target='_blank'>{4} [{1}]</a>",
                                                                                 emailLog.Guid.ToUpper(), GetScanModule(emailLog), "{", "}", stringProvider.GetString("/DashboardLogs_ascx.Quarantined"),
@@ -1069,7 +1074,7 @@ namespace SelraNix.Configuration
                             //Handle  MS365  passthrought  
                             if (!DashboardHelper.HandleMs365PassthroughtQuarantine(emailLog, stringProvider))
                             {
-                                if (_centralizationSettings.QuarantineSettings.Status == CentralizationStatus.SLAVE && MasterClass.GetRemotingHelperInstance().IsQuarAndReportingConnectionAlive)
+                                if (_centralizationSettings.QuarantineSettings != null && _centralizationSettings.QuarantineSettings.Status == CentralizationStatus.SLAVE && MasterClass.GetRemotingHelperInstance().IsQuarAndReportingConnectionAlive)
                                 {
                                     emailLog.ScanResultString = string.Format("<a style='text-decoration:underline;cursor:pointer;color:black' href='{3}/pages/quarantine/SpamEmailView.aspx?emailID={0}&pfrom=dashboard' target='_blank'>{2} [{1}]</a>",
                                                                                 emailLog.Guid.ToUpper(), GetScanModule(emailLog), stringProvider.GetString("/DashboardLogs_ascx.Quarantined"),
