@@ -33,10 +33,7 @@ namespace SelraNix.Configuration
 
         override protected void OnInit(EventArgs e)
         {
-            if (!IsPostBack)
-            {
-                base.OnInit(e);
-            }
+            base.OnInit(e);
 
         }
 
