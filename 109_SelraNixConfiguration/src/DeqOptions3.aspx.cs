@@ -312,7 +312,7 @@ namespace SelraNix.Configuration
 					AutoSanitize = Convert.ToBoolean(rule.GetValue("AUTOSANITIZE")),
 					Block = Convert.ToBoolean(rule.GetValue("BLOCK")),
 					DisplayName = displayName,
-					Enabled = true,
+					Enabled = deqInfo.enabled,
 					EnableExclusions = deqInfo.isExclusionsEnabled,
 					Log = Convert.ToBoolean(rule.GetValue("LOG")),
 					LogFile = rule.GetValue("LOGFILE").ToString(),
