@@ -119,7 +119,7 @@ function checkInput()
 			DEQInfo deqInfo=(DEQInfo)obj;	
 			this.rulestring = deqInfo.rulestring;
 			CHK_Enable.Text = deqInfo.rulestring;
-			Session["rulestring"] = deqInfo.rulestring;
+			Session["rulestring" + Request.QueryString["deqrule"]] = deqInfo.rulestring;
 
 			if (deqInfo.rulestring == StringsProvider1.GetString("/Decompression_aspx.grdDataRecursive")) 
 			{
@@ -190,17 +190,20 @@ function checkInput()
 				deqInfo.actiontype=DEQInfo.DELETE;
 			}
 			
-			rulestring = Session["rulestring"].ToString();
+			rulestring = Convert.ToString(Session["rulestring" + Request.QueryString["deqrule"]]);
 
 
 			if (rulestring == StringsProvider1.GetString("/Decompression_aspx.grdDataRecursive")) 
 			{
-				deqInfo.recursivefiles = System.Convert.ToInt32(TXB_Value.Text);
+				int recursiveValue;
+				if (int.TryParse(TXB_Value.Text, out recursiveValue))
+					deqInfo.recursivefiles = recursiveValue;
 			}
 
 			if (rulestring == StringsProvider1.GetString("/Decompression_aspx.grdDataUncompressed")) 
 			{
-				int val = Convert.ToInt32(TXB_Value.Text);
+				long val;
+				bool parsed = long.TryParse(TXB_Value.Text, out val);
 				//Values outside of the range are always allowed, however,
 				//incoming 32 bit signed maximum values mean the "unlimited max" value, which overflow when converting to bytes.
 				//Instead of overflowing, we will just set it to the maximum.
@@ -212,12 +215,15 @@ function checkInput()
 				{
 					val = MaxSizeOfFilesInMB;
 				}
-				deqInfo.sizeoffiles = val * BytesInMegabyte;
+				if (parsed)
+					deqInfo.sizeoffiles = (int)val * BytesInMegabyte;
 			}
 
 			if (rulestring == StringsProvider1.GetString("/Decompression_aspx.grdDataAmountOfFiles")) 
 			{
-				deqInfo.comprfiles = System.Convert.ToInt32(TXB_Value.Text);
+				int comprValue;
+				if (int.TryParse(TXB_Value.Text, out comprValue))
+					deqInfo.comprfiles = comprValue;
 			}
 
 			deqInfo.isAutoSantize = chkAutoSanitize.Checked;
