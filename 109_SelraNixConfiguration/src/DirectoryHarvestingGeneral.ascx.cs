@@ -213,14 +213,14 @@ namespace SelraNix.Configuration
 "	var nonExistRecipients = document.getElementById(\"" + this.txtNonExistentRecipients.ClientID + "\");\r\n" + 
 "   if (isNaN(nonExistRecipients.value)) \r\n" + 
 "   { \r\n" + 
-"       alert('" + this.StringsProvider1.GetString("enterValue1To9") + "'); \r\n" + 
+"       alert('" + System.Web.HttpUtility.JavaScriptStringEncode(this.StringsProvider1.GetString("enterValue1To9")) + "'); \r\n" + 
 "       return false; \r\n" + 
 "   } \r\n" + 
 "   else \r\n" + 
 "   { \r\n" + 
 "       if ((nonExistRecipients.value < 1)||(nonExistRecipients.value > 9))\r\n" + 
 "       { \r\n" + 
-"           alert('" + this.StringsProvider1.GetString("enterValue1To9") + "'); \r\n" + 
+"           alert('" + System.Web.HttpUtility.JavaScriptStringEncode(this.StringsProvider1.GetString("enterValue1To9")) + "'); \r\n" + 
 "           return false; \r\n" + 
 "       }\r\n" + 
 "   } \r\n" + 
@@ -321,17 +321,17 @@ namespace SelraNix.Configuration
 "			{\r\n" + 
 "				if (ldapserver.value == \"\" || validateServer(ldapserver.value)==false)\r\n" + 
 "				{\r\n" + 
-"					alert('" + this.StringsProvider1.GetString("/DirectoryHarvestingGeneral_ascx._ctl0:LDAPInvalidServerError") + "');\r\n" + 
+"					alert('" + System.Web.HttpUtility.JavaScriptStringEncode(this.StringsProvider1.GetString("/DirectoryHarvestingGeneral_ascx._ctl0:LDAPInvalidServerError")) + "');\r\n" + 
 "					return false;\r\n" + 
 "				}\r\n" + 
 "				if ((isNaN(ldapport.value)) || (ldapport.value < 1) || (ldapport.value > 65535) || (ldapport.value.indexOf(\".\") > -1))\r\n" + 
 "				{\r\n" + 
-"					alert('" + this.StringsProvider1.GetString("/DirectoryHarvestingGeneral_ascx._ctl0:LDAPInvalidPortError") + "');\r\n" + 
+"					alert('" + System.Web.HttpUtility.JavaScriptStringEncode(this.StringsProvider1.GetString("/DirectoryHarvestingGeneral_ascx._ctl0:LDAPInvalidPortError")) + "');\r\n" + 
 "					return false;\r\n" + 
 "				}\r\n" + 
 "				if (!anonymousbind.checked && (userbox.value==\"\"))\r\n" + 
 "				{\r\n" + 
-"					alert('" + this.StringsProvider1.GetString("/DirectoryHarvestingGeneral_ascx._ctl0:UsernameEmpty") + "');\r\n" + 
+"					alert('" + System.Web.HttpUtility.JavaScriptStringEncode(this.StringsProvider1.GetString("/DirectoryHarvestingGeneral_ascx._ctl0:UsernameEmpty")) + "');\r\n" + 
 "					return false;\r\n" + 
 "				}\r\n" + 
 "				else\r\n" + 
@@ -383,7 +383,7 @@ namespace SelraNix.Configuration
 "   var emailtxt = document.getElementById(\"" + this.TXB_EmailTest.ClientID + "\");\r\n" + 
 "   emailtxt.value = emailtxt.value.trim();\r\n" + 
 "	    if(CheckEmailAddressMaster(emailtxt.value) == false) {\r\n" + 
-"	     alert('" + this.StringsProvider1.GetString("actionsInvalidEmail") + "');\r\n" + 
+"	     alert('" + System.Web.HttpUtility.JavaScriptStringEncode(this.StringsProvider1.GetString("actionsInvalidEmail")) + "');\r\n" + 
 "	        return false;\r\n" + 
 "	    }\r\n" + 
 "	return true;\r\n" + 
