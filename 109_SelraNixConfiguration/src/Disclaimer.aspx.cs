@@ -28,6 +28,7 @@ namespace SelraNix.Configuration
         protected MEStringsProvider StringsProvider1;
 
         private const string IdSessionKey = "Disclaimer.ID";
+        private const string NewDisclaimerSessionKey = "Disclaimer.NewDisclaimer";
 
 		#region Property
         public static string ID
@@ -35,7 +36,11 @@ namespace SelraNix.Configuration
             get { return (string)HttpContext.Current.Session[IdSessionKey]; }
             set { HttpContext.Current.Session[IdSessionKey] = value; }
         }
-        public static string NewDisclaimer { get; set; }
+        public static string NewDisclaimer
+        {
+            get { return (string)HttpContext.Current.Session[NewDisclaimerSessionKey]; }
+            set { HttpContext.Current.Session[NewDisclaimerSessionKey] = value; }
+        }
 		#endregion
 		
         protected override void OnInit(EventArgs e)
@@ -132,7 +137,7 @@ namespace SelraNix.Configuration
             DisclaimerObj disclaimer = new DisclaimerObj();
             bool isNew = true;
 
-			if (ID != "new")
+			if (ID.ToLower(CultureInfo.InvariantCulture) != "new")
 			{
                 disclaimer.Id = Int32.Parse(ID);
                 disclaimer = MasterClass.GetRemotingHelperInstance().GetDisclaimerInfo(disclaimer.Id);
