@@ -74,7 +74,7 @@ namespace SelraNix.Configuration
 		{
             if (FuText.HasFile)
             {
-                if (FuText.FileName.EndsWith(".txt"))
+                if (FuText.FileName.EndsWith(".txt", StringComparison.OrdinalIgnoreCase))
                 {
                     try
                     {
