@@ -209,6 +209,8 @@ function OnResponseEnd(sender, args)
                         {
                             currentFilter.Priority = currentFilter.Priority - 1;
                             lowerFilter.Priority = lowerFilter.Priority + 1;
+                            filters[rowIndex] = lowerFilter;
+                            filters[rowIndex - 1] = currentFilter;
                         }
                     }
 
@@ -253,6 +255,8 @@ function OnResponseEnd(sender, args)
                         {
                             currentFilter.Priority = currentFilter.Priority + 1;
                             upperFilter.Priority = upperFilter.Priority - 1;
+                            filters[rowIndex] = upperFilter;
+                            filters[rowIndex + 1] = currentFilter;
                         }
                     }
 
