@@ -326,6 +326,7 @@ namespace SelraNix.Configuration
             string sPassword = ru.GetValue("PROXYPW").ToString();
             if (sPassword != "")
                 bdInfo.ProxyPassword = serverClass.DecryptProxyString(sPassword);
+            ru.Close();//Close the opned rule.
 
 			 //Get the Exchange Version - Must Check Binding Tab show SMTP Server instances get SMTP Servers from Core service
             IRule rbExchenv = m_cs.Read("Rule://exchenv/exchenv");
@@ -377,6 +378,7 @@ namespace SelraNix.Configuration
 
             IRule rAntiMalware = m_cs.Read("Rule://plugingroups/<AntiMalware>");
             sgManager.IsAntiMalwareEnabled = Convert.ToBoolean(rAntiMalware.GetValue("ENABLED"));
+            rAntiMalware.Close();//Close the opned rule.
 
             IRule rAntiSpam = m_cs.Read("Rule://plugingroups/<ContentFiltering>");
             sgManager.IsContentFilteringEnabled  = Convert.ToBoolean(rAntiSpam.GetValue("ENABLED"));
@@ -570,6 +572,7 @@ namespace SelraNix.Configuration
                 r = m_cs.Read("Rule://plugingroups/<AntiMalware>");
                 r.SetValue("ENABLED", bdInfo.SharedGroupsManager.IsAntiMalwareEnabled);
                 m_cs.Write(r, false);
+                r.Close();
                 
                 r = m_cs.Read("Rule://plugingroups/<ContentFiltering>");
                 r.SetValue("ENABLED", bdInfo.SharedGroupsManager.IsContentFilteringEnabled);
@@ -647,7 +650,8 @@ namespace SelraNix.Configuration
                 MasterClass.LogError("General.aspx save " + ex);
                 bValidationError = true;
             }
-            SaveSettings(curSettings);
+            if (!bValidationError)
+                SaveSettings(curSettings);
             
 
             // Validation Error Page                
