@@ -167,6 +167,7 @@ function isAnyLanguageChecked()
             {
                 config.LanguageListBlockingType = LanguageListBlockingType.AllowSelectedLanguage;
             }
+            config.Languages.Clear();
             foreach (ListItem li in cblLanguages.Items)
             {
                 if (li.Selected)
