@@ -117,6 +117,7 @@ namespace SelraNix.Configuration.ImportExport.ContentFilters
             catch (Exception ex)
             {
                 try { MasterClass.LogError("Export: GetContentCheckBodyList failed for rule " + recordId + ". Error: " + ex.Message); } catch { }
+                throw;
             }
 
             MasterClass.LogDebug(string.Format("number of records {0}, rule {1}", bodycheckrec.Count, recordId));
@@ -156,6 +157,7 @@ namespace SelraNix.Configuration.ImportExport.ContentFilters
             catch (Exception ex)
             {
                 try { MasterClass.LogError("Export: GetContentCheckSubjectList failed for rule " + recordId + ". Error: " + ex.Message); } catch { }
+                throw;
             }
 
             MasterClass.LogDebug(string.Format("number of records subject {0}, rule {1}", subjcheckrec.Count, recordId));
