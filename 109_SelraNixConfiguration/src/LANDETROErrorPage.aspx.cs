@@ -63,8 +63,10 @@ namespace SelraNix.Configuration
 
         private void setLabelText()
         {
-            this.lbl_ErrorMsg.Text = this.UnhandledError.Message;
-            this.lbl_StackTrace.Text = this.UnhandledError.StackTrace;
+            if (this.UnhandledError == null)
+                return;
+            this.lbl_ErrorMsg.Text = HttpUtility.HtmlEncode(this.UnhandledError.Message);
+            this.lbl_StackTrace.Text = HttpUtility.HtmlEncode(this.UnhandledError.StackTrace);
         }
     }
 

@@ -284,7 +284,7 @@ namespace BackEnd.Tests.FEViews
 			string url = "http://127.0.0.1:" + port + "/Configuration/NoSuchPage.aspx";
 			string page = Get(ref url);
 			Assert.Contains("<span id=\"lbl_Title\">MailGuard - an error occurred</span>", page);
-			Assert.Contains("The file '/Configuration/NoSuchPage.aspx' does not exist.", page);
+			Assert.Contains("The file &#39;/Configuration/NoSuchPage.aspx&#39; does not exist.", page);
 		}
 
 		[Fact]

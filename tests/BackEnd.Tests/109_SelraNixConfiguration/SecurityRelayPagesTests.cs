@@ -31,7 +31,7 @@ namespace BackEnd.Tests.FEViews
 			// the EWS tab's scan hour (SCHEDULETIME 2 of the rules database) in its time list
 			Assert.Contains("<option selected=\"selected\" value=\"2\">02:00</option>", page);
 			// An engine's page hands its rules proxy to the back end (GetEngineInfo): Mono's remoting cannot unmarshal it there.
-			Assert.Contains("Cannot cast from client type 'System.Runtime.Serialization.IObjectReference", Page(port, "virusscan.aspx?engine=avira"));
+			Assert.Contains("Cannot cast from client type &#39;System.Runtime.Serialization.IObjectReference", Page(port, "virusscan.aspx?engine=avira"));
 			string home = "http://127.0.0.1:" + port + "/Configuration/Pages/Default.aspx";
 			Assert.Contains("MailSecurity/virusscan.aspx?engine=avira", Get(ref home)); // the navigation's engine node opens that page (VSNodes)
 			// The trojan scanner shows its rule's level; Apply saves nothing under the refused licence.
