@@ -386,7 +386,7 @@ namespace SelraNix.Configuration
 				theObj.Actions.ActionType = ActionType.QUARANTINE;
 			if (RB_DelMail.Checked == true)
 				theObj.Actions.ActionType = ActionType.DELETE;
-			if (theObj.Actions.ActionType != ActionType.QUARANTINE && theObj.Actions.ActionType != ActionType.DELETE)
+			if (RB_Quarantine.Checked == false && RB_DelMail.Checked == false)
 				theObj.Actions.ActionType = ActionType.DO_NOTHING;
 			theObj.Actions.IsDeliverEmailToMailbox = chkDeliverToMailbox.Checked;
 			if (RB_Inbox.Checked == true)
