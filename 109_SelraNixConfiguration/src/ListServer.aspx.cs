@@ -138,7 +138,6 @@ namespace SelraNix.Configuration
                 domain = HttpUtility.UrlDecode(domain);
                 NDRFolder = HttpUtility.UrlDecode(NDRFolder);
                 dbPath = HttpUtility.UrlDecode(dbPath);
-                NDRFolder = HttpUtility.UrlDecode(NDRFolder);
                 dbServer = HttpUtility.UrlDecode(dbServer);
                 dbDatabase = HttpUtility.UrlDecode(dbDatabase);
                 table = HttpUtility.UrlDecode(table);
@@ -251,6 +250,7 @@ namespace SelraNix.Configuration
             catch (Exception ex)
             {
                 MasterClass.LogError("Save - " + ex.ToString());
+                throw;
             }
         }
         
@@ -359,6 +359,10 @@ namespace SelraNix.Configuration
             ListServerObj server_info = new ListServerObj();
             if (DBType == DBType.Access)
             {
+                if (!IsAllowedDatabaseFilePath(path))
+                {
+                    return false;
+                }
                 server_info.DBSetting.Path = path;
                 server_info.DBSetting.JetTable = jetTable;
                 return MasterClass.GetRemotingHelperInstance().CreateListServerAccessDatabase(server_info);
@@ -492,7 +496,8 @@ namespace SelraNix.Configuration
                 {
                     case DBType.Access:
                         server_info.DBSetting.Path = HttpUtility.UrlDecode(path);
-                        if (Path.GetExtension(server_info.DBSetting.Path) == ".mdb")
+                        string accessExtension = Path.GetExtension(server_info.DBSetting.Path);
+                        if (string.Equals(accessExtension, ".mdb", StringComparison.OrdinalIgnoreCase) || string.Equals(accessExtension, ".accdb", StringComparison.OrdinalIgnoreCase))
                         {
                             if (!MasterClass.GetRemotingHelperInstance().IsTestAccessDatabaseSuccessful(server_info.DBSetting.Path))
                                 throw new Exception("DB Test Failed");
@@ -567,12 +572,6 @@ namespace SelraNix.Configuration
         public static ListServerFormatedList LoadSubscribersPaging(string sEcho, string iColumns, string sColumns, string iDisplayStart, string iDisplayLength, string mDataProp_0, string mDataProp_1, string mDataProp_2, string mDataProp_3, string mDataProp_4, string mDataProp_5, string iSortCol_0, string sSortDir_0, string iSortingCols, string bSortable_0, string bSortable_1, string bSortable_2, string bSortable_3, string bSortable_4, string bSortable_5,
             int type, string path, string server, string database, string username, string password, string table, string insertArray, string deleteArray)
         {
-            path = HttpUtility.UrlDecode(path);
-            server = HttpUtility.UrlDecode(server);
-            database = HttpUtility.UrlDecode(database);
-            username = HttpUtility.UrlDecode(username);
-            password = HttpUtility.UrlDecode(password);
-            table = HttpUtility.UrlDecode(table);
             insertArray = HttpUtility.UrlDecode(insertArray);
             deleteArray = HttpUtility.UrlDecode(deleteArray);
 
