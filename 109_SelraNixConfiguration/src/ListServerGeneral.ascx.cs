@@ -33,10 +33,13 @@ namespace SelraNix.Configuration
             System.Collections.Generic.List<MEC.Configuration.Base.SharedSettingsDomainsObj> localDomains = MasterClass.GetRemotingHelperInstance().GetSharedSettingsDomainList();
 
             //populate once
-            this.ddlDomain.Items.Clear();
-            foreach (MEC.Configuration.Base.SharedSettingsDomainsObj localDomain in localDomains)
+            if (!IsPostBack)
             {
-                this.ddlDomain.Items.Add(new ListItem(localDomain.Domain, localDomain.Domain));
+                this.ddlDomain.Items.Clear();
+                foreach (MEC.Configuration.Base.SharedSettingsDomainsObj localDomain in localDomains)
+                {
+                    this.ddlDomain.Items.Add(new ListItem(localDomain.Domain, localDomain.Domain));
+                }
             }
 
             if (this.ddlDomain.Items.Count ==1)
