@@ -42,6 +42,7 @@ namespace SelraNix.Configuration
                 catch (Exception e)
                 {
                     MasterClass.LogError("Error: " + e);
+                    throw;
                 }
             
             
