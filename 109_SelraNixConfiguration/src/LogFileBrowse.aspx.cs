@@ -36,7 +36,7 @@ namespace SelraNix.Configuration
             "var callerDoc = window.opener.document; \r" +
             "var callerTXB = callerDoc.getElementById(\"" + HttpUtility.JavaScriptStringEncode(Request.QueryString["field1"]) + "\");\r" +
             "var callerHidden = callerDoc.getElementById(\"" + HttpUtility.JavaScriptStringEncode(Request.QueryString["field2"]) + "\");\r" +
-            "var thisHidden = document.getElementById(\"logFileFolder\");\r" +
+            "var thisHidden = document.getElementById(\"" + logfileFolder.ClientID + "\");\r" +
             "callerHidden.value = thisHidden.value;\r" +
             "callerTXB.value = logfiles.options[logfiles.options.selectedIndex].text;\r" +
             "window.close();\r" +

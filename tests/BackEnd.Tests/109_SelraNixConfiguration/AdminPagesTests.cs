@@ -327,6 +327,7 @@ namespace BackEnd.Tests.FEViews
 			// in the back end's Logs folder (the host fixture's folder has a "logs" of its own, which the I/O map mixes up with it)
 			Assert.Single(Directory.GetFiles(backEnd.Dir, "rules.log", SearchOption.AllDirectories));
 			Assert.Contains("callerDoc.getElementById(\"txtLog\")", page);
+			Assert.Contains("thisHidden = document.getElementById(\"logfileFolder\")", page); // the popup's hidden folder field, as OK reads it
 
 			// No directory here: the user lookups find nobody, and say so with an empty list.
 			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/UserLookup3.aspx?field1=a&field2=b";
