@@ -104,7 +104,7 @@ namespace SelraNix.Configuration
                 MailMonitoringObj objMailMonitoring = new MailMonitoringObj();
 
                 bool isNewRule = true;
-                if (ID != "new")
+                if (!String.Equals(ID, "new", StringComparison.OrdinalIgnoreCase))
                 {
                     objMailMonitoring.Id = Int32.Parse(ID);
                     objMailMonitoring = MasterClass.GetRemotingHelperInstance().GetMailMonitoringInfo(objMailMonitoring.Id);
@@ -235,6 +235,7 @@ namespace SelraNix.Configuration
             catch (Exception ex)
             {
                 MasterClass.LogError("Save - " + ex);
+                throw;
             }
         }
 
