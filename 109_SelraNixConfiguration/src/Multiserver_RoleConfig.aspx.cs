@@ -77,6 +77,10 @@ namespace SelraNix.Configuration
             catch (Exception ex)
             {
                 MasterClass.LogError("Load() - " + ex);
+                if (centralizationObj != null && centralizationObj.MultiNodeSetup != null)
+                {
+                    centralizationObj.MultiNodeSetup.Password = string.Empty;
+                }
             }
             return centralizationObj;
         }
@@ -193,6 +197,7 @@ namespace SelraNix.Configuration
             catch(Exception ex)
             {
                 MasterClass.LogError("Save() - " + ex);
+                throw;
             }
         }
 
@@ -280,6 +285,7 @@ namespace SelraNix.Configuration
             catch (Exception ex)
             {
                 MasterClass.LogError("UnEnroll() - " + ex);
+                throw;
             }
         }
     }
