@@ -109,6 +109,10 @@ namespace SelraNix.Configuration
                 MasterClass.GetRemotingHelperInstance().SetDomainDKIMSetting(aDomain);
                 this.Response.Redirect("OutgoingEmailSecurityList.aspx");
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 MasterClass.LogError("BTNApply_Click - " + ex);
