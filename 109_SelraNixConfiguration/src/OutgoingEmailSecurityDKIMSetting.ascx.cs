@@ -66,6 +66,9 @@ namespace SelraNix.Configuration
         return;
 
       _selectedDomain = domain;
+      hfKeySize.Value = string.Empty;
+      hfIssuer.Value = string.Empty;
+      hfExpires.Value = string.Empty;
 
       // Load data from the domain object
       chkSignFrom.Checked = domain.DkimHeadersFrom;
@@ -200,6 +203,7 @@ namespace SelraNix.Configuration
               {
     _log.Info(string.Format("Processing certificate : {0}", cert.Subject));
 
+                RSA rsa = null;
                 try
                 {
                   // Check if certificate has a private key
@@ -224,7 +228,6 @@ namespace SelraNix.Configuration
                     continue;
                   }
 
-                  RSA rsa = null;
                   try
                   {
                     rsa = cert.GetRSAPrivateKey();
@@ -295,6 +298,11 @@ namespace SelraNix.Configuration
                 {
     _log.Warn(string.Format("Skipping certificate {0} due to error: {1}", cert.Subject, certEx.Message));
                   continue;
+                }
+                finally
+                {
+                  if(rsa != null)
+                    rsa.Dispose();
                 }
               }
             }
@@ -484,6 +492,11 @@ namespace SelraNix.Configuration
   _log.Warn(string.Format("certificate {0}: failed to access private key - {1}", cert.Thumbprint, ex.Message));
               }
             }
+            else
+            {
+              UpdateKeyInfoLabels(StringsProvider1.GetString("/OutgoingEmailSecurityDKIMSetting_ascx.ErrorReadingKey"), "", "", "");
+              return;
+            }
           }
           UpdateKeyInfoLabels(
               StringsProvider1.GetString("/OutgoingEmailSecurityDKIMSetting_ascx.CertificateValid"), // Status
@@ -596,8 +609,7 @@ namespace SelraNix.Configuration
 
         // Extract and import the RSA parameters into .NET's RSACryptoServiceProvider
         var rsaParams = DotNetUtilities.ToRSAParameters(rsaPrivateKey);
-        RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
-
+        using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
         try
         {
           rsa.ImportParameters(rsaParams);
