@@ -208,7 +208,11 @@ namespace SelraNix.Configuration
                     offset += 1;
                     continue;
                 }
-                UpdateDKIMSetting(Convert.ToInt32(dt.Rows[offset][_IdColumn]), bEnable);
+                if (!UpdateDKIMSetting(Convert.ToInt32(dt.Rows[offset][_IdColumn]), bEnable))
+                {
+                    offset += 1;
+                    continue;
+                }
                 // update table
                 if (bEnable)
                 {
