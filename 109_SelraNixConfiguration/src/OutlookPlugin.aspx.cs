@@ -129,6 +129,7 @@ namespace SelraNix.Configuration
             catch (Exception ex)
             {
                 MasterClass.LogError("Save - " + ex);
+                throw;
             }
         }
 
