@@ -15,10 +15,23 @@ namespace SelraNix.Configuration
             ScanningGroupsManagerObj SM = new ScanningGroupsManagerObj();
 
             IRule objRule = csConfigService.Read("Rule://plugingroups/<AntiMalware>");
-            SM.IsAntiMalwareEnabled = Convert.ToBoolean(objRule.GetValue("ENABLED"));
+            try
+            {
+                SM.IsAntiMalwareEnabled = Convert.ToBoolean(objRule.GetValue("ENABLED"));
+            }
+            finally
+            {
+                objRule.Close();
+            }
             objRule = csConfigService.Read("Rule://plugingroups/<ContentFiltering>");
-            SM.IsContentFilteringEnabled = Convert.ToBoolean(objRule.GetValue("ENABLED"));
-            objRule.Close();
+            try
+            {
+                SM.IsContentFilteringEnabled = Convert.ToBoolean(objRule.GetValue("ENABLED"));
+            }
+            finally
+            {
+                objRule.Close();
+            }
             MasterClass.GetRemotingHelperInstance().GetScanningGroupsInfo(ref SM);
             return SM.IsAntiSpamEnabled;
         }
