@@ -81,6 +81,7 @@ namespace SelraNix.Configuration {
             catch (Exception err) {
 
                 MasterClass.LogError("Save() - " + err);
+                throw;
             }
         }
 
@@ -132,6 +133,9 @@ namespace SelraNix.Configuration {
             }
             catch (ThreadAbortException err) {
                 MasterClass.LogWarning("InstallPatchThread threw a remote exception. This is probably because the patch is restarting the service that is requested. - " + err);
+            }
+            catch (Exception err) {
+                MasterClass.LogError("InstallPatchThread - " + err);
             }
         }
     }
