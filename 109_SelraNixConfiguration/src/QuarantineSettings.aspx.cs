@@ -126,6 +126,9 @@ namespace SelraNix.Configuration
 			catch  (Exception ex)
 			{
 				MasterClass.LogDebug("Error in LoadSettings of QuaantineSettings: " + ex);
+				this.RadMultiPage1.Enabled = false;
+				this.lblError.Visible = true;
+				this.lblError.Text = StringsProvider1.GetString("/general_aspx.ValidationError");
 			}
 		}
 
