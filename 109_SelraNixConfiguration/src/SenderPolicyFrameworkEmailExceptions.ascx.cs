@@ -241,6 +241,10 @@ function CheckEmailEmpty()
                 foreach (Control child in control.Controls)
                 {
                     result = FindControl(child, controlName);
+                    if (result != null)
+                    {
+                        break;
+                    }
                 }
             }
 
