@@ -108,6 +108,10 @@ function setEnableDisableControls()
                     {
                         config.SenderPolicyBlockLevel = SenderPolicyBlockLevel.SOFTBLOCK;
                     }
+                    else
+                    {
+                        config.SenderPolicyBlockLevel = SenderPolicyBlockLevel.DEFAULT;
+                    }
                 }
                 else
                 {
