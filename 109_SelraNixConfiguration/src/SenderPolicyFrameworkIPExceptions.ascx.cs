@@ -276,6 +276,10 @@ function RemoveConfirm()
                 foreach (Control child in control.Controls)
                 {
                     result = FindControl(child, controlName);
+                    if (result != null)
+                    {
+                        break;
+                    }
                 }
             }
 
