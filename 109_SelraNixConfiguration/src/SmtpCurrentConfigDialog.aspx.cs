@@ -104,6 +104,8 @@ namespace SelraNix.Configuration
                 else
                 {
                     ViewState["ConfigData"] = null;
+                    grdCurrentConfig.DataSource = new DataTable();
+                    grdCurrentConfig.DataBind();
                     lblSummary.Text = "No configuration found.";
                 }
             }
