@@ -18,7 +18,7 @@ namespace SelraNix.Configuration
                 
                 if (!_remotingHelper.IsUsingGFIMESMTP())
                 {
-                    Response.Redirect("general.aspx", false);
+                    Response.Redirect("general.aspx", true);
                     return;
                 }
 
@@ -380,6 +380,7 @@ namespace SelraNix.Configuration
                 {
                     ShowMessage(string.Format("Snapshot created successfully at {0}", result), false);
                     LoadHistory();
+                    grdHistory.Rebind();
                 }
             }
             catch (Exception ex)
