@@ -207,6 +207,10 @@ namespace SelraNix.Configuration
                 else
                 {
                     ViewState["PreviewData"] = null;
+                    ViewState["InvalidCount"] = 0;
+                    grdPreview.DataSource = GetPreviewDataTable();
+                    grdPreview.DataBind();
+                    lblMessage.Visible = false;
                     lblPreviewSummary.Text = "No changes to preview.";
                 }
 
