@@ -213,9 +213,12 @@ namespace SelraNix.Configuration
                 {
                     // INI generation failed, but config was saved successfully.
                     System.Diagnostics.Trace.WriteLine("Warning: INI generation failed after save: " + genResult, "SmtpServerConfiguration");
+                    ShowErrorDialog("INI Generation Failed", "Configuration was saved, but the INI file could not be regenerated: " + genResult.Replace("ERROR: ", ""));
                 }
-
-                ShowSuccessWithServiceRestart();
+                else
+                {
+                    ShowSuccessWithServiceRestart();
+                }
 
                 // Reload configuration to show saved values
                 LoadConfiguration();
@@ -700,7 +703,7 @@ namespace SelraNix.Configuration
                         IPAddress ip;
                         if (!IPAddress.TryParse(parts[0], out ip))
                         {
-                            continue;
+                            return new ValidationResult { IsValid = false, Message = "Invalid IPv6 address: " + trimmedNetwork };
                         }
 
                         byte[] bytes = ip.GetAddressBytes();
@@ -872,6 +875,17 @@ namespace SelraNix.Configuration
                     {
                         int rb = hostPortPart.IndexOf(']');
                         hostOnly = hostPortPart.Substring(0, rb + 1);
+                        string afterBracket = hostPortPart.Substring(rb + 1);
+                        int bracketPort;
+                        if (afterBracket.Length > 0 &&
+                            (!afterBracket.StartsWith(":") || !int.TryParse(afterBracket.Substring(1), out bracketPort) || bracketPort <= 0 || bracketPort > 65535))
+                        {
+                            return new ValidationResult
+                            {
+                                IsValid = false,
+                                Message = "Invalid port in: " + raw
+                            };
+                        }
                     }
                     else
                     {
@@ -891,6 +905,14 @@ namespace SelraNix.Configuration
                                         Message = "Invalid port in: " + raw
                                     };
                                 }
+                            }
+                            else
+                            {
+                                return new ValidationResult
+                                {
+                                    IsValid = false,
+                                    Message = "Invalid port in: " + raw
+                                };
                             }
                         }
                     }

@@ -72,6 +72,9 @@ namespace BackEnd.Tests.FEViews
 				int port = Start();
 				LogIn(port, "root", "secret");
 
+				// The page's checks (Save runs them too) refuse a relay target whose port is no number and a network that is no address.
+				Assert.Contains("\"IsValid\":false", PageMethod(port, "SmtpServerConfiguration.aspx", "ValidateRemotes", "{\"remotes\":\"smtp://mail.example.test:25x\"}"));
+				Assert.Contains("\"IsValid\":false", PageMethod(port, "SmtpServerConfiguration.aspx", "ValidateCidrNotation", "{\"cidr\":\"fd00:1/64\"}"));
 				string url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/SmtpServerConfiguration.aspx";
 				string page = Get(ref url);
 				Assert.Contains("value=\"localhost.localdomain\" name=\"RadPanelBarBasic$i0$i0$BasicSettingsControl$txtHostname\"", page);
