@@ -204,7 +204,7 @@ namespace SelraNix.Configuration
                             if (node.Attributes["email"] != null)
                             {
                                 string email = node.Attributes["email"].Value.Replace("&amp;", "&").Replace("&apos;", "'").Replace("&quot;", "\"").Replace("&lt;", "<").Replace("&gt;", ">");
-                                if (lstEmailAddresses.Items.FindByText(email) == null)
+                                if (!ContainsEmailIgnoreCase(email))
                                 {
                                     min--;
                                     lstEmailAddresses.Items.Add(new ListItem(email, min.ToString()));
@@ -227,6 +227,18 @@ namespace SelraNix.Configuration
                 lblImportMessage.Text = StringsProvider1.GetString("/AttachmentCheckingAdd1_ascx.FileCannotBeParsed");
                 MasterClass.LogError("btnImport_Click: " + ex.ToString());
             }
+        }
+
+        private bool ContainsEmailIgnoreCase(string email)
+        {
+            foreach (ListItem item in lstEmailAddresses.Items)
+            {
+                if (item.Text.ToLower() == email.ToLower())
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         protected void btnExport_Click(object sender, System.EventArgs e)
