@@ -31,7 +31,7 @@ namespace SelraNix.Configuration
                 Session.Remove("DigestListEmails");
                 foreach (KeyValuePair<int, string> item in emails)
                 {
-                    string escapedEmail = item.Value.Replace("\"", "&quot;").Replace("'", "&apos;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("&", "&amp;");
+                    string escapedEmail = item.Value.Replace("&", "&amp;").Replace("\"", "&quot;").Replace("'", "&apos;").Replace("<", "&lt;").Replace(">", "&gt;");
                     sb.AppendLine(string.Format("<z:row email='{0}' id='{1}'/>", escapedEmail, item.Key));
                 }
                 sb.AppendLine("</rs:data>");
@@ -39,8 +39,13 @@ namespace SelraNix.Configuration
                 Response.Write(sb.ToString());
                 Response.End();
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+            }
             catch (Exception ex)
             {
+                Response.Clear();
+                Response.StatusCode = 500;
                 MasterClass.LogError(ex.ToString());
             }
         }
