@@ -35,7 +35,7 @@ namespace SelraNix.Configuration
         protected System.Web.UI.WebControls.Label SuffixContainer;
         protected MailEssentials.StringsProvider.MEStringsProvider StringsProvider1;
 
-        private bool pwempty;
+        private bool pwempty { get { return ViewState["pwempty"] is bool b && b; } set { ViewState["pwempty"] = value; } }
 
         #region Web Form Designer generated code
         protected override void OnInit(EventArgs e)
@@ -590,6 +590,8 @@ function clickedRow(rowId) {
             catch (System.Exception ex)
             {
                 System.Diagnostics.Trace.WriteLine("Error: Button1_Click - " + ex, "ConfigurationUI");
+                LBL_Table.Text = HttpUtility.HtmlEncode(ex.Message);
+                return;
             }
             string s1;
             string s3; //current alias

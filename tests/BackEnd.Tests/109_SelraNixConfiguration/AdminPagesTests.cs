@@ -329,11 +329,12 @@ namespace BackEnd.Tests.FEViews
 			Assert.Contains("callerDoc.getElementById(\"txtLog\")", page);
 			Assert.Contains("thisHidden = document.getElementById(\"logfileFolder\")", page); // the popup's hidden folder field, as OK reads it
 
-			// No directory here: the user lookups find nobody, and say so with an empty list.
+			// No directory here: the user lookup fails, and says so in place of a list.
 			url = "http://127.0.0.1:" + port + "/Configuration/Pages/MailSecurity/UserLookup3.aspx?field1=a&field2=b";
 			page = Get(ref url);
 			page = PostBack(ref url, page, "TextBox1", "root", "BtnSearch", "Search");
-			Assert.Contains("id=\"usersList\"", page);
+			Assert.DoesNotContain("id=\"usersList\"", page);
+			Assert.Matches("<span id=\"LBL_Table\">[^<]+</span>", page);
 			// the mailbox look-up finds the EWS store's mailboxes by name (the store folder of the program's folder, EWSStore)
 			string tag = "mb" + Guid.NewGuid().ToString("N").Substring(0, 6), store = Path.GetFullPath("EWSStore");
 			string[] boxes = { tag + "ann@corp.test", tag + "bob@corp.test", "x" + Guid.NewGuid().ToString("N") + "@corp.test" };
