@@ -257,6 +257,10 @@ namespace SelraNix.Configuration
 				System.Diagnostics.Trace.WriteLine("VSList IRemotingHelper init Exception: " + x.ToString(), "ConfigurationUI");
 				throw x;
 			}
+			finally
+			{
+				exchangeInitRule.Close();
+			}
 
 			System.Diagnostics.Trace.WriteLine(String.Format("Exch:{0}  Mailbox:{1}", exchangePresentNumber, isMailboxServer.ToString()), "ConfigurationUI");
 			ExchangeInfoObj exchangeinfoobj = MasterClass.GetRemotingHelperInstance().GetExchangeInfo();
@@ -277,6 +281,7 @@ namespace SelraNix.Configuration
             vsePlugins = configurationService.Read(string.Format("{0}{1}{2}{3}", "Rule://",  "vse_plugins",  "/",  "plugins"));
 			vseRules = vsePlugins.GetValueEx("VSE_PLUGIN");
 			priorityList = new ArrayList();
+			vseengineshidden.Value = "";
 			bool enabled = false;
 			//Check License
 			bool evaluation = licenseinfo.IsWholeProductEvaluation;
@@ -290,7 +295,7 @@ namespace SelraNix.Configuration
 				int index = Convert.ToInt32(vseRules.GetValue("PLUGININDEX",i));
 
 				//Add the plugin to the list for sorting
-				priorityList.Add(String.Format("{0};{1}",index.ToString(),pluginruleFull));
+				priorityList.Add(String.Format("{0};{1}",index.ToString("D10"),pluginruleFull));
 			}
 			//Sort the list
 			priorityList.Sort();
@@ -809,7 +814,7 @@ namespace SelraNix.Configuration
 				catch(Exception x)
 				{
 					System.Diagnostics.Trace.WriteLine("Error: radAjaxManager_AjaxRequest - Move up - " + x.ToString(), "ConfigurationUI");
-					this.Rebind(this.GetDataTable());
+					LoadEnginesFromDB();
 				}
 			}
 
@@ -872,7 +877,7 @@ namespace SelraNix.Configuration
 				catch(Exception x)
 				{
 					System.Diagnostics.Trace.WriteLine("Error: radAjaxManager_AjaxRequest - Move down - " + x.ToString(), "ConfigurationUI");
-					this.Rebind(this.GetDataTable());
+					LoadEnginesFromDB();
 				}
 			}
 		}
