@@ -95,6 +95,7 @@ namespace SelraNix.Configuration
             MEC.ConfigurationServices.IRule exchenvRule = configurationService.Read("Rule://exchenv/exchenv");
             int EFconfig = Convert.ToInt32(exchenvRule.GetValue("MODEXCH"));
             bool isMailBoxServer = Convert.ToBoolean(exchenvRule.GetValue("ISMAILBOXSERVER"));
+            exchenvRule.Close();
             bool isEnabled = false;
             if (EFconfig == 1 || EFconfig == 2 || EFconfig >= 3 && isMailBoxServer)
                 isEnabled = true;
@@ -108,6 +109,7 @@ namespace SelraNix.Configuration
                     blnMCAFEE_ENABLERULE = true;
             }
 
+            vsRule.Close();
             vsRule = configurationService.Read("Rule://virusscan/avx");
             bool blnAVX_ENABLERULE = Convert.ToBoolean(vsRule.GetValue("ENABLERULE"));
             if (isEnabled && !blnAVX_ENABLERULE)
@@ -207,6 +209,7 @@ namespace SelraNix.Configuration
 
                     var enable = vsUpdateRule.GetValue("ENABLERULE").ToString();
                     c4.Text = (enable == Boolean.TrueString || enable == "-1") ? NoUpdatesInProgressMessage : "Automatic updates are disabled";
+                    vsUpdateRule.Close();
                     r.Cells.Add(c4);
 
                     t.Rows.Add(r);
@@ -231,7 +234,7 @@ namespace SelraNix.Configuration
                     break;
 
                 case "avira antivirus":
-                    logoCell.Text = GetImage("Rule://virusscan/&lt;Virus Scan&gt;");
+                    logoCell.Text = GetImage("Rule://virusscan/Avira");
                     upToDateCellName = "normUpToDate";
                     lastDownloadCellName = "normLastDownload";
                     link = "virusscan.aspx?engine=virusscan";
@@ -370,6 +373,7 @@ namespace SelraNix.Configuration
 
             avInfo.componentid = vsUpdateRule.GetValue("COMPONENTID").ToString();
             avInfo.lastdownload = vsUpdateRule.GetValue("LASTUPDATE").ToString();
+            vsUpdateRule.Close();
             if (avInfo.lastdownload == "")
                 avInfo.lastdownload = "Never";
 
@@ -523,9 +527,12 @@ namespace SelraNix.Configuration
                 StoreAVInfoInViewState(vseRuleId, licenseObj, evalExpired);
             }
             priorityList.Sort();
+            vsePlugins.Close();
+            vseRules.Close();
             var dtAVEngine = (DataTable)ViewState[AntiVirusTable];
 
             var generalRule = configurationService.Read($"{"Rule://"}{"general"}{"/"}{"<General>"}");
+            generalRule.Close();
 
             var strEnabled = "";
             var strIsSkipped = "";
@@ -540,7 +547,10 @@ namespace SelraNix.Configuration
                 // Check the record id to see if this is a virus scanning engine and not a login type
                 var item = recordId.Substring(recordId.LastIndexOf("/") + 1).ToLowerInvariant();
                 if (item != "avx" && item != "avira" && item != "sophos")
+                {
+                    vsRule.Close();
                     continue;
+                }
 
                 var licenseMsg = strProvider.GetString("/VirusscanListUpdates_ascx.Licensed");
                 if (licenseObj.IsWholeProductEvaluation)
