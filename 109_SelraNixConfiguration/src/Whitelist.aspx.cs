@@ -126,6 +126,9 @@ namespace SelraNix.Configuration
             catch (Exception ex)
             {
                 MasterClass.LogError(" Whitelist.aspx: " + ex);
+                RadMultiPage1.Enabled = false;
+                lblError.Text = ex.Message;
+                lblError.Visible = true;
             }
         }
 
@@ -166,6 +169,9 @@ namespace SelraNix.Configuration
             catch (Exception ex)
             {
                 MasterClass.LogError("whitelist LoadSettings: " + ex);
+                RadMultiPage1.Enabled = false;
+                lblError.Text = ex.Message;
+                lblError.Visible = true;
             }
         }
 
