@@ -110,7 +110,7 @@ namespace SelraNix.Configuration
         {
             try
             {
-                foreach (GridDataItem item in grdRulesPersonal.Items)
+                foreach (GridDataItem item in grdRulesPersonal.Items.Cast<GridDataItem>().ToList())
                 {
                     CheckBox chkIsEnabledPersonal = (CheckBox)FindControl(item, "chkIsPersonalEnabled");
                     if (chkIsEnabledPersonal != null)
