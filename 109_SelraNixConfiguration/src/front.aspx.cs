@@ -202,7 +202,7 @@ namespace SelraNix.Configuration
                     return false;
                 }
             }//the basic user visualize the basic ones
-            if (!(isBasicUser) & is_BasicUser)
+            if ((!(isBasicUser) & is_BasicUser) && !(isQuarAdmin) && !(isReportAdmin))
             {
                 return false;
             }
