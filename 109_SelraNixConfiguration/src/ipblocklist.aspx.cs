@@ -175,6 +175,7 @@ namespace SelraNix.Configuration
       catch (Exception ex)
       {
         MasterClass.LogError(ex.ToString());
+        throw;
       }
     }
     #endregion
@@ -189,7 +190,16 @@ namespace SelraNix.Configuration
       //**
       //** Perform Save onclick of btnApply
       //**
-      SaveSettings();
+      try
+      {
+        SaveSettings();
+      }
+      catch (Exception ex)
+      {
+        lblError.Visible = true;
+        lblError.Text = ex.Message;
+        return;
+      }
 
       //**
       //** Display success in a label
