@@ -421,11 +421,11 @@ function CheckOptions()
             {
                 setting.Actions.ActionType = ActionType.ActionType_Quarantine;
             }
-            if (RB_DelMail.Checked)
+            else if (RB_DelMail.Checked)
             {
                 setting.Actions.ActionType = ActionType.ActionType_DeleteEmail;
             }
-            if (setting.Actions.ActionType != ActionType.ActionType_Quarantine && setting.Actions.ActionType != ActionType.ActionType_DeleteEmail)
+            else
             {
                 setting.Actions.ActionType = ActionType.ActionType_PerformActions;
             }
