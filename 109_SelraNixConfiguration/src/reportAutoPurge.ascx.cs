@@ -28,9 +28,10 @@ namespace SelraNix.Configuration
 
             if (!postback)
             {
+                IRule rule = null;
                 try
                 {
-                    IRule rule = m_cs.Read("Rule://reportingautopurge/<AutoPurge>");
+                    rule = m_cs.Read("Rule://reportingautopurge/<AutoPurge>");
 
                     TxtMonthsToStore.Value = Convert.ToInt32(rule.GetValue("RETENTIONPERIOD").ToString());
                     CbEnableAutoPurge.Checked = Convert.ToBoolean(rule.GetValue("ENABLED"));
@@ -40,23 +41,33 @@ namespace SelraNix.Configuration
                 {
                     MasterClass.LogError("Getting Report Auto Purge Settings: " + ex);
                 }
+                finally
+                {
+                    if (rule != null)
+                        rule.Close();
+                }
             }
         }
 
         public override void SavePage()
         {
             MasterClass.LogDebug("ReportAutoPurge SavePage called");
+            IRule rule = null;
             try
             {
-                IRule rule = m_cs.Read("Rule://reportingautopurge/<AutoPurge>");
+                rule = m_cs.Read("Rule://reportingautopurge/<AutoPurge>");
                 rule.SetValue("RETENTIONPERIOD", Convert.ToInt32(TxtMonthsToStore.Value));
                 rule.SetValue("ENABLED", CbEnableAutoPurge.Checked);
                 m_cs.Write(rule, false);
-                rule.Close();
             }
             catch (Exception ex)
             {
                 MasterClass.LogError("Saving Report Auto Purge Settings: " + ex);
+            }
+            finally
+            {
+                if (rule != null)
+                    rule.Close();
             }
         }
 
