@@ -190,7 +190,7 @@ namespace SelraNix.Configuration
 
                     TXB_SqlUser.Text = obj.SQLUser;
                     TXB_SqlPw.Text = serverClass.SimpleDecrypt(obj.SQLPassword);
-                    TXB_SqlPw.Attributes.Add("value", obj.SQLPassword);
+                    TXB_SqlPw.Attributes.Add("value", TXB_SqlPw.Text);
                     if (obj.SQLServer != "")
                     {
                         LBL_SQLServer.Checked = false;
@@ -229,6 +229,7 @@ namespace SelraNix.Configuration
                     catch (Exception excep)
                     {
                         MasterClass.LogError("Could not access Configuration Services, " + excep);
+                        throw;
                     }
 
                     // Firebird or SQl
