@@ -64,7 +64,7 @@ namespace SelraNix.Configuration
                 {
                     var recordid = vserules.GetValue("PLUGINRULEID", i).ToString();
 					var priority = Convert.ToInt32(vserules.GetValue("PLUGININDEX",i)); //to keep track of the priority of the rules of the vse session
-					priorityList.Add(priority.ToString()+";"+recordid);					
+					priorityList.Add(((long)priority - int.MinValue).ToString("D10")+";"+recordid);					
                 }
 				priorityList.Sort();
                 for (var i = 0; i < priorityList.Count; i++)
