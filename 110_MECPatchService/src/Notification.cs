@@ -157,7 +157,14 @@ namespace MEC.PatchService
 
 			root.AppendChild(patches);
 
-			doc.Save(@"c:\notify.xml");
+			try
+			{
+				doc.Save(@"c:\notify.xml");
+			}
+			catch (System.Exception e)
+			{
+				Trace.WriteLine("could not save notify.xml: " + e.Message, CATEGORY);
+			}
 
 			return doc.OuterXml;
 		}
