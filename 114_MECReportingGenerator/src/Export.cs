@@ -83,6 +83,7 @@ namespace MEC.Reporting.Generator
                     {
 
                         Log.SaveToLog(string.Format("Error: Generating report for export out faile when writing to disk: {0}", ex));
+                        return false;
                     }
 
 
