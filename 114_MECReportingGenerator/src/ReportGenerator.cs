@@ -195,7 +195,7 @@ namespace MEC.Reporting.Generator
                     }
                 }
                 Log.SaveToLog("Full Details: " + e);
-                rh.UpdateStatus(miParams.ReportGuid, PROGRESS.COMPLETED, report);
+                rh.UpdateStatus(miParams.ReportGuid, PROGRESS.FAILED, null);
                 return;
             }
             finally
@@ -204,6 +204,12 @@ namespace MEC.Reporting.Generator
                 {
                     connectionManager.Connection.Close();
                 }
+            }
+
+            if (localUserIDs.Count == 0)
+            {
+                rh.UpdateStatus(miParams.ReportGuid, PROGRESS.COMPLETED, report);
+                return;
             }
 
             StringBuilder sqlUsersReceived = new StringBuilder();
@@ -432,7 +438,7 @@ namespace MEC.Reporting.Generator
                     }
                 }
                 Log.SaveToLog("Full Details: " + e);
-                rh.UpdateStatus(miParams.ReportGuid, PROGRESS.COMPLETED, report);
+                rh.UpdateStatus(miParams.ReportGuid, PROGRESS.FAILED, null);
                 return;
             }
             finally
@@ -516,7 +522,7 @@ namespace MEC.Reporting.Generator
                     }
                 }
                 Log.SaveToLog("Full Details: " + e);
-                rh.UpdateStatus(miParams.ReportGuid, PROGRESS.COMPLETED, report);
+                rh.UpdateStatus(miParams.ReportGuid, PROGRESS.FAILED, null);
                 return;
             }
             finally
@@ -525,6 +531,12 @@ namespace MEC.Reporting.Generator
                 {
                     connectionManager.Connection.Close();
                 }
+            }
+
+            if (localUserIDs.Count == 0)
+            {
+                rh.UpdateStatus(miParams.ReportGuid, PROGRESS.COMPLETED, report);
+                return;
             }
 
             StringBuilder sqlUsersReceived = new StringBuilder();
@@ -753,7 +765,7 @@ namespace MEC.Reporting.Generator
                     }
                 }
                 Log.SaveToLog("Full Details: " + e);
-                rh.UpdateStatus(miParams.ReportGuid, PROGRESS.COMPLETED, report);
+                rh.UpdateStatus(miParams.ReportGuid, PROGRESS.FAILED, null);
                 return;
             }
             finally
@@ -917,6 +929,9 @@ namespace MEC.Reporting.Generator
                         break;
                     case REPORTTYPE.USERREPORT_EXISTING:
                         dataSource =  GetUserReportDS(query,supportQuery, report.Filter, customFilterValues);
+                        break;
+                    case REPORTTYPE.USERREPORT_ALL:
+                        dataSource = GetUserReportDS(query, supportQuery, report.Filter, customFilterValues);
                         break;
                     case REPORTTYPE.SPAMFILTER_TABULAR:
                         dataSource = GetSpamFilterTabularDS(query, supportQuery, report.Filter, customFilterValues);
