@@ -15,6 +15,10 @@ namespace MailEssentials.Centralization
 
         private PluginLoader _pluginLoader;
 
+        private FileSystemWatcher _fileWatcher;
+
+        private AppDomain _pluginDomain;
+
         #region IServicePlugin Members
 
         /// <summary>
@@ -45,16 +49,31 @@ namespace MailEssentials.Centralization
             Log.Info("Init...");
             try
             {
+                if (_fileWatcher != null)
+                {
+                    _fileWatcher.EnableRaisingEvents = false;
+                    _fileWatcher.Dispose();
+                    _fileWatcher = null;
+                }
+                if (_pluginDomain != null)
+                {
+                    AppDomain oldDomain = _pluginDomain;
+                    _pluginDomain = null;
+                    AppDomain.Unload(oldDomain);
+                }
+
                 var name = "CentralizationDomain";
 
                 var setup = new AppDomainSetup {ShadowCopyFiles = "true"};
                 AppDomain plugins = AppDomain.CreateDomain(name, null, setup);
+                _pluginDomain = plugins;
                 _pluginLoader =
                     plugins.CreateInstanceFromAndUnwrap(@"bin\MailEssentials.Centralization.dll",
                                                         "MailEssentials.Centralization.PluginLoader") as PluginLoader;
                 _pluginLoader.Init();
 
                 var fileWatcher = new FileSystemWatcher(GetConfigDir(), "MailEssentials.Centralized*.dll");
+                _fileWatcher = fileWatcher;
                 fileWatcher.Changed += fileWatcher_Changed;
                 fileWatcher.Created += fileWatcher_Created;
                 fileWatcher.Deleted += fileWatcher_Deleted;
@@ -135,6 +154,8 @@ namespace MailEssentials.Centralization
             Log.Info("Start...");
             try
             {
+                if (_fileWatcher != null)
+                    _fileWatcher.EnableRaisingEvents = true;
                 bool isStarted = _pluginLoader.Start();
                 Log.Info("Start...isStarted - {0}", isStarted);
                 Log.Info("Start...ok");
@@ -155,6 +176,8 @@ namespace MailEssentials.Centralization
             Log.Info("Stop...");
             try
             {
+                if (_fileWatcher != null)
+                    _fileWatcher.EnableRaisingEvents = false;
                 _pluginLoader.Stop();
                 Log.Info("Stop...ok");
             }
