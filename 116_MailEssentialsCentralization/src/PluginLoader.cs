@@ -16,6 +16,8 @@ namespace MailEssentials.Centralization
 
         public Dictionary<string, IServicePlugin> _servicePlugins { get; set; }
 
+        private readonly object _sync = new object();
+
         public override Object InitializeLifetimeService()
         {
             return null;
@@ -39,7 +41,10 @@ namespace MailEssentials.Centralization
                     var plugin = (IServicePlugin)Activator.CreateInstance(type);
                     Log.Info("Plugin [{0}] Init...", plugin.GetPluginName());
                     plugin.Init(this);
-                    _servicePlugins.Add(file.FullName, plugin);
+                    if (!_servicePlugins.ContainsKey(file.FullName))
+                    {
+                        _servicePlugins.Add(file.FullName, plugin);
+                    }
                     Log.Info("Plugin [{0}] Init..ok.", plugin.GetPluginName());
                 }
             }
@@ -47,6 +52,7 @@ namespace MailEssentials.Centralization
 
         public void FileRenamed(string oldName, string oldFullPath, string name, string fullPath)
         {
+            lock (_sync)
             try
             {
                 Log.Info("File renamed from {0} to {1}", oldName, name);
@@ -88,6 +94,7 @@ namespace MailEssentials.Centralization
 
         public void FileDeleted(string name, string fullPath)
         {
+            lock (_sync)
             try
             {
                 Log.Info("File {0} deleted. Unloading...", name);
@@ -110,6 +117,7 @@ namespace MailEssentials.Centralization
 
         public void FileCreated(string name, string fullPath)
         {
+            lock (_sync)
             try
             {
                 Log.Info("File {0} created. Loading...", name);
@@ -135,6 +143,7 @@ namespace MailEssentials.Centralization
 
         public void FileChanged(string name, string fullPath)
         {
+            lock (_sync)
             try
             {
                 Log.Info("File {0} updated", name);
@@ -151,7 +160,7 @@ namespace MailEssentials.Centralization
 
                 Log.Info("Loading {0}...", name);
 
-                Assembly assembly = Assembly.LoadFrom(fullPath);
+                Assembly assembly = Assembly.Load(File.ReadAllBytes(fullPath));
                 IEnumerable<Type> types = assembly.GetTypes().Where(t => t.GetInterfaces().Contains(typeof(IServicePlugin)));
 
                 foreach (Type type in types)
@@ -211,6 +220,7 @@ namespace MailEssentials.Centralization
         public bool Start()
         {
             Log.Info("Starting plugins...");
+            lock (_sync)
             try
             {
                 foreach (var plugin in _servicePlugins)
@@ -232,6 +242,7 @@ namespace MailEssentials.Centralization
         public void Stop()
         {
             Log.Info("Stopping plugins...");
+            lock (_sync)
             try
             {
                 foreach (var plugin in _servicePlugins)
