@@ -166,7 +166,7 @@ namespace MailEssentials.Configuration
 
             foreach (ColumnMetadata column in fields)
             {
-                if (column.IsKeyField)
+                if (column.IsKeyField && column.PrimaryKeyType == PrimaryKeyType.Identity)
                 {
                     continue;
                 }
