@@ -27,17 +27,30 @@ namespace MailEssentials.Configuration
                 builder.Provider = "microsoft.jet.oledb.4.0";
             }
 
-            builder.DataSource = Path.Combine(mailEssentialsInstallDirectory, @"EmailSecurity\Data\avapicfg.mdb");
-            OleDbConnection malwareConfigurationDb = new OleDbConnection(builder.ToString());
-            malwareConfigurationDb.Open();
+            OleDbConnection malwareConfigurationDb = null;
+            OleDbConnection antispamConfigurationDb = null;
+            OleDbConnection dleDb = null;
+            try
+            {
+                builder.DataSource = Path.Combine(mailEssentialsInstallDirectory, @"EmailSecurity\Data\avapicfg.mdb");
+                malwareConfigurationDb = new OleDbConnection(builder.ToString());
+                malwareConfigurationDb.Open();
 
-            builder.DataSource = Path.Combine(mailEssentialsInstallDirectory, @"Antispam\config.mdb");
-            OleDbConnection antispamConfigurationDb = new OleDbConnection(builder.ToString());
-            antispamConfigurationDb.Open();
+                builder.DataSource = Path.Combine(mailEssentialsInstallDirectory, @"Antispam\config.mdb");
+                antispamConfigurationDb = new OleDbConnection(builder.ToString());
+                antispamConfigurationDb.Open();
 
-            builder.DataSource = Path.Combine(mailEssentialsInstallDirectory, @"config.mdb");
-            OleDbConnection dleDb = new OleDbConnection(builder.ToString());
-            dleDb.Open();
+                builder.DataSource = Path.Combine(mailEssentialsInstallDirectory, @"config.mdb");
+                dleDb = new OleDbConnection(builder.ToString());
+                dleDb.Open();
+            }
+            catch
+            {
+                if (dleDb != null) dleDb.Dispose();
+                if (antispamConfigurationDb != null) antispamConfigurationDb.Dispose();
+                if (malwareConfigurationDb != null) malwareConfigurationDb.Dispose();
+                throw;
+            }
             
             return Open(antispamConfigurationDb, malwareConfigurationDb, dleDb);
         }
