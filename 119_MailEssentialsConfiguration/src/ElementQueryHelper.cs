@@ -74,35 +74,36 @@ namespace MailEssentials.Configuration
             using (OleDbCommand command = connection.CreateCommand())
             {
                 command.CommandText = metaData.FetchAllQuery;
-                OleDbDataReader reader = command.ExecuteReader();
-
-                if (reader == null)
+                using (OleDbDataReader reader = command.ExecuteReader())
                 {
-                    return elements;
-                }
-
-                while (reader.Read())
-                {
-                    TElement element = new TElement();
-
-                    element.Configuration = configuration;
-                    element.State = ConfigurationElementState.Fetching;
-
-                    foreach (ColumnMetadata column in from x in metaData.Columns
-                                                      where x.PropertyInfo.CanWrite
-                                                      select x)
+                    if (reader == null)
                     {
-                        object rawValue = reader[column.Name];
-                        object value = element.ConvertFromDbFormat(metaData.Database,
-                            column.PropertyInfo.PropertyType,
-                            rawValue);
-
-                        column.PropertyInfo.SetValue(element, value, null);
+                        return elements;
                     }
 
-                    element.State = ConfigurationElementState.Backed;
+                    while (reader.Read())
+                    {
+                        TElement element = new TElement();
 
-                    elements.Add(element);
+                        element.Configuration = configuration;
+                        element.State = ConfigurationElementState.Fetching;
+
+                        foreach (ColumnMetadata column in from x in metaData.Columns
+                                                          where x.PropertyInfo.CanWrite
+                                                          select x)
+                        {
+                            object rawValue = reader[column.Name];
+                            object value = element.ConvertFromDbFormat(metaData.Database,
+                                column.PropertyInfo.PropertyType,
+                                rawValue);
+
+                            column.PropertyInfo.SetValue(element, value, null);
+                        }
+
+                        element.State = ConfigurationElementState.Backed;
+
+                        elements.Add(element);
+                    }
                 }
             }
 
