@@ -114,12 +114,14 @@ namespace MailEssentials.Configuration.Sections
             using (var cmd = conn.CreateCommand())
             {
                 cmd.CommandText = "SELECT [grpid] FROM [antispam2_charsets]";
-                var reader = cmd.ExecuteReader();
-                while (reader.Read())
+                using (var reader = cmd.ExecuteReader())
                 {
-                    var val = (int) reader["grpid"];
-                    var setting = (LanguageGroupId) val;
-                    settings.Add(setting);
+                    while (reader.Read())
+                    {
+                        var val = (int) reader["grpid"];
+                        var setting = (LanguageGroupId) val;
+                        settings.Add(setting);
+                    }
                 }
             }
 
