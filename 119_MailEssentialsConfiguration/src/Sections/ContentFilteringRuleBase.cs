@@ -179,7 +179,7 @@ namespace MailEssentials.Configuration.Sections
                     {
                         if (reader.Read())
                         {
-                            return (T) reader[name];
+                            return reader.IsDBNull(0) ? default(T) : (T) reader[name];
                         }
                     }
                 }
