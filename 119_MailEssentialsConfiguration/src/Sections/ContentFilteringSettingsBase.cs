@@ -41,7 +41,8 @@ namespace MailEssentials.Configuration.Sections
             using (var cmd = conn.CreateCommand())
             {
                 cmd.CommandText = string.Format("select max([priority]) from [{0}]", _tableName);
-                return (int) cmd.ExecuteScalar();
+                var result = cmd.ExecuteScalar();
+                return result == null || result == DBNull.Value ? 0 : (int) result;
             }
         }
 
