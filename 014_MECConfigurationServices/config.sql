@@ -329,8 +329,6 @@ INSERT INTO [tb_reportingautopurge] VALUES ('<AutoPurge>', 0, 12);
 UPDATE [tb_autoupdate] SET [PREFERREDSITE] = '0' WHERE [id] = '<global>';
 -- Its one update site (the general page lists an entry of URLLIST for each, named by the centralized constants URLLIST_SRV and URLLIST_PATH).
 INSERT INTO [tb_autoupdate_urllist] ([parent_id], [SERVER], [PATH]) VALUES ('<global>', '', '');
--- The disclaimers' priorities that the 119 configuration reads.
-CREATE TABLE [disclaimers] ([id] INTEGER PRIMARY KEY, [priority] INTEGER);
 -- The e-mail security and decompression rules that their pages read (virusscanlist, virusscan?engine=, trojanengine,
 -- decompression, deqoptions?deqrule=n): the engine scanning limits (vse), the engines the list shows (avira, avx, sophos) in
 -- their order with their rules and updaters, the trojan and executable scanner (sed) with its updater, and the six

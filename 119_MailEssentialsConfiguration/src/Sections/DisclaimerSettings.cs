@@ -29,7 +29,7 @@ namespace MailEssentials.Configuration.Sections
             {
                 cmd.CommandText = "SELECT [id] FROM [disclaimers]";
 
-                OleDbDataReader data = cmd.ExecuteReader();
+                using (OleDbDataReader data = cmd.ExecuteReader())
                 while (data.Read())
                 {
                     int id = data.GetInt32(0);
@@ -76,12 +76,12 @@ namespace MailEssentials.Configuration.Sections
 
         protected virtual int GetMaximumPriority()
         {
-            OleDbConnection connection = Configuration.GetMalwareConfDb();
+            OleDbConnection connection = Configuration.GetAntispamConfDb();
             using (OleDbCommand cmd = connection.CreateCommand())
             {
                 cmd.CommandText = String.Format("select max([priority]) from [disclaimers]");
                 object result = cmd.ExecuteScalar();
-                return (int) result;
+                return (result == null || result == DBNull.Value) ? 0 : Convert.ToInt32(result);
             }
         }
     }
