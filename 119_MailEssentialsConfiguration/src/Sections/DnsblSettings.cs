@@ -52,7 +52,7 @@ namespace MailEssentials.Configuration.Sections
                 Log.Info("SQL: {0}", cmd.CommandText);
                 cmd.Parameters.Add("@p1", OleDbType.VarChar).Value = address;
 
-                return (int) cmd.ExecuteScalar() == 1;
+                return (int) cmd.ExecuteScalar() > 0;
             }
         }
     }
