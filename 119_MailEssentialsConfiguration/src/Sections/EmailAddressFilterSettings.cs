@@ -118,7 +118,8 @@ namespace MailEssentials.Configuration.Sections
                     return;
                 }
 
-                cmd.CommandText = String.Format("INSERT INTO [{0}]([entry],[type]) VALUES (?,?,false)", _deletedEntryTable);
+                cmd.Parameters.Clear();
+                cmd.CommandText = String.Format("INSERT INTO [{0}]([entry],[type]) VALUES (?,?)", _deletedEntryTable);
                 cmd.Parameters.Add("?", OleDbType.VarChar).Value = mailAddress;
                 cmd.Parameters.Add("?", OleDbType.Integer).Value = (int)atLevel;
                 if (cmd.ExecuteNonQuery() == 0)
