@@ -81,7 +81,9 @@ namespace MailEssentials.Configuration.Sections
         {
             var query = string.Format("UPDATE [tb_exchenv] SET [{0}]=@p1 WHERE [id]='exchenv'", fieldName);
 
-            using (var command = _configuration.GetMalwareConfDb().CreateCommand())
+            var malwareDb = _configuration.GetMalwareConfDb();
+            if (malwareDb != null)
+            using (var command = malwareDb.CreateCommand())
             {
                 command.CommandText = query;
 
