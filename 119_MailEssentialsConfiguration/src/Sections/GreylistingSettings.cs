@@ -87,7 +87,7 @@ namespace MailEssentials.Configuration.Sections
                             bool boolValue = value == 1;
                             return (T)Convert.ChangeType(boolValue, typeof(T));
                         }
-                        return (T)reader[name];
+                        return reader[name] is DBNull ? default(T) : (T)reader[name];
                     }
                 }
 
