@@ -64,8 +64,8 @@ namespace MailEssentials.Configuration.Sections
                     list.Remove(keyword);
                 else
                 {
-                    // Sorting order undefined
-                    return -1;
+                    // Order by the sorted keywords
+                    return CompareSorted(other);
                 }
             }
 
@@ -74,6 +74,21 @@ namespace MailEssentials.Configuration.Sections
                 return 0;
 
             return 1;
+        }
+
+        private int CompareSorted(KeyCheckCondition other)
+        {
+            var mine = Keywords.OrderBy(k => k.Keyword, System.StringComparer.Ordinal).ThenBy(k => k.Operator).ToList();
+            var theirs = other.Keywords.OrderBy(k => k.Keyword, System.StringComparer.Ordinal).ThenBy(k => k.Operator).ToList();
+            for (int i = 0; i < mine.Count && i < theirs.Count; i++)
+            {
+                int c = string.CompareOrdinal(mine[i].Keyword, theirs[i].Keyword);
+                if (c == 0)
+                    c = mine[i].Operator.CompareTo(theirs[i].Operator);
+                if (c != 0)
+                    return c;
+            }
+            return mine.Count - theirs.Count;
         }
 
         public override string ToString()
@@ -134,8 +149,8 @@ namespace MailEssentials.Configuration.Sections
         public override bool Equals(object obj)
         {
             // Hash code is calculated by a call to ToString
-            // So Equals is just a GetHashCode and comparison
-            return obj.GetHashCode() == GetHashCode();
+            // So Equals compares the string representations
+            return obj is KeyCheckCondition && obj.ToString() == ToString();
         }
 
         /// <summary>
