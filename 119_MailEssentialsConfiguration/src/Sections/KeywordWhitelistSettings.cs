@@ -39,8 +39,7 @@ namespace MailEssentials.Configuration.Sections
             using (var command = connection.CreateCommand())
             {
                 command.CommandText = "SELECT [word] FROM [kwhitebody]";
-                var reader = command.ExecuteReader();
-
+                using (var reader = command.ExecuteReader())
                 while (reader.Read())
                 {
                     KeyCheckCondition condition = new KeyCheckCondition();
@@ -92,8 +91,7 @@ namespace MailEssentials.Configuration.Sections
             using (var command = connection.CreateCommand())
             {
                 command.CommandText = "SELECT [word] FROM [kwhitesubject]";
-                var reader = command.ExecuteReader();
-
+                using (var reader = command.ExecuteReader())
                 while (reader.Read())
                 {
                     KeyCheckCondition condition = new KeyCheckCondition();
