@@ -196,6 +196,10 @@ namespace MailEssentials.Configuration.Sections
                                 result.KeysUpdated++;
                                 result.KeysImported--; // Actually updated, not imported
                             }
+                            else
+                            {
+                                merged[entry.Key] = entry.Value;
+                            }
                         }
                     }
                     break;
