@@ -58,7 +58,14 @@ namespace MailEssentials.Configuration.Sections
                 }
 
                 // Restore old value directly to database
-                _repository.SetConfig(fieldKey, oldValue, "string", user);
+                if (oldValue == null)
+                {
+                    _repository.DeleteConfig(fieldKey, user);
+                }
+                else
+                {
+                    _repository.SetConfig(fieldKey, oldValue, "string", user);
+                }
 
                 result.Success = true;
                 result.KeysRestored = 1;

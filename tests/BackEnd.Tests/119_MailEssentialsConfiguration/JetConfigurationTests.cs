@@ -57,5 +57,21 @@ namespace BackEnd.Tests.MailEssentialsConfiguration
 				}
 			}
 		}
+
+		[Fact]
+		public void RollingBackAnAddedSmtpSettingDeletesIt()
+		{
+			using (IConfiguration configuration = ConfigurationFactory.Open(RemotingHostFixture.Root))
+			{
+				SmtpConfigRepository repository = new SmtpConfigRepository(configuration.GetAntispamConfDb());
+				repository.DeleteConfig("rollback_test", "tester");
+				repository.SetConfig("rollback_test", "x", "string", "tester");
+				SmtpConfigHistoryService history = new SmtpConfigHistoryService(configuration.GetAntispamConfDb());
+				int id = history.GetHistory("rollback_test").Max(e => e.ChangeId);
+				Assert.True(new SmtpConfigRollbackService(configuration.GetAntispamConfDb()).RollbackSingleField(id, "tester", "test").Success);
+				Assert.Null(repository.GetConfig("rollback_test"));
+				Assert.Single(history.GetHistory("rollback_test"), e => e.ChangeId > id);   // the delete, recorded once
+			}
+		}
 	}
 }
