@@ -347,6 +347,10 @@ namespace MailEssentials.Configuration.Sections
                     {
                         config[key] = "";
                     }
+                    else if (value.Length >= 2 && value.StartsWith("\"") && value.EndsWith("\""))
+                    {
+                        config[key] = value.Substring(1, value.Length - 2);
+                    }
                     else
                     {
                         config[key] = value;
@@ -361,11 +365,8 @@ namespace MailEssentials.Configuration.Sections
         /// </summary>
         private static string RemoveInlineComment(string value)
         {
-            // Don't remove comments if it's part of a URL or path
-            if (value.Contains("://") || value.Contains("\\") || value.Contains("/"))
-            {
-                return value;
-            }
+            // In a URL or path, only a marker preceded by whitespace starts a comment
+            bool isPath = value.Contains("://") || value.Contains("\\") || value.Contains("/");
 
             // Find the first comment marker that's not inside quotes
             int commentIndex = -1;
@@ -377,7 +378,7 @@ namespace MailEssentials.Configuration.Sections
                 {
                     inQuotes = !inQuotes;
                 }
-                else if (!inQuotes && (value[i] == ';' || value[i] == '#'))
+                else if (!inQuotes && (value[i] == ';' || value[i] == '#') && (!isPath || (i > 0 && char.IsWhiteSpace(value[i - 1]))))
                 {
                     commentIndex = i;
                     break;
@@ -456,7 +457,8 @@ namespace MailEssentials.Configuration.Sections
                 // Special handling for 'local_forcetls' - normalize to lowercase
                 if (key.Equals("local_forcetls", StringComparison.OrdinalIgnoreCase))
                 {
-                    value = value.Equals("true", StringComparison.OrdinalIgnoreCase) ? "true" : "false";
+                    var flag = value.Trim().ToLower();
+                    value = (flag == "true" || flag == "1" || flag == "yes") ? "true" : "false";
                 }
 
                 normalized[key.ToLower()] = value;

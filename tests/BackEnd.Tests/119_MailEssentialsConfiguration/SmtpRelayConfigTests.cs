@@ -73,6 +73,17 @@ namespace BackEnd.Tests.MailEssentialsConfiguration
         }
 
         [Fact]
+        public void ImportUnquotesValuesAndDropsCommentsAfterNetworks()
+        {
+            Hashtable parsed = SmtpIniParser.NormalizeForDatabase(SmtpIniParser.ParseString(
+                "welcome_msg = \"Relay ready\"\nallowed_nets = 10.0.0.0/8 ; office\nlocal_forcetls = 1\n"));
+
+            Assert.Equal("Relay ready", parsed["welcome_msg"]);
+            Assert.Equal("10.0.0.0/8", parsed["allowed_nets"]);
+            Assert.Equal("true", parsed["local_forcetls"]);
+        }
+
+        [Fact]
         public void ListenStringRoundTripsThroughEntries()
         {
             List<SmtpListenAddressHelper.ListenEntry> entries = SmtpListenAddressHelper.ParseListenString("starttls://0.0.0.0:587\n[::1]:25, tls://10.0.0.1:465 bogus");
