@@ -141,7 +141,7 @@ namespace SelraNix.ML.QSS
 				else
 				{
 					this.m_mcx.logDebugInfo("Replacing " + strLegacyExchangeDN + "...Not Found.");
-					return strLegacyExchangeDN;
+					return (string.Format("[EX:{0}]", strLegacyExchangeDN));
 				}
 			}
 			catch (Exception exc)
@@ -584,6 +584,10 @@ namespace SelraNix.ML.QSS
 					strdsts = "";
 					foreach(string strDisplayName in strDisplayNames)
 					{
+						if (strDisplayName.Trim().Length == 0)
+						{
+							continue;
+						}
 						strdsts += "[X-DN:";
 						strdsts += strDisplayName;
 						strdsts += "];";
