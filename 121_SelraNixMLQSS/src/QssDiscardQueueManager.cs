@@ -147,6 +147,7 @@ namespace SelraNix.ML.QSS
                 m_mcx.logDebugError("QssDiscardQueueManager::queueDiscardPartRequest::Persisting QuarDiscardQueue record...EXCEPTION");
                 m_mcx.logDebugError("QssDiscardQueueManager::queueDiscardPartRequest::PartId=" + vPartId);
                 m_mcx.logDebugError("QssDiscardQueueManager::queueDiscardPartRequest::Persisting QuarDiscardQueue record..." + e.ToString());
+                return QSSRESULT.QSS_EFAIL;
             }  
 
             return QSSRESULT.QSS_OK;
@@ -197,7 +198,14 @@ namespace SelraNix.ML.QSS
 				QssMonitoredStream tmpStm = (QssMonitoredStream)inactiveStreams[i];
 				if (tmpStm.isClosed==false)
 				{
-					tmpStm.Close();
+					try
+					{
+						tmpStm.Close();
+					}
+					catch(Exception closeEx)
+					{
+						m_mcx.logDebugError("onGarbageCollectionInterval...Close EXCEPTION "+closeEx.ToString());
+					}
 				}
 			}
 			inactiveStreams.Clear();
@@ -248,12 +256,12 @@ namespace SelraNix.ML.QSS
 			try
 			{
 				m_itemsDal.doQuarDiscardItemMetaData(itemId);
+				m_mcx.logDebugInfo("Purging item / satellite records...ok");
 			}
 			catch(Exception e)
 			{
-				m_mcx.logDebugInfo("Purging item / satellite records...EXCEPTION "+e.ToString());				
+				m_mcx.logDebugError("Purging item / satellite records...EXCEPTION "+e.ToString());				
 			}
-			m_mcx.logDebugInfo("Purging item / satellite records...ok");
 		}
 		
 		public void doDiscardItem(string itemId)
@@ -283,7 +291,7 @@ namespace SelraNix.ML.QSS
 
 			try
 			{
-				if (QuarItemFileName.Trim()!="")
+				if (QuarItemFileName!=null && QuarItemFileName.Trim()!="")
 				{
 					if (File.Exists(QuarStoreItemFilePath)==true)
 					{
