@@ -25,7 +25,7 @@ namespace SelraNix.ML.QSS
 					if(m_ScanPlugInInfoTable == null)
 					{	
 						m_mcx.logDebugInfo("QssScanPlugInInfoManager::getScanPlugInInfoTable::Initializing ScanPlugInInfoTable...");
-						m_ScanPlugInInfoTable = new Hashtable();
+						Hashtable table = new Hashtable();
 				
 						IRuleDb     rulesetDb;
 						IRule       ruleset;
@@ -57,13 +57,14 @@ namespace SelraNix.ML.QSS
 
 							m_mcx.logDebugInfo("QssScanPlugInInfoManager::getScanPlugInInfoTable::ScanPlugIn/"+plugInId+"/"+plugInDisplayName+"/"+plugInThreatPriority);
 
-							m_ScanPlugInInfoTable.Add(plugInId, new ScanPlugInInfoEntry(plugInId,
+							table.Add(plugInId, new ScanPlugInInfoEntry(plugInId,
 								plugInDisplayName,
 								plugInThreatPriority,
                                 plugInParentId, plugInUseParentId, plugInUseParentDisplayName ));
 						}
 						
-						m_ScanPlugInInfoTable.Add(17, new ScanPlugInInfoEntry(17, "AVG AntiVirus", 1000, 13, false, true));
+						table.Add(17, new ScanPlugInInfoEntry(17, "AVG AntiVirus", 1000, 13, false, true));
+						m_ScanPlugInInfoTable = table;
 
 						m_mcx.logDebugInfo("QssScanPlugInInfoManager::getScanPlugInInfoTable::Initializing ScanPlugInInfoTable...ok");
 					}
