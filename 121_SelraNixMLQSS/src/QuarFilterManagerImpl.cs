@@ -292,6 +292,11 @@ namespace SelraNix.ML.QSS
                 this.m_mcx.logDebugError("QuarFilterManagerImpl::Init::FiltersDal EXCEPTION " + ex);
             }
 
+            if (this.m_dal == null)
+            {
+                return eRes;
+            }
+
             this.m_mcx.logDebugInfo("QuarFilterManagerImpl::Init::FiltersDal...ok");
 
             eRes = this.m_dal.initDalQuarFilters(data);
