@@ -172,7 +172,7 @@ namespace SelraNix.ML.QSS
 			SelraNix.ML.QSS.DAL.RawDataStream rdstream = null;
 			try
 			{
-				m_mcx.logDebugInfo(string.Format("ProcessItem: copying streams[{0}]...", itemProps[MEC.ItemSchema.PROPID_ItemRawDataFile].ToString()));
+				m_mcx.logDebugInfo(string.Format("ProcessItem: copying streams[{0}]...", Convert.ToString(itemProps[MEC.ItemSchema.PROPID_ItemRawDataFile])));
 				byte[] buffer = new byte[51200];
 				using (FileStream infs = new FileStream(fullFileName, FileMode.Open, FileAccess.Read))
 				{
@@ -187,6 +187,7 @@ namespace SelraNix.ML.QSS
 				QSSRESULT qr = addQuarItem(itemProps, quarStream, out strItemId);
 				if (QSSRESULT.SUCCESS != qr)
 				{
+					closeQuarStream(itemProps, quarStream, STMCLOSEOPT.ABORT);
 					return qr;
 				}
 				qssrstream = (SponsoredStream)quarStream;
@@ -216,12 +217,15 @@ namespace SelraNix.ML.QSS
 						rdstream.Dispose();
 					}
 						
+					quarStream = null;
+					qssrstream = null;
+					rdstream = null;
 					throw new ApplicationException("ProcessItem: failed to close quar stream");
 				}
 			}
 			catch (Exception ex)
 			{
-				closeQuarStream(itemProps, quarStream, STMCLOSEOPT.NORMAL);
+				closeQuarStream(itemProps, quarStream, STMCLOSEOPT.ABORT);
 				if (null != quarStream)
 				{
 					quarStream.Close();

@@ -28,7 +28,7 @@ namespace BackEnd.Tests.QuarantineStore
 
 		/// <summary>Quarantines a mail of FenroTia's item source (1) with a unique subject (and an attachment eicar.com
 		/// of this content); returns its id.</summary>
-		string Add(string sender, string subject, string threatReport = null, string attachment = null)
+		string Add(string sender, string subject, string threatReport = null, string attachment = null, bool named = true)
 		{
 			string file = Path.Combine(fx.Dir, Guid.NewGuid().ToString("N") + ".eml");
 			File.WriteAllText(file, "From: " + sender + "\r\nTo: bob@corp.com\r\nSubject: " + subject + "\r\n" + (attachment == null ? "\r\nbody of " + subject + "\r\n" :
@@ -41,7 +41,7 @@ namespace BackEnd.Tests.QuarantineStore
 			props[ItemSchema.PROPID_ItemSenderEmailAddress] = sender;
 			props[ItemSchema.PROPID_ItemAddrTo] = "SMTP:bob@corp.com;"; // the agents' form: each address with its type
 			props[ItemSchema.PROPID_ItemDeliveryTime] = DateTime.Now;
-			props[ItemSchema.PROPID_ItemRawDataFile] = file;
+			if (named) props[ItemSchema.PROPID_ItemRawDataFile] = file; // the store names its raw data itself
 			props[ItemSchema.PROPID_ItemThreatReport] = threatReport;
 			string id;
 			Assert.Equal(QSSRESULT.QSS_OK, store.getQuarInput().addQuarItem(props, file, out id));
@@ -98,6 +98,19 @@ namespace BackEnd.Tests.QuarantineStore
 			Stream body;
 			Assert.Equal(QSSRESULT.QSS_OK, items.getItemPartData(first, 0, out body));
 			Assert.Equal("body of " + tag + " one", new StreamReader(body).ReadToEnd().TrimEnd());
+		}
+
+		[Fact]
+		public void AnItemWithoutARawDataFileEntryIsAddedAndOneWithoutASourceLeavesNoRawData()
+		{
+			string tag = Tag(), id;
+			Add("hank@ext.com", tag + " unnamed", named: false);
+			Assert.Single(List(Filter(new QuarSimpleFilter("ItemSubject", FILTEROPERATORS.CONTAINS, tag))));
+			string file = Path.Combine(fx.Dir, tag + ".eml");
+			File.WriteAllText(file, "Subject: no source\r\n\r\nbody\r\n");
+			Hashtable props = new Hashtable { { ItemSchema.PROPID_ItemMultiPartType, (uint)ItemSchema.ItemMultiPartType.Uni } };
+			Assert.Equal(QSSRESULT.QSS_FAIL, store.getQuarInput().addQuarItem(props, file, out id));
+			Assert.False(File.Exists(fx.Dir + "QuarStoreFB/rawdata/" + id + ".eml"), id);
 		}
 
 		[Fact]
