@@ -7,7 +7,7 @@ namespace MailEssentials.Installer.Dependencies.Cfg
     {
         public void Save(string file, ProductDependencyFile metadata)
         {
-            using (FileStream fs = File.OpenWrite(file))
+            using (FileStream fs = File.Create(file))
             {
                 Save(fs, metadata);
             }
