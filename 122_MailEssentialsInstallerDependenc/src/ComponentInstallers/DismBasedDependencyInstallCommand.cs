@@ -39,6 +39,7 @@ namespace MailEssentials.Installer.Dependencies.ComponentInstallers
             var exitCode = installProcess.ExitCode;
 
             Log.Info("Dism [{0}] >> {1}", installProcess.StartInfo.Arguments, exitCode);
+            installProcess.Dispose();
 		    
             if (exitCode == 3010 || exitCode == 1641)
 			{
