@@ -43,7 +43,7 @@ namespace MailEssentials.Installer.Dependencies.ComponentInstallers
 			        StartInfo =
 			        {
 			            FileName = ocsetupPath,
-			            Arguments = subComponent + Arguments + "/quiet /norestart /passive",
+			            Arguments = subComponent + " " + Arguments + " /quiet /norestart /passive",
 			            UseShellExecute = false,
 			        }
 			    };
@@ -55,6 +55,12 @@ namespace MailEssentials.Installer.Dependencies.ComponentInstallers
                 exitCode = installProcess.ExitCode;
                 
                 Log.Info("Ocsetup [{0}] >> {1}", installProcess.StartInfo.Arguments, exitCode);
+
+                if (exitCode == 3010 || exitCode == 1641)
+                {
+                    RebootRequired = true;
+                    exitCode = 0;
+                }
             }
             
             if (exitCode == 3010 || exitCode == 1641)
