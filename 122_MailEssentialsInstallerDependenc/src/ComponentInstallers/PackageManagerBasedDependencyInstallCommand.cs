@@ -39,7 +39,7 @@ namespace MailEssentials.Installer.Dependencies.ComponentInstallers
                 StartInfo =
                 {
                     FileName = pkgMgrPath,
-                    Arguments = "/quiet /norestart /l:" + logFile + " /iu:" + Components + Arguments,
+                    Arguments = "/quiet /norestart /l:\"" + logFile + "\" /iu:" + Components + (String.IsNullOrEmpty(Arguments) ? "" : " " + Arguments),
                     UseShellExecute = false,
                 }
             };
