@@ -1,6 +1,7 @@
 using System.Xml.Serialization;
 using MailEssentials.Installer.Dependencies.Contracts;
 using MailEssentials.Utilities.Composition;
+using IContainer = MailEssentials.Utilities.Composition.IContainer;
 
 namespace MailEssentials.Installer.Dependencies
 {
