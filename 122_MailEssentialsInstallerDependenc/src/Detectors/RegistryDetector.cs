@@ -66,9 +66,12 @@ namespace MailEssentials.Installer.Dependencies.Detectors
                     foreach (RegistryValueCheck requirement in Values)
                     {
                         object value = registry.GetValue(Hive, Path, requirement.Name, View);
-                        return requirement.VerifyValue(value);
+                        if (!requirement.VerifyValue(value))
+                        {
+                            return false;
+                        }
                     }
-                    break;
+                    return Values.Count > 0;
 
                 case RegistryInstallRequirementMode.KeyPresent:
                     return registry.PathExists(Hive, Path, View);

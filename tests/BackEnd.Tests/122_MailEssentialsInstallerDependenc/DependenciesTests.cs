@@ -47,6 +47,10 @@ namespace BackEnd.Tests.InstallerDependencies
   <dependency id='NewerRuntime'><detection xsi:type='Registry' View='Registry64' Mode='CheckValue'><Conditions />
     <Values><RegistryValueCheck xsi:type='RegistryVersionGreaterThanOrEqualValueCheck' Name='Version' Value='5.0' /></Values>
     <Path>LocalMachine::" + Key + @"</Path></detection></dependency>
+  <dependency id='BothValues'><detection xsi:type='Registry' View='Registry64' Mode='CheckValue'><Conditions />
+    <Values><RegistryValueCheck xsi:type='RegistryVersionGreaterThanOrEqualValueCheck' Name='Version' Value='4.8' />
+      <RegistryValueCheck xsi:type='RegistryVersionGreaterThanOrEqualValueCheck' Name='Release' Value='1.0' /></Values>
+    <Path>LocalMachine::" + Key + @"</Path></detection></dependency>
   <dependency id='NoService'><detection xsi:type='Service' Name='NoSuchServiceHere'><Conditions /></detection></dependency>
   <dependency id='ExchangeOnly'><detection xsi:type='ExchangeFeature' Feature='Transport'>
     <Conditions><Condition xsi:type='ExchangeInstalled' Operand='And' /></Conditions></detection></dependency>
@@ -56,6 +60,7 @@ namespace BackEnd.Tests.InstallerDependencies
 			Run("/file \"" + file + "\"", out output);
 			Assert.Contains("Evaluating requirement [Runtime] ... present", output);
 			Assert.Contains("Evaluating requirement [NewerRuntime] ... notpresent [Installable: False]", output);
+			Assert.Contains("Evaluating requirement [BothValues] ... notpresent", output);
 			Assert.Contains("Evaluating requirement [NoService] ... notpresent", output);
 			Assert.Contains("Evaluating requirement [ExchangeOnly] ... skipped", output);
 
