@@ -30,6 +30,7 @@ namespace MailEssentials.Installer.Dependencies
             }
 
             bool all = true;
+            bool first = true;
             foreach (ConditionBase condition in EvaluationConditions)
             {
                 if (condition.Operand.HasFlag(EvaluationOperator.And))
@@ -45,6 +46,10 @@ namespace MailEssentials.Installer.Dependencies
                 }
                 else if (condition.Operand.HasFlag(EvaluationOperator.Or))
                 {
+                    if (first)
+                    {
+                        all = false;
+                    }
                     if (condition.Operand.HasFlag(EvaluationOperator.Not))
                     {
                         all |= !condition.RequirementMet(container);
@@ -54,6 +59,7 @@ namespace MailEssentials.Installer.Dependencies
                         all |= condition.RequirementMet(container);
                     }
                 }
+                first = false;
             }
 
             _evalConditionsResult = all;

@@ -54,6 +54,8 @@ namespace BackEnd.Tests.InstallerDependencies
   <dependency id='NoService'><detection xsi:type='Service' Name='NoSuchServiceHere'><Conditions /></detection></dependency>
   <dependency id='ExchangeOnly'><detection xsi:type='ExchangeFeature' Feature='Transport'>
     <Conditions><Condition xsi:type='ExchangeInstalled' Operand='And' /></Conditions></detection></dependency>
+  <dependency id='OrExchange'><detection xsi:type='Service' Name='NoSuchServiceHere'>
+    <Conditions><Condition xsi:type='ExchangeInstalled' Operand='Or' /></Conditions></detection></dependency>
 </productdependencies>");
 
 			string output;
@@ -63,6 +65,7 @@ namespace BackEnd.Tests.InstallerDependencies
 			Assert.Contains("Evaluating requirement [BothValues] ... notpresent", output);
 			Assert.Contains("Evaluating requirement [NoService] ... notpresent", output);
 			Assert.Contains("Evaluating requirement [ExchangeOnly] ... skipped", output);
+			Assert.Contains("Evaluating requirement [OrExchange] ... skipped", output);
 
 			// nothing missing can be installed: the install run succeeds
 			Assert.Equal(0, Run("/file \"" + file + "\" /install", out output));
