@@ -80,7 +80,7 @@ namespace MailEssentials.Installer.Dependencies
                         }
 
                         ids = args[i];
-                        if (ids[0] != '/')
+                        if (ids.Length == 0 || ids[0] != '/')
                         {
                             componentInstallList.AddRange(ids.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
                         }
