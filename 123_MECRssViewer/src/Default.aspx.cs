@@ -25,6 +25,7 @@ namespace MEC.RssViewer
             }
             catch (Exception ex)
             {System.Diagnostics.Trace.WriteLine("Error: Getting RSS Failed. " + ex, "Rss");
+             Response.StatusCode = 500;
             }
            
             Label1.Text = HttpUtility.HtmlEncode(s);
@@ -76,8 +77,12 @@ namespace MEC.RssViewer
 
 
             }
-            catch(Exception )
+            catch(Exception ex)
             {
+                if (!(ex is System.Threading.ThreadAbortException))
+                {
+                    System.Diagnostics.Trace.WriteLine("Error: Page load failed. " + ex, "Rss");
+                }
             }
         }
 
