@@ -13,6 +13,7 @@ namespace MEC.RssViewer
 {
     public class Global : System.Web.HttpApplication
     {
+        private static readonly object remotingConfigLock = new object();
 
         protected void Application_Start(object sender, EventArgs e)
         {
@@ -31,9 +32,12 @@ namespace MEC.RssViewer
 
         protected void Application_AuthenticateRequest(object sender, EventArgs e)
         {   //Set up remoting
-            if (System.Runtime.Remoting.RemotingConfiguration.GetRegisteredWellKnownClientTypes().Length == 0)
+            lock (remotingConfigLock)
             {
-                System.Runtime.Remoting.RemotingConfiguration.Configure(Server.MapPath("~/web.config"), false);
+                if (System.Runtime.Remoting.RemotingConfiguration.GetRegisteredWellKnownClientTypes().Length == 0)
+                {
+                    System.Runtime.Remoting.RemotingConfiguration.Configure(Server.MapPath("~/web.config"), false);
+                }
             }
             //Get the users permissions, put them in a generic Identity with the users data, store in User property
             System.Diagnostics.Trace.WriteLine("Getting Permissions for: " + ((HttpApplication)sender).Request.FilePath, "Rss");
@@ -52,6 +56,8 @@ namespace MEC.RssViewer
             string[] censidarray;
 
             UserManagement um = LoadUserManagment();
+            if (um == null)
+                return;
             if (um.UsingActiveDirectory)
             {
                 List<MEC.Configuration.Base.User> SareaAD = um.UserList.FindAll(grp => grp.IsGroup);
