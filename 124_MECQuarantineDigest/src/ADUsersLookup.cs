@@ -73,7 +73,8 @@ namespace MEC.QuarantineDigest
                             using (DirectorySearcher searcher = new DirectorySearcher(entry, searchFilter, this.m_saPropsToLoad))
                             {
                                 searcher.PageSize = 0x3e8;
-                                foreach (SearchResult result in searcher.FindAll())
+                                using (SearchResultCollection results = searcher.FindAll())
+                                foreach (SearchResult result in results)
                                 {
                                     string email;
                                     item = "";
@@ -203,7 +204,8 @@ namespace MEC.QuarantineDigest
                         using (DirectorySearcher searcher = new DirectorySearcher(entry, LDAP_FILTER_ALL, this.m_saPropsToLoad))
                         {
                             searcher.PageSize = 0x3e8;
-                            foreach (SearchResult result in searcher.FindAll())
+                            using (SearchResultCollection results = searcher.FindAll())
+                            foreach (SearchResult result in results)
                             {
                                 string key = "";
                                 string proxyEmail = "";
