@@ -360,8 +360,8 @@ namespace MEC.QuarantineDigest
 				{
 					Trace.WriteLine("Discarding sending of notification...", CATEGORY);
 				}
-				m_config.SetLastSentQuarDigest(dtTo);
 			}
+			m_config.SetLastSentQuarDigest(dtTo);
 		}
 		catch (Exception exc)
 		{
@@ -632,6 +632,8 @@ namespace MEC.QuarantineDigest
 			Filter fUser = new Filter("itemuser", sUserId, sUserId);
 			Filter fTime = new Filter("itemdtrec", dtFrom.ToString(), dtTo.ToString());
 			IQuarSnapshot snpQuar = m_quar.GetQuarSnapshot(1000);
+			try
+			{
 			snpQuar.Generate(fTime, fUser);
 
 			ArrayList alUserItems = null;
@@ -651,15 +653,18 @@ namespace MEC.QuarantineDigest
 				Trace.WriteLine("No items found", CATEGORY);
 			}
 			
-			IDisposable IDispObject = snpQuar as IDisposable;
-			IDispObject.Dispose();
-
 			return alUserItems;
+			}
+			finally
+			{
+				IDisposable IDispObject = snpQuar as IDisposable;
+				IDispObject.Dispose();
+			}
 		}
 		catch (Exception exc)
 		{
 			Trace.WriteLine("ERROR: [GetQuarantineItemsForRecipient] " + exc, CATEGORY);
-			return null;
+			throw;
 		}
 	}
 
