@@ -162,6 +162,10 @@ namespace MEC.QuarantineDigest
                                     lastWasDot = false;
                                 }
                             }
+                            else if (state == EXTRACT_STATE.ES_POSSIBLEEMAILADDRESS)
+                            {
+                                hasSpace = true;
+                            }
                             else
                             {
                                 invalid = true;
