@@ -48,7 +48,8 @@ namespace MEC.QuarantineDigest
 		
 		public string GetInstalledLanguage()
 		{
-			return regKey.OpenSubKey("Config").GetValue("language").ToString();
+			using (RegistryKey c = regKey.OpenSubKey("Config"))
+				return c.GetValue("language").ToString();
 		}
 	}
 }
