@@ -70,7 +70,7 @@ namespace MEC
 
             try
             {
-                value = (T)Convert.ChangeType(propertyValue, typeof(T));
+                value = (T)Convert.ChangeType(propertyValue, typeof(T).IsEnum ? Enum.GetUnderlyingType(typeof(T)) : typeof(T));
                 return true;
             }
             catch
