@@ -120,6 +120,7 @@ namespace MailEssentials.Dkim
                     _log.Error(errorMessage);
                     throw new DkimKeyLoadException(errorMessage);
                 }
+                rsaKey.Dispose();
 
                 // Create DkimSigner with default settings
                 DkimSigner dkimSigner = new DkimSigner(
@@ -331,7 +332,12 @@ namespace MailEssentials.Dkim
                 {
                     var foundMessage = $"Found certificate with thumbprint {thumbprint} in {storeLocation} store";
                     _log.Info(foundMessage);
-                    return new X509Certificate2(certificates[0]);
+                    var result = new X509Certificate2(certificates[0]);
+                    foreach (var found in certificates)
+                    {
+                        found.Dispose();
+                    }
+                    return result;
                 }
 
                 var notFoundMessage = $"Certificate with thumbprint {thumbprint} not found in {storeLocation} store";
