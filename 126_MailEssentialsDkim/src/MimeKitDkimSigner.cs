@@ -100,7 +100,7 @@ namespace MailEssentials.Dkim
             MimeMessage mimeMessage;
             DkimSigner dKimSigner;
             message = "";
-            _log.Info($"Message from domain {options.Domain}");
+            _log.Info($"Message from domain {options?.Domain ?? "null"}");
             // Parameter validation
             if (messageStream == null)
                 throw new ArgumentNullException(nameof(messageStream));
