@@ -1212,6 +1212,7 @@ namespace LANDETRO.MailEssentials.RestApi
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                     result["EmailBlocklist"] = emailCollection;
                 }
@@ -1670,7 +1671,7 @@ namespace LANDETRO.MailEssentials.RestApi
                 case "smtp from": return 3;
                 case "to": return 4;
                 case "from": return 5;
-                default: throw new ArgumentException("Invalid email type string");
+                default: return -1;
             }
         }
 
@@ -1777,8 +1778,8 @@ namespace LANDETRO.MailEssentials.RestApi
                             extensions.Add(fileTypes.GetValue("ATTACHEX", i).ToString());
                         }
                         model.FileTypes = string.Join(";", extensions);
-                        fileTypes.Close();
                     }
+                    if (fileTypes != null) fileTypes.Close();
 
                     if (Convert.ToBoolean(rule.GetValue("CHKATTACHSIZE")))
                     {
@@ -1984,6 +1985,12 @@ namespace LANDETRO.MailEssentials.RestApi
                 var remoteObject = (IRemotingHelper)remoteActivator.GetObject(typeof(IRemotingHelper));
                 var greylistInfo = remoteObject.GetGreylistInfo();
 
+                if (model.BlockPeriod.HasValue && model.BlockPeriod.Value <= 0) return BadRequest("Invalid BlockPeriod value");
+                if (model.PassPeriod.HasValue && model.PassPeriod.Value <= 0) return BadRequest("Invalid PassPeriod value");
+                if (model.AuthMaintPeriod.HasValue && model.AuthMaintPeriod.Value <= 0) return BadRequest("Invalid AuthMaintPeriod value");
+                if (model.TempMaintInterval.HasValue && model.TempMaintInterval.Value <= 0) return BadRequest("Invalid TempMaintInterval value");
+                if (model.AuthMaintInterval.HasValue && model.AuthMaintInterval.Value <= 0) return BadRequest("Invalid AuthMaintInterval value");
+
                 if (model.IsEnabled.HasValue)
                 {
                     greylistInfo.IsEnabled = model.IsEnabled.Value;
@@ -2056,11 +2063,16 @@ namespace LANDETRO.MailEssentials.RestApi
 
                 if (model.EmailExclusions != null)
                 {
+                    var currentDomainExclusions = greylistInfo.EmailExclusions.Where(e => IsDomainPattern(e.Exclusion)).ToList();
                     greylistInfo.EmailExclusions = model.EmailExclusions;
+                    if (model.DomainExclusions == null)
+                        greylistInfo.EmailExclusions.AddRange(currentDomainExclusions);
                 }
 
                 if (model.DomainExclusions != null)
                 {
+                    if (model.EmailExclusions == null)
+                        greylistInfo.EmailExclusions.RemoveAll(e => IsDomainPattern(e.Exclusion));
                     // Combine domain exclusions with email exclusions for saving
                     greylistInfo.EmailExclusions.AddRange(model.DomainExclusions);
                 }
@@ -2273,6 +2285,7 @@ namespace LANDETRO.MailEssentials.RestApi
 
                         if (fullExactMatch != null)
                         {
+                            remoteObject.SetWhitelistInfo(whitelistInfo);
                             return Ok();
                         }
 
@@ -2284,6 +2297,7 @@ namespace LANDETRO.MailEssentials.RestApi
                         {
                             partialMatch.Description = description;
                             handler.AddOrUpdate(new List<MEC.Configuration.Base.ControlLists.GlobalWhitelist> { partialMatch });
+                            remoteObject.SetWhitelistInfo(whitelistInfo);
                             return Ok();
                         }
 
@@ -2679,6 +2693,7 @@ namespace LANDETRO.MailEssentials.RestApi
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -2751,6 +2766,7 @@ namespace LANDETRO.MailEssentials.RestApi
             }
             catch (Exception)
             {
+                throw;
             }
         }
         private int CalculateActionsFlagFromProperties(GenericActionsObj actions)

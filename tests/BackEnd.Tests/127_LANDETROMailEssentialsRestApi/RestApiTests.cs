@@ -81,7 +81,7 @@ namespace BackEnd.Tests.RestApi
 			Assert.Contains("*@bad2.example", list);
 			// a type the controller does not know
 			WebException bad = Assert.Throws<WebException>(() => Send("POST", "blocklist", "{\"EmailBlocklist\":{\"Entry\":\"x@y.example\",\"Type\":\"cc\",\"Description\":\"\"}}"));
-			Assert.Equal(HttpStatusCode.InternalServerError, ((HttpWebResponse)bad.Response).StatusCode);
+			Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)bad.Response).StatusCode);
 
 			IRemotingHelper helper = backEnd.Get<IRemotingHelper>("RemotingHelper");
 			// one filter's actions and a greylist exclusion
@@ -109,6 +109,10 @@ namespace BackEnd.Tests.RestApi
 			Assert.Contains("\"blockPeriod\": 20,", Send("GET", "greylist"));
 			WebException bad = Assert.Throws<WebException>(() => Send("POST", "greylist/update", "{\"BlockPeriod\":-5}"));
 			Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)bad.Response).StatusCode);
+			// a refused request keeps the period it also carried unsaved
+			bad = Assert.Throws<WebException>(() => Send("POST", "greylist/update", "{\"BlockPeriod\":30,\"PassPeriod\":0}"));
+			Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)bad.Response).StatusCode);
+			Assert.Contains("\"blockPeriod\": 20,", Send("GET", "greylist"));
 			Send("POST", "greylist/update", "{\"UseIpWhitelist\":true,\"BlockPeriod\":10}");
 		}
 
