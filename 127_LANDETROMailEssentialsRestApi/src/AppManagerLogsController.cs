@@ -247,7 +247,7 @@ namespace LANDETRO.MailEssentials.RestApi
                 }
                 else if (startLine >= totalItems)
                 {
-                    startLine = Math.Max(0, totalItems - 1);
+                    startLine = totalItems;
                 }
 
                 // Calculate pagination parameters
@@ -596,6 +596,12 @@ namespace LANDETRO.MailEssentials.RestApi
                     {
                         // Last check - maybe the file exists but is empty (which is what we want)
                         long finalSize = new FileInfo(fullPath).Length;
+
+                        // Restart the service if it was stopped and was running
+                        if (serviceStopped && serviceWasRunning)
+                        {
+                            LogServiceManager.StartService(associatedService, 30);
+                        }
                         if (finalSize == 0)
                         {
                             return Ok(new { Message = $"Debug log file '{filename}' cleared successfully." });
@@ -616,6 +622,12 @@ namespace LANDETRO.MailEssentials.RestApi
 
                         // As a fallback, check if at least size changed slightly
                         return Ok(new { Message = $"Debug log file '{filename}' was processed, but may have been written to by a service." });
+                    }
+
+                    // Restart the service if it was stopped and was running
+                    if (serviceStopped && serviceWasRunning)
+                    {
+                        LogServiceManager.StartService(associatedService, 30);
                     }
 
                     // If all methods failed, return a conflict with detailed information
@@ -1662,12 +1674,13 @@ namespace LANDETRO.MailEssentials.RestApi
                 };
 
                 // Store the file data with a unique key based on filename
-                _downloadFiles.AddOrUpdate(fileName, fileData, (key, oldValue) => fileData);
+                string downloadKey = $"{Guid.NewGuid():N}_{fileName}";
+                _downloadFiles.AddOrUpdate(downloadKey, fileData, (key, oldValue) => fileData);
 
                 // Return the download URL and file info
                 return Ok(new
                 {
-                    DownloadUrl = $"/logs/download/{fileName}",
+                    DownloadUrl = $"/logs/download/{downloadKey}",
                     Name = fileName,
                     Size = fileBytes.Length
                 });
@@ -1913,8 +1926,7 @@ namespace LANDETRO.MailEssentials.RestApi
 
                 // Paginate the results
                 var viewport = searchState.Results
-                    .Skip(countLines > 0 ? countLines : 0)
-                    .Take(100)
+                    .Take(countLines > 0 ? countLines : 100)
                     .Select(log => new LogViewportResult.LogViewportItem(log))
                     .ToList();
 
@@ -2061,7 +2073,7 @@ namespace LANDETRO.MailEssentials.RestApi
                     }
 
                     // Apply pagination
-                    int skip = searchParams.FromLine >= 0 ? searchParams.FromLine : 0;
+                    int skip = searchParams.FromLine > 0 ? searchParams.FromLine - 1 : 0;
                     int take = resultCountLines > 0 ? resultCountLines : 100;
 
                     var pagedResults = filteredLines
@@ -2339,7 +2351,16 @@ namespace LANDETRO.MailEssentials.RestApi
             var fileInfo = new FileInfo(logInfo.LogPath);
 
             // Read all lines then filter by date
-            var allLines = File.ReadAllLines(logInfo.LogPath);
+            var allLines = new List<string>();
+            using (var fs = new FileStream(logInfo.LogPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var reader = new StreamReader(fs))
+            {
+                string readLine;
+                while ((readLine = reader.ReadLine()) != null)
+                {
+                    allLines.Add(readLine);
+                }
+            }
 
             // Filter lines by date if needed
             string[] pagedLines;
@@ -2659,7 +2680,7 @@ namespace LANDETRO.MailEssentials.RestApi
                         success = true;
                         break;
                     }
-                    catch (IOException) when (retry < maxRetries - 1)
+                    catch (IOException)
                     {
                         // Wait then retry on IO errors
                         Thread.Sleep(retryDelay);
@@ -2766,7 +2787,7 @@ namespace LANDETRO.MailEssentials.RestApi
                                     success = true;
                                     break; // Break on success
                                 }
-                                catch (IOException) when (retry < maxRetries - 1)
+                                catch (IOException)
                                 {
                                     // Retry after delay
                                     Thread.Sleep(retryDelay);
