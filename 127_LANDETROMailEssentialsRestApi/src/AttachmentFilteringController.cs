@@ -1086,9 +1086,9 @@ namespace LANDETRO.MailEssentials.RestApi
                         // Empty display name means user not found
                         return false;
                     }
-                    catch (Exception)
+                    catch (UserNotFoundException)
                     {
-                        // If ResolveUser throws an exception, the user doesn't exist
+                        // ResolveUser throws this when the user doesn't exist; other lookup errors reach the caller
                         return false;
                     }
                 }
@@ -1108,7 +1108,7 @@ namespace LANDETRO.MailEssentials.RestApi
             }
             catch (Exception)
             {
-                return false;
+                throw;
             }
         }
 
