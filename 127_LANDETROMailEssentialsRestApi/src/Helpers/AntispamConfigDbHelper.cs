@@ -83,6 +83,7 @@ namespace LANDETRO.MailEssentials.RestApi.Helpers
             }
             catch (Exception)
             {
+                throw;
             }
 
             return new GreylistSettings
