@@ -12,8 +12,7 @@
 # Mono's registry tells value names by case, Windows' does not: the suite's path is written as both names that readers use.
 # The user mode (EmailSecurity\Config\usermode): the installer's USERMODE 2 on a machine outside a domain, ADO (local users in userlist.mdb).
 # The MiddleMan queue of the older QAS coordinator (005), which names no queue itself: <usekey>\MiddleMan.
-# The anti-spam settings key <usekey>\antispam\Config, where the REST API (127) keeps the grey listing periods (it writes
-# only into a key that is there).
+# The anti-spam settings key <usekey>\antispam\Config, where the REST API (127) keeps the grey listing periods.
 # The admin site's address (<usekey>\WEBAddress), which the quarantine actions (026, 094) give quarantined items for
 # their links when the quarantine settings name no address.
 # The same address under suitekey (WebAddress): the multi-server page offers this machine by its host name as the quarantine host.

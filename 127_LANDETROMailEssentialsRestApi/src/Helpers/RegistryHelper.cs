@@ -21,7 +21,7 @@ namespace LANDETRO.MailEssentials.RestApi.Helpers
                         object regValue = key.GetValue(valueName);
                         if (regValue != null)
                         {
-                            value = Convert.ToUInt32(regValue);
+                            value = regValue is int ? unchecked((uint)(int)regValue) : Convert.ToUInt32(regValue);
                             return true;
                         }
                     }
@@ -69,16 +69,17 @@ namespace LANDETRO.MailEssentials.RestApi.Helpers
             try
             {
                 using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, view))
-                using (RegistryKey key = baseKey.OpenSubKey(keyPath, true))
+                using (RegistryKey key = baseKey.CreateSubKey(keyPath))
                 {
                     if (key != null)
                     {
-                        key.SetValue(valueName, value, RegistryValueKind.DWord);
+                        key.SetValue(valueName, unchecked((int)value), RegistryValueKind.DWord);
                     }
                 }
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -90,7 +91,7 @@ namespace LANDETRO.MailEssentials.RestApi.Helpers
             try
             {
                 using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, view))
-                using (RegistryKey key = baseKey.OpenSubKey(keyPath, true))
+                using (RegistryKey key = baseKey.CreateSubKey(keyPath))
                 {
                     if (key != null)
                     {
@@ -100,6 +101,7 @@ namespace LANDETRO.MailEssentials.RestApi.Helpers
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
