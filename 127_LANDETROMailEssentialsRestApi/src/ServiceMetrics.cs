@@ -101,6 +101,16 @@ namespace LANDETRO.MailEssentials.RestApi
                         service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
                     }
 
+                    service.Refresh();
+                    if (service.Status != ServiceControllerStatus.Running)
+                    {
+                        return new ServiceOperationResult
+                        {
+                            Success = false,
+                            Message = $"Failed to restart service '{serviceName}': service is {service.Status}"
+                        };
+                    }
+
                     return new ServiceOperationResult
                     {
                         Success = true,
