@@ -376,7 +376,7 @@ namespace LANDETRO.Common.Web.FEViews
 		#region Core Generation Method
 		private string getSubmitCode()
 		{
-			if ((bool) this.getViewState("leftClickEvent"))
+			if (this.getViewState("leftClickEvent") == null || (bool) this.getViewState("leftClickEvent"))
 			{
 				return "theform.submit();";
 			}
@@ -477,7 +477,7 @@ namespace LANDETRO.Common.Web.FEViews
 							"if (controlName == \"control\")\r" +
 							"  itemOverStyleArray = control_itemOverStyleArray;\r" +
 							"else\r" +
-							"  itemOverStyleArray = control2_itemOverStyleArray;\r" +
+							"  itemOverStyleArray = window[controlName + \"_itemOverStyleArray\"];\r" +
 								"if (conShow == 0) \r"+
 								"{\r"+
 								"var btn = document.getElementById(\"" + this.ID + "_rowChoice\");\r"+
@@ -517,8 +517,8 @@ namespace LANDETRO.Common.Web.FEViews
 							"}\r" +
 							"else\r" +
 							"{\r" +
-							"  itemStyleArray = control2_itemStyleArray;\r" +
-							"  itemSelectedStyleArray = control2_itemSelectedStyleArray;\r" +
+							"  itemStyleArray = window[controlName + \"_itemStyleArray\"];\r" +
+							"  itemSelectedStyleArray = window[controlName + \"_itemSelectedStyleArray\"];\r" +
 							"}\r" +
 							"var tdis = this.getElementsByTagName(\"td\");\r" +
 							"var inputs = this.getElementsByTagName(\"input\");\r"+
@@ -660,7 +660,7 @@ namespace LANDETRO.Common.Web.FEViews
 						"}\r";
 
 					//onload
-					if (!(bool)getViewState("clearSelections"))
+					if (getViewState("clearSelections") != null && !(bool)getViewState("clearSelections"))
 					{
 						startScript = startScript +
 
@@ -746,8 +746,8 @@ namespace LANDETRO.Common.Web.FEViews
 						"}\r" +
 						"else\r" +
 						"{\r" +
-						"  itemStyleArray = control2_itemStyleArray;\r" +
-						"  itemSelectedStyleArray = control2_itemSelectedStyleArray;\r" +
+						"  itemStyleArray = window[controlName + \"_itemStyleArray\"];\r" +
+						"  itemSelectedStyleArray = window[controlName + \"_itemSelectedStyleArray\"];\r" +
 						"}\r" +
 						"if (conShow == 0) \r"+
 						"{\r"+
@@ -877,6 +877,9 @@ namespace LANDETRO.Common.Web.FEViews
 
 						"function onLoad()\r"+
 						"{\r"+
+						"itemStyleArray = " + this.ID + "_itemStyleArray;\r" +
+						"itemOverStyleArray = " + this.ID + "_itemOverStyleArray;\r" +
+						"itemSelectedStyleArray = " + this.ID + "_itemSelectedStyleArray;\r" +
 						"if (document.getElementById(\"" + this.ID + "\") != null)\r"+
 						"{\r" +
 						"var table = document.getElementById(\"" + this.ID + "\");\r"+
@@ -983,7 +986,7 @@ namespace LANDETRO.Common.Web.FEViews
 			{
 				string onLoadScript = "";
 				onLoadScript = "<script language=\"javascript\">\r";
-				onLoadScript = onLoadScript + "onLoad(\"" + this.ID + "\"," + this.ID + "_itemStyleArray," + this.ID + "_itemSelectedStyleArray);" + "var selectAllItemsBox;" + "if (document.getElementById(getSelectAllBoxesName(\"" + this.ID + "\")) != null)\r" + "{selectAllItemsBox=document.getElementById(getSelectAllBoxesName(\"" + this.ID + "\")); selectAllItemsBox.onclick= selectAll;}";
+				onLoadScript = onLoadScript + "onLoad(\"" + this.ID + "\"," + this.ID + "_itemStyleArray," + this.ID + "_itemSelectedStyleArray);" + "var selectAllItemsBox;" + "if (typeof getSelectAllBoxesName == \"function\" && document.getElementById(getSelectAllBoxesName(\"" + this.ID + "\")) != null)\r" + "{selectAllItemsBox=document.getElementById(getSelectAllBoxesName(\"" + this.ID + "\")); selectAllItemsBox.onclick= selectAll;}";
 				onLoadScript = onLoadScript + "</script>";
 			
 				//Register startup script
@@ -1092,7 +1095,7 @@ namespace LANDETRO.Common.Web.FEViews
 					if (tempItemList[checkRes].ToString().Length > 0){
 						itemStyleArray[a] = tempItemList[checkRes].ToString();
 					}
-					else if((System.Math.IEEERemainder((double) a,2) == (double) 0) && (this.AlternatingItemStyle.CssClass.Length > 0))
+					else if((System.Math.IEEERemainder((double) a,2) != (double) 0) && (this.AlternatingItemStyle.CssClass.Length > 0))
 					{
 						itemStyleArray[a] = this.AlternatingItemStyle.CssClass;
 					}
@@ -1118,7 +1121,7 @@ namespace LANDETRO.Common.Web.FEViews
 				}
 				else
 				{
-					if((System.Math.IEEERemainder((double) a,2) == (double) 0) && (this.AlternatingItemStyle.CssClass.Length > 0))
+					if((System.Math.IEEERemainder((double) a,2) != (double) 0) && (this.AlternatingItemStyle.CssClass.Length > 0))
 					{
 						itemStyleArray[a] = this.AlternatingItemStyle.CssClass;
 					}
@@ -1255,6 +1258,8 @@ namespace LANDETRO.Common.Web.FEViews
 			{
 				this.Controls.Clear();
 				numTableItems = 0;
+				menString = "";
+				arrayString = "";
 			}
 			
 			dataBound = true;
@@ -1350,18 +1355,18 @@ namespace LANDETRO.Common.Web.FEViews
 				OnContextClick(System.EventArgs.Empty);
 			}
 			
-			if (this.Page.IsPostBack && !dataBound)
-			{
-				initRowStylesArray();
-				generateScript();
-				generatePaging();
-			}
 		}
 		#endregion
 		
 		#region Get Events
 		private void ItemListView3_PreRender(object sender, EventArgs e)
 		{
+			if (this.Page.IsPostBack && !dataBound)
+			{
+				initRowStylesArray();
+				generateScript();
+				generatePaging();
+			}
 		}
 
 		/// <summary>
@@ -1461,7 +1466,7 @@ namespace LANDETRO.Common.Web.FEViews
 							this.itemCommand = this.loadString.Substring(this.loadString.LastIndexOf("ctl") + 3);
 						}
 
-						if ((this.loadString.IndexOf(this.ID) != -1) && (this.loadString.IndexOf(this.ID + ":cm") != -1))
+						if ((this.loadString.IndexOf(this.ID) != -1) && ((this.loadString.IndexOf(this.ID + ":cm") != -1) || (this.loadString.IndexOf(this.ID + "$cm") != -1)))
 						{
 							//retrieve the command number and the no of the command clicked.
 							this.contextCommand = values1[0];
@@ -1481,7 +1486,7 @@ namespace LANDETRO.Common.Web.FEViews
 		{
 			if (this.EnableViewState == true)
 			{
-				if (!this.Columns[0].SortExpression.Equals("no^_sort"))
+				if (this.Columns.Count == 0 || !this.Columns[0].SortExpression.Equals("no^_sort"))
 					createStandardColumn();
 			}
 			else
