@@ -220,6 +220,7 @@ namespace productInfo
 						quitWhile = true;
 					}
 				}
+				p.Close();
 			}
 			catch(Exception ex)
 			{
