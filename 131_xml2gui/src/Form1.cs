@@ -146,7 +146,14 @@ namespace xml2gui
 					EntityHandling = EntityHandling.ExpandEntities
 				};
 				XmlDocument xmlDocument = new XmlDocument();
-				xmlDocument.Load(reader);
+				try
+				{
+					xmlDocument.Load(reader);
+				}
+				finally
+				{
+					reader.Close();
+				}
 				this.numPages = 0;
 				XmlNodeList xmlNodeList = xmlDocument.SelectNodes("//page");
 				foreach (XmlNode xmlNode in xmlNodeList)
@@ -349,11 +356,11 @@ namespace xml2gui
 					}
 					this.myTab.TabPages.Add(tabPage);
 				}
-				// With only one page, both navigation buttons are disabled.
+				// With only one page, the Back button is disabled. Next stays enabled so the page can be submitted.
 				bool singlePage = this.numPages == 1;
 				if (singlePage)
 				{
-					this.nextButton.Enabled = false;
+					this.nextButton.Enabled = true;
 					this.prevButton.Enabled = false;
 				}
 			}
@@ -504,12 +511,18 @@ namespace xml2gui
 
 		private void myTab_selectedIndexChanged(object sender, EventArgs e)
 		{
-			// A forward move here usually comes from the user clicking a tab directly. Only the
-			// page being left is checked.
+			// A forward move here usually comes from the user clicking a tab directly. The page
+			// being left and every page skipped over are checked.
 			bool movingForward = this.selectedIndex < this.myTab.SelectedIndex;
 			if (movingForward)
 			{
+				int targetIndex = this.myTab.SelectedIndex;
 				bool contentsValid = this.checkPaneContents();
+				while (contentsValid && this.selectedIndex < targetIndex - 1)
+				{
+					this.selectedIndex++;
+					contentsValid = this.checkPaneContents();
+				}
 				if (contentsValid)
 				{
 					this.selectedIndex = this.myTab.SelectedIndex;

@@ -74,6 +74,20 @@ namespace BackEnd.Tests.Xml2Gui
 		}
 
 		[Fact]
+		public void OnePageWizardIsSubmittedByNext()
+		{
+			int hr;
+			var wizard = Load(Pages.Substring(0, Pages.IndexOf("</page>") + 7) + "</wizard>", out hr);
+			bool ready = false;
+			wizard.ProcessReady += (s, e) => ready = true;
+			wizard.myTab.TabPages[0].Controls.Find("summary", false).OfType<TextBox>().Single().Text = "Mail stuck";
+			wizard.nextButton.PerformClick();
+
+			Assert.True(ready);
+			Assert.StartsWith("Problem\r\n\r\nsummary\r\nMail stuck\r\n", File.ReadAllText(Path.Combine(root, "support", "answers.txt")));
+		}
+
+		[Fact]
 		public void BrokenPageOrMissingFileFailsTheLoad()
 		{
 			int hr;
