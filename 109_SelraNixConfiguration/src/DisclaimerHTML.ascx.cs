@@ -152,7 +152,7 @@ namespace SelraNix.Configuration
 		{
             if (FuHTML.HasFile)
             {
-                if (FuHTML.FileName.EndsWith(".html"))
+                if (FuHTML.FileName.EndsWith(".html", StringComparison.OrdinalIgnoreCase))
                 {
                     try
                     {
