@@ -46,7 +46,7 @@ namespace SelraNix.Configuration
 
         protected void btnUpload_Click(object sender, EventArgs e)
         {
-            if (fuImport.HasFile && fuImport.FileName.EndsWith(".txt"))
+            if (fuImport.HasFile && fuImport.FileName.EndsWith(".txt", StringComparison.OrdinalIgnoreCase))
             {
                 using (StreamReader tr = new StreamReader(fuImport.PostedFile.InputStream))
                 {
