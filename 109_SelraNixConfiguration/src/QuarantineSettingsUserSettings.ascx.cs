@@ -269,7 +269,7 @@ namespace SelraNix.Configuration
                     }
 
                     int Count = 0;
-                    if (FuEmailImport.FileName.EndsWith(".xml"))
+                    if (FuEmailImport.FileName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
                     {
                         XmlDocument doc = new XmlDocument();
                         doc.XmlResolver = null;
@@ -298,7 +298,7 @@ namespace SelraNix.Configuration
                                 }
                         }
                     }
-                    else if (FuEmailImport.FileName.EndsWith(".txt"))
+                    else if (FuEmailImport.FileName.EndsWith(".txt", StringComparison.OrdinalIgnoreCase))
                     {
                         using (StreamReader sr = new StreamReader(FuEmailImport.PostedFile.InputStream))
                         {
