@@ -54,21 +54,21 @@ function checkInput()
 		valuebox.value = trm(valuebox.value);
 		if (isNaN(valuebox.value) || valuebox.value == """")
 		{
-			alert('" + StringsProvider1.GetString("/DeqOptions2_ascx.js:OnlyWholePosNum") + @"');
+			alert('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("/DeqOptions2_ascx.js:OnlyWholePosNum")) + @"');
 			return false;
 		}
 		else
 		{
 			if ((valuebox.value.indexOf(""."")!=-1) || (valuebox.value<0))
 			{
-				alert('" + StringsProvider1.GetString("/DeqOptions2_ascx.js:OnlyWholePosNum") + @"');
+				alert('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("/DeqOptions2_ascx.js:OnlyWholePosNum")) + @"');
 				return false;
 			}
 			else
 			{
 				if (deqrule.value==4 && valuebox.value>2047)
 				{
-					alert('" + StringsProvider1.GetString("/DeqOptions2_ascx.js:CannotBeLarger") + @"');
+					alert('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("/DeqOptions2_ascx.js:CannotBeLarger")) + @"');
 					return false;	
 				}
 				else
