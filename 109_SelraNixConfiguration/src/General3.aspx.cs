@@ -669,7 +669,7 @@ namespace SelraNix.Configuration
             "{  \r" +
             " if (buttonIndex == '0')\r" +
             " {\r" +
-            "           if (confirm('" + StringsProvider1.GetString("/general_aspx.jsAllItemsWillBeApproved") + "')) \r" +
+            "           if (confirm('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("/general_aspx.jsAllItemsWillBeApproved")) + "')) \r" +
             "           {return true;} \r" +
             "           else \r" +
             "           {return false;}\r" +
@@ -681,14 +681,14 @@ namespace SelraNix.Configuration
             "\t\t{\r" +
             "\t\t\tif (buttonIndex == '1')\r" +
             "\t\t\t{\r" +
-            "\t\t\t\tif (confirm('" + StringsProvider1.GetString("/general_aspx.jsRestartingSMTPServer") + "')) \r" +
+            "\t\t\t\tif (confirm('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("/general_aspx.jsRestartingSMTPServer")) + "')) \r" +
             "\t\t\t\t\t{return true;} \r" +
             "\t\t\t\telse \r" +
             "\t\t\t\t\t{return false;}\r" +
             "\t\t\t}\r" +
             "\t\t}\r" +
             "\t\telse\t\t{\r" +
-            "\t\t\talert('" + StringsProvider1.GetString("/general_aspx.jsAlertIssAdminService") + "');\r" +
+            "\t\t\talert('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("/general_aspx.jsAlertIssAdminService")) + "');\r" +
             "\t\t\treturn true;\t\t}\r" +
             "\t}\r" +
             "\telse\t{\r" +
