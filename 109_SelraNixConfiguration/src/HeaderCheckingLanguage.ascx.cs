@@ -69,7 +69,7 @@ function isAnyLanguageChecked()
             i++;
         }
     }
-    alert('" + StringsProvider1.GetString("/HeaderCheckingLanguage_ascx.ChooseLanguageMessage") + @"');   
+    alert('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("/HeaderCheckingLanguage_ascx.ChooseLanguageMessage")) + @"');   
     return false;
 }
 </script>";
