@@ -153,7 +153,7 @@ namespace SelraNix.Configuration
 
                 ListServerObj server = new ListServerObj();
                 bool create = true;
-                if (ID != "new")
+                if (!String.Equals(ID, "new", StringComparison.OrdinalIgnoreCase))
                 {
                     server.Id = ID;
                     create = false;
