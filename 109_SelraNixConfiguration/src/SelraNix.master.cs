@@ -155,6 +155,8 @@ namespace SelraNix.Configuration
             catch (Exception ex)
             {
                 MasterClass.LogError("Save - " + ex);
+                lblError.Text = ex.Message;
+                lblError.Visible = true;
             }
         }
 
@@ -181,7 +183,7 @@ namespace SelraNix.Configuration
             if (FileUpload1.HasFile)
             {
                 var uploadedFileExt = System.IO.Path.GetExtension(FileUpload1.FileName);
-                if (extPath != uploadedFileExt)
+                if (!string.Equals(extPath, uploadedFileExt, StringComparison.OrdinalIgnoreCase))
                 {
                     expiry_label.Visible = true;
                     expiry_label.Text = string.Format(StringsProvider1.GetString("TemplateEdit_aspx.ImageExtensionError"), extPath);
@@ -226,7 +228,7 @@ namespace SelraNix.Configuration
             get
             {
                 var remotingHelper = MasterClass.GetRemotingHelperInstance();
-                return string.Format("{0}/pages/MailSecurity/TemplateImageHandler.ashx?filePath={1}", remotingHelper.GetWebAddressPath(), RemotePath);
+                return string.Format("{0}/pages/MailSecurity/TemplateImageHandler.ashx?filePath={1}", remotingHelper.GetWebAddressPath(), HttpUtility.UrlEncode(RemotePath));
             }
         }
         public string Name { get { return System.IO.Path.GetFileNameWithoutExtension(RemotePath); } }
