@@ -152,6 +152,10 @@ namespace SelraNix.Configuration
                 remoteHelper.SaveTemplate(templateObj, false);
                 Response.Redirect("Templates.aspx");
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 MasterClass.LogError("Save - " + ex);
