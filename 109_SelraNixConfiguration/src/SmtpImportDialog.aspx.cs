@@ -20,7 +20,7 @@ namespace SelraNix.Configuration
                 // Check if using LANDETRO MEC SMTP
                 if (!_remotingHelper.IsUsingGFIMESMTP())
                 {
-                    Response.Redirect("general.aspx", false);
+                    Response.Redirect("general.aspx", true);
                     return;
                 }
 
@@ -29,6 +29,8 @@ namespace SelraNix.Configuration
                     LoadIniPath();
                     LoadPreview();
                 }
+            }
+            catch (System.Threading.ThreadAbortException) {
             }
             catch (Exception ex) {
                 MasterClass.LogError("SmtpImportDialog.Page_Load failed: " + ex, "SmtpConfig");
