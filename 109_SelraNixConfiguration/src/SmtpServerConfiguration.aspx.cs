@@ -42,9 +42,12 @@ namespace SelraNix.Configuration
             {
                 if (!_remotingHelper.IsUsingGFIMESMTP())
                 {
-                    Response.Redirect("general.aspx", false);
+                    Response.Redirect("general.aspx", true);
                     return;
                 }
+            }
+            catch (System.Threading.ThreadAbortException)
+            {
             }
             catch (Exception ex)
             {
