@@ -522,7 +522,7 @@ namespace SelraNix.Configuration
                 var vseRuleId = vseRules.GetValue("PLUGINRULEID", i).ToString();
                 var priority = Convert.ToInt32(vseRules.GetValue("PLUGININDEX", i));
                 priorityList.Add(
-                    $"{priority};{vseRuleId}");
+                    $"{priority:D10};{vseRuleId}");
                 var evalExpired = false;
                 StoreAVInfoInViewState(vseRuleId, licenseObj, evalExpired);
             }
