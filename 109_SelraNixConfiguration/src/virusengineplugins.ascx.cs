@@ -67,12 +67,15 @@ namespace SelraNix.Configuration
 					priorityList.Add(((long)priority - int.MinValue).ToString("D10")+";"+recordid);					
                 }
 				priorityList.Sort();
+				vseplugins.Close();
+				vserules.Close();
                 for (var i = 0; i < priorityList.Count; i++)
                 {
                     var ruleServer = m_cs.Read(priorityList[i].ToString().Split(';')[1]);
                     var recordid = ruleServer.GetValue("RECORDID").ToString().Replace("<", "&lt;").Replace(">", "&gt;");
                     var bEnableRule = Convert.ToBoolean(ruleServer.GetValue("ENABLERULE"));
                     myDT.LoadDataRow(new object[] { GetImage(recordid) + "&nbsp;", recordid, recordid.Substring(recordid.LastIndexOf("/") + 1), bEnableRule }, true);
+                    ruleServer.Close();
                 }
         }
         private void BindList()
