@@ -303,7 +303,7 @@ namespace SelraNix.Configuration
                 if (item != null)
                 {
                     var chkSelected = (CheckBox)FindControl(item, "chkIsBodyKeywordEnabled");
-                    int index = (row / 2) - 1;
+                    int index = item.DataSetIndex;
                     List<WhitelistKeywordObj> listOfItems = GetItemsFromViewStateBody();
 
                     chkSelected.Checked = listOfItems[index].IsSelected;
@@ -334,7 +334,7 @@ namespace SelraNix.Configuration
                 if (item != null)
                 {
                     var chkSelected = (CheckBox)FindControl(item, "chkIsSubjectKeywordEnabled");
-                    int index = (row/2)-1;
+                    int index = item.DataSetIndex;
                     List<WhitelistKeywordObj> listOfItems = GetItemsFromViewStateSubject();
 
                     chkSelected.Checked = listOfItems[index].IsSelected;
@@ -466,6 +466,7 @@ namespace SelraNix.Configuration
             catch (Exception ex)
             {
                 MasterClass.LogDebug("Error: btnImportBody_Click: " + ex);
+                LbImportBodyStatus.Text = string.Format(StringsProvider1.GetString("ImportFailed"), 0);
             }
         }
 
@@ -522,6 +523,7 @@ namespace SelraNix.Configuration
             catch (Exception ex)
             {
                 MasterClass.LogDebug("Error: btnImportBody_Click: " + ex);
+                LbImportSubjectStatus.Text = string.Format(StringsProvider1.GetString("ImportFailed"), 0);
             }
         }
         #endregion
@@ -642,6 +644,11 @@ namespace SelraNix.Configuration
                 foreach (Control childControl in control.Controls)
                 {
                     findControl = FindControl(childControl, controlName);
+
+                    if (findControl != null)
+                    {
+                        break;
+                    }
                 }
             }
             return findControl;
