@@ -190,7 +190,7 @@ namespace MailEssentials.Configuration.Sections
                             }
                             else
                             {
-                                return (T)reader[name];
+                                return reader.IsDBNull(0) ? default(T) : (T)reader[name];
                             }
                         }
                     }
