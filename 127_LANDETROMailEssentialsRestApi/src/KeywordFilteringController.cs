@@ -906,9 +906,9 @@ namespace LANDETRO.MailEssentials.RestApi
                         bool isValid = !string.IsNullOrWhiteSpace(result);
                         return isValid;
                     }
-                    catch (Exception)
+                    catch (UserNotFoundException)
                     {
-                        // If ResolveUser fails, user cannot be validated - skip
+                        // ResolveUser throws this when the user doesn't exist - skip
                         return false;
                     }
                 }
@@ -934,8 +934,7 @@ namespace LANDETRO.MailEssentials.RestApi
             }
             catch (Exception)
             {
-                // If validation fails due to exception, skip the user (safer than including invalid users)
-                return false;
+                throw;
             }
         }
 
