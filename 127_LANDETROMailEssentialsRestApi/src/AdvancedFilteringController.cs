@@ -979,7 +979,7 @@ namespace LANDETRO.MailEssentials.RestApi
                         }
                         return false;
                     }
-                    catch (Exception)
+                    catch (UserNotFoundException)
                     {
                         return false;
                     }
@@ -1001,7 +1001,7 @@ namespace LANDETRO.MailEssentials.RestApi
             }
             catch (Exception)
             {
-                return false;
+                throw;
             }
         }
 
