@@ -2637,6 +2637,7 @@ namespace LANDETRO.MailEssentials.RestApi
                             catch (Exception)
                             {
                                 // Both attempts failed
+                                throw;
                             }
                         }
                     }
@@ -2668,6 +2669,7 @@ namespace LANDETRO.MailEssentials.RestApi
                         catch (Exception)
                         {
                             // Failed to save IP whitelist directly
+                            throw;
                         }
                     }
 
