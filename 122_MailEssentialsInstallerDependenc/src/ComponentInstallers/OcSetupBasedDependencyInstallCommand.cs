@@ -55,6 +55,7 @@ namespace MailEssentials.Installer.Dependencies.ComponentInstallers
                 exitCode = installProcess.ExitCode;
                 
                 Log.Info("Ocsetup [{0}] >> {1}", installProcess.StartInfo.Arguments, exitCode);
+                installProcess.Dispose();
 
                 if (exitCode == 3010 || exitCode == 1641)
                 {
