@@ -51,6 +51,7 @@ namespace MailEssentials.Installer.Dependencies.ComponentInstallers
             var exitCode = installProcess.ExitCode;
 
             Log.Info("Pkgmgr [{0}] >> {1}", installProcess.StartInfo.Arguments, exitCode);
+            installProcess.Dispose();
 
             if (exitCode == 3010 || exitCode == 1641)
 			{
