@@ -140,6 +140,7 @@ namespace MEC.Cassini.Host
 				if ( port < 0 )
 				{
 					Trace.WriteLine("Error: cannot locate free port",strCat);
+					throw new InvalidOperationException("cannot locate free port");
 				}
 				Trace.WriteLine("Free port located: " + port,strCat);
 				//start service call with free port.
