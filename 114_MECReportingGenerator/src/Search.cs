@@ -134,11 +134,7 @@ namespace MEC.Reporting.Generator
             catch (System.Data.Common.DbException sqlEx)
             {
                 Log.SaveToLog(string.Format("Error: UserCommunicationReport GetUsers Method failed: {0}", sqlEx));
-                DataTable dt = new DataTable();
-                dt.Columns.Add("from");
-                dt.Columns.Add("Emails");
-                res = new DataSet();
-                res.Tables.Add(dt);
+                throw;
             }
             finally
             {
@@ -348,12 +344,13 @@ namespace MEC.Reporting.Generator
                 {
                     Log.SaveToLog(string.Concat("error: dbexception UserCommunicationReport GetEmails for Report method have failed when using Connection Type of ",
                         connectionManager.ConnectionFactory.GetType().Name, " with the error message of ", dbEx));
+                    throw;
                 }
                 catch (Exception ex)
                 {
                     Log.SaveToLog(string.Concat("error: UserCommunicationReport GetEmails for Report method have failed when using Connection Type of ",
                         connectionManager.ConnectionFactory.GetType().Name, " with the error message of ", ex));
-
+                    throw;
                 }
                 finally
                 {
@@ -492,6 +489,7 @@ namespace MEC.Reporting.Generator
             catch (Exception ex)
             {
                 Log.SaveToLog("Error: GetEmails - " + ex);
+                throw;
             }
 
             Log.SaveToLog("Row count - " + definition.MECES_Processed.Rows.Count);

@@ -81,7 +81,7 @@ namespace BackEnd.Tests.FEViews
 			for (int i = 0; i < 30 && !over.IsMatch(page); i++, Thread.Sleep(1000))
 				page = PostBack(ref url, page, "__EVENTTARGET", "tmrUserSearch", "__EVENTARGUMENT", "");
 			Assert.Matches(over, page);
-			Assert.Contains("<span id=\"lbError\"></span>", page);
+			Assert.Contains("<span id=\"lbError\">The search failed.</span>", page); // no reporting database here: the user count query fails
 		}
 
 		[Fact]
