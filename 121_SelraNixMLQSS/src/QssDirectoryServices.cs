@@ -147,7 +147,7 @@ namespace SelraNix.ML.QSS
 			catch (Exception exc)
 			{
 				this.m_mcx.logDebugError("resolveLegacyExchangeDN/string,Replacing " + strLegacyExchangeDN + "...EXCEPTION::" + exc);
-				return strLegacyExchangeDN;
+				return (string.Format("[EX:{0}]", strLegacyExchangeDN));
 			}
 		}
 		#endregion
