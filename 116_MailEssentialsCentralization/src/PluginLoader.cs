@@ -73,7 +73,7 @@ namespace MailEssentials.Centralization
                 Log.Info("Unloading {0}...ok", oldName);
                 Log.Info("Loading {0}...", name);
 
-                Assembly assembly = Assembly.LoadFrom(fullPath);
+                Assembly assembly = Assembly.Load(File.ReadAllBytes(fullPath));
                 IEnumerable<Type> types = assembly.GetTypes().Where(t => t.GetInterfaces().Contains(typeof(IServicePlugin)));
 
                 foreach (Type type in types)
@@ -122,7 +122,7 @@ namespace MailEssentials.Centralization
             {
                 Log.Info("File {0} created. Loading...", name);
 
-                Assembly assembly = Assembly.LoadFrom(fullPath);
+                Assembly assembly = Assembly.Load(File.ReadAllBytes(fullPath));
                 IEnumerable<Type> types = assembly.GetTypes().Where(t => t.GetInterfaces().Contains(typeof(IServicePlugin)));
 
                 foreach (Type type in types)
