@@ -49,8 +49,16 @@ namespace SelraNix.Configuration
         protected ListServerSubscribers Pv5;
         protected MEStringsProvider StringsProvider1;
 
-        public static string ID { get; set; }
-        public static string NewListServer { get; set; }
+        public static string ID
+        {
+            get { return HttpContext.Current.Session["ListServerId"] as string; }
+            set { HttpContext.Current.Session["ListServerId"] = value; }
+        }
+        public static string NewListServer
+        {
+            get { return HttpContext.Current.Session["NewListServer"] as string; }
+            set { HttpContext.Current.Session["NewListServer"] = value; }
+        }
         
         #region Loading of controls
 
@@ -85,7 +93,7 @@ namespace SelraNix.Configuration
         }
 
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static ListServerObj Load()
         {
             ListServerObj server = new ListServerObj();
@@ -127,7 +135,7 @@ namespace SelraNix.Configuration
             return server;
         }
         
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static void Save(int type, string name, string listName, string domain, bool isUnsubscribeNDRAndMove, string NDRFolder, int dbType, string dbPath, string dbServer, string dbDatabase, string table, string dbUsername, string dbPassword, string htmlFooter, string textFooter, string permissions, 
             bool isPermissionPasswordRequired, string permissionPassword, bool isDeleteUsersOnUnsubscribe, string insertArray, string deleteArray)
         {
