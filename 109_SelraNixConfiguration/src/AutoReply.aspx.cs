@@ -89,7 +89,7 @@ namespace SelraNix.Configuration
                 var arObj = new AutoReplyObj();
 
                 bool isAdd = true;
-                if (ID != "new")
+                if (!String.Equals(ID, "new", StringComparison.OrdinalIgnoreCase))
                 {
                     arObj.Id = int.Parse(ID);
                     arObj = MasterClass.GetRemotingHelperInstance().GetAutoReplyInfo(arObj.Id);
