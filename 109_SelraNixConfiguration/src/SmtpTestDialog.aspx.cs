@@ -32,7 +32,7 @@ namespace SelraNix.Configuration
 			// Check if the built-in SMTP server is enabled
 			if (!_remotingHelper.IsUsingGFIMESMTP())
 			{
-				Response.Redirect("general.aspx", false);
+				Response.Redirect("general.aspx", true);
 				return;
 			}
 
