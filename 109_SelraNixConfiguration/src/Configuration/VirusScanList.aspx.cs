@@ -140,10 +140,9 @@ SuffixContainer.Text=obj.getLowContainer();
             {
             item=((object)vserules.GetValue("PLUGINRULEID",i)).ToString();
             priority=Convert.ToInt32(vserules.GetValue("PLUGININDEX", i));
-            priorityList.Add(priority.ToString() + ";" + item);
+            priorityList.Add(priority.ToString("D10") + ";" + item);
             }
-         // Sort compares the combined strings, so rows are ordered by the text of the index and
-         // then by rule ID.
+         // The index is padded, so sorting the combined strings orders the rows by its value and then by rule ID.
          priorityList.Sort();
          for (int i=0; i<priorityList.Count; i++)
             {
