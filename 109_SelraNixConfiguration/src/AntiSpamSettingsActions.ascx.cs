@@ -108,18 +108,18 @@ namespace SelraNix.Configuration
 				"	var MoveToFolderRB = document.getElementById(\"" + this.rdbMoveToFolder.ClientID + "\");\r\n" +
 				"	if (MoveToFolderRB.checked == true && FolderTextBox.value==\"\")\r\n" +
 				"	{\r\n" +
-				"		alert('" + JsEscape(StringsProvider1.GetString("actionsMoveFolderValueError")) + "');\r\n" +
+				"		alert('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("actionsMoveFolderValueError")) + "');\r\n" +
 				"		return false;\r\n" +
 				"	}\r\n" +
 				"   var rExp = /^(?:[a-zA-Z]\\:)(\\\\.+)*\\\\?$/;                      \r\n" +
 				"   if (MoveToFolderRB.checked == true && !FolderTextBox.value.match(rExp)) \r\n" +
 				"   {                                                                           \r\n" +
-				"       alert('" + JsEscape(StringsProvider1.GetString("actionsInvalidPathError")) + "'); \r\n" +
+				"       alert('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("actionsInvalidPathError")) + "'); \r\n" +
 				"       return false;                                                           \r\n" +
 				"   }                                                                           \r\n" +
 				"	if (FolderTextBox.value.indexOf(\"/\")!=-1 || FolderTextBox.value.indexOf(\"*\")!=-1 || FolderTextBox.value.indexOf(\"?\")!=-1 || FolderTextBox.value.indexOf(\"<\")!=-1 || FolderTextBox.value.indexOf(\">\")!=-1 || FolderTextBox.value.indexOf(\"|\")!=-1)\r\n" +
 				"	{\r\n" +
-				"		alert('" + JsEscape(StringsProvider1.GetString("actionsMoveFolderCharactersError")) + "');\r\n" +
+				"		alert('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("actionsMoveFolderCharactersError")) + "');\r\n" +
 				"		return false;\r\n" +
 				"	}\r\n" +
 				"	else\r\n" +
@@ -141,19 +141,19 @@ namespace SelraNix.Configuration
 				"    }     \r\n" +
 				"	if ((LogFileCheckBox.checked && LogFileTextBox.value.length < 4) || (LogFileCheckBox.checked && isInvalidExtension)) \r\n" +
 				"	{\r\n" +
-				"		alert('" + JsEscape(StringsProvider1.GetString("actionsNoLogFileError")) + "');\r\n" +
+				"		alert('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("actionsNoLogFileError")) + "');\r\n" +
 				"		return false;\r\n" +
 				"	}\r\n" +
 				"	if (LogFileTextBox.value.indexOf(\"\\\"\")!=-1 || LogFileTextBox.value.indexOf(\"/\")!=-1 || LogFileTextBox.value.indexOf(\"*\")!=-1 || LogFileTextBox.value.indexOf(\"?\")!=-1 || LogFileTextBox.value.indexOf(\"<\")!=-1 || LogFileTextBox.value.indexOf(\">\")!=-1 || LogFileTextBox.value.indexOf(\"|\")!=-1)\r\n" +
 				"	{\r\n" +
-				"		alert('" + JsEscape(StringsProvider1.GetString("actionsCharactersLogFileError")) + "');\r\n" +
+				"		alert('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("actionsCharactersLogFileError")) + "');\r\n" +
 				"		return false;\r\n" +
 				"	}\r\n" +
 				"	else\r\n" +
 				"	{\r\n" +
 				"		if (LogFileCheckBox.checked == true && LogFileTextBox.value.length>255)\r\n" +
 				"		{\r\n" +
-				"			alert('" + JsEscape(StringsProvider1.GetString("actionsLongLogFileError")) + "');\r\n" +
+				"			alert('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("actionsLongLogFileError")) + "');\r\n" +
 				"			return false;\r\n" +
 				"		}\r\n" +
 				"		else\r\n" +
@@ -165,12 +165,6 @@ namespace SelraNix.Configuration
 				"</script>";
 
 			Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "AntiSpamSettingsActions", strScript);
-		}
-
-		private static string JsEscape(string s)
-		{
-			if (s == null) return string.Empty;
-			return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n");
 		}
 
 		public override void InitPage(string tabId, Object obj, bool postback)

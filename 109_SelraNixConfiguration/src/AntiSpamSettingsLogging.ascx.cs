@@ -72,7 +72,7 @@ namespace SelraNix.Configuration
 				"   { \r\n" +
 				"       if(isNaI(sizetxt.value) || sizetxt.value > 2147483647 || sizetxt.value < 1) \r\n" +
 				"       { \r\n" +
-				"           alert('" + EscapeForScript(StringsProvider1.GetString("integer1ToMax")) + "'); \r\n" +
+				"           alert('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("integer1ToMax")) + "'); \r\n" +
 				"           return false; \r\n" +
 				"       } \r\n" +
 				"   } \r\n" +
@@ -85,16 +85,6 @@ namespace SelraNix.Configuration
 			ddlTimeType.Items.FindByValue("Weekly").Text = StringsProvider1.GetString("/AntiSpamSettingsLogging_ascx._ctl0:ddlTimeTypeWeekly");
 			ddlTimeType.Items.FindByValue("Monthly").Text = StringsProvider1.GetString("/AntiSpamSettingsLogging_ascx._ctl0:ddlTimeTypeMonthly");
 			ddlTimeType.Items.FindByValue("Daily").Text = StringsProvider1.GetString("/AntiSpamSettingsLogging_ascx._ctl0:ddlTimeTypeDaily");
-		}
-
-		private static string EscapeForScript(string s)
-		{
-			if (s == null)
-			{
-				return string.Empty;
-			}
-			return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"")
-				.Replace("\r", "\\r").Replace("\n", "\\n").Replace("</", "<\\/");
 		}
 
 		public override void InitPage(string tabId, Object obj, bool postback)

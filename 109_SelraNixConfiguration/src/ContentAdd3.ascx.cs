@@ -146,7 +146,7 @@ namespace SelraNix.Configuration
                 "   var rExp = /^(?:[a-zA-Z]\\:)(\\\\.+)*\\\\?$/;                      \r\n" +
                 "   if (MoveToFolderRB.checked == true && !FolderTextBox.value.match(rExp)) \r\n" +
                 "   {                                                                           \r\n" +
-                "       alert('" + StringsProvider1.GetString("actionsInvalidPathError").Replace("\\", "\\\\").Replace("'", "\\'") + "'); \r\n" +
+                "       alert('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("actionsInvalidPathError")) + "'); \r\n" +
                 "       return false;                                                           \r\n" +
                 "   }                                                                           \r\n" +
 				"\tif (FolderTextBox.value.indexOf(\"/\")!=-1 || FolderTextBox.value.indexOf(\"*\")!=-1 || FolderTextBox.value.indexOf(\"?\")!=-1 || FolderTextBox.value.indexOf(\"<\")!=-1 || FolderTextBox.value.indexOf(\">\")!=-1 || FolderTextBox.value.indexOf(\"|\")!=-1)\r\n" +

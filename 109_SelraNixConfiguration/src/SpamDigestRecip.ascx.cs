@@ -75,7 +75,7 @@ namespace SelraNix.Configuration
    	{ 
    	    if ((!chkTotalRecipCount.checked) && (!chkTotalSpamPerFilter.checked) && (!chkBlockedSpamList.checked)) 
    	    { 
-   	        alert('" + EscapeJsString(StringsProvider1.GetString("/SpamDigest_aspx.NoContentError")) + @"'); 
+   	        alert('" + System.Web.HttpUtility.JavaScriptStringEncode(StringsProvider1.GetString("/SpamDigest_aspx.NoContentError")) + @"'); 
    	        return false; 
            }
        }
@@ -142,12 +142,6 @@ namespace SelraNix.Configuration
         #endregion
 
         #region Methods
-        private static string EscapeJsString(string s)
-        {
-            if (s == null) return string.Empty;
-            return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("</", "<\\/");
-        }
-
         public void PopulateRecipDays()
         {
             string selectedFrequency = ddlRecipFrequency.SelectedValue;
