@@ -2001,42 +2001,22 @@ namespace LANDETRO.MailEssentials.RestApi
                 }
                 if (model.BlockPeriod.HasValue)
                 {
-                    if (model.BlockPeriod.Value <= 0)
-                    {
-                        return BadRequest("Invalid BlockPeriod value");
-                    }
                     Helpers.RegistryHelper.SetValue(Microsoft.Win32.RegistryHive.LocalMachine, "SOFTWARE\\LANDETRO\\MailEssentials\\Antispam\\Config", "BlockPeriod", model.BlockPeriod.Value);
                 }
                 if (model.PassPeriod.HasValue)
                 {
-                    if (model.PassPeriod.Value <= 0)
-                    {
-                        return BadRequest("Invalid PassPeriod value");
-                    }
                     Helpers.RegistryHelper.SetValue(Microsoft.Win32.RegistryHive.LocalMachine, "SOFTWARE\\LANDETRO\\MailEssentials\\Antispam\\Config", "PassPeriod", model.PassPeriod.Value);
                 }
                 if (model.AuthMaintPeriod.HasValue)
                 {
-                    if (model.AuthMaintPeriod.Value <= 0)
-                    {
-                        return BadRequest("Invalid AuthMaintPeriod value");
-                    }
                     Helpers.RegistryHelper.SetValue(Microsoft.Win32.RegistryHive.LocalMachine, "SOFTWARE\\LANDETRO\\MailEssentials\\Antispam\\Config", "AuthMaintPeriod", model.AuthMaintPeriod.Value);
                 }
                 if (model.TempMaintInterval.HasValue)
                 {
-                    if (model.TempMaintInterval.Value <= 0)
-                    {
-                        return BadRequest("Invalid TempMaintInterval value");
-                    }
                     Helpers.RegistryHelper.SetValue(Microsoft.Win32.RegistryHive.LocalMachine, "SOFTWARE\\LANDETRO\\MailEssentials\\Antispam\\Config", "TempMaintInterval", model.TempMaintInterval.Value);
                 }
                 if (model.AuthMaintInterval.HasValue)
                 {
-                    if (model.AuthMaintInterval.Value <= 0)
-                    {
-                        return BadRequest("Invalid AuthMaintInterval value");
-                    }
                     Helpers.RegistryHelper.SetValue(Microsoft.Win32.RegistryHive.LocalMachine, "SOFTWARE\\LANDETRO\\MailEssentials\\Antispam\\Config", "AuthMaintInterval", model.AuthMaintInterval.Value);
                 }
                 // Update IP and Email exclusion settings
