@@ -64,12 +64,6 @@ namespace MailEssentials.Installer.Dependencies.ComponentInstallers
                 }
             }
             
-            if (exitCode == 3010 || exitCode == 1641)
-			{
-				RebootRequired = true;
-				return true;
-			}
-            
             return (exitCode == 0);
 		}
 	}
