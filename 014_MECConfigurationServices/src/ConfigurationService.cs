@@ -54,8 +54,7 @@ namespace MEC.ConfigurationServices
 				{
                 Trace.WriteLine("ConfigurationService::GetNewRule(\"" + strRuleID + "\")", CATEGORY);
                 NGFIRule newRule = NGFIRuleDB.GetNewRule(strRuleID);
-                LandetroRule rule = new LandetroRule(newRule);
-                return rule;
+                return new LandetroRule(newRule);
 				}
 
 			//Retrieve an enum of rules owned by a specific user
@@ -65,8 +64,7 @@ namespace MEC.ConfigurationServices
                     {
                     Trace.WriteLine("ConfigurationService::EnumRules(\"" + strUserID + "\",\"" + strRuleType + "\")", CATEGORY);
                     NEnumGRules enumgfirules = NGFIRuleDB.EnumRules(strUserID, strRuleType);
-                    EnumLandetroRules enumrules = new EnumLandetroRules(enumgfirules);
-                    return enumrules;
+                    return new EnumLandetroRules(enumgfirules);
                     }
                 catch (Exception e)
                     {
@@ -80,8 +78,7 @@ namespace MEC.ConfigurationServices
 				{
                 Trace.WriteLine("ConfigurationService::Read(\"" + strRuleID + "\")", CATEGORY);
                 NGFIRule newRule = NGFIRuleDB.Read(strRuleID);
-                LandetroRule rule = new LandetroRule(newRule);
-                return rule;
+                return new LandetroRule(newRule);
 				}
 
 			public void Write(IRule rule, bool bFailIfExists)
@@ -441,15 +438,13 @@ namespace MEC.ConfigurationServices
             {
             Trace.WriteLine("LandetroRule::EnumUsers()", CATEGORY);
             NEnumGUsers enumusers = m_rule.EnumUsers();
-            EnumLandetroUsers myenumusers = new EnumLandetroUsers(enumusers);
-            return myenumusers;
+            return new EnumLandetroUsers(enumusers);
             }
 
         public object GetValue(string strValueID)
             {
             Trace.WriteLine("LandetroRule::GetValue(\"" + strValueID + "\")", CATEGORY);
-            object value = m_rule.GetValue(strValueID);
-            return value;
+            return m_rule.GetValue(strValueID);
             }
 
         public void SetValue(string strValueID, object Value)
