@@ -286,19 +286,19 @@ namespace SelraNix.Quarantine
 				#region show results
 				for (int i = 0; (i < valueCount); i = (i + 1))
 				{
-					int pluginId=(int)(object)values.GetValue("PLUGIN_ID", i);
+					int pluginId=(int)values.GetValue("PLUGIN_ID", i);
 					IDList.Items.Add(pluginId.ToString());
 					System.Diagnostics.Trace.WriteLine("Populating UI controls :: pluginID","newFilter");
-					String pluginStrName = ((string)(object)values.GetValue("PLUGIN_DISPLAYNAME", i));
+					String pluginStrName = ((string)values.GetValue("PLUGIN_DISPLAYNAME", i));
 					DropDownList2.Items.Add(pluginStrName);
 					System.Diagnostics.Trace.WriteLine("Populating UI controls :: pluginDisplayName","newFilter");
-					bool set_p_useParentID = ((bool)(object)values.GetValue("PLUGIN_USE_PARENT_ID", i));
+					bool set_p_useParentID = ((bool)values.GetValue("PLUGIN_USE_PARENT_ID", i));
 					useParentID.Items.Add(getBoolString(set_p_useParentID));
 					System.Diagnostics.Trace.WriteLine("Populating UI controls :: useParent","newFilter");
-					int parentId=(int)(object)values.GetValue("PLUGIN_PARENT_ID", i);
+					int parentId=(int)values.GetValue("PLUGIN_PARENT_ID", i);
 					parentIDList.Items.Add(parentId.ToString());
 					System.Diagnostics.Trace.WriteLine("Populating UI controls :: parentID","newFilter");
-					bool infoStoreEnabled = ((bool)(object)values.GetValue("PLUGIN_SRC_CLASSID_1", i));
+					bool infoStoreEnabled = ((bool)values.GetValue("PLUGIN_SRC_CLASSID_1", i));
 					System.Diagnostics.Trace.WriteLine("Populating UI controls :: parentID**","newFilter");
 					infoStoreList.Items.Add(getBoolString(infoStoreEnabled));
 					System.Diagnostics.Trace.WriteLine("Plugin with id "+i.ToString()+" and name "+pluginStrName+" has boolean value of "+getBoolString(infoStoreEnabled),"newFilter");
