@@ -71,7 +71,7 @@ namespace MailEssentials.StringsProvider
 
             try
             {
-                return (string)reg.GetValue(key).ToString();
+                return reg.GetValue(key).ToString();
             }
             finally
             {

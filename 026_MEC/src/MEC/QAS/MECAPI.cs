@@ -95,7 +95,7 @@ namespace MEC.QAS
 
             try
             {
-                return (string)curKey.GetValue(key).ToString();
+                return curKey.GetValue(key).ToString();
             }
             finally
             {
