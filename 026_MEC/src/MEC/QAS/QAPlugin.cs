@@ -87,11 +87,11 @@ namespace MEC.QAS
             try
             {
                 MEC.ConfigurationServices.IRule rule = _cfg.Read( "Rule://scanplugins/plugins" );
-                MEC.ConfigurationServices.IRuleValueList col = (MEC.ConfigurationServices.IRuleValueList)rule.GetValueEx( "SCANPLUGIN" );
+                MEC.ConfigurationServices.IRuleValueList col = rule.GetValueEx( "SCANPLUGIN" );
                 for( int i = 0; i < col.Count; i++ )
                 {
                     PLUGININFO pi;
-                    pi.sPluginName = ((object)col.GetValue( "PLUGIN_DISPLAYNAME", i ) ).ToString( );
+                    pi.sPluginName = col.GetValue( "PLUGIN_DISPLAYNAME", i ).ToString( );
                     pi.iPluginThreatPriority = (Int32)col.GetValue( "PLUGIN_THREATPRIORITY", i );
                     _hashPlugins[col.GetValue( "PLUGIN_ID", i )] = pi;
                 }
@@ -190,13 +190,13 @@ namespace MEC.QAS
                         int iAction = (int)infringedRule.GetValue( "ACTIONTYPE" );
                         if( 0 == iAction )
                         {
-                            string ruleid = ((object)infringedRule.GetValue( "RECORDID" )).ToString( );
+                            string ruleid = infringedRule.GetValue( "RECORDID" ).ToString( );
                             bQuar = true;
                             Trace.WriteLine( string.Format( "ProcessItem: rule [{0}] is configured for quarantine", ruleid ), _cat );
                         }
                         else if( 1 == iAction || 2 == iAction )
                         {
-                            string ruleid = ((object)infringedRule.GetValue( "RECORDID" )).ToString( );
+                            string ruleid = infringedRule.GetValue( "RECORDID" ).ToString( );
                             Trace.WriteLine( string.Format( "ProcessItem: rule [{0}] is configured for delete, stopping rules enumeration", ruleid ), _cat );
                             string state = item.State.GetState( MEC.ItemStateSchema.ID_ACTION );
                             if( state.Length > 0 ) state += ", ";
@@ -300,7 +300,7 @@ namespace MEC.QAS
                         {
                             //need to re-get configuration
                             Trace.WriteLine( "ProcessItem: reading database settings...", _cat );
-                            rule = (MEC.ConfigurationServices.IRule)_cfg.Read( "Rule://general/<General>" );
+                            rule = _cfg.Read( "Rule://general/<General>" );
                             lock( _hashLocalDomains )
                             {
                                 _hashLocalDomains.Clear( );
@@ -308,10 +308,10 @@ namespace MEC.QAS
                                 try
                                 {
 
-                                    col = (MEC.ConfigurationServices.IRuleValueList)rule.GetValueEx( "LOCALDOMAIN" );
+                                    col = rule.GetValueEx( "LOCALDOMAIN" );
                                     for( int i = 0; i < col.Count; i++ )
                                     {
-                                        string s = ((object)col.GetValue( "LOCALDOMAIN", i ) ).ToString( );
+                                        string s = col.GetValue( "LOCALDOMAIN", i ).ToString( );
                                         _hashLocalDomains[s.ToLower( )] = true;
                                     }
                                 }
@@ -322,7 +322,7 @@ namespace MEC.QAS
                                 }
                                 Trace.WriteLine( "ProcessItem: reloading local domains...ok", _cat );
                             }
-                            _sManagerEmail = ((object)rule.GetValue( "MANAGEREMAIL" ) ).ToString( );
+                            _sManagerEmail = rule.GetValue( "MANAGEREMAIL" ).ToString( );
                             _bEnableQAF = (bool)rule.GetValue( "ENABLEQAF" );
                             if( _bEnableQAF )
                             {
@@ -330,12 +330,12 @@ namespace MEC.QAS
                                 if( 0 == iQuarOption )
                                 {
                                     Trace.WriteLine( "ProcessItem: using administrator email...", _cat );
-                                    _sDestinationEmail = ((object)rule.GetValue( "MANAGEREMAIL" ) ).ToString( );
+                                    _sDestinationEmail = rule.GetValue( "MANAGEREMAIL" ).ToString( );
                                 }
                                 else
                                 {
                                     Trace.WriteLine( "ProcessItem: using user email...", _cat );
-                                    _sDestinationEmail = ((object)rule.GetValue( "SENDTOUSER" ) ).ToString( );
+                                    _sDestinationEmail = rule.GetValue( "SENDTOUSER" ).ToString( );
                                 }
                             }
                             else
@@ -344,7 +344,7 @@ namespace MEC.QAS
                             }
                             rule.Close( );
                             rule = null;
-                            rule = (MEC.ConfigurationServices.IRule)_cfg.Read( "Rule://quardirharvest/1" );
+                            rule = _cfg.Read( "Rule://quardirharvest/1" );
                             _bEnableQDH = (bool)rule.GetValue( "ENABLED" );
                             if( _bEnableQDH )
                             {
@@ -946,7 +946,7 @@ namespace MEC.QAS
                         user.Open( );
                         try
                         {
-                            sRealAddress = ((object)user.GetProp( "mail" ) ).ToString( );
+                            sRealAddress = user.GetProp( "mail" ).ToString( );
                         }
                         catch( Exception exx )
                         {
@@ -957,7 +957,7 @@ namespace MEC.QAS
                         {
                             try
                             {
-                                sRealAddress = ( (object) user.GetProp( "displayName" ) ).ToString( );
+                                sRealAddress = user.GetProp( "displayName" ).ToString( );
                             }
                             catch( Exception exx )
                             {
@@ -969,7 +969,7 @@ namespace MEC.QAS
                         {
                             try
                             {
-                                sRealAddress = ((object)user.GetProp( "cn" ) ).ToString( );
+                                sRealAddress = user.GetProp( "cn" ).ToString( );
                             }
                             catch( Exception exx )
                             {
@@ -1040,16 +1040,16 @@ namespace MEC.QAS
             {
                 bool isCLSID;
                 string sConnectionString;
-                rule = (MEC.ConfigurationServices.IRule)_cfg.Read( "Rule://ldapsettings/1" );
+                rule = _cfg.Read( "Rule://ldapsettings/1" );
                 if( (bool)rule.GetValue( "ENABLED" ) )
                 {
                     System.Diagnostics.Trace.WriteLine( "ReloadDSSettings: LDAP is enabled, loading parameters...", _cat );
                     StringBuilder sb = new StringBuilder( );
                     sb.AppendFormat( "productpath={0};", GetConfiguration( "ProductPath" ) );
-                    sb.AppendFormat( "server={0};", ((object)rule.GetValue( "SERVER" ) ) );
-                    sb.AppendFormat( "port={0};", ((object)rule.GetValue( "PORT" ) ) );
-                    sb.AppendFormat( "basedn={0};", ((object)rule.GetValue( "BASEDN" ) ) );
-                    sb.AppendFormat( "usessl={0};", ((object)rule.GetValue( "SSL" ) ).ToString().ToLower() );
+                    sb.AppendFormat( "server={0};", rule.GetValue( "SERVER" ) );
+                    sb.AppendFormat( "port={0};", rule.GetValue( "PORT" ) );
+                    sb.AppendFormat( "basedn={0};", rule.GetValue( "BASEDN" ) );
+                    sb.AppendFormat( "usessl={0};", rule.GetValue( "SSL" ).ToString().ToLower() );
                     sb.Append( "version=3;" );
                     sb.Append( "searchlevel=subtree;" );
                     if( (bool)rule.GetValue( "ANONYMOUS" ) )
@@ -1059,8 +1059,8 @@ namespace MEC.QAS
                     else
                     {
                         sb.Append( "bind=simple;" );
-                        sb.AppendFormat( "user={0};", this.Dec( ((object)rule.GetValue( "USER" ) ).ToString( ) ) );
-                        sb.AppendFormat( "password={0};", this.Dec( ((object)rule.GetValue( "PASSWORD" ) ).ToString( ) ) );
+                        sb.AppendFormat( "user={0};", this.Dec( rule.GetValue( "USER" ).ToString( ) ) );
+                        sb.AppendFormat( "password={0};", this.Dec( rule.GetValue( "PASSWORD" ).ToString( ) ) );
                     }
                     sConnectionString = sb.ToString( );
                     isCLSID = true;
