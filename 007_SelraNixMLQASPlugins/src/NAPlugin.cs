@@ -459,17 +459,17 @@ namespace SelraNix.ML.QAS.Plugins
 					{
 						if(s[k+1] < 0xDC00 || s[k+1] > 0xDFFF)
 						{
-							ch = (char)' ';					//strip a single high surrogate
+							ch = ' ';					//strip a single high surrogate
 						}
 					}
 					else
 					{
-						ch = (char)' ';						//strip a single high surrogate
+						ch = ' ';						//strip a single high surrogate
 					}
 				}
 				else if(ch < 0x20 && ch != 0x9 && ch != 0xD && ch != 0xA)
 				{
-					ch = (char)' ';							//strip all control chars they are invalid in XML (<0x1F && != 0x9,0xD,0xA)
+					ch = ' ';							//strip all control chars they are invalid in XML (<0x1F && != 0x9,0xD,0xA)
 				}
 				//0xDC00 - 0xDFFF
 				else if(ch >= 0xDC00 && ch <= 0xDFFF)
@@ -479,22 +479,22 @@ namespace SelraNix.ML.QAS.Plugins
 					{
 						if(s[k-1] < 0xD800 || s[k-1] > 0xDBFF)
 						{
-							ch = (char)' ';					//strip a single low surrogate
+							ch = ' ';					//strip a single low surrogate
 						}
 					}
 					else
 					{
-						ch = (char)' ';						//strip a single low surrogate
+						ch = ' ';						//strip a single low surrogate
 					}
 				}
 				//0xFFFE - 0xFFFF
 				else if(ch == 0xFFFF || ch == 0xFFFE)
 				{
-					ch = (char)' ';
+					ch = ' ';
 				}
 				else if(ch >= 0xFDD0 && ch <= 0xFDEF)
 				{
-					ch = (char)' ';
+					ch = ' ';
 				}
 
 				sb.Append(ch);
