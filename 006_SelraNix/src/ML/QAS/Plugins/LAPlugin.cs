@@ -210,8 +210,8 @@ namespace SelraNix.ML.QAS.Plugins
 				{
 					string sLogFile = infringedrule.GetValue("LOGFILE").ToString();
 					Trace.WriteLine(String.Format("ProcessItem: logging to {0}",sLogFile),_cat);
-					string sThreat = (string)trow.threatdetail;
-					string sActionPerformed = (string)item.State.GetState(SelraNix.ML.ItemStateSchema.ID_ACTION);
+					string sThreat = trow.threatdetail;
+					string sActionPerformed = item.State.GetState(SelraNix.ML.ItemStateSchema.ID_ACTION);
 					Trace.WriteLine("ProcessItem: logging to plain text...",_cat);
 					DoLogPlainText(item,sLogFile,sPluginName,sTxtRecips,sThreat,sActionPerformed,(iHighestThreatPriority == pi.iPluginThreatPriority));
 				}
