@@ -358,7 +358,7 @@ namespace SelraNix.ML.QSS.DalOleDb
 			}
 
 			// Create mappings...
-			foreach( DataRow row in (fieldsSchema.Tables[0] as DataTable).Rows)
+			foreach( DataRow row in fieldsSchema.Tables[0].Rows)
 			{
 				FilterField ff = new FilterField((string)row["PropertyName"], (string)row["PropertyDbField"], (int)row["PropertyType"]);
 
