@@ -905,7 +905,7 @@ namespace SelraNix.Quarantine
 						}
 						else
 						{
-							rootFilter.addCondition((QuarComplexFilter)getComplexDateRange(ref error));
+							rootFilter.addCondition(getComplexDateRange(ref error));
 						}
 						filtersCnt++;
 				}

@@ -1699,12 +1699,12 @@ namespace SelraNix.Quarantine
             sortingSettingsChanged = true;
             if (Session["sortFieldIndex"]!= null)
             {
-                tempSortFieldIndex = int.Parse((string)(Session["sortFieldIndex"].ToString()));
+                tempSortFieldIndex = int.Parse(Session["sortFieldIndex"].ToString());
                 if (index == tempSortFieldIndex)
                 {
                     if (Session["sortFieldOrder"]!= null)
                     {
-                        tempSortFieldOrder = int.Parse((string)(Session["sortFieldOrder"].ToString()));
+                        tempSortFieldOrder = int.Parse(Session["sortFieldOrder"].ToString());
                         sortFieldOrder = reverseOf(tempSortFieldOrder);
                         Session["sortFieldOrder"] = sortFieldOrder;
                     }
