@@ -95,7 +95,7 @@ namespace MailEssentials.StringsProvider
                 if (index > 0)
                 {
                     // 2.x version of .NET
-                    strFile = ((string)strFile).Remove(index + 1, index);
+                    strFile = strFile.Remove(index + 1, index);
                 }
                 if (System.Configuration.ConfigurationManager.AppSettings["UrlLessResources"] == "true")
                 {
