@@ -143,7 +143,7 @@ namespace MEC.ExchangeAgents
 				// write the source type in the propertybag
 				//
 				object pv;
-				pv = (uint) iSourceClassId;
+				pv = iSourceClassId;
 				propertybag.Write("http://schemas.landetro.com/selranix/item/sourceclassid", ref pv);
 
 				// write the old multiparttype to be nonMIME1Part
@@ -154,7 +154,7 @@ namespace MEC.ExchangeAgents
 				
 				// write the source id to our propertybag
 				//
-				pv = (uint) iSourceId;
+				pv = iSourceId;
 				propertybag.Write("http://schemas.landetro.com/selranix/item/sourceid", ref pv);
 
 				// schema: http://schemas.landetro.com/selranix/item/messageid
@@ -170,7 +170,7 @@ namespace MEC.ExchangeAgents
 				pv = System.Convert.ToDateTime(strTempTime, CultureInfo.InvariantCulture.DateTimeFormat);
 				propertybag.Write("http://schemas.landetro.com/selranix/item/deliverytime", ref pv);
 				// log arrival time
-				Trace.WriteLine("Arrival Time: " + (string) strTempTime, CATEGORY);
+				Trace.WriteLine("Arrival Time: " + strTempTime, CATEGORY);
 				
 				// schema: http://schemas.landetro.com/selranix/item/senderemailaddress
 				pv = e.MailItem.FromAddress.ToString();
@@ -275,8 +275,7 @@ namespace MEC.ExchangeAgents
 						Trace.WriteLine("CF_REMOVE_FROM_QUEUE", CATEGORY);
 					
 						// delete the message from the queue
-						SubmittedMessageEventSource s1 = (SubmittedMessageEventSource) source;
-						s1.Delete();
+						source.Delete();
 					}
 					else if ((result_core_flags & (uint) 16) == (uint) 16)
 					{
@@ -284,8 +283,7 @@ namespace MEC.ExchangeAgents
 						Trace.WriteLine("CF_QUARANTINE", CATEGORY);
 					
 						// delete the message from the queue
-						SubmittedMessageEventSource s1 = (SubmittedMessageEventSource) source;
-						s1.Delete();
+						source.Delete();
 					}
 				}
 			} 
@@ -299,8 +297,7 @@ namespace MEC.ExchangeAgents
 					Trace.WriteLine("error: Failed to archive failed mail: " + archEx.ToString(), CATEGORY);
 				}
 				// Delete from Exchange queue
-				SubmittedMessageEventSource s1 = (SubmittedMessageEventSource) source;
-				s1.Delete();
+				source.Delete();
 			}
 			catch(Exception ex)
 			{
@@ -311,8 +308,7 @@ namespace MEC.ExchangeAgents
 				} catch (Exception archEx) {
 					Trace.WriteLine("error: Failed to archive failed mail: " + archEx.ToString(), CATEGORY);
 				}
-				SubmittedMessageEventSource s1 = (SubmittedMessageEventSource) source;
-				s1.Delete();
+				source.Delete();
 			}
 		}		
 
