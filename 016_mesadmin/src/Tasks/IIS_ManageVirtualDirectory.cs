@@ -304,12 +304,12 @@ namespace mesadmin.Tasks
                 IisVirtualDirectory.DeleteApplicationPool(AppPoolName);
                 Trace.TraceInformation("Deleting AppPool [{0}] ... ok", AppPoolName);
             }
-            catch (Exception exception1)
+            catch (Exception ex)
             {
-                Trace.TraceInformation("Deleting AppPool [{0}] ... failed ({1})", AppPoolName, exception1.Message);
+                Trace.TraceInformation("Deleting AppPool [{0}] ... failed ({1})", AppPoolName, ex.Message);
                 // If the pool cannot be deleted, the directory removal above is not undone; the
                 // task still fails with the pool error.
-                throw IisVdirException.FailedToRemoveAppPool(this, exception1);
+                throw IisVdirException.FailedToRemoveAppPool(this, ex);
             }
         }
     }
