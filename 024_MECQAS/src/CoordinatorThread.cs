@@ -404,9 +404,9 @@ namespace MEC.QAS
 					Interlocked.Exchange(ref _iExceptionCount, 0);
 
 				} // try
-				catch(Exception r1)
+				catch(Exception exProcess)
 				{
-					Trace.WriteLine("ERROR: ProcessMessage: "+r1, _cat);
+					Trace.WriteLine("ERROR: ProcessMessage: "+exProcess, _cat);
 
 					// try to abort msmq transaction
 					try
@@ -425,7 +425,7 @@ namespace MEC.QAS
 
 					int	iExc	= Interlocked.Increment(ref _iExceptionCount);
 					if(iExc < _iMaxExceptionsLog)
-            _host.LogException(_plugname, new CoordinatorException(CoordinatorErrorsEnum.PluginProcessingFailed, r1));
+            _host.LogException(_plugname, new CoordinatorException(CoordinatorErrorsEnum.PluginProcessingFailed, exProcess));
 					else if(iExc == _iMaxExceptionsLog)
             _host.LogException(_plugname, new CoordinatorException(CoordinatorErrorsEnum.LoggingStopped));
 
@@ -441,11 +441,11 @@ namespace MEC.QAS
 				}
 
 			} // try
-			catch(Exception r2)
+			catch(Exception exStopLock)
 			{
 				// Reached on a stop-lock timeout or any other error not handled above; it is only
 				// traced and never logged through the host.
-				Trace.WriteLine(string.Format("ERROR: ProcessMessage, AcquireReaderLock[{0}]", r2), _cat);
+				Trace.WriteLine(string.Format("ERROR: ProcessMessage, AcquireReaderLock[{0}]", exStopLock), _cat);
 			}
 		} // ProcessMessage
 
