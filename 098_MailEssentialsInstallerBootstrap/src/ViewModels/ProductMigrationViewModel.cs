@@ -22,28 +22,28 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
 
 		public override void Setup()
 		{
-			long value;
-			if (this.Installer.TryGetIntegerVariable("MSECISORWASINSTALLED", out value))
+			long msecIsOrWasInstalled;
+			if (this.Installer.TryGetIntegerVariable("MSECISORWASINSTALLED", out msecIsOrWasInstalled))
 			{
-				this._showMailSecurityMigration = (value == 1L);
+				this._showMailSecurityMigration = (msecIsOrWasInstalled == 1L);
 				ProductMigrationViewModel.Log.Info("MailSecurity Migration -> {0}", new object[]
 				{
 					this._showMailSecurityMigration
 				});
 			}
-			long value2;
-			if (this.Installer.TryGetIntegerVariable("MESISORWASINSTALLED", out value2))
+			long mesIsOrWasInstalled;
+			if (this.Installer.TryGetIntegerVariable("MESISORWASINSTALLED", out mesIsOrWasInstalled))
 			{
-				this._showMailEssentialsMigration = (value2 == 1L);
+				this._showMailEssentialsMigration = (mesIsOrWasInstalled == 1L);
 				ProductMigrationViewModel.Log.Info("MailEssentials Migration -> {0}", new object[]
 				{
 					this._showMailEssentialsMigration
 				});
 			}
-			long value3;
-			if (this.Installer.TryGetIntegerVariable("DO_PRODUCTMIGRATION", out value3))
+			long doProductMigration;
+			if (this.Installer.TryGetIntegerVariable("DO_PRODUCTMIGRATION", out doProductMigration))
 			{
-				this._migrationMode = ((value3 == 1L) ? ProductMigrationMode.Migrate : ProductMigrationMode.UseDefaults);
+				this._migrationMode = ((doProductMigration == 1L) ? ProductMigrationMode.Migrate : ProductMigrationMode.UseDefaults);
 				ProductMigrationViewModel.Log.Info("Migration Mode -> {0}", new object[]
 				{
 					this._migrationMode

@@ -45,8 +45,8 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
 			this._mesIsOrWasInstalled = (this.Installer.TryGetIntegerVariable("MESISORWASINSTALLED", out isInstall) && isInstall == 1L);
 			long isUpgrade;
 			this._isUpgrade = (this.Installer.TryGetIntegerVariable("ISUPGRADE", out isUpgrade) && isUpgrade == 1L);
-			long flag;
-			this._doProductMigration = (this.Installer.TryGetIntegerVariable("DO_PRODUCTMIGRATION", out flag) && flag == 1L);
+			long doProductMigration;
+			this._doProductMigration = (this.Installer.TryGetIntegerVariable("DO_PRODUCTMIGRATION", out doProductMigration) && doProductMigration == 1L);
 		}
 
 		public override void Commit()
@@ -57,40 +57,40 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
 				SetupCompleteViewModel.Log.Info("Post Install wizard launched, waiting ...");
 				return;
 			}
-			string stringVariable = this.Installer.GetStringVariable("INSTALLDIR");
-			string fileName = Path.Combine(stringVariable, "e2k7wiz.exe");
-			List<string> list = new List<string>();
-			bool flag = true;
+			string installDir = this.Installer.GetStringVariable("INSTALLDIR");
+			string fileName = Path.Combine(installDir, "e2k7wiz.exe");
+			List<string> arguments = new List<string>();
+			bool launchWizard = true;
 			try
 			{
 				if ((!this._isUpgrade && !this._doProductMigration) || (this._doProductMigration && !this._mesIsOrWasInstalled))
 				{
-					list.Add("clean");
+					arguments.Add("clean");
 				}
 				else if (!this._isUpgrade || !this.Environment.ExchangeInformation.IsPresent || this.Environment.ExchangeInformation.Version == ExchangeVersion.Exchange2003)
 				{
 					if (this._doProductMigration && this._mesIsOrWasInstalled)
 					{
-						list.Add("clean-noactions");
+						arguments.Add("clean-noactions");
 					}
 					else
 					{
-						flag = false;
+						launchWizard = false;
 						SetupCompleteViewModel.Log.Info("Will not launch the PostInstall wizard...");
 					}
 				}
-				if (flag)
+				if (launchWizard)
 				{
 					if (base.IsSilent)
 					{
-						list.Add("silent");
+						arguments.Add("silent");
 					}
 					SetupCompleteViewModel.Log.Info("Launching PostInstallWizard [{0}] with arguments: {1}", new object[]
 					{
 						fileName,
-						string.Join(" ", list)
+						string.Join(" ", arguments)
 					});
-					this.ProcessActivator.Launch(fileName, list.ToArray());
+					this.ProcessActivator.Launch(fileName, arguments.ToArray());
 				}
 			}
 			catch (Exception e)
