@@ -65,13 +65,13 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
 			{
 				if ((!this._isUpgrade && !this._doProductMigration) || (this._doProductMigration && !this._mesIsOrWasInstalled))
 				{
-					arguments.Add("clean");
+					arguments.Add(POSTW_CLEAN_ARG);
 				}
 				else if (!this._isUpgrade || !this.Environment.ExchangeInformation.IsPresent || this.Environment.ExchangeInformation.Version == ExchangeVersion.Exchange2003)
 				{
 					if (this._doProductMigration && this._mesIsOrWasInstalled)
 					{
-						arguments.Add("clean-noactions");
+						arguments.Add(POSTW_NOASACTION_ARG);
 					}
 					else
 					{
@@ -83,7 +83,7 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
 				{
 					if (base.IsSilent)
 					{
-						arguments.Add("silent");
+						arguments.Add(POSTW_SILENT_ARG);
 					}
 					SetupCompleteViewModel.Log.Info("Launching PostInstallWizard [{0}] with arguments: {1}", new object[]
 					{
