@@ -23,15 +23,13 @@ namespace LANDETRO.Common.Web.FEViews.Pages
         public static IRemotingHelper GetRemotingHelperInstance()
         {
             MEC.RemotingActivator ratest = new MEC.RemotingActivator();
-            MEC.Configuration.Base.IRemotingHelper RemotingHelper = (MEC.Configuration.Base.IRemotingHelper)ratest.GetObject(typeof(MEC.Configuration.Base.IRemotingHelper));  
-        return RemotingHelper;
+            return (MEC.Configuration.Base.IRemotingHelper)ratest.GetObject(typeof(MEC.Configuration.Base.IRemotingHelper));
 
         }
         public static ConfigurationService  GetConfigurationServiceInstance()
         {
             MEC.RemotingActivator ratest = new MEC.RemotingActivator();
-            MEC.ConfigurationServices.ConfigurationService ConfigurationService = (MEC.ConfigurationServices.ConfigurationService)ratest.GetObject(typeof(MEC.ConfigurationServices.ConfigurationService));  
-			return ConfigurationService;
+            return (MEC.ConfigurationServices.ConfigurationService)ratest.GetObject(typeof(MEC.ConfigurationServices.ConfigurationService));
 
 		}
 		public static List<string > GetUserEmailAddresses(string username)
