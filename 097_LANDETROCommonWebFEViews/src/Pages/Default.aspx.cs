@@ -344,11 +344,11 @@ namespace LANDETRO.Common.Web.FEViews.Pages
 				try
 				{
 					IRemotingHelper remoteHelper = MasterClass.GetRemotingHelperInstance();
-					Boolean enabledSpam;
-					Boolean enabledPhish;
-					bool img = remoteHelper.GetWhiteListAndBlackListEnabledStatus(out enabledSpam, out enabledPhish);
+					Boolean whitelistEnabled;
+					Boolean blocklistEnabled;
+					bool readFailed = remoteHelper.GetWhiteListAndBlackListEnabledStatus(out whitelistEnabled, out blocklistEnabled);
 
-					if (img == false && enabledPhish == false && enabledSpam == false)
+					if (readFailed == false && blocklistEnabled == false && whitelistEnabled == false)
 					{
 						XmlNode node = _doc.SelectSingleNode("/Tree/Node[@id='UserFunc']/Node[@id='PWlblnode']");
 						if (node != null && node.ParentNode != null)
