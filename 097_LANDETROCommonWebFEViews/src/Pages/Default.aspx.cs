@@ -757,9 +757,7 @@ namespace LANDETRO.Common.Web.FEViews.Pages
 		{
 			MEC.RemotingActivator remotingActivator = new MEC.RemotingActivator();
 
-			IQuarantineStore ret = (IQuarantineStore)remotingActivator.GetObject(typeof(IQuarantineStore));
-
-			return ret;
+			return (IQuarantineStore)remotingActivator.GetObject(typeof(IQuarantineStore));
 		}
 
 		/// <summary>
