@@ -559,7 +559,7 @@ namespace MEC.QAS
                             rvl = ru.GetValueEx("LOCALDOMAIN");
                             for (var i = 0; i < rvl.Count; i++)
                             {
-                                _localDomains[((object)rvl.GetValue("LOCALDOMAIN", i)).ToString().ToLower()] = true;
+                                _localDomains[rvl.GetValue("LOCALDOMAIN", i).ToString().ToLower()] = true;
                             }
                         }
                         catch (COMException cex)
