@@ -178,7 +178,7 @@ namespace SelraNix.ExchangeAgents
 
 			GFISCANSLib.IPropertyBag pb2 = NativeMethods.CreatePropertyHolder();
 			Trace.WriteLine("Property bag created", CATEGORY);
-			object v2 = (object)2u;
+			object v2 = 2u;
 			pb2.Write("http://schemas.landetro.com/selranix/item/sourceid", ref v2);
 
 			Trace.WriteLine("initItemSourceContext(2) >>", CATEGORY);
@@ -192,7 +192,7 @@ namespace SelraNix.ExchangeAgents
 
 			GFISCANSLib.IPropertyBag pb4 = NativeMethods.CreatePropertyHolder();
 			Trace.WriteLine("Property bag created", CATEGORY);
-			object v4pb2 = (object)4u;
+			object v4pb2 = 4u;
 			pb4.Write("http://schemas.landetro.com/selranix/item/sourceid", ref v4pb2);
 
 			Trace.WriteLine("initItemSourceContext(4) >>", CATEGORY);
