@@ -178,30 +178,30 @@ namespace SelraNix.ExchangeAgents
 
 			GFISCANSLib.IPropertyBag pb2 = NativeMethods.CreatePropertyHolder();
 			Trace.WriteLine("Property bag created", CATEGORY);
-			object v2 = 2u;
-			pb2.Write("http://schemas.landetro.com/selranix/item/sourceid", ref v2);
+			object sourceId2 = 2u;
+			pb2.Write("http://schemas.landetro.com/selranix/item/sourceid", ref sourceId2);
 
 			Trace.WriteLine("initItemSourceContext(2) >>", CATEGORY);
 			try { Trace.Flush(); } catch {}
 			var swInit2 = Stopwatch.StartNew();
 
-			uint hr4 = m_itemsourcecontext2.initItemSourceContext(pb2);
+			uint hrInit2 = m_itemsourcecontext2.initItemSourceContext(pb2);
 
-			Trace.WriteLine(string.Format("initItemSourceContext(2) << hr=0x{0} ({1}ms)", hr4.ToString("X8"), swInit2.ElapsedMilliseconds), CATEGORY);
+			Trace.WriteLine(string.Format("initItemSourceContext(2) << hr=0x{0} ({1}ms)", hrInit2.ToString("X8"), swInit2.ElapsedMilliseconds), CATEGORY);
 			try { Trace.Flush(); } catch {}
 
 			GFISCANSLib.IPropertyBag pb4 = NativeMethods.CreatePropertyHolder();
 			Trace.WriteLine("Property bag created", CATEGORY);
-			object v4pb2 = 4u;
-			pb4.Write("http://schemas.landetro.com/selranix/item/sourceid", ref v4pb2);
+			object sourceId4 = 4u;
+			pb4.Write("http://schemas.landetro.com/selranix/item/sourceid", ref sourceId4);
 
 			Trace.WriteLine("initItemSourceContext(4) >>", CATEGORY);
 			try { Trace.Flush(); } catch {}
 			var swInit4 = Stopwatch.StartNew();
 
-			uint hr5 = m_itemsourcecontext4.initItemSourceContext(pb4);
+			uint hrInit4 = m_itemsourcecontext4.initItemSourceContext(pb4);
 
-			Trace.WriteLine(string.Format("initItemSourceContext(4) << hr=0x{0} ({1}ms)", hr5.ToString("X8"), swInit4.ElapsedMilliseconds), CATEGORY);
+			Trace.WriteLine(string.Format("initItemSourceContext(4) << hr=0x{0} ({1}ms)", hrInit4.ToString("X8"), swInit4.ElapsedMilliseconds), CATEGORY);
 			try { Trace.Flush(); } catch {}
 		}
 	}
