@@ -140,8 +140,8 @@ namespace Gatherer
                     string registryPi = @"SOFTWARE\\Microsoft\\PowerShell\\1";
                     using (RegistryKey regKeyPowerShell = keyPowerShell.OpenSubKey(registryPi))
                     {
-                        string text = regKeyPowerShell.GetValue("Install").ToString();
-                        if (text == "1")
+                        string install = regKeyPowerShell.GetValue("Install").ToString();
+                        if (install == "1")
                         { 
                             collectionEventsBase.Add(CollectPowershellInformation);
                             collectionEventsBase.Add(CollectRunningProcessInformation);
@@ -550,14 +550,14 @@ namespace Gatherer
                 {
                     if (t.Name == "ZipFile")
                     {
-                        var obj = Activator.CreateInstance(t);
+                        var zipFile = Activator.CreateInstance(t);
 
                         // disable parallel compress
                         PropertyInfo property = t.GetProperty("ParallelDeflateThreshold");
-                        property.SetValue(obj, -1, null);
+                        property.SetValue(zipFile, -1, null);
 
-                        t.InvokeMember("AddDirectory", BindingFlags.InvokeMethod, null, obj, new object[] { this._destinationDirectory });
-                        t.InvokeMember("Save", BindingFlags.InvokeMethod, null, obj, new object[] { this._archiveFullPath });
+                        t.InvokeMember("AddDirectory", BindingFlags.InvokeMethod, null, zipFile, new object[] { this._destinationDirectory });
+                        t.InvokeMember("Save", BindingFlags.InvokeMethod, null, zipFile, new object[] { this._archiveFullPath });
                         result = true;
                         break;
                     }
