@@ -574,8 +574,8 @@ namespace MEC.Outlook.Core
 
         private RDOFolder GetInbox(RDOStore store)
         {
-            CultureInfo l = new CultureInfo(outlookLCID);
-            int index = SupportedLanguages.GetLanguageCultures().IndexOf(l.Name.ToLowerInvariant());
+            CultureInfo outlookCulture = new CultureInfo(outlookLCID);
+            int index = SupportedLanguages.GetLanguageCultures().IndexOf(outlookCulture.Name.ToLowerInvariant());
             Language language = index > -1 ? SupportedLanguages.GetLanguages()[index] : null;
 
             if (index > -1)
@@ -672,8 +672,8 @@ namespace MEC.Outlook.Core
 
         private RDOFolder GetJunk(RDOStore store)
         {
-            CultureInfo l = new CultureInfo(outlookLCID);
-            int index = SupportedLanguages.GetLanguageCultures().IndexOf(l.Name.ToLowerInvariant());
+            CultureInfo outlookCulture = new CultureInfo(outlookLCID);
+            int index = SupportedLanguages.GetLanguageCultures().IndexOf(outlookCulture.Name.ToLowerInvariant());
             Language language = index > -1 ? SupportedLanguages.GetLanguages()[index] : null;
 
             if (index > -1)
@@ -1865,8 +1865,8 @@ namespace MEC.Outlook.Core
                 Log.Write("Entering Call Home...");
                 EnvironmentData envData = new EnvironmentData();
                 envData.OS = string.Format("{0}.{1}", Environment.OSVersion.Version.Major.ToString(), Environment.OSVersion.Version.Minor.ToString());
-                Version o = ParseOutlookVersion(version);
-                envData.OutlookVersion = string.Format("{0}.{1}", o.Major.ToString(), o.MajorRevision.ToString());
+                Version outlookVersion = ParseOutlookVersion(version);
+                envData.OutlookVersion = string.Format("{0}.{1}", outlookVersion.Major.ToString(), outlookVersion.MajorRevision.ToString());
                 envData.OutlookBitness = GetOutlookBitness(envData.OutlookVersion);
 
                 ct.ThrowIfCancellationRequested();
