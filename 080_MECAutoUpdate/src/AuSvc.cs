@@ -129,7 +129,7 @@ namespace MEC.AutoUpdate
 
                 // give system time to settle
                 Trace.WriteLine( "Waiting 60 seconds", CATEGORY );
-                if ( m_StopEvent.WaitOne( ( int )60000, false ) == true )
+                if ( m_StopEvent.WaitOne( 60000, false ) == true )
                 {
                     // asked to stop
                     Trace.WriteLine("Stop service requested", CATEGORY);
