@@ -157,7 +157,7 @@ namespace SelraNix.ExchangeAgents
                 IPropertyBag m_pPropertyBag = NativeMethods.CreatePropertyHolder();
 				Trace.WriteLine("Property bag created", CATEGORY);
 		
-                object o = (uint)iDataSource;
+                object o = iDataSource;
                 m_pPropertyBag.Write("http://schemas.landetro.com/selranix/item/sourceclassid", ref o);
 			
 				o = m_PerformScan;
