@@ -11,12 +11,12 @@ namespace LogsFDBCreator
         public CodedScript(double currentVersion, String dbPath)
         {
             dbVersions = new ArrayList();
-            dbVersions.Add((Double)1.0);
-            dbVersions.Add((Double)1.1);
-            dbVersions.Add((Double)2.0);
-            dbVersions.Add((Double)3.0);
-            dbVersions.Add((Double)4.0);
-            dbVersions.Add((Double)4.1);
+            dbVersions.Add(1.0);
+            dbVersions.Add(1.1);
+            dbVersions.Add(2.0);
+            dbVersions.Add(3.0);
+            dbVersions.Add(4.0);
+            dbVersions.Add(4.1);
             String latestVersion = Convert.ToDouble(dbVersions[dbVersions.Count - 1]).ToString("0.0");
             if (currentVersion == 0)
             {
