@@ -492,7 +492,7 @@ namespace LANDETRO.Directory.WCF
                     // are accepted.
                     foreach (OperationDescription op in myChannelFactory.Endpoint.Contract.Operations)
                     {
-                        var dataContractBehavior = op.Behaviors.Find<DataContractSerializerOperationBehavior>() as DataContractSerializerOperationBehavior;
+                        var dataContractBehavior = op.Behaviors.Find<DataContractSerializerOperationBehavior>();
                         if (dataContractBehavior != null)
                         {
                             dataContractBehavior.MaxItemsInObjectGraph = int.MaxValue;
