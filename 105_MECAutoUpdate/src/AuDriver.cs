@@ -503,14 +503,14 @@ namespace MEC.AutoUpdate
                 Trace.WriteLine("PROXYUSER: " + (string)parm["PROXYUSER"], CATEGORY);
                 if (((string)parm["PROXYUSER"]).Length > 0)
                 {
-                    parm["PROXYUSER"] = (string)Dec((string)parm["PROXYUSER"]);
+                    parm["PROXYUSER"] = Dec((string)parm["PROXYUSER"]);
                 }
 
                 parm["PROXYPW"] = (string)fileRule.GetValue("PROXYPW");
                 Trace.WriteLine("PROXYPW: " + (String.IsNullOrEmpty((string)parm["PROXYPW"]) ? "" : "********"), CATEGORY);
                 if (((string)parm["PROXYPW"]).Length > 0)
                 {
-                    parm["PROXYPW"] = (string)Dec((string)parm["PROXYPW"]);
+                    parm["PROXYPW"] = Dec((string)parm["PROXYPW"]);
                 }
 
                 urlListRules = fileRule.GetValueEx("URLLIST");
