@@ -206,7 +206,7 @@ namespace IxraRel
             Log.Write("Load Ribbon Settings finished!");
         }
 
-        private void EnableRibbonFeatures(bool flag)
+        private void EnableRibbonFeatures(bool enabled)
         {
             try
             {
@@ -218,20 +218,20 @@ namespace IxraRel
                 
                 if (IxraRel.Properties.Settings.Default.AddToLegit)
                 {
-                    rbtnHam.Enabled = flag;
-                    rbtnHamSingle.Enabled = flag;
-                    popHam.Enabled = flag;
-                    popCtxHam.Enabled = flag;
-                    rbtnCtxHam.Enabled = flag;
+                    rbtnHam.Enabled = enabled;
+                    rbtnHamSingle.Enabled = enabled;
+                    popHam.Enabled = enabled;
+                    popCtxHam.Enabled = enabled;
+                    rbtnCtxHam.Enabled = enabled;
                 }
 
                 if (IxraRel.Properties.Settings.Default.AddToSpam)
                 {
-                    rbtnSpam.Enabled = flag;
-                    rbtnSpamSingle.Enabled = flag;
-                    popSpam.Enabled = flag;
-                    popCtxSpam.Enabled = flag;
-                    rbtnCtxSpam.Enabled = flag;
+                    rbtnSpam.Enabled = enabled;
+                    rbtnSpamSingle.Enabled = enabled;
+                    popSpam.Enabled = enabled;
+                    popCtxSpam.Enabled = enabled;
+                    rbtnCtxSpam.Enabled = enabled;
                 }
             }
             catch (Exception ex)
@@ -240,22 +240,22 @@ namespace IxraRel
             }
         }
 
-        private void EnableRibbonRMFeatures(bool flag)
+        private void EnableRibbonRMFeatures(bool enabled)
         {
             try
             {
                 if (IxraRel.Properties.Settings.Default.AddToLegit)
                 {
-                    rbtnHamRM.Enabled = flag;
-                    rbtnHamSingleRM.Enabled = flag;
-                    popHamRM.Enabled = flag;
+                    rbtnHamRM.Enabled = enabled;
+                    rbtnHamSingleRM.Enabled = enabled;
+                    popHamRM.Enabled = enabled;
                 }
 
                 if (IxraRel.Properties.Settings.Default.AddToSpam)
                 {
-                    rbtnSpamRM.Enabled = flag;
-                    rbtnSpamSingleRM.Enabled = flag;
-                    popSpamRM.Enabled = flag;
+                    rbtnSpamRM.Enabled = enabled;
+                    rbtnSpamSingleRM.Enabled = enabled;
+                    popSpamRM.Enabled = enabled;
                 }
             }
             catch (Exception ex)
