@@ -755,8 +755,7 @@ namespace MEC.Reporting.ReportHelper
         {
             try
             {
-                List<Report> results = reportUtils.GetReports().Select(reportResult => reportResult).OrderBy(x => x.Name).ToList();
-                return results;
+                return reportUtils.GetReports().Select(reportResult => reportResult).OrderBy(x => x.Name).ToList();
             }
             catch (Exception ex)
             {
