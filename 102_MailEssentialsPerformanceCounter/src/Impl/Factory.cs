@@ -55,8 +55,7 @@ namespace MailEssentials.PerformanceCounters.Impl
                 throw new ArgumentNullException(nameof(instance));
 
             var key = new PCounterKey {Category = category, Name = name, Instance = instance};
-            var cachedCounter = CounterCache.GetOrAdd(key, (x) => new PerformanceCounter(x.Category, x.Name, x.Instance, false));
-            return cachedCounter;
+            return CounterCache.GetOrAdd(key, (x) => new PerformanceCounter(x.Category, x.Name, x.Instance, false));
         }
 
         public static PerformanceCounterCategory GetCategory(string name)
