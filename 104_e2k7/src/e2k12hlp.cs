@@ -929,8 +929,7 @@ namespace e2k7
         PSCredential credential = null;
 	    WSManConnectionInfo connInfo = new WSManConnectionInfo(new Uri(kerbconnectionUri), shellUri, credential);
         connInfo.AuthenticationMechanism = AuthenticationMechanism.Kerberos;
-	    Runspace runspace = RunspaceFactory.CreateRunspace(connInfo);
-		return runspace;
+		return RunspaceFactory.CreateRunspace(connInfo);
 	}
 			///********************************************
 			//get remote powershell URL by finding CAS
