@@ -602,8 +602,7 @@ namespace Quar.QA
         public static IQuar GetQuarInstance()
         {
             RemotingActivator ra = new RemotingActivator();
-            IQuar quar = (IQuar)ra.GetObject(typeof(IQuar));
-            return quar;
+            return (IQuar)ra.GetObject(typeof(IQuar));
         }
 
         private static void debug(string msg)
