@@ -114,7 +114,7 @@ namespace MEC.Reporting.ReportHelper
         /// <returns>True is successfully updated</returns>
         internal static bool UpdateStatus(Guid guid, PROGRESS progress, Object report)
         {
-            bool retr = false;
+            bool updated = false;
 
             try
             {
@@ -126,18 +126,18 @@ namespace MEC.Reporting.ReportHelper
                     {
                         SharedProcess.GeneratedReports()[i].Report = report;
                         SharedProcess.GeneratedReports()[i].Progress = progress;
-                        retr = true;
+                        updated = true;
 
                         break;
                     }
                 }
 
-                return retr;
+                return updated;
             }
             catch (Exception ex)
             {
                 Log.SaveToLog($"Error: Failure encountered whilst updating status of submitted report for generation at UpdateStatus(): {ex}");
-                return retr;
+                return updated;
             }
             finally
             {

@@ -67,7 +67,7 @@ namespace MEC.Reporting.ReportHelper
         {
             try
             {
-                bool retr = false;
+                bool updated = false;
 
                 SearchLock.EnterWriteLock();
 
@@ -77,12 +77,12 @@ namespace MEC.Reporting.ReportHelper
                     {
                         SharedProcess.Searches()[i].Progress = progress;
                         SharedProcess.Searches()[i].Report = report;
-                        retr = true;
+                        updated = true;
                         break;
                     }
                 }
 
-                return retr;
+                return updated;
             }
             catch (Exception ex)
             {

@@ -66,7 +66,7 @@ namespace MEC.Reporting.ReportHelper
         {
             try
             {
-                bool retr = false;
+                bool updated = false;
 
                 for (int i = 0; i < SharedProcess.UsersRetrieval().Count; i++)
                 {
@@ -74,12 +74,12 @@ namespace MEC.Reporting.ReportHelper
                     {
                         SharedProcess.UsersRetrieval()[i].Progress = progress;
                         SharedProcess.UsersRetrieval()[i].Users = users;
-                        retr = true;
+                        updated = true;
                         break;
                     }
                 }
 
-                return retr;
+                return updated;
             }
             catch (Exception ex)
             {
