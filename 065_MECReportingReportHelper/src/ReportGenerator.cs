@@ -466,7 +466,7 @@ namespace MEC.Reporting.ReportHelper
         /// <returns>Returns a dataset.</returns>
         public dsUserCommunicationReport GetEmails(string from, List<UserCommunicationReportFilter> filters, DateTime startDate, DateTime endDate, SearchSorting sortBy)
         {
-            dsUserCommunicationReport r = new dsUserCommunicationReport();
+            dsUserCommunicationReport report = new dsUserCommunicationReport();
             Log.SaveToLog("Getting GetEmail for " + from + " from db using Background Thread");
 
             if (connectionManager == null)
@@ -667,7 +667,7 @@ namespace MEC.Reporting.ReportHelper
             }
             
             //Transfer Records into datasets MECES_Processed table
-            dsUserCommunicationReport.MECES_ProcessedRow newRowMECES_Processed = r.MECES_Processed.NewMECES_ProcessedRow();
+            dsUserCommunicationReport.MECES_ProcessedRow newRowMECES_Processed = report.MECES_Processed.NewMECES_ProcessedRow();
 
             //set all defaults
             newRowMECES_Processed.uniqueguid = Guid.NewGuid();
@@ -709,10 +709,10 @@ namespace MEC.Reporting.ReportHelper
                             newRowMECES_Processed.subject = newRowMECES_Processed.subject;
                         }
 
-                        r.MECES_Processed.AddMECES_ProcessedRow(newRowMECES_Processed);
+                        report.MECES_Processed.AddMECES_ProcessedRow(newRowMECES_Processed);
                     }
 
-                    newRowMECES_Processed = r.MECES_Processed.NewMECES_ProcessedRow();
+                    newRowMECES_Processed = report.MECES_Processed.NewMECES_ProcessedRow();
 
                     //set all defaults
                     newRowMECES_Processed.uniqueguid = Guid.NewGuid(); 
@@ -789,7 +789,7 @@ namespace MEC.Reporting.ReportHelper
                     newRowMECES_Processed.subject = newRowMECES_Processed.subject;
                 }
 
-                r.MECES_Processed.AddMECES_ProcessedRow(newRowMECES_Processed);
+                report.MECES_Processed.AddMECES_ProcessedRow(newRowMECES_Processed);
             }
             
             #region Modify the report in code to add user filters
@@ -813,7 +813,7 @@ namespace MEC.Reporting.ReportHelper
 
                         try
                         {
-                            Log.SaveToLog("Column: " + filter.ColumnName + " .Filter Expression: " + filter.FullFilterExpression + " .Row Count: " + r.MECES_Processed.Count);
+                            Log.SaveToLog("Column: " + filter.ColumnName + " .Filter Expression: " + filter.FullFilterExpression + " .Row Count: " + report.MECES_Processed.Count);
 
                             emailFilter = false;
                             filterText = FilterText(filter);
@@ -850,12 +850,12 @@ namespace MEC.Reporting.ReportHelper
                                         subjectFieldValue = filterText + " " + subjectFieldValue;
                                         break;
                                 }
-                                dsUserCommunicationReport rr = new dsUserCommunicationReport();
+                                dsUserCommunicationReport sortedReport = new dsUserCommunicationReport();
 
                                 Log.SaveToLog("Filter applying: " + filter.FullFilterExpression);
-                                DataRow[] rows = r.MECES_Processed.Select(filter.FullFilterExpression, sortBy.GetExpression); //column name/expression
-                                DataTableExtensions.CopyToDataTable<DataRow>(rows, rr.MECES_Processed, LoadOption.OverwriteChanges);
-                                r = rr;
+                                DataRow[] rows = report.MECES_Processed.Select(filter.FullFilterExpression, sortBy.GetExpression); //column name/expression
+                                DataTableExtensions.CopyToDataTable<DataRow>(rows, sortedReport.MECES_Processed, LoadOption.OverwriteChanges);
+                                report = sortedReport;
                             }
                             else//needed since reporting doesn't support like
                             {
@@ -866,21 +866,21 @@ namespace MEC.Reporting.ReportHelper
                                 }
                                 if(sortBy.Direction == "ASC")
                                 {
-                                    var sorted = r.MECES_Processed.OrderBy(srt => srt.subject);
-                                    dsUserCommunicationReport rr = new dsUserCommunicationReport();
-                                    DataTableExtensions.CopyToDataTable<dsUserCommunicationReport.MECES_ProcessedRow>(sorted, rr.MECES_Processed, LoadOption.OverwriteChanges);
-                                    r = rr;
+                                    var sorted = report.MECES_Processed.OrderBy(srt => srt.subject);
+                                    dsUserCommunicationReport sortedReport = new dsUserCommunicationReport();
+                                    DataTableExtensions.CopyToDataTable<dsUserCommunicationReport.MECES_ProcessedRow>(sorted, sortedReport.MECES_Processed, LoadOption.OverwriteChanges);
+                                    report = sortedReport;
                                 }
                                 else
                                 {
-                                    var sorted = r.MECES_Processed.OrderByDescending(srt => srt.subject);
-                                    dsUserCommunicationReport rr = new dsUserCommunicationReport();
-                                    DataTableExtensions.CopyToDataTable<dsUserCommunicationReport.MECES_ProcessedRow>(sorted, rr.MECES_Processed, LoadOption.OverwriteChanges);
-                                    r = rr;
+                                    var sorted = report.MECES_Processed.OrderByDescending(srt => srt.subject);
+                                    dsUserCommunicationReport sortedReport = new dsUserCommunicationReport();
+                                    DataTableExtensions.CopyToDataTable<dsUserCommunicationReport.MECES_ProcessedRow>(sorted, sortedReport.MECES_Processed, LoadOption.OverwriteChanges);
+                                    report = sortedReport;
                                 }
                             }
 
-                            Log.SaveToLog("Row Count after filter: " + r.MECES_Processed.Count);
+                            Log.SaveToLog("Row Count after filter: " + report.MECES_Processed.Count);
                         }
                         catch (Exception e)
                         {
@@ -895,32 +895,32 @@ namespace MEC.Reporting.ReportHelper
                     {
                         case "[dateTime]":
                             Func<dsUserCommunicationReport.MECES_ProcessedRow, object> dt = x => x.dateTime;
-                            rows = sortBy.Direction == "ASC" ? r.MECES_Processed.OrderBy(dt) : r.MECES_Processed.OrderByDescending(dt);
+                            rows = sortBy.Direction == "ASC" ? report.MECES_Processed.OrderBy(dt) : report.MECES_Processed.OrderByDescending(dt);
                             Log.SaveToLog("Sorting By datetime: " + sortBy.GetExpression);
                             break;
                         case "[subject]":
                             Func<dsUserCommunicationReport.MECES_ProcessedRow, object> s = x => x.subject;
-                            rows = sortBy.Direction == "ASC" ? r.MECES_Processed.OrderBy(s) : r.MECES_Processed.OrderByDescending(s);
+                            rows = sortBy.Direction == "ASC" ? report.MECES_Processed.OrderBy(s) : report.MECES_Processed.OrderByDescending(s);
                             Log.SaveToLog("Sorting By Subject: " + sortBy.GetExpression);
                             break;
                         case "[ReceiverEmail]":
                             Func<dsUserCommunicationReport.MECES_ProcessedRow, object> rimec = x => x.ReceiverEmail;
-                            rows = sortBy.Direction == "ASC" ? r.MECES_Processed.OrderBy(rimec) : r.MECES_Processed.OrderByDescending(rimec);
+                            rows = sortBy.Direction == "ASC" ? report.MECES_Processed.OrderBy(rimec) : report.MECES_Processed.OrderByDescending(rimec);
                             Log.SaveToLog("Sorting By ReceiverEmail: " + sortBy.GetExpression);
                             break;
                         case "[SenderEmail]":
                             Func<dsUserCommunicationReport.MECES_ProcessedRow, object> semec = x => x.SenderEmail;
-                            rows = sortBy.Direction == "ASC" ? r.MECES_Processed.OrderBy(semec) : r.MECES_Processed.OrderByDescending(semec);
+                            rows = sortBy.Direction == "ASC" ? report.MECES_Processed.OrderBy(semec) : report.MECES_Processed.OrderByDescending(semec);
                             Log.SaveToLog("Sorting By SenderEmail: " + sortBy.GetExpression);
                             break;
                         case "[direction]":
                             Func<dsUserCommunicationReport.MECES_ProcessedRow, object> direc = x => x.direction;
-                            rows = sortBy.Direction == "ASC" ? r.MECES_Processed.OrderBy(direc) : r.MECES_Processed.OrderByDescending(direc);
+                            rows = sortBy.Direction == "ASC" ? report.MECES_Processed.OrderBy(direc) : report.MECES_Processed.OrderByDescending(direc);
                             Log.SaveToLog("Sorting By Direction: " + sortBy.GetExpression);
                             break;
                         case "[size]":
                             Func<dsUserCommunicationReport.MECES_ProcessedRow, object> size = x => x.size;
-                            rows = sortBy.Direction == "ASC" ? r.MECES_Processed.OrderBy(size) : r.MECES_Processed.OrderByDescending(size);
+                            rows = sortBy.Direction == "ASC" ? report.MECES_Processed.OrderBy(size) : report.MECES_Processed.OrderByDescending(size);
                             Log.SaveToLog("Sorting By Size: " + sortBy.GetExpression);
                             break;
                     }
@@ -928,9 +928,9 @@ namespace MEC.Reporting.ReportHelper
                     if (rows != null)
                     {
                         Log.SaveToLog("Sorting done: " + sortBy.GetExpression);
-                        dsUserCommunicationReport rr = new dsUserCommunicationReport();
-                        DataTableExtensions.CopyToDataTable<dsUserCommunicationReport.MECES_ProcessedRow>(rows, rr.MECES_Processed, LoadOption.OverwriteChanges);
-                        r = rr;
+                        dsUserCommunicationReport sortedReport = new dsUserCommunicationReport();
+                        DataTableExtensions.CopyToDataTable<dsUserCommunicationReport.MECES_ProcessedRow>(rows, sortedReport.MECES_Processed, LoadOption.OverwriteChanges);
+                        report = sortedReport;
                     }
                     else
                     {
@@ -944,9 +944,9 @@ namespace MEC.Reporting.ReportHelper
                 Log.SaveToLog("Error: Sorting of User Communication Report failed: " + e);
             }
 
-            r.User.AddUserRow(from, emailFieldValue, cleanEmailFieldValue, directionFieldValue, subjectFieldValue, startDate.ToLongDateString(), endDate.ToLongDateString());
+            report.User.AddUserRow(from, emailFieldValue, cleanEmailFieldValue, directionFieldValue, subjectFieldValue, startDate.ToLongDateString(), endDate.ToLongDateString());
 
-            return r;
+            return report;
         }
 
         private string FilterText(UserCommunicationReportFilter filter)
