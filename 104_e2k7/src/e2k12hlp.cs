@@ -506,13 +506,13 @@ namespace e2k7
 	
 #region Service manipulation
 			
-		const string toronger = "Stop-Service MSExchangeTransport";
+		const string StopTransportCommand = "Stop-Service MSExchangeTransport";
 		public void StopTransportService()
 		{
 			Trace.WriteLine("Stopping Transport Service", CATEGORY );	
 			try
 			{
-				InvokeCommandLocal(toronger);
+				InvokeCommandLocal(StopTransportCommand);
 			}
 			catch(Exception x) 
 			{ 
@@ -520,13 +520,13 @@ namespace e2k7
 			}
 		}
 		
-		const string torons = "Start-Service MSExchangeTransport";		
+		const string StartTransportCommand = "Start-Service MSExchangeTransport";		
 		public void StartTransportService()
 		{
 			Trace.WriteLine("Starting Transport Service", CATEGORY );	
 			try
 			{
-				InvokeCommandLocal(torons);
+				InvokeCommandLocal(StartTransportCommand);
 
 			}
 			catch(Exception x) 
@@ -541,13 +541,13 @@ namespace e2k7
 
 		}
 		
-		const string torronstransport = "Restart-Service '{0}' -force" ;		
+		const string RestartServiceCommandFormat = "Restart-Service '{0}' -force" ;		
 		public void RestartService(string strService)
 		{
 			Trace.WriteLine("Restarting '"+  strService + "' service", CATEGORY );	
 			try
 			{
-				string s = string.Format(torronstransport,(strService ?? "").Replace("'", "''"));
+				string s = string.Format(RestartServiceCommandFormat,(strService ?? "").Replace("'", "''"));
 				InvokeCommandLocal(s);
 			}
 			catch(Exception x) 
