@@ -139,7 +139,7 @@ namespace SelraNix.Configuration
                                           "<img src='../../Img/feature_synced.gif' style='width:12px' />&nbsp;") +
                                       MasterClass.GetBubbleEnd() + "<br/>";
                 expiry_label.Visible = true;
-                RadTab tab = (RadTab)tsTabStrip.Tabs.FindTabByValue("Advanced Content Filtering");
+                RadTab tab = tsTabStrip.Tabs.FindTabByValue("Advanced Content Filtering");
                 tab.Text = string.Format("{0} <img src='../../Img/feature_synced.gif' style='width:12px'/>", tab.Text);
 
             }

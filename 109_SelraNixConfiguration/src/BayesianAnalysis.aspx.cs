@@ -22,7 +22,7 @@ namespace SelraNix.Configuration
 		{
            PageLoadHelper.Licenses(this.RadMultiPage1, expiry_label, StringsProvider1);
 
-            remotingHelper = (IRemotingHelper)MasterClass.GetRemotingHelperInstance();
+            remotingHelper = MasterClass.GetRemotingHelperInstance();
 
 			//Put user code to initialize the page here
 			if (!Page.IsPostBack) 

@@ -53,7 +53,7 @@ namespace SelraNix.Configuration
                 }
             }
 
-            remotingHelper = (IRemotingHelper)MasterClass.GetRemotingHelperInstance();
+            remotingHelper = MasterClass.GetRemotingHelperInstance();
 
             //Put user code to initialize the page here
             if (!Page.IsPostBack)
@@ -186,7 +186,7 @@ namespace SelraNix.Configuration
                 }
             }
             //Save BlocklistObj.
-            remotingHelper.SetBlocklistInfo((BlocklistObj)info);
+            remotingHelper.SetBlocklistInfo(info);
 
             //load Settings.
             LoadSettings();

@@ -173,7 +173,7 @@ namespace SelraNix.Configuration
 					"LanguageDetection"
 				}
 			};
-            return (IDictionary<SCANMODULE, string>)sMStringMapped;
+            return sMStringMapped;
         }
 
         #endregion Private Methods

@@ -84,7 +84,7 @@ namespace SelraNix.Configuration
             if (control is TabPage)
             {
               TabPage tp = (TabPage) control;
-              tp.InitPage("", (object) obj, Page.IsPostBack);
+              tp.InitPage("", obj, Page.IsPostBack);
             }
           }
         }

@@ -601,7 +601,7 @@ namespace SelraNix.Configuration
             string script = string.Format("alert('{0}');", escapedMessage);
             
             ScriptManager.RegisterStartupScript(
-                (Page)this,
+                this,
                 GetType(),
                 "ShowSuccessDialog",
                 script,
@@ -629,7 +629,7 @@ namespace SelraNix.Configuration
             ", escapedMessage);
             
             ScriptManager.RegisterStartupScript(
-                (Page)this,
+                this,
                 GetType(),
                 "ShowErrorDialog",
                 script,

@@ -66,7 +66,7 @@ namespace SelraNix.Configuration
                         if (c is TabPage)
                         {
                             TabPage tab = (TabPage)c;
-                            tab.InitPage("", (SpamDigestObj)spamDigestObj, Page.IsPostBack);
+                            tab.InitPage("", spamDigestObj, Page.IsPostBack);
                         }
                     }
                 }

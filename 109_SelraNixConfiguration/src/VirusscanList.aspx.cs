@@ -108,7 +108,7 @@ namespace SelraNix.Configuration
 
 			//Prefix and suffix
 			string Prefix1 = strProvider.GetString("/VirusscanList_aspx.Prefix1");
-			lblPrefix.Text = MasterClass.getTopContainerHeader((Page)Page, Prefix1, "~/Img/virus_scanning.gif");
+			lblPrefix.Text = MasterClass.getTopContainerHeader(Page, Prefix1, "~/Img/virus_scanning.gif");
 			lblSuffix.Text = MasterClass.getLowContainer();
             			
 			//Grid localization

@@ -36,7 +36,7 @@ namespace SelraNix.Configuration
                 if (Request.QueryString["id"] != null)
                 {                    
                     SetResponseNoCache(Response);
-                    MEC.Configuration.Base.UpdateStatusMessage message = RemotingHelper.GetVSEngineUpdates((string)Request.QueryString["id"]);
+                    MEC.Configuration.Base.UpdateStatusMessage message = RemotingHelper.GetVSEngineUpdates(Request.QueryString["id"]);
                     MailEssentials.StringsProvider.MEStringsProvider locStrProvider = new MailEssentials.StringsProvider.MEStringsProvider();
                     locStrProvider.BeginInit();
                     Response.Write(MasterClass.ConvertUpdateStatusConstToString(message, locStrProvider));

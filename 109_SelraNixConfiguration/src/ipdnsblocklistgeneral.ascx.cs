@@ -114,8 +114,8 @@ namespace SelraNix.Configuration
 
 					if (pos > 0)
 					{
-						IPDNS cr = (IPDNS)ipdnslist[pos];
-						IPDNS pr = (IPDNS)ipdnslist[pos - 1];
+						IPDNS cr = ipdnslist[pos];
+						IPDNS pr = ipdnslist[pos - 1];
 						ipdnslist.Remove(cr);
 						ipdnslist.Remove(pr);
 						ipdnslist.Insert(pos - 1, cr);
@@ -143,8 +143,8 @@ namespace SelraNix.Configuration
 
 					if (pos < ipdnslist.Count - 1)
 					{
-						IPDNS cr = (IPDNS)ipdnslist[pos];
-						IPDNS nr = (IPDNS)ipdnslist[pos + 1];
+						IPDNS cr = ipdnslist[pos];
+						IPDNS nr = ipdnslist[pos + 1];
 						ipdnslist.Remove(nr);
 						ipdnslist.Remove(cr);
 						ipdnslist.Insert(pos, nr);
@@ -178,7 +178,7 @@ namespace SelraNix.Configuration
 				}
 				int pos = index/2 - 1;
 				List<IPDNS> ipdnslist = GetDataTable();
-				IPDNS cr = (IPDNS)ipdnslist[pos];
+				IPDNS cr = ipdnslist[pos];
 				cr.IsSelected = ischecked;
 				StoreDataTable(ipdnslist);
 			}
@@ -191,7 +191,7 @@ namespace SelraNix.Configuration
 
             List<IPDNS> ipdnslist = GetDataTable();
 
-            IPDNS cr = (IPDNS)ipdnslist[visibleIndex];
+            IPDNS cr = ipdnslist[visibleIndex];
 			chkIsEnabled.Checked = cr.IsSelected;
 		}
 

@@ -426,7 +426,7 @@ namespace SelraNix.Configuration
 			        {
 			            if (!result.ContainsKey(id))
 			            {
-			                result.Add(id, (e as Hashtable)[id]);
+			                result.Add(id, e[id]);
 			            }
 			        }
 			    }

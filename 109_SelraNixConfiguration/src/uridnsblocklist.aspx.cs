@@ -46,9 +46,9 @@ namespace SelraNix.Configuration
 			PrefixContainer.Text = MasterClass.getTopContainerHeader(this.Page, StringsProvider1.GetString("actionsHeader"), "~/Img/actions.gif");
 			SuffixContainer.Text = MasterClass.getLowContainerHeader();
 
-			((ListItem)ddlTag.Items.FindByValue("0")).Text = StringsProvider1.GetString("actionsPrependSubject");
-			((ListItem)ddlTag.Items.FindByValue("1")).Text = StringsProvider1.GetString("actionsAppendSubject");
-			((ListItem)ddlTag.Items.FindByValue("2")).Text = StringsProvider1.GetString("actionsTagHead");
+			(ddlTag.Items.FindByValue("0")).Text = StringsProvider1.GetString("actionsPrependSubject");
+			(ddlTag.Items.FindByValue("1")).Text = StringsProvider1.GetString("actionsAppendSubject");
+			(ddlTag.Items.FindByValue("2")).Text = StringsProvider1.GetString("actionsTagHead");
 
             string sString = @"<script language=""javascript"" type=""text/javascript"">
 function setEnabled()

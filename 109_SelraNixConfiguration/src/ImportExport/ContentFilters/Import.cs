@@ -325,9 +325,9 @@ namespace SelraNix.Configuration.ImportExport.ContentFilters
                             AuthHelper.DeletedUsers(sids, iRule);
                             for (int i = 0; i < rule.userFilter.userExtensionList.entry.Count; i++)
                             {
-                                if (!AuthHelper.UserExists((string)rule.userFilter.userExtensionList.entry[i].ToString(), iRule))
+                                if (!AuthHelper.UserExists(rule.userFilter.userExtensionList.entry[i].ToString(), iRule))
                                 {
-                                    iRule.AddUser((string)rule.userFilter.userExtensionList.entry[i].ToString());
+                                    iRule.AddUser(rule.userFilter.userExtensionList.entry[i].ToString());
                                 }
                             }
                         }
@@ -591,9 +591,9 @@ namespace SelraNix.Configuration.ImportExport.ContentFilters
                             AuthHelper.DeletedUsers(sids, iRule);
                             for (int i = 0; i < rule.userFilter.userExtensionList.entry.Count; i++)
                             {
-                                if (!AuthHelper.UserExists((string)rule.userFilter.userExtensionList.entry[i].ToString(), iRule))
+                                if (!AuthHelper.UserExists(rule.userFilter.userExtensionList.entry[i].ToString(), iRule))
                                 {
-                                    iRule.AddUser((string)rule.userFilter.userExtensionList.entry[i].ToString());
+                                    iRule.AddUser(rule.userFilter.userExtensionList.entry[i].ToString());
                                 }
                             }
                         }
