@@ -179,23 +179,23 @@ namespace SelraNix.Configuration
 
     private bool CheckForRuleName(string rulename)
     {
-      IEnumRules enumRules1 = m_cs.EnumRules("", "attachauth");
-      string rulename1 = "";
-      string rulename2 = rulename;
-      bool flag = false;
-      while (enumRules1.MoveNext())
+      IEnumRules enumRules = m_cs.EnumRules("", "attachauth");
+      string currentRuleName = "";
+      string ruleNameToFind = rulename;
+      bool foundDuplicate = false;
+      while (enumRules.MoveNext())
       {
-        IRule currentRule = enumRules1.CurrentRule;
-        rulename1 = currentRule.GetValue("DISPLAYNAME").ToString();
-        string str = currentRule.GetValue("RECORDID").ToString();
-        if (rulename1 == rulename2 && str != Request.QueryString["rule"])
+        IRule currentRule = enumRules.CurrentRule;
+        currentRuleName = currentRule.GetValue("DISPLAYNAME").ToString();
+        string recordId = currentRule.GetValue("RECORDID").ToString();
+        if (currentRuleName == ruleNameToFind && recordId != Request.QueryString["rule"])
         {
-          flag = true;
+          foundDuplicate = true;
           break;
         }
       }
-      enumRules1.Close();
-      return flag;
+      enumRules.Close();
+      return foundDuplicate;
     }
 
     private static bool IsValidRuleDisplayName(string displayName)
