@@ -181,14 +181,13 @@ namespace SelraNix.Configuration
     {
       IEnumRules enumRules = m_cs.EnumRules("", "attachauth");
       string currentRuleName = "";
-      string ruleNameToFind = rulename;
       bool foundDuplicate = false;
       while (enumRules.MoveNext())
       {
         IRule currentRule = enumRules.CurrentRule;
         currentRuleName = currentRule.GetValue("DISPLAYNAME").ToString();
         string recordId = currentRule.GetValue("RECORDID").ToString();
-        if (currentRuleName == ruleNameToFind && recordId != Request.QueryString["rule"])
+        if (currentRuleName == rulename && recordId != Request.QueryString["rule"])
         {
           foundDuplicate = true;
           break;
