@@ -114,8 +114,8 @@ namespace SelraNix.Configuration
                 trojanInfo.lastdownload = dateTime.ToString();
             }
             trojanInfo.enablenotifyonsuccess = Convert.ToBoolean(updateRule.GetValue("ENABLENOTIFYONSUCCESS"));
-            bool flag1 = Convert.ToBoolean(updateRule.GetValue("CHECKUPDATES"));
-            if (flag1)
+            bool checkUpdates = Convert.ToBoolean(updateRule.GetValue("CHECKUPDATES"));
+            if (checkUpdates)
             {
                 trojanInfo.nodownload = 1;
             }
@@ -191,16 +191,16 @@ namespace SelraNix.Configuration
 
                 if (trojanInfo.enablechecks)
                 {
-                    bool flag = false;
+                    bool checkUpdates = false;
                     if (trojanInfo.nodownload == 0)
                     {
-                        flag = false;
+                        checkUpdates = false;
                     }
                     else
                     {
-                        flag = true;
+                        checkUpdates = true;
                     }
-                    updateRule.SetValue("CHECKUPDATES", flag);
+                    updateRule.SetValue("CHECKUPDATES", checkUpdates);
 
                 }
                 m_cs.Write(updateRule, false);
