@@ -224,8 +224,8 @@ namespace SelraNix.Configuration
         public override void InitPage(string tabid, object obj, bool postback)
         {
             AppDomain.CurrentDomain.SetData("SQLServerCompactEditionUnderWebHosting", true);
-            var obj1 = (BlocklistObj)obj;
-            chkBlocklistEnabled.Checked = obj1.IsEnabled;
+            var blocklistInfo = (BlocklistObj)obj;
+            chkBlocklistEnabled.Checked = blocklistInfo.IsEnabled;
             CGBL_DBHandler gblDb = new CDBFactory(SetupType.GatewayAntispam).GetGlobalBlacklistDB();
             string strDBPath = System.IO.Path.Combine(MasterClass.GetRemotingHelperInstance().MEProductFolder, @"Data\");
             TmrUploadStatus.Enabled = false;
@@ -242,15 +242,15 @@ namespace SelraNix.Configuration
 
         public override object SavePage(object obj)
         {
-            var obj1 = (BlocklistObj)obj;
-            obj1.IsEnabled = chkBlocklistEnabled.Checked;
+            var blocklistInfo = (BlocklistObj)obj;
+            blocklistInfo.IsEnabled = chkBlocklistEnabled.Checked;
 
             if (ViewState["blocklist_TopCheckBox"] != null)
             {
                 ViewState.Remove("blocklist_TopCheckBox");
             }
 
-            return obj1;
+            return blocklistInfo;
         }
 
         protected void GrdRulesItemDataBound(object sender, GridItemEventArgs e)
