@@ -233,10 +233,10 @@ namespace SelraNix.Configuration
             gblDb.Init(strDBPath);
 
             int iItemsFound = 0;
-            var lstWhitelistDomains = gblDb.GetGlobalBlacklist(string.Empty, 1, grdRules.PageSize, out iItemsFound);
+            var globalBlocklist = gblDb.GetGlobalBlacklist(string.Empty, 1, grdRules.PageSize, out iItemsFound);
             grdRules.VirtualItemCount = iItemsFound;
-            grdRules.DataSource = WrapGlobalBlocklist(lstWhitelistDomains);
-            SaveCurrentBlocklistPage(WrapGlobalBlocklist(lstWhitelistDomains));
+            grdRules.DataSource = WrapGlobalBlocklist(globalBlocklist);
+            SaveCurrentBlocklistPage(WrapGlobalBlocklist(globalBlocklist));
             grdRules.DataBind();
         }
 
