@@ -100,12 +100,12 @@ namespace SelraNix.Configuration {
         //
         public override void InitPage(string tabId, object obj, bool postback) {
             MasterClass.LogDebug("UserManager.ascx.ascx InitPage");
-            MEC.Configuration.Base.SharedSettingsObj obj2 = (MEC.Configuration.Base.SharedSettingsObj)obj;
+            MEC.Configuration.Base.SharedSettingsObj sharedSettings = (MEC.Configuration.Base.SharedSettingsObj)obj;
             LB_Users.Items.Clear();
-            for (int i = 0; i < obj2.LocalUsers.Count; i++) {
-                LB_Users.Items.Add(obj2.LocalUsers[i].ToString());
+            for (int i = 0; i < sharedSettings.LocalUsers.Count; i++) {
+                LB_Users.Items.Add(sharedSettings.LocalUsers[i].ToString());
                 if (!postback)
-                    hiddenInput4.Value = hiddenInput4.Value + obj2.LocalUsers[i].ToString() + ";";
+                    hiddenInput4.Value = hiddenInput4.Value + sharedSettings.LocalUsers[i].ToString() + ";";
             }
         }
 
@@ -121,11 +121,11 @@ namespace SelraNix.Configuration {
         //
         public override object SavePage(object obj) {
             MasterClass.LogDebug("UserManager.ascx SavePage");
-            MEC.Configuration.Base.SharedSettingsObj obj2 = (MEC.Configuration.Base.SharedSettingsObj)obj;
-            obj2.LocalUsers.Clear();
+            MEC.Configuration.Base.SharedSettingsObj sharedSettings = (MEC.Configuration.Base.SharedSettingsObj)obj;
+            sharedSettings.LocalUsers.Clear();
             string [] list = hiddenInput4.Value.Split(';');
             for (int i = 0; i < list.Length - 1; i++)
-                obj2.LocalUsers.Add(list[i]);
+                sharedSettings.LocalUsers.Add(list[i]);
             return obj;
         }
 
