@@ -164,30 +164,30 @@ namespace SelraNix.Configuration
                     foreach (RadListBoxItem item in RlbRuleList.Items)
                     {
                         string[] data = item.Value.Split(';');
-                        int a = Convert.ToInt32(data[0]);     // day
-                        int b = Convert.ToInt32(data[1]);     // hour
+                        int day = Convert.ToInt32(data[0]);     // day
+                        int hour = Convert.ToInt32(data[1]);     // hour
 
-                        if (a < 7)
+                        if (day < 7)
                         {
-                            char[] letters = obj.UserSettingsObj.SendUserQuarantineSchedule[a].ToCharArray();
-                            letters[b] = '1';
-                            obj.UserSettingsObj.SendUserQuarantineSchedule[a] = new string(letters);
+                            char[] letters = obj.UserSettingsObj.SendUserQuarantineSchedule[day].ToCharArray();
+                            letters[hour] = '1';
+                            obj.UserSettingsObj.SendUserQuarantineSchedule[day] = new string(letters);
                         }
-                        else if (a == 7)
+                        else if (day == 7)
                         {
                             for (int i = 0; i < 5; i++)
                             {
                                 char[] letters = obj.UserSettingsObj.SendUserQuarantineSchedule[i].ToCharArray();
-                                letters[b] = a.ToString()[0];
+                                letters[hour] = day.ToString()[0];
                                 obj.UserSettingsObj.SendUserQuarantineSchedule[i] = new string(letters);
                             }
                         }
-                        else if (a == 8)
+                        else if (day == 8)
                         {
                             for (int i = 0; i < 7; i++)
                             {
                                 char[] letters = obj.UserSettingsObj.SendUserQuarantineSchedule[i].ToCharArray();
-                                letters[b] = a.ToString()[0];
+                                letters[hour] = day.ToString()[0];
                                 obj.UserSettingsObj.SendUserQuarantineSchedule[i] = new string(letters);
                             }
                         }
