@@ -130,18 +130,18 @@ namespace SelraNix.Configuration
             List<MEC.Configuration.Base.SharedSettingsDomainsObj> Domains = GetItemsFromViewState();
 
             //raise error if duplicate ignoring case
-            bool b = true;
+            bool isNewDomain = true;
             foreach (MEC.Configuration.Base.SharedSettingsDomainsObj domain in Domains)
             {
                 if (domain.Domain.ToLower() == newDomain.Domain.ToLower())
                 {
                     //duplicate
-                    b = false;
+                    isNewDomain = false;
                     break;
                 }
             }
 
-            if (b)
+            if (isNewDomain)
             {
                 Domains.Add(newDomain);
 
