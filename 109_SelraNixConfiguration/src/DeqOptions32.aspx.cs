@@ -231,13 +231,13 @@ function checkInput()
 			deqInfo.exclusions.Clear();
 			if (hiddenInput2.Value.Length > 0)
 			{
-				string str = hiddenInput2.Value.Replace(";", "\x6");
-				str = str.Remove(str.Length - 1);
-				string[] array = str.Split('\x6');
-				for (int i = 0; i < array.Length; i++)
+				string exclusionsText = hiddenInput2.Value.Replace(";", "\x6");
+				exclusionsText = exclusionsText.Remove(exclusionsText.Length - 1);
+				string[] exclusionEntries = exclusionsText.Split('\x6');
+				for (int i = 0; i < exclusionEntries.Length; i++)
 				{
-					if (array[i]!="")
-						deqInfo.exclusions.Add(array[i]);
+					if (exclusionEntries[i]!="")
+						deqInfo.exclusions.Add(exclusionEntries[i]);
 				}
 			}
 
