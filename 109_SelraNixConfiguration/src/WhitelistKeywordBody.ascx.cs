@@ -554,9 +554,9 @@ namespace SelraNix.Configuration
         protected void btnAddBody_Click(object sender, EventArgs e)
         {
             lblAddBodyKeywordError.Text = "";
-            bool flag = txtBodyKeyword.Text.Length > 0;
+            bool hasKeyword = txtBodyKeyword.Text.Length > 0;
 
-            if (!flag)
+            if (!hasKeyword)
             {
                 lblAddBodyKeywordError.Text = StringsProvider1.GetString("/WhitelistKeywordBody_ascx._ctl0:invalidKeyword");
                 // reset the label as the grdr does not update it
@@ -574,9 +574,9 @@ namespace SelraNix.Configuration
         protected void btnAddSubject_Click(object sender, EventArgs e)
         {
             lblAddSubjectKeywordError.Text = "";
-            bool flag = txtSubjectKeyword.Text.Length > 0;
+            bool hasKeyword = txtSubjectKeyword.Text.Length > 0;
 
-            if (!flag)
+            if (!hasKeyword)
             {
                 lblAddSubjectKeywordError.Text = StringsProvider1.GetString("/WhitelistKeywordBody_ascx._ctl0:invalidKeyword");
                 // reset the label as the grdr does not update it
