@@ -62,20 +62,17 @@ namespace SelraNix.Configuration
 
     public static string getLowContainer()
     {
-      string str = getLowContainerHeader() + getLowContainerTab();
-      return str;
+      return getLowContainerHeader() + getLowContainerTab();
     }
 
     public static string getLowContainerTab()
     {
-      string str = "</TD></TR></TBODY></TABLE>";
-      return str;
+      return "</TD></TR></TBODY></TABLE>";
     }
 
     public static string getLowContainerHeader()
     {
-      string str = "</TD></TR></TABLE>";
-      return str;
+      return "</TD></TR></TABLE>";
     }
 
     public static void LogDebug(string log)
