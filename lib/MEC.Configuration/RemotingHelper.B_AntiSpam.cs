@@ -35,16 +35,6 @@ namespace MEC.Configuration
 		private const string B_SpamDigestFile = "SpamDigest.xml";
 		private const string B_FilterPriorityFile = "FilterPriority.xml";
 
-		#region settings files
-
-		/// <summary>The product's configuration (anti-spam and malware settings databases of the suite folder).</summary>
-		private static IConfiguration B_OpenConfiguration()
-		{
-			return ConfigurationFactory.Open(System.Configuration.ConfigurationManager.AppSettings["SuitePath"] ?? ProductPath);
-		}
-
-		#endregion
-
 		public BlocklistObj GetBlocklistInfo()
 		{
 			return LoadSettings<BlocklistObj>(B_BlocklistFile) ?? new BlocklistObj();
@@ -225,7 +215,7 @@ namespace MEC.Configuration
 			if (!body && !"subject".Equals(category, StringComparison.OrdinalIgnoreCase))
 				throw new ArgumentException("Unknown keyword list: " + category, "category");
 			List<SpamContentCheckingConditionObj> result = new List<SpamContentCheckingConditionObj>();
-			using (IConfiguration cfg = B_OpenConfiguration())
+			using (IConfiguration cfg = D_OpenConfiguration())
 			{
 				SpamKeyCheckSettings settings = cfg.SpamKeywordChecking;
 				foreach (KeyCheckCondition condition in body ? settings.BodyConditions : settings.SubjectConditions)

@@ -221,7 +221,7 @@ namespace MEC.Configuration
 			ArrayList result = new ArrayList();
 			if (string.IsNullOrWhiteSpace(userStr))
 				return result;
-			string text = B_LdapEscape(userStr.Trim()) + "*";
+			string text = D_LdapEscape(userStr.Trim()) + "*";
 			B_SearchDirectory(string.Format("(&(mail=*)(|(cn={0})(displayName={0})(mail={0})(proxyAddresses=smtp:{0})))", text), result);
 			return result;
 		}
@@ -271,19 +271,6 @@ namespace MEC.Configuration
 		{
 			ResultPropertyValueCollection values = item.Properties[property];
 			return values != null && values.Count > 0 ? Convert.ToString(values[0]) : null;
-		}
-
-		private static string B_LdapEscape(string value)
-		{
-			StringBuilder sb = new StringBuilder();
-			foreach (char c in value)
-			{
-				if (c == '\\' || c == '*' || c == '(' || c == ')' || c == '\0')
-					sb.AppendFormat("\\{0:x2}", (int)c);
-				else
-					sb.Append(c);
-			}
-			return sb.ToString();
 		}
 
 		#endregion
@@ -462,7 +449,7 @@ namespace MEC.Configuration
 		/// <summary>Switches reporting on or off in the reporting settings; raises the refresh counter that the reporting activity reloads on.</summary>
 		public void SetReportingEnabled(bool enabled)
 		{
-			using (IConfiguration cfg = B_OpenConfiguration())
+			using (IConfiguration cfg = D_OpenConfiguration())
 				cfg.Reporting.IsEnabled = enabled;
 			AntiSpamWriteRefresh();
 		}
@@ -475,7 +462,7 @@ namespace MEC.Configuration
 		public List<SharedSettingsDomainsObj> GetSharedSettingsDomainList()
 		{
 			List<SharedSettingsDomainsObj> domains = new List<SharedSettingsDomainsObj>();
-			using (IConfiguration cfg = B_OpenConfiguration())
+			using (IConfiguration cfg = D_OpenConfiguration())
 			{
 				foreach (LocalDomain domain in cfg.LocalDomains)
 					domains.Add(new SharedSettingsDomainsObj(domain.Domain, domain.Description) { Id = domain.Id });
@@ -533,7 +520,7 @@ namespace MEC.Configuration
 
 		private static void B_SaveLocalDomains(List<SharedSettingsDomainsObj> wanted)
 		{
-			using (IConfiguration cfg = B_OpenConfiguration())
+			using (IConfiguration cfg = D_OpenConfiguration())
 			{
 				List<LocalDomain> present = new List<LocalDomain>(cfg.LocalDomains);
 				foreach (LocalDomain domain in present)
@@ -567,7 +554,7 @@ namespace MEC.Configuration
 		public List<MELocalDomain> GetDomainDKIMSettings()
 		{
 			List<MELocalDomain> domains = new List<MELocalDomain>();
-			using (IConfiguration cfg = B_OpenConfiguration())
+			using (IConfiguration cfg = D_OpenConfiguration())
 			{
 				foreach (LocalDomain domain in cfg.LocalDomains)
 					domains.Add(B_ToMELocalDomain(domain));
@@ -600,7 +587,7 @@ namespace MEC.Configuration
 
 		private static void B_UpdateDomain(int domainId, string assignments, params object[] values)
 		{
-			using (IConfiguration cfg = B_OpenConfiguration())
+			using (IConfiguration cfg = D_OpenConfiguration())
 			using (var command = cfg.GetAntispamConfDb().CreateCommand())
 			{
 				command.CommandText = "UPDATE [domain_list] SET " + assignments + " WHERE [id] = ?";

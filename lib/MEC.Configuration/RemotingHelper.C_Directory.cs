@@ -53,7 +53,7 @@ namespace MEC.Configuration
 		{
 			if (string.IsNullOrWhiteSpace(email))
 				return false;
-			string escaped = C_LdapEscape(email.Trim());
+			string escaped = D_LdapEscape(email.Trim());
 			string filter = string.Format("(|(mail={0})(proxyAddresses=smtp:{0}))", escaped);
 			DirectoryEntry root = ldap
 				? C_LdapEntry(server, port, anon, ssl, user, password, baseDn)
@@ -84,12 +84,6 @@ namespace MEC.Configuration
 			{
 				return Convert.ToString(rootDse.Properties["defaultNamingContext"].Value);
 			}
-		}
-
-		/// <summary>Escapes the characters RFC 4515 reserves in a search filter value.</summary>
-		private static string C_LdapEscape(string value)
-		{
-			return value.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29").Replace("\0", "\\00");
 		}
 
 		/// <summary>Base DNs of the saved directory harvesting server.</summary>

@@ -62,8 +62,8 @@ namespace MEC.Configuration
 			pwblBlockListEnabled = false;
 			try
 			{
-				pwblWhitelistEnabled = D_Self.GetWhiteListInfo().IsPersonalizedWhitelistEnabled;
-				pwblBlockListEnabled = D_Self.GetBlocklistInfo().IsPersonalizedBlocklistEnabled;
+				pwblWhitelistEnabled = A_Self.GetWhiteListInfo().IsPersonalizedWhitelistEnabled;
+				pwblBlockListEnabled = A_Self.GetBlocklistInfo().IsPersonalizedBlocklistEnabled;
 				return false;
 			}
 			catch (Exception ex)
@@ -125,13 +125,13 @@ namespace MEC.Configuration
 		{
 			return D_StartImport(ItemInProgress.AntiPhishingKeyword, null, streamArray, extension, rows =>
 			{
-				PhishingObj phishing = D_Self.GetPhishingInfo();
+				PhishingObj phishing = A_Self.GetPhishingInfo();
 				foreach (D_ImportRow row in rows)
 				{
 					if (!phishing.Keywords.Contains(row.Entry, StringComparer.OrdinalIgnoreCase))
 						phishing.Keywords.Add(row.Entry);
 				}
-				D_Self.SetPhishingInfo(phishing);
+				A_Self.SetPhishingInfo(phishing);
 			});
 		}
 

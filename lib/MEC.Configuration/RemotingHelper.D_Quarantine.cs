@@ -19,12 +19,6 @@ namespace MEC.Configuration
 		private static string D_malwareStoreSizeCache;
 		private static bool D_malwareStoreCounting;
 
-		/// <summary>This helper seen through its remoting interface, for members other areas implement.</summary>
-		private IRemotingHelper D_Self
-		{
-			get { return (IRemotingHelper)(object)this; }
-		}
-
 		/// <summary>The quarantine store of the quarantine store server (app setting QuarStorePath, else QuarStoreFB in the product folder).</summary>
 		private static string D_DefaultSpamQuarantineFolder
 		{
@@ -96,7 +90,7 @@ namespace MEC.Configuration
 		/// </summary>
 		public string GetMalwareQuarantineStoreSize(bool isGetCached)
 		{
-			string folder = D_Self.GetMSECQuarantineStorePath();
+			string folder = A_Self.GetMSECQuarantineStorePath();
 			if (!isGetCached)
 			{
 				string size = D_FormatSize(D_FolderSize(folder));

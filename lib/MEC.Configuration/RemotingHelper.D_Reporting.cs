@@ -83,7 +83,7 @@ namespace MEC.Configuration
 		/// <summary>The reporting settings with the auto-purge switch and retention period (months).</summary>
 		public ReportingConfigurationObj GetReportingSettingsWithRetention()
 		{
-			ReportingConfigurationObj settings = D_Self.GetReportingSettings() ?? new ReportingConfigurationObj();
+			ReportingConfigurationObj settings = A_Self.GetReportingSettings() ?? new ReportingConfigurationObj();
 			IRule rule = Rules.Read("Rule://reportingautopurge/<AutoPurge>");
 			try
 			{
