@@ -12,11 +12,11 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const string A_CentralizationFile = "Centralization.xml";
+		private const string CentralizationFile = "Centralization.xml";
 
 		/// <summary>The multi-node configuration service every node publishes (client service), as the master answers it.</summary>
 		[ServiceContract(Name = "IMultiNodeConfigurationService")]
-		private interface A_IMultiNodeConfigurationService
+		private interface IMultiNodeConfigurationService
 		{
 			[OperationContract]
 			CentralizationObj GetCentralizationHost();
@@ -24,7 +24,7 @@ namespace MEC.Configuration
 
 		public CentralizationObj GetCentralizationSettings()
 		{
-			return LoadSettings<CentralizationObj>(A_CentralizationFile) ?? new CentralizationObj();
+			return LoadSettings<CentralizationObj>(CentralizationFile) ?? new CentralizationObj();
 		}
 
 		/// <summary>
@@ -36,14 +36,14 @@ namespace MEC.Configuration
 		{
 			if (quarHost == null)
 				throw new ArgumentNullException("quarHost");
-			SaveSettings(A_CentralizationFile, quarHost);
+			SaveSettings(CentralizationFile, quarHost);
 			Log.Info("SetCentralizationSettings: status {0}, master {1}, skip master {2}",
 				quarHost.MultiNodeSetup.Status, quarHost.MultiNodeSetup.MasterURL, isSkipCallsToMaster);
 		}
 
 		public DateTime? GetCentralizationLastModified()
 		{
-			string path = Path.Combine(ConfigDir, A_CentralizationFile);
+			string path = Path.Combine(ConfigDir, CentralizationFile);
 			if (!File.Exists(path))
 				return null;
 			return File.GetLastWriteTimeUtc(path);
@@ -74,13 +74,13 @@ namespace MEC.Configuration
 			BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.TransportCredentialOnly);
 			binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Windows;
 			binding.MaxReceivedMessageSize = int.MaxValue;
-			ChannelFactory<A_IMultiNodeConfigurationService> factory =
-				new ChannelFactory<A_IMultiNodeConfigurationService>(binding, new EndpointAddress(address));
+			ChannelFactory<IMultiNodeConfigurationService> factory =
+				new ChannelFactory<IMultiNodeConfigurationService>(binding, new EndpointAddress(address));
 			try
 			{
 				if (!string.IsNullOrEmpty(setup.Username))
 					factory.Credentials.Windows.ClientCredential = new NetworkCredential(setup.Username, setup.Password);
-				A_IMultiNodeConfigurationService master = factory.CreateChannel();
+				IMultiNodeConfigurationService master = factory.CreateChannel();
 				CentralizationObj result = master.GetCentralizationHost();
 				((IClientChannel)master).Close();
 				IsConfigurationConnectionAlive = true;

@@ -14,7 +14,7 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const int A_CertificateYears = 20;
+		private const int CertificateYears = 20;
 
 		public void RemoveCertificate(string findValue = "LANDETROMailEssentials",
 			X509FindType type = X509FindType.FindBySubjectName,
@@ -76,7 +76,7 @@ namespace MEC.Configuration
 			if (isRemoveIfExist)
 				RemoveCertificate(findValue, type, storeName, location);
 
-			X509Certificate2 certificate = preDefinedCertificate ?? A_NewSelfSignedCertificate(findValue);
+			X509Certificate2 certificate = preDefinedCertificate ?? NewSelfSignedCertificate(findValue);
 			X509Store store = new X509Store(storeName, location);
 			try
 			{
@@ -108,7 +108,7 @@ namespace MEC.Configuration
 		/// A new self-signed certificate with its private key, built with Mono's certificate builder
 		/// (Mono's class library has no CertificateRequest).
 		/// </summary>
-		private static X509Certificate2 A_NewSelfSignedCertificate(string subjectName)
+		private static X509Certificate2 NewSelfSignedCertificate(string subjectName)
 		{
 			using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(2048))
 			{
@@ -120,7 +120,7 @@ namespace MEC.Configuration
 				builder.IssuerName = "CN=" + subjectName;
 				builder.SubjectName = "CN=" + subjectName;
 				builder.NotBefore = now.AddDays(-1);
-				builder.NotAfter = now.AddYears(A_CertificateYears);
+				builder.NotAfter = now.AddYears(CertificateYears);
 				builder.SubjectPublicKey = rsa;
 				builder.Hash = "SHA256";
 				builder.Extensions.Add(new BasicConstraintsExtension { CertificateAuthority = true, PathLenConstraint = 0 });

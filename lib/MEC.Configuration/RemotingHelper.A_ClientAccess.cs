@@ -14,23 +14,23 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const string A_OutlookSettingsFile = "outlook_plugin_settings.xml";
-		private const string A_OutlookStatsFile = "OutlookPluginStats.xml";
-		private static readonly Regex A_TokenSplit = new Regex(@"[^\p{L}\p{N}$'!-]+", RegexOptions.Compiled);
-		private const int A_MinTokenLength = 3;
-		private const int A_MaxTokenLength = 40;
+		private const string OutlookSettingsFile = "outlook_plugin_settings.xml";
+		private const string OutlookStatsFile = "OutlookPluginStats.xml";
+		private static readonly Regex TokenSplit = new Regex(@"[^\p{L}\p{N}$'!-]+", RegexOptions.Compiled);
+		private const int MinTokenLength = 3;
+		private const int MaxTokenLength = 40;
 
 		#region settings
 
-		private string A_OutlookSettingsPath
+		private string OutlookSettingsPath
 		{
-			get { return Path.Combine(EmailSecurityDataFolder, A_OutlookSettingsFile); }
+			get { return Path.Combine(EmailSecurityDataFolder, OutlookSettingsFile); }
 		}
 
 		/// <summary>The add-in's switches; the same for every user (user is who asks).</summary>
 		public OutlookPluginConfigurationSettings GetOutlookPluginConfigSettings(string user)
 		{
-			OutlookPluginConfigurationSettings settings = LoadSettingsFrom<OutlookPluginConfigurationSettings>(A_OutlookSettingsPath)
+			OutlookPluginConfigurationSettings settings = LoadSettingsFrom<OutlookPluginConfigurationSettings>(OutlookSettingsPath)
 				?? new OutlookPluginConfigurationSettings();
 			return settings;
 		}
@@ -47,10 +47,10 @@ namespace MEC.Configuration
 				return ClientAccessResult.Error;
 			try
 			{
-				lock (A_lock)
+				lock (_stateLock)
 				{
 					settings.ContextValue = GetClientAccessContextValue() + 1;
-					SaveSettingsTo(A_OutlookSettingsPath, settings);
+					SaveSettingsTo(OutlookSettingsPath, settings);
 				}
 				return ClientAccessResult.Success;
 			}
@@ -67,14 +67,14 @@ namespace MEC.Configuration
 
 		public OutlookPluginStats GetOutlookPluginStats()
 		{
-			return LoadSettings<OutlookPluginStats>(A_OutlookStatsFile) ?? new OutlookPluginStats();
+			return LoadSettings<OutlookPluginStats>(OutlookStatsFile) ?? new OutlookPluginStats();
 		}
 
 		public bool IncrementCount(ClientAccessCountIncrementer incrementer)
 		{
 			try
 			{
-				lock (A_lock)
+				lock (_stateLock)
 				{
 					OutlookPluginStats stats = GetOutlookPluginStats();
 					switch (incrementer)
@@ -85,7 +85,7 @@ namespace MEC.Configuration
 						case ClientAccessCountIncrementer.BlocklistsGivenIndividually: stats.TotalBlocklist++; break;
 						default: return false;
 					}
-					SaveSettings(A_OutlookStatsFile, stats);
+					SaveSettings(OutlookStatsFile, stats);
 				}
 				return true;
 			}
@@ -100,13 +100,13 @@ namespace MEC.Configuration
 		{
 			try
 			{
-				lock (A_lock)
+				lock (_stateLock)
 				{
 					OutlookPluginStats stats = GetOutlookPluginStats();
-					A_Count(stats.OSCount, os);
-					A_Count(stats.OutlookBitnessCount, outlookBitness);
-					A_Count(stats.OutlookVersionCount, outlookVersion);
-					SaveSettings(A_OutlookStatsFile, stats);
+					Increment(stats.OSCount, os);
+					Increment(stats.OutlookBitnessCount, outlookBitness);
+					Increment(stats.OutlookVersionCount, outlookVersion);
+					SaveSettings(OutlookStatsFile, stats);
 				}
 				return ClientAccessResult.Success;
 			}
@@ -117,7 +117,7 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static void A_Count(Dictionary<string, int> counts, string key)
+		private static void Increment(Dictionary<string, int> counts, string key)
 		{
 			if (string.IsNullOrWhiteSpace(key))
 				return;
@@ -132,31 +132,31 @@ namespace MEC.Configuration
 
 		public void ExtractHAMTokens(string subject, string body, List<string> attachmentNames, List<long> attachmentSizes)
 		{
-			A_AppendTokens(false, A_Tokens(subject, body, attachmentNames, attachmentSizes));
+			AppendTokens(false, Tokens(subject, body, attachmentNames, attachmentSizes));
 		}
 
 		public void ExtractSpamTokens(string subject, string body, List<string> attachmentNames, List<long> attachmentSizes)
 		{
-			A_AppendTokens(true, A_Tokens(subject, body, attachmentNames, attachmentSizes));
+			AppendTokens(true, Tokens(subject, body, attachmentNames, attachmentSizes));
 		}
 
 		public void ExtractHAMTokens(byte[] streamArray)
 		{
-			A_AppendTokens(false, A_TokensOfMessage(streamArray));
+			AppendTokens(false, TokensOfMessage(streamArray));
 		}
 
 		public void ExtractSpamTokens(byte[] streamArray)
 		{
-			A_AppendTokens(true, A_TokensOfMessage(streamArray));
+			AppendTokens(true, TokensOfMessage(streamArray));
 		}
 
 		/// <summary>Words of the subject (marked as such) and body, attachment names and sizes.</summary>
-		private static List<string> A_Tokens(string subject, string body, List<string> attachmentNames, List<long> attachmentSizes)
+		private static List<string> Tokens(string subject, string body, List<string> attachmentNames, List<long> attachmentSizes)
 		{
 			List<string> tokens = new List<string>();
-			foreach (string word in A_Words(subject))
+			foreach (string word in Words(subject))
 				tokens.Add("Subject*" + word);
-			tokens.AddRange(A_Words(body));
+			tokens.AddRange(Words(body));
 			if (attachmentNames != null)
 			{
 				foreach (string name in attachmentNames)
@@ -173,19 +173,19 @@ namespace MEC.Configuration
 			return tokens;
 		}
 
-		private static IEnumerable<string> A_Words(string text)
+		private static IEnumerable<string> Words(string text)
 		{
 			if (string.IsNullOrEmpty(text))
 				yield break;
-			foreach (string word in A_TokenSplit.Split(text))
+			foreach (string word in TokenSplit.Split(text))
 			{
-				if (word.Length >= A_MinTokenLength && word.Length <= A_MaxTokenLength)
+				if (word.Length >= MinTokenLength && word.Length <= MaxTokenLength)
 					yield return word.ToLowerInvariant();
 			}
 		}
 
 		/// <summary>Tokens of a whole message (RFC 822): its Subject header, its text and its attachments' file names.</summary>
-		private static List<string> A_TokensOfMessage(byte[] message)
+		private static List<string> TokensOfMessage(byte[] message)
 		{
 			if (message == null || message.Length == 0)
 				return new List<string>();
@@ -199,18 +199,18 @@ namespace MEC.Configuration
 			List<string> names = new List<string>();
 			foreach (Match m in Regex.Matches(body, "(?:file)?name\\s*=\\s*\"?([^\"\\r\\n;]+)\"?", RegexOptions.IgnoreCase))
 				names.Add(m.Groups[1].Value);
-			return A_Tokens(subject.Success ? subject.Groups[1].Value : string.Empty, body, names, null);
+			return Tokens(subject.Success ? subject.Groups[1].Value : string.Empty, body, names, null);
 		}
 
 		/// <summary>Adds tokens, one a line, to the spam or ham token file that the Bayesian filter learns from.</summary>
-		private void A_AppendTokens(bool spam, List<string> tokens)
+		private void AppendTokens(bool spam, List<string> tokens)
 		{
 			if (tokens.Count == 0)
 				return;
 			string path;
-			using (IConfiguration configuration = ConfigurationFactory.Open(A_SuitePath))
+			using (IConfiguration configuration = ConfigurationFactory.Open(SuitePath))
 				path = spam ? configuration.Bayesian.SpamTokenFilePath : configuration.Bayesian.LegitimateTokenFilePath;
-			lock (A_lock)
+			lock (_stateLock)
 				File.AppendAllLines(path, tokens, Encoding.UTF8);
 		}
 

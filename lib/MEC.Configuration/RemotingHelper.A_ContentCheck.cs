@@ -13,20 +13,20 @@ namespace MEC.Configuration
 	{
 		public List<string> GetContentCheckBodyList(string parentId)
 		{
-			return A_ContentCheckList("tb_contcheck_body_list", parentId);
+			return ContentCheckList("tb_contcheck_body_list", parentId);
 		}
 
 		public List<string> GetContentCheckSubjectList(string parentId)
 		{
-			return A_ContentCheckList("tb_contcheck_subject_list", parentId);
+			return ContentCheckList("tb_contcheck_subject_list", parentId);
 		}
 
-		private List<string> A_ContentCheckList(string table, string parentId)
+		private List<string> ContentCheckList(string table, string parentId)
 		{
 			List<string> result = new List<string>();
 			if (string.IsNullOrWhiteSpace(parentId))
 				return result;
-			using (IConfiguration configuration = ConfigurationFactory.Open(A_SuitePath))
+			using (IConfiguration configuration = ConfigurationFactory.Open(SuitePath))
 			using (OleDbCommand cmd = configuration.GetMalwareConfDb().CreateCommand())
 			{
 				cmd.CommandText = "SELECT [words], [operand] FROM [" + table + "] WHERE [parent_id]=?";

@@ -22,16 +22,16 @@ namespace MEC.Configuration
 		/// DisclaimerEncoding (HTML: UTF-8, HTML encoding, the e-mail's character set; text: UTF-8, the e-mail's
 		/// character set); a mode the page does not offer (placeholders) reads as UTF-8.
 		/// </summary>
-		private static readonly HtmlEncodingMode[] A_HtmlEncodings = { HtmlEncodingMode.ConvertToUtf8, HtmlEncodingMode.UseHtmlEncoding, HtmlEncodingMode.UseEmailCharacterSet };
-		private static readonly TextEncodingMode[] A_TextEncodings = { TextEncodingMode.ConvertToUtf8, TextEncodingMode.UseEmailCharacterSet };
+		private static readonly HtmlEncodingMode[] HtmlEncodings = { HtmlEncodingMode.ConvertToUtf8, HtmlEncodingMode.UseHtmlEncoding, HtmlEncodingMode.UseEmailCharacterSet };
+		private static readonly TextEncodingMode[] TextEncodings = { TextEncodingMode.ConvertToUtf8, TextEncodingMode.UseEmailCharacterSet };
 
 		public List<DisclaimerObj> GetDisclaimerList()
 		{
 			List<DisclaimerObj> result = new List<DisclaimerObj>();
-			using (IConfiguration configuration = ConfigurationFactory.Open(A_SuitePath))
+			using (IConfiguration configuration = ConfigurationFactory.Open(SuitePath))
 			{
-				foreach (int id in A_DisclaimerIds(configuration))
-					result.Add(A_ToDisclaimerObj(configuration.Disclaimers[id], configuration));
+				foreach (int id in DisclaimerIds(configuration))
+					result.Add(ToDisclaimerObj(configuration.Disclaimers[id], configuration));
 			}
 			result.Sort((a, b) => a.Priority.CompareTo(b.Priority));
 			return result;
@@ -40,11 +40,11 @@ namespace MEC.Configuration
 		/// <summary>The disclaimer with the id; null when there is none.</summary>
 		public DisclaimerObj GetDisclaimerInfo(int id)
 		{
-			using (IConfiguration configuration = ConfigurationFactory.Open(A_SuitePath))
+			using (IConfiguration configuration = ConfigurationFactory.Open(SuitePath))
 			{
-				if (!A_DisclaimerIds(configuration).Contains(id))
+				if (!DisclaimerIds(configuration).Contains(id))
 					return null;
-				return A_ToDisclaimerObj(configuration.Disclaimers[id], configuration);
+				return ToDisclaimerObj(configuration.Disclaimers[id], configuration);
 			}
 		}
 
@@ -52,7 +52,7 @@ namespace MEC.Configuration
 		{
 			if (disclaimerInfo == null)
 				throw new ArgumentNullException("disclaimerInfo");
-			using (IConfiguration configuration = ConfigurationFactory.Open(A_SuitePath))
+			using (IConfiguration configuration = ConfigurationFactory.Open(SuitePath))
 			{
 				DisclaimerSettings disclaimers = configuration.Disclaimers;
 				Disclaimer disclaimer;
@@ -62,7 +62,7 @@ namespace MEC.Configuration
 				}
 				else
 				{
-					if (!A_DisclaimerIds(configuration).Contains(disclaimerInfo.Id))
+					if (!DisclaimerIds(configuration).Contains(disclaimerInfo.Id))
 						throw new ArgumentException("No disclaimer with id " + disclaimerInfo.Id);
 					disclaimer = disclaimers[disclaimerInfo.Id];
 					disclaimer.Priority = disclaimerInfo.Priority;
@@ -74,10 +74,10 @@ namespace MEC.Configuration
 				disclaimer.Position = disclaimerInfo.Position == BaseDisclaimerPosition.Top ? SectionDisclaimerPosition.Top : SectionDisclaimerPosition.Bottom;
 				disclaimer.Html = disclaimerInfo.HTML ?? string.Empty;
 				disclaimer.Text = disclaimerInfo.Text ?? string.Empty;
-				disclaimer.HtmlEncoding = A_HtmlEncodings[(int)disclaimerInfo.HTMLEncoding];
-				disclaimer.TextEncoding = A_TextEncodings[(int)disclaimerInfo.TextEncoding];
+				disclaimer.HtmlEncoding = HtmlEncodings[(int)disclaimerInfo.HTMLEncoding];
+				disclaimer.TextEncoding = TextEncodings[(int)disclaimerInfo.TextEncoding];
 
-				A_DeleteDisclaimerExclusions(configuration, disclaimer.Id);
+				DeleteDisclaimerExclusions(configuration, disclaimer.Id);
 				foreach (DisclaimerExclusion exclusion in disclaimerInfo.Exclusions)
 					disclaimer.ExclusionList.AddRaw(exclusion.Object);
 				return disclaimer.Id;
@@ -93,8 +93,8 @@ namespace MEC.Configuration
 			foreach (DisclaimerObj disclaimer in disclaimers)
 				keep.Add(disclaimer.Id);
 			List<int> existing;
-			using (IConfiguration configuration = ConfigurationFactory.Open(A_SuitePath))
-				existing = A_DisclaimerIds(configuration);
+			using (IConfiguration configuration = ConfigurationFactory.Open(SuitePath))
+				existing = DisclaimerIds(configuration);
 			foreach (int id in existing)
 			{
 				if (!keep.Contains(id))
@@ -106,9 +106,9 @@ namespace MEC.Configuration
 
 		public void DeleteDisclaimerInfo(int id)
 		{
-			using (IConfiguration configuration = ConfigurationFactory.Open(A_SuitePath))
+			using (IConfiguration configuration = ConfigurationFactory.Open(SuitePath))
 			{
-				A_DeleteDisclaimerExclusions(configuration, id);
+				DeleteDisclaimerExclusions(configuration, id);
 				using (OleDbCommand cmd = configuration.GetAntispamConfDb().CreateCommand())
 				{
 					cmd.CommandText = "DELETE FROM [disclaimers] WHERE [id]=?";
@@ -118,7 +118,7 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static List<int> A_DisclaimerIds(IConfiguration configuration)
+		private static List<int> DisclaimerIds(IConfiguration configuration)
 		{
 			List<int> ids = new List<int>();
 			using (OleDbCommand cmd = configuration.GetAntispamConfDb().CreateCommand())
@@ -133,7 +133,7 @@ namespace MEC.Configuration
 			return ids;
 		}
 
-		private static void A_DeleteDisclaimerExclusions(IConfiguration configuration, int id)
+		private static void DeleteDisclaimerExclusions(IConfiguration configuration, int id)
 		{
 			using (OleDbCommand cmd = configuration.GetAntispamConfDb().CreateCommand())
 			{
@@ -143,7 +143,7 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static DisclaimerObj A_ToDisclaimerObj(Disclaimer disclaimer, IConfiguration configuration)
+		private static DisclaimerObj ToDisclaimerObj(Disclaimer disclaimer, IConfiguration configuration)
 		{
 			DisclaimerObj obj = new DisclaimerObj
 			{
@@ -155,9 +155,9 @@ namespace MEC.Configuration
 				UserOrGroupOrDomain = disclaimer.DisclaimerTarget,
 				Position = disclaimer.Position == SectionDisclaimerPosition.Top ? BaseDisclaimerPosition.Top : BaseDisclaimerPosition.Bottom,
 				HTML = disclaimer.Html,
-				HTMLEncoding = (DisclaimerEncoding)Math.Max(0, Array.IndexOf(A_HtmlEncodings, disclaimer.HtmlEncoding)),
+				HTMLEncoding = (DisclaimerEncoding)Math.Max(0, Array.IndexOf(HtmlEncodings, disclaimer.HtmlEncoding)),
 				Text = disclaimer.Text,
-				TextEncoding = (DisclaimerEncoding)Math.Max(0, Array.IndexOf(A_TextEncodings, disclaimer.TextEncoding))
+				TextEncoding = (DisclaimerEncoding)Math.Max(0, Array.IndexOf(TextEncodings, disclaimer.TextEncoding))
 			};
 			obj.TypeText = obj.Type.ToString();
 			obj.PositionText = obj.Position.ToString();

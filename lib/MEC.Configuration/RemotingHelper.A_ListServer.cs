@@ -17,15 +17,15 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const string A_ListServersFile = "ListServers.xml";
-		private const string A_SubscriberColumns = "[id], [email], [firstname], [lastname], [company], [unsubscribed]";
+		private const string ListServersFile = "ListServers.xml";
+		private const string SubscriberColumns = "[id], [email], [firstname], [lastname], [company], [unsubscribed]";
 
 		#region lists
 
 		/// <summary>The lists, without their subscribers (those are read from each list's database).</summary>
 		public List<ListServerObj> GetListServerList()
 		{
-			return LoadSettings<List<ListServerObj>>(A_ListServersFile) ?? new List<ListServerObj>();
+			return LoadSettings<List<ListServerObj>>(ListServersFile) ?? new List<ListServerObj>();
 		}
 
 		/// <summary>The list with the id and its subscribers; null when there is none.</summary>
@@ -45,7 +45,7 @@ namespace MEC.Configuration
 		{
 			if (listServerInfo == null)
 				throw new ArgumentNullException("listServerInfo");
-			lock (A_lock)
+			lock (_stateLock)
 			{
 				List<ListServerObj> lists = GetListServerList();
 				if (isNew || string.IsNullOrEmpty(listServerInfo.Id))
@@ -60,21 +60,21 @@ namespace MEC.Configuration
 					lists.Add(listServerInfo);
 				else
 					lists[index] = listServerInfo;
-				SaveSettings(A_ListServersFile, lists);
+				SaveSettings(ListServersFile, lists);
 				listServerInfo.Subscribers = subscribers;
 			}
-			if (listServerInfo.Subscribers != null && A_ListTable(listServerInfo.DBSetting) != string.Empty)
-				A_SyncSubscribers(listServerInfo.DBSetting, listServerInfo.Subscribers);
+			if (listServerInfo.Subscribers != null && ListTable(listServerInfo.DBSetting) != string.Empty)
+				SyncSubscribers(listServerInfo.DBSetting, listServerInfo.Subscribers);
 			return listServerInfo.Id;
 		}
 
 		public void DeleteListServerInfo(string id)
 		{
-			lock (A_lock)
+			lock (_stateLock)
 			{
 				List<ListServerObj> lists = GetListServerList();
 				if (lists.RemoveAll(l => l.Id == id) > 0)
-					SaveSettings(A_ListServersFile, lists);
+					SaveSettings(ListServersFile, lists);
 			}
 		}
 
@@ -90,13 +90,13 @@ namespace MEC.Configuration
 		public List<ListServerSubcriber> GetAllSubscribersFromDBSettings(ListServerDBSettings settings)
 		{
 			List<ListServerSubcriber> result = new List<ListServerSubcriber>();
-			string table = A_ListTable(settings);
+			string table = ListTable(settings);
 			if (table == string.Empty)
 				return result;
-			using (DbConnection conn = A_OpenListDb(settings))
+			using (DbConnection conn = OpenListDb(settings))
 			using (DbCommand cmd = conn.CreateCommand())
 			{
-				cmd.CommandText = "SELECT " + A_SubscriberColumns + " FROM " + A_Quote(table);
+				cmd.CommandText = "SELECT " + SubscriberColumns + " FROM " + Quote(table);
 				using (DbDataReader reader = cmd.ExecuteReader())
 				{
 					while (reader.Read())
@@ -116,24 +116,24 @@ namespace MEC.Configuration
 			return result;
 		}
 
-		private void A_SyncSubscribers(ListServerDBSettings settings, List<ListServerSubcriber> wanted)
+		private void SyncSubscribers(ListServerDBSettings settings, List<ListServerSubcriber> wanted)
 		{
-			string table = A_Quote(A_ListTable(settings));
+			string table = Quote(ListTable(settings));
 			List<ListServerSubcriber> stored = GetAllSubscribersFromDBSettings(settings);
-			using (DbConnection conn = A_OpenListDb(settings))
+			using (DbConnection conn = OpenListDb(settings))
 			{
 				foreach (ListServerSubcriber old in stored)
 				{
 					if (!wanted.Exists(s => s.Id == old.Id))
-						A_Execute(conn, "DELETE FROM " + table + " WHERE [id]=?", Convert.ToInt32(old.Id));
+						Execute(conn, "DELETE FROM " + table + " WHERE [id]=?", Convert.ToInt32(old.Id));
 				}
 				foreach (ListServerSubcriber s in wanted)
 				{
 					if (s.Id == "0" || string.IsNullOrEmpty(s.Id))
-						A_Execute(conn, "INSERT INTO " + table + " ([email], [firstname], [lastname], [company], [unsubscribed]) VALUES (?, ?, ?, ?, ?)",
+						Execute(conn, "INSERT INTO " + table + " ([email], [firstname], [lastname], [company], [unsubscribed]) VALUES (?, ?, ?, ?, ?)",
 							s.Email ?? string.Empty, s.FirstName ?? string.Empty, s.LastName ?? string.Empty, s.Company ?? string.Empty, s.IsUnsubscribed);
 					else
-						A_Execute(conn, "UPDATE " + table + " SET [email]=?, [firstname]=?, [lastname]=?, [company]=?, [unsubscribed]=? WHERE [id]=?",
+						Execute(conn, "UPDATE " + table + " SET [email]=?, [firstname]=?, [lastname]=?, [company]=?, [unsubscribed]=? WHERE [id]=?",
 							s.Email ?? string.Empty, s.FirstName ?? string.Empty, s.LastName ?? string.Empty, s.Company ?? string.Empty, s.IsUnsubscribed, Convert.ToInt32(s.Id));
 				}
 			}
@@ -149,7 +149,7 @@ namespace MEC.Configuration
 				return false;
 			try
 			{
-				using (A_OpenListDb(new ListServerDBSettings { Type = DBType.Access, Path = path }))
+				using (OpenListDb(new ListServerDBSettings { Type = DBType.Access, Path = path }))
 					return true;
 			}
 			catch (Exception ex)
@@ -163,7 +163,7 @@ namespace MEC.Configuration
 		{
 			try
 			{
-				using (A_OpenListDb(new ListServerDBSettings { Type = DBType.SQL, Server = server, Database = database, User = user, Password = password }))
+				using (OpenListDb(new ListServerDBSettings { Type = DBType.SQL, Server = server, Database = database, User = user, Password = password }))
 					return true;
 			}
 			catch (Exception ex)
@@ -182,7 +182,7 @@ namespace MEC.Configuration
 		public List<string> LoadTablesInListServerDB(ListServerDBSettings dbSettings)
 		{
 			List<string> tables = new List<string>();
-			using (DbConnection conn = A_OpenListDb(dbSettings))
+			using (DbConnection conn = OpenListDb(dbSettings))
 			{
 				if (dbSettings.Type == DBType.Access)
 				{
@@ -223,8 +223,8 @@ namespace MEC.Configuration
 					catalogType.InvokeMember("Create", BindingFlags.InvokeMethod, null, catalog,
 						new object[] { "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + db.Path });
 				}
-				using (DbConnection conn = A_OpenListDb(db))
-					A_Execute(conn, "CREATE TABLE " + A_Quote(db.JetTable) + " ([id] COUNTER PRIMARY KEY, [email] TEXT(255), [firstname] TEXT(255), [lastname] TEXT(255), [company] TEXT(255), [unsubscribed] BIT)");
+				using (DbConnection conn = OpenListDb(db))
+					Execute(conn, "CREATE TABLE " + Quote(db.JetTable) + " ([id] COUNTER PRIMARY KEY, [email] TEXT(255), [firstname] TEXT(255), [lastname] TEXT(255), [company] TEXT(255), [unsubscribed] BIT)");
 				return true;
 			}
 			catch (Exception ex)
@@ -241,18 +241,18 @@ namespace MEC.Configuration
 			{
 				ListServerDBSettings db = listServer.DBSetting;
 				ListServerDBSettings master = new ListServerDBSettings { Type = DBType.SQL, Server = db.Server, Database = "master", User = db.User, Password = db.Password };
-				using (DbConnection conn = A_OpenListDb(master))
+				using (DbConnection conn = OpenListDb(master))
 				{
 					using (DbCommand cmd = conn.CreateCommand())
 					{
 						cmd.CommandText = "SELECT COUNT(*) FROM sys.databases WHERE name=@name";
 						cmd.Parameters.Add(new SqlParameter("@name", db.Database));
 						if (Convert.ToInt32(cmd.ExecuteScalar()) == 0)
-							A_Execute(conn, "CREATE DATABASE " + A_Quote(db.Database));
+							Execute(conn, "CREATE DATABASE " + Quote(db.Database));
 					}
 				}
-				using (DbConnection conn = A_OpenListDb(db))
-					A_Execute(conn, "CREATE TABLE " + A_Quote(db.SQLTable) + " ([id] INT IDENTITY(1,1) PRIMARY KEY, [email] NVARCHAR(255), [firstname] NVARCHAR(255), [lastname] NVARCHAR(255), [company] NVARCHAR(255), [unsubscribed] BIT)");
+				using (DbConnection conn = OpenListDb(db))
+					Execute(conn, "CREATE TABLE " + Quote(db.SQLTable) + " ([id] INT IDENTITY(1,1) PRIMARY KEY, [email] NVARCHAR(255), [firstname] NVARCHAR(255), [lastname] NVARCHAR(255), [company] NVARCHAR(255), [unsubscribed] BIT)");
 				return true;
 			}
 			catch (Exception ex)
@@ -262,7 +262,7 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static DbConnection A_OpenListDb(ListServerDBSettings settings)
+		private static DbConnection OpenListDb(ListServerDBSettings settings)
 		{
 			DbConnection conn;
 			if (settings.Type == DBType.Access)
@@ -292,20 +292,20 @@ namespace MEC.Configuration
 			return conn;
 		}
 
-		private static string A_ListTable(ListServerDBSettings settings)
+		private static string ListTable(ListServerDBSettings settings)
 		{
 			if (settings == null)
 				return string.Empty;
 			return (settings.Type == DBType.Access ? settings.JetTable : settings.SQLTable) ?? string.Empty;
 		}
 
-		private static string A_Quote(string name)
+		private static string Quote(string name)
 		{
 			return "[" + (name ?? string.Empty).Replace("]", "]]") + "]";
 		}
 
 		/// <summary>Runs a statement with positional parameters (? for Access, @p0.. for SQL Server).</summary>
-		private static int A_Execute(DbConnection conn, string sql, params object[] values)
+		private static int Execute(DbConnection conn, string sql, params object[] values)
 		{
 			using (DbCommand cmd = conn.CreateCommand())
 			{

@@ -10,19 +10,19 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const string A_MailMonitoringFile = "MailMonitoring.xml";
-		private const string A_AutoRepliesFile = "AutoReplies.xml";
+		private const string MailMonitoringFile = "MailMonitoring.xml";
+		private const string AutoRepliesFile = "AutoReplies.xml";
 
 		#region mail monitoring
 
 		public List<MailMonitoringObj> GetMailMonitoringList()
 		{
-			return LoadSettings<List<MailMonitoringObj>>(A_MailMonitoringFile) ?? new List<MailMonitoringObj>();
+			return LoadSettings<List<MailMonitoringObj>>(MailMonitoringFile) ?? new List<MailMonitoringObj>();
 		}
 
 		public void SetMailMonitoringList(List<MailMonitoringObj> mailMonitoringList)
 		{
-			SaveSettings(A_MailMonitoringFile, mailMonitoringList ?? new List<MailMonitoringObj>());
+			SaveSettings(MailMonitoringFile, mailMonitoringList ?? new List<MailMonitoringObj>());
 		}
 
 		/// <summary>The rule with the id; null when there is none.</summary>
@@ -35,10 +35,10 @@ namespace MEC.Configuration
 		{
 			if (mailMonitoringInfo == null)
 				throw new ArgumentNullException("mailMonitoringInfo");
-			lock (A_lock)
+			lock (_stateLock)
 			{
 				List<MailMonitoringObj> list = GetMailMonitoringList();
-				int id = A_Put(list, mailMonitoringInfo, isNew, m => m.Id, (m, i) => m.Id = i);
+				int id = Put(list, mailMonitoringInfo, isNew, m => m.Id, (m, i) => m.Id = i);
 				SetMailMonitoringList(list);
 				return id;
 			}
@@ -46,7 +46,7 @@ namespace MEC.Configuration
 
 		public void DeleteMailMonitoringInfo(int id)
 		{
-			lock (A_lock)
+			lock (_stateLock)
 			{
 				List<MailMonitoringObj> list = GetMailMonitoringList();
 				if (list.RemoveAll(m => m.Id == id) > 0)
@@ -60,7 +60,7 @@ namespace MEC.Configuration
 
 		public AutoRepliesObj GetAutoReplyList()
 		{
-			AutoRepliesObj replies = LoadSettings<AutoRepliesObj>(A_AutoRepliesFile) ?? new AutoRepliesObj();
+			AutoRepliesObj replies = LoadSettings<AutoRepliesObj>(AutoRepliesFile) ?? new AutoRepliesObj();
 			if (replies.AutoReplies == null)
 				replies.AutoReplies = new List<AutoReplyObj>();
 			return replies;
@@ -70,7 +70,7 @@ namespace MEC.Configuration
 		{
 			if (autoReplies == null)
 				throw new ArgumentNullException("autoReplies");
-			SaveSettings(A_AutoRepliesFile, autoReplies);
+			SaveSettings(AutoRepliesFile, autoReplies);
 		}
 
 		/// <summary>The auto reply with the id; null when there is none.</summary>
@@ -83,10 +83,10 @@ namespace MEC.Configuration
 		{
 			if (autoReplyInfo == null)
 				throw new ArgumentNullException("autoReplyInfo");
-			lock (A_lock)
+			lock (_stateLock)
 			{
 				AutoRepliesObj replies = GetAutoReplyList();
-				int id = A_Put(replies.AutoReplies, autoReplyInfo, isNew, a => a.Id, (a, i) => a.Id = i);
+				int id = Put(replies.AutoReplies, autoReplyInfo, isNew, a => a.Id, (a, i) => a.Id = i);
 				SetAutoReplyList(replies);
 				return id;
 			}
@@ -94,7 +94,7 @@ namespace MEC.Configuration
 
 		public void DeleteAutoReplyInfo(int id)
 		{
-			lock (A_lock)
+			lock (_stateLock)
 			{
 				AutoRepliesObj replies = GetAutoReplyList();
 				if (replies.AutoReplies.RemoveAll(a => a.Id == id) > 0)
@@ -108,7 +108,7 @@ namespace MEC.Configuration
 		/// Adds a new item under the next free id, or replaces the item with the same id; returns the
 		/// item's id. Updating an id the list does not hold is refused.
 		/// </summary>
-		private static int A_Put<T>(List<T> list, T item, bool isNew, Func<T, int> getId, Action<T, int> setId)
+		private static int Put<T>(List<T> list, T item, bool isNew, Func<T, int> getId, Action<T, int> setId)
 		{
 			if (isNew)
 			{

@@ -11,7 +11,7 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const int A_ConnectTimeoutMs = 5000;
+		private const int ConnectTimeoutMs = 5000;
 
 		public bool IsMachinesTheSame(string hostNameOrAddressA, string hostNameOrAddressB)
 		{
@@ -93,11 +93,11 @@ namespace MEC.Configuration
 			try
 			{
 				Uri uri = new Uri(url);
-				if (!A_IsWebReachable(uri, username, password))
+				if (!IsWebReachable(uri, username, password))
 					return false;
-				if (!A_IsPortOpen(uri.Host, configPort))
+				if (!IsPortOpen(uri.Host, configPort))
 					return false;
-				if (isTransferToHost && !A_IsPortOpen(uri.Host, quarPort))
+				if (isTransferToHost && !IsPortOpen(uri.Host, quarPort))
 					return false;
 				return true;
 			}
@@ -118,10 +118,10 @@ namespace MEC.Configuration
 				return true;
 			if (string.IsNullOrWhiteSpace(quarHost))
 				return false;
-			return A_IsPortOpen(quarHost, port) && A_IsPortOpen(quarHost, configurationPort);
+			return IsPortOpen(quarHost, port) && IsPortOpen(quarHost, configurationPort);
 		}
 
-		private static bool A_IsPortOpen(string host, string port)
+		private static bool IsPortOpen(string host, string port)
 		{
 			int p;
 			if (string.IsNullOrWhiteSpace(host) || !int.TryParse(port, out p) || p <= 0 || p > 65535)
@@ -131,7 +131,7 @@ namespace MEC.Configuration
 				using (TcpClient client = new TcpClient())
 				{
 					IAsyncResult ar = client.BeginConnect(host, p, null, null);
-					if (!ar.AsyncWaitHandle.WaitOne(A_ConnectTimeoutMs))
+					if (!ar.AsyncWaitHandle.WaitOne(ConnectTimeoutMs))
 						return false;
 					client.EndConnect(ar);
 					return client.Connected;
@@ -144,12 +144,12 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static bool A_IsWebReachable(Uri uri, string username, string password)
+		private static bool IsWebReachable(Uri uri, string username, string password)
 		{
 			try
 			{
 				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri);
-				request.Timeout = A_ConnectTimeoutMs * 2;
+				request.Timeout = ConnectTimeoutMs * 2;
 				if (!string.IsNullOrEmpty(username))
 					request.Credentials = new NetworkCredential(username, password);
 				using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())

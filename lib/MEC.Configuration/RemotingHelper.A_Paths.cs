@@ -13,20 +13,20 @@ namespace MEC.Configuration
 	public partial class RemotingHelper
 	{
 		/// <summary>This helper seen through its remoting interface, for members other areas implement.</summary>
-		private IRemotingHelper A_Self
+		private IRemotingHelper Self
 		{
 			get { return (IRemotingHelper)(object)this; }
 		}
 
 		/// <summary>The suite folder (app setting SuitePath), else the product folder.</summary>
-		private static string A_SuitePath
+		private static string SuitePath
 		{
 			get { return ConfigurationManager.AppSettings["SuitePath"] ?? ProductPath; }
 		}
 
 		public string EmailSecurityFolder
 		{
-			get { return Path.Combine(A_SuitePath, "EmailSecurity"); }
+			get { return Path.Combine(SuitePath, "EmailSecurity"); }
 		}
 
 		public string EmailSecurityDataFolder
@@ -36,7 +36,7 @@ namespace MEC.Configuration
 
 		public string MEProductFolder
 		{
-			get { return Path.Combine(A_SuitePath, "Antispam"); }
+			get { return Path.Combine(SuitePath, "Antispam"); }
 		}
 
 		public string GetAntispamDataPath()
@@ -66,7 +66,7 @@ namespace MEC.Configuration
 
 		public InstallType GetInstallTypeEnum()
 		{
-			string installType = A_Self.GetInstallType() ?? string.Empty;
+			string installType = Self.GetInstallType() ?? string.Empty;
 			if (installType.Equals("ADO", StringComparison.OrdinalIgnoreCase)
 				|| installType.Equals("GFIADCACHE", StringComparison.OrdinalIgnoreCase))
 				return InstallType.AD;
@@ -77,7 +77,7 @@ namespace MEC.Configuration
 		public bool IsAntiSpamEnabled()
 		{
 			ScanningGroupsManagerObj groups = new ScanningGroupsManagerObj();
-			A_Self.GetScanningGroupsInfo(ref groups);
+			Self.GetScanningGroupsInfo(ref groups);
 			return groups.IsAntiSpamEnabled;
 		}
 	}

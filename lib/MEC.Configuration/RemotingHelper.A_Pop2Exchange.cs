@@ -15,15 +15,15 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const string A_Pop2ExchangeFile = "pop2exchange.xml";
-		private const string A_Pop2ExchangeService = "gfipop2exch";
+		private const string Pop2ExchangeFile = "pop2exchange.xml";
+		private const string Pop2ExchangeService = "gfipop2exch";
 		/// <summary>Key of the settings' password encryption (the installer's migration uses the same).</summary>
-		private const string A_Pop2ExchangeCryptoKey = "<crypto-key>";
-		private static readonly TimeSpan A_ServiceTimeout = TimeSpan.FromSeconds(60);
+		private const string Pop2ExchangeCryptoKey = "<crypto-key>";
+		private static readonly TimeSpan ServiceTimeout = TimeSpan.FromSeconds(60);
 
 		public POP2ExchangeObj GetPOP2ExchangeInfo()
 		{
-			string path = Path.Combine(ConfigDir, A_Pop2ExchangeFile);
+			string path = Path.Combine(ConfigDir, Pop2ExchangeFile);
 			if (!File.Exists(path))
 			{
 				Log.Info("GetPOP2ExchangeInfo: {0} not found, default values", path);
@@ -33,11 +33,11 @@ namespace MEC.Configuration
 			using (FileStream fs = File.OpenRead(path))
 				info = (POP2ExchangeObj)new XmlSerializer(typeof(POP2ExchangeObj)).Deserialize(fs);
 			if (!string.IsNullOrEmpty(info.Dialup.Password))
-				info.Dialup.Password = LANDETROCrypto.SimpleDecrypt(A_Pop2ExchangeCryptoKey, info.Dialup.Password);
+				info.Dialup.Password = LANDETROCrypto.SimpleDecrypt(Pop2ExchangeCryptoKey, info.Dialup.Password);
 			foreach (POP2ExchangeMailbox mailbox in info.POP.Mailboxes)
 			{
 				if (!string.IsNullOrEmpty(mailbox.Password))
-					mailbox.Password = LANDETROCrypto.SimpleDecrypt(A_Pop2ExchangeCryptoKey, mailbox.Password);
+					mailbox.Password = LANDETROCrypto.SimpleDecrypt(Pop2ExchangeCryptoKey, mailbox.Password);
 			}
 			return info;
 		}
@@ -56,14 +56,14 @@ namespace MEC.Configuration
 				stored = (POP2ExchangeObj)serializer.Deserialize(ms);
 			}
 			if (!string.IsNullOrEmpty(stored.Dialup.Password))
-				stored.Dialup.Password = LANDETROCrypto.SimpleEncrypt(A_Pop2ExchangeCryptoKey, stored.Dialup.Password);
+				stored.Dialup.Password = LANDETROCrypto.SimpleEncrypt(Pop2ExchangeCryptoKey, stored.Dialup.Password);
 			foreach (POP2ExchangeMailbox mailbox in stored.POP.Mailboxes)
 			{
 				if (!string.IsNullOrEmpty(mailbox.Password))
-					mailbox.Password = LANDETROCrypto.SimpleEncrypt(A_Pop2ExchangeCryptoKey, mailbox.Password);
+					mailbox.Password = LANDETROCrypto.SimpleEncrypt(Pop2ExchangeCryptoKey, mailbox.Password);
 			}
-			string path = Path.Combine(ConfigDir, A_Pop2ExchangeFile);
-			lock (A_lock)
+			string path = Path.Combine(ConfigDir, Pop2ExchangeFile);
+			lock (_stateLock)
 			{
 				using (FileStream fs = File.Create(path))
 					serializer.Serialize(fs, stored);
@@ -72,11 +72,11 @@ namespace MEC.Configuration
 			{
 				try
 				{
-					A_RestartService(A_Pop2ExchangeService);
+					RestartService(Pop2ExchangeService);
 				}
 				catch (Exception ex)
 				{
-					Log.Error("SetPOP2ExchangeInfo: restarting {0}: {1}", A_Pop2ExchangeService, ex.Message);
+					Log.Error("SetPOP2ExchangeInfo: restarting {0}: {1}", Pop2ExchangeService, ex.Message);
 				}
 			}
 		}
@@ -84,7 +84,7 @@ namespace MEC.Configuration
 		/// <summary>Makes POP2Exchange download now: the service downloads the mailboxes when it starts.</summary>
 		public void DownloadPOP()
 		{
-			A_RestartService(A_Pop2ExchangeService);
+			RestartService(Pop2ExchangeService);
 		}
 
 		/// <summary>The dial-up (RAS) connections of the machine, from the phone books of all users.</summary>
@@ -105,17 +105,17 @@ namespace MEC.Configuration
 			return entries;
 		}
 
-		private static void A_RestartService(string serviceName)
+		private static void RestartService(string serviceName)
 		{
 			using (ServiceController sc = new ServiceController(serviceName))
 			{
 				if (sc.Status != ServiceControllerStatus.Stopped)
 				{
 					sc.Stop();
-					sc.WaitForStatus(ServiceControllerStatus.Stopped, A_ServiceTimeout);
+					sc.WaitForStatus(ServiceControllerStatus.Stopped, ServiceTimeout);
 				}
 				sc.Start();
-				sc.WaitForStatus(ServiceControllerStatus.Running, A_ServiceTimeout);
+				sc.WaitForStatus(ServiceControllerStatus.Running, ServiceTimeout);
 			}
 		}
 	}

@@ -17,12 +17,12 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const string A_ADSettingsFile = "ADSettings.xml";
-		private const string A_PatchSettingsFile = "PatchSettings.xml";
-		private const string A_LanguageDetectionFile = "LanguageDetection.xml";
-		private const string A_IPBlocklistFile = "IPBlocklist.xml";
+		private const string ADSettingsFile = "ADSettings.xml";
+		private const string PatchSettingsFile = "PatchSettings.xml";
+		private const string LanguageDetectionFile = "LanguageDetection.xml";
+		private const string IPBlocklistFile = "IPBlocklist.xml";
 		/// <summary>The event log the product's notifications are written to (NotificationSubsystem).</summary>
-		private const string A_ProductEventLog = "LANDETRO MailEssentials";
+		private const string ProductEventLog = "LANDETRO MailEssentials";
 
 		#region directory
 
@@ -30,12 +30,12 @@ namespace MEC.Configuration
 		{
 			if (settings == null)
 				throw new ArgumentNullException("settings");
-			SaveSettings(A_ADSettingsFile, settings);
+			SaveSettings(ADSettingsFile, settings);
 		}
 
 		public ADSettings GetADSettings()
 		{
-			ADSettings settings = LoadSettings<ADSettings>(A_ADSettingsFile);
+			ADSettings settings = LoadSettings<ADSettings>(ADSettingsFile);
 			if (settings == null)
 				settings = new ADSettings { IsLocalAD = true };
 			if (settings.RemoteAD == null)
@@ -72,7 +72,7 @@ namespace MEC.Configuration
 			Roles roles = Roles.BasicUser;
 			if (string.IsNullOrEmpty(sid))
 				return roles;
-			UserManagement users = A_Self.GetUserManagementObject();
+			UserManagement users = Self.GetUserManagementObject();
 			foreach (string name in users.GetRoles(sid))
 			{
 				Roles role;
@@ -90,29 +90,29 @@ namespace MEC.Configuration
 		{
 			if (settings == null)
 				throw new ArgumentNullException("settings");
-			SaveSettings(A_PatchSettingsFile, settings);
+			SaveSettings(PatchSettingsFile, settings);
 		}
 
 		public PatchSettings GetPatchSettings()
 		{
-			return LoadSettings<PatchSettings>(A_PatchSettingsFile) ?? new PatchSettings();
+			return LoadSettings<PatchSettings>(PatchSettingsFile) ?? new PatchSettings();
 		}
 
 		public LanguageDetectionObj GetLanguageDetectionInfo()
 		{
-			return LoadSettings<LanguageDetectionObj>(A_LanguageDetectionFile) ?? new LanguageDetectionObj();
+			return LoadSettings<LanguageDetectionObj>(LanguageDetectionFile) ?? new LanguageDetectionObj();
 		}
 
 		public void SetLanguageDetectionInfo(LanguageDetectionObj languageDetection)
 		{
 			if (languageDetection == null)
 				throw new ArgumentNullException("languageDetection");
-			SaveSettings(A_LanguageDetectionFile, languageDetection);
+			SaveSettings(LanguageDetectionFile, languageDetection);
 		}
 
 		public IPBlocklistObj GetIPBlocklistInfo()
 		{
-			return LoadSettings<IPBlocklistObj>(A_IPBlocklistFile) ?? new IPBlocklistObj();
+			return LoadSettings<IPBlocklistObj>(IPBlocklistFile) ?? new IPBlocklistObj();
 		}
 
 		/// <summary>Stores the IP blocklist; new entries (Id 0) get the next free id.</summary>
@@ -128,7 +128,7 @@ namespace MEC.Configuration
 				if (item.Id <= 0)
 					item.Id = ++maxId;
 			}
-			SaveSettings(A_IPBlocklistFile, ipBlocklist);
+			SaveSettings(IPBlocklistFile, ipBlocklist);
 		}
 
 		#endregion
@@ -161,7 +161,7 @@ namespace MEC.Configuration
 		/// <summary>The general settings shared by the anti-spam and anti-malware sides.</summary>
 		public SharedSettingsObj GetSharedSettingsInfo()
 		{
-			IRemotingHelper self = A_Self;
+			IRemotingHelper self = Self;
 			ConfigurationService cs = Rules;
 			SharedSettingsObj info = new SharedSettingsObj();
 
@@ -206,14 +206,14 @@ namespace MEC.Configuration
 			}
 
 			ScanningGroupsManagerObj groups = new ScanningGroupsManagerObj();
-			groups.IsAntiMalwareEnabled = A_GroupEnabled(cs, "Rule://plugingroups/<AntiMalware>");
-			groups.IsContentFilteringEnabled = A_GroupEnabled(cs, "Rule://plugingroups/<ContentFiltering>");
+			groups.IsAntiMalwareEnabled = GroupEnabled(cs, "Rule://plugingroups/<AntiMalware>");
+			groups.IsContentFilteringEnabled = GroupEnabled(cs, "Rule://plugingroups/<ContentFiltering>");
 			self.GetScanningGroupsInfo(ref groups);
 			info.SharedGroupsManager = groups;
 			return info;
 		}
 
-		private static bool A_GroupEnabled(ConfigurationService cs, string ruleId)
+		private static bool GroupEnabled(ConfigurationService cs, string ruleId)
 		{
 			IRule rule = cs.Read(ruleId);
 			try
@@ -294,23 +294,23 @@ namespace MEC.Configuration
 		/// <summary>The product's errors and warnings in its event log, newest first.</summary>
 		public List<EventLogConfig> GetEventLogs()
 		{
-			return A_ReadEventLog(true);
+			return ReadEventLog(true);
 		}
 
 		/// <summary>Every entry of the product's event log, newest first.</summary>
 		public List<EventLogConfig> GetAllEventLogs()
 		{
-			return A_ReadEventLog(false);
+			return ReadEventLog(false);
 		}
 
-		private List<EventLogConfig> A_ReadEventLog(bool problemsOnly)
+		private List<EventLogConfig> ReadEventLog(bool problemsOnly)
 		{
 			List<EventLogConfig> result = new List<EventLogConfig>();
 			try
 			{
-				if (!EventLog.Exists(A_ProductEventLog))
+				if (!EventLog.Exists(ProductEventLog))
 					return result;
-				using (EventLog log = new EventLog(A_ProductEventLog))
+				using (EventLog log = new EventLog(ProductEventLog))
 				{
 					foreach (EventLogEntry entry in log.Entries)
 					{
@@ -330,7 +330,7 @@ namespace MEC.Configuration
 			}
 			catch (Exception ex)
 			{
-				Log.Error("Reading the event log {0}: {1}", A_ProductEventLog, ex.Message);
+				Log.Error("Reading the event log {0}: {1}", ProductEventLog, ex.Message);
 			}
 			return result;
 		}

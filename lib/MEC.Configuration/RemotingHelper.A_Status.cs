@@ -14,81 +14,81 @@ namespace MEC.Configuration
 	public partial class RemotingHelper
 	{
 		/// <summary>Version of the multi-node (master/slave) protocol this build speaks.</summary>
-		private const double A_MultiNodeProtocolVersion = 1.0;
+		private const double MultiNodeProtocolVersion = 1.0;
 
-		private static readonly object A_lock = new object();
-		private static PROCESS_SCAN_STATUS A_ewsScanStatus = PROCESS_SCAN_STATUS.Idle;
-		private static List<string> A_ewsScanningMailboxes = new List<string>();
-		private static bool A_isConfigurationConnectionAlive = true;
-		private static bool A_isQuarAndReportingConnectionAlive = true;
-		private static Release A_latestRelease;
-		private static bool A_isNewVersion;
-		private static readonly Dictionary<string, object> A_specificCache = new Dictionary<string, object>();
+		private static readonly object _stateLock = new object();
+		private static PROCESS_SCAN_STATUS _ewsScanStatus = PROCESS_SCAN_STATUS.Idle;
+		private static List<string> _ewsScanningMailboxes = new List<string>();
+		private static bool _isConfigurationConnectionAlive = true;
+		private static bool _isQuarAndReportingConnectionAlive = true;
+		private static Release _latestRelease;
+		private static bool _isNewVersion;
+		private static readonly Dictionary<string, object> _specificCache = new Dictionary<string, object>();
 
 		public double GetMultiNodeProtocolVersion()
 		{
-			return A_MultiNodeProtocolVersion;
+			return MultiNodeProtocolVersion;
 		}
 
 		public PROCESS_SCAN_STATUS EWSScanStatus
 		{
-			get { return A_ewsScanStatus; }
-			set { A_ewsScanStatus = value; }
+			get { return _ewsScanStatus; }
+			set { _ewsScanStatus = value; }
 		}
 
 		public List<string> EWSScanningMailboxes
 		{
 			get
 			{
-				lock (A_lock)
-					return new List<string>(A_ewsScanningMailboxes);
+				lock (_stateLock)
+					return new List<string>(_ewsScanningMailboxes);
 			}
 			set
 			{
-				lock (A_lock)
-					A_ewsScanningMailboxes = value == null ? new List<string>() : new List<string>(value);
+				lock (_stateLock)
+					_ewsScanningMailboxes = value == null ? new List<string>() : new List<string>(value);
 			}
 		}
 
 		public bool IsConfigurationConnectionAlive
 		{
-			get { return A_isConfigurationConnectionAlive; }
-			set { A_isConfigurationConnectionAlive = value; }
+			get { return _isConfigurationConnectionAlive; }
+			set { _isConfigurationConnectionAlive = value; }
 		}
 
 		public bool IsQuarAndReportingConnectionAlive
 		{
-			get { return A_isQuarAndReportingConnectionAlive; }
-			set { A_isQuarAndReportingConnectionAlive = value; }
+			get { return _isQuarAndReportingConnectionAlive; }
+			set { _isQuarAndReportingConnectionAlive = value; }
 		}
 
 		/// <summary>True when the last release check found a build newer than the one running.</summary>
 		public bool GlobalIsNewVersion
 		{
-			get { return A_isNewVersion && A_latestRelease != null; }
+			get { return _isNewVersion && _latestRelease != null; }
 		}
 
 		/// <summary>The release found by the last release check (null before a check).</summary>
 		public Release GlobalLatestVersion
 		{
-			get { return A_latestRelease; }
+			get { return _latestRelease; }
 		}
 
 		/// <summary>Keeps the result of a release check (CheckNewBuild) for the two members above.</summary>
 		internal static void A_SetLatestRelease(Release release, bool isNewVersion)
 		{
-			A_latestRelease = release;
-			A_isNewVersion = isNewVersion;
+			_latestRelease = release;
+			_isNewVersion = isNewVersion;
 		}
 
 		public object GetSpecificCache(string key)
 		{
 			if (key == null)
 				return null;
-			lock (A_lock)
+			lock (_stateLock)
 			{
 				object value;
-				return A_specificCache.TryGetValue(key, out value) ? value : null;
+				return _specificCache.TryGetValue(key, out value) ? value : null;
 			}
 		}
 
@@ -96,8 +96,8 @@ namespace MEC.Configuration
 		{
 			if (string.IsNullOrEmpty(key))
 				return;
-			lock (A_lock)
-				A_specificCache[key] = value;
+			lock (_stateLock)
+				_specificCache[key] = value;
 		}
 	}
 }

@@ -20,44 +20,44 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const string B_BlocklistFile = "Blocklist.xml";
-		private const string B_BayesianFile = "Bayesian.xml";
-		private const string B_DirectoryHarvestingFile = "DirectoryHarvesting.xml";
-		private const string B_DnsServerFile = "DNSServer.xml";
-		private const string B_GlobalActionsFile = "GlobalActions.xml";
-		private const string B_GreylistFile = "Greylist.xml";
-		private const string B_HeaderCheckingFile = "HeaderChecking.xml";
-		private const string B_SenderPolicyFile = "SenderPolicy.xml";
-		private const string B_IPDNSBlocklistFile = "IPDNSBlocklist.xml";
-		private const string B_URIDNSBlocklistFile = "URIDNSBlocklist.xml";
-		private const string B_PerimeterSmtpFile = "PerimeterSMTP.xml";
-		private const string B_SpamContentCheckingFile = "SpamContentChecking.xml";
-		private const string B_SpamDigestFile = "SpamDigest.xml";
-		private const string B_FilterPriorityFile = "FilterPriority.xml";
+		private const string BlocklistFile = "Blocklist.xml";
+		private const string BayesianFile = "Bayesian.xml";
+		private const string DirectoryHarvestingFile = "DirectoryHarvesting.xml";
+		private const string DnsServerFile = "DNSServer.xml";
+		private const string GlobalActionsFile = "GlobalActions.xml";
+		private const string GreylistFile = "Greylist.xml";
+		private const string HeaderCheckingFile = "HeaderChecking.xml";
+		private const string SenderPolicyFile = "SenderPolicy.xml";
+		private const string IPDNSBlocklistFile = "IPDNSBlocklist.xml";
+		private const string URIDNSBlocklistFile = "URIDNSBlocklist.xml";
+		private const string PerimeterSmtpFile = "PerimeterSMTP.xml";
+		private const string SpamContentCheckingFile = "SpamContentChecking.xml";
+		private const string SpamDigestFile = "SpamDigest.xml";
+		private const string FilterPriorityFile = "FilterPriority.xml";
 
 		public BlocklistObj GetBlocklistInfo()
 		{
-			return LoadSettings<BlocklistObj>(B_BlocklistFile) ?? new BlocklistObj();
+			return LoadSettings<BlocklistObj>(BlocklistFile) ?? new BlocklistObj();
 		}
 
 		public void SetBlocklistInfo(BlocklistObj blocklist)
 		{
-			SaveSettings(B_BlocklistFile, blocklist);
+			SaveSettings(BlocklistFile, blocklist);
 		}
 
 		public BayesianAnalysisObj GetBayesianInfo()
 		{
-			return LoadSettings<BayesianAnalysisObj>(B_BayesianFile) ?? new BayesianAnalysisObj();
+			return LoadSettings<BayesianAnalysisObj>(BayesianFile) ?? new BayesianAnalysisObj();
 		}
 
 		public void SetBayesianInfo(BayesianAnalysisObj bayesian)
 		{
-			SaveSettings(B_BayesianFile, bayesian);
+			SaveSettings(BayesianFile, bayesian);
 		}
 
 		public DirectoryHarvestingObj GetDirectoryHarvestingInfo()
 		{
-			DirectoryHarvestingObj info = LoadSettings<DirectoryHarvestingObj>(B_DirectoryHarvestingFile) ?? new DirectoryHarvestingObj();
+			DirectoryHarvestingObj info = LoadSettings<DirectoryHarvestingObj>(DirectoryHarvestingFile) ?? new DirectoryHarvestingObj();
 			if (info.AvailableVersion == null || info.AvailableVersion.Count == 0)
 				info.AvailableVersion = new List<int> { 2, 3 };
 			return info;
@@ -65,29 +65,29 @@ namespace MEC.Configuration
 
 		public DNSServerObj GetDNSInfo()
 		{
-			return LoadSettings<DNSServerObj>(B_DnsServerFile) ?? new DNSServerObj { DNSType = DNSType.Default, SpecifiedDNS = string.Empty };
+			return LoadSettings<DNSServerObj>(DnsServerFile) ?? new DNSServerObj { DNSType = DNSType.Default, SpecifiedDNS = string.Empty };
 		}
 
 		public GenericActionsObj GetGlobalActionsInfo()
 		{
-			return LoadSettings<GenericActionsObj>(B_GlobalActionsFile) ?? new GenericActionsObj();
+			return LoadSettings<GenericActionsObj>(GlobalActionsFile) ?? new GenericActionsObj();
 		}
 
 		public GreylistObj GetGreylistInfo()
 		{
-			return LoadSettings<GreylistObj>(B_GreylistFile) ?? new GreylistObj();
+			return LoadSettings<GreylistObj>(GreylistFile) ?? new GreylistObj();
 		}
 
 		public HeaderCheckingObj GetHeaderCheckingInfo()
 		{
-			return LoadSettings<HeaderCheckingObj>(B_HeaderCheckingFile) ?? new HeaderCheckingObj();
+			return LoadSettings<HeaderCheckingObj>(HeaderCheckingFile) ?? new HeaderCheckingObj();
 		}
 
 		#region sender policy
 
 		public SenderPolicyFrameworkObj GetSenderPolicyInfo()
 		{
-			return LoadSettings<SenderPolicyFrameworkObj>(B_SenderPolicyFile)
+			return LoadSettings<SenderPolicyFrameworkObj>(SenderPolicyFile)
 				?? new SenderPolicyFrameworkObj { SenderPolicyBlockLevel = SenderPolicyBlockLevel.DEFAULT };
 		}
 
@@ -96,12 +96,12 @@ namespace MEC.Configuration
 		{
 			if (senderPolicy == null)
 				throw new ArgumentNullException("senderPolicy");
-			B_NumberExceptions(senderPolicy.IPExceptions);
-			B_NumberExceptions(senderPolicy.EmailExceptions);
-			SaveSettings(B_SenderPolicyFile, senderPolicy);
+			NumberExceptions(senderPolicy.IPExceptions);
+			NumberExceptions(senderPolicy.EmailExceptions);
+			SaveSettings(SenderPolicyFile, senderPolicy);
 		}
 
-		private static void B_NumberExceptions(List<SenderPolicyExceptionObj> list)
+		private static void NumberExceptions(List<SenderPolicyExceptionObj> list)
 		{
 			if (list == null)
 				return;
@@ -129,7 +129,7 @@ namespace MEC.Configuration
 
 		public IPDNSBlocklistObj GetIPDNSBlocklistInfo()
 		{
-			return LoadSettings<IPDNSBlocklistObj>(B_IPDNSBlocklistFile) ?? new IPDNSBlocklistObj();
+			return LoadSettings<IPDNSBlocklistObj>(IPDNSBlocklistFile) ?? new IPDNSBlocklistObj();
 		}
 
 		/// <summary>Removes the IP DNS blocklist server with the given id; the others keep their order.</summary>
@@ -141,25 +141,25 @@ namespace MEC.Configuration
 				Log.Info("DeleteIPDNS: no server {0}", id);
 				return;
 			}
-			B_Renumber(info.IPDNSs.Cast<DNS>());
-			SaveSettings(B_IPDNSBlocklistFile, info);
+			Renumber(info.IPDNSs.Cast<DNS>());
+			SaveSettings(IPDNSBlocklistFile, info);
 		}
 
 		/// <summary>Removes the URI DNS blocklist server with the given id; the others keep their order.</summary>
 		public void DeleteURIDNS(int id)
 		{
-			URIDNSBlocklistObj info = LoadSettings<URIDNSBlocklistObj>(B_URIDNSBlocklistFile) ?? new URIDNSBlocklistObj();
+			URIDNSBlocklistObj info = LoadSettings<URIDNSBlocklistObj>(URIDNSBlocklistFile) ?? new URIDNSBlocklistObj();
 			if (info.URIDNSs.RemoveAll(d => d.Id == id) == 0)
 			{
 				Log.Info("DeleteURIDNS: no server {0}", id);
 				return;
 			}
-			B_Renumber(info.URIDNSs.Cast<DNS>());
-			SaveSettings(B_URIDNSBlocklistFile, info);
+			Renumber(info.URIDNSs.Cast<DNS>());
+			SaveSettings(URIDNSBlocklistFile, info);
 		}
 
 		/// <summary>Gives the remaining servers the priorities 1..n in their present order.</summary>
-		private static void B_Renumber(IEnumerable<DNS> servers)
+		private static void Renumber(IEnumerable<DNS> servers)
 		{
 			int priority = 0;
 			foreach (DNS dns in servers.OrderBy(d => d.Priority).ToList())
@@ -171,24 +171,24 @@ namespace MEC.Configuration
 		{
 			if (string.IsNullOrWhiteSpace(server))
 				throw new ArgumentException("The server must be given", "server");
-			List<PerimeterSmtpServer> servers = LoadSettings<List<PerimeterSmtpServer>>(B_PerimeterSmtpFile) ?? new List<PerimeterSmtpServer>();
+			List<PerimeterSmtpServer> servers = LoadSettings<List<PerimeterSmtpServer>>(PerimeterSmtpFile) ?? new List<PerimeterSmtpServer>();
 			server = server.Trim();
 			if (servers.Any(s => string.Equals(s.IP, server, StringComparison.OrdinalIgnoreCase)))
 				return;
 			int id = servers.Count == 0 ? 1 : servers.Max(s => s.ID) + 1;
 			servers.Add(new PerimeterSmtpServer { ID = id, IP = server, Description = description ?? string.Empty });
-			SaveSettings(B_PerimeterSmtpFile, servers);
+			SaveSettings(PerimeterSmtpFile, servers);
 		}
 
 		/// <summary>Removes the perimeter SMTP server with the id, or (id below 1) with the given address.</summary>
 		public void DeletePerimeterSMTP(int id, string server)
 		{
-			List<PerimeterSmtpServer> servers = LoadSettings<List<PerimeterSmtpServer>>(B_PerimeterSmtpFile);
+			List<PerimeterSmtpServer> servers = LoadSettings<List<PerimeterSmtpServer>>(PerimeterSmtpFile);
 			if (servers == null)
 				return;
 			int removed = servers.RemoveAll(s => id > 0 ? s.ID == id : string.Equals(s.IP, server, StringComparison.OrdinalIgnoreCase));
 			if (removed > 0)
-				SaveSettings(B_PerimeterSmtpFile, servers);
+				SaveSettings(PerimeterSmtpFile, servers);
 		}
 
 		#endregion
@@ -197,12 +197,12 @@ namespace MEC.Configuration
 
 		public SpamContentCheckingObj GetSpamContentCheckingInfo()
 		{
-			return LoadSettings<SpamContentCheckingObj>(B_SpamContentCheckingFile) ?? new SpamContentCheckingObj();
+			return LoadSettings<SpamContentCheckingObj>(SpamContentCheckingFile) ?? new SpamContentCheckingObj();
 		}
 
 		public void SetSpamContentCheckingInfo(SpamContentCheckingObj sccInfo)
 		{
-			SaveSettings(B_SpamContentCheckingFile, sccInfo);
+			SaveSettings(SpamContentCheckingFile, sccInfo);
 		}
 
 		/// <summary>
@@ -215,7 +215,7 @@ namespace MEC.Configuration
 			if (!body && !"subject".Equals(category, StringComparison.OrdinalIgnoreCase))
 				throw new ArgumentException("Unknown keyword list: " + category, "category");
 			List<SpamContentCheckingConditionObj> result = new List<SpamContentCheckingConditionObj>();
-			using (IConfiguration cfg = D_OpenConfiguration())
+			using (IConfiguration cfg = OpenConfiguration())
 			{
 				SpamKeyCheckSettings settings = cfg.SpamKeywordChecking;
 				foreach (KeyCheckCondition condition in body ? settings.BodyConditions : settings.SubjectConditions)
@@ -228,12 +228,12 @@ namespace MEC.Configuration
 
 		public SpamDigestObj GetSpamDigestInfo()
 		{
-			return LoadSettings<SpamDigestObj>(B_SpamDigestFile) ?? new SpamDigestObj();
+			return LoadSettings<SpamDigestObj>(SpamDigestFile) ?? new SpamDigestObj();
 		}
 
 		public void SetSpamDigestInfo(SpamDigestObj spamDigestInfo)
 		{
-			SaveSettings(B_SpamDigestFile, spamDigestInfo);
+			SaveSettings(SpamDigestFile, spamDigestInfo);
 		}
 
 		#region filter priority
@@ -241,7 +241,7 @@ namespace MEC.Configuration
 		/// <summary>The anti-spam filters in their order; filters not stored yet come with their default place.</summary>
 		public FilterPriorityObj GetFilterPriorityInfo()
 		{
-			FilterPriorityObj info = LoadSettings<FilterPriorityObj>(B_FilterPriorityFile) ?? new FilterPriorityObj();
+			FilterPriorityObj info = LoadSettings<FilterPriorityObj>(FilterPriorityFile) ?? new FilterPriorityObj();
 			FilterPriorityObj all = new FilterPriorityObj();
 			foreach (FilterTypeEnum type in Enum.GetValues(typeof(FilterTypeEnum)))
 				all.Filters.Add(new FilterObj { Id = (int)type, Name = type.ToString() });
@@ -258,7 +258,7 @@ namespace MEC.Configuration
 		{
 			if (filterPriority == null)
 				throw new ArgumentNullException("filterPriority");
-			SaveSettings(B_FilterPriorityFile, filterPriority);
+			SaveSettings(FilterPriorityFile, filterPriority);
 		}
 
 		#endregion

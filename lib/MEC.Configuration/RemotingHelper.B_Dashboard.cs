@@ -39,27 +39,27 @@ namespace MEC.Configuration
 			string sql = daily
 				? "SELECT \"Day\", \"Legitimate_Count\", \"Malware_Count\", \"Content_Count\", \"Spam_Count\", \"Failed_Count\" FROM \"DAY_COUNT\" WHERE \"Day\" >= @from ORDER BY 1"
 				: "SELECT \"Hour\", \"Legitimate_Count\", \"Malware_Count\", \"Content_Count\", \"Spam_Count\", \"Failed_Count\" FROM \"HOUR_COUNT\" WHERE \"Hour\" >= @from ORDER BY 1";
-			return B_ReadStats(sql, minimumDate);
+			return ReadStats(sql, minimumDate);
 		}
 
 		/// <summary>The counts of everything logged, as one point per category.</summary>
 		public DashboardEmailStatsObj GetAllDashboardEmailStats()
 		{
 			GenerateCountCaches();
-			DashboardEmailStatsObj perDay = B_ReadStats(
+			DashboardEmailStatsObj perDay = ReadStats(
 				"SELECT \"Day\", \"Legitimate_Count\", \"Malware_Count\", \"Content_Count\", \"Spam_Count\", \"Failed_Count\" FROM \"DAY_COUNT\" WHERE \"Day\" >= @from ORDER BY 1",
 				DateTime.MinValue.AddYears(1900));
 			DashboardEmailStatsObj all = new DashboardEmailStatsObj { FailedCount = perDay.FailedCount };
 			DateTime now = DateTime.Now;
-			all.ProcessedPoints.Add(new DashboardEmailCategoryStatsObj(now, B_Sum(perDay.ProcessedPoints)));
-			all.LegitimatePoints.Add(new DashboardEmailCategoryStatsObj(now, B_Sum(perDay.LegitimatePoints)));
-			all.MalwarePoints.Add(new DashboardEmailCategoryStatsObj(now, B_Sum(perDay.MalwarePoints)));
-			all.ContentFilteringPoints.Add(new DashboardEmailCategoryStatsObj(now, B_Sum(perDay.ContentFilteringPoints)));
-			all.SpamPoints.Add(new DashboardEmailCategoryStatsObj(now, B_Sum(perDay.SpamPoints)));
+			all.ProcessedPoints.Add(new DashboardEmailCategoryStatsObj(now, Sum(perDay.ProcessedPoints)));
+			all.LegitimatePoints.Add(new DashboardEmailCategoryStatsObj(now, Sum(perDay.LegitimatePoints)));
+			all.MalwarePoints.Add(new DashboardEmailCategoryStatsObj(now, Sum(perDay.MalwarePoints)));
+			all.ContentFilteringPoints.Add(new DashboardEmailCategoryStatsObj(now, Sum(perDay.ContentFilteringPoints)));
+			all.SpamPoints.Add(new DashboardEmailCategoryStatsObj(now, Sum(perDay.SpamPoints)));
 			return all;
 		}
 
-		private static int B_Sum(List<DashboardEmailCategoryStatsObj> points)
+		private static int Sum(List<DashboardEmailCategoryStatsObj> points)
 		{
 			int sum = 0;
 			foreach (DashboardEmailCategoryStatsObj point in points)
@@ -67,10 +67,10 @@ namespace MEC.Configuration
 			return sum;
 		}
 
-		private static DashboardEmailStatsObj B_ReadStats(string sql, DateTime from)
+		private static DashboardEmailStatsObj ReadStats(string sql, DateTime from)
 		{
 			DashboardEmailStatsObj stats = new DashboardEmailStatsObj();
-			using (FbConnection connection = D_OpenLogsDb())
+			using (FbConnection connection = OpenLogsDb())
 			using (FbCommand command = new FbCommand(sql, connection))
 			{
 				command.Parameters.AddWithValue("@from", from);
@@ -79,7 +79,7 @@ namespace MEC.Configuration
 					while (reader.Read())
 					{
 						DateTime when = reader.GetDateTime(0);
-						int legitimate = B_Int(reader, 1), malware = B_Int(reader, 2), content = B_Int(reader, 3), spam = B_Int(reader, 4), failed = B_Int(reader, 5);
+						int legitimate = ReadInt(reader, 1), malware = ReadInt(reader, 2), content = ReadInt(reader, 3), spam = ReadInt(reader, 4), failed = ReadInt(reader, 5);
 						stats.LegitimatePoints.Add(new DashboardEmailCategoryStatsObj(when, legitimate));
 						stats.MalwarePoints.Add(new DashboardEmailCategoryStatsObj(when, malware));
 						stats.ContentFilteringPoints.Add(new DashboardEmailCategoryStatsObj(when, content));
@@ -92,7 +92,7 @@ namespace MEC.Configuration
 			return stats;
 		}
 
-		private static int B_Int(FbDataReader reader, int i)
+		private static int ReadInt(FbDataReader reader, int i)
 		{
 			return reader.IsDBNull(i) ? 0 : Convert.ToInt32(reader.GetValue(i));
 		}
@@ -100,13 +100,13 @@ namespace MEC.Configuration
 		/// <summary>One logged e-mail; null when there is none with the id.</summary>
 		public EmailLog GetEmailLog(int id)
 		{
-			using (FbConnection connection = D_OpenLogsDb())
+			using (FbConnection connection = OpenLogsDb())
 			using (FbCommand command = connection.CreateCommand())
 			{
 				command.CommandText = "SELECT ID, MESSAGEID, SCANDATETIME, RECEIVEDDATETIME, SENDER, RECIPIENT, SUBJECT, SCANRESULT, SCANDIRECTION, SCANACTION, SCANACTIONCAT, SCANMODULE, GUID, DKIMSIGNED FROM LOGS WHERE ID = @id";
 				command.Parameters.AddWithValue("@id", id);
 				using (FbDataReader reader = command.ExecuteReader())
-					return reader.Read() ? D_ReadLog(reader) : null;
+					return reader.Read() ? ReadLog(reader) : null;
 			}
 		}
 
@@ -115,7 +115,7 @@ namespace MEC.Configuration
 		{
 			if (recordsToDelete <= 0)
 				return;
-			using (FbConnection connection = D_OpenLogsDb())
+			using (FbConnection connection = OpenLogsDb())
 			using (FbCommand command = connection.CreateCommand())
 			{
 				command.CommandText = "DELETE FROM LOGS ORDER BY ID ROWS @count";

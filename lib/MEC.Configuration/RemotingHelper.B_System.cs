@@ -26,14 +26,14 @@ namespace MEC.Configuration
 	public partial class RemotingHelper
 	{
 		/// <summary>Key the auto-update and patch services use for proxy credentials.</summary>
-		private const string B_ProxyKey = "PROXY_KEY_PLACEHOLDER";
+		private const string ProxyKey = "PROXY_KEY_PLACEHOLDER";
 		/// <summary>Key the reporting side uses for the reporting database password.</summary>
-		internal const string B_SimpleKey = "{CRYPTO-KEY-PLACEHOLDER}";
-		private const string B_ScanningGroupsFile = "ScanningGroups.xml";
-		private const string B_UserModeAD = "GFIADCACHE";
-		private const string B_UserModeLocal = "ADO";
+		internal const string SimpleKey = "{CRYPTO-KEY-PLACEHOLDER}";
+		private const string ScanningGroupsFile = "ScanningGroups.xml";
+		private const string UserModeAD = "GFIADCACHE";
+		private const string UserModeLocal = "ADO";
 
-		private static bool B_userListSourceChanged;
+		private static bool _userListSourceChanged;
 
 		#region helper state
 
@@ -41,15 +41,15 @@ namespace MEC.Configuration
 		{
 			if (key == null)
 				return;
-			lock (A_lock)
-				A_specificCache.Remove(key);
+			lock (_stateLock)
+				_specificCache.Remove(key);
 		}
 
 		/// <summary>Set when the user list source changed, so that the web pages rebuild what they keep.</summary>
 		public bool IsUserListSourceChanged
 		{
-			get { return B_userListSourceChanged; }
-			set { B_userListSourceChanged = value; }
+			get { return _userListSourceChanged; }
+			set { _userListSourceChanged = value; }
 		}
 
 		#endregion
@@ -57,7 +57,7 @@ namespace MEC.Configuration
 		#region product facts (registry)
 
 		/// <summary>The suite's registry key (HKLM), from the [registrykey] suitekey of registrykey.ini.</summary>
-		private static string B_SuiteKey()
+		private static string SuiteKey()
 		{
 			foreach (string dir in new[] { ProductPath, AppDomain.CurrentDomain.BaseDirectory, ConfigDir })
 			{
@@ -77,18 +77,18 @@ namespace MEC.Configuration
 			return null;
 		}
 
-		private static object B_ReadSuiteValue(string subKey, string name)
+		private static object ReadSuiteValue(string subKey, string name)
 		{
-			string suiteKey = B_SuiteKey();
+			string suiteKey = SuiteKey();
 			if (string.IsNullOrEmpty(suiteKey))
 				return null;
 			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(suiteKey.TrimEnd('\\') + "\\" + subKey))
 				return key == null ? null : key.GetValue(name);
 		}
 
-		private static void B_WriteSuiteValue(string subKey, string name, object value)
+		private static void WriteSuiteValue(string subKey, string name, object value)
 		{
-			string suiteKey = B_SuiteKey();
+			string suiteKey = SuiteKey();
 			if (string.IsNullOrEmpty(suiteKey))
 				throw new InvalidOperationException("registrykey.ini gives no suite key");
 			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(suiteKey.TrimEnd('\\') + "\\" + subKey))
@@ -100,7 +100,7 @@ namespace MEC.Configuration
 		{
 			try
 			{
-				object language = B_ReadSuiteValue("Config", "language");
+				object language = ReadSuiteValue("Config", "language");
 				if (language != null && language.ToString().Trim().Length > 0)
 					return language.ToString().Trim();
 			}
@@ -114,19 +114,19 @@ namespace MEC.Configuration
 		/// <summary>The user mode: "GFIADCACHE" (Active Directory) or "ADO" (SMTP, local users), HKLM &lt;suitekey&gt;\EmailSecurity\Config usermode.</summary>
 		public string GetInstallType()
 		{
-			object mode = B_ReadSuiteValue("EmailSecurity\\Config", "usermode");
-			return mode != null && B_UserModeLocal.Equals(mode.ToString(), StringComparison.OrdinalIgnoreCase) ? B_UserModeLocal : B_UserModeAD;
+			object mode = ReadSuiteValue("EmailSecurity\\Config", "usermode");
+			return mode != null && UserModeLocal.Equals(mode.ToString(), StringComparison.OrdinalIgnoreCase) ? UserModeLocal : UserModeAD;
 		}
 
 		/// <summary>The id of this installation (HKLM &lt;suitekey&gt;, value uniqueid); one is made and kept when there is none.</summary>
 		public string GetInstallationGuid()
 		{
-			object id = B_ReadSuiteValue(string.Empty, "uniqueid");
+			object id = ReadSuiteValue(string.Empty, "uniqueid");
 			Guid guid;
 			if (id != null && Guid.TryParse(id.ToString(), out guid))
 				return guid.ToString("D");
 			guid = Guid.NewGuid();
-			B_WriteSuiteValue(string.Empty, "uniqueid", guid.ToString("D"));
+			WriteSuiteValue(string.Empty, "uniqueid", guid.ToString("D"));
 			return guid.ToString("D");
 		}
 
@@ -179,7 +179,7 @@ namespace MEC.Configuration
 			UserManagement users = GetUserManagementObject();
 			users.UsingActiveDirectory = useAD;
 			SaveUserManagementObject(users);
-			B_userListSourceChanged = true;
+			_userListSourceChanged = true;
 			Log.Info("ChangeUserListSource: {0}", useAD ? "Active Directory" : "local users");
 		}
 
@@ -221,8 +221,8 @@ namespace MEC.Configuration
 			ArrayList result = new ArrayList();
 			if (string.IsNullOrWhiteSpace(userStr))
 				return result;
-			string text = D_LdapEscape(userStr.Trim()) + "*";
-			B_SearchDirectory(string.Format("(&(mail=*)(|(cn={0})(displayName={0})(mail={0})(proxyAddresses=smtp:{0})))", text), result);
+			string text = LdapEscape(userStr.Trim()) + "*";
+			SearchMailRecipients(string.Format("(&(mail=*)(|(cn={0})(displayName={0})(mail={0})(proxyAddresses=smtp:{0})))", text), result);
 			return result;
 		}
 
@@ -230,11 +230,11 @@ namespace MEC.Configuration
 		public ArrayList FindUsers()
 		{
 			ArrayList result = new ArrayList();
-			B_SearchDirectory("(&(mail=*)(|(objectCategory=person)(objectCategory=group)(objectClass=publicFolder)))", result);
+			SearchMailRecipients("(&(mail=*)(|(objectCategory=person)(objectCategory=group)(objectClass=publicFolder)))", result);
 			return result;
 		}
 
-		private static void B_SearchDirectory(string filter, ArrayList result)
+		private static void SearchMailRecipients(string filter, ArrayList result)
 		{
 			using (DirectorySearcher searcher = new DirectorySearcher(filter))
 			{
@@ -252,8 +252,8 @@ namespace MEC.Configuration
 							else if ("publicFolder".Equals(Convert.ToString(cls), StringComparison.OrdinalIgnoreCase))
 								kind = "PublicFolder";
 						}
-						string name = B_First(item, "displayName") ?? B_First(item, "cn") ?? string.Empty;
-						string mail = B_First(item, "mail") ?? string.Empty;
+						string name = FirstString(item, "displayName") ?? FirstString(item, "cn") ?? string.Empty;
+						string mail = FirstString(item, "mail") ?? string.Empty;
 						List<string> aliases = new List<string>();
 						foreach (object proxy in item.Properties["proxyAddresses"])
 						{
@@ -267,7 +267,7 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static string B_First(SearchResult item, string property)
+		private static string FirstString(SearchResult item, string property)
 		{
 			ResultPropertyValueCollection values = item.Properties[property];
 			return values != null && values.Count > 0 ? Convert.ToString(values[0]) : null;
@@ -280,12 +280,12 @@ namespace MEC.Configuration
 		/// <summary>Encrypts a proxy user name or password the way the update services read it back.</summary>
 		public string EncryptProxyString(string strEnc)
 		{
-			return LANDETROCrypto.SimpleEncrypt(B_ProxyKey, strEnc ?? string.Empty);
+			return LANDETROCrypto.SimpleEncrypt(ProxyKey, strEnc ?? string.Empty);
 		}
 
 		public string DecryptProxyString(string strDec)
 		{
-			return LANDETROCrypto.SimpleDecrypt(B_ProxyKey, strDec ?? string.Empty);
+			return LANDETROCrypto.SimpleDecrypt(ProxyKey, strDec ?? string.Empty);
 		}
 
 		/// <summary>Protects a string for the anti-malware side (user store data protection, UTF-8, Base64), as its plug-ins read the directory password.</summary>
@@ -304,12 +304,12 @@ namespace MEC.Configuration
 		/// <summary>Encrypts the reporting database password.</summary>
 		public string SimpleEncrypt(string szData)
 		{
-			return LANDETROCrypto.SimpleEncrypt(B_SimpleKey, szData ?? string.Empty);
+			return LANDETROCrypto.SimpleEncrypt(SimpleKey, szData ?? string.Empty);
 		}
 
 		public string SimpleDecrypt(string szData)
 		{
-			return LANDETROCrypto.SimpleDecrypt(B_SimpleKey, szData ?? string.Empty);
+			return LANDETROCrypto.SimpleDecrypt(SimpleKey, szData ?? string.Empty);
 		}
 
 		#endregion
@@ -435,7 +435,7 @@ namespace MEC.Configuration
 		{
 			if (scanningGroups == null)
 				scanningGroups = new ScanningGroupsManagerObj();
-			ScanningGroupsManagerObj stored = LoadSettings<ScanningGroupsManagerObj>(B_ScanningGroupsFile);
+			ScanningGroupsManagerObj stored = LoadSettings<ScanningGroupsManagerObj>(ScanningGroupsFile);
 			scanningGroups.IsAntiSpamEnabled = stored == null || stored.IsAntiSpamEnabled;
 		}
 
@@ -443,13 +443,13 @@ namespace MEC.Configuration
 		{
 			if (scanningGroups == null)
 				throw new ArgumentNullException("scanningGroups");
-			SaveSettings(B_ScanningGroupsFile, new ScanningGroupsManagerObj { IsAntiSpamEnabled = scanningGroups.IsAntiSpamEnabled });
+			SaveSettings(ScanningGroupsFile, new ScanningGroupsManagerObj { IsAntiSpamEnabled = scanningGroups.IsAntiSpamEnabled });
 		}
 
 		/// <summary>Switches reporting on or off in the reporting settings; raises the refresh counter that the reporting activity reloads on.</summary>
 		public void SetReportingEnabled(bool enabled)
 		{
-			using (IConfiguration cfg = D_OpenConfiguration())
+			using (IConfiguration cfg = OpenConfiguration())
 				cfg.Reporting.IsEnabled = enabled;
 			AntiSpamWriteRefresh();
 		}
@@ -462,7 +462,7 @@ namespace MEC.Configuration
 		public List<SharedSettingsDomainsObj> GetSharedSettingsDomainList()
 		{
 			List<SharedSettingsDomainsObj> domains = new List<SharedSettingsDomainsObj>();
-			using (IConfiguration cfg = D_OpenConfiguration())
+			using (IConfiguration cfg = OpenConfiguration())
 			{
 				foreach (LocalDomain domain in cfg.LocalDomains)
 					domains.Add(new SharedSettingsDomainsObj(domain.Domain, domain.Description) { Id = domain.Id });
@@ -513,14 +513,14 @@ namespace MEC.Configuration
 				SetScanningGroupsInfo(sharedSettings.SharedGroupsManager);
 			if (sharedSettings.LocalDomains != null)
 			{
-				B_SaveLocalDomains(sharedSettings.LocalDomains);
+				SaveLocalDomains(sharedSettings.LocalDomains);
 				AntiSpamWriteRefresh(); // the plug-ins that keep the local domains (the reporting activity) reload them on it
 			}
 		}
 
-		private static void B_SaveLocalDomains(List<SharedSettingsDomainsObj> wanted)
+		private static void SaveLocalDomains(List<SharedSettingsDomainsObj> wanted)
 		{
-			using (IConfiguration cfg = D_OpenConfiguration())
+			using (IConfiguration cfg = OpenConfiguration())
 			{
 				List<LocalDomain> present = new List<LocalDomain>(cfg.LocalDomains);
 				foreach (LocalDomain domain in present)
@@ -554,10 +554,10 @@ namespace MEC.Configuration
 		public List<MELocalDomain> GetDomainDKIMSettings()
 		{
 			List<MELocalDomain> domains = new List<MELocalDomain>();
-			using (IConfiguration cfg = D_OpenConfiguration())
+			using (IConfiguration cfg = OpenConfiguration())
 			{
 				foreach (LocalDomain domain in cfg.LocalDomains)
-					domains.Add(B_ToMELocalDomain(domain));
+					domains.Add(ToMELocalDomain(domain));
 			}
 			return domains;
 		}
@@ -572,7 +572,7 @@ namespace MEC.Configuration
 		{
 			if (domainDKIM == null)
 				throw new ArgumentNullException("domainDKIM");
-			B_UpdateDomain(domainDKIM.ID,
+			UpdateDomain(domainDKIM.ID,
 				"[dkim_enabled] = ?, [dkim_private_key_store] = ?, [dkim_private_key_info] = ?, [dkim_certificate_name] = ?, [dkim_signature_ttl] = ?, " +
 				"[dkim_headers_from] = ?, [dkim_headers_to] = ?, [dkim_headers_subject] = ?, [dkim_headers_date] = ?, [dkim_headers_message_id] = ?",
 				domainDKIM.DkimEnabled, domainDKIM.DkimPrivateKeyStore ?? string.Empty, domainDKIM.DkimPrivateKeyInfo ?? string.Empty,
@@ -582,12 +582,12 @@ namespace MEC.Configuration
 
 		public void SetDomainDKIMEnabled(int domainId, bool enable)
 		{
-			B_UpdateDomain(domainId, "[dkim_enabled] = ?", enable);
+			UpdateDomain(domainId, "[dkim_enabled] = ?", enable);
 		}
 
-		private static void B_UpdateDomain(int domainId, string assignments, params object[] values)
+		private static void UpdateDomain(int domainId, string assignments, params object[] values)
 		{
-			using (IConfiguration cfg = D_OpenConfiguration())
+			using (IConfiguration cfg = OpenConfiguration())
 			using (var command = cfg.GetAntispamConfDb().CreateCommand())
 			{
 				command.CommandText = "UPDATE [domain_list] SET " + assignments + " WHERE [id] = ?";
@@ -599,7 +599,7 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static MELocalDomain B_ToMELocalDomain(LocalDomain domain)
+		private static MELocalDomain ToMELocalDomain(LocalDomain domain)
 		{
 			return new MELocalDomain
 			{

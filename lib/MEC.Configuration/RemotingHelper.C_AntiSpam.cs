@@ -16,28 +16,28 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const string C_WhitelistFile = "Whitelist.xml";
-		private const string C_NewSendersFile = "NewSenders.xml";
-		private const string C_PhishingFile = "Phishing.xml";
-		private const string C_SpamRazerFile = "SpamRazer.xml";
-		private const string C_PublicFolderScanningFile = "PublicFolderScanning.xml";
-		private const string C_GeneralFile = "General.xml";
-		private const string C_RemoteCommandsFile = "RemoteCommands.xml";
-		private const string C_LoggingFile = "AntiSpamLogging.xml";
-		private const string C_PerimeterSettingsFile = "PerimeterSMTPSettings.xml";
-		private const int C_DnsPort = 53;
-		private const int C_DnsTimeoutMs = 5000;
+		private const string WhitelistFile = "Whitelist.xml";
+		private const string NewSendersFile = "NewSenders.xml";
+		private const string PhishingFile = "Phishing.xml";
+		private const string SpamRazerFile = "SpamRazer.xml";
+		private const string PublicFolderScanningFile = "PublicFolderScanning.xml";
+		private const string GeneralFile = "General.xml";
+		private const string RemoteCommandsFile = "RemoteCommands.xml";
+		private const string LoggingFile = "AntiSpamLogging.xml";
+		private const string PerimeterSettingsFile = "PerimeterSMTPSettings.xml";
+		private const int DnsPort = 53;
+		private const int DnsTimeoutMs = 5000;
 
 		#region whitelist, new senders, phishing, SpamRazer
 
 		public WhitelistObj GetWhiteListInfo()
 		{
-			return LoadSettings<WhitelistObj>(C_WhitelistFile) ?? new WhitelistObj();
+			return LoadSettings<WhitelistObj>(WhitelistFile) ?? new WhitelistObj();
 		}
 
 		public void SetWhitelistInfo(WhitelistObj whitelist)
 		{
-			SaveSettings(C_WhitelistFile, whitelist);
+			SaveSettings(WhitelistFile, whitelist);
 		}
 
 		public bool GetWhiteListEnabledInfo()
@@ -48,40 +48,40 @@ namespace MEC.Configuration
 		/// <summary>New senders are told apart by the automatic whitelist, so the filter can be switched on only while that is on.</summary>
 		public NewSendersObj GetNewSendersInfo()
 		{
-			NewSendersObj info = LoadSettings<NewSendersObj>(C_NewSendersFile) ?? new NewSendersObj();
+			NewSendersObj info = LoadSettings<NewSendersObj>(NewSendersFile) ?? new NewSendersObj();
 			info.CanBeEnabled = GetWhiteListInfo().IsAutoWhitelistEnabled;
 			return info;
 		}
 
 		public void SetNewSendersInfo(NewSendersObj newSender)
 		{
-			SaveSettings(C_NewSendersFile, newSender);
+			SaveSettings(NewSendersFile, newSender);
 		}
 
 		/// <summary>The anti-phishing settings with the licence state of the product.</summary>
 		public PhishingObj GetPhishingInfo()
 		{
-			PhishingObj info = LoadSettings<PhishingObj>(C_PhishingFile) ?? new PhishingObj();
+			PhishingObj info = LoadSettings<PhishingObj>(PhishingFile) ?? new PhishingObj();
 			info.LicenseStatus = B_LicensingStatus();
 			return info;
 		}
 
 		public void SetPhishingInfo(PhishingObj phishing)
 		{
-			SaveSettings(C_PhishingFile, phishing);
+			SaveSettings(PhishingFile, phishing);
 		}
 
 		/// <summary>The SpamRazer settings with the licence state of the product.</summary>
 		public SpamRazerObj GetSpamRazerInfo()
 		{
-			SpamRazerObj info = LoadSettings<SpamRazerObj>(C_SpamRazerFile) ?? new SpamRazerObj();
+			SpamRazerObj info = LoadSettings<SpamRazerObj>(SpamRazerFile) ?? new SpamRazerObj();
 			info.LicenseStatus = B_LicensingStatus();
 			return info;
 		}
 
 		public void SetSpamRazerInfo(SpamRazerObj spamRazer)
 		{
-			SaveSettings(C_SpamRazerFile, spamRazer);
+			SaveSettings(SpamRazerFile, spamRazer);
 		}
 
 		#endregion
@@ -90,42 +90,42 @@ namespace MEC.Configuration
 
 		public void SetDirectoryHarvestingInfo(DirectoryHarvestingObj directoryHarvesting)
 		{
-			SaveSettings(B_DirectoryHarvestingFile, directoryHarvesting);
+			SaveSettings(DirectoryHarvestingFile, directoryHarvesting);
 		}
 
 		public void SetDNSInfo(DNSServerObj dnsServer)
 		{
-			SaveSettings(B_DnsServerFile, dnsServer);
+			SaveSettings(DnsServerFile, dnsServer);
 		}
 
 		public void SetGlobalActionsInfo(GenericActionsObj actions)
 		{
-			SaveSettings(B_GlobalActionsFile, actions);
+			SaveSettings(GlobalActionsFile, actions);
 		}
 
 		public void SetGreylistInfo(GreylistObj greylist)
 		{
-			SaveSettings(B_GreylistFile, greylist);
+			SaveSettings(GreylistFile, greylist);
 		}
 
 		public void SetHeaderCheckingInfo(HeaderCheckingObj headerChecking)
 		{
-			SaveSettings(B_HeaderCheckingFile, headerChecking);
+			SaveSettings(HeaderCheckingFile, headerChecking);
 		}
 
 		public void SetIPDNSBlocklistInfo(IPDNSBlocklistObj ipDNSBlocklist)
 		{
-			SaveSettings(B_IPDNSBlocklistFile, ipDNSBlocklist);
+			SaveSettings(IPDNSBlocklistFile, ipDNSBlocklist);
 		}
 
 		public URIDNSBlocklistObj GetURIDNSBlocklistInfo()
 		{
-			return LoadSettings<URIDNSBlocklistObj>(B_URIDNSBlocklistFile) ?? new URIDNSBlocklistObj();
+			return LoadSettings<URIDNSBlocklistObj>(URIDNSBlocklistFile) ?? new URIDNSBlocklistObj();
 		}
 
 		public void SetURIDNSBlocklistInfo(URIDNSBlocklistObj uriDnsBlocklistObj)
 		{
-			SaveSettings(B_URIDNSBlocklistFile, uriDnsBlocklistObj);
+			SaveSettings(URIDNSBlocklistFile, uriDnsBlocklistObj);
 		}
 
 		public List<IPDNS> LoadIPDNSBlockList()
@@ -148,7 +148,7 @@ namespace MEC.Configuration
 		/// </summary>
 		public PerimeterSMTPServersObj GetPerimeterSMTPInfo()
 		{
-			PerimeterSMTPServersObj info = LoadSettings<PerimeterSMTPServersObj>(C_PerimeterSettingsFile) ?? new PerimeterSMTPServersObj();
+			PerimeterSMTPServersObj info = LoadSettings<PerimeterSMTPServersObj>(PerimeterSettingsFile) ?? new PerimeterSMTPServersObj();
 			info.PerimeterSMTPServers = LoadPerimeterSMTPList();
 			return info;
 		}
@@ -168,14 +168,14 @@ namespace MEC.Configuration
 			PerimeterSMTPServersObj settings = new PerimeterSMTPServersObj();
 			settings.PerimeterSMTPRecieveType = perimeterSmtp.PerimeterSMTPRecieveType;
 			settings.IsFilteredByMax = perimeterSmtp.IsFilteredByMax;
-			SaveSettings(C_PerimeterSettingsFile, settings);
-			SaveSettings(B_PerimeterSmtpFile, servers);
+			SaveSettings(PerimeterSettingsFile, settings);
+			SaveSettings(PerimeterSmtpFile, servers);
 		}
 
 		public List<PerimeterSMTPServer> LoadPerimeterSMTPList()
 		{
 			List<PerimeterSMTPServer> list = new List<PerimeterSMTPServer>();
-			foreach (PerimeterSmtpServer server in LoadSettings<List<PerimeterSmtpServer>>(B_PerimeterSmtpFile) ?? new List<PerimeterSmtpServer>())
+			foreach (PerimeterSmtpServer server in LoadSettings<List<PerimeterSmtpServer>>(PerimeterSmtpFile) ?? new List<PerimeterSmtpServer>())
 				list.Add(new PerimeterSMTPServer { Id = server.ID, Server = server.IP, Description = server.Description });
 			return list;
 		}
@@ -213,7 +213,7 @@ namespace MEC.Configuration
 
 		public PublicFolderScanningObj GetPublicFolderScanningInfo()
 		{
-			PublicFolderScanningObj info = LoadSettings<PublicFolderScanningObj>(C_PublicFolderScanningFile) ?? new PublicFolderScanningObj();
+			PublicFolderScanningObj info = LoadSettings<PublicFolderScanningObj>(PublicFolderScanningFile) ?? new PublicFolderScanningObj();
 			if (info.PublicFolderIMAP == null)
 				info.PublicFolderIMAP = new PublicFolderIMAP();
 			if (info.PublicFolderWebDAV == null)
@@ -225,37 +225,37 @@ namespace MEC.Configuration
 
 		public void SetPublicFolderScanningInfo(PublicFolderScanningObj publicFolderScanning)
 		{
-			SaveSettings(C_PublicFolderScanningFile, publicFolderScanning);
+			SaveSettings(PublicFolderScanningFile, publicFolderScanning);
 		}
 
 		public GeneralObj GetGeneralInfo()
 		{
-			return LoadSettings<GeneralObj>(C_GeneralFile) ?? new GeneralObj();
+			return LoadSettings<GeneralObj>(GeneralFile) ?? new GeneralObj();
 		}
 
 		public void SetGeneralInfo(GeneralObj general)
 		{
-			SaveSettings(C_GeneralFile, general);
+			SaveSettings(GeneralFile, general);
 		}
 
 		public RemoteCommandsObj GetRemoteCommandsInfo()
 		{
-			return LoadSettings<RemoteCommandsObj>(C_RemoteCommandsFile) ?? new RemoteCommandsObj();
+			return LoadSettings<RemoteCommandsObj>(RemoteCommandsFile) ?? new RemoteCommandsObj();
 		}
 
 		public void SetRemoteCommandsInfo(RemoteCommandsObj remoteCommands)
 		{
-			SaveSettings(C_RemoteCommandsFile, remoteCommands);
+			SaveSettings(RemoteCommandsFile, remoteCommands);
 		}
 
 		public AntiSpamLoggingObj GetLoggingInfo()
 		{
-			return LoadSettings<AntiSpamLoggingObj>(C_LoggingFile) ?? new AntiSpamLoggingObj();
+			return LoadSettings<AntiSpamLoggingObj>(LoggingFile) ?? new AntiSpamLoggingObj();
 		}
 
 		public void SetLoggingInfo(AntiSpamLoggingObj logging)
 		{
-			SaveSettings(C_LoggingFile, logging);
+			SaveSettings(LoggingFile, logging);
 		}
 
 		/// <summary>Full paths of the log files in the product's Logs folder (where CreateNewLogFile makes them).</summary>
@@ -307,10 +307,10 @@ namespace MEC.Configuration
 				Log.Info("IsDNSTestSuccessful: no DNS server to test ({0})", dnsAddress);
 				return false;
 			}
-			return C_QueryRootServers(server);
+			return QueryRootServers(server);
 		}
 
-		private static bool C_QueryRootServers(IPAddress server)
+		private static bool QueryRootServers(IPAddress server)
 		{
 			ushort id = (ushort)new Random().Next(1, ushort.MaxValue);
 			// header: id, flags (recursion desired), 1 question; question: root name, type NS (2), class IN (1)
@@ -319,8 +319,8 @@ namespace MEC.Configuration
 			{
 				using (UdpClient udp = new UdpClient(server.AddressFamily))
 				{
-					udp.Client.ReceiveTimeout = C_DnsTimeoutMs;
-					IPEndPoint endPoint = new IPEndPoint(server, C_DnsPort);
+					udp.Client.ReceiveTimeout = DnsTimeoutMs;
+					IPEndPoint endPoint = new IPEndPoint(server, DnsPort);
 					udp.Send(query, query.Length, endPoint);
 					IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
 					byte[] answer = udp.Receive(ref from);

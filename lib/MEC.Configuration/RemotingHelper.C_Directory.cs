@@ -18,7 +18,7 @@ namespace MEC.Configuration
 		{
 			DirectoryHarvestingObj settings = GetDirectoryHarvestingInfo();
 			string password = DecryptMEPassword(MEEncryptKeys.LDAPLookups, settings.Password);
-			return C_LookupEmail(settings.Server, Convert.ToString(settings.Port), settings.IsAnonymouseBind, settings.IsSLL,
+			return LdapLookupEmail(settings.Server, Convert.ToString(settings.Port), settings.IsAnonymouseBind, settings.IsSLL,
 				settings.UserName, password, settings.BaseDN, email, ldap);
 		}
 
@@ -28,10 +28,10 @@ namespace MEC.Configuration
 		/// </summary>
 		public bool LookupEmail(string server, string port, bool anon, bool ssl, string uname, string pw, string bdn, string email, int version, bool ldap)
 		{
-			return C_LookupEmail(server, port, anon, ssl, uname, C_PagePassword(pw), bdn, email, ldap);
+			return LdapLookupEmail(server, port, anon, ssl, uname, PagePassword(pw), bdn, email, ldap);
 		}
 
-		private string C_PagePassword(string pw)
+		private string PagePassword(string pw)
 		{
 			if (string.IsNullOrEmpty(pw))
 				return pw;
@@ -49,15 +49,15 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static bool C_LookupEmail(string server, string port, bool anon, bool ssl, string user, string password, string baseDn, string email, bool ldap)
+		private static bool LdapLookupEmail(string server, string port, bool anon, bool ssl, string user, string password, string baseDn, string email, bool ldap)
 		{
 			if (string.IsNullOrWhiteSpace(email))
 				return false;
-			string escaped = D_LdapEscape(email.Trim());
+			string escaped = LdapEscape(email.Trim());
 			string filter = string.Format("(|(mail={0})(proxyAddresses=smtp:{0}))", escaped);
 			DirectoryEntry root = ldap
-				? C_LdapEntry(server, port, anon, ssl, user, password, baseDn)
-				: new DirectoryEntry("LDAP://" + C_DefaultNamingContext());
+				? LdapEntry(server, port, anon, ssl, user, password, baseDn)
+				: new DirectoryEntry("LDAP://" + DefaultNamingContext());
 			using (root)
 			using (DirectorySearcher searcher = new DirectorySearcher(root, filter, new[] { "distinguishedName" }))
 			{
@@ -68,7 +68,7 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static DirectoryEntry C_LdapEntry(string server, string port, bool anon, bool ssl, string user, string password, string baseDn)
+		private static DirectoryEntry LdapEntry(string server, string port, bool anon, bool ssl, string user, string password, string baseDn)
 		{
 			string path = "LDAP://" + server + (string.IsNullOrEmpty(port) ? string.Empty : ":" + port)
 				+ (string.IsNullOrEmpty(baseDn) ? string.Empty : "/" + baseDn);
@@ -78,7 +78,7 @@ namespace MEC.Configuration
 			return anon ? new DirectoryEntry(path, null, null, auth) : new DirectoryEntry(path, user, password, auth);
 		}
 
-		private static string C_DefaultNamingContext()
+		private static string DefaultNamingContext()
 		{
 			using (DirectoryEntry rootDse = new DirectoryEntry("LDAP://RootDSE"))
 			{
@@ -90,22 +90,22 @@ namespace MEC.Configuration
 		public string[] RetrieveBaseDNs()
 		{
 			DirectoryHarvestingObj settings = GetDirectoryHarvestingInfo();
-			return C_NamingContexts(settings.Server, Convert.ToString(settings.Port), settings.IsAnonymouseBind, settings.IsSLL,
+			return NamingContexts(settings.Server, Convert.ToString(settings.Port), settings.IsAnonymouseBind, settings.IsSLL,
 				settings.UserName, DecryptMEPassword(MEEncryptKeys.LDAPLookups, settings.Password));
 		}
 
 		/// <summary>Base DNs (naming contexts) a server offers; the password comes encrypted with EncryptMSECString.</summary>
 		public string[] RetrieveBaseDNs(string server, string port, bool anon, bool ssl, string user, string pw)
 		{
-			return C_NamingContexts(server, port, anon, ssl, user, C_PagePassword(pw));
+			return NamingContexts(server, port, anon, ssl, user, PagePassword(pw));
 		}
 
-		private static string[] C_NamingContexts(string server, string port, bool anon, bool ssl, string user, string password)
+		private static string[] NamingContexts(string server, string port, bool anon, bool ssl, string user, string password)
 		{
 			if (string.IsNullOrWhiteSpace(server))
 				return new string[0];
 			List<string> contexts = new List<string>();
-			using (DirectoryEntry rootDse = C_LdapEntry(server, port, anon, ssl, user, password, "RootDSE"))
+			using (DirectoryEntry rootDse = LdapEntry(server, port, anon, ssl, user, password, "RootDSE"))
 			{
 				foreach (object context in rootDse.Properties["namingContexts"])
 					contexts.Add(Convert.ToString(context));

@@ -24,15 +24,15 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const string C_LocalUsersFile = "LocalUsers.xml";
-		private const string C_VersionKey = "SOFTWARE\\LANDETRO\\SelraNix\\MailSecurity";
-		private const string C_ClusterService = "ClusSvc";
+		private const string LocalUsersFile = "LocalUsers.xml";
+		private const string VersionKey = "SOFTWARE\\LANDETRO\\SelraNix\\MailSecurity";
+		private const string ClusterService = "ClusSvc";
 
 		/// <summary>Licence key read before a licence change, kept for the caller that compares old and new types.</summary>
-		private static string C_oldKey = string.Empty;
+		private static string _oldKey = string.Empty;
 
 		/// <summary>The suite folder (app setting SuitePath), else the suite key's path, else the product folder.</summary>
-		private static string C_SuitePath
+		private static string SuitePathOrSuiteKey
 		{
 			get
 			{
@@ -45,7 +45,7 @@ namespace MEC.Configuration
 		}
 
 		/// <summary>A key of the [registrykey] section of registrykey.ini in the product folder.</summary>
-		private static string C_RegistryKeyIni(string name)
+		private static string RegistryKeyIni(string name)
 		{
 			foreach (string dir in new[] { ProductPath, ConfigDir })
 			{
@@ -72,7 +72,7 @@ namespace MEC.Configuration
 		/// <summary>A value under HKLM (32-bit view) of the key named iniKey in registrykey.ini, in subKey.</summary>
 		private static object C_RegistryValue(string iniKey, string subKey, string name)
 		{
-			string root = C_RegistryKeyIni(iniKey);
+			string root = RegistryKeyIni(iniKey);
 			if (string.IsNullOrEmpty(root))
 				return null;
 			string keyPath = string.IsNullOrEmpty(subKey) ? root : root.TrimEnd('\\') + "\\" + subKey;
@@ -83,26 +83,26 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static string C_AntispamDbPath
+		private static string AntispamDbPath
 		{
-			get { return Path.Combine(Path.Combine(C_SuitePath, "Antispam"), "config.mdb"); }
+			get { return Path.Combine(Path.Combine(SuitePathOrSuiteKey, "Antispam"), "config.mdb"); }
 		}
 
 		/// <summary>OleDb connection string of the anti-spam database (Antispam\config.mdb of the suite).</summary>
-		private static string C_AntispamConnString()
+		private static string AntispamConnString()
 		{
 			string provider = Environment.Is64BitProcess ? "Microsoft.ACE.OLEDB.12.0" : "Microsoft.Jet.OLEDB.4.0";
-			return string.Format("Provider={0};Data Source={1};User Id=admin;Password=;", provider, C_AntispamDbPath);
+			return string.Format("Provider={0};Data Source={1};User Id=admin;Password=;", provider, AntispamDbPath);
 		}
 
 		/// <summary>
 		/// Fails as the provider would when the anti-spam database file is missing, before a
 		/// connection object is made.
 		/// </summary>
-		private static void C_RequireAntispamDb()
+		private static void RequireAntispamDb()
 		{
-			if (!File.Exists(C_AntispamDbPath))
-				throw new FileNotFoundException("Anti-spam database not found", C_AntispamDbPath);
+			if (!File.Exists(AntispamDbPath))
+				throw new FileNotFoundException("Anti-spam database not found", AntispamDbPath);
 		}
 
 		/// <summary>The product folder, ending in its separator: callers append the names of its files and folders.</summary>
@@ -113,12 +113,12 @@ namespace MEC.Configuration
 
 		public string GetSuiteFolder()
 		{
-			return C_SuitePath;
+			return SuitePathOrSuiteKey;
 		}
 
 		public string GetMEConfigConnString()
 		{
-			return C_AntispamConnString();
+			return AntispamConnString();
 		}
 
 		/// <summary>Base of the public folders (product key\config, PFBase), 0 when not set.</summary>
@@ -145,7 +145,7 @@ namespace MEC.Configuration
 		/// <summary>{ "major.minor", build, description, "", "", displayed version } from the product's registry key.</summary>
 		public string[] GetVersionInformation()
 		{
-			string root = C_VersionKey;
+			string root = VersionKey;
 			using (RegistryKey lm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
 			using (RegistryKey product = lm.OpenSubKey(root))
 			using (RegistryKey name = lm.OpenSubKey(root + "\\StandardSchema\\MSECGW\\ProductName"))
@@ -192,15 +192,15 @@ namespace MEC.Configuration
 
 		public string Oldkey
 		{
-			get { return C_oldKey; }
-			set { C_oldKey = value ?? string.Empty; }
+			get { return _oldKey; }
+			set { _oldKey = value ?? string.Empty; }
 		}
 
 		/// <summary>Gives the licence key to the anti-spam side as its serial.</summary>
 		public void SetSharedSerialNumber(string serial)
 		{
-			C_RequireAntispamDb();
-			using (IConfiguration configuration = ConfigurationFactory.Open(C_SuitePath))
+			RequireAntispamDb();
+			using (IConfiguration configuration = ConfigurationFactory.Open(SuitePathOrSuiteKey))
 			{
 				configuration.SerialKey = serial;
 			}
@@ -224,7 +224,7 @@ namespace MEC.Configuration
 		/// <summary>The users of a non-directory install (settings folder, LocalUsers.xml).</summary>
 		public ArrayList GetLocalUsers()
 		{
-			string path = Path.Combine(ConfigDir, C_LocalUsersFile);
+			string path = Path.Combine(ConfigDir, LocalUsersFile);
 			if (!File.Exists(path))
 				return new ArrayList();
 			using (FileStream fs = File.OpenRead(path))
@@ -245,12 +245,12 @@ namespace MEC.Configuration
 						list.Add(name);
 				}
 			}
-			C_WriteXml(Path.Combine(ConfigDir, C_LocalUsersFile), list.ToArray());
+			WriteXml(Path.Combine(ConfigDir, LocalUsersFile), list.ToArray());
 			Log.Info("SetLocalUsers: {0} users", list.Count);
 		}
 
 		/// <summary>Writes an object as XML through a temporary file, so a reader never sees half a file.</summary>
-		private static void C_WriteXml(string path, object value)
+		private static void WriteXml(string path, object value)
 		{
 			string tmp = path + ".tmp";
 			using (FileStream fs = File.Create(tmp))
@@ -299,16 +299,16 @@ namespace MEC.Configuration
 		/// <summary>True when this machine is a cluster node (the cluster service is installed).</summary>
 		public bool IsCluster
 		{
-			get { return C_ClusterServiceStatus() != null; }
+			get { return ClusterServiceStatus() != null; }
 		}
 
 		/// <summary>True when this machine is a running cluster node.</summary>
 		public bool IsClusterActive
 		{
-			get { return C_ClusterServiceStatus() == ServiceControllerStatus.Running; }
+			get { return ClusterServiceStatus() == ServiceControllerStatus.Running; }
 		}
 
-		private static ServiceControllerStatus? C_ClusterServiceStatus()
+		private static ServiceControllerStatus? ClusterServiceStatus()
 		{
 			try
 			{
@@ -316,7 +316,7 @@ namespace MEC.Configuration
 				{
 					using (service)
 					{
-						if (string.Equals(service.ServiceName, C_ClusterService, StringComparison.OrdinalIgnoreCase))
+						if (string.Equals(service.ServiceName, ClusterService, StringComparison.OrdinalIgnoreCase))
 							return service.Status;
 					}
 				}
@@ -348,9 +348,9 @@ namespace MEC.Configuration
 						string arguments = string.Format("/add {0} \"{1}\" \"{2}\" {3} \"{4}\"", instance,
 							sink.GetValue(SMTPSINKS.EVENTGUID), sink.GetValue(SMTPSINKS.DISPLAYNAME),
 							sink.GetValue(SMTPSINKS.SINKCLASS), sink.GetValue(SMTPSINKS.RULE));
-						bool added = C_RunSmtpReg(arguments);
+						bool added = RunSmtpReg(arguments);
 						if (added)
-							added = C_RunSmtpReg(string.Format("/setprop {0} \"{1}\" \"{2}\" Source Priority {3}", instance,
+							added = RunSmtpReg(string.Format("/setprop {0} \"{1}\" \"{2}\" Source Priority {3}", instance,
 								sink.GetValue(SMTPSINKS.EVENTGUID), sink.GetValue(SMTPSINKS.DISPLAYNAME), sink.GetValue(SMTPSINKS.PRIORITY)));
 						ok &= added;
 					}
@@ -368,7 +368,7 @@ namespace MEC.Configuration
 			return ok;
 		}
 
-		private static bool C_RunSmtpReg(string arguments)
+		private static bool RunSmtpReg(string arguments)
 		{
 			string script = Path.Combine(ProductPath, "smtpreg.vbs");
 			if (!File.Exists(script))

@@ -14,12 +14,12 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const string C_VsapiKey = @"SYSTEM\CurrentControlSet\Services\MSExchangeIS\VirusScan";
+		private const string VsapiKey = @"SYSTEM\CurrentControlSet\Services\MSExchangeIS\VirusScan";
 
 		public VSAPIObj GetVsapiOptions()
 		{
 			VSAPIObj options = new VSAPIObj();
-			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(C_VsapiKey))
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(VsapiKey))
 			{
 				if (key == null)
 					return options;
@@ -37,7 +37,7 @@ namespace MEC.Configuration
 		{
 			if (vsapiOptions == null)
 				throw new ArgumentNullException("vsapiOptions");
-			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(C_VsapiKey))
+			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(VsapiKey))
 			{
 				key.SetValue("Enabled", vsapiOptions.IsEnabled ? 1 : 0, RegistryValueKind.DWord);
 				key.SetValue("BackgroundScanning", vsapiOptions.IsBackgroundScanningEnabled ? 1 : 0, RegistryValueKind.DWord);
@@ -65,8 +65,8 @@ namespace MEC.Configuration
 		/// <summary>The reporting database settings (without the auto-purge part).</summary>
 		public ReportingConfigurationObj GetReportingSettings()
 		{
-			C_RequireAntispamDb();
-			using (IConfiguration configuration = ConfigurationFactory.Open(C_SuitePath))
+			RequireAntispamDb();
+			using (IConfiguration configuration = ConfigurationFactory.Open(SuitePathOrSuiteKey))
 			{
 				ReportingSettings reporting = configuration.Reporting;
 				ReportingConfigurationObj settings = new ReportingConfigurationObj();
@@ -96,8 +96,8 @@ namespace MEC.Configuration
 		{
 			if (rSettings == null)
 				throw new ArgumentNullException("rSettings");
-			C_RequireAntispamDb();
-			using (IConfiguration configuration = ConfigurationFactory.Open(C_SuitePath))
+			RequireAntispamDb();
+			using (IConfiguration configuration = ConfigurationFactory.Open(SuitePathOrSuiteKey))
 			{
 				ReportingSettings reporting = configuration.Reporting;
 				reporting.IsEnabled = rSettings.IsEnabled;

@@ -17,18 +17,18 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const string C_SnapshotDateFormat = "yyyy-MM-dd HH:mm:ss";
+		private const string SnapshotDateFormat = "yyyy-MM-dd HH:mm:ss";
 
 		/// <summary>Opens the anti-spam database that holds the SMTP relay tables.</summary>
-		private static OleDbConnection C_OpenSmtpDb()
+		private static OleDbConnection OpenSmtpDb()
 		{
-			C_RequireAntispamDb();
-			OleDbConnection connection = new OleDbConnection(C_AntispamConnString());
+			RequireAntispamDb();
+			OleDbConnection connection = new OleDbConnection(AntispamConnString());
 			connection.Open();
 			return connection;
 		}
 
-		private static Hashtable C_ToHashtable(Dictionary<string, string> values)
+		private static Hashtable ToHashtable(Dictionary<string, string> values)
 		{
 			Hashtable table = new Hashtable(StringComparer.OrdinalIgnoreCase);
 			foreach (KeyValuePair<string, string> pair in values)
@@ -36,7 +36,7 @@ namespace MEC.Configuration
 			return table;
 		}
 
-		private static Hashtable C_Result(bool success, string message)
+		private static Hashtable Result(bool success, string message)
 		{
 			Hashtable result = new Hashtable();
 			result["Success"] = success;
@@ -44,9 +44,9 @@ namespace MEC.Configuration
 			return result;
 		}
 
-		private static Hashtable C_Result(RollbackResult rollback)
+		private static Hashtable Result(RollbackResult rollback)
 		{
-			Hashtable result = C_Result(rollback.Success, rollback.Message);
+			Hashtable result = Result(rollback.Success, rollback.Message);
 			result["KeysRestored"] = rollback.KeysRestored;
 			result["KeysUnchanged"] = rollback.KeysUnchanged;
 			result["Errors"] = new ArrayList(rollback.Errors);
@@ -55,7 +55,7 @@ namespace MEC.Configuration
 			return result;
 		}
 
-		private static Hashtable C_HistoryRow(SmtpConfigHistoryEntry entry)
+		private static Hashtable HistoryRow(SmtpConfigHistoryEntry entry)
 		{
 			Hashtable row = new Hashtable();
 			row["HistoryId"] = entry.ChangeId;
@@ -68,7 +68,7 @@ namespace MEC.Configuration
 			return row;
 		}
 
-		private static List<Hashtable> C_ComparisonRows(List<ConfigComparisonItem> items)
+		private static List<Hashtable> ComparisonRows(List<ConfigComparisonItem> items)
 		{
 			List<Hashtable> rows = new List<Hashtable>();
 			foreach (ConfigComparisonItem item in items)
@@ -84,22 +84,22 @@ namespace MEC.Configuration
 			return rows;
 		}
 
-		private static ImportStrategy C_ParseStrategy(string strategy)
+		private static ImportStrategy ParseStrategy(string strategy)
 		{
 			if (string.IsNullOrEmpty(strategy))
 				return ImportStrategy.MergeIniPriority;
 			return (ImportStrategy)Enum.Parse(typeof(ImportStrategy), strategy, true);
 		}
 
-		private static DateTime C_ParseSnapshotDate(string snapshotDateStr)
+		private static DateTime ParseSnapshotDate(string snapshotDateStr)
 		{
 			DateTime date;
-			if (DateTime.TryParseExact(snapshotDateStr, C_SnapshotDateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+			if (DateTime.TryParseExact(snapshotDateStr, SnapshotDateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
 				return date;
 			return DateTime.Parse(snapshotDateStr, CultureInfo.InvariantCulture);
 		}
 
-		private static string C_ValueType(string key)
+		private static string ValueType(string key)
 		{
 			switch (key)
 			{
@@ -116,9 +116,9 @@ namespace MEC.Configuration
 
 		public Hashtable GetSmtpRelayConfig()
 		{
-			using (OleDbConnection connection = C_OpenSmtpDb())
+			using (OleDbConnection connection = OpenSmtpDb())
 			{
-				return C_ToHashtable(new SmtpConfigRepository(connection).GetAllConfig());
+				return ToHashtable(new SmtpConfigRepository(connection).GetAllConfig());
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace MEC.Configuration
 		{
 			if (config == null)
 				throw new ArgumentNullException("config");
-			using (OleDbConnection connection = C_OpenSmtpDb())
+			using (OleDbConnection connection = OpenSmtpDb())
 			{
 				SmtpConfigRepository repository = new SmtpConfigRepository(connection);
 				Dictionary<string, string> current = repository.GetAllConfig();
@@ -137,7 +137,7 @@ namespace MEC.Configuration
 					string old;
 					if (current.TryGetValue(key, out old) && old == value)
 						continue;
-					repository.SetConfig(key, value, C_ValueType(key), user);
+					repository.SetConfig(key, value, ValueType(key), user);
 				}
 			}
 			Log.Info("SetSmtpRelayConfig: {0} keys saved by {1}", config.Count, user);
@@ -146,7 +146,7 @@ namespace MEC.Configuration
 		public List<Hashtable> GetSmtpRelayConfigDetailed()
 		{
 			List<Hashtable> rows = new List<Hashtable>();
-			using (OleDbConnection connection = C_OpenSmtpDb())
+			using (OleDbConnection connection = OpenSmtpDb())
 			{
 				SmtpConfigRepository repository = new SmtpConfigRepository(connection);
 				SmtpConfigHistoryService history = new SmtpConfigHistoryService(connection);
@@ -156,7 +156,7 @@ namespace MEC.Configuration
 					Tuple<string, string> typed = repository.GetConfigWithType(pair.Key);
 					row["config_key"] = pair.Key;
 					row["config_value"] = pair.Value;
-					row["value_type"] = typed == null ? C_ValueType(pair.Key) : typed.Item2;
+					row["value_type"] = typed == null ? ValueType(pair.Key) : typed.Item2;
 					List<SmtpConfigHistoryEntry> last = history.GetHistory(pair.Key, 1);
 					if (last.Count > 0)
 					{
@@ -164,15 +164,15 @@ namespace MEC.Configuration
 						row["modified_by"] = last[0].ChangedBy;
 					}
 					row["DisplayName"] = pair.Key;
-					row["Description"] = C_SmtpKeyDescription(pair.Key);
-					row["Category"] = C_SmtpKeyCategory(pair.Key);
+					row["Description"] = SmtpKeyDescription(pair.Key);
+					row["Category"] = SmtpKeyCategory(pair.Key);
 					rows.Add(row);
 				}
 			}
 			return rows;
 		}
 
-		private static string C_SmtpKeyCategory(string key)
+		private static string SmtpKeyCategory(string key)
 		{
 			if (key.StartsWith("local_") || key == SmtpConfigConstants.Keys.Listen || key == SmtpConfigConstants.Keys.Hostname || key == SmtpConfigConstants.Keys.WelcomeMsg)
 				return "Server";
@@ -189,7 +189,7 @@ namespace MEC.Configuration
 			return "Other";
 		}
 
-		private static string C_SmtpKeyDescription(string key)
+		private static string SmtpKeyDescription(string key)
 		{
 			switch (key)
 			{
@@ -220,11 +220,11 @@ namespace MEC.Configuration
 
 		public Hashtable ImportSmtpConfigFromIni(string iniFilePath, string strategy)
 		{
-			ImportStrategy importStrategy = C_ParseStrategy(strategy);
-			using (OleDbConnection connection = C_OpenSmtpDb())
+			ImportStrategy importStrategy = ParseStrategy(strategy);
+			using (OleDbConnection connection = OpenSmtpDb())
 			{
 				SmtpConfigRepository repository = new SmtpConfigRepository(connection);
-				Hashtable current = C_ToHashtable(repository.GetAllConfig());
+				Hashtable current = ToHashtable(repository.GetAllConfig());
 				ImportResult import = SmtpConfigImportService.ImportFromIniFile(iniFilePath, current, importStrategy);
 				if (import.Success && import.ImportedConfig != null)
 				{
@@ -235,7 +235,7 @@ namespace MEC.Configuration
 						string value = Convert.ToString(entry.Value, CultureInfo.InvariantCulture);
 						if (current.ContainsKey(key) && Convert.ToString(current[key]) == value)
 							continue;
-						repository.SetConfig(key, value, C_ValueType(key), Environment.UserName, changeType);
+						repository.SetConfig(key, value, ValueType(key), Environment.UserName, changeType);
 					}
 					if (importStrategy == ImportStrategy.ReplaceAll)
 					{
@@ -244,7 +244,7 @@ namespace MEC.Configuration
 								repository.DeleteConfig(Convert.ToString(entry.Key), Environment.UserName);
 					}
 				}
-				Hashtable result = C_Result(import.Success, import.Message);
+				Hashtable result = Result(import.Success, import.Message);
 				result["KeysImported"] = import.KeysImported;
 				result["KeysUpdated"] = import.KeysUpdated;
 				result["KeysSkipped"] = import.KeysSkipped;
@@ -257,11 +257,11 @@ namespace MEC.Configuration
 
 		public List<Hashtable> PreviewSmtpImport(string iniFilePath, string strategy)
 		{
-			ImportStrategy importStrategy = C_ParseStrategy(strategy);
-			using (OleDbConnection connection = C_OpenSmtpDb())
+			ImportStrategy importStrategy = ParseStrategy(strategy);
+			using (OleDbConnection connection = OpenSmtpDb())
 			{
-				Hashtable current = C_ToHashtable(new SmtpConfigRepository(connection).GetAllConfig());
-				return C_ComparisonRows(SmtpConfigImportService.PreviewImport(iniFilePath, current, importStrategy));
+				Hashtable current = ToHashtable(new SmtpConfigRepository(connection).GetAllConfig());
+				return ComparisonRows(SmtpConfigImportService.PreviewImport(iniFilePath, current, importStrategy));
 			}
 		}
 
@@ -269,7 +269,7 @@ namespace MEC.Configuration
 		{
 			try
 			{
-				using (OleDbConnection connection = C_OpenSmtpDb())
+				using (OleDbConnection connection = OpenSmtpDb())
 				{
 					new SmtpIniFileGenerator(connection).GenerateIniFile(targetPath);
 				}
@@ -290,7 +290,7 @@ namespace MEC.Configuration
 			Hashtable config = GetSmtpRelayConfig();
 
 			List<string> missing = SmtpIniParser.ValidateRequiredKeys(config);
-			Hashtable required = C_TestRow("Required settings", missing.Count == 0,
+			Hashtable required = TestRow("Required settings", missing.Count == 0,
 				missing.Count == 0 ? "All required settings are present" : "Missing settings", string.Join(", ", missing.ToArray()));
 			results.Add(required);
 
@@ -298,7 +298,7 @@ namespace MEC.Configuration
 			{
 				int port;
 				bool valid = int.TryParse(entry.Port, out port) && port > 0 && port <= 65535;
-				results.Add(C_TestRow("Listen " + entry.Address + ":" + entry.Port, valid,
+				results.Add(TestRow("Listen " + entry.Address + ":" + entry.Port, valid,
 					valid ? "Listen address is valid" : "Listen port is not valid", entry.Protocol));
 			}
 
@@ -319,7 +319,7 @@ namespace MEC.Configuration
 					Uri uri;
 					if (!Uri.TryCreate(remote, UriKind.Absolute, out uri) || string.IsNullOrEmpty(uri.Host))
 					{
-						results.Add(C_TestRow("Remote " + remote, false, "Remote is not a valid address", remote));
+						results.Add(TestRow("Remote " + remote, false, "Remote is not a valid address", remote));
 						continue;
 					}
 					Hashtable portResult = TestSmtpPort(uri.Host, uri.Port > 0 ? uri.Port : 25);
@@ -330,9 +330,9 @@ namespace MEC.Configuration
 			return results;
 		}
 
-		private static Hashtable C_TestRow(string testName, bool success, string message, string details)
+		private static Hashtable TestRow(string testName, bool success, string message, string details)
 		{
-			Hashtable row = C_Result(success, message);
+			Hashtable row = Result(success, message);
 			row["TestName"] = testName;
 			row["Details"] = details;
 			return row;
@@ -342,21 +342,21 @@ namespace MEC.Configuration
 		{
 			string name = "Port " + address + ":" + port;
 			if (string.IsNullOrEmpty(address) || port <= 0 || port > 65535)
-				return C_TestRow(name, false, "Address or port is not valid", string.Empty);
+				return TestRow(name, false, "Address or port is not valid", string.Empty);
 			try
 			{
 				using (TcpClient client = new TcpClient())
 				{
 					IAsyncResult connect = client.BeginConnect(address, port, null, null);
 					if (!connect.AsyncWaitHandle.WaitOne(5000) || !client.Connected)
-						return C_TestRow(name, false, "No answer on the port", "Timed out after 5 s");
+						return TestRow(name, false, "No answer on the port", "Timed out after 5 s");
 					client.EndConnect(connect);
-					return C_TestRow(name, true, "The port accepts connections", string.Empty);
+					return TestRow(name, true, "The port accepts connections", string.Empty);
 				}
 			}
 			catch (Exception ex)
 			{
-				Hashtable row = C_TestRow(name, false, "Could not connect", ex.Message);
+				Hashtable row = TestRow(name, false, "Could not connect", ex.Message);
 				row["Error"] = ex.Message;
 				return row;
 			}
@@ -366,14 +366,14 @@ namespace MEC.Configuration
 		{
 			string name = "Certificate " + certPath;
 			if (string.IsNullOrEmpty(certPath) || !File.Exists(certPath))
-				return C_TestRow(name, false, "Certificate file not found", certPath);
+				return TestRow(name, false, "Certificate file not found", certPath);
 			if (string.IsNullOrEmpty(keyPath) || !File.Exists(keyPath))
-				return C_TestRow(name, false, "Key file not found", keyPath);
+				return TestRow(name, false, "Key file not found", keyPath);
 			try
 			{
 				X509Certificate2 certificate = new X509Certificate2(certPath);
 				bool valid = DateTime.Now >= certificate.NotBefore && DateTime.Now <= certificate.NotAfter;
-				Hashtable row = C_TestRow(name, valid, valid ? "Certificate is valid" : "Certificate is expired or not yet valid",
+				Hashtable row = TestRow(name, valid, valid ? "Certificate is valid" : "Certificate is expired or not yet valid",
 					string.Format("{0}, valid {1:yyyy-MM-dd} to {2:yyyy-MM-dd}", certificate.Subject, certificate.NotBefore, certificate.NotAfter));
 				row["Subject"] = certificate.Subject;
 				row["NotAfter"] = certificate.NotAfter;
@@ -381,7 +381,7 @@ namespace MEC.Configuration
 			}
 			catch (Exception ex)
 			{
-				Hashtable row = C_TestRow(name, false, "Certificate could not be read", ex.Message);
+				Hashtable row = TestRow(name, false, "Certificate could not be read", ex.Message);
 				row["Error"] = ex.Message;
 				return row;
 			}
@@ -392,11 +392,11 @@ namespace MEC.Configuration
 			DateTime? start = string.IsNullOrEmpty(startDate) ? (DateTime?)null : DateTime.Parse(startDate, CultureInfo.InvariantCulture);
 			DateTime? end = string.IsNullOrEmpty(endDate) ? (DateTime?)null : DateTime.Parse(endDate, CultureInfo.InvariantCulture);
 			List<Hashtable> rows = new List<Hashtable>();
-			using (OleDbConnection connection = C_OpenSmtpDb())
+			using (OleDbConnection connection = OpenSmtpDb())
 			{
 				foreach (SmtpConfigHistoryEntry entry in new SmtpConfigHistoryService(connection).GetAllHistory(limit, start, end,
 					string.IsNullOrEmpty(user) ? null : user, string.IsNullOrEmpty(changeType) ? null : changeType))
-					rows.Add(C_HistoryRow(entry));
+					rows.Add(HistoryRow(entry));
 			}
 			return rows;
 		}
@@ -404,34 +404,34 @@ namespace MEC.Configuration
 		public List<Hashtable> GetSmtpConfigHistoryForKey(string key, int limit)
 		{
 			List<Hashtable> rows = new List<Hashtable>();
-			using (OleDbConnection connection = C_OpenSmtpDb())
+			using (OleDbConnection connection = OpenSmtpDb())
 			{
 				foreach (SmtpConfigHistoryEntry entry in new SmtpConfigHistoryService(connection).GetHistory(key, limit))
-					rows.Add(C_HistoryRow(entry));
+					rows.Add(HistoryRow(entry));
 			}
 			return rows;
 		}
 
 		public List<Hashtable> PreviewSmtpRollback(int historyId)
 		{
-			using (OleDbConnection connection = C_OpenSmtpDb())
+			using (OleDbConnection connection = OpenSmtpDb())
 			{
-				return C_ComparisonRows(new SmtpConfigRollbackService(connection).PreviewRollback(historyId));
+				return ComparisonRows(new SmtpConfigRollbackService(connection).PreviewRollback(historyId));
 			}
 		}
 
 		public Hashtable RollbackSmtpConfig(int historyId, string reason)
 		{
-			using (OleDbConnection connection = C_OpenSmtpDb())
+			using (OleDbConnection connection = OpenSmtpDb())
 			{
-				return C_Result(new SmtpConfigRollbackService(connection).RollbackToHistoryId(historyId, Environment.UserName, reason));
+				return Result(new SmtpConfigRollbackService(connection).RollbackToHistoryId(historyId, Environment.UserName, reason));
 			}
 		}
 
 		/// <summary>Saves the current settings as a named backup in the history; gives the number of keys saved, -1 on failure.</summary>
 		public int CreateSmtpConfigBackup(string backupName)
 		{
-			using (OleDbConnection connection = C_OpenSmtpDb())
+			using (OleDbConnection connection = OpenSmtpDb())
 			{
 				if (!new SmtpConfigRollbackService(connection).CreateBackup(backupName, Environment.UserName))
 					return -1;
@@ -441,9 +441,9 @@ namespace MEC.Configuration
 
 		public Hashtable RollbackSmtpConfigField(int historyId, string reason, string user)
 		{
-			using (OleDbConnection connection = C_OpenSmtpDb())
+			using (OleDbConnection connection = OpenSmtpDb())
 			{
-				return C_Result(new SmtpConfigRollbackService(connection).RollbackSingleField(historyId, user, reason));
+				return Result(new SmtpConfigRollbackService(connection).RollbackSingleField(historyId, user, reason));
 			}
 		}
 
@@ -451,9 +451,9 @@ namespace MEC.Configuration
 		{
 			try
 			{
-				using (OleDbConnection connection = C_OpenSmtpDb())
+				using (OleDbConnection connection = OpenSmtpDb())
 				{
-					return new SmtpConfigHistoryService(connection).CreateSnapshot(user).ToString(C_SnapshotDateFormat, CultureInfo.InvariantCulture);
+					return new SmtpConfigHistoryService(connection).CreateSnapshot(user).ToString(SnapshotDateFormat, CultureInfo.InvariantCulture);
 				}
 			}
 			catch (Exception ex)
@@ -466,12 +466,12 @@ namespace MEC.Configuration
 		public List<Hashtable> GetSmtpConfigSnapshots(int limit)
 		{
 			List<Hashtable> rows = new List<Hashtable>();
-			using (OleDbConnection connection = C_OpenSmtpDb())
+			using (OleDbConnection connection = OpenSmtpDb())
 			{
 				foreach (SnapshotInfo snapshot in new SmtpConfigHistoryService(connection).GetAllSnapshots(limit))
 				{
 					Hashtable row = new Hashtable();
-					row["SnapshotDate"] = snapshot.SnapshotDate.ToString(C_SnapshotDateFormat, CultureInfo.InvariantCulture);
+					row["SnapshotDate"] = snapshot.SnapshotDate.ToString(SnapshotDateFormat, CultureInfo.InvariantCulture);
 					row["CreatedBy"] = snapshot.CreatedBy;
 					row["EntryCount"] = snapshot.EntryCount;
 					row["DisplayName"] = snapshot.DisplayName;
@@ -483,9 +483,9 @@ namespace MEC.Configuration
 
 		public List<Hashtable> PreviewSnapshotRestore(string snapshotDateStr)
 		{
-			DateTime snapshotDate = C_ParseSnapshotDate(snapshotDateStr);
+			DateTime snapshotDate = ParseSnapshotDate(snapshotDateStr);
 			List<Hashtable> rows = new List<Hashtable>();
-			using (OleDbConnection connection = C_OpenSmtpDb())
+			using (OleDbConnection connection = OpenSmtpDb())
 			{
 				Dictionary<string, string> current = new SmtpConfigRepository(connection).GetAllConfig();
 				Dictionary<string, string> snapshot = new SmtpConfigHistoryService(connection).GetSnapshot(snapshotDate);
@@ -509,13 +509,13 @@ namespace MEC.Configuration
 		{
 			try
 			{
-				DateTime snapshotDate = C_ParseSnapshotDate(snapshotDateStr);
-				using (OleDbConnection connection = C_OpenSmtpDb())
+				DateTime snapshotDate = ParseSnapshotDate(snapshotDateStr);
+				using (OleDbConnection connection = OpenSmtpDb())
 				{
 					SmtpConfigHistoryService history = new SmtpConfigHistoryService(connection);
 					Dictionary<string, string> snapshot = history.GetSnapshot(snapshotDate);
 					if (snapshot == null || snapshot.Count == 0)
-						return C_Result(false, "Snapshot " + snapshotDateStr + " not found");
+						return Result(false, "Snapshot " + snapshotDateStr + " not found");
 
 					DateTime backupDate = history.CreateSnapshot(user);
 					SmtpConfigRepository repository = new SmtpConfigRepository(connection);
@@ -526,12 +526,12 @@ namespace MEC.Configuration
 						string currentValue;
 						if (current.TryGetValue(pair.Key, out currentValue) && currentValue == pair.Value)
 							continue;
-						repository.SetConfig(pair.Key, pair.Value, C_ValueType(pair.Key), user);
+						repository.SetConfig(pair.Key, pair.Value, ValueType(pair.Key), user);
 						restored++;
 					}
-					Hashtable result = C_Result(true, string.Format("Restored {0} settings from snapshot {1}", restored, snapshotDateStr));
+					Hashtable result = Result(true, string.Format("Restored {0} settings from snapshot {1}", restored, snapshotDateStr));
 					result["KeysRestored"] = restored;
-					result["BackupDate"] = backupDate.ToString(C_SnapshotDateFormat, CultureInfo.InvariantCulture);
+					result["BackupDate"] = backupDate.ToString(SnapshotDateFormat, CultureInfo.InvariantCulture);
 					Log.Info("RestoreFromSnapshot {0} by {1}: {2} keys", snapshotDateStr, user, restored);
 					return result;
 				}
@@ -539,15 +539,15 @@ namespace MEC.Configuration
 			catch (Exception ex)
 			{
 				Log.Error("RestoreFromSnapshot {0}: {1}", snapshotDateStr, ex);
-				return C_Result(false, ex.Message);
+				return Result(false, ex.Message);
 			}
 		}
 
 		public bool DeleteSmtpConfigSnapshot(string snapshotDateStr)
 		{
-			using (OleDbConnection connection = C_OpenSmtpDb())
+			using (OleDbConnection connection = OpenSmtpDb())
 			{
-				return new SmtpConfigHistoryService(connection).DeleteSnapshot(C_ParseSnapshotDate(snapshotDateStr));
+				return new SmtpConfigHistoryService(connection).DeleteSnapshot(ParseSnapshotDate(snapshotDateStr));
 			}
 		}
 	}

@@ -31,25 +31,25 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private class D_ImportRow
+		private class ImportRow
 		{
 			public string Entry;
 			public string Description;
 			public int? Type;
 		}
 
-		private static readonly Dictionary<string, ImportStatusObj> D_imports = new Dictionary<string, ImportStatusObj>();
+		private static readonly Dictionary<string, ImportStatusObj> _imports = new Dictionary<string, ImportStatusObj>();
 
 		/// <summary>The product's configuration (anti-spam and malware settings databases of the suite folder).</summary>
-		private static IConfiguration D_OpenConfiguration()
+		private static IConfiguration OpenConfiguration()
 		{
 			return ConfigurationFactory.Open(ConfigurationManager.AppSettings["SuitePath"] ?? ProductPath);
 		}
 
 		/// <summary>The anti-spam Data folder of the suite, holding ControlLists.sdf and PWLBL.sdf.</summary>
-		private static string D_ControlListsFolder
+		private static string ControlListsFolder
 		{
-			get { return Path.Combine(Path.Combine(A_SuitePath, "Antispam"), "Data") + Path.DirectorySeparatorChar; }
+			get { return Path.Combine(Path.Combine(SuitePath, "Antispam"), "Data") + Path.DirectorySeparatorChar; }
 		}
 
 		/// <summary>
@@ -62,8 +62,8 @@ namespace MEC.Configuration
 			pwblBlockListEnabled = false;
 			try
 			{
-				pwblWhitelistEnabled = A_Self.GetWhiteListInfo().IsPersonalizedWhitelistEnabled;
-				pwblBlockListEnabled = A_Self.GetBlocklistInfo().IsPersonalizedBlocklistEnabled;
+				pwblWhitelistEnabled = Self.GetWhiteListInfo().IsPersonalizedWhitelistEnabled;
+				pwblBlockListEnabled = Self.GetBlocklistInfo().IsPersonalizedBlocklistEnabled;
 				return false;
 			}
 			catch (Exception ex)
@@ -82,8 +82,8 @@ namespace MEC.Configuration
 			using (CGWL_DBHandler gwl = factory.GetGlobalWhitelistDB())
 			using (CAWL_DBHandler awl = factory.GetAutoWhitelistDB())
 			{
-				if (!gwl.Init(D_ControlListsFolder) || !awl.Init(D_ControlListsFolder))
-					throw new InvalidOperationException("The control lists could not be opened in " + D_ControlListsFolder);
+				if (!gwl.Init(ControlListsFolder) || !awl.Init(ControlListsFolder))
+					throw new InvalidOperationException("The control lists could not be opened in " + ControlListsFolder);
 				entries.AddRange(gwl.GetAllGlobalWhitelist().Select(e => e.Email));
 				entries.AddRange(awl.GetAllAutoWhitelist().Values);
 			}
@@ -112,10 +112,10 @@ namespace MEC.Configuration
 		/// <summary>Status of the last import of the list (of the content filtering rule ruleid); Idle when none ran.</summary>
 		public ImportStatusObj GetImportStatus(ItemInProgress type, string ruleid)
 		{
-			lock (D_imports)
+			lock (_imports)
 			{
 				ImportStatusObj status;
-				if (D_imports.TryGetValue(D_ImportKey(type, ruleid), out status))
+				if (_imports.TryGetValue(ImportKey(type, ruleid), out status))
 					return new ImportStatusObj(status.CurrentStatus, status.ProcessedItems, status.NumberOflines);
 				return new ImportStatusObj();
 			}
@@ -123,85 +123,85 @@ namespace MEC.Configuration
 
 		public bool ImportAntiPhisingKeywordList(byte[] streamArray, string extension)
 		{
-			return D_StartImport(ItemInProgress.AntiPhishingKeyword, null, streamArray, extension, rows =>
+			return StartImport(ItemInProgress.AntiPhishingKeyword, null, streamArray, extension, rows =>
 			{
-				PhishingObj phishing = A_Self.GetPhishingInfo();
-				foreach (D_ImportRow row in rows)
+				PhishingObj phishing = Self.GetPhishingInfo();
+				foreach (ImportRow row in rows)
 				{
 					if (!phishing.Keywords.Contains(row.Entry, StringComparer.OrdinalIgnoreCase))
 						phishing.Keywords.Add(row.Entry);
 				}
-				A_Self.SetPhishingInfo(phishing);
+				Self.SetPhishingInfo(phishing);
 			});
 		}
 
 		public bool ImportContentCheckSubjectList(byte[] streamArray, string parentId, int records, string extension)
 		{
-			return D_StartImport(ItemInProgress.ContentCheckSubjectList, parentId, streamArray, extension,
-				rows => D_ImportContentCheck("tb_contcheck_subject_list", parentId, records, rows));
+			return StartImport(ItemInProgress.ContentCheckSubjectList, parentId, streamArray, extension,
+				rows => ImportContentCheck("tb_contcheck_subject_list", parentId, records, rows));
 		}
 
 		public bool ImportContentCheckBodyList(byte[] streamArray, string parentId, int records, string extension)
 		{
-			return D_StartImport(ItemInProgress.ContentCheckBodyList, parentId, streamArray, extension,
-				rows => D_ImportContentCheck("tb_contcheck_body_list", parentId, records, rows));
+			return StartImport(ItemInProgress.ContentCheckBodyList, parentId, streamArray, extension,
+				rows => ImportContentCheck("tb_contcheck_body_list", parentId, records, rows));
 		}
 
 		public bool ImportSpamContentCheckSubjectList(byte[] streamArray, string extension)
 		{
-			return D_StartImport(ItemInProgress.SpamContentCheckSubjectList, null, streamArray, extension,
-				rows => D_ImportKeyConditions(cfg => cfg.SpamKeywordChecking.SubjectConditions, rows));
+			return StartImport(ItemInProgress.SpamContentCheckSubjectList, null, streamArray, extension,
+				rows => ImportKeyConditions(cfg => cfg.SpamKeywordChecking.SubjectConditions, rows));
 		}
 
 		public bool ImportSpamContentCheckBodyList(byte[] streamArray, string extension)
 		{
-			return D_StartImport(ItemInProgress.SpamContentCheckBodyList, null, streamArray, extension,
-				rows => D_ImportKeyConditions(cfg => cfg.SpamKeywordChecking.BodyConditions, rows));
+			return StartImport(ItemInProgress.SpamContentCheckBodyList, null, streamArray, extension,
+				rows => ImportKeyConditions(cfg => cfg.SpamKeywordChecking.BodyConditions, rows));
 		}
 
 		public bool ImportBlockList(byte[] streamArray, string extension)
 		{
-			return D_StartImport(ItemInProgress.Blocklist, null, streamArray, extension,
-				rows => D_ImportGlobalList(new CDBFactory(SetupType.ConfigurationUI).GetGlobalBlacklistDB(), rows, (row, type) => new GlobalBlacklist(row.Entry, type, row.Description)));
+			return StartImport(ItemInProgress.Blocklist, null, streamArray, extension,
+				rows => ImportGlobalList(new CDBFactory(SetupType.ConfigurationUI).GetGlobalBlacklistDB(), rows, (row, type) => new GlobalBlacklist(row.Entry, type, row.Description)));
 		}
 
 		public bool ImportWhiteList(byte[] streamArray, string extension)
 		{
-			return D_StartImport(ItemInProgress.Whitelist, null, streamArray, extension,
-				rows => D_ImportGlobalList(new CDBFactory(SetupType.ConfigurationUI).GetGlobalWhitelistDB(), rows, (row, type) => new GlobalWhitelist(row.Entry, type, row.Description)));
+			return StartImport(ItemInProgress.Whitelist, null, streamArray, extension,
+				rows => ImportGlobalList(new CDBFactory(SetupType.ConfigurationUI).GetGlobalWhitelistDB(), rows, (row, type) => new GlobalWhitelist(row.Entry, type, row.Description)));
 		}
 
 		public bool ImportWhiteListBodyKeyword(byte[] streamArray, string extension)
 		{
-			return D_StartImport(ItemInProgress.WhitelistBodyKeyword, null, streamArray, extension,
-				rows => D_ImportKeyConditions(cfg => cfg.GlobalKeywordWhitelist.BodyConditions, rows));
+			return StartImport(ItemInProgress.WhitelistBodyKeyword, null, streamArray, extension,
+				rows => ImportKeyConditions(cfg => cfg.GlobalKeywordWhitelist.BodyConditions, rows));
 		}
 
 		public bool ImportWhiteListSubjectKeyword(byte[] streamArray, string extension)
 		{
-			return D_StartImport(ItemInProgress.WhitelistSubjectKeyword, null, streamArray, extension,
-				rows => D_ImportKeyConditions(cfg => cfg.GlobalKeywordWhitelist.SubjectConditions, rows));
+			return StartImport(ItemInProgress.WhitelistSubjectKeyword, null, streamArray, extension,
+				rows => ImportKeyConditions(cfg => cfg.GlobalKeywordWhitelist.SubjectConditions, rows));
 		}
 
 		/// <summary>Personal blocklist of the user (SID), kept by the control lists library (PWLBL.sdf).</summary>
 		public bool ImportPersonalBlocklist(byte[] streamArray, string SID)
 		{
-			return D_StartImport(ItemInProgress.PersonalBlocklist, SID, streamArray, "xml", rows => D_PersonalListStore(SID, rows, true));
+			return StartImport(ItemInProgress.PersonalBlocklist, SID, streamArray, "xml", rows => PersonalListStore(SID, rows, true));
 		}
 
 		/// <summary>Personal whitelist of the user (SID); see ImportPersonalBlocklist.</summary>
 		public bool ImportPersonalWhitelist(byte[] streamArray, string SID)
 		{
-			return D_StartImport(ItemInProgress.PersonalWhitelist, SID, streamArray, "xml", rows => D_PersonalListStore(SID, rows, false));
+			return StartImport(ItemInProgress.PersonalWhitelist, SID, streamArray, "xml", rows => PersonalListStore(SID, rows, false));
 		}
 
-		private static void D_PersonalListStore(string sid, List<D_ImportRow> rows, bool blocklist)
+		private static void PersonalListStore(string sid, List<ImportRow> rows, bool blocklist)
 		{
 			CDBFactory factory = new CDBFactory(SetupType.ConfigurationUI);
 			CPBL_DBHandler pbl = blocklist ? factory.GetPersonalBlacklistDB() : null;
 			CPWL_DBHandler pwl = blocklist ? null : factory.GetPersonalWhitelistDB();
-			if (!(blocklist ? pbl.Init(D_ControlListsFolder) : pwl.Init(D_ControlListsFolder)))
-				throw new InvalidOperationException("The personal lists could not be opened in " + D_ControlListsFolder);
+			if (!(blocklist ? pbl.Init(ControlListsFolder) : pwl.Init(ControlListsFolder)))
+				throw new InvalidOperationException("The personal lists could not be opened in " + ControlListsFolder);
 			try
 			{
 				string[] entries = rows.Select(r => r.Entry).ToArray();
@@ -223,7 +223,7 @@ namespace MEC.Configuration
 			AntiSpoofingObj result = new AntiSpoofingObj();
 			result.Ips = new List<IpPermiterServer>();
 			result.DeletedIps = new List<int>();
-			using (IConfiguration cfg = D_OpenConfiguration())
+			using (IConfiguration cfg = OpenConfiguration())
 			{
 				AntispoofingSettings settings = cfg.Antispoofing;
 				result.IsEnabled = settings.Enabled;
@@ -248,7 +248,7 @@ namespace MEC.Configuration
 		{
 			if (newInformation == null)
 				throw new ArgumentNullException("newInformation");
-			using (IConfiguration cfg = D_OpenConfiguration())
+			using (IConfiguration cfg = OpenConfiguration())
 			{
 				AntispoofingSettings settings = cfg.Antispoofing;
 				settings.Enabled = newInformation.IsEnabled;
@@ -287,42 +287,42 @@ namespace MEC.Configuration
 
 		public UpdateResults AddWhiteListSubjectKeyword(string itemsToAdd)
 		{
-			return D_ChangeKeywordWhitelist("kwhitesubject", itemsToAdd, true);
+			return ChangeKeywordWhitelist("kwhitesubject", itemsToAdd, true);
 		}
 
 		public UpdateResults DeleteWhiteListSubjectKeyword(string itemsToDelete)
 		{
-			return D_ChangeKeywordWhitelist("kwhitesubject", itemsToDelete, false);
+			return ChangeKeywordWhitelist("kwhitesubject", itemsToDelete, false);
 		}
 
 		public UpdateResults AddWhiteListBodyKeyword(string itemsToAdd)
 		{
-			return D_ChangeKeywordWhitelist("kwhitebody", itemsToAdd, true);
+			return ChangeKeywordWhitelist("kwhitebody", itemsToAdd, true);
 		}
 
 		public UpdateResults DeleteWhiteListBodyKeyword(string itemsToDelete)
 		{
-			return D_ChangeKeywordWhitelist("kwhitebody", itemsToDelete, false);
+			return ChangeKeywordWhitelist("kwhitebody", itemsToDelete, false);
 		}
 
 		public UpdateResults AddContentCheckBodyList(List<ContCheckSubBodyObj> itemsToAdd)
 		{
-			return D_AddContentCheck("tb_contcheck_body_list", itemsToAdd);
+			return AddContentCheck("tb_contcheck_body_list", itemsToAdd);
 		}
 
 		public UpdateResults DeleteContentCheckBodyList(List<ContCheckSubBodyObj> itemsToDelete)
 		{
-			return D_DeleteContentCheck("tb_contcheck_body_list", itemsToDelete);
+			return DeleteContentCheck("tb_contcheck_body_list", itemsToDelete);
 		}
 
 		public UpdateResults DeleteContentCheckSubjectList(List<ContCheckSubBodyObj> itemsToDelete)
 		{
-			return D_DeleteContentCheck("tb_contcheck_subject_list", itemsToDelete);
+			return DeleteContentCheck("tb_contcheck_subject_list", itemsToDelete);
 		}
 
 		public UpdateResults AddContentCheckSubjectList(List<ContCheckSubBodyObj> itemsToAdd)
 		{
-			return D_AddContentCheck("tb_contcheck_subject_list", itemsToAdd);
+			return AddContentCheck("tb_contcheck_subject_list", itemsToAdd);
 		}
 
 		/// <summary>Raises the anti-spam refresh counter (HKLM &lt;antispamkey&gt;\Engines\ENGCFG, Refresh) that the engines watch.</summary>
@@ -330,7 +330,7 @@ namespace MEC.Configuration
 		{
 			try
 			{
-				string antispamKey = D_RegistryKeyIni("antispamkey");
+				string antispamKey = RegistryKeyIniAlsoInProgramFolder("antispamkey");
 				if (string.IsNullOrEmpty(antispamKey))
 					throw new InvalidOperationException("registrykey.ini names no antispamkey");
 				using (RegistryKey key = Registry.LocalMachine.CreateSubKey(antispamKey.TrimEnd('\\') + "\\Engines\\ENGCFG"))
@@ -345,14 +345,14 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static UpdateResults D_ChangeKeywordWhitelist(string table, string keyword, bool add)
+		private static UpdateResults ChangeKeywordWhitelist(string table, string keyword, bool add)
 		{
 			if (string.IsNullOrEmpty(keyword) || keyword.Trim().Length == 0)
 				return UpdateResults.Failed;
 			keyword = keyword.Trim();
 			try
 			{
-				using (IConfiguration cfg = D_OpenConfiguration())
+				using (IConfiguration cfg = OpenConfiguration())
 				{
 					OleDbConnection db = cfg.GetAntispamConfDb();
 					int existing;
@@ -383,19 +383,19 @@ namespace MEC.Configuration
 		}
 
 		/// <summary>Adds the conditions of a content filtering rule; AlreadyInList when one was there already.</summary>
-		private static UpdateResults D_AddContentCheck(string table, List<ContCheckSubBodyObj> items)
+		private static UpdateResults AddContentCheck(string table, List<ContCheckSubBodyObj> items)
 		{
 			if (items == null || items.Count == 0)
 				return UpdateResults.Failed;
 			try
 			{
 				int already = 0;
-				using (IConfiguration cfg = D_OpenConfiguration())
+				using (IConfiguration cfg = OpenConfiguration())
 				{
 					OleDbConnection db = cfg.GetMalwareConfDb();
 					foreach (ContCheckSubBodyObj item in items)
 					{
-						if (D_ContentCheckExists(db, table, item))
+						if (ContentCheckExists(db, table, item))
 						{
 							already++;
 							continue;
@@ -421,14 +421,14 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static UpdateResults D_DeleteContentCheck(string table, List<ContCheckSubBodyObj> items)
+		private static UpdateResults DeleteContentCheck(string table, List<ContCheckSubBodyObj> items)
 		{
 			if (items == null || items.Count == 0)
 				return UpdateResults.Failed;
 			try
 			{
 				int deleted = 0;
-				using (IConfiguration cfg = D_OpenConfiguration())
+				using (IConfiguration cfg = OpenConfiguration())
 				{
 					OleDbConnection db = cfg.GetMalwareConfDb();
 					foreach (ContCheckSubBodyObj item in items)
@@ -454,7 +454,7 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static bool D_ContentCheckExists(OleDbConnection db, string table, ContCheckSubBodyObj item)
+		private static bool ContentCheckExists(OleDbConnection db, string table, ContCheckSubBodyObj item)
 		{
 			using (OleDbCommand cmd = db.CreateCommand())
 			{
@@ -465,13 +465,13 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static void D_ImportContentCheck(string table, string parentId, int records, List<D_ImportRow> rows)
+		private static void ImportContentCheck(string table, string parentId, int records, List<ImportRow> rows)
 		{
 			int start = records;
 			List<ContCheckSubBodyObj> items = new List<ContCheckSubBodyObj>();
-			foreach (D_ImportRow row in rows)
-				items.AddRange(D_ParseCondition(row.Entry, parentId, ref start));
-			if (D_AddContentCheck(table, items) == UpdateResults.Failed)
+			foreach (ImportRow row in rows)
+				items.AddRange(ParseCondition(row.Entry, parentId, ref start));
+			if (AddContentCheck(table, items) == UpdateResults.Failed)
 				throw new InvalidOperationException("The conditions could not be stored.");
 		}
 
@@ -479,7 +479,7 @@ namespace MEC.Configuration
 		/// A condition "a AND b OR NOT c" as the content filtering page stores it: one row per word,
 		/// the operand holding the operator, the first/last flags and the word's position.
 		/// </summary>
-		private static List<ContCheckSubBodyObj> D_ParseCondition(string condition, string parentId, ref int start)
+		private static List<ContCheckSubBodyObj> ParseCondition(string condition, string parentId, ref int start)
 		{
 			List<ContCheckSubBodyObj> result = new List<ContCheckSubBodyObj>();
 			string marked = condition.Replace(" AND NOT ", "\x04").Replace(" OR NOT ", "\x05").Replace(" OR ", "\x03").Replace(" AND ", "\x02");
@@ -514,13 +514,13 @@ namespace MEC.Configuration
 		}
 
 		/// <summary>Adds each row as a condition ("a AND b", "a OR b") to a keyword list of the configuration.</summary>
-		private static void D_ImportKeyConditions(Func<IConfiguration, ConditionsCollectionBase> list, List<D_ImportRow> rows)
+		private static void ImportKeyConditions(Func<IConfiguration, ConditionsCollectionBase> list, List<ImportRow> rows)
 		{
-			using (IConfiguration cfg = D_OpenConfiguration())
+			using (IConfiguration cfg = OpenConfiguration())
 			using (ConditionsCollectionBase conditions = list(cfg))
 			{
 				conditions.Any();
-				foreach (D_ImportRow row in rows)
+				foreach (ImportRow row in rows)
 				{
 					string[] ands = row.Entry.Split(new[] { " AND " }, StringSplitOptions.RemoveEmptyEntries);
 					string[] firstOrs = ands[0].Split(new[] { " OR " }, StringSplitOptions.RemoveEmptyEntries);
@@ -535,12 +535,12 @@ namespace MEC.Configuration
 		}
 
 		/// <summary>Adds the rows to a global list of ControlLists.sdf (a row already there gets the new description).</summary>
-		private static void D_ImportGlobalList<T>(CGlobalList_DBHandler<T> db, List<D_ImportRow> rows, Func<D_ImportRow, EmailType, T> entry) where T : class
+		private static void ImportGlobalList<T>(CGlobalList_DBHandler<T> db, List<ImportRow> rows, Func<ImportRow, EmailType, T> entry) where T : class
 		{
 			using (db)
 			{
-				if (!db.Init(D_ControlListsFolder))
-					throw new InvalidOperationException("The control lists could not be opened in " + D_ControlListsFolder);
+				if (!db.Init(ControlListsFolder))
+					throw new InvalidOperationException("The control lists could not be opened in " + ControlListsFolder);
 				List<T> entries = rows.ConvertAll(row =>
 				{
 					EmailAddressFilterLevel level = row.Type.HasValue && Enum.IsDefined(typeof(EmailAddressFilterLevel), row.Type.Value)
@@ -552,7 +552,7 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static string D_ImportKey(ItemInProgress item, string ruleId)
+		private static string ImportKey(ItemInProgress item, string ruleId)
 		{
 			return string.IsNullOrEmpty(ruleId) ? item.ToString() : item + "|" + ruleId;
 		}
@@ -562,26 +562,26 @@ namespace MEC.Configuration
 		/// given action; the status moves Progress → Done or Failed. False when the file is empty
 		/// (FileNotFound), of another type (InvalidFileType) or an import of the list still runs.
 		/// </summary>
-		private static bool D_StartImport(ItemInProgress item, string ruleId, byte[] data, string extension, Action<List<D_ImportRow>> store)
+		private static bool StartImport(ItemInProgress item, string ruleId, byte[] data, string extension, Action<List<ImportRow>> store)
 		{
-			string key = D_ImportKey(item, ruleId);
-			lock (D_imports)
+			string key = ImportKey(item, ruleId);
+			lock (_imports)
 			{
 				ImportStatusObj current;
-				if (D_imports.TryGetValue(key, out current) && current.CurrentStatus == ImportStatus.Progress)
+				if (_imports.TryGetValue(key, out current) && current.CurrentStatus == ImportStatus.Progress)
 					return false;
 				if (data == null || data.Length == 0)
 				{
-					D_imports[key] = new ImportStatusObj(ImportStatus.FileNotFound);
+					_imports[key] = new ImportStatusObj(ImportStatus.FileNotFound);
 					return false;
 				}
 				string ext = (extension ?? string.Empty).Trim().TrimStart('.').ToLowerInvariant();
 				if (ext != "xml" && ext != "txt")
 				{
-					D_imports[key] = new ImportStatusObj(ImportStatus.InvalidFileType);
+					_imports[key] = new ImportStatusObj(ImportStatus.InvalidFileType);
 					return false;
 				}
-				D_imports[key] = new ImportStatusObj(ImportStatus.Progress);
+				_imports[key] = new ImportStatusObj(ImportStatus.Progress);
 			}
 
 			string fileType = extension.Trim().TrimStart('.').ToLowerInvariant();
@@ -590,7 +590,7 @@ namespace MEC.Configuration
 				ImportStatusObj final;
 				try
 				{
-					List<D_ImportRow> rows = D_ReadImportRows(data, fileType);
+					List<ImportRow> rows = ReadImportRows(data, fileType);
 					store(rows);
 					final = new ImportStatusObj(ImportStatus.Done, rows.Count, rows.Count);
 				}
@@ -599,17 +599,17 @@ namespace MEC.Configuration
 					Log.Error("Import of {0}: {1}", key, ex.Message);
 					final = new ImportStatusObj(ImportStatus.Failed);
 				}
-				lock (D_imports)
+				lock (_imports)
 				{
-					D_imports[key] = final;
+					_imports[key] = final;
 				}
 			});
 			return true;
 		}
 
-		private static List<D_ImportRow> D_ReadImportRows(byte[] data, string fileType)
+		private static List<ImportRow> ReadImportRows(byte[] data, string fileType)
 		{
-			List<D_ImportRow> rows = new List<D_ImportRow>();
+			List<ImportRow> rows = new List<ImportRow>();
 			if (fileType == "xml")
 			{
 				XmlDocument doc = new XmlDocument();
@@ -622,7 +622,7 @@ namespace MEC.Configuration
 					if (entry.Length == 0)
 						continue;
 					int type;
-					rows.Add(new D_ImportRow
+					rows.Add(new ImportRow
 					{
 						Entry = entry,
 						Description = row.GetAttribute("description"),
@@ -638,7 +638,7 @@ namespace MEC.Configuration
 					while ((line = reader.ReadLine()) != null)
 					{
 						if (line.Trim().Length > 0)
-							rows.Add(new D_ImportRow { Entry = line.Trim() });
+							rows.Add(new ImportRow { Entry = line.Trim() });
 					}
 				}
 			}

@@ -16,18 +16,18 @@ namespace MEC.Configuration
 	public partial class RemotingHelper
 	{
 		/// <summary>Columns the dashboard may sort on.</summary>
-		private static readonly string[] D_LogSortColumns = { "LOGS.SCANDATETIME", "LOGS.SENDER", "LOGS.RECIPIENT", "LOGS.SUBJECT", "LOGS.ID" };
+		private static readonly string[] LogSortColumns = { "LOGS.SCANDATETIME", "LOGS.SENDER", "LOGS.RECIPIENT", "LOGS.SUBJECT", "LOGS.ID" };
 
-		private static string D_LogsDbPath
+		private static string LogsDbPath
 		{
 			get { return Path.Combine(ProductPath, "Data", "LOGS.FDB"); }
 		}
 
-		private static FbConnection D_OpenLogsDb()
+		private static FbConnection OpenLogsDb()
 		{
 			FbConnection connection = new FbConnection(new FbConnectionStringBuilder
 			{
-				Database = D_LogsDbPath,
+				Database = LogsDbPath,
 				UserID = "SYSDBA",
 				Password = "masterkey",
 				ServerType = FbServerType.Embedded,
@@ -38,7 +38,7 @@ namespace MEC.Configuration
 			return connection;
 		}
 
-		private static void D_AddParameter(FbCommand command, string name, object value)
+		private static void AddParameter(FbCommand command, string name, object value)
 		{
 			command.Parameters.AddWithValue(name, value ?? DBNull.Value);
 		}
@@ -47,24 +47,24 @@ namespace MEC.Configuration
 		{
 			if (el == null)
 				throw new ArgumentNullException("el");
-			using (FbConnection connection = D_OpenLogsDb())
+			using (FbConnection connection = OpenLogsDb())
 			using (FbCommand command = connection.CreateCommand())
 			{
 				command.CommandText = "INSERT INTO LOGS (ID, MESSAGEID, SCANDATETIME, RECEIVEDDATETIME, SENDER, RECIPIENT, SUBJECT, SCANRESULT, SCANDIRECTION, SCANACTION, SCANACTIONCAT, SCANMODULE, GUID, DKIMSIGNED) " +
 					"VALUES (GEN_ID(GEN_LOGS_ID, 1), @messageId, @scanDate, @receivedDate, @sender, @recipient, @subject, @scanResult, @scanDirection, @scanAction, @scanActionCat, @scanModule, @guid, @dkim)";
-				D_AddParameter(command, "@messageId", el.MessageId);
-				D_AddParameter(command, "@scanDate", el.ScanDateTime == DateTime.MinValue ? DateTime.Now : el.ScanDateTime);
-				D_AddParameter(command, "@receivedDate", el.ReceivedDateTime == DateTime.MinValue ? DateTime.Now : el.ReceivedDateTime);
-				D_AddParameter(command, "@sender", el.Sender);
-				D_AddParameter(command, "@recipient", el.Recipient);
-				D_AddParameter(command, "@subject", el.Subject);
-				D_AddParameter(command, "@scanResult", (int)el.ScanResult);
-				D_AddParameter(command, "@scanDirection", (int)el.ScanDirection);
-				D_AddParameter(command, "@scanAction", el.ScanAction);
-				D_AddParameter(command, "@scanActionCat", (int)el.ScanActionCat);
-				D_AddParameter(command, "@scanModule", (int)el.ScanModule);
-				D_AddParameter(command, "@guid", el.Guid);
-				D_AddParameter(command, "@dkim", el.IsDkimSigned ? 1 : 0);
+				AddParameter(command, "@messageId", el.MessageId);
+				AddParameter(command, "@scanDate", el.ScanDateTime == DateTime.MinValue ? DateTime.Now : el.ScanDateTime);
+				AddParameter(command, "@receivedDate", el.ReceivedDateTime == DateTime.MinValue ? DateTime.Now : el.ReceivedDateTime);
+				AddParameter(command, "@sender", el.Sender);
+				AddParameter(command, "@recipient", el.Recipient);
+				AddParameter(command, "@subject", el.Subject);
+				AddParameter(command, "@scanResult", (int)el.ScanResult);
+				AddParameter(command, "@scanDirection", (int)el.ScanDirection);
+				AddParameter(command, "@scanAction", el.ScanAction);
+				AddParameter(command, "@scanActionCat", (int)el.ScanActionCat);
+				AddParameter(command, "@scanModule", (int)el.ScanModule);
+				AddParameter(command, "@guid", el.Guid);
+				AddParameter(command, "@dkim", el.IsDkimSigned ? 1 : 0);
 				command.ExecuteNonQuery();
 			}
 		}
@@ -76,11 +76,11 @@ namespace MEC.Configuration
 				return;
 			try
 			{
-				using (FbConnection connection = D_OpenLogsDb())
+				using (FbConnection connection = OpenLogsDb())
 				using (FbCommand command = connection.CreateCommand())
 				{
 					command.CommandText = "UPDATE LOGS SET DKIMSIGNED = 1 WHERE UPPER(GUID) = @guid";
-					D_AddParameter(command, "@guid", uniqueEmailId.Trim('{', '}').ToUpperInvariant());
+					AddParameter(command, "@guid", uniqueEmailId.Trim('{', '}').ToUpperInvariant());
 					command.ExecuteNonQuery();
 				}
 			}
@@ -94,23 +94,23 @@ namespace MEC.Configuration
 		public List<EmailLog> GetFilteredLogs(EmailFilters ef, int pageNumber, int pagerSize, string sortField, string sortFieldOrder)
 		{
 			List<EmailLog> logs = new List<EmailLog>();
-			string orderColumn = D_LogSortColumns.FirstOrDefault(c => c.Equals(sortField, StringComparison.OrdinalIgnoreCase)) ?? "LOGS.SCANDATETIME";
+			string orderColumn = LogSortColumns.FirstOrDefault(c => c.Equals(sortField, StringComparison.OrdinalIgnoreCase)) ?? "LOGS.SCANDATETIME";
 			string order = "ASC".Equals(sortFieldOrder, StringComparison.OrdinalIgnoreCase) ? "ASC" : "DESC";
 			if (pageNumber < 1)
 				pageNumber = 1;
 			if (pagerSize < 1)
 				pagerSize = 10;
 
-			using (FbConnection connection = D_OpenLogsDb())
+			using (FbConnection connection = OpenLogsDb())
 			using (FbCommand command = connection.CreateCommand())
 			{
 				command.CommandText = "SELECT ID, MESSAGEID, SCANDATETIME, RECEIVEDDATETIME, SENDER, RECIPIENT, SUBJECT, SCANRESULT, SCANDIRECTION, SCANACTION, SCANACTIONCAT, SCANMODULE, GUID, DKIMSIGNED FROM LOGS"
-					+ D_LogsWhere(command, ef)
+					+ LogsWhere(command, ef)
 					+ string.Format(" ORDER BY {0} {1} ROWS {2} TO {3}", orderColumn, order, (pageNumber - 1) * pagerSize + 1, pageNumber * pagerSize);
 				using (FbDataReader reader = command.ExecuteReader())
 				{
 					while (reader.Read())
-						logs.Add(D_ReadLog(reader));
+						logs.Add(ReadLog(reader));
 				}
 			}
 			return logs;
@@ -118,10 +118,10 @@ namespace MEC.Configuration
 
 		public int GetFilteredLogsCount(EmailFilters ef)
 		{
-			using (FbConnection connection = D_OpenLogsDb())
+			using (FbConnection connection = OpenLogsDb())
 			using (FbCommand command = connection.CreateCommand())
 			{
-				command.CommandText = "SELECT COUNT(*) FROM LOGS" + D_LogsWhere(command, ef);
+				command.CommandText = "SELECT COUNT(*) FROM LOGS" + LogsWhere(command, ef);
 				return Convert.ToInt32(command.ExecuteScalar());
 			}
 		}
@@ -135,7 +135,7 @@ namespace MEC.Configuration
 			newLastId = -1;
 			try
 			{
-				using (FbConnection connection = D_OpenLogsDb())
+				using (FbConnection connection = OpenLogsDb())
 				using (FbCommand command = connection.CreateCommand())
 				{
 					command.CommandText = "SELECT MAX(ID) FROM LOGS";
@@ -164,7 +164,7 @@ namespace MEC.Configuration
 			string hour = "CAST(CAST(SCANDATETIME AS DATE) AS TIMESTAMP) + EXTRACT(HOUR FROM SCANDATETIME) / 24.0000";
 			string day = "CAST(CAST(SCANDATETIME AS DATE) AS TIMESTAMP)";
 
-			using (FbConnection connection = D_OpenLogsDb())
+			using (FbConnection connection = OpenLogsDb())
 			using (FbTransaction transaction = connection.BeginTransaction())
 			{
 				foreach (string sql in new[]
@@ -187,7 +187,7 @@ namespace MEC.Configuration
 		{
 			const int maxLines = 100;
 			List<string> lines = new List<string>();
-			string logDir = D_LogFolder;
+			string logDir = LogFolder;
 			if (!Directory.Exists(logDir))
 				return lines;
 			FileInfo newest = new DirectoryInfo(logDir).GetFiles("pop2exchange*.log").OrderByDescending(f => f.LastWriteTimeUtc).FirstOrDefault();
@@ -218,7 +218,7 @@ namespace MEC.Configuration
 				Log.Error("ReleaseAndDeleteLogFile: not a log file name: {0}", logFileName);
 				return false;
 			}
-			string path = Path.Combine(D_LogFolder, logFileName);
+			string path = Path.Combine(LogFolder, logFileName);
 			try
 			{
 				foreach (TraceListener listener in Trace.Listeners.Cast<TraceListener>().ToList())
@@ -246,13 +246,13 @@ namespace MEC.Configuration
 		}
 
 		/// <summary>The product's Logs folder.</summary>
-		private static string D_LogFolder
+		private static string LogFolder
 		{
 			get { return Path.Combine(ProductPath, "Logs"); }
 		}
 
 		/// <summary>WHERE clause of a dashboard filter, its values added as parameters of the command.</summary>
-		private static string D_LogsWhere(FbCommand command, EmailFilters ef)
+		private static string LogsWhere(FbCommand command, EmailFilters ef)
 		{
 			if (ef == null)
 				return string.Empty;
@@ -260,32 +260,32 @@ namespace MEC.Configuration
 			if (ef.ScanDateFrom != DateTime.MinValue)
 			{
 				conditions.Add("SCANDATETIME >= @from");
-				D_AddParameter(command, "@from", ef.ScanDateFrom);
+				AddParameter(command, "@from", ef.ScanDateFrom);
 			}
 			if (ef.ScanDateTo != DateTime.MinValue)
 			{
 				conditions.Add("SCANDATETIME <= @to");
-				D_AddParameter(command, "@to", ef.ScanDateTo);
+				AddParameter(command, "@to", ef.ScanDateTo);
 			}
 			if (ef.Sender.Length > 0)
 			{
 				conditions.Add("UPPER(SENDER) LIKE @sender");
-				D_AddParameter(command, "@sender", "%" + ef.Sender + "%");
+				AddParameter(command, "@sender", "%" + ef.Sender + "%");
 			}
 			if (ef.Recipient.Length > 0)
 			{
 				conditions.Add("UPPER(RECIPIENT) LIKE @recipient");
-				D_AddParameter(command, "@recipient", "%" + ef.Recipient + "%");
+				AddParameter(command, "@recipient", "%" + ef.Recipient + "%");
 			}
 			if (ef.Subject.Length > 0)
 			{
 				conditions.Add("UPPER(SUBJECT) LIKE @subject");
-				D_AddParameter(command, "@subject", "%" + ef.Subject + "%");
+				AddParameter(command, "@subject", "%" + ef.Subject + "%");
 			}
 			if (ef.ActionCat >= 0)
 			{
 				conditions.Add("SCANACTIONCAT = @actionCat");
-				D_AddParameter(command, "@actionCat", ef.ActionCat);
+				AddParameter(command, "@actionCat", ef.ActionCat);
 			}
 			if (ef.Modules.Length > 0)
 			{
@@ -293,14 +293,14 @@ namespace MEC.Configuration
 				for (int i = 0; i < ef.Modules.Length; i++)
 				{
 					names.Add("@module" + i);
-					D_AddParameter(command, "@module" + i, ef.Modules[i]);
+					AddParameter(command, "@module" + i, ef.Modules[i]);
 				}
 				conditions.Add("SCANMODULE IN (" + string.Join(", ", names) + ")");
 			}
 			return conditions.Count == 0 ? string.Empty : " WHERE " + string.Join(" AND ", conditions);
 		}
 
-		private static EmailLog D_ReadLog(FbDataReader reader)
+		private static EmailLog ReadLog(FbDataReader reader)
 		{
 			EmailLog log = new EmailLog();
 			log.Id = reader.GetInt32(0);

@@ -12,23 +12,23 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const string D_Ms365SettingsFile = "Ms365GraphSettings.xml";
-		private const string D_Ms365SyncStateFile = "Ms365GraphSyncState.xml";
+		private const string Ms365SettingsFile = "Ms365GraphSettings.xml";
+		private const string Ms365SyncStateFile = "Ms365GraphSyncState.xml";
 
-		private static readonly object D_ms365Lock = new object();
-		private static DateTime? D_ms365SyncNowRequestUtc;
+		private static readonly object _ms365Lock = new object();
+		private static DateTime? _ms365SyncNowRequestUtc;
 
 		/// <summary>The saved Graph settings with the client secret decrypted; null when none were saved.</summary>
 		public Ms365GraphSettings GetMs365GraphSettings()
 		{
-			lock (D_ms365Lock)
+			lock (_ms365Lock)
 			{
-				Ms365GraphSettings settings = LoadSettings<Ms365GraphSettings>(D_Ms365SettingsFile);
+				Ms365GraphSettings settings = LoadSettings<Ms365GraphSettings>(Ms365SettingsFile);
 				if (settings == null)
 					return null;
 				if (!string.IsNullOrEmpty(settings.ClientSecret))
 					settings.ClientSecret = LANDETROCrypto.SimpleDecrypt(MEEncryptKeys.Ms365GraphClientSecret, settings.ClientSecret);
-				settings.ClientSecretEndDateUtc = D_Utc(settings.ClientSecretEndDateUtc);
+				settings.ClientSecretEndDateUtc = ToUtc(settings.ClientSecretEndDateUtc);
 				return settings;
 			}
 		}
@@ -37,7 +37,7 @@ namespace MEC.Configuration
 		{
 			if (settings == null)
 				throw new ArgumentNullException("settings");
-			lock (D_ms365Lock)
+			lock (_ms365Lock)
 			{
 				string plainSecret = settings.ClientSecret;
 				try
@@ -48,7 +48,7 @@ namespace MEC.Configuration
 						if (settings.ClientSecret == null)
 							throw new InvalidOperationException("The client secret could not be encrypted.");
 					}
-					SaveSettings(D_Ms365SettingsFile, settings);
+					SaveSettings(Ms365SettingsFile, settings);
 				}
 				finally
 				{
@@ -62,22 +62,22 @@ namespace MEC.Configuration
 		public Ms365GraphSyncState GetMs365GraphSyncState()
 		{
 			Ms365GraphSyncState state;
-			lock (D_ms365Lock)
+			lock (_ms365Lock)
 			{
-				state = LoadSettings<Ms365GraphSyncState>(D_Ms365SyncStateFile);
+				state = LoadSettings<Ms365GraphSyncState>(Ms365SyncStateFile);
 			}
 			if (state != null)
 			{
-				state.LastSuccessfulSyncUtc = D_Utc(state.LastSuccessfulSyncUtc);
-				state.LastErrorNotificationUtc = D_Utc(state.LastErrorNotificationUtc);
-				state.SecretExpiringNotifiedForEndDateUtc = D_Utc(state.SecretExpiringNotifiedForEndDateUtc);
-				state.SecretExpiredNotifiedForEndDateUtc = D_Utc(state.SecretExpiredNotifiedForEndDateUtc);
+				state.LastSuccessfulSyncUtc = ToUtc(state.LastSuccessfulSyncUtc);
+				state.LastErrorNotificationUtc = ToUtc(state.LastErrorNotificationUtc);
+				state.SecretExpiringNotifiedForEndDateUtc = ToUtc(state.SecretExpiringNotifiedForEndDateUtc);
+				state.SecretExpiredNotifiedForEndDateUtc = ToUtc(state.SecretExpiredNotifiedForEndDateUtc);
 			}
 			return state;
 		}
 
 		/// <summary>A UTC time read back from XML, where the serializer hands it back as local time.</summary>
-		private static DateTime? D_Utc(DateTime? value)
+		private static DateTime? ToUtc(DateTime? value)
 		{
 			if (!value.HasValue)
 				return null;
@@ -88,26 +88,26 @@ namespace MEC.Configuration
 		{
 			if (state == null)
 				throw new ArgumentNullException("state");
-			lock (D_ms365Lock)
+			lock (_ms365Lock)
 			{
-				SaveSettings(D_Ms365SyncStateFile, state);
+				SaveSettings(Ms365SyncStateFile, state);
 			}
 		}
 
 		public void RequestMs365GraphSyncNow()
 		{
-			lock (D_ms365Lock)
+			lock (_ms365Lock)
 			{
-				D_ms365SyncNowRequestUtc = DateTime.UtcNow;
+				_ms365SyncNowRequestUtc = DateTime.UtcNow;
 			}
-			Log.Info("RequestMs365GraphSyncNow: requested at {0:u}", D_ms365SyncNowRequestUtc);
+			Log.Info("RequestMs365GraphSyncNow: requested at {0:u}", _ms365SyncNowRequestUtc);
 		}
 
 		public DateTime? GetMs365GraphSyncNowRequestUtc()
 		{
-			lock (D_ms365Lock)
+			lock (_ms365Lock)
 			{
-				return D_ms365SyncNowRequestUtc;
+				return _ms365SyncNowRequestUtc;
 			}
 		}
 

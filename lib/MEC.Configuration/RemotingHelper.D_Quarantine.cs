@@ -13,14 +13,14 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const string D_QuarantineSettingsFile = "QuarantineSettings.xml";
+		private const string QuarantineSettingsFile = "QuarantineSettings.xml";
 
-		private static readonly object D_quarLock = new object();
-		private static string D_malwareStoreSizeCache;
-		private static bool D_malwareStoreCounting;
+		private static readonly object _quarLock = new object();
+		private static string _malwareStoreSizeCache;
+		private static bool _malwareStoreCounting;
 
 		/// <summary>The quarantine store of the quarantine store server (app setting QuarStorePath, else QuarStoreFB in the product folder).</summary>
-		private static string D_DefaultSpamQuarantineFolder
+		private static string DefaultSpamQuarantineFolder
 		{
 			get { return ConfigurationManager.AppSettings["QuarStorePath"] ?? Path.Combine(ProductPath, "QuarStoreFB"); }
 		}
@@ -28,18 +28,18 @@ namespace MEC.Configuration
 		public QuarantineSettingsObj GetQuarantineSettings()
 		{
 			QuarantineSettingsObj qs;
-			lock (D_quarLock)
+			lock (_quarLock)
 			{
-				qs = LoadSettings<QuarantineSettingsObj>(D_QuarantineSettingsFile) ?? new QuarantineSettingsObj();
+				qs = LoadSettings<QuarantineSettingsObj>(QuarantineSettingsFile) ?? new QuarantineSettingsObj();
 			}
 			if (qs.GeneralSettings == null)
 				qs.GeneralSettings = new QuarantineSettingsGeneralObj();
 			if (qs.UserSettingsObj == null)
 				qs.UserSettingsObj = new QuarantineSettingsUserSettingsObj();
 			if (string.IsNullOrEmpty(qs.GeneralSettings.SpamQuarantineStoreFolder))
-				qs.GeneralSettings.SpamQuarantineStoreFolder = D_DefaultSpamQuarantineFolder;
-			qs.GeneralSettings.QuarntineStoreSize = D_FormatSize(D_FolderSize(qs.GeneralSettings.SpamQuarantineStoreFolder));
-			qs.GeneralSettings.FreeDiskSpace = D_FreeBytes(qs.GeneralSettings.SpamQuarantineStoreFolder) / (1024m * 1024m);
+				qs.GeneralSettings.SpamQuarantineStoreFolder = DefaultSpamQuarantineFolder;
+			qs.GeneralSettings.QuarntineStoreSize = FormatSize(FolderSize(qs.GeneralSettings.SpamQuarantineStoreFolder));
+			qs.GeneralSettings.FreeDiskSpace = FreeBytes(qs.GeneralSettings.SpamQuarantineStoreFolder) / (1024m * 1024m);
 			return qs;
 		}
 
@@ -58,9 +58,9 @@ namespace MEC.Configuration
 		{
 			if (qs == null)
 				throw new ArgumentNullException("qs");
-			lock (D_quarLock)
+			lock (_quarLock)
 			{
-				QuarantineSettingsObj saved = LoadSettings<QuarantineSettingsObj>(D_QuarantineSettingsFile);
+				QuarantineSettingsObj saved = LoadSettings<QuarantineSettingsObj>(QuarantineSettingsFile);
 				QuarantineSettingsObj toSave = new QuarantineSettingsObj();
 				toSave.GeneralSettings = qs.GeneralSettings ?? new QuarantineSettingsGeneralObj();
 				toSave.UserSettingsObj = qs.UserSettingsObj ?? new QuarantineSettingsUserSettingsObj();
@@ -79,7 +79,7 @@ namespace MEC.Configuration
 					SpamQuarantineStoreFolder = folder,
 					EmailRetention = toSave.GeneralSettings.EmailRetention
 				};
-				SaveSettings(D_QuarantineSettingsFile, toSave);
+				SaveSettings(QuarantineSettingsFile, toSave);
 			}
 			Log.Info("SaveQuarantineSettings: retention {0} days", qs.GeneralSettings == null ? 0 : qs.GeneralSettings.EmailRetention);
 		}
@@ -90,41 +90,41 @@ namespace MEC.Configuration
 		/// </summary>
 		public string GetMalwareQuarantineStoreSize(bool isGetCached)
 		{
-			string folder = A_Self.GetMSECQuarantineStorePath();
+			string folder = Self.GetMSECQuarantineStorePath();
 			if (!isGetCached)
 			{
-				string size = D_FormatSize(D_FolderSize(folder));
-				lock (D_quarLock)
-					D_malwareStoreSizeCache = size;
+				string size = FormatSize(FolderSize(folder));
+				lock (_quarLock)
+					_malwareStoreSizeCache = size;
 				return size;
 			}
-			lock (D_quarLock)
+			lock (_quarLock)
 			{
-				if (!D_malwareStoreCounting)
-					D_StartMalwareCount(folder);
-				return D_malwareStoreSizeCache ?? "counting";
+				if (!_malwareStoreCounting)
+					StartMalwareCount(folder);
+				return _malwareStoreSizeCache ?? "counting";
 			}
 		}
 
-		private static void D_StartMalwareCount(string folder)
+		private static void StartMalwareCount(string folder)
 		{
-			D_malwareStoreCounting = true;
+			_malwareStoreCounting = true;
 			ThreadPool.QueueUserWorkItem(delegate
 			{
 				string size = null;
 				try
 				{
-					size = D_FormatSize(D_FolderSize(folder));
+					size = FormatSize(FolderSize(folder));
 				}
 				catch (Exception ex)
 				{
 					Log.Error("Measuring the malware quarantine: {0}", ex.Message);
 				}
-				lock (D_quarLock)
+				lock (_quarLock)
 				{
 					if (size != null)
-						D_malwareStoreSizeCache = size;
-					D_malwareStoreCounting = false;
+						_malwareStoreSizeCache = size;
+					_malwareStoreCounting = false;
 				}
 			});
 		}
@@ -137,10 +137,10 @@ namespace MEC.Configuration
 		/// <summary>Free space of the disk that holds the product.</summary>
 		public string GetFreeDiskSpace()
 		{
-			return D_FormatSize(D_FreeBytes(ProductPath));
+			return FormatSize(FreeBytes(ProductPath));
 		}
 
-		private static long D_FolderSize(string folder)
+		private static long FolderSize(string folder)
 		{
 			if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
 				return 0;
@@ -159,7 +159,7 @@ namespace MEC.Configuration
 			return total;
 		}
 
-		private static long D_FreeBytes(string path)
+		private static long FreeBytes(string path)
 		{
 			try
 			{
@@ -182,7 +182,7 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static string D_FormatSize(long bytes)
+		private static string FormatSize(long bytes)
 		{
 			string[] units = { "bytes", "KB", "MB", "GB", "TB" };
 			double value = bytes;

@@ -83,7 +83,7 @@ namespace MEC.Configuration
 		/// <summary>The reporting settings with the auto-purge switch and retention period (months).</summary>
 		public ReportingConfigurationObj GetReportingSettingsWithRetention()
 		{
-			ReportingConfigurationObj settings = A_Self.GetReportingSettings() ?? new ReportingConfigurationObj();
+			ReportingConfigurationObj settings = Self.GetReportingSettings() ?? new ReportingConfigurationObj();
 			IRule rule = Rules.Read("Rule://reportingautopurge/<AutoPurge>");
 			try
 			{
@@ -99,21 +99,21 @@ namespace MEC.Configuration
 
 		public int ArchiveSmtpConfigHistory(int retentionMonths, string archivePath)
 		{
-			return new SmtpConfigRetentionService(D_AntispamDbConnectionString()).ArchiveOldHistory(retentionMonths, archivePath);
+			return new SmtpConfigRetentionService(AntispamDbConnectionString()).ArchiveOldHistory(retentionMonths, archivePath);
 		}
 
 		public int GetOldSmtpHistoryCount(int retentionMonths)
 		{
-			return new SmtpConfigRetentionService(D_AntispamDbConnectionString()).GetOldHistoryCount(retentionMonths);
+			return new SmtpConfigRetentionService(AntispamDbConnectionString()).GetOldHistoryCount(retentionMonths);
 		}
 
 		public Hashtable GetSmtpHistoryStatistics()
 		{
-			return new SmtpConfigRetentionService(D_AntispamDbConnectionString()).GetHistoryStatistics();
+			return new SmtpConfigRetentionService(AntispamDbConnectionString()).GetHistoryStatistics();
 		}
 
 		/// <summary>The anti-spam configuration database (Antispam\config.mdb of the suite folder), as MailEssentials.Configuration opens it.</summary>
-		private static string D_AntispamDbConnectionString()
+		private static string AntispamDbConnectionString()
 		{
 			string suitePath = ConfigurationManager.AppSettings["SuitePath"] ?? ProductPath;
 			OleDbConnectionStringBuilder builder = new OleDbConnectionStringBuilder();

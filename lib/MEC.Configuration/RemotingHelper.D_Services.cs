@@ -20,9 +20,9 @@ namespace MEC.Configuration
 	public partial class RemotingHelper
 	{
 		/// <summary>Services shown on the dashboard: the product's services by their service names.</summary>
-		private static readonly string[] D_ProductServices = { "gfimesbackend", "gfiscans", "gfimesavupdate", "gfimesqashost", "gfiscanm", "listserv", "gfiasmsecatt", "gfimesattendant", "gfipop2exch" };
+		private static readonly string[] ProductServices = { "gfimesbackend", "gfiscans", "gfimesavupdate", "gfimesqashost", "gfiscanm", "listserv", "gfiasmsecatt", "gfimesattendant", "gfipop2exch" };
 
-		private const string D_SmtpHostService = "iisadmin";
+		private const string SmtpHostService = "iisadmin";
 
 		/// <summary>
 		/// Starts again the SMTP host and the services that were stopped with it, in the reverse
@@ -31,7 +31,7 @@ namespace MEC.Configuration
 		public void StartSmtpService(ArrayList stoppedDependencies)
 		{
 			List<string> order = new List<string>();
-			order.Add(D_SmtpHostService);
+			order.Add(SmtpHostService);
 			if (stoppedDependencies != null)
 			{
 				for (int i = stoppedDependencies.Count - 1; i >= 0; i--)
@@ -70,7 +70,7 @@ namespace MEC.Configuration
 			ArrayList stopped = new ArrayList();
 			try
 			{
-				using (ServiceController host = new ServiceController(D_SmtpHostService))
+				using (ServiceController host = new ServiceController(SmtpHostService))
 				{
 					foreach (ServiceController dep in host.DependentServices)
 					{
@@ -116,7 +116,7 @@ namespace MEC.Configuration
 			{
 				using (sc)
 				{
-					if (!D_ProductServices.Contains(sc.ServiceName, StringComparer.OrdinalIgnoreCase))
+					if (!ProductServices.Contains(sc.ServiceName, StringComparer.OrdinalIgnoreCase))
 						continue;
 					try
 					{
@@ -139,7 +139,7 @@ namespace MEC.Configuration
 		{
 			if (string.IsNullOrEmpty(id) || string.IsNullOrEmpty(eventguid) || string.IsNullOrEmpty(bindingguid))
 				return false;
-			return D_RunSmtpReg(string.Format("/remove {0} \"{1}\" {2}", id, eventguid, bindingguid));
+			return RunSmtpRegCatchingAll(string.Format("/remove {0} \"{1}\" {2}", id, eventguid, bindingguid));
 		}
 
 		/// <summary>
@@ -190,7 +190,7 @@ namespace MEC.Configuration
 			return ok;
 		}
 
-		private static bool D_RunSmtpReg(string arguments)
+		private static bool RunSmtpRegCatchingAll(string arguments)
 		{
 			try
 			{
@@ -221,7 +221,7 @@ namespace MEC.Configuration
 		{
 			try
 			{
-				object value = D_SuiteRegistryValue("Config", "use_local_smtp");
+				object value = SuiteRegistryValue("Config", "use_local_smtp");
 				return value != null && Convert.ToInt32(value) == 1;
 			}
 			catch (Exception ex)
@@ -236,7 +236,7 @@ namespace MEC.Configuration
 		{
 			try
 			{
-				string iniPath = Path.Combine(D_SmtpRelayWorkDir(), "smtprelay.ini");
+				string iniPath = Path.Combine(SmtpRelayWorkDir(), "smtprelay.ini");
 				if (File.Exists(iniPath))
 					return File.ReadAllText(iniPath);
 				return "Configuration file not found";
@@ -253,7 +253,7 @@ namespace MEC.Configuration
 		{
 			try
 			{
-				string workDir = D_SmtpRelayWorkDir();
+				string workDir = SmtpRelayWorkDir();
 				string exePath = Path.Combine(workDir, "smtprelay.exe");
 				if (!File.Exists(exePath))
 					return "SMTP Relay executable not available";
@@ -278,17 +278,17 @@ namespace MEC.Configuration
 		}
 
 		/// <summary>The relay's folder: HKLM &lt;suitekey&gt; value "path" + smtprelay, else the product folder's smtprelay.</summary>
-		private static string D_SmtpRelayWorkDir()
+		private static string SmtpRelayWorkDir()
 		{
-			object path = D_SuiteRegistryValue(null, "path");
+			object path = SuiteRegistryValue(null, "path");
 			string root = path != null ? path.ToString() : ProductPath;
 			return Path.Combine(root, "smtprelay");
 		}
 
 		/// <summary>A value under HKLM\&lt;suitekey&gt;[\subKey] (64-bit view, then 32-bit), suitekey read from registrykey.ini.</summary>
-		private static object D_SuiteRegistryValue(string subKey, string name)
+		private static object SuiteRegistryValue(string subKey, string name)
 		{
-			string suiteKey = D_RegistryKeyIni("suitekey");
+			string suiteKey = RegistryKeyIniAlsoInProgramFolder("suitekey");
 			if (string.IsNullOrEmpty(suiteKey))
 				return null;
 			string keyPath = string.IsNullOrEmpty(subKey) ? suiteKey : suiteKey.TrimEnd('\\') + "\\" + subKey;
@@ -306,7 +306,7 @@ namespace MEC.Configuration
 		}
 
 		/// <summary>A key of the [registrykey] section of registrykey.ini (product folder, else the program's folder).</summary>
-		private static string D_RegistryKeyIni(string name)
+		private static string RegistryKeyIniAlsoInProgramFolder(string name)
 		{
 			foreach (string dir in new[] { ProductPath, AppDomain.CurrentDomain.BaseDirectory, ConfigDir })
 			{

@@ -90,9 +90,9 @@ namespace MEC.Configuration
 						string greeting = reader.ReadLine();
 						if (greeting == null || !greeting.StartsWith("* OK", StringComparison.OrdinalIgnoreCase))
 							return false;
-						bool ok = D_ImapCommand(stream, reader, "a1", "LOGIN " + D_ImapQuote(username) + " " + D_ImapQuote(password ?? string.Empty));
+						bool ok = ImapCommand(stream, reader, "a1", "LOGIN " + ImapQuote(username) + " " + ImapQuote(password ?? string.Empty));
 						if (ok)
-							D_ImapCommand(stream, reader, "a2", "LOGOUT");
+							ImapCommand(stream, reader, "a2", "LOGOUT");
 						return ok;
 					}
 				}
@@ -105,7 +105,7 @@ namespace MEC.Configuration
 		}
 
 		/// <summary>Sends a tagged command; true when its tagged answer is OK.</summary>
-		private static bool D_ImapCommand(Stream stream, StreamReader reader, string tag, string command)
+		private static bool ImapCommand(Stream stream, StreamReader reader, string tag, string command)
 		{
 			byte[] bytes = Encoding.ASCII.GetBytes(tag + " " + command + "\r\n");
 			stream.Write(bytes, 0, bytes.Length);
@@ -119,7 +119,7 @@ namespace MEC.Configuration
 			return false;
 		}
 
-		private static string D_ImapQuote(string value)
+		private static string ImapQuote(string value)
 		{
 			return "\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
 		}
@@ -127,17 +127,17 @@ namespace MEC.Configuration
 		/// <summary>Scans the public folders over IMAP with the IMAPT scanner (IMAPScan.ScanNow).</summary>
 		public bool ScanPublicFolderIMAP(string server, string username, string password, int port, bool useSSL)
 		{
-			return D_RunPublicFolderScan("IMAPScan, IMAPT", new[] { typeof(string), typeof(string), typeof(string), typeof(int), typeof(bool) },
+			return RunPublicFolderScan("IMAPScan, IMAPT", new[] { typeof(string), typeof(string), typeof(string), typeof(int), typeof(bool) },
 				new object[] { server, username, password, port, useSSL });
 		}
 
 		/// <summary>Scans the public folders over MAPI with the IMAPT scanner (MAPIScan.ScanNow).</summary>
 		public bool ScanPublicFolderMAPI()
 		{
-			return D_RunPublicFolderScan("MAPIScan, IMAPT", Type.EmptyTypes, new object[0]);
+			return RunPublicFolderScan("MAPIScan, IMAPT", Type.EmptyTypes, new object[0]);
 		}
 
-		private static bool D_RunPublicFolderScan(string scannerType, Type[] types, object[] arguments)
+		private static bool RunPublicFolderScan(string scannerType, Type[] types, object[] arguments)
 		{
 			try
 			{

@@ -21,17 +21,17 @@ namespace MEC.Configuration
 	{
 		[DllImport("landetroCentralizedVarManager.dll", CharSet = CharSet.Ansi, EntryPoint = "GetCentralizedConstant")]
 		[return: MarshalAs(UnmanagedType.BStr)]
-		private static extern string D_GetCentralizedConstant([MarshalAs(UnmanagedType.BStr)] string name);
+		private static extern string GetCentralizedConstant([MarshalAs(UnmanagedType.BStr)] string name);
 
 		/// <summary>Update status of each engine (component id) updated through this helper.</summary>
-		private static readonly Dictionary<string, UpdateStatusMessage> D_updateStatus = new Dictionary<string, UpdateStatusMessage>(StringComparer.OrdinalIgnoreCase);
+		private static readonly Dictionary<string, UpdateStatusMessage> _updateStatus = new Dictionary<string, UpdateStatusMessage>(StringComparer.OrdinalIgnoreCase);
 
 		/// <summary>Runs an update of the engine now through the auto-update driver; 0 when it succeeded.</summary>
 		public int UpdateComponent(string compstr)
 		{
 			if (string.IsNullOrEmpty(compstr))
 				return -1;
-			D_SetUpdateStatus(compstr, UpdateStatusMessage.Updating);
+			SetUpdateStatus(compstr, UpdateStatusMessage.Updating);
 			int result = -1;
 			try
 			{
@@ -47,7 +47,7 @@ namespace MEC.Configuration
 				Exception inner = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
 				Log.Error("UpdateComponent({0}): {1}", compstr, inner.Message);
 			}
-			D_SetUpdateStatus(compstr, result == 0 ? UpdateStatusMessage.IdleLastUpdateSucceeded : UpdateStatusMessage.IdleLastUpdateFailed);
+			SetUpdateStatus(compstr, result == 0 ? UpdateStatusMessage.IdleLastUpdateSucceeded : UpdateStatusMessage.IdleLastUpdateFailed);
 			return result;
 		}
 
@@ -77,20 +77,20 @@ namespace MEC.Configuration
 		/// <summary>Update status of an engine; Idle when no update ran through this helper.</summary>
 		public UpdateStatusMessage GetVSEngineUpdates(string key)
 		{
-			lock (D_updateStatus)
+			lock (_updateStatus)
 			{
 				UpdateStatusMessage status;
-				if (key != null && D_updateStatus.TryGetValue(key, out status))
+				if (key != null && _updateStatus.TryGetValue(key, out status))
 					return status;
 				return UpdateStatusMessage.Idle;
 			}
 		}
 
-		private static void D_SetUpdateStatus(string key, UpdateStatusMessage status)
+		private static void SetUpdateStatus(string key, UpdateStatusMessage status)
 		{
-			lock (D_updateStatus)
+			lock (_updateStatus)
 			{
-				D_updateStatus[key] = status;
+				_updateStatus[key] = status;
 			}
 		}
 
@@ -120,7 +120,7 @@ namespace MEC.Configuration
 				return string.Empty;
 			try
 			{
-				return (D_GetCentralizedConstant(constantName) ?? string.Empty).Trim();
+				return (GetCentralizedConstant(constantName) ?? string.Empty).Trim();
 			}
 			catch (Exception ex)
 			{
@@ -134,7 +134,7 @@ namespace MEC.Configuration
 		{
 			if (virusScan == null || string.IsNullOrEmpty(virusScan.ID))
 				throw new ArgumentException("The engine id is missing.", "virusScan");
-			D_WriteRule("Rule://virusscan/" + virusScan.ID, rule =>
+			WriteRule("Rule://virusscan/" + virusScan.ID, rule =>
 			{
 				rule.SetValue("ENABLERULE", virusScan.EnableRule);
 				rule.SetValue("WORDMACRO", virusScan.CheckMacros);
@@ -149,7 +149,7 @@ namespace MEC.Configuration
 				rule.SetValue("LOGFILE", virusScan.LogFile ?? string.Empty);
 				rule.SetValue("ACTIONTYPE", virusScan.ActionType);
 			});
-			D_WriteAutoUpdate(virusScan.AutoUpdate);
+			WriteAutoUpdate(virusScan.AutoUpdate);
 		}
 
 		/// <summary>Settings of the engine list as a whole (Rule://vse/vse).</summary>
@@ -157,7 +157,7 @@ namespace MEC.Configuration
 		{
 			if (virusScanList == null)
 				throw new ArgumentNullException("virusScanList");
-			D_WriteRule("Rule://vse/vse", rule =>
+			WriteRule("Rule://vse/vse", rule =>
 			{
 				rule.SetValue("ENABLED", virusScanList.Enabled);
 				rule.SetValue("STOPSCANENGINE", virusScanList.StopScanEngine);
@@ -180,7 +180,7 @@ namespace MEC.Configuration
 		{
 			if (trojan == null)
 				throw new ArgumentNullException("trojan");
-			D_WriteRule("Rule://sed/sed", rule =>
+			WriteRule("Rule://sed/sed", rule =>
 			{
 				rule.SetValue("SCANOUTBOUND", trojan.ScanOutbound);
 				rule.SetValue("SCANINBOUND", trojan.ScanInbound);
@@ -193,7 +193,7 @@ namespace MEC.Configuration
 			});
 			if (trojan.AutoUpdate != null && string.IsNullOrEmpty(trojan.AutoUpdate.ID))
 				trojan.AutoUpdate.ID = "SED";
-			D_WriteAutoUpdate(trojan.AutoUpdate);
+			WriteAutoUpdate(trojan.AutoUpdate);
 		}
 
 		/// <summary>
@@ -215,11 +215,11 @@ namespace MEC.Configuration
 			Log.Info("AddEmailExploitList: {0} items, no values carried", emailExploitList.Count);
 		}
 
-		private static void D_WriteAutoUpdate(AutoUpdate autoUpdate)
+		private static void WriteAutoUpdate(AutoUpdate autoUpdate)
 		{
 			if (autoUpdate == null || string.IsNullOrEmpty(autoUpdate.ID))
 				return;
-			D_WriteRule("Rule://autoupdate/" + autoUpdate.ID, rule =>
+			WriteRule("Rule://autoupdate/" + autoUpdate.ID, rule =>
 			{
 				rule.SetValue("ENABLERULE", autoUpdate.EnableRule);
 				rule.SetValue("INTERVAL", autoUpdate.Interval);
@@ -230,7 +230,7 @@ namespace MEC.Configuration
 		}
 
 		/// <summary>Reads a rule, changes it, writes and closes it.</summary>
-		private static void D_WriteRule(string ruleId, Action<IRule> change)
+		private static void WriteRule(string ruleId, Action<IRule> change)
 		{
 			ConfigurationService rules = Rules;
 			IRule rule = rules.Read(ruleId);

@@ -19,22 +19,22 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		private const string D_UserManagementFile = "Usermanagement.xml";
+		private const string UserManagementFile = "Usermanagement.xml";
 
-		private static readonly object D_aclLock = new object();
-		private static DateTime D_aclLastSeenUtc = DateTime.MinValue;
+		private static readonly object _aclLock = new object();
+		private static DateTime _aclLastSeenUtc = DateTime.MinValue;
 
-		private static string D_UserManagementPath
+		private static string UserManagementPath
 		{
-			get { return Path.Combine(ConfigDir, D_UserManagementFile); }
+			get { return Path.Combine(ConfigDir, UserManagementFile); }
 		}
 
 		/// <summary>The saved access list; a new one (directory mode) when none was saved.</summary>
 		public UserManagement GetUserManagementObject()
 		{
-			lock (D_aclLock)
+			lock (_aclLock)
 			{
-				string path = D_UserManagementPath;
+				string path = UserManagementPath;
 				if (!File.Exists(path))
 					return new UserManagement();
 				using (FileStream fs = File.OpenRead(path))
@@ -48,9 +48,9 @@ namespace MEC.Configuration
 		{
 			if (u == null)
 				throw new ArgumentNullException("u");
-			lock (D_aclLock)
+			lock (_aclLock)
 			{
-				string path = D_UserManagementPath;
+				string path = UserManagementPath;
 				string tmp = path + ".tmp";
 				using (FileStream fs = File.Create(tmp))
 				{
@@ -66,15 +66,15 @@ namespace MEC.Configuration
 		/// <summary>True when the access list file changed since the previous call.</summary>
 		public bool AclXmlUpdated()
 		{
-			lock (D_aclLock)
+			lock (_aclLock)
 			{
-				string path = D_UserManagementPath;
+				string path = UserManagementPath;
 				if (!File.Exists(path))
 					return false;
 				DateTime written = File.GetLastWriteTimeUtc(path);
-				if (written == D_aclLastSeenUtc)
+				if (written == _aclLastSeenUtc)
 					return false;
-				D_aclLastSeenUtc = written;
+				_aclLastSeenUtc = written;
 				return true;
 			}
 		}
@@ -93,9 +93,9 @@ namespace MEC.Configuration
 			try
 			{
 				if (GetUserManagementObject().UsingActiveDirectory)
-					D_SearchDirectory(text, found);
+					SearchDirectory(text, found);
 				else
-					D_SearchMachine(text, found);
+					SearchMachine(text, found);
 			}
 			catch (Exception ex)
 			{
@@ -104,9 +104,9 @@ namespace MEC.Configuration
 			return found;
 		}
 
-		private static void D_SearchDirectory(string text, List<SidInfo> found)
+		private static void SearchDirectory(string text, List<SidInfo> found)
 		{
-			string pattern = "*" + D_LdapEscape(text) + "*";
+			string pattern = "*" + LdapEscape(text) + "*";
 			string namingContext;
 			using (DirectoryEntry rootDse = new DirectoryEntry("LDAP://RootDSE"))
 				namingContext = Convert.ToString(rootDse.Properties["defaultNamingContext"].Value);
@@ -120,23 +120,23 @@ namespace MEC.Configuration
 				{
 					foreach (SearchResult result in results)
 					{
-						byte[] sid = D_First(result, "objectSid") as byte[];
+						byte[] sid = FirstValue(result, "objectSid") as byte[];
 						if (sid == null)
 							continue;
 						SidInfo info = new SidInfo();
 						info.Sid = new SecurityIdentifier(sid, 0).Value;
-						info.DisplayName = Convert.ToString(D_First(result, "displayName") ?? D_First(result, "cn"));
+						info.DisplayName = Convert.ToString(FirstValue(result, "displayName") ?? FirstValue(result, "cn"));
 						info.IsGroup = result.Properties["objectClass"].Cast<object>().Any(c => "group".Equals(Convert.ToString(c), StringComparison.OrdinalIgnoreCase));
-						info.Username = Convert.ToString(D_First(result, "userPrincipalName") ?? D_First(result, "sAMAccountName"));
-						info.Email = Convert.ToString(D_First(result, "mail"));
-						info.Alias = Convert.ToString(D_First(result, "sAMAccountName"));
+						info.Username = Convert.ToString(FirstValue(result, "userPrincipalName") ?? FirstValue(result, "sAMAccountName"));
+						info.Email = Convert.ToString(FirstValue(result, "mail"));
+						info.Alias = Convert.ToString(FirstValue(result, "sAMAccountName"));
 						found.Add(info);
 					}
 				}
 			}
 		}
 
-		private static void D_SearchMachine(string text, List<SidInfo> found)
+		private static void SearchMachine(string text, List<SidInfo> found)
 		{
 			if (Environment.OSVersion.Platform == PlatformID.Unix) // no WinNT directory provider: the Unix accounts
 			{
@@ -169,14 +169,14 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static object D_First(SearchResult result, string property)
+		private static object FirstValue(SearchResult result, string property)
 		{
 			ResultPropertyValueCollection values = result.Properties[property];
 			return values != null && values.Count > 0 ? values[0] : null;
 		}
 
 		/// <summary>Escapes the characters an LDAP filter gives a meaning to (RFC 4515).</summary>
-		private static string D_LdapEscape(string value)
+		private static string LdapEscape(string value)
 		{
 			StringBuilder sb = new StringBuilder();
 			foreach (char c in value)
@@ -196,7 +196,7 @@ namespace MEC.Configuration
 				return false;
 			// Unix has no WinNT provider: there the machine's accounts are those of the shadow password file
 			if (string.IsNullOrEmpty(domain) && Environment.OSVersion.Platform == PlatformID.Unix)
-				return D_IsUnixPassword(userName, password);
+				return IsUnixPassword(userName, password);
 			string path = string.IsNullOrEmpty(domain) ? "WinNT://" + Environment.MachineName + ",computer" : "LDAP://" + domain;
 			string account = string.IsNullOrEmpty(domain) || userName.Contains("\\") || userName.Contains("@") ? userName : domain + "\\" + userName;
 			try
@@ -213,29 +213,29 @@ namespace MEC.Configuration
 			}
 		}
 
-		private static readonly object D_cryptLock = new object();
+		private static readonly object _cryptLock = new object();
 
 		/// <summary>The machine's shadow password file (app setting ShadowFile), else /etc/shadow.</summary>
-		private static string D_ShadowFile
+		private static string ShadowFile
 		{
 			get { return ConfigurationManager.AppSettings["ShadowFile"] ?? "/etc/shadow"; }
 		}
 
 		// crypt(3) hashes the password with the method and salt of the stored hash; its result is a static buffer
 		[DllImport("libcrypt.so.1", EntryPoint = "crypt")]
-		private static extern IntPtr D_crypt(string key, string setting);
+		private static extern IntPtr Crypt(string key, string setting);
 
 		/// <summary>
 		/// True when the password hashes to the hash the shadow password file holds for the machine
 		/// account (user or MACHINE\user); locked ("!", "*") and empty hashes never match.
 		/// </summary>
-		private static bool D_IsUnixPassword(string userName, string password)
+		private static bool IsUnixPassword(string userName, string password)
 		{
 			string prefix = Environment.MachineName + "\\";
 			string name = userName.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? userName.Substring(prefix.Length) : userName;
 			try
 			{
-				foreach (string line in File.ReadLines(D_ShadowFile))
+				foreach (string line in File.ReadLines(ShadowFile))
 				{
 					string[] f = line.Split(':');
 					if (f.Length < 2 || !string.Equals(f[0], name, StringComparison.OrdinalIgnoreCase))
@@ -243,8 +243,8 @@ namespace MEC.Configuration
 					string hash = f[1];
 					if (hash.Length == 0 || hash[0] == '!' || hash[0] == '*')
 						return false;
-					lock (D_cryptLock)
-						return Marshal.PtrToStringAnsi(D_crypt(password, hash)) == hash;
+					lock (_cryptLock)
+						return Marshal.PtrToStringAnsi(Crypt(password, hash)) == hash;
 				}
 			}
 			catch (Exception ex)

@@ -7,7 +7,7 @@ namespace MEC.Configuration
 	{
 		public static string SimpleDecrypt(string szData)
 		{
-			return LANDETROCrypto.SimpleDecrypt(RemotingHelper.B_SimpleKey, szData ?? string.Empty);
+			return LANDETROCrypto.SimpleDecrypt(RemotingHelper.SimpleKey, szData ?? string.Empty);
 		}
 	}
 }
