@@ -12,10 +12,10 @@ namespace MEC.Configuration
 	/// </summary>
 	public partial class RemotingHelper
 	{
-		/// <summary>This helper seen through its remoting interface, for members other areas implement.</summary>
+		/// <summary>This helper seen through its remoting interface.</summary>
 		private IRemotingHelper Self
 		{
-			get { return (IRemotingHelper)(object)this; }
+			get { return this; }
 		}
 
 		/// <summary>The suite folder (app setting SuitePath), else the product folder.</summary>
