@@ -7,17 +7,17 @@ using Microsoft.Win32;
 using ML.Remoting;
 using Xunit;
 
-namespace BackEnd.Tests.RemotingHelper_B
+namespace BackEnd.Tests.RemotingHelper
 {
 	/// <summary>
-	/// The configuration back end's members of lines 301-402 of IRemotingHelper that keep their
+	/// The configuration back end's members that keep their
 	/// settings in files, in the registry or in the helper itself (anti-spam settings, access list
 	/// source, product facts, string protection, dashboard periods), reached through
 	/// IRemotingHelper on a helper initialized on a settings folder of its own. Members that end
 	/// in Jet or Firebird are not called here.
 	/// </summary>
 	[Collection("RemotingHelper")]
-	public class RemotingHelperBTests : BackEnd.Tests.RemotingHelper.HelperOnOwnFolder
+	public class AntiSpamFiltersAndSystemTests : HelperOnOwnFolder
 	{
 		[Fact]
 		public void SpamDigestSetIsReadBack()

@@ -9,15 +9,15 @@ using MEC.Configuration.Base;
 using MEC.Configuration.Base.ExInfoStore;
 using Xunit;
 
-namespace BackEnd.Tests.RemotingHelper_A
+namespace BackEnd.Tests.RemotingHelper
 {
 	/// <summary>
-	/// The configuration back end (IRemotingHelper, members of lines 1-300 of its interface) as its
+	/// The configuration back end (IRemotingHelper) as its
 	/// clients reach it: published by the remoting host program, called through a proxy. Only
 	/// settings kept in files and statuses kept by the helper; nothing that ends in Jet.
 	/// </summary>
 	[Collection("Remoting host")]
-	public class RemotingHelperATests
+	public class HelperThroughRemotingHostTests
 	{
 		/// <summary>URI the remoting host publishes the helper under (bin/RSettings.xml).</summary>
 		const string Uri = "RemotingHelper";
@@ -25,7 +25,7 @@ namespace BackEnd.Tests.RemotingHelper_A
 		readonly RemotingHostFixture fx;
 		readonly IRemotingHelper helper;
 
-		public RemotingHelperATests(RemotingHostFixture fx)
+		public HelperThroughRemotingHostTests(RemotingHostFixture fx)
 		{
 			this.fx = fx;
 			helper = fx.Get<IRemotingHelper>(Uri);

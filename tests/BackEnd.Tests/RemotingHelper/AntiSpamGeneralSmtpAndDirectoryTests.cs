@@ -9,17 +9,17 @@ using MEC.Configuration.Base;
 using ML.Remoting;
 using Xunit;
 
-namespace BackEnd.Tests.RemotingHelper_C
+namespace BackEnd.Tests.RemotingHelper
 {
 	/// <summary>
-	/// The configuration back end's members of lines 403-504 of IRemotingHelper that keep their
+	/// The configuration back end's members that keep their
 	/// settings in files or answer from the machine (anti-spam settings, perimeter servers, local
 	/// users, log files, SMTP port and certificate checks, DNS test, directory look-ups), reached
 	/// through IRemotingHelper on a helper initialized on a settings folder of its own. Members
 	/// that end in Jet (rules, MailEssentials.Configuration) are not called here.
 	/// </summary>
 	[Collection("RemotingHelper")]
-	public class RemotingHelperCTests : BackEnd.Tests.RemotingHelper.HelperOnOwnFolder
+	public class AntiSpamGeneralSmtpAndDirectoryTests : HelperOnOwnFolder
 	{
 		[Fact]
 		public void WhitelistSetIsReadBack()

@@ -14,7 +14,7 @@ using Microsoft.Win32;
 using ML.Remoting;
 using Xunit;
 
-namespace BackEnd.Tests.RemotingHelper_D
+namespace BackEnd.Tests.RemotingHelper
 {
 	/// <summary>
 	/// The configuration back end's settings kept in files, in the registry and in the helper
@@ -23,7 +23,7 @@ namespace BackEnd.Tests.RemotingHelper_D
 	/// folder of its own. Members that end in Jet or Firebird are not called here.
 	/// </summary>
 	[Collection("RemotingHelper")]
-	public class RemotingHelperDTests : BackEnd.Tests.RemotingHelper.HelperOnOwnFolder
+	public class Ms365QuarantineListsAndUpdatesTests : HelperOnOwnFolder
 	{
 		[Fact]
 		public void Ms365GraphSettingsSetAreReadBackWithTheSecretStoredEncrypted()
