@@ -1,5 +1,5 @@
-// The translator of the anti-spam settings section, which the first commit's rule processors were written for and
-// nothing created: the global rules go through GlobalAntiSpamRuleProcessor, each enabled policy's rules through a
+// The translator of the anti-spam settings section, which the rule processors are written for and the importer's
+// factory creates: the global rules go through GlobalAntiSpamRuleProcessor, each enabled policy's rules through a
 // PolicyAntiSpamRuleProcessor for that policy's users.
 using System.Linq;
 using MailEssentials.Configuration;

@@ -1,4 +1,4 @@
-// The importer's own parts that its files use and the first commit does not hold: the settings marker, the attribute
+// The importer's own parts that its files use: the settings marker, the attribute
 // that names the settings class a translator takes, the factory that finds that translator, the user found in the
 // directory, and the octet-string form of a directory object's GUID that the user lists store.
 using System;

@@ -1,5 +1,5 @@
-// The parts of the imported product's settings classes (namespaces Ninja.*) that the importer's copies use and the
-// first commit does not hold: what its settings files hold (read through XmlSerializer), nothing of its behaviour.
+// The parts of the imported product's settings classes (namespaces Ninja.*) that the importer's copies use:
+// what its settings files hold (read through XmlSerializer), nothing of its behaviour.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The task models of the collector that the first commit's actions, copies, processes and event logs take and
+// The task models that the collector's actions, copies, processes and event logs take and
 // fill (read from tsConfig.xml through XmlSerializer): what each task is, where its output goes, how it ended.
 using System;
 using System.Collections.Generic;

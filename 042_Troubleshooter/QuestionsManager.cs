@@ -1,5 +1,5 @@
-// The product-specific part of the troubleshooter wizard (namespace ProductSpecific), which program.cs calls and the
-// first commit does not hold: the product's registry key and texts, and the question page that asks for the
+// The product-specific part of the troubleshooter wizard (namespace ProductSpecific), which program.cs calls:
+// the product's registry key and texts, and the question page that asks for the
 // company and the support case number, which name the support archive (SystemInformation.ZipFolder).
 using System.Collections;
 using System.Drawing;

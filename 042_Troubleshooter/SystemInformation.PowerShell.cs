@@ -1,4 +1,4 @@
-// The rest of the SystemInformation page (it is partial) that the first commit does not hold: the OutputInformation
+// The rest of the SystemInformation page (it is partial): the OutputInformation
 // text that SetActive clears, and the PSI collector that GatherSystemInformation calls. PSI runs each checked item's
 // command in the Exchange management shell of the site's CAS server (GetRemotePowershellURL) and writes the output.
 using System;

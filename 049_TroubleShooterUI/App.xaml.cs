@@ -1,4 +1,4 @@
-// The log collector's application (049): it opens MainWindow. The first commit holds no Application class.
+// The log collector's Application class (049): it opens MainWindow.
 namespace TroubleShooter.UI
 {
 	public partial class App : System.Windows.Application

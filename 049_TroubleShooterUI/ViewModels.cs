@@ -1,4 +1,4 @@
-// The view models of the log collector's pages (049), which the pages create and the first commit does not hold.
+// The view models of the log collector's pages (049), which the pages create.
 using System.ComponentModel;
 using System.Linq;
 using TroubleShooter.Core;

@@ -1,5 +1,5 @@
-// The log collector window's shared state and page flow (049), which its window and pages call and the first commit
-// does not hold: the generator of the core (028), the main navigation region, the pages of uiConfig.xml, and the
+// The log collector window's shared state and page flow (049), which its window and pages call:
+// the generator of the core (028), the main navigation region, the pages of uiConfig.xml, and the
 // finish page that the collection's outcome (Statics.GLOBAL_STATUS) leads to.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // The form view the controller opens for the product (GathererView with its layout in GathererView.resx), and the
-// part of GathererView that the first commit does not hold: its texts in the chosen language.
+// part of GathererView that sets its texts in the chosen language.
 namespace Gatherer
 {
 	public class ProductGathererView : GathererView

@@ -1,4 +1,4 @@
-// The rest of ProductModel (it is partial) that the first commit does not hold: the PowerShell step its constructor
+// The rest of ProductModel (it is partial): the PowerShell step its constructor
 // adds when PowerShell is installed. Each command of _powerShellCommands runs in the Exchange management shell of the
 // site's CAS server (GetRemotePowershellURL) through powershell.exe; the output goes to PowershellInformation.txt.
 using System;

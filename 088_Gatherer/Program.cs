@@ -1,4 +1,4 @@
-// The Gatherer's start, which the first commit does not hold: the controller creates the product model and the
+// The Gatherer's start: the controller creates the product model and the
 // views; the progress view it hands back is the main window (it checks for a new version, then the legal and the
 // form views follow). -debug skips the version check and lists a test product.
 using System;

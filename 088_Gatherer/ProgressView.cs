@@ -1,4 +1,4 @@
-// The Gatherer's progress window, which the first commit does not hold (IProgressView): the main window of the run.
+// The Gatherer's progress window (IProgressView): the main window of the run.
 // It shows the status line (a link to the folder when the logs stay on this machine) and the progress bar; once
 // shown it lets the controller go on (version check, legal view). OK ends the program; Cancel, after the question,
 // stops the gathering by ending the program.

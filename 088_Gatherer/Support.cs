@@ -1,4 +1,4 @@
-// Small types of the Gatherer that its files use and the first commit does not hold: the legal view's contract, the
+// Small types of the Gatherer that its files use: the legal view's contract, the
 // product folder list entry, the parent process lookup, and the string table front (Resource, LocalizationString)
 // over TranslatedText.
 using System;

@@ -1,5 +1,5 @@
-// The add-in's credentials, about and notification forms (the add-in module, 107, opens them; the first commit
-// lacks them): plain WinForms built in code. The credentials form checks the typed log-in against the client
+// The add-in's credentials, about and notification forms (the add-in module, 107, opens them):
+// plain WinForms built in code. The credentials form checks the typed log-in against the client
 // access service through the core's Manager, as the settings form does.
 using System;
 using System.Drawing;

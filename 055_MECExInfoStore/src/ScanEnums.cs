@@ -1,4 +1,4 @@
-// The scan's own enums and namespaces that the first commit names but does not hold.
+// The scan's own enums, and the namespaces that its using directives name.
 namespace MEC.ExInfoStore
 {
     internal enum SCAN_LOCATION { None, Mailbox, PublicFolder }

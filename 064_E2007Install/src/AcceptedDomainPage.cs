@@ -1,5 +1,5 @@
-// The accepted-domain page and the IP address dialog of the SMTP server page, which the first commit
-// names but does not hold; written from their callers and the strings of the wizard's resources.
+// The accepted-domain page and the IP address dialog of the SMTP server page, which the wizard
+// opens; written from their callers and the strings of the wizard's resources.
 using System;
 using System.Diagnostics;
 using System.Net;

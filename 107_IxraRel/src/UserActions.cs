@@ -1,4 +1,4 @@
-// The module's button actions (the first commit's handlers call UserActions, which it lacks): each button asks
+// The module's button actions (UserActions, which the module's button handlers call): each button asks
 // the running module to perform its action on the selected message (readMailItem: the button is on the
 // read-mail window, Tag 1). Marks move the message as the server's settings say (MoveToJunk / MoveToInbox);
 // list buttons mark it and add its sender (or the sender's domain) to that list.

@@ -1,6 +1,6 @@
 // The product's WPF shell controls (LANDETRO.Common.WPF.Controls) that the log collector window (049) places: the
 // header with the title and the language choice, and the navigator that shows a region's current page with Back and
-// Next. Built in code: the first commit holds no markup for them.
+// Next. Built in code, without markup.
 using System;
 using System.Windows;
 using System.Windows.Controls;

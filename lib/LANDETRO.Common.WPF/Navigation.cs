@@ -1,5 +1,5 @@
-// The product's WPF wizard navigation (LANDETRO.Common.WPF.Navigation), which the log collector UI (049) uses and the
-// first commit does not hold: a region's history of pages with Back/Next, and the contract of a page in it.
+// The product's WPF wizard navigation (LANDETRO.Common.WPF.Navigation), which the log collector UI (049) uses:
+// a region's history of pages with Back/Next, and the contract of a page in it.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,4 +1,4 @@
-// The product's WinForms wizard library (Wizard.UI), which the first commit uses but does not hold; written from
+// The product's WinForms wizard library (Wizard.UI), which the installer and troubleshooter wizards use; written from
 // its callers (the troubleshooter 042): a sheet that shows its pages one at a time with Back/Next/Finish/Cancel,
 // pages that raise SetActive, WizardNext, WizardBack, WizardFinish and QueryCancel, and enable the buttons they want.
 using System;

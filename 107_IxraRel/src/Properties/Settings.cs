@@ -1,4 +1,4 @@
-// The add-in's user settings (the designer's Settings.settings class the first commit lacks): one user-scoped
+// The add-in's user settings (the designer's Settings.settings class, written by hand): one user-scoped
 // setting per name the module reads and writes, kept by the framework's settings provider.
 namespace IxraRel.Properties
 {
