@@ -720,7 +720,7 @@ namespace MEC.Reporting.ReportHelper
                 buffer = null;
                 readFlag = false;
             }
-            else if (lRemaind <= 81920)
+            else if (lRemaind <= BUFFER_SIZE)
             {
                 buffer = new byte[lRemaind];
                 stream.Read(buffer, 0, (int)lRemaind);
