@@ -13,7 +13,7 @@ namespace LANDETRO.Installer.Actions.Core
 		                                           Func<string, int, T> entityFactory)
 		{
 			string readLine = null;
-			int num = 0;
+			int inserted = 0;
 			var entities = new List<T>();
 			while ((readLine = reader.ReadLine()) != null)
 			{
@@ -23,8 +23,8 @@ namespace LANDETRO.Installer.Actions.Core
 				string email = readLine.Substring(0, index).Trim('\"');
 				int type = int.Parse(readLine.Substring(index + 1));
 				entities.Add(entityFactory(email, type));
-				num++;
-				if (num % 1000 == 0)
+				inserted++;
+				if (inserted % 1000 == 0)
 				{
 					handler.Add(entities);
 					entities.Clear();
@@ -37,7 +37,7 @@ namespace LANDETRO.Installer.Actions.Core
 				entities.Clear();
 			}
 
-			return num;
+			return inserted;
 		}
 
 		public static int InsertIntoControlList<T>(DbDataReader reader, 
