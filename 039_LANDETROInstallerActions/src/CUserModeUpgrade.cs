@@ -36,11 +36,11 @@ namespace LANDETRO.Installer.Actions
 
         public bool Upgrade()
         {
-            bool flag = false;
+            bool success = false;
             if ((Mode.SMTP == this.MEMode) && (Mode.SMTP == this.MSecMode))
             {
                 this.session.Log("CUserModeUpgrade : Mode.SMTP == MEMode && Mode.SMTP == MSecMode");
-                flag = this.MSecSMTPMerge();
+                success = this.MSecSMTPMerge();
             }
             else if (Mode.SMTP == this.MECMode)
             {
@@ -48,12 +48,12 @@ namespace LANDETRO.Installer.Actions
                 if (Mode.SMTP != this.MEMode)
                 {
                     this.session.Log("CUserModeUpgrade : Mode.SMTP != MEMode");
-                    flag = this.RemoveME();
+                    success = this.RemoveME();
                 }
                 if (Mode.SMTP != this.MSecMode)
                 {
                     this.session.Log("CUserModeUpgrade : Mode.SMTP != MSecMode");
-                    flag = this.RemoveMSec() && (flag || Mode.SMTP == this.MEMode);
+                    success = this.RemoveMSec() && (success || Mode.SMTP == this.MEMode);
                 }
                 this.GenerateReport();
             }
@@ -63,16 +63,16 @@ namespace LANDETRO.Installer.Actions
                 if (Mode.AD != this.MEMode)
                 {
                     this.session.Log("CUserModeUpgrade : Mode.AD != MEMode");
-                    flag = this.RemoveME();
+                    success = this.RemoveME();
                 }
                 if (Mode.AD != this.MSecMode)
                 {
                     this.session.Log("CUserModeUpgrade : Mode.AD != MSecMode");
-                    flag = this.RemoveMSec() && (flag || Mode.AD == this.MEMode);
+                    success = this.RemoveMSec() && (success || Mode.AD == this.MEMode);
                 }
                 this.GenerateReport();
             }
-            return flag;
+            return success;
         }
 
         private bool RemoveME()
