@@ -316,16 +316,16 @@ namespace SelraNix.ExchangeAgents
                 IPropertyBag propbag = NativeMethods.CreatePropertyHolder();
                 Trace.WriteLine("Property bag created", CATEGORY);
 
-                object o = (object)dwScanSourceClassID;
+                object o = dwScanSourceClassID;
                 propbag.Write("http://schemas.landetro.com/selranix/item/sourceclassid", ref o);
 
-                o = (object)dwCookie;
+                o = dwCookie;
                 propbag.Write("http://schemas.landetro.com/selranix/item/sourceid", ref o);
 
-                o = (String)(e.MailItem.FromAddress.ToString());
+                o = e.MailItem.FromAddress.ToString();
                 propbag.Write("http://schemas.landetro.com/selranix/item/senderemailaddress", ref o);
 
-                o = (String)("SMTP");
+                o = "SMTP";
                 propbag.Write("http://schemas.landetro.com/selranix/item/senderaddrtype", ref o);
 
 				// recipient addresses
@@ -339,15 +339,15 @@ namespace SelraNix.ExchangeAgents
 					: "";
 				propbag.Write("http://schemas.landetro.com/mailessentials/mta/msgprops/helo_domain", ref o);
 
-                o = (String)(e.SmtpSession.RemoteEndPoint.Address.ToString());
+                o = e.SmtpSession.RemoteEndPoint.Address.ToString();
                 propbag.Write("http://schemas.landetro.com/mailessentials/mta/msgprops/connect_srv_ip", ref o);
 
-				o = (String)(g.ToString("B"));
+				o = g.ToString("B");
 				propbag.Write("http://schemas.landetro.com/mailessentials/mta/msgprops/UniqueEmailID", ref o);
 
 				var arrivaltime = e.MailItem.DateTimeReceived.ToLocalTime();
 				String arrivaltimeString = Convert.ToString(arrivaltime, System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat);
-				o = (object)Convert.ToDateTime(arrivaltimeString, System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat);
+				o = Convert.ToDateTime(arrivaltimeString, System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat);
 				propbag.Write("http://schemas.landetro.com/selranix/item/deliverytime", ref o);
 				Trace.WriteLine("Arrival Time: " + arrivaltimeString, CATEGORY);
 
@@ -359,7 +359,7 @@ namespace SelraNix.ExchangeAgents
 					connectionAuthenticated = true;
 				}
 
-				o = (object)connectionAuthenticated;
+				o = connectionAuthenticated;
 				propbag.Write("http://schemas.landetro.com/mailessentials/item/connectionauthenticated", ref o);
 				Trace.WriteLine($"SMTP authenticated [{connectionAuthenticated}]", CATEGORY);
 				e.MailItem.Properties[AuthenticatedProperty] = connectionAuthenticated;
