@@ -290,7 +290,7 @@ namespace MEC.RSSRemotePlugin
             else
             {
                 MEC.ConfigurationServices.IRule rule = _csClass.Read("Rule://general/<General>");
-                string opmlRssGuid = ((object)rule.GetValue("RSSOPMLGUID")).ToString();
+                string opmlRssGuid = rule.GetValue("RSSOPMLGUID").ToString();
                 rule.Close();
 
                 if (uniqueid == opmlRssGuid)
