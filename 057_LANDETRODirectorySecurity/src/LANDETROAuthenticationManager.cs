@@ -300,7 +300,7 @@ namespace LANDETRO.Directory.Security
         {
             try
             {
-                var members = (object)admGroup.Invoke("members", null);
+                var members = admGroup.Invoke("members", null);
                 foreach (object x in (System.Collections.IEnumerable)members)
                 {
                     using (System.DirectoryServices.DirectoryEntry member = new System.DirectoryServices.DirectoryEntry(x))
