@@ -103,7 +103,7 @@ namespace calsania {
             string email;
             if (entry != null && entry.Count > 0)
                 // Return the email address
-                email = (string)(entry[0].ToString());
+                email = entry[0].ToString();
             else
                 email = "";
 
