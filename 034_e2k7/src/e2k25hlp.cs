@@ -63,8 +63,7 @@ namespace e2k7
 		{
 			using (RunspaceInvoke runspace = new RunspaceInvoke())
 			{
-				Collection<PSObject> res = runspace.Invoke(cmd);
-				return res;
+				return runspace.Invoke(cmd);
 			}
 		}
 
@@ -1229,8 +1228,7 @@ namespace e2k7
 			PSCredential cred = null;
 			WSManConnectionInfo ci = new WSManConnectionInfo(new Uri(kerbconnectionUri), shellUri,cred);
 			ci.AuthenticationMechanism = AuthenticationMechanism.Kerberos;
-			Runspace r = RunspaceFactory.CreateRunspace(ci);
-			return r;
+			return RunspaceFactory.CreateRunspace(ci);
 		}
 		public static string GetRemotePowershellURL()
 		{
