@@ -129,9 +129,7 @@ namespace LANDETRO.Installer.Actions
       private static bool CheckConditionMetWhenDefined(Session session, string conditions)
       {
           session.Log("EvaluateInstallRequirements:  Evaluating condition ...");
-          bool met = session.EvaluateCondition(conditions);
-
-          return met;
+          return session.EvaluateCondition(conditions);
       }
 
         /// <summary>

@@ -145,8 +145,7 @@ namespace LANDETRO.Installer.Actions.Core
 		{
 			get
 			{
-				var losl = new LocalDomainsSettings(this);
-			    return losl;
+				return new LocalDomainsSettings(this);
 			}
 		}
 

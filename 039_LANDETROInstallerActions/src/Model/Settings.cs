@@ -155,8 +155,7 @@ namespace LANDETRO.Installer.Actions.Model
         /// <returns>A new instance</returns>
         public static UserManagement Create(bool activeDirectoryMode = false)
         {
-            var usermgmt = new UserManagement(activeDirectoryMode);
-            return usermgmt;
+            return new UserManagement(activeDirectoryMode);
         }
 
         public void Save(string filename)
