@@ -210,8 +210,7 @@ namespace MEC.NotificationServices
 			// Create a physical file to save the message data.
 			string fileName = Path.Combine(Path.GetFullPath
 				(ConfigurationManager.AppSettings["TempPath"]),	Guid.NewGuid().ToString());
-			Stream stream = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.None, 64 * 1024, FileOptions.DeleteOnClose);
-			return stream;
+			return new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.None, 64 * 1024, FileOptions.DeleteOnClose);
 		}
 
 		internal void WriteLine(string sData)
