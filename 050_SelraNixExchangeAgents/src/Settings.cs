@@ -535,8 +535,7 @@ namespace SelraNix.ExchangeAgents
         private static IConfiguration GetConfiguration()
         {
             RemotingActivator remAct = new RemotingActivator();
-            IConfiguration config = (IConfiguration)remAct.GetObject(typeof(IConfiguration));
-            return config;
+            return (IConfiguration)remAct.GetObject(typeof(IConfiguration));
         }
     }
 }
