@@ -407,8 +407,7 @@ namespace E2007Install
                 {
                     // Split(',')[0] keeps only the simple name from the full display name; any
                     // load failure falls through to the null return below.
-                    Assembly Rta = Assembly.LoadFrom(Path.Combine(sExchPath + "\\bin\\", args.Name.Split(',')[0] + ".dll"));
-                    return Rta;
+                    return Assembly.LoadFrom(Path.Combine(sExchPath + "\\bin\\", args.Name.Split(',')[0] + ".dll"));
                 }
                 catch (Exception)
                 {
@@ -428,9 +427,7 @@ namespace E2007Install
 			// Using IoC to get an instance of RemotingHelper
 			RemotingActivator rActivator = new RemotingActivator();
 
-			RemotingHelper _remoteInstance = ( RemotingHelper ) rActivator.GetObject( typeof(RemotingHelper) );
-
-			return _remoteInstance;
+			return ( RemotingHelper ) rActivator.GetObject( typeof(RemotingHelper) );
 		}
 
 		/// <summary>
