@@ -112,12 +112,12 @@ public class IMAPScan : IDisposable
     public unsafe bool ScanNow(string lpszServer, string lpszUser, string lpszPassword, int iPort, [MarshalAs(UnmanagedType.U1)] bool bUseSSL)
     {
         System.IntPtr nativeStringForCppManagedString = Marshal.StringToHGlobalAnsi(lpszServer);
-        System.IntPtr num = Marshal.StringToHGlobalAnsi(lpszUser);
+        System.IntPtr ptrHGlobalAnsiUser = Marshal.StringToHGlobalAnsi(lpszUser);
         System.IntPtr ptrHGlobalAnsiPassword = Marshal.StringToHGlobalAnsi(lpszPassword);
         int flag = bUseSSL ? 1 : 0;
-        bool result = Module1.ow(this.m_imapscan, (sbyte*)nativeStringForCppManagedString.ToPointer(), (sbyte*)num.ToPointer(), (sbyte*)ptrHGlobalAnsiPassword.ToPointer(), iPort, flag);
+        bool result = Module1.ow(this.m_imapscan, (sbyte*)nativeStringForCppManagedString.ToPointer(), (sbyte*)ptrHGlobalAnsiUser.ToPointer(), (sbyte*)ptrHGlobalAnsiPassword.ToPointer(), iPort, flag);
         Marshal.FreeHGlobal(nativeStringForCppManagedString);
-        Marshal.FreeHGlobal(num);
+        Marshal.FreeHGlobal(ptrHGlobalAnsiUser);
         Marshal.FreeHGlobal(ptrHGlobalAnsiPassword);
         return result;
     }
