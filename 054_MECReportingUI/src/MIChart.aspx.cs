@@ -37,11 +37,11 @@ namespace MEC.Reporting.UI
                     Page, StringsProvider1.GetString("/MIChart_aspx.Title"),
                     "~/Img/mi_communication_flow.gif");
                 SuffixContainerCommunication.Text = MasterClass.getLowContainer();
-                RadTab miTab = (RadTab)TabStrip.FindTabByValue("MIChart");
-                RadTab ttTab = (RadTab)TabStrip.FindTabByValue("UserTraffic");
-                RadTab lfTab = (RadTab)TabStrip.FindTabByValue("LargeEmails");
-                RadTab dlTab = (RadTab)TabStrip.FindTabByValue("DataLeakage");
-                RadTab mnTab = (RadTab)TabStrip.FindTabByValue("More");
+                RadTab miTab = TabStrip.FindTabByValue("MIChart");
+                RadTab ttTab = TabStrip.FindTabByValue("UserTraffic");
+                RadTab lfTab = TabStrip.FindTabByValue("LargeEmails");
+                RadTab dlTab = TabStrip.FindTabByValue("DataLeakage");
+                RadTab mnTab = TabStrip.FindTabByValue("More");
                 miTab.Text = StringsProvider1.GetString("/MIChart_aspx.Tab");
                 ttTab.Text = StringsProvider1.GetString("/MIChart_aspx.TabTraffic");
                 lfTab.Text = StringsProvider1.GetString("/MIChart_aspx.TabLargeEmails");
