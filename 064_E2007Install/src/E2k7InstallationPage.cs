@@ -201,7 +201,7 @@ namespace E2007Install
 
             // click the next button
             WizardSheet wizardSheet = (WizardSheet)this.ParentForm;
-            wizardSheet.NextButton.Invoke((System.Delegate)(new MethodInvoker(this.ClickTheNextButton)));
+            wizardSheet.NextButton.Invoke(new MethodInvoker(this.ClickTheNextButton));
         }
 
         // Utility Functions

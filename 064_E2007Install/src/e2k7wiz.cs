@@ -84,7 +84,7 @@ namespace E2007Install
 				globalData.MyManager  = new System.Resources.ResourceManager("E2007Install.resources",globalData.MyAssembly);
 				// Comes from the application config file; a missing setting gives null, and here
 				// the value is only traced.
-				globalData.ProductPath = (System.String)(ConfigurationManager.AppSettings["ProductPath"]);
+				globalData.ProductPath = ConfigurationManager.AppSettings["ProductPath"];
                 System.Diagnostics.Trace.WriteLine("ProductPath: " + globalData.ProductPath, CATEGORY);
 
 				/*********************
