@@ -729,7 +729,7 @@ namespace MEC.Reporting.ReportHelper
                     Guid.TryParse(sqlDataTable[i].UniqueId, out id);
                     newRowMECES_Processed.uniqueguid = id;
                     newRowMECES_Processed.dateTime = sqlDataTable[i].ProcDateTime;
-                    newRowMECES_Processed.size = (decimal)sqlDataTable[i].Size;
+                    newRowMECES_Processed.size = sqlDataTable[i].Size;
                     newRowMECES_Processed.subject = sqlDataTable[i].Subject;
                 }
 
