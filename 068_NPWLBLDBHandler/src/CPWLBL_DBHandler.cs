@@ -244,7 +244,7 @@ namespace NPWLBL_DBHandler
             string regIniPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			Trace.WriteLine("RegisryIniPath = " + regIniPath, CPWLBL_DBHandler.cmCategory);
 
-			String resultingString = new String((char)' ', 1024);
+			String resultingString = new String(' ', 1024);
 			GetPrivateProfileString("registrykey", "usekey", "", resultingString, 1024, regIniPath + Path.DirectorySeparatorChar + "registrykey.ini");
 
 			if (string.IsNullOrEmpty(resultingString))
