@@ -120,8 +120,7 @@ namespace xml2gui
 
 		protected override void Dispose(bool disposing)
 		{
-			bool flag = disposing && this.components != null;
-			if (flag)
+			if (disposing && this.components != null)
 			{
 				this.components.Dispose();
 			}
@@ -641,14 +640,13 @@ namespace xml2gui
 				StreamWriter streamWriter = File.CreateText(this.productRootPath + "//" + this.supportFolder + "//" + this.uimoduleresults);
 				try
 				{
-					((TextWriter)streamWriter).Write(text);
+					streamWriter.Write(text);
 				}
 				finally
 				{
-					bool flag = streamWriter != null;
-					if (flag)
+					if (streamWriter != null)
 					{
-						((IDisposable)streamWriter).Dispose();
+						streamWriter.Dispose();
 					}
 				}
 			}
