@@ -14,7 +14,7 @@ namespace SelraNix.ML.QSS
         private IMcx m_mcx;
         private const string filename = "quarantineAudit";
         private const string ext = ".log";
-        private object _obj = new object();
+        private object _writeLock = new object();
         private readonly RemotingActivator _remotingActivator;
         private readonly IRuleDb _gfidb;
 
@@ -60,13 +60,13 @@ namespace SelraNix.ML.QSS
                 try
                 {
                     IRule rule = this._gfidb.Read("Rule://general/<General>");
-                    bool flag = Convert.ToBoolean(rule.GetValue("ENABLEQUARAUDIT"));
+                    bool auditEnabled = Convert.ToBoolean(rule.GetValue("ENABLEQUARAUDIT"));
                     rule.Close();
-                    if (flag)
+                    if (auditEnabled)
                     {
                         RefreshPath();
                     }
-                    return flag;
+                    return auditEnabled;
                 }
                 catch (Exception exception)
                 {
@@ -81,7 +81,7 @@ namespace SelraNix.ML.QSS
             bool lockTaken = false;
             try
             {
-                Monitor.Enter(this._obj, ref lockTaken);
+                Monitor.Enter(this._writeLock, ref lockTaken);
                 try
                 {
                     string dir = Path.GetDirectoryName(path);
@@ -111,7 +111,7 @@ namespace SelraNix.ML.QSS
             {
                 if (lockTaken)
                 {
-                    Monitor.Exit(this._obj);
+                    Monitor.Exit(this._writeLock);
                 }
             }
             return true;
