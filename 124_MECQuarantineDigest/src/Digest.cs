@@ -466,9 +466,9 @@ namespace MEC.QuarantineDigest
 					dictTemp = new Dictionary<string,string>();
 					
 					string temp;
-					foreach(string str1 in arrUserList)
+					foreach(string userAddress in arrUserList)
 					{
-						temp = str1.ToLower().Trim();
+						temp = userAddress.ToLower().Trim();
 						
 						// It could be that the user has aliases, so we need to get those too.
 						string id = m_quar.GetUserId(temp);
@@ -500,9 +500,9 @@ namespace MEC.QuarantineDigest
 						}
 						else
 						{
-							foreach(string str2 in aliasList)
+							foreach(string alias in aliasList)
 							{
-								string trimAlias = str2.Trim();
+								string trimAlias = alias.Trim();
 								string aliasId = m_quar.GetUserId(trimAlias);
 								if (!string.IsNullOrEmpty(aliasId))
 								{
@@ -567,9 +567,9 @@ namespace MEC.QuarantineDigest
 					//send list.
 					List<string> excludeUserList = new List<string>();
 					
-					foreach(string str1 in arrUserList)
+					foreach(string userAddress in arrUserList)
 					{
-						lLeftTrimAndLower = str1.ToLower().Trim();
+						lLeftTrimAndLower = userAddress.ToLower().Trim();
 						foreach(KeyValuePair<string, string> itemPair in dictTemp)
 						{
 							lRightTrimAndLower = itemPair.Value.ToLower().Trim();
@@ -585,9 +585,9 @@ namespace MEC.QuarantineDigest
 						{
 							OutputArrayToDebugLogs("List of aliases (for " + lLeftTrimAndLower + ") to exclude", saUserAliases);
 							
-							foreach(string str2 in saUserAliases)
+							foreach(string alias in saUserAliases)
 							{
-								string sAliasTrim = str2.ToLower().Trim();
+								string sAliasTrim = alias.ToLower().Trim();
 								
 								foreach(KeyValuePair<string, string> itemPair in dictTemp)
 								{
@@ -601,9 +601,9 @@ namespace MEC.QuarantineDigest
 						}
 					}
 
-					foreach(string str1 in excludeUserList)
+					foreach(string excludedUserId in excludeUserList)
 					{
-						dictTemp.Remove(str1);
+						dictTemp.Remove(excludedUserId);
 					}
 				} // Get all users - ends here
 			} // iUsersInList == 0 ends here
