@@ -80,17 +80,17 @@ namespace MailEssentials.Configuration.Sections
                 stream.Position = 0;
                 StringBuilder sb = new StringBuilder(50);
                 // compensate for encoding
-                byte[] str = new byte[2];
+                byte[] charBytes = new byte[2];
                 while (stream.Position < stream.Length)
                 {
                     // Read one character
                     byte currentValue;
                     if ((currentValue = (byte)stream.ReadByte()) > -1)
-                        str[0] = currentValue;
+                        charBytes[0] = currentValue;
                     if ((currentValue = (byte)stream.ReadByte()) > -1)
-                        str[1] = currentValue;
+                        charBytes[1] = currentValue;
 
-                    if (str[0] == 0 && str[1] == 0)
+                    if (charBytes[0] == 0 && charBytes[1] == 0)
                     {
                         // Delimiter
                         result.Add(sb.ToString());
@@ -98,7 +98,7 @@ namespace MailEssentials.Configuration.Sections
                         continue;
                     }
 
-                    sb.Append(Encoding.Unicode.GetChars(str, 0, 2));
+                    sb.Append(Encoding.Unicode.GetChars(charBytes, 0, 2));
                 }
             }
 
