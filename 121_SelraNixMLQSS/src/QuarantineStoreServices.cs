@@ -327,7 +327,7 @@ namespace SelraNix.ML.QSS
 			m_mcx.logDebugInfo("QuarantineStoreServices::getQuarTicketManager...");
 			if (m_ticketManager == null)
 				m_ticketManager = GetTicketManagerInstance();
-			return ((ITicketManager)m_ticketManager);
+			return m_ticketManager;
 		}
 
 		public IQuarAudit getQuarAudit()
