@@ -9,9 +9,8 @@ namespace MailEssentials.Configuration
         public static IConfiguration Open(OleDbConnection antispamConfigurationDb,
             OleDbConnection malwareConfigurationDb, OleDbConnection reportingConfigurationDb)
         {
-            MailEssentialsConfiguration configuration = new MailEssentialsConfiguration(
+            return new MailEssentialsConfiguration(
                 antispamConfigurationDb, malwareConfigurationDb, reportingConfigurationDb);
-            return configuration;
         }
 
         public static IConfiguration Open(string mailEssentialsInstallDirectory)

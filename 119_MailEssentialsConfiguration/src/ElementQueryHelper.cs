@@ -14,8 +14,7 @@ namespace MailEssentials.Configuration
         public static TElement Initialize<TElement>(IConfiguration configuration)
             where TElement : ConfigurationElement, new()
         {
-            TElement element = new TElement() { Configuration = configuration };
-            return element;
+            return new TElement() { Configuration = configuration };
         }
 
         public static void Insert<TElement>(IConfiguration configuration, TElement element)

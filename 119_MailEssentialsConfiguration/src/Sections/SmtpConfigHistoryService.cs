@@ -318,8 +318,7 @@ namespace MailEssentials.Configuration.Sections
                     if (result == null || result == DBNull.Value)
                         return 0;
                     
-                    int count = Convert.ToInt32(result);
-                    return count;
+                    return Convert.ToInt32(result);
                 }
             }
             catch (OleDbException ex)

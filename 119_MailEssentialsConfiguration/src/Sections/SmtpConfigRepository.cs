@@ -334,8 +334,7 @@ namespace MailEssentials.Configuration.Sections
                     }
                     
                     int count = Convert.ToInt32(result);
-                    bool exists = count > 0;
-                    return exists;
+                    return count > 0;
                 }
             }
             catch (OleDbException ex)
@@ -366,8 +365,7 @@ namespace MailEssentials.Configuration.Sections
                     {
                         return 0;
                     }
-                    int count = Convert.ToInt32(result);
-                    return count;
+                    return Convert.ToInt32(result);
                 }
             }
             catch (OleDbException ex)
