@@ -727,8 +727,7 @@ namespace SelraNix.ML.QSS
         public string getFullFilename(string itemid)
         {
             m_mcx.logDebugInfo("QuarManageItemImpl::getFilename.");
-            string strFullFilename = m_itemsDal.getFullFilename(itemid);
-            return strFullFilename;
+            return m_itemsDal.getFullFilename(itemid);
         }
     }
 }
