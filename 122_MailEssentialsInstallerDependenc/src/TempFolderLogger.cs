@@ -16,8 +16,7 @@ namespace MailEssentials.Installer.Dependencies
         public TextWriter GetWriter()
         {
             FileStream fs = File.Open(_logfile, FileMode.Append, FileAccess.Write, FileShare.Read);
-            var tw = new StreamWriter(fs) {AutoFlush = true};
-            return tw;
+            return new StreamWriter(fs) {AutoFlush = true};
         }
 
 
