@@ -1816,8 +1816,7 @@ namespace LANDETRO.MailEssentials.RestApi
         /// <returns>List of event logs</returns>
         private List<EventLogConfig> GetAllEventLogs()
         {
-            var eventLogs = _remoteHelper.GetAllEventLogs();
-            return eventLogs;
+            return _remoteHelper.GetAllEventLogs();
         }
 
         /// <summary>
