@@ -1054,8 +1054,7 @@ namespace MailEssentialsClientService
             public static string GetBuildVersion()
             {
                 string[] info = GetRemotingHelperInstance().GetVersionInformation();
-                string buildVersion = info[1];
-                return buildVersion;
+                return info[1];
             }
 
             /// <summary>
