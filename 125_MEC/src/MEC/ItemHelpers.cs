@@ -93,9 +93,8 @@ namespace MEC
                 {
                     Trace.WriteLine($"value: [{enumerator.Value}][count: {vector.Length}]", logCategory);
                 }
-                else if (enumerator.Value is string[,] array)
+                else if (enumerator.Value is string[,] multidim)
                 {
-                    var multidim = array;
                     Trace.WriteLine($"value: [{enumerator.Value}][count: {multidim.Length}, {multidim.GetLowerBound(0)}, {multidim.GetUpperBound(0)}, {multidim.GetLowerBound(1)}, {multidim.GetUpperBound(1)}]", logCategory);
                 }
                 else
