@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Data.OleDb;
 using System.IO;
 using System.Linq;
@@ -43,7 +42,7 @@ namespace MEC.Configuration
 		/// <summary>The product's configuration (anti-spam and malware settings databases of the suite folder).</summary>
 		private static IConfiguration OpenConfiguration()
 		{
-			return ConfigurationFactory.Open(ConfigurationManager.AppSettings["SuitePath"] ?? ProductPath);
+			return ConfigurationFactory.Open(SuitePath);
 		}
 
 		/// <summary>The anti-spam Data folder of the suite, holding ControlLists.sdf and PWLBL.sdf.</summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Configuration;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.IO;
@@ -115,10 +114,9 @@ namespace MEC.Configuration
 		/// <summary>The anti-spam configuration database (Antispam\config.mdb of the suite folder), as MailEssentials.Configuration opens it.</summary>
 		private static string AntispamDbConnectionString()
 		{
-			string suitePath = ConfigurationManager.AppSettings["SuitePath"] ?? ProductPath;
 			OleDbConnectionStringBuilder builder = new OleDbConnectionStringBuilder();
 			builder.Provider = Environment.Is64BitProcess ? "Microsoft.ACE.OLEDB.12.0" : "microsoft.jet.oledb.4.0";
-			builder.DataSource = Path.Combine(suitePath, "Antispam", "config.mdb");
+			builder.DataSource = Path.Combine(SuitePath, "Antispam", "config.mdb");
 			return builder.ToString();
 		}
 	}
