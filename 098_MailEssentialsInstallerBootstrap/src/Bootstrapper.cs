@@ -40,8 +40,8 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall
                 using (var autoResetEvent = new AutoResetEvent(false))
                 {
                     var envDiscovery = new MainInstall.Utils.EnvironmentDiscoveryWorker(null, Container, Log);
-                    envDiscovery.Start();
                     envDiscovery.EnvironmentDiscoveryComplete += (sender, args) => autoResetEvent.Set();
+                    envDiscovery.Start();
                     autoResetEvent.WaitOne();
                 }
             }

@@ -82,13 +82,13 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
                 {
                     using (var autoEvent = new AutoResetEvent(false))
                     {
-                        _discoveryWorker.Start();
                         _discoveryWorker.EnvironmentDiscoveryComplete += (sender, args) =>
                         {
                             Installer.SetIntegerVariable("ENVIRONMENT_DISCOVERY", 1L);
                             var navigator = Container.Resolve<IWizardNavigator>();
                             autoEvent.Set();
                         };
+                        _discoveryWorker.Start();
                         autoEvent.WaitOne();
                     }
 
