@@ -47,7 +47,6 @@ namespace MailEssentials.Installer.Bootstrapper.MainInstall.ViewModels
                 _worker.RunWorkerAsync();
                 if(!IsSilent)
                     WizardController.NotifyPaneChange();
-                throw new System.Exception();
             }
             else
             {
