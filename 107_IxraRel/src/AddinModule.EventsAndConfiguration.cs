@@ -446,20 +446,23 @@ namespace IxraRel
         
         private Manager GetManager()
         {
-            if (this.manager == null)
+            lock (this.managerLock)
             {
-                int lcid = OutlookApp.LanguageSettings.get_LanguageID(Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDUI);
-                Log.Write(string.Format("Detected MS Outlook UI Language lcid: {0}", lcid));
+                if (this.manager == null)
+                {
+                    int lcid = OutlookApp.LanguageSettings.get_LanguageID(Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDUI);
+                    Log.Write(string.Format("Detected MS Outlook UI Language lcid: {0}", lcid));
 
-                var extAPI = this.OutlookApp.Session.MAPIOBJECT;
-                this.manager = new Manager(lcid, extAPI);
+                    var extAPI = this.OutlookApp.Session.MAPIOBJECT;
+                    this.manager = new Manager(lcid, extAPI);
                 
-                this.manager.PushClient(this.clientProps);
+                    this.manager.PushClient(this.clientProps);
 
-                IxraRel.Properties.Settings.Default.OutlookLanguage = lcid;
-                IxraRel.Properties.Settings.Default.Save();
+                    IxraRel.Properties.Settings.Default.OutlookLanguage = lcid;
+                    IxraRel.Properties.Settings.Default.Save();
 
-                this.manager.TaskCompleted += new Manager.TaskCompletionHandler(this.Notify);
+                    this.manager.TaskCompleted += new Manager.TaskCompletionHandler(this.Notify);
+                }
             }
 
             Thread.CurrentThread.CurrentUICulture = this.globalCulture;

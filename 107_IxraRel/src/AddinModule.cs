@@ -171,6 +171,7 @@ namespace IxraRel {
         private SynchronizationContext synchronizationContext;
 
         private Manager manager;
+        private readonly object managerLock = new object();
 
         private volatile Boolean calledHome;
 
