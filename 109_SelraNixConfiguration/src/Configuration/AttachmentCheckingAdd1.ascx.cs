@@ -86,10 +86,10 @@ namespace Configuration
 			arInfo.blockexcept = RB_BlockExcept.Checked;
 			arInfo.blockthis = RB_BlockList.Checked;
 			arInfo.blockfilesgreater = CHK_FileSize.Checked;
-			// The box holds kilobytes, matching InitPage's division, so 2048 becomes 2097152.
-			// int.Parse throws on empty or non-numeric text, and the product only fits in int for
-			// values up to 2097151.
-			arInfo.filesize = int.Parse( TXB_FileSize.Text ) * 1024;
+			// The box holds kilobytes, matching InitPage's division, so 2048 becomes 2097152. It is read
+			// only with the size limit on (else 0): then int.Parse throws on empty or non-numeric text,
+			// and a value above 2097151, whose product does not fit in int, throws instead of turning negative.
+			arInfo.filesize = CHK_FileSize.Checked ? checked( int.Parse( TXB_FileSize.Text ) * 1024 ) : 0;
 			
 			return arInfo;
 		}
