@@ -204,7 +204,8 @@ namespace MEC.ReportingActivity
                     X509FindType.FindBySubjectName,
                     "LANDETROMailEssentials");
 
-                _channelFactory.Credentials.ServiceCertificate.Authentication.CertificateValidationMode = X509CertificateValidationMode.None;
+                _channelFactory.Credentials.ServiceCertificate.Authentication.CertificateValidationMode = X509CertificateValidationMode.PeerOrChainTrust;
+                _channelFactory.Credentials.ServiceCertificate.Authentication.TrustedStoreLocation = StoreLocation.LocalMachine;
 
                 _channelFactory.Open();
             }
