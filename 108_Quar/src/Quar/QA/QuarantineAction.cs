@@ -365,7 +365,8 @@ namespace Quar.QA
                 factory = new System.ServiceModel.ChannelFactory<IQuarantine>(binding);
                 factory.Endpoint.Address = epa;
                 factory.Credentials.ClientCertificate.SetCertificate(StoreLocation.LocalMachine, StoreName.My, X509FindType.FindBySubjectName, "LANDETROMailEssentials");
-                factory.Credentials.ServiceCertificate.Authentication.CertificateValidationMode = X509CertificateValidationMode.None;
+                factory.Credentials.ServiceCertificate.Authentication.CertificateValidationMode = X509CertificateValidationMode.PeerOrChainTrust;
+                factory.Credentials.ServiceCertificate.Authentication.TrustedStoreLocation = StoreLocation.LocalMachine;
                 factory.Open();
             }
         }
