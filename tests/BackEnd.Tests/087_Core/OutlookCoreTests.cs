@@ -1,4 +1,12 @@
+using System;
 using System.IO;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading.Tasks;
 using MEC.Configuration.Base;
 using MEC.Outlook.Core;
 using Xunit;
@@ -28,6 +36,55 @@ namespace BackEnd.Tests.OutlookCore
 			finally
 			{
 				Directory.Delete(root, true);
+			}
+		}
+
+		// The client's "ignore SSL errors" setting is for its own calls to the server: another HTTPS
+		// request of the process to a server with a self-signed certificate is still refused.
+		[Fact]
+		public void IgnoreSslErrorsLeavesOtherHttpsRequestsChecked()
+		{
+			X509Certificate2 certificate;
+			using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(2048))
+			{
+				Mono.Security.X509.X509CertificateBuilder builder = new Mono.Security.X509.X509CertificateBuilder(3);
+				builder.SerialNumber = new byte[] { 8, 7, 1, 2 };
+				builder.IssuerName = builder.SubjectName = "CN=127.0.0.1";
+				builder.NotBefore = DateTime.UtcNow.AddDays(-1);
+				builder.NotAfter = DateTime.UtcNow.AddDays(1);
+				builder.SubjectPublicKey = rsa;
+				builder.Hash = "SHA256";
+				Mono.Security.X509.PKCS12 pfx = new Mono.Security.X509.PKCS12();
+				pfx.Password = "test";
+				pfx.AddCertificate(new Mono.Security.X509.X509Certificate(builder.Sign(rsa)));
+				pfx.AddPkcs8ShroudedKeyBag(rsa);
+				certificate = new X509Certificate2(pfx.GetBytes(), "test");
+			}
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			Task.Run(() =>
+			{
+				using (TcpClient connection = listener.AcceptTcpClient())
+				using (SslStream ssl = new SslStream(connection.GetStream()))
+				{
+					ssl.AuthenticateAsServer(certificate);
+					ssl.Read(new byte[4096], 0, 4096);
+					byte[] response = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+					ssl.Write(response, 0, response.Length);
+				}
+			});
+			try
+			{
+				new WCFClient(true);
+				WebRequest request = WebRequest.Create("https://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
+				request.Timeout = 20000;
+				WebException refused = Assert.Throws<WebException>(() => request.GetResponse().Close());
+				Assert.Equal(WebExceptionStatus.TrustFailure, refused.Status);
+			}
+			finally
+			{
+				listener.Stop();
+				ServicePointManager.ServerCertificateValidationCallback = null;
 			}
 		}
 	}

@@ -22,6 +22,7 @@ namespace MEC.Outlook.Core
         const SslProtocols TLS1_2Code = SslProtocols.Tls12;
         const SecurityProtocolType TLS1_1Protocol = SecurityProtocolType.Tls11;
         const SecurityProtocolType TLS1_2Protocol = SecurityProtocolType.Tls12;
+        readonly bool ignoreSSLErrors;
 
         public WCFClient(bool ignoreSSLErrors)
         {
@@ -29,8 +30,7 @@ namespace MEC.Outlook.Core
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | TLS1_2Protocol | TLS1_1Protocol;
 
             Log.Write(String.Format("WCF Client Ignore SSL Errors being set to: {0}", ignoreSSLErrors));
-            if(ignoreSSLErrors)
-                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(delegate { return true; });
+            this.ignoreSSLErrors = ignoreSSLErrors;
         }
 
         #region "Version Check"
@@ -54,6 +54,8 @@ namespace MEC.Outlook.Core
                 {
                     webServiceFactory.Endpoint.Binding = new BasicHttpBinding() { Security = new BasicHttpSecurity() { Mode = BasicHttpSecurityMode.Transport, Transport = new HttpTransportSecurity() { ClientCredentialType = HttpClientCredentialType.None } } }; ;
                     serviceEndPointAddress = new EndpointAddress(secureServiceUri);
+                    if (ignoreSSLErrors)
+                        webServiceFactory.Credentials.ServiceCertificate.SslCertificateAuthentication = new X509ServiceCertificateAuthentication() { CertificateValidationMode = X509CertificateValidationMode.None };
                 }
                 else
                 {
@@ -165,6 +167,8 @@ namespace MEC.Outlook.Core
                 {
                     binding.Security.Mode = BasicHttpSecurityMode.Transport;
                     clientServiceChannelFactory.Endpoint.Address = new EndpointAddress(secureUri);
+                    if (ignoreSSLErrors)
+                        clientServiceChannelFactory.Credentials.ServiceCertificate.SslCertificateAuthentication = new X509ServiceCertificateAuthentication() { CertificateValidationMode = X509CertificateValidationMode.None };
                 }
                 else
                 {
@@ -251,6 +255,8 @@ namespace MEC.Outlook.Core
                     customBinding = myHttpsCustomBinding;
                     serviceEndpointAddress = new EndpointAddress(secureServiceUri, serviceIdentity);
                     secureMexAddress = string.Format("{0}{1}", secureUri, AddInGeneric.WSL_QRY);
+                    if (ignoreSSLErrors)
+                        clientServiceChannelFactory.Credentials.ServiceCertificate.SslCertificateAuthentication = new X509ServiceCertificateAuthentication() { CertificateValidationMode = X509CertificateValidationMode.None };
                 }
                 else
                 {
@@ -281,6 +287,8 @@ namespace MEC.Outlook.Core
 
                 //Grab certificate thumbprint.
                 WebRequest webRequest = WebRequest.Create(secureMexAddress);
+                if (ignoreSSLErrors)
+                    ((HttpWebRequest)webRequest).ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(delegate { return true; });
                 WebResponse webResponse = webRequest.GetResponse();
                 Stream receiveStream = webResponse.GetResponseStream();
 
