@@ -61,7 +61,9 @@ namespace LANDETRO.Directory.Security
             int index = message.Headers.FindHeader("WindowsIdentity", "http://www.vendor.example");
             if (index >= 0)
             {
-                string wndIdentity = message.Headers.GetHeader<string>(index);
+                // The account that the binding's Windows transport security authenticated, not the name that the header claims
+                WindowsIdentity callerIdentity = new ServiceSecurityContext(authPolicy).WindowsIdentity;
+                string wndIdentity = callerIdentity != null ? callerIdentity.Name : string.Empty;
                 Debug("Authenticate: Windows Authentication: [{0}] >>", wndIdentity);
 
                 string[] winAuth = wndIdentity.Split('\\');
