@@ -1227,12 +1227,18 @@ namespace MailEssentialsClientService
             /// Installs the Remoting Helper server certificate.
             /// </summary>
             /// <param name="certificateStream"></param>
-            public static void InstallClientCertificate(Stream certificateStream)
+            /// <param name="loggedInUser"></param>
+            public static void InstallClientCertificate(Stream certificateStream, string loggedInUser)
             {
                 Log.Info("InstallClientCertificate() >>");
 
                 try
                 {
+                    if (!IsCurrentUserAdmin(loggedInUser))
+                    {
+                        throw new Exception("User is not an admin!");
+                    }
+
                     MEC.Configuration.Base.IRemotingHelper remoteHelper = _activator.GetObject<MEC.Configuration.Base.IRemotingHelper>();
                     MemoryStream memStream = new MemoryStream();
                     byte[] largeByteArray = new byte[10000];

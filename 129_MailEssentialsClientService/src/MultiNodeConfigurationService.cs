@@ -35,7 +35,9 @@ namespace MailEssentialsClientService
 
         public void InstallClientCertificate(Stream certificateStream)
         {
-            MasterClass.MultiNodeService.InstallClientCertificate(certificateStream);
+            var userName = ServiceSecurityContext.Current.PrimaryIdentity.Name;
+
+            MasterClass.MultiNodeService.InstallClientCertificate(certificateStream, userName);
             return;
         }
 
@@ -178,7 +180,9 @@ namespace MailEssentialsClientService
 
         public void InstallClientCertificate(Stream certificateStream)
         {
-            MasterClass.MultiNodeService.InstallClientCertificate(certificateStream);
+            var userName = ServiceSecurityContext.Current.PrimaryIdentity.Name;
+
+            MasterClass.MultiNodeService.InstallClientCertificate(certificateStream, userName);
             return;
         }
 
