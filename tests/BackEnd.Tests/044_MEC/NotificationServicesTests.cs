@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
+using System.Threading;
 using LANDETRO.Common.Win.Localization;
 using MEC.NotificationServices;
 using MEC.NotificationServicesHelper;
@@ -173,6 +174,19 @@ namespace BackEnd.Tests.Notifications
 		}
 
 		[Fact]
+		public void LoggedSubmitLetsANewNotificationInWhileTheNewEventSourceSettles()
+		{
+			File.WriteAllText(dir + "EventLogConfig.xml",
+				"<ArrayOfEventLogConfig>" +
+				"<EventLogConfig><EventID>7</EventID><TemplateID>lowdiskspace</TemplateID><EntryType>Warning</EntryType>" +
+				"<IsLoggingEnabled>true</IsLoggingEnabled><IsNotificationEnabled>true</IsNotificationEnabled></EventLogConfig>" +
+				"</ArrayOfEventLogConfig>");
+
+			Assert.True(runner.CreateWhileSubmitLogs("LowDiskSpace", dir + "pickup", 30));
+			Assert.Single(Pickup());
+		}
+
+		[Fact]
 		public void EachTemplateTheBuiltCodeNamesShipsInBin()
 		{
 			string[] ids = { "notifymanager", "notifyuser", "QuarDigest", "quaractionform", "failedmails", "ReportingNotWorking", "scheduledreport", "patchsvcnewpatch",
@@ -265,6 +279,37 @@ namespace BackEnd.Tests.Notifications
 				{
 					return ex.Message;
 				}
+			}
+
+			/// <summary>
+			/// Submits on a thread of its own; once its mail is in the pickup folder, that is while Submit holds the
+			/// subsystem's lock, answers whether another notification is created within the given seconds.
+			/// </summary>
+			public bool CreateWhileSubmitLogs(string template, string pickup, int seconds)
+			{
+				MEC.NotificationServices.NotificationServices service = new MEC.NotificationServices.NotificationServices();
+				if (!service.Init(Path.GetDirectoryName(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)))
+					throw new InvalidOperationException("Init failed");
+				NotificationSubsystem notifications = service.GetNotifications();
+				string templateUrl = LocalizationProvider.GetLocalizedTemplateName("MEComplete") + template;
+				int id = notifications.CreateNotification(templateUrl);
+				notifications.ResolveTemplates(id, new Hashtable());
+				MessageEnvelope env = new MessageEnvelope();
+				env.Sender = "admin@example.com";
+				env.AddRecipient("admin@example.com");
+				Thread submit = new Thread(() => notifications.Submit(id, env));
+				submit.Start();
+
+				for (DateTime until = DateTime.UtcNow.AddSeconds(seconds); (!Directory.Exists(pickup) || Directory.GetFiles(pickup).Length == 0) && DateTime.UtcNow < until; )
+					Thread.Sleep(100);
+				Thread create = new Thread(() => notifications.CreateNotification(templateUrl));
+				create.Start();
+				bool created = create.Join(TimeSpan.FromSeconds(seconds));
+				// Ends the ten-minute wait for the event source, so that no thread outlives the test.
+				submit.Interrupt();
+				submit.Join();
+				create.Join();
+				return created;
 			}
 
 			public string CreateInProcess(string template)

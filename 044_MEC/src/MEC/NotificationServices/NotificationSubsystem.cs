@@ -247,7 +247,16 @@ namespace MEC.NotificationServices
                         {
                             System.Diagnostics.EventLog.CreateEventSource(source, log);
                             System.Diagnostics.Trace.WriteLine("Created event source.", _cat);
-                            System.Threading.Thread.Sleep(new TimeSpan(0, 0, 10, 0));
+                            // Submit holds the reader lock: let writers in while the new source settles.
+                            LockCookie cookie = _lock.ReleaseLock();
+                            try
+                            {
+                                System.Threading.Thread.Sleep(new TimeSpan(0, 0, 10, 0));
+                            }
+                            finally
+                            {
+                                _lock.RestoreLock(ref cookie);
+                            }
                         }
 
                         templateConfig.Log = string.Format("{0}\r\n\r\n{1}", subject, text);
