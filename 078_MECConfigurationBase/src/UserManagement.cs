@@ -240,9 +240,11 @@ namespace MEC.Configuration.Base
         {
             try
             {
-                // An unknown SID gives index -1, so the list indexer on the next line throws and
-                // the catch returns BasicUser alone.
+                // An unknown SID holds no stored role: like the array overload, it gets BasicUser
+                // alone for Active Directory and no role otherwise.
                 int index = ContainsKey(sid);
+                if (index < 0)
+                    return UsingActiveDirectory == true ? new string[] { "BasicUser" } : new string[0];
                 string[] roleN = UserList[index].RoleName.ToArray();
 
                 if (UsingActiveDirectory == true)

@@ -29,11 +29,12 @@ namespace BackEnd.Tests.MECConfigurationBase
         }
 
         [Fact]
-        public void GetRoles_UnknownSidOrNullListGivesBasicUserOnly()
+        public void GetRoles_UnknownSidGivesNoRoleWithoutActiveDirectory_NullListGivesBasicUserOnly()
         {
             var um = new UserManagement(false);
             um.AddRole("S-1", "FullConfigAdmin");
-            Assert.Equal(new[] { "BasicUser" }, um.GetRoles("S-2"));
+            Assert.Empty(um.GetRoles("S-2"));
+            Assert.Equal(new[] { "BasicUser" }, new UserManagement(true).GetRoles("S-2"));
             Assert.Equal(new[] { "BasicUser" }, um.GetRoles((string[])null));
         }
 
