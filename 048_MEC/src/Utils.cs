@@ -220,7 +220,7 @@ namespace MEC
                         string processName = process.ProcessName.ToLowerInvariant();
 
                         // Check for various SMTP Relay identifiers
-                        if (processName.Contains("smtp") && (
+                        if (processName.Contains(pattern.ToLowerInvariant()) && (
                             processName.Contains("relay") ||
                             processName == "smtprelay" ||
                             processName == "smtp-relay"))

@@ -136,5 +136,28 @@ namespace BackEnd.Tests.SMTPRelayManager
 				KillRelays();
 			}
 		}
+
+		[Fact]
+		public void KillProcessesByPattern_EndsOnlyRelaysWhoseNameHasThePattern()
+		{
+			// A native program under the relay's name: the stand-in runs as "mono", which no name check sees.
+			string relay = Path.Combine(dir, "smtprelay", "smtprelay");
+			File.Copy("/bin/sleep", relay);
+			using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(relay, "60") { UseShellExecute = false }))
+			{
+				try
+				{
+					Assert.Equal(0, MEC.Utils.KillProcessesByPattern("pop3"));
+					Assert.False(process.WaitForExit(500));
+					Assert.Equal(1, MEC.Utils.KillProcessesByPattern("smtp"));
+					Assert.True(process.WaitForExit(5000));
+				}
+				finally
+				{
+					if (!process.HasExited)
+						process.Kill();
+				}
+			}
+		}
 	}
 }
