@@ -33,6 +33,13 @@ namespace MEC.Outlook.Core
             this.ignoreSSLErrors = ignoreSSLErrors;
         }
 
+        // When SSL errors are to be ignored, the factory's channels accept any server certificate; other connections keep their checks.
+        void IgnoreSSLErrorsOn(ChannelFactory factory)
+        {
+            if (ignoreSSLErrors)
+                factory.Credentials.ServiceCertificate.SslCertificateAuthentication = new X509ServiceCertificateAuthentication() { CertificateValidationMode = X509CertificateValidationMode.None };
+        }
+
         #region "Version Check"
         public WebServiceVersionCheck VersionCheck(string clientUrl)
         {
@@ -54,8 +61,7 @@ namespace MEC.Outlook.Core
                 {
                     webServiceFactory.Endpoint.Binding = new BasicHttpBinding() { Security = new BasicHttpSecurity() { Mode = BasicHttpSecurityMode.Transport, Transport = new HttpTransportSecurity() { ClientCredentialType = HttpClientCredentialType.None } } }; ;
                     serviceEndPointAddress = new EndpointAddress(secureServiceUri);
-                    if (ignoreSSLErrors)
-                        webServiceFactory.Credentials.ServiceCertificate.SslCertificateAuthentication = new X509ServiceCertificateAuthentication() { CertificateValidationMode = X509CertificateValidationMode.None };
+                    IgnoreSSLErrorsOn(webServiceFactory);
                 }
                 else
                 {
@@ -167,8 +173,7 @@ namespace MEC.Outlook.Core
                 {
                     binding.Security.Mode = BasicHttpSecurityMode.Transport;
                     clientServiceChannelFactory.Endpoint.Address = new EndpointAddress(secureUri);
-                    if (ignoreSSLErrors)
-                        clientServiceChannelFactory.Credentials.ServiceCertificate.SslCertificateAuthentication = new X509ServiceCertificateAuthentication() { CertificateValidationMode = X509CertificateValidationMode.None };
+                    IgnoreSSLErrorsOn(clientServiceChannelFactory);
                 }
                 else
                 {
@@ -255,8 +260,7 @@ namespace MEC.Outlook.Core
                     customBinding = myHttpsCustomBinding;
                     serviceEndpointAddress = new EndpointAddress(secureServiceUri, serviceIdentity);
                     secureMexAddress = string.Format("{0}{1}", secureUri, AddInGeneric.WSL_QRY);
-                    if (ignoreSSLErrors)
-                        clientServiceChannelFactory.Credentials.ServiceCertificate.SslCertificateAuthentication = new X509ServiceCertificateAuthentication() { CertificateValidationMode = X509CertificateValidationMode.None };
+                    IgnoreSSLErrorsOn(clientServiceChannelFactory);
                 }
                 else
                 {
