@@ -45,7 +45,19 @@ namespace BackEnd.Tests.OutlookCore
 		public void IgnoreSslErrorsLeavesOtherHttpsRequestsChecked()
 		{
 			X509Certificate2 certificate;
-			using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(2048))
+			// Mono's TLS cannot load a key whose private parameters, as exported here, start with a zero byte: the
+			// server's handshake then fails before it shows its certificate. Such keys are drawn again.
+			RSACryptoServiceProvider key = null;
+			RSAParameters parameters;
+			do
+			{
+				if (key != null)
+					key.Dispose();
+				key = new RSACryptoServiceProvider(2048);
+				parameters = key.ExportParameters(true);
+			}
+			while (parameters.D[0] == 0 || parameters.DP[0] == 0 || parameters.DQ[0] == 0 || parameters.InverseQ[0] == 0);
+			using (RSACryptoServiceProvider rsa = key)
 			{
 				Mono.Security.X509.X509CertificateBuilder builder = new Mono.Security.X509.X509CertificateBuilder(3);
 				builder.SerialNumber = new byte[] { 8, 7, 1, 2 };
