@@ -14,6 +14,7 @@ namespace SelraNix.ML.QSS
 		SelraNix.ML.QSS.DAL.IRawDataDAL m_RawDataDal;
 		private QssContextManager m_QssContextManager;
 		private QssScanPlugInInfoManager m_QssScanPlugInInfoManager;
+		private QssEventManager m_QssEventManager;
 		private QssDiscardQueueManager m_QssDiscardQueueManager;
 		private QssDirectoryServices m_QssDirectoryServices;
 		private MEC.TicketManager.Base.ITicketManager m_quarTicketManager;
@@ -34,12 +35,13 @@ namespace SelraNix.ML.QSS
 		#endregion
 
 		#region ctor
-		public QssCoreCtx(QssContextManager qssContextManager, QssScanPlugInInfoManager qssScanPlugInInfoManager,
+		public QssCoreCtx(QssContextManager qssContextManager, QssScanPlugInInfoManager qssScanPlugInInfoManager, QssEventManager qssEventManager,
 			SelraNix.ML.QSS.DAL.IItemsDal itemsDal, SelraNix.ML.QSS.DAL.IRawDataDAL rawDataDal, QssDiscardQueueManager qssDiscardQueueManager,
 			QssDirectoryServices qssDirectoryServices)
 		{
 			m_QssContextManager = qssContextManager;
 			m_QssScanPlugInInfoManager = qssScanPlugInInfoManager;
+			m_QssEventManager = qssEventManager;
 			m_ItemsDal = itemsDal;
 			m_RawDataDal = rawDataDal;
 			m_QssDiscardQueueManager = qssDiscardQueueManager;
@@ -69,7 +71,7 @@ namespace SelraNix.ML.QSS
 		{
 			get
 			{
-				return this.QssEventManager;
+				return m_QssEventManager;
 			}
 		}
 

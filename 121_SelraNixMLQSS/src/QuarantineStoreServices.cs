@@ -237,7 +237,7 @@ namespace SelraNix.ML.QSS
 
 			m_mcx.logDebugInfo("QuarantineStoreServices::Init::ConnStrDirSvc::"+(connStrDirSvc.Length > 0 ? "<set>" : "<empty>"));
 			m_dirsvc = new QssDirectoryServices(m_mcx,connStrDirSvc);
-			QssCoreCtx qpProcessCtx = new QssCoreCtx(m_contextmanager,m_scanplugininfomanager,m_itemsDal,m_rawDataDal,m_dqmanager,m_dirsvc);
+			QssCoreCtx qpProcessCtx = new QssCoreCtx(m_contextmanager,m_scanplugininfomanager,m_eventManager,m_itemsDal,m_rawDataDal,m_dqmanager,m_dirsvc);
 			m_quarInput = new QuarInputImpl(m_mcx,m_scanplugininfomanager,m_eventManager,m_itemsDal,m_rawDataDal,m_dqmanager,m_dirsvc, m_srcIdPluginsManager, qpProcessCtx);
 	        m_manageItem = new QuarManageItemImpl(m_mcx, m_contextmanager,m_scanplugininfomanager,m_eventManager,m_itemsDal,m_rawDataDal,m_dqmanager,m_dirsvc, qpProcessCtx, m_srcIdPluginsManager);
 			m_filterManager = new QuarFilterManagerImpl(m_mcx,m_scanplugininfomanager,m_itemsDal,m_manageItem,m_dirsvc);
