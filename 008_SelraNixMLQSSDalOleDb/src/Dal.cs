@@ -656,7 +656,7 @@ namespace SelraNix.ML.QSS.DalOleDb
 
 		/// <summary>
 		/// Compacts the database through AsynchCompactionJob on a worker thread while holding the
-		/// writer lock for the whole run. If the original file is over the size limit afterwards,
+		/// writer lock for the whole run. If the job succeeded and the original file is over the size limit,
 		/// it is archived under a dated name and the compacted copy is installed in its place.
 		/// Finally the shared connection is reopened. On shutdown none of the install or reopen
 		/// steps run and m_connection stays null.
@@ -729,8 +729,8 @@ namespace SelraNix.ML.QSS.DalOleDb
 							Trace.WriteLine("Opening fresh connection...FAILED!!!");
 							m_connection = null;
 						}
-						// Returning here still runs the outer finally blocks. They check the file
-						// size and may archive, then reopen the connection again and release the
+						// Returning here still runs the outer finally blocks. They install nothing
+						// (the job never succeeded), reopen the connection again and release the
 						// writer lock.
 						return;
 					}
@@ -817,7 +817,7 @@ namespace SelraNix.ML.QSS.DalOleDb
 				}
 				finally
 				{
-					if( false == shutdownReceived )
+					if( ( false == shutdownReceived ) && ( (int)Job.enLongMaintJobEvents.kOnSuccessEventName == eventSignalIndex ) )
 					{
 						// Install the new database...
 						FileInfo fileInfo1 = new FileInfo(strOriginalDataSource);
