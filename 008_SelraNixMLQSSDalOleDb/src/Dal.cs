@@ -374,14 +374,41 @@ namespace SelraNix.ML.QSS.DalOleDb
 			return QSSRESULT.QRESULT_S_OK;
 		}
 
+		/// <summary>
+		/// Returns QRESULT_E_TIMEOUT with dataReader set to null when the reader lock is not
+		/// granted within 2500 ms, as getDataSetFromQuery does.
+		/// </summary>
 		public QSSRESULT getDataReader(string strSelectQuery, out IDataReader dataReader)
 		{
 			// Perform the requested query...
 			OleDbCommand command;
+
+			// Acquire reader lock...
+			try
+			{
+				m_connection_rwl.AcquireReaderLock(2500);
+			}
+			catch( Exception )
+			{
+				dataReader = null;
+				return QSSRESULT.QRESULT_E_TIMEOUT;
+			}
+
 			command = new OleDbCommand();
 			command.Connection = m_connection;
 			command.CommandText = strSelectQuery;
-			dataReader = command.ExecuteReader();
+			try
+			{
+				lock(m_connection)
+				{
+					dataReader = command.ExecuteReader();
+				}
+			}
+			finally
+			{
+				// Release reader lock...
+				m_connection_rwl.ReleaseReaderLock();
+			}
 			
 			return QSSRESULT.QRESULT_S_OK;
 		}
@@ -511,7 +538,6 @@ namespace SelraNix.ML.QSS.DalOleDb
 			OleDbCommand command;
 			command = new OleDbCommand();
 			command.CommandText = strCommandText;
-			command.Connection = m_connection;
 
 			// Acquire reader lock...
 			try
@@ -525,6 +551,7 @@ namespace SelraNix.ML.QSS.DalOleDb
 
 			try
 			{
+				command.Connection = m_connection;
 				lock(m_connection)
 				{
 					command.ExecuteNonQuery();
