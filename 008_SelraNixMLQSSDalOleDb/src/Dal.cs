@@ -514,15 +514,35 @@ namespace SelraNix.ML.QSS.DalOleDb
 		/// <summary>
 		/// OleDbCommandBuilder attaches itself to the adapter and derives the insert, update and
 		/// delete commands from its select query. It must exist before Update is called, even
-		/// though the variable is never read.
+		/// though the variable is never read. Returns QRESULT_E_TIMEOUT without updating when the
+		/// 2500 ms reader-lock wait fails.
 		/// </summary>
 		public QSSRESULT updateFromDataSet(DataSet dataSet, IDbDataAdapter dataAdapter)
 		{
 			OleDbCommandBuilder builder = new OleDbCommandBuilder((OleDbDataAdapter)dataAdapter);
 
-			lock(m_connection)
+			// Acquire reader lock...
+			try
 			{
-				dataAdapter.Update(dataSet);
+				m_connection_rwl.AcquireReaderLock(2500);
+			}
+			catch( Exception )
+			{
+				return QSSRESULT.QRESULT_E_TIMEOUT;
+			}
+
+			try
+			{
+				dataAdapter.SelectCommand.Connection = m_connection;
+				lock(m_connection)
+				{
+					dataAdapter.Update(dataSet);
+				}
+			}
+			finally
+			{
+				// Release reader lock...
+				m_connection_rwl.ReleaseReaderLock();
 			}
 
 			return QSSRESULT.QRESULT_S_OK;
