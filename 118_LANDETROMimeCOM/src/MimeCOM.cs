@@ -68,9 +68,12 @@ namespace LANDETRO.MimeCOM
 
     public class Library
     {
+        [DllImport("mimecom.dll", EntryPoint = "CreateMimeMessage", CallingConvention = CallingConvention.StdCall, PreserveSig = false)]
         [return: MarshalAs(UnmanagedType.Interface)]
         public static extern IMimeMessage CreateMimeMessage(int context);
+        [DllImport("mimecom.dll", EntryPoint = "InitMimeCOMW", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
         public static extern void InitW(string TempPath, out int context);
+        [DllImport("mimecom.dll", EntryPoint = "UninitMimeCOM", CallingConvention = CallingConvention.StdCall)]
         public static extern void Uninit(int context);
     }
 }
