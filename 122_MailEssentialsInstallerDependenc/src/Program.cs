@@ -137,6 +137,7 @@ namespace MailEssentials.Installer.Dependencies
                 else
                 {
                     reg.Detect(container);
+                    result = true;
                 }
             }
             catch (Exception ex)

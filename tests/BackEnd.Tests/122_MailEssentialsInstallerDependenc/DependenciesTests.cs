@@ -59,7 +59,7 @@ namespace BackEnd.Tests.InstallerDependencies
 </productdependencies>");
 
 			string output;
-			Run("/file \"" + file + "\"", out output);
+			Assert.Equal(0, Run("/file \"" + file + "\"", out output));   // a finished detection run succeeds
 			Assert.Contains("Evaluating requirement [Runtime] ... present", output);
 			Assert.Contains("Evaluating requirement [NewerRuntime] ... notpresent [Installable: False]", output);
 			Assert.Contains("Evaluating requirement [BothValues] ... notpresent", output);
