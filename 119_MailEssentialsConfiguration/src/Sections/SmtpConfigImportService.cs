@@ -326,11 +326,11 @@ namespace MailEssentials.Configuration.Sections
         private static string DetermineAction(ConfigComparisonItem item, ImportStrategy strategy)
         {
             bool inCurrent = !string.IsNullOrEmpty(item.CurrentValue);
-            bool inIni = !string.IsNullOrEmpty(item.IniValue);
+            bool inIni = item.IniValue != null;
 
             if (!inIni)
             {
-                return "Keep Current";
+                return strategy == ImportStrategy.ReplaceAll ? "Delete" : "Keep Current";
             }
 
             if (!inCurrent)
@@ -363,11 +363,11 @@ namespace MailEssentials.Configuration.Sections
         private static string DetermineFinalValue(ConfigComparisonItem item, ImportStrategy strategy)
         {
             bool inCurrent = !string.IsNullOrEmpty(item.CurrentValue);
-            bool inIni = !string.IsNullOrEmpty(item.IniValue);
+            bool inIni = item.IniValue != null;
 
             if (!inIni && inCurrent)
             {
-                return item.CurrentValue;
+                return strategy == ImportStrategy.ReplaceAll ? null : item.CurrentValue;
             }
 
             if (!inCurrent && inIni)

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using BackEnd.Tests.RemotingHost;
 using MailEssentials.Configuration;
 using MailEssentials.Configuration.Sections;
@@ -81,6 +82,23 @@ namespace BackEnd.Tests.MailEssentialsConfiguration
             Assert.Equal("Relay ready", parsed["welcome_msg"]);
             Assert.Equal("10.0.0.0/8", parsed["allowed_nets"]);
             Assert.Equal("true", parsed["local_forcetls"]);
+        }
+
+        [Fact]
+        public void ReplaceAllPreviewMatchesTheImport()
+        {
+            string ini = Path.GetTempFileName();
+            File.WriteAllText(ini, "hostname = mx.example.com\nwelcome_msg = \"\"\n");
+            Hashtable current = new Hashtable { { "hostname", "old" }, { "remotes", "smtp://relay.example.com:25" }, { "welcome_msg", "hi" } };
+            List<ConfigComparisonItem> preview = SmtpConfigImportService.PreviewImport(ini, current, ImportStrategy.ReplaceAll);
+            Hashtable imported = SmtpConfigImportService.ImportFromIniFile(ini, current, ImportStrategy.ReplaceAll).ImportedConfig;
+            File.Delete(ini);
+
+            Assert.False(imported.ContainsKey("remotes"));            // the import drops what the INI lacks
+            ConfigComparisonItem remotes = preview.Find(i => i.Key == "remotes");
+            Assert.Equal("Delete", remotes.Action);
+            Assert.Null(remotes.FinalValue);
+            Assert.Equal(imported["welcome_msg"], preview.Find(i => i.Key == "welcome_msg").FinalValue);   // an empty INI value is imported
         }
 
         [Fact]
