@@ -325,7 +325,7 @@ namespace MailEssentials.Configuration.Sections
         /// </summary>
         private static string DetermineAction(ConfigComparisonItem item, ImportStrategy strategy)
         {
-            bool inCurrent = !string.IsNullOrEmpty(item.CurrentValue);
+            bool inCurrent = item.CurrentValue != null;
             bool inIni = item.IniValue != null;
 
             if (!inIni)
@@ -362,7 +362,7 @@ namespace MailEssentials.Configuration.Sections
         /// </summary>
         private static string DetermineFinalValue(ConfigComparisonItem item, ImportStrategy strategy)
         {
-            bool inCurrent = !string.IsNullOrEmpty(item.CurrentValue);
+            bool inCurrent = item.CurrentValue != null;
             bool inIni = item.IniValue != null;
 
             if (!inIni && inCurrent)

@@ -102,6 +102,21 @@ namespace BackEnd.Tests.MailEssentialsConfiguration
         }
 
         [Fact]
+        public void DatabasePriorityPreviewKeepsAnEmptyCurrentValue()
+        {
+            string ini = Path.GetTempFileName();
+            File.WriteAllText(ini, "allowed_nets = 10.0.0.0/8\n");
+            Hashtable current = new Hashtable { { "allowed_nets", "" } };
+            ConfigComparisonItem nets = SmtpConfigImportService.PreviewImport(ini, current, ImportStrategy.MergeDatabasePriority)[0];
+            Hashtable imported = SmtpConfigImportService.ImportFromIniFile(ini, current, ImportStrategy.MergeDatabasePriority).ImportedConfig;
+            File.Delete(ini);
+
+            Assert.Equal("", imported["allowed_nets"]);
+            Assert.Equal("Keep Current", nets.Action);
+            Assert.Equal("", nets.FinalValue);
+        }
+
+        [Fact]
         public void ListenStringRoundTripsThroughEntries()
         {
             List<SmtpListenAddressHelper.ListenEntry> entries = SmtpListenAddressHelper.ParseListenString("starttls://0.0.0.0:587\n[::1]:25, tls://10.0.0.1:465 bogus");
