@@ -168,7 +168,7 @@ namespace SelraNix.ML.QAS.Plugins
                 Trace.WriteLine("Sending using Notification Services", CATEGORY);
                 
                 SendMailInfoClass forwardInfo = GetCurrentActionProperties(item);
-                if ((forwardInfo != null) && (!SendMail(forwardInfo)))
+                if ((forwardInfo == null) || (!SendMail(forwardInfo)))
                 {
                     return false;
                 }

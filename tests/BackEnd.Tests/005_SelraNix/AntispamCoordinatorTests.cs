@@ -116,7 +116,7 @@ namespace BackEnd.Tests.AntispamCoordinator
 		}
 
 		/// <summary>Puts an item into the coordinator's queue through the queue's Tx side, as producers do.</summary>
-		string Enqueue(string subject, int scanPlugin, string rule, int action)
+		string Enqueue(string subject, int scanPlugin, string rule, int action, string without = null)
 		{
 			string id = Guid.NewGuid().ToString("N");
 			File.WriteAllText(dir + "MiddleQueue/" + id + ".eml", "From: spammer@bad.example\r\nTo: someone@corp.com\r\nSubject: " + subject + "\r\n\r\nbody\r\n");
@@ -145,6 +145,8 @@ namespace BackEnd.Tests.AntispamCoordinator
 				{ ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST, new string[,] { { "1", "someone@corp.com" } } },
 				{ ItemSchema.MES_ACTIONS_PROP_MAIL_MESSAGE_ID, "<" + id + "@bad.example>" },
 			};
+			if (without != null)
+				props.Remove(without);
 			var item = PropertyBag.CreatePropertyBag();
 			foreach (var p in props)
 			{
@@ -211,6 +213,16 @@ namespace BackEnd.Tests.AntispamCoordinator
 			WaitUntilQueueIsDone();
 			Assert.Contains(failed, File.ReadAllText(Assert.Single(Directory.GetFiles(Queue(".failed")))));
 			Assert.Contains("PluginProcessingFailed", runner.Errors);
+		}
+
+		[Fact]
+		public void AnItemToMoveToTheInboxWithoutItsRecipientListIsAbortedToTheFailedQueue()
+		{
+			runner.Start(key, dir);
+			string failed = Enqueue("no recipients", 6, other, ItemSchema.MES_ACTION_MOVE_TO_INBOX, ItemSchema.MES_ACTIONS_PROP_MAIL_RECIPIENT_LIST);
+			WaitUntilQueueIsDone();
+			Assert.Contains(failed, File.ReadAllText(Assert.Single(Directory.GetFiles(Queue(".failed")))));
+			Assert.Empty(Directory.GetFiles(dir + "pickup"));
 		}
 
 		[Fact]
