@@ -124,6 +124,7 @@ namespace MEC.QuarantineDigest
             catch (Exception exception)
             {
                 Trace.WriteLine("ERROR:[GetAllUserAddresses()] " + exception, "QuarDigest");
+                throw;
             }
             return null;
         }
@@ -251,6 +252,7 @@ namespace MEC.QuarantineDigest
             catch (Exception exception)
             {
                 Trace.WriteLine("ERROR:[GetADUsers] " + exception, "QuarDigest");
+                throw;
             }
         }
 

@@ -138,6 +138,22 @@ namespace BackEnd.Tests.QuarantineDigest
 			}
 		}
 
+		// With the directory lookup on, a directory that does not answer fails the run (which then sends nothing and
+		// keeps the last-sent time) instead of dropping every recipient as not in the directory.
+		[Fact]
+		public void ADirectoryThatDoesNotAnswerFailsTheUserLookup()
+		{
+			Type type = Assembly.LoadFrom(Path.Combine(RemotingHostFixture.Root, "bin/MEC.QuarantineDigest.dll")).GetType("MEC.QuarantineDigest.ADUsersLookup");
+			BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+			object lookup = Activator.CreateInstance(type, flags, null, new object[] { '1' }, null);
+			type.GetField("m_cDigestUserLookup", flags).SetValue(lookup, '1');
+			type.GetField("m_bIsConnectedToDomain", flags).SetValue(lookup, true);
+			((System.Collections.Specialized.StringDictionary)type.GetField("m_sdDomains", flags).GetValue(lookup)).Add("corp.example", "LDAP://127.0.0.1:1/DC=corp,DC=example");
+			var recipients = new System.Collections.Generic.Dictionary<string, string> { { "1", "ann@corp.example" } };
+			Assert.Throws<TargetInvocationException>(() => type.GetMethod("CheckQuarDigestUsers", flags).Invoke(lookup, new object[] { recipients }));
+			Assert.Throws<TargetInvocationException>(() => type.GetMethod("GetAllUserAddresses", flags).Invoke(lookup, new object[] { "ann@corp.example" }));
+		}
+
 		public class Runner : MarshalByRefObject
 		{
 			// Starts the plug-in as the host does and returns the digests once the first check wrote the expected one.
