@@ -415,7 +415,7 @@ namespace MEC.QAS
 						// A failure while aborting is only traced, so it cannot stop the failure
 						// count and log below.
 						proccont.bSuccess	= false;
-						proccont.AbortTrans(item.Properties);
+						proccont.AbortTrans(item != null ? item.Properties : new Hashtable());
 						Trace.WriteLine(string.Format("ProcessMessage: aborting MSMQ transaction...ok"), _cat);
 					}
 					catch(Exception exAbortTrans)

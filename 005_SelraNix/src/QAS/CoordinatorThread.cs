@@ -256,6 +256,8 @@ namespace QAS
                             msg.AbortTrans(mItem.Properties);
                             Trace.WriteLine("ProcessMessage: aborting MSMQ transaction...ok", _cat);
                         }
+                        else
+                            msg.AbortTrans(new Hashtable());
                     }
                     catch (Exception eAbort)
                     {

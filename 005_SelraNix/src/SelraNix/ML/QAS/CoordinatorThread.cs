@@ -378,7 +378,7 @@ namespace SelraNix.ML.QAS
                      // bSuccess is cleared before the abort so it stays false even if AbortTrans
                      // throws.
                      context.bSuccess = false;
-                     context.AbortTrans(item.Properties);
+                     context.AbortTrans(item != null ? item.Properties : new Hashtable());
                      Trace.WriteLine("ProcessMessage: aborting MSMQ transaction...ok", _cat);
                   }
                   catch (Exception eabort)
