@@ -123,6 +123,8 @@ namespace MailEssentials.Installer.UX.Core
                         model.StatusCode = applyCompleteEventArgs.Status;
                     }, modal: true);
                 }
+                if (!ShowUi)
+                    Engine.Quit(applyCompleteEventArgs.Status);
             }
             else
             {
