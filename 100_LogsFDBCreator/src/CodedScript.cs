@@ -35,11 +35,11 @@ namespace LogsFDBCreator
                 // Migrate from any older version (>=1.0) directly to latest (4.1).
                 scriptResults = new ArrayList();
                 // Add DKIMSIGNED column if missing (ignore duplicates)
-                scriptResults.Add("/* Check if DKIMSIGNED column exists before adding */");
-                scriptResults.Add("EXECUTE BLOCK AS BEGIN" +
+                scriptResults.Add("SET TERM ^ ; /* Check if DKIMSIGNED column exists before adding */ " +
+                    "EXECUTE BLOCK AS BEGIN" +
                     "  IF (NOT EXISTS(SELECT 1 FROM RDB$RELATION_FIELDS WHERE RDB$FIELD_NAME = 'DKIMSIGNED' AND RDB$RELATION_NAME = 'LOGS')) THEN" +
                     "    EXECUTE STATEMENT 'ALTER TABLE LOGS ADD DKIMSIGNED SMALLINT';" +
-                    " END");
+                    " END^");
                 scriptResults.Add("UPDATE VERSION SET VERSION.DBVERSION = '" + latestVersion + "';");
                 scriptResults.Add("COMMIT WORK");
             }

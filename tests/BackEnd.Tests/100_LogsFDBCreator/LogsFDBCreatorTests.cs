@@ -70,5 +70,21 @@ namespace BackEnd.Tests.LogsFDBCreator
 			Assert.False(File.Exists(Db + ".bak"));
 			Assert.Equal(1, _helper.GetFilteredLogsCount(filter));
 		}
+
+		[Fact]
+		public void MigratesADatabaseOlderThanFourInPlaceAndKeepsItsEntries()
+		{
+			Run();
+			_helper.InsertLogItem(new EmailLog { MessageId = "<m2@example.com>", Sender = "c@example.com", Recipient = "d@example.org", Subject = "old", ScanResult = SCANRESULT.Spam, ScanDirection = SCANDIRECTION.INBOUND });
+			using (var c = new FirebirdSql.Data.FirebirdClient.FbConnection("Database=" + Db + ";User=SYSDBA;Password=masterkey;ServerType=1;Pooling=false"))
+			{
+				c.Open();
+				new FirebirdSql.Data.FirebirdClient.FbCommand("ALTER TABLE LOGS DROP DKIMSIGNED", c).ExecuteNonQuery();
+				new FirebirdSql.Data.FirebirdClient.FbCommand("UPDATE VERSION SET DBVERSION = '3.0'", c).ExecuteNonQuery();
+			}
+
+			Assert.Contains("migrated", Run());
+			Assert.Equal(1, _helper.GetFilteredLogsCount(new EmailFilters { Sender = "c@example" }));
+		}
 	}
 }
