@@ -17,7 +17,7 @@ namespace LogsFDBCreator
             dbVersions.Add(3.0);
             dbVersions.Add(4.0);
             dbVersions.Add(4.1);
-            String latestVersion = Convert.ToDouble(dbVersions[dbVersions.Count - 1]).ToString("0.0");
+            String latestVersion = Convert.ToDouble(dbVersions[dbVersions.Count - 1]).ToString("0.0", System.Globalization.CultureInfo.InvariantCulture);
             if (currentVersion == 0)
             {
                 scriptResults = new ArrayList();

@@ -144,7 +144,7 @@ namespace LogsFDBCreator
                     using (FbCommand myCommand = new FbCommand("SELECT VERSION.DBVERSION FROM VERSION", myConnection))
                     {
                         myConnection.Open();
-                        tmpDBSchemaVersion = Convert.ToDouble(myCommand.ExecuteScalar());
+                        tmpDBSchemaVersion = Convert.ToDouble((myCommand.ExecuteScalar() as string)?.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                         myConnection.Close();
                         return tmpDBSchemaVersion;
                     }

@@ -39,9 +39,11 @@ namespace BackEnd.Tests.LogsFDBCreator
 			base.Dispose();
 		}
 
-		string Run()
+		string Run(string lang = null)
 		{
 			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(tools, "LogsFDBCreator.exe") + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
+			if (lang != null)
+				psi.EnvironmentVariables["LANG"] = lang;
 			using (var p = Process.Start(psi))
 			{
 				string output = p.StandardOutput.ReadToEnd();
@@ -85,6 +87,18 @@ namespace BackEnd.Tests.LogsFDBCreator
 
 			Assert.Contains("migrated", Run());
 			Assert.Equal(1, _helper.GetFilteredLogsCount(new EmailFilters { Sender = "c@example" }));
+		}
+
+		[Fact]
+		public void ADatabaseCreatedUnderADecimalCommaCultureIsKeptByARunUnderAnother()
+		{
+			Assert.Contains("Schema added", Run("de_DE.UTF-8"));
+			_helper.InsertLogItem(new EmailLog { MessageId = "<m3@example.com>", Sender = "e@example.com", Recipient = "f@example.org", Subject = "kept", ScanResult = SCANRESULT.Spam, ScanDirection = SCANDIRECTION.INBOUND });
+
+			string second = Run("C");
+			Assert.DoesNotContain("Schema added", second);
+			Assert.DoesNotContain("migrated", second);
+			Assert.Equal(1, _helper.GetFilteredLogsCount(new EmailFilters { Sender = "e@example" }));
 		}
 	}
 }
