@@ -42,7 +42,6 @@ namespace MEC.ExInfoStore
                 if (USN != newUSN)
                 {
                     Log.Info("Settings >> USN was changed. Retrieving all settings");
-                    USN = newUSN;
                     //***************     Get Rule                      ***
                     IRule rule = GetConfigurationServiceInstance().Read("Rule://ews/default");
                     IRuleValueList mailboxList = rule.GetValueEx("EWSEXCLUSIONLIST");
@@ -99,6 +98,7 @@ namespace MEC.ExInfoStore
                         }
                         Load.ConcurrentMailboxScan = Convert.ToInt32(rule.GetValue("SIMULTANEOUSMAILBOXES"));
                         Log.Info(String.Format("Settings >> Concurrent Mailbox Scan: {0}", this.Load.ConcurrentMailboxScan));
+                        USN = newUSN;
                         Log.Info("Retrieving settings Finished! >>>");
                     }
                     finally
