@@ -33,10 +33,11 @@ namespace MEC.Reporting.ReportHelper
             get { return runningScheduledReports; }
         }
 
-        public ReportSchedulingHelper(ReportUtils reportUtils, string culture)
+        public ReportSchedulingHelper(ReportUtils reportUtils, string culture, string configDir)
         {
             this.reportUtils = reportUtils;
             this.culture = culture;
+            this.configDir = configDir;
         }
 
         #region ScheduledTick
